@@ -1,0 +1,50 @@
+namespace Welbeza
+{
+    public enum DAM_AssetDescriptorLevel
+    {
+        CURRENTSECTION,
+        CURRENTANDALLSUBSECTIONS
+    }
+    public enum DAM_SecurityPolicyLevel
+    {
+        CURRENTSECTION,
+        CURRENTANDIMMIDIATESUBSECTIONS,
+        CURRENTANDALLSUBSECTIONS
+    }
+    public enum MWB_TimeLineEvents
+    {
+        ADD_PREDECESSOR,
+        DELETE_PREDECESSOR,
+        ADD_DELETE_PREDECESSOR,
+        CALCULATE_COMPLETE_TIMELINE,
+        TASK_DURATION_CHANGED,
+        /// <summary>
+        /// NONE is not first, so a default or unset value of this enum is ADD_PREDECESSOR, not
+        /// NONE.
+        /// </summary>
+        NONE,
+        TASK_COMPLETED_CANCELLED,
+        STEP_COMPLETED_CANCELLED,
+        DELETE_SUCCESSOR
+    }
+    /// <summary>
+    /// NORMAL is listed first so it is the default value; members take implicit values by position,
+    /// so reordering changes any stored numbers.
+    /// </summary>
+    public enum PriorityType
+    {
+        NORMAL,
+        LOW,
+        HIGH
+    }
+    public enum QueueAccessMode
+    {
+        SendMessage,
+        ReadMessage
+    }
+    public enum Report_OperatorList
+    {
+        LIKE,	        
+        EQUALTO
+    }
+}

@@ -1,0 +1,15 @@
+namespace Welbeza
+{
+	///<span class='code_keyword'>&lt;summary&gt;</span>
+	/// Used to provide constants for the error types
+	///<span class='code_keyword'>&lt;/summary&gt;</span>
+	public enum ErrorType
+	{
+		/// <summary>
+		/// ALError.Serialize writes these names into ERRORTYPE; only EXCEPTION makes the
+		/// constructor keep the exception.
+		/// </summary>
+		ERROR = 0, 
+		EXCEPTION,
+	}
+}
