@@ -54,7 +54,7 @@ namespace Welbeza
                     {
                         // Default layout is <temp>\<tenant>_Cache\<key>.xml, so tenants with
                         // different names never share files.
-                        PersistentCachePath.AppendFormat("{0}\\{1}_Cache\\", TalteRio.GetTempPath(), tenantName);
+                        PersistentCachePath.AppendFormat("{0}\\{1}_Cache\\", ALCommon.GetTempPath(), tenantName);
                     }
                     else
                     {
@@ -74,8 +74,8 @@ namespace Welbeza
             }
             catch (Exception exp)
             {
-                TalteRio.WriteLog(tenantName, "PersistentCache", "Unknown", sessionID, "Exception at Add::" + exp.Message);                
-                TalteRio.WriteLog(tenantName, "PersistentCache", "Unknown", sessionID, "KeyName ::" + keyName);                
+                ALCommon.WriteLog(tenantName, "PersistentCache", "Unknown", sessionID, "Exception at Add::" + exp.Message);                
+                ALCommon.WriteLog(tenantName, "PersistentCache", "Unknown", sessionID, "KeyName ::" + keyName);                
             }
         }
 
@@ -96,7 +96,7 @@ namespace Welbeza
                     {
                         // Must build the same path as Add, or entries written there can no longer
                         // be found.
-                        PersistentCachePath.AppendFormat("{0}\\{1}_Cache\\{2}.xml", TalteRio.GetTempPath(), tenantName, keyName);
+                        PersistentCachePath.AppendFormat("{0}\\{1}_Cache\\{2}.xml", ALCommon.GetTempPath(), tenantName, keyName);
                     }
                     else
                     {
@@ -110,8 +110,8 @@ namespace Welbeza
             }
             catch (Exception exp)
             {
-                TalteRio.WriteLog(tenantName, "PersistentCache", "Unknown", sessionID, "Exception at Remove::" + exp.Message);
-                TalteRio.WriteLog(tenantName, "PersistentCache", "Unknown", sessionID, "KeyName ::" + keyName);
+                ALCommon.WriteLog(tenantName, "PersistentCache", "Unknown", sessionID, "Exception at Remove::" + exp.Message);
+                ALCommon.WriteLog(tenantName, "PersistentCache", "Unknown", sessionID, "KeyName ::" + keyName);
             }
         }
 
@@ -131,7 +131,7 @@ namespace Welbeza
                     StringBuilder PersistentCachePath = new StringBuilder(100);
                     if (string.IsNullOrEmpty(m_CustomPersistentCachePath))
                     {
-                        PersistentCachePath.AppendFormat("{0}\\{1}_Cache\\{2}.xml", TalteRio.GetTempPath(), tenantName, keyName);
+                        PersistentCachePath.AppendFormat("{0}\\{1}_Cache\\{2}.xml", ALCommon.GetTempPath(), tenantName, keyName);
                     }
                     else
                     {
@@ -146,8 +146,8 @@ namespace Welbeza
             }
             catch (Exception exp)
             {
-                TalteRio.WriteLog(tenantName, "PersistentCache", "Unknown", sessionID, "Exception at Get::" + exp.Message);
-                TalteRio.WriteLog(tenantName, "PersistentCache", "Unknown", sessionID, "KeyName ::" + keyName);
+                ALCommon.WriteLog(tenantName, "PersistentCache", "Unknown", sessionID, "Exception at Get::" + exp.Message);
+                ALCommon.WriteLog(tenantName, "PersistentCache", "Unknown", sessionID, "KeyName ::" + keyName);
                 return null;
             }
             return null;

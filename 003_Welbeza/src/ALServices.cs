@@ -7,8 +7,6 @@ using Welbeza;
 using System.Linq;
 using System.Xml.XPath;
 using System.ServiceProcess;
-using Welbeza.Common.Properties;
-using Welbeza.Common.Exceptions;
 
 namespace Welbeza
 {
@@ -342,12 +340,12 @@ namespace Welbeza
                 // it for the XML.
                 if (File.Exists(tFilePath))
                 {
-                    tFilePath = TalteRio.TrimAndReplaceSpecialChars(tFilePath);
+                    tFilePath = ALCommon.TrimAndReplaceSpecialChars(tFilePath);
                     // str_FileDisplayName applies to the next attachment only and is cleared once
                     // used. Set it again before each attachment that needs a display name.
                     if (!string.IsNullOrEmpty(str_FileDisplayName))
                     {
-                        fileNode.AppendFormat("<FILE FileDisplayName='{1}'>{0}</FILE>", tFilePath, TalteRio.TrimAndReplaceSpecialChars(str_FileDisplayName));
+                        fileNode.AppendFormat("<FILE FileDisplayName='{1}'>{0}</FILE>", tFilePath, ALCommon.TrimAndReplaceSpecialChars(str_FileDisplayName));
                         str_FileDisplayName = "";
                     }
                     else
@@ -389,7 +387,7 @@ namespace Welbeza
                     obj.AppendFormat("<FIELDNAME>{0}</FIELDNAME>", FieldName.ToUpper());
                     if (!string.IsNullOrEmpty(str_FileDisplayName))
                     {
-                        obj.AppendFormat("<FILEDISPLAYNAME>{0}</FILEDISPLAYNAME>", TalteRio.TrimAndReplaceSpecialChars(str_FileDisplayName));
+                        obj.AppendFormat("<FILEDISPLAYNAME>{0}</FILEDISPLAYNAME>", ALCommon.TrimAndReplaceSpecialChars(str_FileDisplayName));
                         str_FileDisplayName = "";
                     }
                     obj.Append("</FILE>");
@@ -419,7 +417,7 @@ namespace Welbeza
                 {
                     // The node name is uppercased but not escaped, so it must be a valid XML
                     // element name. An empty string is accepted as a value.
-                    this.ICalendarContents = this.ICalendarContents + "<" + NodeName.ToUpper() + ">" + TalteRio.TrimAndReplaceSpecialChars(NodeValue) + "</" + NodeName.ToUpper() + ">";
+                    this.ICalendarContents = this.ICalendarContents + "<" + NodeName.ToUpper() + ">" + ALCommon.TrimAndReplaceSpecialChars(NodeValue) + "</" + NodeName.ToUpper() + ">";
                     return null;
                 }
                 else

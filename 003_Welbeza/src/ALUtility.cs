@@ -6,9 +6,7 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Security.Cryptography;
 using Microsoft.Win32;
-using System.Messaging;
 using Excel = Microsoft.Office.Interop.Excel;
-using ALENCODELib;
 
 namespace Welbeza
 {

@@ -3,7 +3,9 @@ namespace Welbeza
     public enum DAM_AssetDescriptorLevel
     {
         CURRENTSECTION,
-        CURRENTANDALLSUBSECTIONS
+        CURRENTANDALLSUBSECTIONS,
+        // Other spellings of the members above, as other parts write them.
+        SubSection = CURRENTANDALLSUBSECTIONS
     }
     public enum DAM_SecurityPolicyLevel
     {
@@ -35,12 +37,19 @@ namespace Welbeza
     {
         NORMAL,
         LOW,
-        HIGH
+        HIGH,
+        // Other spellings of the members above, as other parts write them.
+        Normal = NORMAL
     }
     public enum QueueAccessMode
     {
         SendMessage,
-        ReadMessage
+        ReadMessage,
+        // Other spellings of the members above, as other parts write them.
+        Send = SendMessage,
+        SEND = SendMessage,
+        QueueSend = SendMessage,
+        Receive = ReadMessage
     }
     public enum Report_OperatorList
     {

@@ -130,7 +130,7 @@ namespace Welbeza
                         msg.Priority = MessagePriority.Normal;
 
                         //Open the queue with the queue path
-                        queue = new MessageQueue(strPath,QueueAccessMode.Send);
+                        queue = new MessageQueue(strPath,System.Messaging.QueueAccessMode.Send);
 
                         //send the message to the queue
                         queue.Send(msg); 
@@ -224,7 +224,7 @@ namespace Welbeza
                         msg.Priority = MessagePriority.Normal;
 
                         //Open the queue with the queue path
-                        queue = new MessageQueue(strPath,QueueAccessMode.Send);
+                        queue = new MessageQueue(strPath,System.Messaging.QueueAccessMode.Send);
 
                         //send the message to the queue
                         queue.Send(msg); 
@@ -838,7 +838,7 @@ namespace Welbeza
             ALErrorCommon AlErrorObj = new ALErrorCommon();
 
             //Check if NO error occurs while appending error
-            if(!AlErrorObj.AppendError(null, "", FunctionName, ExcepObj,ErrorXml))
+            if(AlErrorObj.AppendError(null, "", FunctionName, ExcepObj,ErrorXml))
             {
                 //get the Errro XML
                 sReturn = AlErrorObj.ErrorCollectionXML;
@@ -878,7 +878,7 @@ namespace Welbeza
             {
                 // Error files go under the installation directory, in
                 // Errors\BUSINESSEVENTS_ERROR\. The directory is created on first use.
-                fileName = TalteRio.GetInstallationDir() + "Errors\\BUSINESSEVENTS_ERROR\\";
+                fileName = ALCommon.GetInstallationDir() + "Errors\\BUSINESSEVENTS_ERROR\\";
                 
                 if( !Directory.Exists(fileName)) 
                     Directory.CreateDirectory(fileName);

@@ -254,7 +254,7 @@ namespace Welbeza
                 itemName = refreshedItem as string;
                 if (!string.IsNullOrEmpty(itemName))
                 {                    
-                    ConfigXmlPath = TalteRio.GetConfigurationXMLPath();
+                    ConfigXmlPath = ALCommon.GetConfigurationXMLPath();
                     // The peer list is read from Welbeza.xml in the configured folder on every
                     // removal, so edits take effect without a restart.
                     ConfigXmlPath += @"\Welbeza.xml";

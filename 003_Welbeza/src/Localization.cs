@@ -12,7 +12,6 @@ using System.Text.RegularExpressions;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using Microsoft.Office.Interop.Excel;
 using System.Reflection;
 using System.Collections.Specialized;
 using System.Globalization;

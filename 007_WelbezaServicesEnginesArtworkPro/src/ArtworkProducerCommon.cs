@@ -1425,8 +1425,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             /* Create xml here. */
             sbInput = new StringBuilder();
             sbInput.Append(@"<DIGITALASSET>");
-            ulong DigitalAssetID;
-            ALCommon.GenerateUniqueID(out DigitalAssetID);
+            ulong DigitalAssetID = 0;
+            ALCommon.GenerateUniqueID(ref DigitalAssetID);
             sbInput.AppendFormat(@"<DIGITALASSETID>{0}</DIGITALASSETID>", DigitalAssetID);
             sbInput.AppendFormat(@"<NAME>{0}</NAME>", FileName);
             sbInput.AppendFormat(@"<DESCRIPTION>{0}</DESCRIPTION>", PageNumber);
@@ -1438,7 +1438,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
             sbInput.Append(@"<DIGITALASSET_CONTENTREVISION TYPE='RELATION'>");
             sbInput.Append(@"<CONTENTREVISION>");
-            ALCommon.GenerateUniqueID(out ContentRevID);
+            ALCommon.GenerateUniqueID(ref ContentRevID);
             sbInput.AppendFormat(@"<CONTENTREVISIONID>{0}</CONTENTREVISIONID>", ContentRevID);
             sbInput.Append(@"<VERSIONNUMBER>1</VERSIONNUMBER>");
             sbInput.AppendFormat(@"<CONTENTREVISION_CREATOR TYPE='RELATION'>{0}</CONTENTREVISION_CREATOR>", iUserID);
@@ -1446,7 +1446,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             sbInput.Append(@"<CONTENTREVISION_RENDITION TYPE='RELATION'>");
             //Original
             sbInput.Append(@"<ASSETRENDITION>");
-            ALCommon.GenerateUniqueID(out OrgRenditionID);
+            ALCommon.GenerateUniqueID(ref OrgRenditionID);
             sbInput.AppendFormat(@"<ASSETRENDITIONID>{0}</ASSETRENDITIONID>", OrgRenditionID);
             sbInput.AppendFormat(@"<NAME>{0}</NAME>", FileName);
             sbInput.Append(@"<RENDITIONTYPE>Original</RENDITIONTYPE>");
@@ -1490,7 +1490,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     str_PreviewName = str_PreviewName.Replace(FileNameWithoutExt, ArtworkName);
                 }
                 sbInput.Append(@"<ASSETRENDITION>");
-                ALCommon.GenerateUniqueID(out PreviewRenditionID);
+                ALCommon.GenerateUniqueID(ref PreviewRenditionID);
                 sbInput.AppendFormat(@"<ASSETRENDITIONID>{0}</ASSETRENDITIONID>", PreviewRenditionID);
                 sbInput.AppendFormat(@"<NAME>{0}</NAME>", str_PreviewName);
                 sbInput.Append(@"<RENDITIONTYPE>Preview</RENDITIONTYPE>");
@@ -1615,8 +1615,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 catch { }
                 //Thumbnail
                 sbInput.Append(@"<ASSETRENDITION>");
-                ulong ThumbnailID;
-                ALCommon.GenerateUniqueID(out ThumbnailID);
+                ulong ThumbnailID = 0;
+                ALCommon.GenerateUniqueID(ref ThumbnailID);
                 ThumbnailRenditionID = ThumbnailID;
                 sbInput.AppendFormat(@"<ASSETRENDITIONID>{0}</ASSETRENDITIONID>", ThumbnailID);
                 sbInput.AppendFormat(@"<NAME>{0}</NAME>", str_ThumbName);
@@ -2596,7 +2596,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     string XMLDisplayInfo = null;
                     string Elementtype = null;
                     ulong TextEleID = 0;
-                    Welbeza.ALCommon.GenerateUniqueID(out TextEleID);
+                    Welbeza.ALCommon.GenerateUniqueID(ref TextEleID);
                     // New elements are numbered after the default group's current count, which was
                     // already reduced for deleted elements. With 5 in the group and one deleted,
                     // the first new element gets order 5.

@@ -515,7 +515,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 objALCommon = new ALCommon();
                                 if (filterDataType.ToUpper() != "BOOLEAN")
                                 {
-                                    objALCommon.ConvertSeparatorToDelimiterSeparator(strOptionValue, cStr_MultiselectDelimiter, out strOptionValue, out strOptionSplit, true, TenantName);
+                                    objALCommon.ConvertSeparatorToDelimiterSeparator(strOptionValue, cStr_MultiselectDelimiter, ref strOptionValue, ref strOptionSplit, true, TenantName);
                                 }
                                 else
                                 {

@@ -394,7 +394,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             {
                 objALCommon = new Welbeza.ALCommon();
                 VaultName = VaultNode.SelectSingleNode("NAME").InnerText;
-                objALCommon.GetTenantSetting(TenantName, "CONFIGURATION/ARTWORKPRODUCER/VAULTNAME", ref TenantArtworkVaultName);
+                objALCommon.GetTenantSetting(TenantName, "CONFIGURATION/ARTWORKPRODUCER/VAULTNAME", out TenantArtworkVaultName);
                 // Names are compared without regard to case. If the tenant setting is absent,
                 // ToUpper throws and the catch below treats the vault as an ordinary one.
                 if (TenantArtworkVaultName.ToUpper() == VaultName.ToUpper())

@@ -15,6 +15,19 @@ namespace Welbeza
 		ACTIVITYSET,
 		TRANSITION,
 		AUTHENTICATION,
-		SYSTEM_MANAGER
+		SYSTEM_MANAGER,
+		// Other spellings of the members above, as other parts write them.
+		Activity = ACTIVITY,
+		ActivityObj = ACTIVITY,
+		ActivityInstance = ACTIVITY,
+		ERROR_OBJECT_ACTIVITY = ACTIVITY,
+		ERROR_OBJECT_ACTIVITY_SET = ACTIVITYSET,
+		Process = PROCESS,
+		ProcessObj = PROCESS,
+		ProcessInstance = PROCESS,
+		WorkflowProcess = PROCESS,
+		ERROR_OBJECT_PROCESS = PROCESS,
+		ERROR_OBJECT_PACKAGE_DEFINITION = PACKAGEDEFINITION,
+		Transition = TRANSITION
 	}
 }

@@ -11,5 +11,8 @@ namespace Welbeza
 		/// </summary>
 		ERROR = 0, 
 		EXCEPTION,
+		// Other spellings of the members above, as other parts write them.
+		Error = ERROR,
+		Exception = EXCEPTION
 	}
 }

@@ -12,6 +12,10 @@ namespace Welbeza
 		/// </summary>
 		AND,
 		OR,
-		NOTHING
+		NOTHING,
+		// Other spellings of the members above, as other parts write them.
+		And = AND,
+		Or = OR,
+		Last = NOTHING
 	}
 }

@@ -147,6 +147,28 @@ namespace Welbeza
 		/// A trailing comma after the last member is allowed in C#.
 		/// </summary>
 		FILESYSTEM_DIRPATH_IN_AVOID_DELETE_LIST = 123,
-
+		// Other spellings of the codes above, as other parts write them.
+		EC_SourceFileNotFound = FILESYSTEM_FILE_NOT_FOUND,
+		EC_MoveFileFailed = FILESYSTEM_FILEMOVE_FAILED,
+		EC_CopyFileFailed = FILESYSTEM_FILECOPY_FAILED,
+		EC_FileGetSize = FILESYSTEM_FILEGETSIZE_FAILED,
+		EC_FolderCreationFailed = FILESYSTEM_DIRCREATION_FAILED,
+		EC_FolderMoveFailed = FILESYSTEM_DIRMOVE_FAILED,
+		EC_FolderDeleteFailed = FILESYSTEM_DIRDELETE_FAILED,
+		EC_FolderCopyFailed = FILESYSTEM_DIRCOPY_FAILED,
+		EC_FolderGetFileCount = FILESYSTEM_DIRFILECOUNT_FAILED,
+		EC_FolderGetSize = FILESYSTEM_DIRGETSIZE_FAILED,
+		EC_SasCheck_Folder_Path_Is_Not_Deleted = FILESYSTEM_DIRPATH_IN_AVOID_DELETE_LIST,
+		DBWriteFailed = CREATE_RECORD_FAILED,
+		DBReadFailed = READ_RECORD_FAILED,
+		DBUpdateFailed = UPDATE_RECORD_FAILED,
+		DBDeleteFailed = DELETE_RECORD_FAILED,
+		BinderCreationFailed = FILESYSTEM_BINDERCREATION_FAILED,
+		BinderUpdateFailed = FILESYSTEM_BINDERUPDATION_FAILED,
+		BinderDeletionFailed = FILESYSTEM_BINDERDELETION_FAILED,
+		BinderFileUpdateFailed = FILESYSTEM_BINDERFILEUPDATE_FAILED,
+		BinderFileAssociationFailed = FILESYSTEM_ASSOCIATINGFILEWITHBINDER_FAILED,
+		BinderFileAssociationDeletionFailed = FILESYSTEM_DELETING_FILEBINDERASSOCIATION_FAILED,
+		SequenceOrderUpdateFailed = FILESYSTEM_UPDATING_FILEBINDERSEQUENCEORDER_FAILED
 	}
 }

@@ -34,6 +34,10 @@ namespace Welbeza
 		DATAACCESSLAYER, 
 		DEFERREDQUERY,
 		OBJECTMANAGER_ODS_CLASS,
-		ODSASSOFIELDNAMEDHIERARCHY
+		ODSASSOFIELDNAMEDHIERARCHY,
+		// Other spellings of the members above, as other parts write them.
+		Welbeza_XMLManager = XMLMANAGER,
+		Welbeza_FileSystemManager = FILESYSTEM,
+		OMOT_FileObj = FILESYSTEM
 	}
 }

@@ -10,6 +10,8 @@ namespace Welbeza
 		/// </summary>
 		ERROR, 
 		EXCEPTION,
-		WARNING
+		WARNING,
+		// Other spellings of the members above, as other parts write them.
+		Error = ERROR
 	}
 }

@@ -8,7 +8,10 @@ namespace Welbeza
 		/// <summary>
 		/// Members are numbered by position, from STRING = 0 to TEXT = 5.
 		/// </summary>
-		STRING, BOOLEAN, DATETIME, INTEGER, DECIMAL, TEXT 
+		STRING, BOOLEAN, DATETIME, INTEGER, DECIMAL, TEXT,
+		// Other spellings of the members above, as other parts write them.
+		StringType = STRING,
+		IntegerType = INTEGER
 	}
 
 	/// <span class='code_keyword'>&lt;summary&gt;</span>

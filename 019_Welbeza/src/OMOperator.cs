@@ -8,6 +8,12 @@ namespace Welbeza
 		/// <summary>
 		/// Numbered by position from LIKE = 0; reordering changes the stored values.
 		/// </summary>
-		LIKE, EQUALTO, GREATERTHAN, LESSTHAN, GREATERTHANEQUALTO, LESSTHANEQUALTO, IN, BETWEEN, NOTEQUALTO, NOTIN, NOTLIKE
+		LIKE, EQUALTO, GREATERTHAN, LESSTHAN, GREATERTHANEQUALTO, LESSTHANEQUALTO, IN, BETWEEN, NOTEQUALTO, NOTIN, NOTLIKE,
+		// Other spellings of the members above, as other parts write them.
+		Equalto = EQUALTO,
+		EqualTo = EQUALTO,
+		Equals = EQUALTO,
+		LessThan = LESSTHAN,
+		ContainedIn = IN
 	}
 }

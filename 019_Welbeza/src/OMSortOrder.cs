@@ -8,6 +8,8 @@ namespace Welbeza
 		/// <summary>
 		/// ASC is 0, the default value.
 		/// </summary>
-		ASC, DESC
+		ASC, DESC,
+		// Other spellings of the members above, as other parts write them.
+		Ascending = ASC
 	}
 }

@@ -34,9 +34,7 @@ namespace Welbeza
             }
             catch (Exception ex)
             {
-                // The error object is built here but never assigned, so errMsg remains null and a
-                // failure cannot be told apart from a success.
-                new OMError(OMErrorCodes.UNIQUEID_GENERATION_FAILED, "UniqueID Generation Failed.", OMErrorObjectType.UNIQUEID,
+                errMsg = new OMError(OMErrorCodes.UNIQUEID_GENERATION_FAILED, "UniqueID Generation Failed.", OMErrorObjectType.UNIQUEID,
                                  "UniqueID", OMErrorType.EXCEPTION, ex, "");
                 return errMsg;
             }

@@ -1,7 +1,6 @@
 #region "Using Directives..."
 using System;
 using System.Xml.XPath;
-using ALCommon;
 
 #endregion
 

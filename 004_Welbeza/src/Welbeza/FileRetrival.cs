@@ -1,7 +1,6 @@
 using System;
 using System.Messaging;
 using Welbeza.WebServices.ALUtilityWS;
-using ALCommon;
 namespace Welbeza
 {
     /// <summary>
@@ -38,7 +37,7 @@ namespace Welbeza
                 oALServiceHeader.Language = this.Language;
                 oALServiceHeader.TenantName = this.TenantName;
                 oWorkflow = new Utility();
-                strWebServiceURL = ALCommon.ALCommon.GetWebServiceURL("ALUtilityWS");
+                strWebServiceURL = ALCommon.GetWebServiceURL("ALUtilityWS");
                 // The endpoint is looked up again on every call, so a changed address applies on
                 // the next call.
                 oWorkflow.Url = strWebServiceURL;

@@ -1,0 +1,19 @@
+using Welbeza.SessionManager;
+using Xunit;
+
+namespace Welbeza.Tests
+{
+    public class TenantSettingsTests
+    {
+        [Fact]
+        public void SettingsAreReadFromTheTenantXml()
+        {
+            TenantSettings objSettings = new TenantSettings("SampleTenant");
+
+            Assert.Equal(5, objSettings.AccountPolicySettings.LoginFailureCount);
+            Assert.True(objSettings.AccountPolicySettings.EnableAccountLocking);
+            Assert.Equal(43200, objSettings.SessionSettings.Timeout);
+            Assert.True(objSettings.PasswordPolicySettings.EnablePasswordExpiry);
+        }
+    }
+}
