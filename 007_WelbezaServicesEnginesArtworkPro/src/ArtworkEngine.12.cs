@@ -10,7 +10,7 @@ using Welbeza;
 
 namespace Welbeza.Services.Engines.ArtworkProducerEngine
 {
-    public partial class ArtworkEngine : Welbeza.ALBaseEngine
+    public partial class ArtworkEngine : Welbeza.Services.Engines.ALBaseEngine
     {
         /// <summary>
         /// This builds a search for either the artwork itself or the book linked to it through a

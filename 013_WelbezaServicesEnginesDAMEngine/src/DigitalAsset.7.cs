@@ -20,7 +20,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 	//********************
 	// Class Declaration
 	//********************
-	public partial class DigitalAsset : Welbeza.Services.Engines.DAMEngine.ALBaseEngine
+	public partial class DigitalAsset : Welbeza.Services.Engines.ALBaseEngine
 	{
 		/// <summary>
 		/// To Link DigitalAssets

@@ -421,7 +421,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             {
                 // Exceptions are logged for the tenant and turned into an error collection. They
                 // are never rethrown to the caller.
-                returnXML = Welbeza.Services.ALEngineError.PrepareExceptionXML(ex);
+                returnXML = Welbeza.Services.Engines.ALEngineError.PrepareExceptionXML(ex);
                 Diagnostic.ExceptionTracing.LogError(TenantName, returnXML);
                 this.ALEngineErrorObj.AppendError("DAMENGINE_RECYCLEBIN_EXCEPTION_CONTENT_DELETION_FAILED", this.GetType().ToString(), "MarkAllForPermanentDelete", ex);
                 returnXML = this.ALEngineErrorObj.ErrorCollectionXML;
@@ -1133,7 +1133,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             }
             catch (Exception ex)
             {
-                returnXML = Welbeza.Services.ALEngineError.PrepareExceptionXML(ex);
+                returnXML = Welbeza.Services.Engines.ALEngineError.PrepareExceptionXML(ex);
                 Diagnostic.ExceptionTracing.LogError(TenantName, returnXML);
                 this.ALEngineErrorObj.AppendError("DAMENGINE_RECYCLEBIN_EXCEPTION_CONTENT_DELETION_FAILED", this.GetType().ToString(), "MarkForPermanentDelete", ex);
                 returnXML = this.ALEngineErrorObj.ErrorCollectionXML;

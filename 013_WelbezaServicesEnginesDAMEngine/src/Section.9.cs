@@ -192,7 +192,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // SectionIDList is reused as the output buffer for the search result. It is
                     // cleared so the ref argument starts empty.
                     SectionIDList = null;
-                    obj_WelbezaSearch = new Services.WelbezaSearch(UserID, Language, TenantName);
+                    obj_WelbezaSearch = new Services.Engines.WelbezaSearch(UserID, Language, TenantName);
                     ErrorXML = obj_WelbezaSearch.GetHierarchialData(TmpStringBuilder.ToString(), ref SectionIDList);
                     if (ErrorXML != null)
                     {

@@ -503,8 +503,8 @@ namespace Welbeza.ProcessManager
         {
             Welbeza.Framework.OMInterface oOM = null;
             string str_Error = null;
-            Welbeza.Services.Engines.OperationQueue oOpQueue = null;
-            Welbeza.Services.Engines.Operation oOperation = null;
+            Welbeza.OperationQueue oOpQueue = null;
+            Welbeza.Operation oOperation = null;
             string strInputXML = null;
             XmlDocument oXMLDocument = null;
             XmlNode oXMLNode = null;
@@ -513,8 +513,8 @@ namespace Welbeza.ProcessManager
 
             // The queue is built as a single operation on ENTITY, with the given method name,
             // around the entity XML.
-            oOpQueue = new Welbeza.Services.Engines.OperationQueue(true);
-            oOperation = new Welbeza.Services.Engines.Operation("ENTITY", MethodName);
+            oOpQueue = new Welbeza.OperationQueue(true);
+            oOperation = new Welbeza.Operation("ENTITY", MethodName);
             oOperation.AddParameter("INPUTXML", EntityXML);
             oOpQueue.AddOperation(oOperation);
 

@@ -11,8 +11,8 @@ using System.Xml.XPath;
 using ALEngine.ArchivalEngine;
 using DataArchiveInterface;
 using ALCommonExtension;
-using OperationQueue = Welbeza.Services.Engines.OperationQueue;
-using Operation = Welbeza.Services.Engines.Operation;
+using OperationQueue = Welbeza.OperationQueue;
+using Operation = Welbeza.Operation;
 using OMInterface = Welbeza.Framework.OMInterface;
 
 namespace Welbeza.ProcessManager

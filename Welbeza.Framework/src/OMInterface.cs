@@ -1,0 +1,673 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using System.Xml;
+using Npgsql;
+using Welbeza.Diagnostic;
+
+namespace Welbeza.Framework
+{
+    /// <summary>
+    /// The object manager: everything the engines store goes through it, into the tenant's PostgreSQL database as the
+    /// data model (DataModel.xml) lays it out. XML strings in and out; each method returns null on success and the
+    /// OMError XML (ERRORCOLLECTION/ERROR) otherwise, never an exception.
+    /// </summary>
+    public class OMInterface : WelbezaBase
+    {
+        private const int CREATE = 0, UPDATE = 1, NESTED = 2;
+
+        public OMInterface(UInt64 UserID, string Language, string TenantName) : base(UserID, Language, TenantName)
+        {
+        }
+
+        /// <summary>
+        /// Runs the operations of an INPUTXML queue (see OperationQueue) in one transaction. On success the queue XML
+        /// is given back with the new ids written into the entities (empty or missing keys, ASSEMBLYID, FILEID).
+        /// </summary>
+        public string Execute(ref string OperationQueueXML)
+        {
+            NpgsqlConnection objConnection = null;
+            NpgsqlTransaction objTransaction = null;
+            try
+            {
+                XmlDocument objQueueDoc = Load(OperationQueueXML);
+                objConnection = OMDatabase.Open(TenantName);
+                objTransaction = objConnection.BeginTransaction();
+                foreach (XmlElement objOperation in objQueueDoc.SelectNodes("INPUTXML/OPERATION"))
+                {
+                    RunOperation(objConnection, objOperation);
+                }
+                objTransaction.Commit();
+                OperationQueueXML = objQueueDoc.OuterXml;
+                return null;
+            }
+            catch (Exception ex)
+            {
+                return PrepareErrorXML(ex, OMErrorCodes.OMI_EXECUTE_FAILED, "Execute");
+            }
+            finally
+            {
+                if (objConnection != null)
+                {
+                    objConnection.Close();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Answers a SEARCH as &lt;ECOLLECTION&gt; XML (see OMSearch).
+        /// </summary>
+        public string GetHierarchialData(string SearchXML, ref string OutputXML)
+        {
+            try
+            {
+                XmlDocument objSearchDoc = Load(SearchXML);
+                using (NpgsqlConnection objConnection = OMDatabase.Open(TenantName))
+                {
+                    OutputXML = new OMSearch(objConnection, UserID).Run(objSearchDoc.DocumentElement);
+                }
+                return null;
+            }
+            catch (Exception ex)
+            {
+                return PrepareErrorXML(ex, OMErrorCodes.OMI_GETDATA_FAILED, "GetHierarchialData");
+            }
+        }
+
+        /// <summary>
+        /// The flat search: SEARCH/FILTERLIST/FILTER with FIELDNAME, OPERATOR, FIELDVALUE and NAVIGATIONPATH
+        /// ("E" or "E.RELATIONSHIP"), and the fields named in FIELDCOLLECTION/TARGETENTITYFIELDS/FIELD (all when null).
+        /// </summary>
+        public string GetData(string SearchXML, string FieldCollectionXML, ref string OutputXML)
+        {
+            try
+            {
+                XmlDocument objSearchDoc = Load(SearchXML);
+                XmlElement objTarget = objSearchDoc.CreateElement("TARGETENTITY");
+                XmlNode objFilterList = objSearchDoc.SelectSingleNode("SEARCH/FILTERLIST");
+                if (objFilterList != null)
+                {
+                    foreach (XmlElement objFilter in objFilterList.SelectNodes("FILTER"))
+                    {
+                        string[] strPath = OMSearch.Text(objFilter, "NAVIGATIONPATH").Split('.');
+                        if (strPath.Length > 1)
+                        {
+                            objFilter.AppendChild(objSearchDoc.CreateElement("RELATIONSHIPNAME")).InnerText = strPath[strPath.Length - 1];
+                        }
+                    }
+                    objTarget.AppendChild(objFilterList);
+                }
+                if (!string.IsNullOrEmpty(FieldCollectionXML))
+                {
+                    XmlNode objSelect = objTarget.AppendChild(objSearchDoc.CreateElement("SELECTLIST"));
+                    foreach (XmlNode objField in Load(FieldCollectionXML).SelectNodes("FIELDCOLLECTION/TARGETENTITYFIELDS/FIELD"))
+                    {
+                        objSelect.AppendChild(objSearchDoc.CreateElement("EXPRESSION")).AppendChild(objSearchDoc.CreateElement("FIELDNAME")).InnerText = objField.InnerText.Trim();
+                    }
+                }
+                objSearchDoc.DocumentElement.AppendChild(objTarget);
+                using (NpgsqlConnection objConnection = OMDatabase.Open(TenantName))
+                {
+                    OutputXML = new OMSearch(objConnection, UserID).Run(objSearchDoc.DocumentElement);
+                }
+                return null;
+            }
+            catch (Exception ex)
+            {
+                return PrepareErrorXML(ex, OMErrorCodes.OMI_GETDATA_FAILED, "GetData");
+            }
+        }
+
+        /// <summary>
+        /// Describes types from the data model, for the last operation of the queue: RELATION READRELATIONSHIPBYNAME,
+        /// ENTITYTYPE or FACETTYPE READBYNAME, RELATION READTYPEHIERARCHY (the facet types below a type) and FACETTYPE
+        /// READALL.
+        /// </summary>
+        public string GetTypeData(string OperationQueueXML, ref string OutputXML)
+        {
+            try
+            {
+                XmlNodeList objOperations = Load(OperationQueueXML).SelectNodes("INPUTXML/OPERATION");
+                XmlElement objOperation = (XmlElement)objOperations[objOperations.Count - 1];
+                XmlDocument objOutputDoc = new XmlDocument();
+                string strOperation = OMSearch.Text(objOperation, "OBJECTNAME") + "." + OMSearch.Text(objOperation, "METHOD");
+                switch (strOperation.ToUpperInvariant())
+                {
+                    case "RELATION.READRELATIONSHIPBYNAME":
+                        OMRelationshipType objRel = OMDataModel.Relationship(Param(objOperation, "RELATIONSHIPNAME"));
+                        objOutputDoc.LoadXml("<RELATIONSHIPTYPE><RELATIONSHIPTYPEID/><RELATIONSHIPNAME/><RELATIONSHIPTYPE/><CONTAINERTYPE/><CONTAINERTYPEID/><CONTAINSTYPE/><CONTAINSTYPEID/></RELATIONSHIPTYPE>");
+                        SetText(objOutputDoc.DocumentElement, objRel.TypeID.ToString(), objRel.Name, objRel.One ? "ONETOONE" : "ONETOMANY",
+                            OMDataModel.Entity(objRel.Parent).Facet ? "FACET" : "ENTITY", OMDataModel.Entity(objRel.Parent).TypeID.ToString(),
+                            OMDataModel.Entity(objRel.Child).Facet ? "FACET" : "ENTITY", OMDataModel.Entity(objRel.Child).TypeID.ToString());
+                        break;
+                    case "ENTITYTYPE.READBYNAME":
+                    case "FACETTYPE.READBYNAME":
+                        objOutputDoc.AppendChild(TypeNode(objOutputDoc, OMDataModel.Entity(Param(objOperation, strOperation.StartsWith("ENTITY") ? "ENTITYTYPENAME" : "FACETTYPENAME")), true, null));
+                        break;
+                    case "RELATION.READTYPEHIERARCHY":
+                        objOutputDoc.AppendChild(TypeNode(objOutputDoc, OMDataModel.Entity(Param(objOperation, "TYPENAME")), false, null));
+                        break;
+                    case "FACETTYPE.READALL":
+                        objOutputDoc.AppendChild(objOutputDoc.CreateElement("FACETTYPECOLLECTION"));
+                        foreach (OMEntityType objFacet in OMDataModel.Entities.Values)
+                        {
+                            if (objFacet.Facet)
+                            {
+                                objOutputDoc.DocumentElement.AppendChild(TypeNode(objOutputDoc, objFacet, true, null));
+                            }
+                        }
+                        break;
+                    default:
+                        throw new OMException(OMErrorCodes.OPERATION_METHODNAME_INVALID, OMErrorObjectType.OPERATION, strOperation, "GetTypeData does not know the operation " + strOperation + ".");
+                }
+                OutputXML = objOutputDoc.OuterXml;
+                return null;
+            }
+            catch (Exception ex)
+            {
+                return PrepareErrorXML(ex, OMErrorCodes.OMI_GETTYPEDATA_FAILED, "GetTypeData");
+            }
+        }
+
+        /// <summary>
+        /// Fills each FILE of &lt;FILESYSTEM ObjectID='id'&gt; (found by FILEID, or by the object and FIELDNAME) with
+        /// the stored file details, PATH among them.
+        /// </summary>
+        public string GetFiles(ref string FileSystemXML)
+        {
+            try
+            {
+                XmlDocument objFilesDoc = Load(FileSystemXML);
+                string strObjectID = objFilesDoc.DocumentElement.GetAttribute("ObjectID");
+                using (NpgsqlConnection objConnection = OMDatabase.Open(TenantName))
+                {
+                    foreach (XmlElement objFile in objFilesDoc.DocumentElement.SelectNodes(".//FILE"))
+                    {
+                        NpgsqlCommand objCommand = new NpgsqlCommand("SELECT \"filexml\" FROM \"filesystem\" WHERE \"fileid\" = @f OR (\"objectid\" = @o AND \"fieldname\" = @n) ORDER BY \"fileid\" LIMIT 1", objConnection);
+                        objCommand.Parameters.AddWithValue("@f", OMSearch.Text(objFile, "FILEID") == "" ? 0L : long.Parse(OMSearch.Text(objFile, "FILEID")));
+                        objCommand.Parameters.AddWithValue("@o", strObjectID == "" ? 0L : long.Parse(strObjectID));
+                        objCommand.Parameters.AddWithValue("@n", OMSearch.Text(objFile, "FIELDNAME"));
+                        string strFileXML = objCommand.ExecuteScalar() as string;
+                        if (strFileXML == null)
+                        {
+                            throw new OMException(OMErrorCodes.FILESYSTEM_FILE_NOT_FOUND, OMErrorObjectType.FILESYSTEM, strObjectID, "No stored file for " + objFile.InnerXml);
+                        }
+                        objFile.InnerXml = strFileXML;
+                    }
+                }
+                FileSystemXML = objFilesDoc.OuterXml;
+                return null;
+            }
+            catch (Exception ex)
+            {
+                return PrepareErrorXML(ex, OMErrorCodes.OMI_GETFILES_FAILED, "GetFiles");
+            }
+        }
+
+        #region Operations
+        private void RunOperation(NpgsqlConnection Connection, XmlElement Operation)
+        {
+            string strOperation = (OMSearch.Text(Operation, "OBJECTNAME") + "." + OMSearch.Text(Operation, "METHOD")).ToUpperInvariant();
+            XmlNode objInput = Operation.SelectSingleNode("PARAM[@Name='INPUTXML']");
+            switch (strOperation)
+            {
+                case "ENTITY.CREATEDATA":
+                case "FACET.CREATEDATA":
+                case "FACET.CREATE":
+                case "ENTITY.UPDATEDATA":
+                case "ENTITY.UPDATE":
+                case "FACET.UPDATEDATA":
+                case "FACET.UPDATE":
+                    foreach (XmlElement objEntityNode in Elements(objInput))
+                    {
+                        Save(Connection, objEntityNode, strOperation.Contains(".CREATE") ? CREATE : UPDATE);
+                    }
+                    break;
+                case "ENTITY.BATCHUPDATE":
+                    foreach (XmlElement objEntityNode in objInput.SelectNodes("ENTITYCOLLECTION/*"))
+                    {
+                        BatchUpdate(Connection, objEntityNode);
+                    }
+                    break;
+                case "ENTITY.DELETE":
+                    Delete(Connection, OMDataModel.Entity(Param(Operation, "ENTITYTYPENAME")), long.Parse(Param(Operation, "ENTITYID")));
+                    break;
+                case "RELATION.ASSOCIATEINSTANCE":
+                    foreach (XmlElement objAssembly in objInput.SelectNodes("descendant-or-self::ASSEMBLY"))
+                    {
+                        OMRelationshipType objRel = null;
+                        foreach (OMRelationshipType objOne in OMDataModel.Relationships.Values)
+                        {
+                            if (objOne.Name == OMSearch.Text(objAssembly, "RELATIONSHIPNAME") || objOne.TypeID.ToString() == OMSearch.Text(objAssembly, "RELATIONSHIPTYPEID"))
+                            {
+                                objRel = objOne;
+                            }
+                        }
+                        if (objRel == null)
+                        {
+                            throw new OMException(OMErrorCodes.ASSOCIATION_NOT_FOUND, OMErrorObjectType.ASSOCIATION, OMSearch.Text(objAssembly, "RELATIONSHIPTYPEID"), "No relationship with RELATIONSHIPTYPEID " + OMSearch.Text(objAssembly, "RELATIONSHIPTYPEID") + ".");
+                        }
+                        XmlNode objIDNode = objAssembly.SelectSingleNode("ASSEMBLYID") ?? objAssembly.AppendChild(objAssembly.OwnerDocument.CreateElement("ASSEMBLYID"));
+                        if (objIDNode.InnerText.Trim() == "")
+                        {
+                            objIDNode.InnerText = NewID().ToString();
+                        }
+                        Associate(Connection, objRel, long.Parse(OMSearch.Text(objAssembly, "CONTAINERID")), long.Parse(OMSearch.Text(objAssembly, "CONTAINSID")), long.Parse(objIDNode.InnerText));
+                    }
+                    break;
+                case "RELATION.ASSOCIATEENTITYFACET":
+                    foreach (XmlElement objAssociation in objInput.SelectNodes("descendant-or-self::ENTITYFACETASSOCIATION"))
+                    {
+                        Associate(Connection, OMDataModel.Relationship(OMSearch.Text(objAssociation, "RELATIONSHIPNAME")), long.Parse(OMSearch.Text(objAssociation, "ENTITYID")),
+                            long.Parse(OMSearch.Text(objAssociation, "FACETID")), OMSearch.Text(objAssociation, "ASSOCIATIONID") == "" ? NewID() : long.Parse(OMSearch.Text(objAssociation, "ASSOCIATIONID")));
+                    }
+                    break;
+                case "RELATION.REMOVEASSOCIATIONS":
+                case "RELATION.DISASSOCIATEINSTANCEEX":
+                    Disassociate(Connection, OMDataModel.Relationship(Param(Operation, "RELATIONSHIPNAME")).Name, OMSearch.Text(Operation, "PARAM[@Name='CONTAINERID']"), OMSearch.Text(Operation, "PARAM[@Name='CONTAINSID']"));
+                    break;
+                case "RELATION.DISASSOCIATEALLINSTANCESEX":
+                    string strRelName = OMDataModel.Relationship(Param(Operation, "RELATIONSHIPNAME")).Name;
+                    if (OMSearch.IsTrue(OMSearch.Text(Operation, "PARAM[@Name='ISCONTAINER']")))
+                    {
+                        Disassociate(Connection, strRelName, Param(Operation, "OBJECTID"), "");
+                    }
+                    if (OMSearch.IsTrue(OMSearch.Text(Operation, "PARAM[@Name='ISCONTAINS']")))
+                    {
+                        Disassociate(Connection, strRelName, "", Param(Operation, "OBJECTID"));
+                    }
+                    break;
+                case "AUTHORIZATION.CREATE":
+                    foreach (XmlElement objInstance in objInput.SelectNodes("AUTHORIZATION/OBJECTINSTANCE"))
+                    {
+                        foreach (XmlElement objEntry in objInstance.SelectNodes("ACCESSCONTROLLIST/ACCESSCONTROLENTRY"))
+                        {
+                            Run(Connection, "DELETE FROM \"authorization\" WHERE \"objectid\" = @p0 AND \"accessortype\" = @p3 AND \"accessorid\" = @p4; " +
+                                "INSERT INTO \"authorization\" VALUES (@p0, @p1, @p2, @p5, @p3, @p4)", long.Parse(OMSearch.Text(objInstance, "OBJECTID")),
+                                OMSearch.Text(objInstance, "OBJECTTYPENAME"), OMSearch.Text(objEntry, "PRIVILEGENAME"), OMSearch.Text(objEntry, "ACCESSORTYPE").ToUpperInvariant(),
+                                long.Parse(OMSearch.Text(objEntry, "ACCESSORID")), NSearchCommon.GetPrivilegeValueFromName(OMSearch.Text(objEntry, "PRIVILEGENAME")));
+                        }
+                    }
+                    break;
+                case "AUTHORIZATION.REVOKE":
+                    foreach (XmlElement objObject in objInput.SelectNodes("REVOKELIST/OBJECT"))
+                    {
+                        List<long> listAccessors = new List<long>();
+                        foreach (XmlNode objAccessor in objObject.SelectNodes("ACCESSOR/ID"))
+                        {
+                            listAccessors.Add(long.Parse(objAccessor.InnerText.Trim()));
+                        }
+                        Run(Connection, "DELETE FROM \"authorization\" WHERE \"objectid\" = @p0" + (listAccessors.Count > 0 ? " AND \"accessorid\" = ANY(@p1)" : ""),
+                            long.Parse(OMSearch.Text(objObject, "ID")), listAccessors.ToArray());
+                    }
+                    break;
+                default:
+                    throw new OMException(OMErrorCodes.OPERATION_OPERATION_INVALID, OMErrorObjectType.OPERATION, strOperation, "Unknown operation " + strOperation + ".");
+            }
+        }
+
+        /// <summary>
+        /// Inserts (CREATE) or updates (UPDATE) one entity from its XML; a NESTED entity is updated when it exists and
+        /// inserted otherwise. A missing or empty key gets a new id, written into the XML. Child elements named after a
+        /// relationship hold ids or nested entities to associate (DISASSOCIATE='TRUE' unlinks; PARENTID='TRUE' marks
+        /// the parent's id when both ends are of one type); FILESYSTEM holds the files.
+        /// </summary>
+        private long Save(NpgsqlConnection Connection, XmlElement EntityNode, int Mode)
+        {
+            OMEntityType objEntity = OMDataModel.Entity(EntityNode.LocalName);
+            XmlNode objKeyNode = EntityNode.SelectSingleNode(objEntity.Key);
+            NpgsqlCommand objCommand = new NpgsqlCommand("", Connection);
+            List<string> listColumns = new List<string>(), listValues = new List<string>(), listSets = new List<string>();
+            List<XmlElement> listRelations = new List<XmlElement>();
+            XmlElement objFileSystem = null;
+
+            if (objKeyNode == null || objKeyNode.InnerText.Trim() == "")
+            {
+                if (Mode == UPDATE)
+                {
+                    throw new OMException(OMErrorCodes.ENTITY_NOT_FOUND, OMErrorObjectType.ENTITY, objEntity.Name, "The " + objEntity.Name + " to update has no " + objEntity.Key + ".");
+                }
+                objKeyNode = objKeyNode ?? EntityNode.AppendChild(EntityNode.OwnerDocument.CreateElement(objEntity.Key));
+                objKeyNode.InnerText = NewID().ToString();
+            }
+            long lID = long.Parse(objKeyNode.InnerText.Trim());
+            foreach (XmlElement objField in Elements(EntityNode))
+            {
+                if (objField == objKeyNode)
+                {
+                    continue;
+                }
+                if (objField.Name == "FILESYSTEM")
+                {
+                    objFileSystem = objField;
+                }
+                else if (OMDataModel.Relationships.ContainsKey(objField.Name))
+                {
+                    listRelations.Add(objField);
+                }
+                else
+                {
+                    string strInsertValue = null;
+                    listSets.Add(OMDataModel.Quote(objField.Name) + " = " + Assign(objCommand, objEntity, objField, out strInsertValue));
+                    listColumns.Add(OMDataModel.Quote(objField.Name));
+                    listValues.Add(strInsertValue);
+                }
+            }
+            string strKey = OMDatabase.Param(objCommand, lID);
+            objCommand.CommandText = string.Format("SELECT count(*) FROM {0} WHERE {1} = {2}", objEntity.Table, OMDataModel.Quote(objEntity.Key), strKey);
+            bool bExists = Mode != CREATE && (long)objCommand.ExecuteScalar() > 0;
+            if (Mode == UPDATE && !bExists)
+            {
+                throw new OMException(OMErrorCodes.ENTITY_NOT_FOUND, OMErrorObjectType.ENTITY, objEntity.Name, objEntity.Name + " " + lID + " does not exist.");
+            }
+            if (!bExists)
+            {
+                listColumns.Insert(0, OMDataModel.Quote(objEntity.Key));
+                listValues.Insert(0, strKey);
+                objCommand.CommandText = string.Format("INSERT INTO {0} ({1}) VALUES ({2})", objEntity.Table, string.Join(", ", listColumns.ToArray()), string.Join(", ", listValues.ToArray()));
+                objCommand.ExecuteNonQuery();
+            }
+            else if (listSets.Count > 0)
+            {
+                objCommand.CommandText = string.Format("UPDATE {0} SET {1} WHERE {2} = {3}", objEntity.Table, string.Join(", ", listSets.ToArray()), OMDataModel.Quote(objEntity.Key), strKey);
+                objCommand.ExecuteNonQuery();
+            }
+            if (objFileSystem != null)
+            {
+                SaveFiles(Connection, objEntity, lID, objFileSystem);
+            }
+            foreach (XmlElement objRelNode in listRelations)
+            {
+                Relate(Connection, objEntity, lID, objRelNode);
+            }
+            return lID;
+        }
+
+        /// <summary>
+        /// The SQL value of a field for UPDATE (returned) and INSERT (InsertValue). A NUMBER field may be written as
+        /// arithmetic on its stored value ("ASSETCOUNTINPATH+1"); an insert takes the number alone.
+        /// </summary>
+        private static string Assign(NpgsqlCommand Command, OMEntityType Entity, XmlElement Field, out string InsertValue)
+        {
+            string strKind = Entity.KindOf(Field.Name);
+            Match objArithmetic = Regex.Match(Field.InnerText.Trim(), "^" + Regex.Escape(Field.Name) + @"\s*([+-])\s*([0-9.]+)$");
+            if (strKind == null || strKind == "KEY" || strKind == "FILE")
+            {
+                throw new OMException(OMErrorCodes.ENTITY_MODIFICATION_FAILED, OMErrorObjectType.ENTITY, Entity.Name, "Field '" + Field.Name + "' is not in the data model of " + Entity.Name + ".");
+            }
+            if (strKind == "NUMBER" && objArithmetic.Success)
+            {
+                InsertValue = OMDatabase.Param(Command, OMDatabase.FromText(strKind, objArithmetic.Groups[1].Value + objArithmetic.Groups[2].Value));
+                return "coalesce(" + OMDataModel.Quote(Field.Name) + ", 0) " + objArithmetic.Groups[1].Value + " " + OMDatabase.Param(Command, OMDatabase.FromText(strKind, objArithmetic.Groups[2].Value));
+            }
+            InsertValue = OMDatabase.Param(Command, OMDatabase.FromXml(strKind, Field));
+            return InsertValue;
+        }
+
+        /// <summary>
+        /// The ids (or nested entities, saved first) of one relationship element, associated with the entity or, with
+        /// DISASSOCIATE='TRUE', unlinked from it.
+        /// </summary>
+        private void Relate(NpgsqlConnection Connection, OMEntityType Entity, long EntityID, XmlElement RelNode)
+        {
+            OMRelationshipType objRel = OMDataModel.Relationships[RelNode.Name];
+            bool bContainer = OMDataModel.IsContainer(objRel, Entity.Name, OMSearch.IsTrue(RelNode.GetAttribute("PARENTID")));
+            OMEntityType objOther = OMDataModel.Entity(bContainer ? objRel.Child : objRel.Parent);
+            List<long> listIDs = new List<long>();
+            bool bHasElements = false;
+
+            foreach (XmlElement objChild in Elements(RelNode))
+            {
+                bHasElements = true;
+                if (objChild.Name == objOther.Name)
+                {
+                    listIDs.Add(Save(Connection, objChild, NESTED));
+                }
+                else if (objChild.Name == objOther.Key)
+                {
+                    listIDs.Add(long.Parse(objChild.InnerText.Trim()));
+                }
+                else
+                {
+                    throw new OMException(OMErrorCodes.ASSOCIATION_CREATION_FAILED, OMErrorObjectType.ASSOCIATION, objRel.Name, objRel.Name + " of " + Entity.Name + " holds " + objOther.Name + ", not " + objChild.Name + ".");
+                }
+            }
+            if (!bHasElements)
+            {
+                foreach (string strID in RelNode.InnerText.Split(','))
+                {
+                    if (strID.Trim() != "")
+                    {
+                        listIDs.Add(long.Parse(strID.Trim()));
+                    }
+                }
+            }
+            foreach (long lOther in listIDs)
+            {
+                if (OMSearch.IsTrue(RelNode.GetAttribute("DISASSOCIATE")))
+                {
+                    Disassociate(Connection, objRel.Name, (bContainer ? EntityID : lOther).ToString(), (bContainer ? lOther : EntityID).ToString());
+                }
+                else
+                {
+                    Associate(Connection, objRel, bContainer ? EntityID : lOther, bContainer ? lOther : EntityID, NewID());
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds a relation instance unless it exists; for a ONE relationship the parent's other child is let go first.
+        /// </summary>
+        private static void Associate(NpgsqlConnection Connection, OMRelationshipType Rel, long ContainerID, long ContainsID, long AssemblyID)
+        {
+            Run(Connection, (Rel.One ? "DELETE FROM \"assembly\" WHERE \"relationshipname\" = @p0 AND \"containerid\" = @p1 AND \"containsid\" <> @p2; " : "") +
+                "INSERT INTO \"assembly\" SELECT @p3, @p0, @p1, @p2 WHERE NOT EXISTS (SELECT 1 FROM \"assembly\" WHERE \"relationshipname\" = @p0 AND \"containerid\" = @p1 AND \"containsid\" = @p2)",
+                Rel.Name, ContainerID, ContainsID, AssemblyID);
+        }
+
+        /// <summary>
+        /// Removes the relation instances between the two objects; an empty id matches any object on that side.
+        /// </summary>
+        private static void Disassociate(NpgsqlConnection Connection, string RelName, string ContainerID, string ContainsID)
+        {
+            Run(Connection, "DELETE FROM \"assembly\" WHERE \"relationshipname\" = @p0" + (ContainerID.Trim() == "" ? "" : " AND \"containerid\" = @p1") +
+                (ContainsID.Trim() == "" ? "" : " AND \"containsid\" = @p2"), RelName,
+                ContainerID.Trim() == "" ? 0L : long.Parse(ContainerID), ContainsID.Trim() == "" ? 0L : long.Parse(ContainsID));
+        }
+
+        /// <summary>
+        /// Sets the fields of every object an ENTITYCOLLECTION entry's FILTERLIST selects (only those the user may
+        /// write to, with AuthorizationRequired='TRUE').
+        /// </summary>
+        private void BatchUpdate(NpgsqlConnection Connection, XmlElement EntityNode)
+        {
+            OMEntityType objEntity = OMDataModel.Entity(EntityNode.LocalName);
+            NpgsqlCommand objCommand = new NpgsqlCommand("", Connection);
+            List<string> listSets = new List<string>();
+            string strInsertValue = null;
+
+            foreach (XmlElement objField in Elements(EntityNode))
+            {
+                if (objField.Name != "FILTERLIST")
+                {
+                    listSets.Add(OMDataModel.Quote(objField.Name) + " = " + Assign(objCommand, objEntity, objField, out strInsertValue));
+                }
+            }
+            if (listSets.Count == 0)
+            {
+                return;
+            }
+            objCommand.CommandText = string.Format("UPDATE {0} t SET {1} WHERE {2}", objEntity.Table, string.Join(", ", listSets.ToArray()),
+                OMSearch.FilterClause(objCommand, objEntity, "t", EntityNode));
+            if (OMSearch.IsTrue(EntityNode.GetAttribute("AuthorizationRequired")))
+            {
+                objCommand.CommandText += " AND " + OMSearch.AuthorizationClause(objCommand, objEntity, "t", "WRITE", UserID);
+            }
+            objCommand.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        /// Deletes the object with its relation instances, authorization rows and files.
+        /// </summary>
+        private static void Delete(NpgsqlConnection Connection, OMEntityType Entity, long EntityID)
+        {
+            NpgsqlCommand objCommand = new NpgsqlCommand(string.Format("DELETE FROM {0} WHERE {1} = @p0", Entity.Table, OMDataModel.Quote(Entity.Key)), Connection);
+            objCommand.Parameters.AddWithValue("@p0", EntityID);
+            if (objCommand.ExecuteNonQuery() == 0)
+            {
+                throw new OMException(OMErrorCodes.ENTITY_NOT_FOUND, OMErrorObjectType.ENTITY, Entity.Name, Entity.Name + " " + EntityID + " does not exist.");
+            }
+            Run(Connection, "DELETE FROM \"assembly\" WHERE \"containerid\" = @p0 OR \"containsid\" = @p0; DELETE FROM \"authorization\" WHERE \"objectid\" = @p0; " +
+                "DELETE FROM \"filesystem\" WHERE \"objectid\" = @p0", EntityID);
+        }
+
+        /// <summary>
+        /// Keeps each FILE (or FIELDTYPE) with a FIELDNAME under FILESYSTEM, replacing the object's earlier files of
+        /// that field; FILEID and OBJECTID are written into the XML.
+        /// </summary>
+        private static void SaveFiles(NpgsqlConnection Connection, OMEntityType Entity, long ObjectID, XmlElement FileSystem)
+        {
+            List<string> listReplaced = new List<string>();
+            foreach (XmlElement objFile in FileSystem.SelectNodes(".//FILE | .//FIELDTYPE"))
+            {
+                string strFieldName = OMSearch.Text(objFile, "FIELDNAME");
+                if (strFieldName == "")
+                {
+                    continue;
+                }
+                if (Entity.KindOf(strFieldName) != "FILE")
+                {
+                    throw new OMException(OMErrorCodes.FILESYSTEM_FILECREATION_FAILED, OMErrorObjectType.FILESYSTEM, Entity.Name, "'" + strFieldName + "' is not a file field of " + Entity.Name + ".");
+                }
+                XmlNode objIDNode = objFile.SelectSingleNode("FILEID") ?? objFile.AppendChild(objFile.OwnerDocument.CreateElement("FILEID"));
+                XmlNode objObjectNode = objFile.SelectSingleNode("OBJECTID") ?? objFile.AppendChild(objFile.OwnerDocument.CreateElement("OBJECTID"));
+                if (objIDNode.InnerText.Trim() == "")
+                {
+                    objIDNode.InnerText = NewID().ToString();
+                }
+                objObjectNode.InnerText = ObjectID.ToString();
+                Run(Connection, (listReplaced.Contains(strFieldName) ? "" : "DELETE FROM \"filesystem\" WHERE (\"objectid\" = @p1 AND \"fieldname\" = @p2) OR \"fileid\" = @p0; ") +
+                    "INSERT INTO \"filesystem\" VALUES (@p0, @p1, @p2, @p3)", long.Parse(objIDNode.InnerText.Trim()), ObjectID, strFieldName, objFile.InnerXml);
+                listReplaced.Add(strFieldName);
+            }
+        }
+        #endregion
+
+        #region Helpers
+        /// <summary>
+        /// The TYPE description of an entity: TYPENAME, PRIMARYKEY and, with Fields, FIELDCOLLECTION; without, the
+        /// RELATEDFACETTYPECOLLECTION of the facet types it holds (recursive).
+        /// </summary>
+        private static XmlElement TypeNode(XmlDocument Doc, OMEntityType Entity, bool Fields, string RelName)
+        {
+            XmlElement objType = Doc.CreateElement("TYPE");
+            if (RelName != null)
+            {
+                objType.SetAttribute("RelationshipName", RelName);
+            }
+            objType.InnerXml = "<TYPEID/><TYPENAME/><PRIMARYKEY/>";
+            SetText(objType, Entity.TypeID.ToString(), Entity.Name, Entity.Key);
+            XmlNode objCollection = objType.AppendChild(Doc.CreateElement(Fields ? "FIELDCOLLECTION" : "RELATEDFACETTYPECOLLECTION"));
+            if (Fields)
+            {
+                objCollection.InnerXml = string.Format("<FIELD><FIELDNAME>{0}</FIELDNAME><FIELDTYPE>KEY</FIELDTYPE><ISPRIMARYKEY>TRUE</ISPRIMARYKEY></FIELD>", Entity.Key);
+                foreach (KeyValuePair<string, string> objAttribute in Entity.Attributes)
+                {
+                    objCollection.InnerXml += string.Format("<FIELD><FIELDNAME>{0}</FIELDNAME><FIELDTYPE>{1}</FIELDTYPE><ISPRIMARYKEY>FALSE</ISPRIMARYKEY></FIELD>", objAttribute.Key, objAttribute.Value);
+                }
+                return objType;
+            }
+            foreach (OMRelationshipType objRel in OMDataModel.Relationships.Values)
+            {
+                if (objRel.Parent == Entity.Name && objRel.Child != Entity.Name && OMDataModel.Entity(objRel.Child).Facet)
+                {
+                    objCollection.AppendChild(TypeNode(Doc, OMDataModel.Entity(objRel.Child), false, objRel.Name));
+                }
+            }
+            return objType;
+        }
+
+        private static void SetText(XmlNode Parent, params string[] Values)
+        {
+            for (int i = 0; i < Values.Length; i++)
+            {
+                Parent.ChildNodes[i].InnerText = Values[i];
+            }
+        }
+
+        private static string Param(XmlElement Operation, string Name)
+        {
+            XmlNode objParam = Operation.SelectSingleNode("PARAM[@Name='" + Name + "']");
+            if (objParam == null)
+            {
+                throw new OMException(OMErrorCodes.OPERATION_PARAMETER_NOTFOUND, OMErrorObjectType.OPERATION, Name, "The operation has no parameter " + Name + ".");
+            }
+            return objParam.InnerText.Trim();
+        }
+
+        private static List<XmlElement> Elements(XmlNode Parent)
+        {
+            List<XmlElement> listElements = new List<XmlElement>();
+            if (Parent != null)
+            {
+                foreach (XmlNode objChild in Parent.ChildNodes)
+                {
+                    if (objChild is XmlElement)
+                    {
+                        listElements.Add((XmlElement)objChild);
+                    }
+                }
+            }
+            return listElements;
+        }
+
+        private static void Run(NpgsqlConnection Connection, string Sql, params object[] Values)
+        {
+            using (NpgsqlCommand objCommand = new NpgsqlCommand(Sql, Connection))
+            {
+                foreach (object objValue in Values)
+                {
+                    OMDatabase.Param(objCommand, objValue);
+                }
+                objCommand.ExecuteNonQuery();
+            }
+        }
+
+        private static long NewID()
+        {
+            UInt64 ulID = 0;
+            OMError objError = UniqueID.Read(ref ulID);
+            if (objError != null)
+            {
+                throw new OMException(objError.ErrorCode, OMErrorObjectType.UNIQUEID, "UniqueID", objError.ErrorMessage);
+            }
+            return (long)ulID;
+        }
+
+        private static XmlDocument Load(string XML)
+        {
+            XmlDocument objDoc = new XmlDocument();
+            objDoc.XmlResolver = null;
+            objDoc.LoadXml(XML);
+            return objDoc;
+        }
+
+        /// <summary>
+        /// The OMError XML for a failure: type ERROR for a known one, EXCEPTION (also logged with ExceptionTracing)
+        /// for any other exception.
+        /// </summary>
+        private string PrepareErrorXML(Exception ex, OMErrorCodes ErrorCode, string MethodName)
+        {
+            OMException objKnown = ex as OMException;
+            string strErrorXML;
+            if (objKnown != null)
+            {
+                return new OMError(objKnown.Code, objKnown.Message, objKnown.ObjectType, objKnown.ObjectTypeName, OMErrorType.ERROR, null, null).Serialize(true);
+            }
+            strErrorXML = new OMError(ErrorCode, ex.Message, OMErrorObjectType.OBJECTMANAGERINTERFACE, MethodName, OMErrorType.EXCEPTION, ex, null).Serialize(true);
+            ExceptionTracing.LogError(TenantName, strErrorXML);
+            return strErrorXML;
+        }
+        #endregion
+    }
+}
