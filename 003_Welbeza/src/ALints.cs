@@ -11,7 +11,10 @@ namespace Welbeza
     {
         CURRENTSECTION,
         CURRENTANDIMMIDIATESUBSECTIONS,
-        CURRENTANDALLSUBSECTIONS
+        CURRENTANDALLSUBSECTIONS,
+        // Other spellings of the members above, as 013 writes them (Section and LEVEL1DISCOVER are new, not yet stored, sections).
+        ASSET = CURRENTSECTION, SECTION = CURRENTANDIMMIDIATESUBSECTIONS, SECTIONSUB = CURRENTANDALLSUBSECTIONS,
+        Section = CURRENTSECTION, LEVEL1DISCOVER = CURRENTSECTION
     }
     public enum MWB_TimeLineEvents
     {

@@ -872,7 +872,7 @@ namespace PelneVan
             string IsTeradataDB=null;
                  
             Welbeza.WebServices.ALInfrastructureWS.InfrastructureService InfraWS = new Welbeza.WebServices.ALInfrastructureWS.InfrastructureService();            
-            InfraWS.GetTenantSetting(tName, "DATABASE/DATABASETYPE", out IsTeradataDB);            
+            InfraWS.GetTenantSetting(tName, "DATABASE/DATABASETYPE", ref IsTeradataDB);            
 
             // The database type is compared without regard to case. Any type other than TERADATA
             // counts as supporting full-text search.

@@ -117,7 +117,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             }
             else
             {
-                this.ArtworkProducerWSobj.LogError("FormatFacade", ErrorXML, Welbeza.WebServices.ALArtworkProducerWS.ErrorType.Technical, null, null);
+                this.ArtworkProducerWSobj.LogError("FormatFacade", ErrorXML, Welbeza.ErrorType.Technical, null, null);
             }
             objTemp.Append("</ASSETRENDITION>");
             return objTemp.ToString();
@@ -192,7 +192,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             catch (Exception Ex)
             {
                 ErrorXML = ALSolutionCommon.PrepareErrorXML("Exception Message :" + Ex.Message + " Exception  Stack  Trace :" + Ex.StackTrace);
-                this.ArtworkProducerWSobj.LogError("FormatFacade:ImportFormat", ErrorXML, Welbeza.WebServices.ALArtworkProducerWS.ErrorType.Business, null, null);
+                this.ArtworkProducerWSobj.LogError("FormatFacade:ImportFormat", ErrorXML, Welbeza.ErrorType.Business, null, null);
                 FileSystemXML = null;
                 throw Ex;
 
@@ -227,7 +227,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             }
             catch (Exception Ex)
             {
-                this.ArtworkProducerWSobj.LogError("FormatFacade", Ex.Message, Welbeza.WebServices.ALArtworkProducerWS.ErrorType.Business, null, null);
+                this.ArtworkProducerWSobj.LogError("FormatFacade", Ex.Message, Welbeza.ErrorType.Business, null, null);
             }
         }
 
@@ -465,7 +465,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     UpdateExportStatusXML(strPrcoessError);
                     UpdateExportFormatStatus(strFormatId, strExportStatusXml, FormatExportStatus.Error);
                     ErrorXML = ALSolutionCommon.PrepareErrorXML("Get HierarchialData returned Error");
-                    this.ArtworkProducerWSobj.LogError("FormatFacade", ErrorXML, Welbeza.WebServices.ALArtworkProducerWS.ErrorType.Technical, null, null);
+                    this.ArtworkProducerWSobj.LogError("FormatFacade", ErrorXML, Welbeza.ErrorType.Technical, null, null);
                     return;
                 }
                 else
@@ -482,7 +482,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             catch (Exception Ex)
             {                
                 string Message = Ex.Message;
-                this.ArtworkProducerWSobj.LogError("FormatFacade", Ex.Message, Welbeza.WebServices.ALArtworkProducerWS.ErrorType.Business, null, null);
+                this.ArtworkProducerWSobj.LogError("FormatFacade", Ex.Message, Welbeza.ErrorType.Business, null, null);
                 UpdateExportStatusXML(Message);
                 UpdateExportFormatStatus(strFormatId, strExportStatusXml, FormatExportStatus.Error);
             }
@@ -572,7 +572,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             }
             catch (Exception Ex)
             {
-                this.ArtworkProducerWSobj.LogError("FormatFacade", Ex.Message, Welbeza.WebServices.ALArtworkProducerWS.ErrorType.Business, null, null);
+                this.ArtworkProducerWSobj.LogError("FormatFacade", Ex.Message, Welbeza.ErrorType.Business, null, null);
             }
 
         }

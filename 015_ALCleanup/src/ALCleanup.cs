@@ -285,7 +285,7 @@ namespace ALCleanup
         {
             string sFlagEnableLog = null;
 
-            sFlagEnableLog = RegistrySettings.ReadValue("SOFTWARE\\WELBEZA", "EnableLog");
+            sFlagEnableLog = ALCommon.ReadRegistryValue("SOFTWARE\\WELBEZA", "EnableLog");
 
             // Compulsory messages are always written. Others are written only when the registry
             // value EnableLog is exactly "1".

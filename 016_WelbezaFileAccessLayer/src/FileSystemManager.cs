@@ -10,7 +10,7 @@ using System.Transactions;
 using System.Xml;
 using System.Xml.XPath;
 using Welbeza.DataAccessLayer;
-using Welbeza.FileTransferDelegate;
+using static Welbeza.FileTransferDelegate;
 using Welbeza.IOProxy;
 
 namespace Welbeza.FileAccessLayer

@@ -294,17 +294,17 @@ namespace Welbeza
 
 				//Setting the error type
 				errTypeNode = XMLDoc.CreateElement("ERRORTYPE");
-				errTypeNode.InnerText = this.ErrorType.ToString();
+				errTypeNode.InnerText = OMError.DeclaredName(this.ErrorType);
 				errNode.AppendChild(errTypeNode);
 				
 				//Setting the error code
 				errCodeNode = XMLDoc.CreateElement("ERRORCODE");
-				errCodeNode.InnerText = this.ErrorCode.ToString();
+				errCodeNode.InnerText = OMError.DeclaredName(this.ErrorCode);
 				errNode.AppendChild(errCodeNode);
 				
 				//Setting the object type
 				objTypeNode = XMLDoc.CreateElement("OBJECTTYPE");
-				objTypeNode.InnerText = this.ObjectType.ToString();
+				objTypeNode.InnerText = OMError.DeclaredName(this.ObjectType);
 				errNode.AppendChild(objTypeNode);
 				
 				//Setting the object type name

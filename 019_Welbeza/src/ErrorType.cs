@@ -13,6 +13,7 @@ namespace Welbeza
 		EXCEPTION,
 		// Other spellings of the members above, as other parts write them.
 		Error = ERROR,
-		Exception = EXCEPTION
+		Exception = EXCEPTION,
+		Business = ERROR, KnownError = ERROR, ALEngineError = ERROR, Warning = ERROR, System = EXCEPTION, Others = EXCEPTION
 	}
 }

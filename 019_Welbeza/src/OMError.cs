@@ -285,6 +285,22 @@ namespace Welbeza
         }
 
         /// <summary>
+        /// The name an enum value is declared with. The other spellings that parts write are aliases of the same
+        /// value declared after it, and ToString may give any of them.
+        /// </summary>
+        internal static string DeclaredName(Enum Value)
+        {
+            foreach (System.Reflection.FieldInfo objField in Value.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+            {
+                if (objField.GetValue(null).Equals(Value))
+                {
+                    return objField.Name;
+                }
+            }
+            return Value.ToString();
+        }
+
+        /// <summary>
         /// Serializes the error object and returns a string
         /// </summary>
         /// <returns></returns>
@@ -386,15 +402,15 @@ namespace Welbeza
                 errorNode.AppendChild(stackTraceNode);
 
                 errorTypeNode = doc.CreateElement("ERRORTYPE");
-                errorTypeNode.InnerText = ErrorType.ToString();
+                errorTypeNode.InnerText = DeclaredName(ErrorType);
                 errorNode.AppendChild(errorTypeNode);
 
                 errorCodeNode = doc.CreateElement("ERRORCODE");
-                errorCodeNode.InnerText = ErrorCode.ToString();
+                errorCodeNode.InnerText = DeclaredName(ErrorCode);
                 errorNode.AppendChild(errorCodeNode);
 
                 objectTypeNode = doc.CreateElement("OBJECTTYPE");
-                objectTypeNode.InnerText = ObjectType.ToString();
+                objectTypeNode.InnerText = DeclaredName(ObjectType);
                 errorNode.AppendChild(objectTypeNode);
 
                 objectTypeNameNode = doc.CreateElement("OBJECTTYPENAME");

@@ -38,6 +38,7 @@ namespace Welbeza
 		// Other spellings of the members above, as other parts write them.
 		Welbeza_XMLManager = XMLMANAGER,
 		Welbeza_FileSystemManager = FILESYSTEM,
-		OMOT_FileObj = FILESYSTEM
+		OMOT_FileObj = FILESYSTEM,
+		Framework = FILESYSTEM
 	}
 }

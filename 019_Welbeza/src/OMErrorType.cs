@@ -12,6 +12,13 @@ namespace Welbeza
 		EXCEPTION,
 		WARNING,
 		// Other spellings of the members above, as other parts write them.
-		Error = ERROR
+		Error = ERROR,
+		VALIDATION = ERROR,
+		PROCESSING = ERROR,
+		SystemError = ERROR,
+		EXTERNAL = EXCEPTION,
+		BackEnd_Exception = EXCEPTION,
+		SoftwareError = EXCEPTION,
+		InDoubt = WARNING
 	}
 }

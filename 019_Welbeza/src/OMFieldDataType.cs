@@ -11,7 +11,8 @@ namespace Welbeza
 		STRING, BOOLEAN, DATETIME, INTEGER, DECIMAL, TEXT,
 		// Other spellings of the members above, as other parts write them.
 		StringType = STRING,
-		IntegerType = INTEGER
+		IntegerType = INTEGER,
+		LongType = INTEGER
 	}
 
 	/// <span class='code_keyword'>&lt;summary&gt;</span>

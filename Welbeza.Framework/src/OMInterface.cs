@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Npgsql;
+using Welbeza.DataAccessLayer;
 using Welbeza.Diagnostic;
+using Welbeza.FileAccessLayer;
 
 namespace Welbeza.Framework
 {
@@ -15,6 +17,8 @@ namespace Welbeza.Framework
     public class OMInterface : WelbezaBase
     {
         private const int CREATE = 0, UPDATE = 1, NESTED = 2;
+        // The file store of the running Execute, made at the first entity carrying files.
+        private FileSystemManager m_FileSystemManager = null;
 
         public OMInterface(UInt64 UserID, string Language, string TenantName) : base(UserID, Language, TenantName)
         {
@@ -38,15 +42,34 @@ namespace Welbeza.Framework
                     RunOperation(objConnection, objOperation);
                 }
                 objTransaction.Commit();
+                if (m_FileSystemManager != null)
+                {
+                    OMError objFileError = m_FileSystemManager.CommitFileSystemOperations();
+                    if (objFileError != null)
+                    {
+                        return objFileError.Serialize(true);
+                    }
+                }
                 OperationQueueXML = objQueueDoc.OuterXml;
                 return null;
             }
             catch (Exception ex)
             {
+                // The file store reads its durable log on this connection, so the database work is undone first.
+                if (m_FileSystemManager != null && objTransaction.Connection != null)
+                {
+                    objTransaction.Rollback();
+                    m_FileSystemManager.RollbackFileSystemOperations();
+                }
                 return PrepareErrorXML(ex, OMErrorCodes.OMI_EXECUTE_FAILED, "Execute");
             }
             finally
             {
+                if (m_FileSystemManager != null)
+                {
+                    m_FileSystemManager.CloseDatabaseConnection();
+                    m_FileSystemManager = null;
+                }
                 if (objConnection != null)
                 {
                     objConnection.Close();
@@ -374,6 +397,7 @@ namespace Welbeza.Framework
             }
             if (objFileSystem != null)
             {
+                ProcessFiles(Connection, objEntity, lID, objFileSystem);
                 SaveFiles(Connection, objEntity, lID, objFileSystem);
             }
             foreach (XmlElement objRelNode in listRelations)
@@ -519,6 +543,58 @@ namespace Welbeza.Framework
             }
             Run(Connection, "DELETE FROM \"assembly\" WHERE \"containerid\" = @p0 OR \"containsid\" = @p0; DELETE FROM \"authorization\" WHERE \"objectid\" = @p0; " +
                 "DELETE FROM \"filesystem\" WHERE \"objectid\" = @p0", EntityID);
+        }
+
+        /// <summary>
+        /// Hands an entity's FILESYSTEM to the file store (016 FileSystemManager), which stores its files and writes
+        /// its rows on this connection, so they commit and roll back with the queue (Execute). The store looks the
+        /// type and its file fields up in ALOM_ENTITYTYPE (ALOM_FACETTYPE) and ALOM_SCHEMA, kept here from the data
+        /// model: the type row when it is missing or names another type, a field's row once (its SCHEMAID stays).
+        /// </summary>
+        private void ProcessFiles(NpgsqlConnection Connection, OMEntityType Entity, long ObjectID, XmlElement FileSystem)
+        {
+            DataManager objTypeData = new DataManager(TenantName, Connection);
+            string strType = Entity.Facet ? "FACETTYPE" : "ENTITYTYPE";
+            string strTypeName = string.Format("<{0}NAME>{1}</{0}NAME>", strType, Entity.Name);
+            string strTypeXML = null;
+            string strSchemaXML = null;
+            OMError objError = null;
+
+            if (m_FileSystemManager == null)
+            {
+                m_FileSystemManager = new FileSystemManager(UserID, TenantName, false, new DataManager(TenantName, Connection));
+            }
+            objTypeData.DataProvider.AddClause(strType + "ID", OMFieldDataType.INTEGER, OMOperator.EQUALTO, Entity.TypeID.ToString(), OMConjunction.NOTHING);
+            objError = objTypeData.DataProvider.ReadRecord("TYPE", "ALOM_" + strType, null, ref strTypeXML);
+            if (objError == null && strTypeXML == null)
+            {
+                objError = objTypeData.DataProvider.CreateRecord("ALOM_" + strType, string.Format("<TYPE><{0}ID>{1}</{0}ID>{2}</TYPE>", strType, Entity.TypeID, strTypeName));
+            }
+            else if (objError == null && !strTypeXML.Contains(strTypeName))
+            {
+                objTypeData.DataProvider.AddClause(strType + "ID", OMFieldDataType.INTEGER, OMOperator.EQUALTO, Entity.TypeID.ToString(), OMConjunction.NOTHING);
+                objError = objTypeData.DataProvider.UpdateRecord("ALOM_" + strType, "<TYPE>" + strTypeName + "</TYPE>");
+            }
+            foreach (KeyValuePair<string, string> objAttribute in Entity.Attributes)
+            {
+                if (objError == null && objAttribute.Value == "FILE")
+                {
+                    objTypeData.DataProvider.AddClause("OBJECTTYPEID", OMFieldDataType.INTEGER, OMOperator.EQUALTO, Entity.TypeID.ToString(), OMConjunction.AND);
+                    objTypeData.DataProvider.AddClause("FIELDNAME", OMFieldDataType.STRING, OMOperator.EQUALTO, objAttribute.Key, OMConjunction.NOTHING);
+                    objError = objTypeData.DataProvider.ReadRecord("SCHEMA", "ALOM_SCHEMA", null, ref strSchemaXML);
+                    if (objError == null && strSchemaXML == null)
+                    {
+                        objError = objTypeData.DataProvider.CreateRecord("ALOM_SCHEMA", string.Format("<SCHEMA><SCHEMAID>{0}</SCHEMAID><OBJECTTYPEID>{1}</OBJECTTYPEID><FIELDNAME>{2}</FIELDNAME></SCHEMA>",
+                            NewID(), Entity.TypeID, objAttribute.Key));
+                    }
+                }
+            }
+            objError = objError ?? m_FileSystemManager.ProcessFileSystem((ulong)ObjectID, Entity.Facet ? "FACET" : "ENTITY", (ulong)Entity.TypeID, FileSystem.OuterXml);
+            if (objError != null)
+            {
+                throw new OMException(objError.ErrorCode, OMErrorObjectType.FILESYSTEM, Entity.Name, objError.ErrorMessage +
+                    (objError.ExceptionObject == null ? "" : ": " + objError.ExceptionObject.Message));
+            }
         }
 
         /// <summary>

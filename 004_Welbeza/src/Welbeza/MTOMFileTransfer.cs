@@ -5,11 +5,8 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Net.NetworkInformation;
 using System.Text;
-using Welbeza.WebServices.ALWSConfig;
 using System.Configuration;
 using System.Messaging;
-using Welbeza.WebServices.ALComponentServicesWS;
-using Welbeza.WebServices.ALWorkflowWS;
 using Welbeza.WebServices.ALMTOMWS;
 using System.Runtime.InteropServices;
 

@@ -50,10 +50,8 @@ namespace Welbeza.IOProxy
 
             try
             {
-                // The ref argument comes back normalized, so FolderPath differs from the caller's
-                // string from here on; CommonLogDetails was built before this and keeps the
-                // original text.
-                FolderCanBeDeleted = CanFolderBeDeleted(ref FolderPath, OperationContext);
+                // The check normalizes a copy, so FolderPath keeps the caller's text and case.
+                FolderCanBeDeleted = CanFolderBeDeleted(FolderPath, OperationContext);
             }
             catch (Exception e)
             {
@@ -66,8 +64,7 @@ namespace Welbeza.IOProxy
             {
                 if (FolderCanBeDeleted)
                 {
-                    // The permission check normalized the path (upper case, trailing '\'); the
-                    // trailing backslashes are stripped again before Directory.Exists and
+                    // Trailing backslashes are stripped before Directory.Exists and
                     // Directory.Delete.
                     Utility.DeNormalizeFolderPath(ref FolderPath);
                     if (Directory.Exists(FolderPath))

@@ -6,7 +6,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using Welbeza.WebServices.ALNotificationWS;
-using Welbeza.eSecurity;
 using System.Xml;
 using System.Text;
 using Welbeza.WebServices.ALInfrastructureWS;

@@ -1,0 +1,46 @@
+// Stands in for IIS: serves an ASP.NET web application folder (the ALServices web services) on
+// 127.0.0.1, because Debian's xsp4 does not start on Mono 6.8.
+//   mono AspNetHost.exe <web application folder> [port]
+// The port defaults to the "Port" setting of AspNetHost.exe.config (8080, as in Welbeza.xml).
+// ApplicationHost builds the ASP.NET application domain for the folder; the HttpListener runs
+// inside that domain (an HttpListenerContext cannot cross domains) and hands each request to
+// HttpRuntime.ProcessRequest through ListenerWorkerRequest.
+using System;
+using System.Configuration;
+using System.IO;
+using System.Threading;
+using System.Web.Hosting;
+
+namespace AspNetHost
+{
+    public class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length < 1 || !Directory.Exists(args[0]))
+            {
+                Console.Error.WriteLine("Usage: AspNetHost.exe <web application folder> [port]");
+                return 1;
+            }
+            string strPhysicalDir = Path.GetFullPath(args[0]);
+            int iPort = int.Parse(args.Length > 1 ? args[1] : (ConfigurationManager.AppSettings["Port"] ?? "8080"));
+
+            // The ASP.NET domain loads the listener's assembly from the application's bin folder.
+            string strBinDir = Path.Combine(strPhysicalDir, "bin");
+            Directory.CreateDirectory(strBinDir);
+            string strHostPath = typeof(Program).Assembly.Location;
+            File.Copy(strHostPath, Path.Combine(strBinDir, Path.GetFileName(strHostPath)), true);
+
+            Listener objListener = (Listener)ApplicationHost.CreateApplicationHost(typeof(Listener), "/", strPhysicalDir);
+            string strPrefix = "http://127.0.0.1:" + iPort + "/";
+            objListener.Start(strPrefix);
+            Console.WriteLine("Serving " + strPhysicalDir + " at " + strPrefix);
+
+            ManualResetEvent objStop = new ManualResetEvent(false);
+            Console.CancelKeyPress += delegate(object sender, ConsoleCancelEventArgs e) { e.Cancel = true; objStop.Set(); };
+            objStop.WaitOne();
+            objListener.Stop();
+            return 0;
+        }
+    }
+}
