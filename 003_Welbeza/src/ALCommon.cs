@@ -200,7 +200,7 @@ namespace Welbeza
         /// <summary>
         /// Value of Welbeza/Settings/add[@name=SettingName]/@value in Welbeza.xml, or null.
         /// </summary>
-        private static string GetWelbezaSetting(string SettingName)
+        public static string GetWelbezaSetting(string SettingName)
         {
             XPathDocument xpDoc_Config = null;
             XPathNavigator xpNav_Setting = null;

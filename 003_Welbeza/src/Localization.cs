@@ -566,6 +566,25 @@ namespace Welbeza
             }
         }//String GetStringByPath(string ResourceID)
 
+        /// <summary>
+        /// GetStringByPath with the $AL$key$AL$ placeholders replaced from sd_PlaceHolders, as GetString does.
+        /// </summary>
+        public static string GetStringByPath(string ResourceBaseName, string TenantName, string Language, string ResourceID, StringDictionary sd_PlaceHolders)
+        {
+            string transalteString = GetStringByPath(ResourceBaseName, TenantName, Language, ResourceID);
+            if (transalteString.IndexOf("$AL$", StringComparison.CurrentCultureIgnoreCase) >= 0 && sd_PlaceHolders != null)
+            {
+                foreach (DictionaryEntry de in sd_PlaceHolders)
+                {
+                    if (!string.IsNullOrEmpty(de.Key as string))
+                    {
+                        transalteString = Regex.Replace(transalteString, "\\$AL\\$" + de.Key + "\\$AL\\$", de.Value as string, RegexOptions.IgnoreCase);
+                    }
+                }
+            }
+            return transalteString;
+        }
+
         public static string GetStringByPath(string ResourceBaseName, string TenantName, string Language, string Culture, string ResourceID)
         {
             //Assign memberVariableName.

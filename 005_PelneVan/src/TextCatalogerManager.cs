@@ -624,8 +624,8 @@ namespace PelneVan
 
             string t_result = null;
 
-            t_SysConnUsername = ALCommon.Encrypt("<system-user-name>");
-            t_SysConnPassword = ALCommon.Encrypt("<system-user-password>");
+            t_SysConnUsername = ALCommon.Encrypt("SYSTEM_USER_NAME_PLACEHOLDER");
+            t_SysConnPassword = ALCommon.Encrypt("SYSTEM_USER_PASSWORD_PLACEHOLDER");
 
             // A SystemConnect failure is thrown, not returned. The string check in the caller
             // therefore only sees errors from InitStandardParam.
@@ -946,8 +946,8 @@ namespace PelneVan
     {
         //internal variables.
         public const ulong SystemUserID = 111111122211111;
-        public const string SystemUserName = "<system-user-name>";
-        public const string SystemUserPwd = "<system-user-password>";
+        public const string SystemUserName = "SYSTEM_USER_NAME_PLACEHOLDER";
+        public const string SystemUserPwd = "SYSTEM_USER_PASSWORD_PLACEHOLDER";
 
         const string str_CallerIdentity = "PELNEVAN";
 

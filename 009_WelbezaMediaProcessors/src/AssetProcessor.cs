@@ -28,8 +28,8 @@ namespace Welbeza.MediaProcessors
         #region Constant Variables
 
         private const ulong SystemUserID = 111111122211111;
-        private const string SystemUserName = "<SYSTEM_USER_NAME>";
-        private const string SystemUserPwd = "<SYSTEM_USER_PASSWORD>";
+        private const string SystemUserName = "SYSTEM_USER_NAME_PLACEHOLDER";
+        private const string SystemUserPwd = "SYSTEM_USER_PASSWORD_PLACEHOLDER";
 
         #endregion
 

@@ -70,6 +70,25 @@ namespace Welbeza
 		ACTIVITY_GET_FAILED = GETACTIVITY_FAILED,
 		ActivityCreationFailed = ACTIVITY_CREATION_FAILED,
 		CreateActivityFailed = ACTIVITY_CREATION_FAILED,
-		ActivityUpdationFailed = ACTIVITY_MODIFICATION_FAILED
+		ActivityUpdationFailed = ACTIVITY_MODIFICATION_FAILED,
+		// Other spellings of the codes above, as 020 writes them.
+		ProcessIDNotFound = PROCESS_NOT_FOUND,
+		CreateWorkflowProcessFailed = PROCESS_CREATION_FAILED,
+		PROCESS_WF_GETPROCESS = GETPROCESS_FAILED,
+		// Codes with no counterpart above, as 020 writes them.
+		ALEN_ERR_CD_UNEXPECTED = DATABASE_NOT_SUPPORTED + 1,
+		ActivityEntityException, ActivityErrorInCalculatingParentProcessPercentDone, ActivityFailed, ActivityInitializeError,
+		ActivityTransitionCreationFailed, ApplicationError, ApplyTransitionInputActivityError, AttributeNotFound, BL_APPLICATION_ERROR,
+		CreateActivitiesAndTransitionsForProcessFailed, CreateDataError, CreationFailed, DataReaderFailed, DateConversionFailed,
+		DeleteEntityFailed, DeletionError, ERROR_CALCULATING_TIMELINE, EXCEP_INVALID_DATA, ErrorWhileCalculatingPercentDone,
+		ExceptionOccurred, FileNotFound, GET_ACTIVITY_SET_FAILED, GeneralError, GeneralProcessEx, INVALID_INPUT_XML,
+		InputXMLCannotBeNull, Internal, InvalidData, Invalid_Xml, MEDIA_PROCESSOR_JOB_CREATION_FAILED, NoDataFound, ObjectNotFound,
+		OperationExecutionFailed, PartialError, ProcessDeleteProcessErrorWhileCreatingProcess, ProcessErrorToSetDefaultValueWhileCreatingProcess,
+		ProcessNodeNotFound, ProcessingFailed, RESPONSE_DOC_CREATION_ERROR, SubProcessNotAllowed, SystemException,
+		UnableUpdateProcessDuration, UnexpectedError, UpdateEntityFailed, UpdateWorkflowProcessDurationFailed, UserDefined, WorkflowFailed,
+		o_DeleteActivity_FailedToExecuteDeleteActivityQueue, o_DeleteActivity_FailedToFetchActivityDetails,
+		o_DeleteTransition_ExceptionWhileDeletingTransition, o_UpdateActivity_FailedToCalculatePercentDoneForProcessInfo,
+		o_UpdateSubFlowActivity_FailedToUpdateSubFlowActivity, o_UpdateTransition_FailedToGetTransitionDetails,
+		PROCESS_WF_CHKCALC_UPD_PERCENTDONE, PROCESS_WF_CHANGEWFTIME, PROCESS_WF_ISSUBMIT_VALID
 	}
 }

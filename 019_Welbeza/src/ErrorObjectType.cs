@@ -28,6 +28,15 @@ namespace Welbeza
 		WorkflowProcess = PROCESS,
 		ERROR_OBJECT_PROCESS = PROCESS,
 		ERROR_OBJECT_PACKAGE_DEFINITION = PACKAGEDEFINITION,
-		Transition = TRANSITION
+		Transition = TRANSITION,
+		// Other spellings of the members above, as 020 writes them.
+		Workflow = PROCESS,
+		XPDLPackage = PACKAGEDEFINITION,
+		// Names with no counterpart above, as 020 writes them.
+		ENTITY = SYSTEM_MANAGER + 1,
+		PROCESS_MANAGER, ApplicationService, ClientParameter, DAMEngine, EntityConstraint, Fixed, Generic, Global, InkDesign, None, SystemError,
+		Entity = ENTITY,
+		EntityObject = ENTITY,
+		ProcessManager = PROCESS_MANAGER
 	}
 }

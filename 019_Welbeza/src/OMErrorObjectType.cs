@@ -39,6 +39,8 @@ namespace Welbeza
 		Welbeza_XMLManager = XMLMANAGER,
 		Welbeza_FileSystemManager = FILESYSTEM,
 		OMOT_FileObj = FILESYSTEM,
-		Framework = FILESYSTEM
+		Framework = FILESYSTEM,
+		// Names with no counterpart above, as 007 writes them.
+		Collection = ODSASSOFIELDNAMEDHIERARCHY + 1
 	}
 }

@@ -2,6 +2,8 @@
 // 127.0.0.1, because Debian's xsp4 does not start on Mono 6.8.
 //   mono AspNetHost.exe <web application folder> [port]
 // The port defaults to the "Port" setting of AspNetHost.exe.config (8080, as in Welbeza.xml).
+// As IIS's virtual directory, the folder's name is the application's path: ALServices answers
+// http://127.0.0.1:<port>/ALServices/X.asmx.
 // ApplicationHost builds the ASP.NET application domain for the folder; the HttpListener runs
 // inside that domain (an HttpListenerContext cannot cross domains) and hands each request to
 // HttpRuntime.ProcessRequest through ListenerWorkerRequest.
@@ -31,10 +33,11 @@ namespace AspNetHost
             string strHostPath = typeof(Program).Assembly.Location;
             File.Copy(strHostPath, Path.Combine(strBinDir, Path.GetFileName(strHostPath)), true);
 
-            Listener objListener = (Listener)ApplicationHost.CreateApplicationHost(typeof(Listener), "/", strPhysicalDir);
+            string strVirtualDir = "/" + Path.GetFileName(strPhysicalDir.TrimEnd(Path.DirectorySeparatorChar));
+            Listener objListener = (Listener)ApplicationHost.CreateApplicationHost(typeof(Listener), strVirtualDir, strPhysicalDir);
             string strPrefix = "http://127.0.0.1:" + iPort + "/";
             objListener.Start(strPrefix);
-            Console.WriteLine("Serving " + strPhysicalDir + " at " + strPrefix);
+            Console.WriteLine("Serving " + strPhysicalDir + " at " + strPrefix + strVirtualDir.TrimStart('/'));
 
             ManualResetEvent objStop = new ManualResetEvent(false);
             Console.CancelKeyPress += delegate(object sender, ConsoleCancelEventArgs e) { e.Cancel = true; objStop.Set(); };

@@ -22,8 +22,8 @@ namespace Welbeza.Services.WindowsService
         #region Variables
         private Welbeza.WebServices.ALNotificationWS.ALServiceHeader RequestHeader = null;
         private const ulong SystemUserID = 111111122211111;
-        private const string SystemUserName = "<system-user-name>";
-        private const string SystemUserPwd = "<system-user-password>";
+        private const string SystemUserName = "SYSTEM_USER_NAME_PLACEHOLDER";
+        private const string SystemUserPwd = "SYSTEM_USER_PASSWORD_PLACEHOLDER";
         private string TenantName = null;
         private const string Language = "English";
         private UInt64 SessionID = 0;

@@ -129,8 +129,8 @@ namespace Welbeza.Services.WindowsService.CatalogerService
         #region ~ Private Members ~
 
         private const ulong SystemUserID = 111111122211111;
-        private const string SystemUserName = "SYSTEM_USER_NAME";
-        private const string SystemUserPwd = "SYSTEM_USER_PASSWORD";
+        private const string SystemUserName = "SYSTEM_USER_NAME_PLACEHOLDER";
+        private const string SystemUserPwd = "SYSTEM_USER_PASSWORD_PLACEHOLDER";
 
         /// <summary>
         /// Not assigned anywhere in this class, so the header sent to the web service carries 0.
