@@ -6,8 +6,8 @@ using System.IO;
 using System.Text;
 using Welbeza;
 using Welbeza.Framework;
-using Welbeza.MediaRequestRouter;
 using Welbeza.Diagnostic;
+using OperatorValues = Welbeza.OMOperator;
 using Welbeza.Services;
 using System.Collections;
 using System.Collections.Generic;
@@ -74,7 +74,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             bool bUseMediaProcessor = false;
             XmlNode xnRootNode = null;
             string strPath = null;
-            MediaRequestProcessor oMediaRequestProcessor = null;
+            MediaRequestRouter oMediaRequestProcessor = null;
             StringBuilder sb_Input = null;
             string str_MetadataProcessor = null;
             string strPhotoshopFileName = null;
@@ -312,7 +312,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                         if (ErrorXML != null)
                         {
-                            ALEngineErrorObj.AppendError("AMENGINE_ASSETRENDITION_MOVEFILE", this.GetType().ToString(), "CreateAssetRendition", null, ErrorXML);
+                            ALEngineErrorObj.AppendError("DAMENGINE_ASSETRENDITION_MOVEFILE", this.GetType().ToString(), "CreateAssetRendition", null, ErrorXML);
                             strOutput = ALEngineErrorObj.ErrorCollectionXML;
                             return strOutput;
                         }
@@ -423,7 +423,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         #region Run XMPProcessor - UPDATE_FACETINFO_FROM_FILEINFO on this file as part of this operation asynchronously
 
                         sb_Input = new StringBuilder(256);
-                        oMediaRequestProcessor = new MediaRequestProcessor(TenantName, UserID.ToString(), SessionID.ToString(), Language, "DAM");
+                        oMediaRequestProcessor = new MediaRequestRouter(TenantName, UserID.ToString(), SessionID.ToString(), Language, "DAM");
 
                         // Request XMP processor to update operation status
                         sb_Input.Append("<INPUT>");
@@ -438,7 +438,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         sb_Input.Append("<ISFILEONMEDIASERVER>FALSE</ISFILEONMEDIASERVER>");
                         sb_Input.Append("</INPUT>");
 
-                        ErrorXML = oMediaRequestProcessor.SendRequestToMediaProcessor(sb_Input.ToString(), MediaRequestProcessor.RequestTypes.XMPProcessor.ToString(), "1", null);
+                        ErrorXML = oMediaRequestProcessor.SendRequestToMediaProcessor(sb_Input.ToString(), "XMPProcessor", "1", null);
 
                         if (!string.IsNullOrEmpty(ErrorXML))
                         {
@@ -504,7 +504,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             string strIsFileUpdated = null;
             XmlNode xnSectionTargetNodeFileSystem = null;
             string strPhotoshopFileName = null;
-            MediaRequestProcessor oMediaRequestProcessor = null;
+            MediaRequestRouter oMediaRequestProcessor = null;
             StringBuilder sb_Input = null;
             
 
@@ -866,7 +866,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         #region Run XMPProcessor - UPDATE_FACETINFO_FROM_FILEINFO on this file as part of this operation asynchronously
 
                         sb_Input = new StringBuilder(256);
-                        oMediaRequestProcessor = new MediaRequestProcessor(TenantName, UserID.ToString(), SessionID.ToString(), Language, "DAM");
+                        oMediaRequestProcessor = new MediaRequestRouter(TenantName, UserID.ToString(), SessionID.ToString(), Language, "DAM");
 
                         // Request XMP processor to update operation status
                         sb_Input.Append("<INPUT>");
@@ -881,7 +881,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         sb_Input.Append("<ISFILEONMEDIASERVER>FALSE</ISFILEONMEDIASERVER>");
                         sb_Input.Append("</INPUT>");
 
-                        ErrorXML = oMediaRequestProcessor.SendRequestToMediaProcessor(sb_Input.ToString(), MediaRequestProcessor.RequestTypes.XMPProcessor.ToString(), "1", null);
+                        ErrorXML = oMediaRequestProcessor.SendRequestToMediaProcessor(sb_Input.ToString(), "XMPProcessor", "1", null);
 
                         if (!string.IsNullOrEmpty(ErrorXML))
                         {

@@ -5,7 +5,6 @@ using System.Xml;
 using System.Text;
 using System.Xml.XPath;
 using Welbeza.Services.Engines;
-using Welbeza.Engines.FileManagement;
 
 #endregion
 
@@ -235,6 +234,27 @@ namespace Welbeza.Services.Engines.DAMEngine
                 return str_ErrorXML;
             }
             // Null means success, in line with the return value of the calls above.
+            return null;
+        }
+
+        /// <summary>
+        /// Reads the contents of the user's cart for a paste or move through the common Cart. CartContentXML is
+        /// a field template: under CARTCONTENTS one element per cart relationship (CART_DIGITALASSET,
+        /// CART_COLLECTIONS, CART_SECTIONS) holding the entity element whose child element names are the fields
+        /// wanted. CartXML gets CARTCOLLECTION/CART with CARTID and the items under each relationship.
+        /// </summary>
+        /// <returns>Returns null or Errors xml to be displayed on UI</returns>
+        public string PasteFromCart(string CartContentXML, ref string CartXML)
+        {
+            ALEngineError obj_Error = new ALEngineError();
+
+            //Call Paste From Cart of the Common Cart
+            ErrorXML = obj_EngineCommon_Cart.PasteFromCart(CartContentXML, ref CartXML);
+            if (ErrorXML != null)
+            {
+                obj_Error.AppendError("DAMENGINE_CART_PASTEFROMCARTFAILED", GetType().ToString(), "PasteFromCart", null, ErrorXML);
+                return obj_Error.ErrorCollectionXML;
+            }
             return null;
         }
     }

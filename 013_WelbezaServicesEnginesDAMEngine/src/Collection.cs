@@ -11,6 +11,7 @@ using Welbeza;
 using Welbeza.Diagnostic;
 using Welbeza.Framework;
 using Welbeza.Services.Engines;
+using Welbeza.Services.Engines.UGMEngine;
 
 #endregion
 
@@ -542,7 +543,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 CartPasteXMLDoc = new XmlDocument();
                 CartPasteXMLDoc.LoadXml(DigitalAssetCollection);
 
-                SelectedCartAssets = CartPasteXMLDoc.SelectNodes("CARTCOLLECTION/CART_DIGITALASSET/DIGITALASSET");
+                SelectedCartAssets = CartPasteXMLDoc.SelectNodes("CARTCOLLECTION/CART/CART_DIGITALASSET/DIGITALASSET");
                 StrBuilder = new StringBuilder();
                 tempStrBuilder = new StringBuilder();
 

@@ -16,15 +16,12 @@ using System.Data;
 using System.Diagnostics;
 using System.Collections;
 using MEDIAPROCESSORWRAPPERLib;
-using VideoTrackFactoryWrapper;
 using System.IO.Compression;
 using System.Collections.Specialized;
-using ManagedMediaProcessorWrapper;
 using Welbeza.Framework;
 using Welbeza.Diagnostic;
 using Welbeza.Services;
 using Welbeza.Services.Engines.TMSEngine;
-using Welbeza.Services.Engines.XMLEngine;
 using Welbeza.Services.Engines.DirectoryEngine;
 using Welbeza.Services.Engines.InfrastructureEngine;
 using Welbeza.Services.Engines.UGMEngine;
@@ -32,10 +29,7 @@ using Welbeza.Services.Engines.NotificationEngine;
 using Welbeza.Services.Engines.SubscriptionEngine;
 using Welbeza.Services.Engines.AuditsEngine;
 using Welbeza.Services.Engines.MessageBoardEngine;
-using DestinationType = Welbeza.Services.TMSEngine.DestinationType;
-using ItemType = Welbeza.Services.TMSEngine.ItemType;
 using System.Collections.Generic;
-using Welbeza.Services.Engines.ReportEngine;
 #endregion
 
 namespace Welbeza.Services.Engines.DAMEngine
@@ -1666,7 +1660,7 @@ namespace Welbeza.Services.Engines.DAMEngine
         /// CREATEDATA second, and are run by a single Execute call.
         /// </summary>
         internal string LogErrorForJobDetails(string ErrorCode, string JobdetailsIDs, string ErrorMessage,
-            string InnerError, StringDictionary strdict_AdditionalInfo, ErrorType ErrorTypeValue)
+            string InnerError, StringDictionary strdict_AdditionalInfo, ErrorType ErrorTypeValue = ErrorType.ERROR)
         {
             XmlDocument lXSTXmlDocument = null;
             string ErrorXML = null;

@@ -7,7 +7,6 @@ using System.Text;
 using Welbeza;
 using Welbeza.Framework;
 using Welbeza.Diagnostic;
-using Welbeza.ALCommonExtension;
 
 using Welbeza.Services.Engines.DirectoryEngine;
 

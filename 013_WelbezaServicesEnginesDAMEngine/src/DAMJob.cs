@@ -18,9 +18,6 @@ using System.Diagnostics;
 using Welbeza.Services;
 using Welbeza.Framework;
 using Welbeza.Services.Engines.DirectoryEngine;
-using Welbeza.Services.Common;
-using Welbeza.Services.ObjectManager;
-using Welbeza.Services.Plugins.PluginManger;
 using System.Xml.Xsl;
 
 #endregion
@@ -1259,7 +1256,7 @@ WriteLog(TenantName, "DAMEngine", JobID.ToString(), SessionID.ToString(),
 
                 StringBuilder sbTimeTrace;
 
-                strBasePath = GetInstallationDir();
+                strBasePath = ALCommon.GetInstallationDir();
 
                 // Page names with a '/' after the first character and a '.' are cut to the part
                 // between them, with spaces turned into '_'. A job id has neither character, so it

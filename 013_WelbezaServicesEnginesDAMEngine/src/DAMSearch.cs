@@ -10,7 +10,6 @@ using System.Text;
 using System.Configuration;
 using System.IO;
 using System.Security;
-using Welbeza.Search.Common;
 namespace Welbeza.Services.Engines.DAMEngine
 {
     /// <summary>

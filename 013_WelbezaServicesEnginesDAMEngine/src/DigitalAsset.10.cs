@@ -9,7 +9,6 @@ using Welbeza;
 using Welbeza.Diagnostic;
 
 using Welbeza.Framework ;
-using Welbeza.ALCommonExtension;
 using Welbeza.Services.Engines.NotificationEngine ;
 using Welbeza.Services.Engines.AuditsEngine;
 

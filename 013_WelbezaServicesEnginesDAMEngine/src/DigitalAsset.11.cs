@@ -7,7 +7,6 @@ using System.Xml.XPath;
 using System.Text;
 using System.Collections.Specialized;
 
-using PluginManager;
 using Welbeza.Framework;
 using Welbeza.Services.Engines.AuditsEngine;
 

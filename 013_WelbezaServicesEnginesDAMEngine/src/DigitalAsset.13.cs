@@ -4,7 +4,6 @@ using Welbeza.Diagnostic;
 using System.Text;
 using System.Collections.Specialized;
 using System.Xml.XPath;
-using Welbeza.Services.Engines.PluginManager;
 using Welbeza.Services.Engines.NotificationEngine;
 using Welbeza.Services.Engines.MessageBoardEngine;
 using Welbeza.Services.Engines.DirectoryEngine;

@@ -6,14 +6,11 @@ using System.Xml.Xsl;
 using System.Xml.XPath;
 #endregion
 #region Other References
-using ALCommon;
 #endregion
-using ManagedMediaProcessorWrapper;
 
 #region BINHEXTRACTLib
 using BINHEXTRACTLib;
 #endregion
-using ObjectManagerInterface;
 #region Media Server Settings
 using MEDIAPROCESSORWRAPPERLib;
 #endregion

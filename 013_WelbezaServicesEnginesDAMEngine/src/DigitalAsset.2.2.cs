@@ -5,7 +5,6 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Collections.Specialized;
 using Welbeza;
-using Welbeza.Base;
 namespace Welbeza.Services.Engines.DAMEngine
 {
     public partial class DigitalAsset : ALBaseEngine

@@ -156,7 +156,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 OMResultXML = null;
                 // If the section lookup fails, the method returns at once and nothing is queued or
                 // deleted.
-                ErrorXML = OMIObj.GetHierarchialData(sb_SecFindHierarchyXml.ToString(), out OMResultXML);
+                ErrorXML = OMIObj.GetHierarchialData(sb_SecFindHierarchyXml.ToString(), ref OMResultXML);
                 if (ErrorXML != null)
                 {
                     ALEngineErrorObj.AppendError("DAMENGINE_DIGITALASSET_SECTIONREADFAILED", this.GetType().ToString(), "DeleteDigitalAsset", null, ErrorXML);
@@ -208,7 +208,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                             // the else branch.
                                             if (!sc_SecPolicyDeleteAccess.Contains(SecPolicyID))
                                             {
-                                                if (!SectionObj.IsAccessAllowed(xmlnode_OwnerID.InnerText, xmlnode_SecPolicy.SelectSingleNode("POLICYDETAILS").InnerXml, "DW_DELETE_PERMISSION", out bool_IsHold))
+                                                if (!SectionObj.IsAccessAllowed(xmlnode_OwnerID.InnerText, xmlnode_SecPolicy.SelectSingleNode("POLICYDETAILS").InnerXml, "DW_DELETE_PERMISSION", ref bool_IsHold))
                                                 {
                                                     // One denied error is added per asset in the
                                                     // section, carrying both the asset name and the
@@ -284,7 +284,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                             // strCol_Partial. On a later section with this policy
                                             // and a different owner, the policy is not in
                                             // sc_SecPolicyResponse, so the check runs again.
-                                            if (!SectionObj.IsAccessAllowed(xmlnode_OwnerID.InnerText, xmlnode_SecPolicy.SelectSingleNode("POLICYDETAILS").InnerXml, "DW_DELETE_PERMISSION", out bool_IsHold))
+                                            if (!SectionObj.IsAccessAllowed(xmlnode_OwnerID.InnerText, xmlnode_SecPolicy.SelectSingleNode("POLICYDETAILS").InnerXml, "DW_DELETE_PERMISSION", ref bool_IsHold))
                                             {
                                                 foreach (XmlNode xmlnode_DATemp1 in xmlnodelist_DA)
                                                 {

@@ -11,7 +11,6 @@ using Welbeza.Framework;
 using Welbeza.Diagnostic;
 using Welbeza.Services.Engines.NotificationEngine;
 using Welbeza.Services.Engines.InfrastructureEngine;
-using Welbeza.Plugin.ManagedMediaWrapper;
 namespace Welbeza.Services.Engines.DAMEngine
 {
 	public partial class DigitalAsset:ALBaseEngine

@@ -239,7 +239,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                 if (ErrorXML != null)
                 {
-                    ALEngineErrorObj.AppendError("DAMENGINE_SECTION_GETTYPEDATAFAILED", base.GetType().ToString(), "ChangeSectionOwner", null,ErrorXML);
+                    ALEngineErrorObj.AppendError("DAMENGINE_SECTION_GETTYPEDATAFAILED", base.GetType().ToString(), "ChangeDigitalAssetOwner", null,ErrorXML);
                     strReturn = ALEngineErrorObj.ErrorCollectionXML;
                     return strReturn;
                 }

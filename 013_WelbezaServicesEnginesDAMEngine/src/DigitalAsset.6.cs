@@ -2,12 +2,8 @@ using System;
 using System.Xml;
 
 using Welbeza.Framework;
-using Welbeza.Services.Common.ALCommon;
-using Welbeza.Services.Common.ALEngineException;
 using Welbeza.Diagnostic;
-using Welbeza.Services.Common.PluginManager;
 using Welbeza.Services.Engines.AuditsEngine;
-using Welbeza.Framework.Common.Exceptions;
 
 namespace Welbeza.Services.Engines.DAMEngine
 {

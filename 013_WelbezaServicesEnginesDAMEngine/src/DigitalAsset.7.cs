@@ -7,13 +7,9 @@ using System.Xml.XPath;
 using System.Collections.Specialized;
 using System.Collections.Generic;
 
-using Welbeza.Services.Common;
-using Welbeza.Engines;
 using Welbeza.Services.Engines.DAMEngine;
 using Welbeza.Services.Engines.NotificationEngine;
 using Welbeza.Services.Engines.DirectoryEngine;
-using Welbeza.Services.Engines.ALEngines.AuditsEngine;
-using Welbeza.Services.Engines.ALEngines.AuditsEngine.Common;
 
 namespace Welbeza.Services.Engines.DAMEngine
 {

@@ -4,14 +4,11 @@ using System.Xml.XPath;
 using System.Data;
 using System.Data.SqlClient;
 using Welbeza.Framework;
-using Welbeza.Services.Engines.EngineCommon;
 using Welbeza;
 using System.Xml.Serialization;
 using System.Text;
 using System.IO;
 using System.Collections.Generic;
-using Welbeza.TMSEngine;
-using Welbeza.UGMEngine;
 using System.Collections.Specialized;
 
 namespace Welbeza.Services.Engines.DAMEngine

@@ -6,20 +6,18 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Text;
-using Welbeza.Services.Engines.ALCommonExtension;
 using Welbeza.Services.Engines.UGMEngine;
 using Welbeza.Services.Engines.InfrastructureEngine;
 using Welbeza.Services.Engines.TMSEngine;
 using Welbeza.Services.Engines.MessageBoardEngine;
+using Welbeza.Services.Engines.NotificationEngine;
 using Welbeza.Diagnostic;
-using Aura.Server.Common;
 using System.Collections.Generic;
-using Aura.Support.CommonLibrary;
 
 namespace Welbeza.Services.Engines.DAMEngine
 {
   #region "Class DigitalAsset"
-  public class DigitalAsset : ALBaseEngine
+  public partial class DigitalAsset : ALBaseEngine
   {
 
     private OperationQueue QMQueueObj;

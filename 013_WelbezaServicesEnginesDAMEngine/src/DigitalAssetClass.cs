@@ -6,7 +6,6 @@ using System.Security;
 using MEDIAPROCESSORWRAPPERLib;
 using Welbeza;
 using Welbeza.Framework;
-using Welbeza.Services.Common;
 using Welbeza.Services.Engines.UGMEngine;
 using Welbeza.Services.Engines.TMSEngine;
 using Welbeza.Services.Engines.DAMEngine;

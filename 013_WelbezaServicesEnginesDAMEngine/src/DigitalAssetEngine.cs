@@ -16,9 +16,7 @@ using Welbeza;
 using System.Collections.Generic;
 
 
-using Welbeza.Entitlement;
 
-using Welbeza.Plugin;
 
 using System.Diagnostics;
 

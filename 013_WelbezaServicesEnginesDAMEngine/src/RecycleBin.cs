@@ -6,11 +6,9 @@ using System.Xml;
 using System.Xml.XPath;
 using System.IO;
 
-using Welbeza.Engine.ALCommon;
 using Welbeza.Services.Engines.AuditsEngine;
 
 //Custom References
-using Welbeza.ObjectManagerInterface.ObjectManager;
 
 //ALLibrary References
 using Welbeza.Framework;

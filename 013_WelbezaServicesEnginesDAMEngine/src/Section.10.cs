@@ -7,8 +7,6 @@ using System.Xml.Xsl;
 using System.IO;
 using System.Collections;
 using System.Collections.Specialized;
-using Welbeza.Services.Engines.ALCommon;
-using Welbeza.Services.Engines.ALCommonExtension;
 using Welbeza.Framework;
 using Welbeza.Diagnostic;
 using System.Collections.Generic;

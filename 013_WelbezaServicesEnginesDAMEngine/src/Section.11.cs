@@ -6,17 +6,10 @@ using System.Text;
 
 
 using Welbeza.Services.Engines.TMSEngine;
-using Welbeza.Services.Engines.TransactionEngine;
 using Welbeza.Services.Engines.InfrastructureEngine;
 using Welbeza.Services.Engines.MessageBoardEngine;
 using Welbeza.Services.Engines.NotificationEngine;
-using Welbeza.Engines.Common.SubscriptionEngine;
-using Welbeza.Services.Engines.DirectoryEngine.DirectoryEntry;
-using Welbeza.Services.Engines.DirectoryEngine.DirectoryCommon;
-using Welbeza.Services.Engines.MessageBoardEngine.MBDirectoryEntry;
-using Welbeza.Services.Engines.SubscriptionEngine.DirectoryEntry;
 using Welbeza.Services.Engines.AuditsEngine;
-using ObjectManager.CommonClasses;
 
 namespace Welbeza.Services.Engines.DAMEngine
 {
@@ -39,7 +32,7 @@ private string CopyCollections(string TargetSectionID, string TargetSectionPath,
 		 Collection CollectionObj;
 		 string CollectionXML;
 		 XmlElement ReElem;
-		 string RelationshipOutXml;
+		 string RelationshipOutXml = null;
 		 StringBuilder ColsCond;
          String AssetCols;
 		 XmlDocument CollXMLDoc;
@@ -127,7 +120,7 @@ private string CopyCollections(string TargetSectionID, string TargetSectionPath,
 
 				TMEngine TMObj = new TMEngine(UserID, Language, TenantName);
 
-                ErrorXML = CommonFunctionsObj.GetAssociatedFacetTypeHierarchy("COLLECTION", "ENTITY", out RelationshipOutXml);
+                ErrorXML = CommonFunctionsObj.GetAssociatedFacetTypeHierarchy("COLLECTION", "ENTITY", ref RelationshipOutXml);
 				if(ErrorXML!=null)
 				{
 					// sbErrMsg is reused for every message, so it is cleared before each one.
@@ -169,7 +162,7 @@ private string CopyCollections(string TargetSectionID, string TargetSectionPath,
 
 				RetXML = null;
 
-				ErrorXML = SearchObj.DoSearch(out RetXML);
+				ErrorXML = SearchObj.DoSearch(ref RetXML);
 				if(ErrorXML!=null)
 				{
 					sbErrMsg.Remove(0, sbErrMsg.Length);
@@ -364,7 +357,7 @@ private string CopyCollections(string TargetSectionID, string TargetSectionPath,
 private string CopyDigitalAssets(string TargetSectionID, string TargetSectionPath, XmlNode TargetVaultNode, XmlNodeList CatalogJobDetailNodes, bool FromCopySection,
 									string SectionPath, ref XmlDocument CopyXMLDoc, ref XmlDocument CatalogJobDetailsXMLDoc)
 	{
-		string RetXML;
+		string RetXML = null;
 		string ret =null;
 		ALEngineError oEngineError = null;
 		bool VersionEnable;
@@ -446,7 +439,7 @@ private string CopyDigitalAssets(string TargetSectionID, string TargetSectionPat
 					VersionEnable = false;
 				}
 
-                ErrorXML = CommonFunctionsObj.GetAssociatedFacetTypeHierarchy("DIGITALASSET", "ENTITY", out RetXML);
+                ErrorXML = CommonFunctionsObj.GetAssociatedFacetTypeHierarchy("DIGITALASSET", "ENTITY", ref RetXML);
 				if(ErrorXML!=null)
 				{
 					oEngineError.AppendError("DAMENGINE_SHARED_RELATIONSHIPREADFAILED", this.GetType().ToString(), "CopyDigitalAssets", null, ErrorXML);

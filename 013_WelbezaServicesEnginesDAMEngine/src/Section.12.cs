@@ -6,15 +6,7 @@ using System.Collections.Specialized;
 using System.Text;
 using System.Xml.Xsl;
 using Welbeza;
-using Welbeza.Services.Common;
-using Welbeza.Services.DataObjects;
-using Welbeza.Services.DataObjects.DAM;
-using Welbeza.Services.DBServices.DAM;
-using Welbeza.XMLUtilities.Common;
-using Welbeza.Services.DirectoryEngineInterface.Section;
-using Welbeza.InfrastructureEngInterface.Vault;
 using Welbeza.Framework;
-using Welbeza.Services.Diagnostic;
 
 namespace Welbeza.Services.Engines.DAMEngine
 {

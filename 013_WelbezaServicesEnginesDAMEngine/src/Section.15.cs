@@ -4,21 +4,10 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Xml;
 using Welbeza.Diagnostic;
-using Welbeza.ALCommon;
-using Welbeza.EngineCommon;
-using Welbeza.ALCommonExtension;
-using Welbeza.Infrastructure.AuditManager;
 namespace Welbeza.Services.Engines.DAMEngine
 {
-    public class Section:ALBaseEngine
+    public partial class Section:ALBaseEngine
     {
-        OperationQueue QMQueueObj;
-        Operation OperObj = null;
-        Welbeza.Framework.OMInterface OMIObj;
-        SearchHelper SearchObj;
-        ALEngineError ALEngineErrorObj = null;
-        CommonFunctions CommonFunctionsObj = null;
-        StringDictionary strdict_AdditionalInfo = null;
         private string CheckAccessControlAndMarkSectionAsDeleted(XmlNode SectionNode, XmlNode AssemblyNode, ref StringDictionary strDict_SectionAssetCountInPath)
         {
             string strRetVal = null;
@@ -175,7 +164,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 // GetHierarchialData returns error text in its result and the search XML in its
                 // out parameter, reusing strSectionID. A non-empty result means the read failed
                 // and nothing has been queued yet.
-                filterOutput = OMIObj.GetHierarchialData(strSearchString.ToString(), out strSectionID);
+                filterOutput = OMIObj.GetHierarchialData(strSearchString.ToString(), ref strSectionID);
                 if (!string.IsNullOrEmpty(filterOutput))
                 {
                     ALEngineErrorObj.AppendError("DAMENGINE_SECTION_SECTIONREADFAILED", this.GetType().ToString(), "CheckAccessControlAndMarkSectionAsDeletedOrAvailable", null, filterOutput);
@@ -211,7 +200,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                 if (SectionOwnerUserIDNode.InnerText != UserID.ToString() || !scSecurityPolicyIDsWithDeleteAccess.Contains(strSecurityPolicyID))
                                 {
                                     // check if section has the required delete access
-                                    if (!IsAccessAllowed(SectionOwnerUserIDNode.InnerText, SecurityPolicyNode.SelectSingleNode(@"POLICYDETAILS").InnerXml, @"DW_DELETE_PERMISSION", out bIsAllowed))
+                                    if (!IsAccessAllowed(SectionOwnerUserIDNode.InnerText, SecurityPolicyNode.SelectSingleNode(@"POLICYDETAILS").InnerXml, @"DW_DELETE_PERMISSION", ref bIsAllowed))
                                     {
                                         sb.Remove(0, sb.Length);
                                         sb.AppendFormat("User does not have delete access on Section : {0} Path : {1}", tempNode.SelectSingleNode(@"NAME").InnerText, tempNode.SelectSingleNode(@"PATH").InnerText);
@@ -445,7 +434,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         // PrepareXmlForAssetCountRollUp builds the starting batch XML. Any error
                         // text it returns ends the method before anything is queued for execution,
                         // although the assembly operation is already in the queue object.
-                        filterOutput = PrepareXmlForAssetCountRollUp(sbAssetCountXml.ToString(), out BatchUpdateInputXML);
+                        filterOutput = PrepareXmlForAssetCountRollUp(sbAssetCountXml.ToString(), ref BatchUpdateInputXML);
                         if (!string.IsNullOrEmpty(filterOutput))
                         {
                             ALEngineErrorObj.AppendError("DAMENGINE_SECTION_SECTIONUPADTIONFAILED", this.GetType().ToString(), "CheckAccessControlAndMarkSectionAsDeletedOrAvailable", null, filterOutput);
@@ -534,7 +523,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                 // The out parameter is named strSecurityPolicyID but receives the result XML of
                 // the search.
-                filterOutput = SearchObj.DoSearch(out strSecurityPolicyID);
+                filterOutput = SearchObj.DoSearch(ref strSecurityPolicyID);
                 if (filterOutput != null)
                 {
                     ALEngineErrorObj.AppendError("DAMENGINE_SECTION_SECTIONREADFAILED", this.GetType().ToString(), "SectionAlreadyExists", null, filterOutput);

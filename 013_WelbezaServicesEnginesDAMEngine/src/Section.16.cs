@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Welbeza;
 using Welbeza.Framework;
 using Welbeza.Services.Engines.TMSEngine;
-using Welbeza.Services.ObjectManagerInterface;
 
 namespace Welbeza.Services.Engines.DAMEngine
 {
@@ -53,7 +52,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 SearchResultXml = new XmlDocument();
 
 				//get the associated tables of Section
-				ErrorXML=CommonFunctionsObj.GetAssociatedFacetTypeHierarchy("SECTION","ENTITY",out FacetsXml); 
+				ErrorXML=CommonFunctionsObj.GetAssociatedFacetTypeHierarchy("SECTION","ENTITY",ref FacetsXml); 
 				if(ErrorXML != null)
 				{
 					SBError.Remove(0,SBError.Length);
@@ -126,7 +125,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                     // Assets and collections that were moved no longer sit under the source path.
                     // Anything this search still returns was added outside the job's recorded set.
-                    ErrorXML = OMIObj.GetHierarchialData(SBSearchXML.ToString(), out SearchResult);
+                    ErrorXML = OMIObj.GetHierarchialData(SBSearchXML.ToString(), ref SearchResult);
 
                     if (!String.IsNullOrEmpty(ErrorXML))
                     {
@@ -328,7 +327,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 SBSearch.Append(@"</TARGETENTITY>
                                          </SEARCH>");
 
-                ErrorXML = OMIObj.GetHierarchialData(SBSearch.ToString(), out SearchResult);
+                ErrorXML = OMIObj.GetHierarchialData(SBSearch.ToString(), ref SearchResult);
 
                 if (!String.IsNullOrEmpty(ErrorXML))
                 {
@@ -585,8 +584,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 				SBError.Remove(0,SBError.Length);
 				SBError.AppendFormat("Exception thrown while moving Sections. Message : {0}",Exp.Message);
 				CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_SHARED_EXCEPTION",JobDetailsID,SBError.ToString(),null,strdict_AdditionalInfo,ErrorType.Others);
-				// The method name recorded here is "CopySections", not this method's name.
-				ErrObj.AppendError("DAMENGINE_SHARED_EXCEPTION",this.GetType().ToString(),"CopySections",Exp, null as string);
+				ErrObj.AppendError("DAMENGINE_SHARED_EXCEPTION",this.GetType().ToString(),"MoveSectionAlongWithSubsections",Exp, null as string);
 				return ErrObj.ErrorCollectionXML;
 			}
             // The error collection is returned even when nothing was appended. Callers compare the

@@ -7,7 +7,6 @@ namespace Welbeza.Services.Engines.DAMEngine
     using Welbeza;
     using System.Data.SqlClient;
     using System.Xml.XPath;
-    using WelbeZa;
     using System.Collections.Specialized;
     using System.Text;
     using System.Collections.Generic;

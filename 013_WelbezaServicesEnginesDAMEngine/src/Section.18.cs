@@ -6,8 +6,7 @@ using System.Collections.Specialized;
 using System.Collections;
 
 using Welbeza;
-using ALEngine;
-using Welbeza.Services.Com.Common;
+using Welbeza.Services.Engines.UGMEngine;
 
 namespace Welbeza.Services.Engines.DAMEngine
 {

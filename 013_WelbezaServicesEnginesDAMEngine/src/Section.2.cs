@@ -1,9 +1,6 @@
 using System;
 using System.Xml;
 using System.Data.SqlClient;
-using Welbeza.Services.Engines.Common;
-using Welbeza.Services.Engines.CommonExtension;
-using Interop.MEDIAPROCESSORWRAPPERLib;
 using Welbeza.Diagnostic;
 
 

@@ -6,10 +6,7 @@ using System.IO;
 using System.Text;
 using Welbeza.Framework;
 using Welbeza.Diagnostic;
-using Welbeza.Framework.EventManagement;
-using Welbeza.Community;
 using Welbeza;
-using WelbeZaTMS;
 
 namespace Welbeza.Services.Engines.DAMEngine
 {

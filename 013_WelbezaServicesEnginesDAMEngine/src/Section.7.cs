@@ -6,6 +6,7 @@ using System.Collections.Generic;
 
 using System.Text;
 using Welbeza.Diagnostic;
+using Welbeza.Services.Engines.UGMEngine;
 
 namespace Welbeza.Services.Engines.DAMEngine
 {

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Xml.XPath;
 using System.IO;
 using System.Text;
-using Welbeza.Common;
 using Welbeza.Diagnostic;
 using Welbeza.Framework;
 using Welbeza.Services.Engines.InfrastructureEngine;
@@ -175,8 +174,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                 }
 
                 InfrastructureEngineClass IEObj = new InfrastructureEngineClass(0, 0, null, null);
-                string UserName = Welbeza.ALCommon.Encrypt("MePhIsToPhElEs");
-                string Password = Welbeza.ALCommon.Encrypt("<SYSTEM_USER_PASSWORD>");
+                string UserName = Welbeza.ALCommon.Encrypt("SYSTEM_USER_NAME_PLACEHOLDER");
+                string Password = Welbeza.ALCommon.Encrypt("SYSTEM_USER_PASSWORD_PLACEHOLDER");
                 string ASArray = null;
 
                 // Creation runs under a system connection that then impersonates the logged-in

@@ -13,7 +13,6 @@ using Welbeza.Framework;
 using Welbeza.Services.Engines;
 using Welbeza.Services.Engines.TMSEngine;
 using Welbeza.Services.Engines.DirectoryEngine;
-using Welbeza.Services.Engines.InfraStructureEngine;
 using Welbeza.Diagnostic;
 using System.Data.Common;
 using Welbeza.Services.Engines.NotificationEngine;
@@ -166,7 +165,7 @@ namespace Welbeza .Services .Engines .DAMEngine
 
             string strSecurityPolicyList = null;
 
-            string strSecurityPolicyDetails;
+            string strSecurityPolicyDetails = null;
 
             #endregion
 
@@ -251,7 +250,7 @@ namespace Welbeza .Services .Engines .DAMEngine
 
                 // The search runs with AUTHORIZATIONREQUIRED set to TRUE, so a target the user
                 // cannot read comes back empty and ends at TARGETSECTIONNOTFOUND.
-                ErrorXML = OMIObj.GetHierarchialData(stb_InputStrForSearch.ToString(), out output);
+                ErrorXML = OMIObj.GetHierarchialData(stb_InputStrForSearch.ToString(), ref output);
 
                 if (! string.IsNullOrEmpty(ErrorXML) )
                 {
@@ -281,7 +280,7 @@ namespace Welbeza .Services .Engines .DAMEngine
 
                         // The policy details are read before the policy node is checked for null,
                         // so a missing policy has to be handled on this path too.
-                        ErrorXML = obj_DAMSearch.GetSecurityPolicyDetails(strSecurityPolicyList.ToString(), out strSecurityPolicyDetails);
+                        ErrorXML = obj_DAMSearch.GetSecurityPolicyDetails(strSecurityPolicyList.ToString(), ref strSecurityPolicyDetails);
                         if (ErrorXML != null)
                         {
                             ALEngineErrorObj.AppendError("DAMENGINE_SECTION_SECTIONSECURITYPOLICYREADFAILED", base.GetType().ToString(), "SetAccessRights", null, ErrorXML);
@@ -379,7 +378,7 @@ namespace Welbeza .Services .Engines .DAMEngine
                             stb_DALists.Append(objInputDom.SelectSingleNode("INPUTXML/DIGITALASSETCOLLECTION/ISCOPYCOMMENT").OuterXml);
                         }
 
-                        ErrorXML = TMEngineObj.GetAssociatedObjectTypes("ENTITY", "DIGITALASSET", out assetrelation);
+                        ErrorXML = TMEngineObj.GetAssociatedObjectTypes("ENTITY", "DIGITALASSET", ref assetrelation);
                         if (!string.IsNullOrEmpty(ErrorXML))
                         {
                             ALEngineErrorObj.AppendError("ENGINECOMMON_DIGITALASSET_ASSOCIATEDOBJECTTYPESREADFAILED", base.GetType().ToString(), "Copy", null, ErrorXML);
@@ -484,7 +483,7 @@ namespace Welbeza .Services .Engines .DAMEngine
                                                 //gnerate the ID;
                                                 if (primarykeysvalue[FacetName].Equals(0))
                                                 {
-                                                    Welbeza.UniqueID.Read(out ui64Id);
+                                                    Welbeza.UniqueID.Read(ref ui64Id);
                                                     // The generated key element is inserted right after
                                                     // the facet's opening tag. This only matches when
                                                     // the opening tag is written exactly as
@@ -530,7 +529,7 @@ namespace Welbeza .Services .Engines .DAMEngine
 
                 // The job is stored before the queue message is sent. If sending fails, the stored
                 // job stays in the catalog without a queued request.
-                Welbeza.UniqueID.Read(out CatalogJobID);
+                Welbeza.UniqueID.Read(ref CatalogJobID);
                 output2 = CreateCatalogJob(CatalogJobID, xNode.OuterXml, JobType.COPY, null);
                 if (!string.IsNullOrEmpty(output2))
                 {

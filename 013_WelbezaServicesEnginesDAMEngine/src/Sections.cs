@@ -4,7 +4,6 @@ using System.Text;
 using System.Xml;
 using Welbeza.Framework;
 using System.IO;
-using Welbeza.ServerConfig;
 using System.Collections.Specialized;
 using System.Xml.XPath;
 

@@ -16,6 +16,7 @@ using System.Security;
 #region Welbeza namespace
 using Welbeza.Diagnostic;
 using Welbeza.Framework;
+using Welbeza.Services.Engines.UGMEngine;
 #endregion
 
 namespace Welbeza.Services.Engines.DAMEngine
@@ -786,7 +787,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // policy leaves no section pointing at it when the queue runs in order.
                     OperObj = new Operation("ENTITY", "DELETE");
                     OperObj.AddParameter("ENTITYID", SecurityPolicyId);
-                    OperObj.AddParameter("ENTITYTYPENAME", ALEntityType.ALEntityTypeManager.GetALEntityTypeId("SECURITYPOLICY").ToString());
+                    OperObj.AddParameter("ENTITYTYPENAME", "SECURITYPOLICY");
 
                     QMQueueObj.AddOperation(OperObj);
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 
 using Welbeza.Framework;
-using Welbeza.Model;
 using Welbeza.Diagnostic;
 namespace Welbeza.Services.Engines.DAMEngine 
 {

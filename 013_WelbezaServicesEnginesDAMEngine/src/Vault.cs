@@ -47,7 +47,9 @@ namespace Welbeza.Services.Engines.DAMEngine
         public enum ObjectType
         {
             SECTION = 0,
-            VAULT = 1
+            VAULT = 1,
+            // The name 007 gives a section.
+            Folder = SECTION
         }
 
         #region Public Methods
