@@ -682,6 +682,14 @@ namespace Welbeza
                 return false;
             }
         }
+        /// <summary>
+        /// An error with its code only (no message, exception or inner XML).
+        /// </summary>
+        public bool AppendError(string ErrorCode, string NamespaceHierarchy, string FunctionName)
+        {
+            return AppendError(ErrorCode, NamespaceHierarchy, FunctionName, null, null, null);
+        }
+
         /// <summary>This version of AppendError method does not make use of extra information
         /// section in the error XML.</summary>
         /// <param name="ErrorCode">This is the error code for the error being appended.</param>

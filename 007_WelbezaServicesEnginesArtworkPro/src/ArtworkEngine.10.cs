@@ -9,29 +9,8 @@ using System.Security.Principal;
 
 using Welbeza;
 using Welbeza.Framework;
-using Welbeza.Collections;
 using Welbeza.Services;
-using Welbeza.Services.ObjectManagementService;
-using Welbeza.Services.WorkFlowService;
-using Welbeza.Services.NavigationService;
-using Welbeza.Services.SearchService;
-using Welbeza.Services.SecurityManagementService;
-using Welbeza.Configuration;
-using Welbeza.Services.DigitalAssetManagementService;
-using Welbeza.Services.ErrorManagementService;
-using Welbeza.Services.NotificationService;
-using Welbeza.Configuration.Utilities;
-using Welbeza.Services.WebHelp;
 using System.Xml.Xsl;
-using Welbeza.Services.ViewerService;
-using Welbeza.Services.ExportService;
-using ALEngines.NQ_EngineWrapper;
-using Welbeza.Services.ALWebResizeService;
-using PivoterTool = Welbeza.Services.Engines.PivoterToolEngine.Pivoter;
-using CDM = Welbeza.Services.Engines.CrossMediaEngine.ChangeDeleteManager;
-using AbsApiService = Welbeza.Services.AbstractionApiService;
-using AbstractionApiService;
-using MapBuilderEngineManager = Welbeza.Datahandlers.MapBuilderEngineManager;
 using Welbeza.Services.Engines.ArtworkProducerEngine;
 
 namespace Welbeza.Services.Engines.ArtworkProducerEngine

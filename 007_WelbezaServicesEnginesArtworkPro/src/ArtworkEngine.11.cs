@@ -3,9 +3,6 @@ using System.Text;
 using System.Xml.XPath;
 using System.IO;
 using Welbeza.Framework;
-using Welbeza.ASTaxonomyManager ;
-using Welbeza.ThumbnailManager ; 
-using Welbeza.Services.Engines.MediaJobEngine;
 using Welbeza.ALWebServiceInterface;
 
 

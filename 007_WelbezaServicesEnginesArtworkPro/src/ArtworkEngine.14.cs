@@ -8,7 +8,6 @@ using System.Drawing.Imaging;
 using System.Security;
 using Welbeza;
 using Welbeza.Framework;
-using Welbeza.ALMediaProcessor;
 using System.Data;
 
 namespace Welbeza.Services.Engines.ArtworkProducerEngine
@@ -23,7 +22,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
         public enum ErrorObjectType
         {
             Artwork,
-            MediaJob
+            MediaJob,
+            ARTWORK = Artwork
         };
         #endregion
 
@@ -68,7 +68,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     // The ID is escaped because the search string is XML and the ID lands in its
                     // text.
                     searchStr = searchStr.Replace("$ARTWORKID$", SecurityElement.Escape(ArtworkID));
-                    returnStatus = objOMInterface.GetHierarchialData(searchStr, out tagConfigResultNav);
+                    returnStatus = objOMInterface.GetHierarchialData(searchStr, ref tagConfigResultNav);
                     if (returnStatus != null)
                     { 
                         return returnStatus; 
@@ -295,7 +295,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
                 objOMInterface = new OMInterface(UserID, Language, TenantName);
 
-                retStatus = objOMInterface.GetHierarchialData(strCondition.ToString(), out searchResult);
+                retStatus = objOMInterface.GetHierarchialData(strCondition.ToString(), ref searchResult);
 
                 if (retStatus == null)
                 {
@@ -528,7 +528,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                     // Renditions whose file entry is missing are passed as empty
                                     // strings. Thumbnail sizes are passed as null when absent.
                                     retStatus = CreateDigitalAsset(fileType, rendOrigFileType, previewFile, previewType,
-                                                           thumbnailFile, thumbnailFileType, thumbnailActualHeight, thumbnailActualWidth, primaryFormatId, ArtworkID, artworkConfigNIT.Current.GetAttribute("RELATIONSHIPNAME", ""), "", out synRendLocation);
+                                                           thumbnailFile, thumbnailFileType, thumbnailActualHeight, thumbnailActualWidth, primaryFormatId, ArtworkID, artworkConfigNIT.Current.GetAttribute("RELATIONSHIPNAME", ""), "", ref synRendLocation);
                                     if (retStatus != null)
                                     { 
                                         // The first failing output stops the loop. Later outputs

@@ -5,11 +5,8 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Collections.Specialized;
 using Welbeza;
-using Welbeza.Services.Engines.ArtworkProducerBase;
 using Welbeza.Framework;
 using System.Web;
-using DAMEngine;
-using NotificationEngine;
 namespace Welbeza.Services.Engines.ArtworkProducerEngine
 {
     public partial class ArtworkEngine : ALBaseEngine

@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 
 using Welbeza;
 using Welbeza.Framework;
-using Welbeza.ALWebService;
 
 namespace Welbeza.Services.Engines.ArtworkProducerEngine
 {
@@ -35,7 +34,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 												  this.TenantName);
 
 				NSearchInputXML = objServiceOperations.CreateFilterXML("ARTWORKID", ArtworkID, "ARTWORK");
-				strReturn = objServiceOperations.NSearch(NSearchInputXML, AssociationXML, out NSearchOutputXML);
+				strReturn = objServiceOperations.NSearch(NSearchInputXML, AssociationXML, ref NSearchOutputXML);
 
 				// A non-null return from NSearch is treated as failure text; it is wrapped as the
 				// inner detail of a new error so the caller always gets ErrorCollectionXML.
@@ -110,7 +109,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 				// the caller gets success with a null output.
 				if (NSearchInputXML != null && NSearchInputXML != "")
 				{
-					strReturn = objOMInterface.GetHierarchialData(NSearchInputXML, out NSearchOutputXML);
+					strReturn = objOMInterface.GetHierarchialData(NSearchInputXML, ref NSearchOutputXML);
 				}
 
 				if (strReturn != null)
@@ -167,7 +166,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 			ArtworkList = null;
 
 			WelbezaSearch objWelbezaSearch = new WelbezaSearch(this.UserID, this.Language, this.TenantName);
-			strReturn = objWelbezaSearch.GetHierarchialData(InputXML, out ArtworkList);
+			strReturn = objWelbezaSearch.GetHierarchialData(InputXML, ref ArtworkList);
 
 			// Zero or a negative ResultSize leaves the list exactly as the search returned it;
 			// only a positive value triggers the rebuild below.

@@ -12,8 +12,6 @@ using System.Resources;
 using System.Drawing;
 using System.Drawing.Imaging;
 using Welbeza;
-using Aztec;
-using Welbeza.ALResources;
 using Welbeza.IOProxy;
 using Welbeza.Framework;
 using Welbeza.Services.Plugins.ManagedPlugInsWrapper;

@@ -13,10 +13,7 @@ using System.Configuration.Assemblies;
 using System.Security.Principal;
 using System.Resources;
 using System.Web.Security;
-using Welbeza.DataAccess;
 using Welbeza.Framework;
-using Welbeza.DAMPublish;
-using Welbeza.Services.Engines.ArtworkProducerEngine.ALMediaProcessor;
 using Welbeza.Services.Engines.DAMEngine;
 using Welbeza.Services.Engines.NotificationEngine;
 

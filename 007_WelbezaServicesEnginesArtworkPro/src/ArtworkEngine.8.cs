@@ -8,8 +8,6 @@ using Welbeza.Framework;
 using System.Drawing.Imaging;
 
 
-using Welbeza.ALMediaProcessor;
-using Welbeza.Publisher;
 
 namespace Welbeza.Services.Engines.ArtworkProducerEngine
 {

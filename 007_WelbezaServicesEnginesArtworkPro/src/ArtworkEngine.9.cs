@@ -9,7 +9,6 @@ using System.IO;
 using System.Security;
 using System.Drawing;
 using Welbeza;
-using Welbeza.ALMediaProcessor;
 using Welbeza.Framework;
 #endregion
 namespace Welbeza.Services.Engines.ArtworkProducerEngine

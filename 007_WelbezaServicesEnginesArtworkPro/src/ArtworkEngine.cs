@@ -6,9 +6,6 @@ using System.Text;
 using System.Xml.XPath;
 using System.IO;
 using Welbeza;
-using Welbeza.ALException;
-using Welbeza.AppServer;
-using Welbeza.ALObjectManager;
 using Welbeza.Framework;
 
 

@@ -281,7 +281,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine // Namespace declaratio
                                       </SEARCH>"
 				, SecurityElement.Escape(BatchJobID) );
 			Welbeza.Framework.OMInterface obj_OM = new Welbeza.Framework.OMInterface(UserID, Language, TenantName);
-			str_resultXML = obj_OM.GetHierarchialData(strBuilderSearch.ToString(),out RetrievedJobsXML);
+			str_resultXML = obj_OM.GetHierarchialData(strBuilderSearch.ToString(),ref RetrievedJobsXML);
 			if(str_resultXML != null)
 			{
 				return str_resultXML;
@@ -470,7 +470,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine // Namespace declaratio
                                     </SEARCH>"
 				, SecurityElement.Escape(BatchJobID) );
 			Welbeza.Framework.OMInterface obj_OM = new Welbeza.Framework.OMInterface(UserID, Language, TenantName);
-			str_resultXML = obj_OM.GetHierarchialData(strBuilderSearch.ToString(),out RetrievedJobsXML);
+			str_resultXML = obj_OM.GetHierarchialData(strBuilderSearch.ToString(),ref RetrievedJobsXML);
 			if(str_resultXML != null)
 			{
 				return str_resultXML;
@@ -585,7 +585,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine // Namespace declaratio
 
 				ObjStringBuilderSearchXML.AppendFormat(@"</TARGETENTITY></SEARCH>");
 				string SearchResultsXML = null;
-				str_resultXML = obj_OM.GetHierarchialData(ObjStringBuilderSearchXML.ToString(),out SearchResultsXML);
+				str_resultXML = obj_OM.GetHierarchialData(ObjStringBuilderSearchXML.ToString(),ref SearchResultsXML);
 				if(str_resultXML != null)
 				{
 					return str_resultXML;
@@ -647,7 +647,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine // Namespace declaratio
 					}
 
 					string NotificationXML = null;
-					str_resultXML = objNotificationHelper.GetNotificationXML(out NotificationXML);
+					str_resultXML = objNotificationHelper.GetNotificationXML(ref NotificationXML);
 					if(str_resultXML != null)
 					{
 						return str_resultXML;

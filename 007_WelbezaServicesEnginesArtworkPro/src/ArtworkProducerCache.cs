@@ -14,9 +14,7 @@ using Welbeza;
 using Welbeza.Services.Engines.DAMEngine;
 using Welbeza.Framework;
 using Welbeza.IOProxy;
-using Welbeza.AutomatedTask;
 
-using Welbeza.Services.Engines.SecurityEngine;
 using System.Web;
 
 namespace Welbeza.Services.Engines.ArtworkProducerEngine

@@ -12,8 +12,6 @@ using System.Collections.Specialized;
 using Welbeza.Framework;
 using Welbeza.Services.Engines.DAMEngine;
 using Welbeza.Services.MediaProcessor; 
-using MPWrapper = Welbeza.BPOEngine.ManagedPlugInsWrapper.ManagedPlugInsWrapper;
-using BPOWrapper = Welbeza.BPOEngine.ManagedPlugInsWrapper.BPOWrapper;
 using System.Drawing;
 using System.Reflection; 
 #endregion
@@ -356,7 +354,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                      </TARGETENTITY>
                                   </SEARCH>";
 
-                    str_Result = OMObject.GetHierarchialData(strInputXML, out str_TestCase);
+                    str_Result = OMObject.GetHierarchialData(strInputXML, ref str_TestCase);
 
                     if (str_Result == null)
                     {
@@ -410,7 +408,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                                 </SECTIONCOLLECTION>", parentPath, AssetCount);
 
                                             string outBatchXML = null;
-                                            str_Result = SectionUtilObject.PrepareXmlForAssetCountRollUp(Operationalinputxml.ToString(), out outBatchXML);
+                                            str_Result = SectionUtilObject.PrepareXmlForAssetCountRollUp(Operationalinputxml.ToString(), ref outBatchXML);
                                             if (str_Result != null)
                                             {
                                                 // These early returns pass back the raw lower-level
@@ -441,7 +439,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                 {
                                                     outBatchXML = null;
                                                     Vault vaultObj = new Vault(this.UserID, this.Language, this.TenantName);
-                                                    str_Result = vaultObj.PrepareTotalUsedDiskSpaceXml(ulong.Parse(parentSectionID), Vault.ObjectType.Folder, out outBatchXML);
+                                                    str_Result = vaultObj.PrepareTotalUsedDiskSpaceXml(ulong.Parse(parentSectionID), Vault.ObjectType.Folder, ref outBatchXML);
                                                     if (str_Result != null)
                                                     {
                                                         return str_Result;
@@ -545,7 +543,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                         this.UserID, this.Language, this.TenantName);
                 //Check for Section exist.
                 ALCommon.WriteLog(this.TenantName, "ArtworkProducer", "ArtworkProducerCommon.cs", this.SessionID.ToString(), "Before Check for Section exist");
-                str_Result = OMObject.GetHierarchialData(str_Test, out str_TestCase);
+                str_Result = OMObject.GetHierarchialData(str_Test, ref str_TestCase);
                 ALCommon.WriteLog(this.TenantName, "ArtworkProducer", "ArtworkProducerCommon.cs", this.SessionID.ToString(), "After Check for Section exist");
 
                 if (str_Result == null)
@@ -936,7 +934,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             Section section = new Section(this.UserID, this.Language, this.TenantName);
             // After the section's own count, the change is rolled up to its ancestors, and then
             // the disk usage is recalculated.
-            str_Result = section.PrepareXmlForAssetCountRollUpBySectionID(sbInput.ToString(), out outBatchXML);
+            str_Result = section.PrepareXmlForAssetCountRollUpBySectionID(sbInput.ToString(), ref outBatchXML);
             if (str_Result != null)
             {
                 return str_Result;
@@ -961,7 +959,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             Vault vaultObj = new Vault(this.UserID, this.Language, this.TenantName);
             // ulong.Parse throws for a null or non-numeric SectionID. This method has no try
             // block, so the exception reaches the caller.
-            str_Result = vaultObj.PrepareTotalUsedDiskSpaceXml(ulong.Parse(SectionID), Vault.ObjectType.Folder, out outBatchXML);
+            str_Result = vaultObj.PrepareTotalUsedDiskSpaceXml(ulong.Parse(SectionID), Vault.ObjectType.Folder, ref outBatchXML);
             if (str_Result != null)
             {
                 return str_Result;
@@ -1055,7 +1053,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
            Welbeza.Framework.OMInterface OMObject = new Welbeza.Framework.OMInterface(iUserID, str_Language, str_TenantName);
 
            
-            string str_Result = OMObject.GetHierarchialData(str_Search, out str_OutXml);
+            string str_Result = OMObject.GetHierarchialData(str_Search, ref str_OutXml);
 
             if (str_Result != null)
                 return (str_Result);
@@ -1082,7 +1080,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     searchObject.AddFields("ENTITY", null, "RECYCLEBIN");
 
                     string str_SearchResult = null;
-                    str_Result = searchObject.DoSearch(out str_SearchResult);
+                    str_Result = searchObject.DoSearch(ref str_SearchResult);
                     if (str_Result != null)
                     {
                         return str_Result;
@@ -1161,7 +1159,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             searchObject.AddFields("ENTITY", null, "RECYCLEBIN");
 
             string str_SearchResult = null;
-            str_Result = searchObject.DoSearch(out str_SearchResult);
+            str_Result = searchObject.DoSearch(ref str_SearchResult);
             if (str_Result != null)
             {
                 return str_Result;
@@ -1249,8 +1247,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
             string outBatchXML = null;
             string strAssemblyPath = System.Reflection.Assembly.GetExecutingAssembly().CodeBase;
-            strAssemblyPath = strAssemblyPath.Replace("file:///", "");
-            strAssemblyPath = strAssemblyPath.Replace("/", @"\");
+            strAssemblyPath = new Uri(strAssemblyPath).LocalPath;
             // Section is created through reflection here, while the instance methods above use
             // Section directly.
             Assembly Section_Assembly = Assembly.LoadFrom(Path.GetDirectoryName(strAssemblyPath) + @"\DAMEngine.dll");
@@ -1344,7 +1341,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 searchObject.AddFields("FORUMID", null, "FORUM");
 
                 string str_SearchResult = null;
-                str_Result = searchObject.DoSearch(out str_SearchResult);
+                str_Result = searchObject.DoSearch(ref str_SearchResult);
                 if (str_Result != null)
                 {
                     return str_Result;
@@ -1393,7 +1390,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
                 // The raw search XML is placed in the static field first and replaced by the
                 // MOUNTPOINT inner value on the next line.
-                Result = search.GetHierarchialData(row.ToString(), out str_VaultMountPoint);
+                Result = search.GetHierarchialData(row.ToString(), ref str_VaultMountPoint);
                 if (Result != null)
                 {
                     return Result;
@@ -1767,7 +1764,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 </TARGETENTITY>
                             </SEARCH>";
 
-            str_Result = OMObject.GetHierarchialData(strInputXML, out str_GetHireChyQueryResult);
+            str_Result = OMObject.GetHierarchialData(strInputXML, ref str_GetHireChyQueryResult);
             strInputXML = null;
             if (str_Result == null)
             {
@@ -1899,7 +1896,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 </TARGETENTITY>
                             </SEARCH>";
 
-            str_Result = OMObject.GetHierarchialData(strInputXML, out str_GetHireChyQueryResult);
+            str_Result = OMObject.GetHierarchialData(strInputXML, ref str_GetHireChyQueryResult);
             strInputXML = null;
             if (str_Result == null)
             {
@@ -1925,7 +1922,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                         strInputXML = MyQueueObject.Xml;
                         // The relationship type is read so the association can carry the
                         // container, contained and relationship type ids it expects.
-                        str_Result = OMObject.GetTypeData(strInputXML, out op);
+                        str_Result = OMObject.GetTypeData(strInputXML, ref op);
                         
                         if (str_Result == null)
                         {
@@ -1938,7 +1935,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                             if (ChildNode8 != null)
                             {
                                 newNode = outDoc.CreateElement("ASSEMBLY");
-                                Welbeza.UniqueID.Read(out AssemblyID);
+                                Welbeza.UniqueID.Read(ref AssemblyID);
                                 newchild = outDoc.CreateElement("ASSEMBLYID");
                                 newchild.InnerText = AssemblyID.ToString();
                                 newNode.AppendChild(newchild);
@@ -2183,7 +2180,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                   </SEARCH>";
 
 
-            str_Result = objSearch.GetHierarchialData(strInputXML, out str_FormatDefination);
+            str_Result = objSearch.GetHierarchialData(strInputXML, ref str_FormatDefination);
             if (str_Result != null)
             {
                 return str_Result;
@@ -2466,7 +2463,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 {
                                     objSearch = new WelbezaSearch(this.UserID, this.Language, this.TenantName);
                                 }
-                                str_Result = objSearch.GetHierarchialData(str_Search, out prevOptions);
+                                str_Result = objSearch.GetHierarchialData(str_Search, ref prevOptions);
                                 if (str_Result != null)
                                 {
                                     return str_Result;
@@ -3238,7 +3235,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 objOMInterface = new Welbeza.Framework.OMInterface(this.UserID, this.Language, this.TenantName);
                 // Reads the facet-level type hierarchy of the entity type into the ref XML.
                 // Failures come back converted to engine error XML.
-                strMethodResult = objOMInterface.GetTypeData(strMethodInput, out AssociatedFacetTypeRelshipXML);
+                strMethodResult = objOMInterface.GetTypeData(strMethodInput, ref AssociatedFacetTypeRelshipXML);
 
                 if (strMethodResult != null)
                 {
@@ -3278,7 +3275,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 objOperationQuery = objQue.Xml;
                 // This returns the raw interface result, which is not converted to engine error
                 // XML.
-                strMethodResult = objOMInterface.GetTypeData(objOperationQuery, out FacetTypeCollectionXML);
+                strMethodResult = objOMInterface.GetTypeData(objOperationQuery, ref FacetTypeCollectionXML);
                 return strMethodResult;
             }
             catch (Exception exp)
@@ -3410,7 +3407,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
             WelbezaSearch objSearch = new WelbezaSearch();
             string OutXml = null;
-            Result = objSearch.GetHierarchialData(InputXML.ToString(), out OutXml);
+            Result = objSearch.GetHierarchialData(InputXML.ToString(), ref OutXml);
             if (Result != null)
             {
                 return (Result);
@@ -3480,7 +3477,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                             </SEARCH>
                 ", str_SetID, this.Language, this.TenantName, this.UserID, this.SessionID);
                 OutXml = null;
-                Result = objSearch.GetHierarchialData(InputXML.ToString(), out OutXml);
+                Result = objSearch.GetHierarchialData(InputXML.ToString(), ref OutXml);
                 if (Result != null)
                 {
                     return (Result);

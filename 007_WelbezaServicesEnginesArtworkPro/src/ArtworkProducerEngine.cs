@@ -6,8 +6,6 @@ using System.Text;
 using System.Xml.XPath;
 using System.Data.Common;
 using Welbeza.Framework;
-using Welbeza.Services.Engines.ALMediaProcessor;
-using Welbeza.Framework.Workflow;
 using Welbeza.Services.Engines.DAMEngine;
 
 
@@ -688,7 +686,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                         </SEARCH>", sbFilterXML, this.Language, this.TenantName, this.UserID, this.SessionID, sbRelationship);
 
                     objOMInterface = new OMInterface(UserID, Language, TenantName);
-                    ReturnXML = objOMInterface.GetHierarchialData(sbGOMXML.ToString(), out OptionsXML);
+                    ReturnXML = objOMInterface.GetHierarchialData(sbGOMXML.ToString(), ref OptionsXML);
                 }
                 return ReturnXML;
             }

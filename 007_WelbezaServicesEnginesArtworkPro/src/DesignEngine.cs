@@ -7,10 +7,6 @@ using System.Xml.XPath;
 using System.IO;
 using System.Xml.Serialization;
 
-using ALEngine.ArtworkProducerCommon;
-using ALEngine.DataDefinition;
-using ALEngine.ServiceOperation;
-using ALEngine.ModuleConfig;
 
 using Welbeza;
 

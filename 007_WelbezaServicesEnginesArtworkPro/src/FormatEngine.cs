@@ -1,5 +1,4 @@
 using System;
-using ManagedPlugIns;
 using Welbeza.Framework;
 using System.IO;
 using System.Xml;
@@ -8,6 +7,7 @@ using System.Collections.Generic;
 using System.Xml.XPath;
 using System.Collections;
 using System.Security;
+using static Welbeza.Services.Engines.ArtworkProducerEngine.ArtworkProducerEngine;
 
 
 namespace Welbeza.Services.Engines.ArtworkProducerEngine

@@ -3,7 +3,6 @@ using System.Text;
 using Welbeza;
 using System.Xml;
 using System.Xml.XPath;
-using Welbeza.ALWebService.Common;
 using Welbeza.Framework;
 using Welbeza.Services.Engines.DAMEngine;
 

@@ -10,7 +10,6 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Services;
 using System.Configuration;
 using Framework = Welbeza.Framework;
-using Welbeza.MediaProcessors;
 using Welbeza;
 
 

@@ -4,7 +4,6 @@ using System.Xml;
 using Welbeza;
 using Welbeza.Framework;
 
-using Welbeza.MediaEngine.ResourceManager;
 
 namespace Welbeza.Services.Engines.ArtworkProducerEngine
 {

@@ -6,9 +6,7 @@ using System.IO;
 using System.Text;
 
 using Welbeza;
-using Welbeza.DataAccess;
 using Welbeza.Framework;
-using Welbeza.ALMediaProcessor;
 
 
 namespace Welbeza.Services.Engines.ArtworkProducerEngine

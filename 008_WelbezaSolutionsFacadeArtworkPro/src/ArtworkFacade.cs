@@ -13,7 +13,6 @@ using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.Solutions.Facade.DAMFacade;
 using Welbeza.Solutions.Facade.TMSFacade;
 using Welbeza.Solutions.Facade.ArtworkProducerFacade;
-using Welbeza.Solutions.Facade.Common;
 using Welbeza.Solutions.Facade.NotificationFacade;
 
 namespace Welbeza.Solutions.Facade.ArtworkProducerFacade

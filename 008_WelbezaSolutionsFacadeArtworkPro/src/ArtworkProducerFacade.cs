@@ -18,8 +18,6 @@ using Microsoft.Office.Interop.Excel;
 using Welbeza;
 using Welbeza.CustomControls;
 using Welbeza.WebServices.ALArtworkProducerWS;
-using Welbeza.WebServices.GetUploadDataWS;
-using Welbeza.WebServices.ManipulationWS;
 using Welbeza.WebServices.ALSearchWS;
 using Welbeza.WebServices.ALDAMWS;
 using Welbeza.Solutions.Facade.CommonFacade;

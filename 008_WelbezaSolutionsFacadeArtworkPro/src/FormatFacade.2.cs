@@ -1,7 +1,6 @@
 using Welbeza.Solutions.Facade.CommonFacade;
 using System;
 using System.Text;
-using Welbeza.Web.Services;
 using System.IO;
 using System.Security;
 using System.Xml;
@@ -12,7 +11,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
     /// <summary>
     /// This FormatFacade class is performing the business logic
     /// </summary>
-    public class FormatFacade : BaseFacade
+    public partial class FormatFacade : BaseFacade
     {
         #region Public Methods
 

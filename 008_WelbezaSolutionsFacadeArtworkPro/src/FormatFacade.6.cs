@@ -6,8 +6,6 @@ using System.IO;
 using System.Xml;
 using System.Data;
 using Welbeza;
-using Welbeza.DataAccess;
-using ALEmail;
 using System.Collections.Generic;
 using System.Xml.XPath;
 using Welbeza.WebServices.ALArtworkProducerWS;

@@ -4,7 +4,6 @@ using System.Text;
 using System.Collections;
 using System.Threading;
 using Welbeza.Solutions.Facade.CommonFacade;
-using Welbeza.WebServices.ALStringsWS;
 using Welbeza.WebServices.ALArtworkProducerWS;
 using System.Web.Services;
 using System.Xml;
