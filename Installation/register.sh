@@ -3,3 +3,7 @@
 # ALCommon.GetInstallationDir() reads. Mono keeps the registry in files (/etc/mono/registry, or MONO_REGISTRY_PATH).
 dir=$(cd "$(dirname "$0")" && pwd)/
 csharp -e "Microsoft.Win32.Registry.LocalMachine.CreateSubKey(\"SOFTWARE\\\\WELBEZA\").SetValue(\"Installed Path\", \"$dir\");"
+# The cataloguer runs on this machine (CatalogerInstalled 1: 014 and 004's MTOMFileTransfer move jobs on this file
+# system) as the primary cataloguer taking the catalog jobs of its own address (CatalogerMachineIP, a setting for this
+# machine; 011 also builds its mount point's share name \\<address>\<folder> from it).
+csharp -e "var objKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(\"SOFTWARE\\\\WELBEZA\"); objKey.SetValue(\"CatalogerInstalled\", \"1\"); objKey.SetValue(\"CatalogerMachineIP\", \"127.0.0.1\");"

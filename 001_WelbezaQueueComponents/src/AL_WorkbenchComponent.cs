@@ -198,7 +198,7 @@ namespace Welbeza.QueueComponents
                 // The event log object is created on first use and reused for later entries.
                 if (EventLogObj == null)
                 {
-                    EventLogObj = new EventLog("SAS MOM");
+                    EventLogObj = new EventLog("SAS MOM", ".", "AL_WorkbenchComponent");
                 }
 
                 System.Text.StringBuilder sb = new System.Text.StringBuilder(50);

@@ -528,20 +528,20 @@ namespace Welbeza.CustomControls
         {
             get
             {
-                if (ViewState["ControlAlignment"] == null || ((string)ViewState["ControlAlignment"]) == "")
+                if (ViewState["ButtonAlignment"] == null || ((string)ViewState["ButtonAlignment"]) == "")
                 {
                     return "left";
                 }
                 else
                 {
-                    return ((string)ViewState["ControlAlignment"]);
+                    return ((string)ViewState["ButtonAlignment"]);
                 }
             }
             set
             {
                 if (value == "left" || value == "right" || value == "center")
                 {
-                    ViewState["ControlAlignment"] = value;
+                    ViewState["ButtonAlignment"] = value;
                 }
             }
         }
@@ -879,10 +879,14 @@ namespace Welbeza.CustomControls
                                                 SavedFilename[m] = s;
                                             }
                                             File.Move(file.Detach(), s);
-                                            FileInfo fileinfo = new FileInfo(s);
-                                            FileSecurity filesecurity = fileinfo.GetAccessControl();
-                                            filesecurity.SetAccessRuleProtection(false, false);
-                                            fileinfo.SetAccessControl(filesecurity);
+                                            // Windows ACLs only (Mono has none to inherit and throws PlatformNotSupportedException)
+                                            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                                            {
+                                                FileInfo fileinfo = new FileInfo(s);
+                                                FileSecurity filesecurity = fileinfo.GetAccessControl();
+                                                filesecurity.SetAccessRuleProtection(false, false);
+                                                fileinfo.SetAccessControl(filesecurity);
+                                            }
                                         }
                                         UploadedFilename[m] = file.WinSafeFileName;
                                     }

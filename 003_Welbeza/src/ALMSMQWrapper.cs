@@ -394,8 +394,9 @@ namespace Welbeza
             catch (MessageQueueException objMsgExcep)
             {
                 // A timeout surfaces as its own exception type, so callers can tell an empty wait
-                // apart from a queue fault.
-                if (objMsgExcep.MessageQueueErrorCode == MessageQueueErrorCode.IOTimeout)
+                // apart from a queue fault. Mono's RabbitMQ provider reports it as a Generic error
+                // "No Message Available".
+                if (objMsgExcep.MessageQueueErrorCode == MessageQueueErrorCode.IOTimeout || objMsgExcep.Message == "No Message Available")
                     throw new MSMQReadTimeoutException(DestinationQueuePath);
                 else
                     throw new MSMQException(objMsgExcep, DestinationQueuePath);

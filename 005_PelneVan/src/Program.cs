@@ -13,6 +13,8 @@ namespace PelneVan
         /// </summary>
         static void Main()
         {
+                // The log4net section of PelneVan.exe.config
+                XmlConfigurator.Configure();
                 ServiceBase[] ServicesToRun;
                 ServicesToRun = new ServiceBase[] { new PelneVanService() };
                 // ServiceBase.Run blocks until the service stops, so it must be started by the

@@ -11,6 +11,7 @@ using Welbeza.Framework;
 using Welbeza.Services.Engines;
 using Welbeza.Services.WindowsService;
 using Welbeza.TextProcessors;
+using ALServiceHeader = Welbeza.WebServices.ALInfrastructureWS.ALServiceHeader;
 
 namespace PelneVan
 {
@@ -561,11 +562,12 @@ namespace PelneVan
         {
             OMInterface om = null;
             string t_result = null;
+            OutputXML = null;
 
             try
             {
                 om = new OMInterface(curUserID, curLanguage, TenantName);
-                t_result = om.GetHierarchialData(InputXML, out OutputXML);
+                t_result = om.GetHierarchialData(InputXML, ref OutputXML);
                 if (t_result != null)
                 {
                     return t_result;
@@ -629,7 +631,7 @@ namespace PelneVan
 
             // A SystemConnect failure is thrown, not returned. The string check in the caller
             // therefore only sees errors from InitStandardParam.
-            t_result = Infrastructure.SystemConnect(t_SysConnUsername, t_SysConnPassword, out ImpersonationToken);
+            t_result = Infrastructure.SystemConnect(t_SysConnUsername, t_SysConnPassword, ref ImpersonationToken);
             if (t_result != null)
             {
                 throw new OMErrorOccurred("Error in System Connect.",t_result);
@@ -872,7 +874,7 @@ namespace PelneVan
             string IsTeradataDB=null;
                  
             Welbeza.WebServices.ALInfrastructureWS.InfrastructureService InfraWS = new Welbeza.WebServices.ALInfrastructureWS.InfrastructureService();            
-            InfraWS.GetTenantSetting(tName, "DATABASE/DATABASETYPE", ref IsTeradataDB);            
+            InfraWS.GetTenantSetting(tName, "CONFIGURATION/DATABASE/DATABASETYPE", ref IsTeradataDB);            
 
             // The database type is compared without regard to case. Any type other than TERADATA
             // counts as supporting full-text search.
@@ -976,9 +978,9 @@ namespace PelneVan
             //Establish connection to tenant and get possible info about user
             try
             {
-                string t_UserInfoXML;
+                string t_UserInfoXML = null;
                 //borrowed Temporarily from Infrastructure
-                string tResult = Infrastructure.ImpersonateUser("Admin", TenantName, ImpersonationToken, str_CallerIdentity, out SessionID, out t_UserInfoXML);
+                string tResult = Infrastructure.ImpersonateUser("Admin", TenantName, ImpersonationToken, str_CallerIdentity, ref SessionID, ref t_UserInfoXML);
                 if (tResult == null && t_UserInfoXML != null)
                 {
                     XmlDocument doc = new XmlDocument();
@@ -1009,13 +1011,13 @@ namespace PelneVan
                 // A zero session id skips the validity check and always impersonates again.
                 if (tSessionID != 0)
                 {
-                    Infrastructure.IsSessionValid(tUserID, tSessionID, tLanguage, TenantName, out IsSessionValid);
+                    Infrastructure.IsSessionValid(tUserID, tSessionID, tLanguage, TenantName, ref IsSessionValid);
                 }
                 if (!IsSessionValid)
                 {
                     //borrowed Temporarily from Infrastructure
-                    string tUserInfoXML;
-                    string tResult = Infrastructure.ImpersonateUser("Admin", TenantName, ImpersonationToken, str_CallerIdentity, out tSessionID, out tUserInfoXML);
+                    string tUserInfoXML = null;
+                    string tResult = Infrastructure.ImpersonateUser("Admin", TenantName, ImpersonationToken, str_CallerIdentity, ref tSessionID, ref tUserInfoXML);
                     if ((tResult == null) && (tUserInfoXML != null))
                     {
                         XmlDocument doc = new XmlDocument();

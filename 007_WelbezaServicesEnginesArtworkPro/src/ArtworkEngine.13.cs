@@ -471,7 +471,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
         }
 
 
-        public string OpenIllustratorSession(string ArtworkID)
+        public string OpenIllustratorSession(string ArtworkID, string SolutionName)
         {
             StringBuilder InputRequest = new StringBuilder();
             string sAssetFilePath = ArtworkProducerCache.GetArtworkOriginalFilePath(TenantName, ArtworkID);

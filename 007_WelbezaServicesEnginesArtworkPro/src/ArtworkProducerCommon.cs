@@ -556,12 +556,12 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
                         // The new name is the cleaned new name followed by "_" and the filter
                         // token. For example "Spring" with token "42" becomes "Spring_42", which
-                        // keeps the ENDSWITH lookup working for later renames. MARKASDELETED 0
+                        // keeps the ENDSWITH lookup working for later renames. MARKEDASDELETED 0
                         // restores the section if it was marked deleted.
                         sbInputXML.AppendFormat(@"<SECTION>
                                                               <SECTIONID>{0}</SECTIONID>
                                                               <NAME>{1}_{2}</NAME>
-                                                              <MARKASDELETED>0</MARKASDELETED>
+                                                              <MARKEDASDELETED>0</MARKEDASDELETED>
                                                                      </SECTION>", str_SectionID, ALSpecialCharHandling.TrimAndReplaceSpecialChars(NewSectionName), System.Security.SecurityElement.Escape(FilterID));
                         objSection = new Section(this.UserID, this.Language, this.TenantName);
                         //Call Update section 

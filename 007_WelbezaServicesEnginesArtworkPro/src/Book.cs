@@ -1528,7 +1528,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
         /// <param name="TaxonomyDataXML">Taxanomy Data</param>
         /// <param name="UpdatedList">List of updates</param>
         /// <returns>Error XML if any error, NULL if successful</returns>
-        public string UpdateBookForDAMChanges(string BookID, string TaxonomyDataXML, ref string UpdatedList)
+        public string UpdateBookWithDAMChanges(string BookID, string TaxonomyDataXML, ref string UpdatedList)
         {
             StringBuilder objSbModelInfo = null;
             OMInterface objForm = null;

@@ -313,7 +313,7 @@ namespace Welbeza.MediaProcessors
                  if (xpNav_MediaResponseXML.SelectSingleNode("EXTRAINFORMATION/JOBDETAILS/REQUESTTOKEN") != null)
                     RequestToken = xpNav_MediaResponseXML.SelectSingleNode("EXTRAINFORMATION/JOBDETAILS/REQUESTTOKEN").Value;
 
-                RequestID = xpNav_MediaResponseXML.SelectSingleNode("REQUESTHEADER/REQUESTID").Value;
+                ThreadObj.RequestID = RequestID = xpNav_MediaResponseXML.SelectSingleNode("REQUESTHEADER/REQUESTID").Value;
 
                 LoginName = xpNav_MediaResponseXML.SelectSingleNode("EXTRAINFORMATION/JOBDETAILS/LOGINNAME").Value;
                 NetworkFolderPath = xpNav_MediaResponseXML.SelectSingleNode("EXTRAINFORMATION/JOBDETAILS/NETWORKFOLDERPATH").Value;
@@ -536,9 +536,9 @@ namespace Welbeza.MediaProcessors
                 AppendToClientLog("After AddMediaProcessorLog/UpdateMediaProcessorLog of exception in ProcessMessage - " + ExceObj.Message, ThreadObj);
                 ReportErrorInEventViewer(ExceObj, MediaRequestXML);
                 AppendToClientLog("After ReportErrorInEventViewer of exception in ProcessMessage - " + ExceObj.Message, ThreadObj);
-                ThreadObj.ErrorXML = "<MESSAGE>" + ExceObj.Message.ToString() + "</MESSAGE>";
+                ThreadObj.ErrorXML = "<MESSAGE>" + System.Security.SecurityElement.Escape(ExceObj.Message.ToString()) + "</MESSAGE>";
                 ThreadObj.ErrorXML += "<ERRORTYPE>EXCEPTION</ERRORTYPE>";
-                ThreadObj.ErrorXML += "<ERRORDETAILS>" + ExceObj.StackTrace + "</ERRORDETAILS>";
+                ThreadObj.ErrorXML += "<ERRORDETAILS>" + System.Security.SecurityElement.Escape(ExceObj.StackTrace) + "</ERRORDETAILS>";
                 UpdateRequestXML("ERROR", xpNav_MediaResponseXML, ThreadObj, CurrentProcessingFileName);
             }
             finally
@@ -2769,7 +2769,7 @@ namespace Welbeza.MediaProcessors
             string AssetCountString = "";
             int ToTalAssetCount = 0;
             
-            SendNotification SendNotificationObj = null;
+            Services.WindowsService.CatalogerHelper.SendNotification SendNotificationObj = null;
 
             try
             {
@@ -2865,7 +2865,7 @@ namespace Welbeza.MediaProcessors
                             if ((UserNotificationPref.SendMailSettings).ToString().CompareTo("ALWAYS") == 0 || ((UserNotificationPref.SendMailSettings).ToString().CompareTo("ONERROR") == 0) && (JobFailed != false))
                             {
                                 GetSenderDetails();
-                                SendNotificationObj = new SendNotification();
+                                SendNotificationObj = new Services.WindowsService.CatalogerHelper.SendNotification();
                                 SendNotificationObj.SenderName = this.SenderName;
                                 SendNotificationObj.SenderEmail = this.SenderEmail;
 
@@ -4156,7 +4156,7 @@ namespace Welbeza.MediaProcessors
         {
             if (EventLogObj == null)
             {
-                EventLogObj = new System.Diagnostics.EventLog("SAS MOM");
+                EventLogObj = new System.Diagnostics.EventLog("SAS MOM", ".", "AssetProcessor");
             }
 
             StringBuilder sb_ErrorText = new StringBuilder(500);
@@ -4170,7 +4170,7 @@ namespace Welbeza.MediaProcessors
         {
             if (EventLogObj == null)
             {
-                EventLogObj = new System.Diagnostics.EventLog("SAS MOM");
+                EventLogObj = new System.Diagnostics.EventLog("SAS MOM", ".", "AssetProcessor");
             }
 
             StringBuilder sb_ErrorText = new StringBuilder(500);

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Text;
 using System.IO;
 using System.Web;
-using ALCommon;
 using System.Diagnostics;
 using System.Collections.Specialized;
 using Welbeza.WebServices;

@@ -6,8 +6,6 @@ using System.IO;
 using System.Text;
 using System.Web.Services;
 using Welbeza.Services.WindowsService.CatalogerHelper;
-using Welbeza.WSReferences.AsynchCatalogerWS;
-using Welbeza.WSReferences.StorageFoundationWS;
 using Welbeza.Services.MediaProcessor.ManagedMediaProcessorWrapper;
 using MEDIAPROCESSORWRAPPERLib;
 using BINHEXTRACTLib;
@@ -597,8 +595,8 @@ using BINHEXTRACTLib;
                 tempFilePath.Remove(0, tempFilePath.Length);
                 tempFilePath.AppendFormat("{0}\\Temporary", this.JobPath);
                 // The machine-level Temp variable is used here rather than the service account's
-                // own user Temp.
-                ThreadContextObj.TempFolderPath = Environment.GetEnvironmentVariable("Temp", EnvironmentVariableTarget.Machine);
+                // own user Temp (ALCommon.GetTempPath: the process temp folder where there is none, as on Mono).
+                ThreadContextObj.TempFolderPath = ALCommon.GetTempPath().TrimEnd('\\', '/');
 
                 //Implemented code to check IsBinHex property.
                 objBinHextract.GetMacTypeAndCreator(ThreadContextObj.OriginalAttrObj.OriginalFilePath);

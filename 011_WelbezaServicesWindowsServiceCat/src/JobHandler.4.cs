@@ -8,22 +8,14 @@ using System.IO;
 using System.Text;
 
 using Welbeza.Services.WindowsService.CatalogerHelper;
-using Welbeza.Services.WindowsService.ALWSReferences;
-using Welbeza.Services.WindowsService.ALCommon;
 
-using Welbeza.Services.WindowsService.ManagedMPWrapper;
 /* To get the Metadata */
-using Welbeza.Services.WindowsService.MetadataToolkit;
-using Welbeza.Services.WindowsService.MetadataToolkit.TiffFEL;
 /* To get information about External Packages Like ImageMagick */
-using Welbeza.Services.WindowsService.ExternalPackagesManagedWrapper;
-using Welbeza.Services.WindowsService.ServiceCommon;
 
 // BINHEX CHANGES START
 
 
 //USED CSBinhexWrapper TO DEAL WITH BINHEX FILES SEPARATELY
-using Welbeza.Services.WindowsService.CSBinhexWrapper;
 
 
 

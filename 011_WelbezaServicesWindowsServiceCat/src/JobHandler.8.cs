@@ -2,19 +2,14 @@ using System;
 using System.Web;
 using System.Xml;
 using System.Xml.XPath;
-using Welbeza.CommonServices.Logger;
 using System.Xml.Xsl;
 using Welbeza;
-using MetadataToolkit;
 using System.Diagnostics;
 using System.Reflection;
 using System.IO;
-using Welbeza.DataAccess;
-using Welbeza.Analytics;
 using Welbeza.Services.WindowsService.CatalogerHelper;
 using System.Data.SqlClient;
 using System.Text;
-using tta.internalWS;
 
 
 namespace Welbeza.Services.WindowsService.CatalogJobProcessor

@@ -4,7 +4,6 @@ using System.IO;
 using System.Xml;
 using XPath = System.Xml.XPath;
 #region 8-Sep-2008(JIRA - AL-595 - Catalogjob service should be able to handle thumbnail generation for .dfont assets)
-using ManagedMediaProcessorWrapper;
 #endregion
 #region 9-Sep-2008(JIRA #CI-414 Catalogjob service should be able to generate text-thumbnail for non-image file types.)
 #endregion
@@ -15,19 +14,6 @@ using System.Drawing.Drawing2D;
 using Welbeza.Services.WindowsService;
 using Welbeza;
 using Welbeza.WebServices.ALSearchWS;
-using Welbeza.WebServices.ALSystemWS;
-using Welbeza.WebServices.ALDigitalAssetWS;
-using CommonFunction = Welbeza.Services.WindowsService.CommonFunction;
-using ConstEntities = Welbeza.ConstEntities;
-using TableAliases = Welbeza.TableAliases;
-using WelbezaTableAliases = Welbeza.WelbezaTableAliases;
-using ConstTaxonomy = Welbeza.ConstTaxonomy;
-using ConstADS = Welbeza.ConstADS;
-using ConstAssets = Welbeza.ConstAssets;
-using CONSTALWS = Welbeza.CONSTALWS;
-using ConstallLowerCase = Welbeza.ConstallLowerCase;
-using ConstStorage = Welbeza.ConstStorage;
-using HandleErrorAndStatus = Welbeza.HandleErrorAndStatus;
 namespace Welbeza.Services.WindowsService.CatalogJobProcessor
 {
     /// <summary>
@@ -227,6 +213,8 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
             public string ThumbMacType;
             public string ThumbMacCreator;
             public bool ManagedGenerator;
+            public string AssetPtr = "0";
+            public string AlertPtr = "0";
             public ThumbnailAttributes()
             {
             }
@@ -253,6 +241,8 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
             public string PrvMacType;
             public string PrvMacCreator;
             public bool ManagedGenerator;
+            public string AssetPtr = "0";
+            public string AlertPtr = "0";
             public PreviewAttributes()
             {
             }
@@ -280,6 +270,8 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
             public string OrgMacCreator;
             public string OriginalGenerator;
             public bool ManagedGenerator;
+            public string AssetPtr = "0";
+            public string AlertPtr = "0";
             public string MetadataProcessor;
             public OriginalAttributes()
             {
@@ -324,6 +316,8 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
             public string str_SectionPath;
             #endregion
             public string MediaProcessor;
+            public int ObjectIDLD;
+            public int ObjectIDLH;
             public ThreadContext()
             {
                 PreviewAttrObj = new PreviewAttributes();

@@ -1,6 +1,5 @@
 namespace Welbeza.Services.WindowsService.CatalogJobProcessor
 {
-    using MetaDataClass;
     using System;
     using System.Collections;
     using System.Collections.Specialized;
@@ -294,7 +293,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                 strb_ErrorMessage = new StringBuilder();
                 // A null result from ImpersonateUser means success. ReturnMessage then holds logon
                 // XML, and the user id is read from its USERID element.
-                ErrorDetails = Infrastructure.ImpersonateUser(UserLoginName, TenantName, ImpersonationToken, str_CallerIdentity, out SessionID, out ReturnMessage);
+                ErrorDetails = Infrastructure.ImpersonateUser(UserLoginName, TenantName, ImpersonationToken, str_CallerIdentity, ref SessionID, ref ReturnMessage);
 
                 if (ErrorDetails == null)
                 {
@@ -577,7 +576,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                     UserID, SessionID, Language, TenantName,
                     CatalogJobID, Welbeza.ALCommon.TrimAndReplaceSpecialChars(JobPath));
 
-            ErrorMessage = Infrastructure.DeleteFolder(JobPath, true, UserID, SessionID, Language, TenantName, strb_AdditionalInfo.ToString());
+            Infrastructure.DeleteFolder(JobPath, true, UserID, SessionID, Language, TenantName, strb_AdditionalInfo.ToString());
         }
 
         /// <summary>
@@ -603,7 +602,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                 }
                 else
                 {
-                    strError = Infrastructure.IsSessionValid(UserID, SessionID, Language, TenantName, out IsSessionValid);
+                    strError = Infrastructure.IsSessionValid(UserID, SessionID, Language, TenantName, ref IsSessionValid);
                     if (!IsSessionValid)
                     {
                         if (!Connect(LoginName))

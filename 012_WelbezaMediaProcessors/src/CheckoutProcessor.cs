@@ -231,9 +231,9 @@ namespace Welbeza.MediaProcessors
 
                 AppendToClientLog("After ReportErrorInEventViewer of exception in ProcessMessage - " + e.Message, ThreadObj);
 
-                ThreadObj.ErrorXML = "<MESSAGE>" + e.Message.ToString() + "</MESSAGE>";
+                ThreadObj.ErrorXML = "<MESSAGE>" + System.Security.SecurityElement.Escape(e.Message.ToString()) + "</MESSAGE>";
                 ThreadObj.ErrorXML += "<ERRORTYPE>EXCEPTION</ERRORTYPE>";
-                ThreadObj.ErrorXML += "<ERRORDETAILS>" + e.StackTrace + "</ERRORDETAILS>";
+                ThreadObj.ErrorXML += "<ERRORDETAILS>" + System.Security.SecurityElement.Escape(e.StackTrace) + "</ERRORDETAILS>";
 
                 UpdateRequestXML("ERROR", xpNav_MediaRequest, ThreadObj, str_DAMJobId);
             }
@@ -2062,7 +2062,7 @@ namespace Welbeza.MediaProcessors
         {
             if (EventLogObj == null)
             {
-                EventLogObj = new EventLog("SAS MOM");
+                EventLogObj = new EventLog("SAS MOM", ".", "CheckoutProcessor");
             }
             StringBuilder str_ErrorMessage;
 
@@ -2077,7 +2077,7 @@ namespace Welbeza.MediaProcessors
         {
             if (EventLogObj == null)
             {
-                EventLogObj = new EventLog("SAS MOM");
+                EventLogObj = new EventLog("SAS MOM", ".", "CheckoutProcessor");
             }
             StringBuilder str_ErrorMessage;
 

@@ -7,7 +7,6 @@ using System.Text ;
 using System.Xml.Linq;
 using Welbeza.Framework;
 using Welbeza.Services.Engines;
-using Welbeza.Services.Common;
 namespace Welbeza.ProcessManager
 {
 	public partial class ProcessManagerClass : WelbezaBase

@@ -21,7 +21,7 @@ namespace Welbeza.ProcessManager
 
     //Class used to perform activities related to Workflow management like taking input of processes,starting and stopping them,
     //Monitoring the processes,List the processes and activities,Reassign activities,Window for the user action,Check resoure permissions.
-    public partial class ProcessManagerClass : Welbeza.Framework.WelbezaBase
+    public partial class ProcessManagerClass : WelbezaBase
     {
         #region Function:CheckActivityFinishMode
 

@@ -8,14 +8,8 @@ using System.Xml.XPath;
 
 using Welbeza.Framework;
 using Welbeza.Services.Engines;
-using WelbeZa.DAM.Common;
-using Welbeza.Exchange;
-using Welbeza.Exchange.ALSchema;
-using Welbeza.Exchange.ALReqSchema;
 
 // Welbeza Security
-using WelbeZa.Common;
-using WelbeZa.Security;
 
 #endregion
 

@@ -3,16 +3,8 @@ using System.Data;
 using System.Text;
 using System.Xml;
 using System.Xml.XPath;
-using Welbeza.DatabaseServices;
-using Welbeza.ALException;
 using System.IO;
 using System.Security;
-using Welbeza.Diagnostics;
-using Welbeza.UniquenessManger;
-using ALEnterpriseWebServices.GlobalWebReference;
-using Welbeza.ALCommon;
-using ALEnterpriseWebServices.Process_Engine;
-using Welbeza.DRMEngine;
 
 namespace Welbeza.ProcessManager
 {

@@ -4,15 +4,8 @@ using System.Text;
 using System.Xml;
 using System.Xml.XPath;
 using System.Xml.Xsl;
-using Welbeza.Automation.Common;
-using Welbeza.Server.Common;
-using Welbeza.Server.ConnectionManager;
-using Welbeza.Server.ALException;
-using Welbeza.Plumtree;
-using Welbeza.Automation.Components;
 using Welbeza.Services.Engines;
 using System.Web.Services;
-using Welbeza.Server.Security;
 
 namespace Welbeza.ProcessManager
 {
@@ -21,7 +14,7 @@ namespace Welbeza.ProcessManager
     /// with its related records, using WelbezaBase members such as UserID, CurrentLanguage and
     /// TenantName.
     /// </summary>
-    public class ProcessManagerClass : WelbezaBase
+    public partial class ProcessManagerClass : WelbezaBase
     {
         /// <summary>
         /// Get the Transition Restriction node from input request XML.

@@ -4,15 +4,9 @@ using System.Text;
 using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
-using Welbeza.AdminEngine.Permission.ServerInterface;
 using log4net;
-using Welbeza.Bridge;
-using ExceptionLogger;
-using ALConstants;
 using System.IO;
 using System.Xml.Linq;
-using WelbeZa.EntityEngine.Materials.ServerInterface;
-using Welbeza.ALCommon.EntityEngine.Interface;
 
 namespace Welbeza.ProcessManager
 {

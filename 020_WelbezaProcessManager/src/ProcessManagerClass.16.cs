@@ -13,7 +13,7 @@ using System.Text;
 
 namespace Welbeza.ProcessManager
 {
-    public class ProcessManagerClass : WelbezaBase
+    public partial class ProcessManagerClass : WelbezaBase
     {
         #region Other Functions
 

@@ -13,7 +13,6 @@ using System.Security.Principal;
 using System.Diagnostics;
 using System.Xml.Xsl;
 using Welbeza.Framework;
-using Welbeza.Services.Framework;
 using Welbeza.Services.Engines;
 using Welbeza.Diagnostic;
 

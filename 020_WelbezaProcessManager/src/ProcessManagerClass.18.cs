@@ -392,7 +392,9 @@ namespace Welbeza.ProcessManager
                             using (FileStream fsImage = new System.IO.FileStream(tempStr_ConsolidateDocumentPath, System.IO.FileMode.Open))
                             {
                                 // The image is re-encoded as JPEG whatever its source format.
-                                iTextSharp.text.Image gif = iTextSharp.text.Image.GetInstance(System.Drawing.Image.FromStream(fsImage), System.Drawing.Imaging.ImageFormat.Jpeg);
+                                MemoryStream msJpeg = new MemoryStream();
+                                System.Drawing.Image.FromStream(fsImage).Save(msJpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                iTextSharp.text.Image gif = iTextSharp.text.Image.GetInstance(msJpeg.ToArray());
                                 gif.BorderWidth = 0.0f;
                                 document.Add(gif);
                             }

@@ -9,12 +9,8 @@ namespace Welbeza.ProcessManager
 	using System.IO;
 	using System.Text;
 	using System.Configuration;
-	using Welbeza.ProcessManager.Resources;
-	using Welbeza.Common;
-	using Welbeza.Interfaces;
 	using Welbeza.Diagnostic;
 	using Welbeza.Framework;
-	using Welbeza.ProcessScheduler;
 	using Welbeza.Services.Engines;
 
 	#endregion Using directives.

@@ -832,18 +832,18 @@ namespace Welbeza.ProcessManager
                 // expects.
                 System.Drawing.Color Color = System.Drawing.Color.FromArgb(Convert.ToInt32((comments[i] as Hashtable)["color"]));
                 PdfAnnotation AnnCom = new PdfAnnotation(stamper.Writer, rect);
-                AnnCom.Put(PdfName.SUBTYPE, PdfName.TEXT);
-                AnnCom.Put(PdfName.TYPE, PdfName.ANNOT);
+                AnnCom.Put(PdfName.Subtype, PdfName.Text);
+                AnnCom.Put(PdfName.TYPE, PdfName.Annot);
                 AnnCom.Color = new BaseColor(Color);
                 AnnCom.Put(PdfName.T, new PdfString(Convert.ToString((comments[i] as Hashtable)["authorName"]), PdfObject.TEXT_UNICODE));
-                AnnCom.Put(PdfName.CONTENTS, new PdfString(Convert.ToString((comments[i] as Hashtable)["content"]), PdfObject.TEXT_UNICODE));
+                AnnCom.Put(PdfName.Contents, new PdfString(Convert.ToString((comments[i] as Hashtable)["content"]), PdfObject.TEXT_UNICODE));
                 // "GMT" is removed so that the text left over after it matches the ParseExact
                 // pattern. Any other shape throws FormatException.
                 string ModifiedDate = Convert.ToString((comments[i] as Hashtable)["lastModified"]).Replace("GMT", "");
                 AnnCom.Put(PdfName.M, new PdfDate(DateTime.ParseExact(ModifiedDate, "ddd MMM dd HH:mm:ss zzzz yyyy", null)));
                 // IRT marks each note as a reply to the parent annotation ann, which must already
                 // have an indirect reference.
-                AnnCom.Put(PdfName.IRT, ann.IndirectReference);
+                AnnCom.Put(PdfName.Irt, ann.IndirectReference);
                 stamper.AddAnnotation(AnnCom, pageno);
             }
         }

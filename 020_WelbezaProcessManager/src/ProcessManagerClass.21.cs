@@ -9,11 +9,9 @@ using System.Xml.XPath;
 
 using Welbeza.Services;
 
-using ALCommon;
 using Welbeza.Framework;
 using Welbeza.Services.Engines;
 using ftp = System.Net.WebRequestMethods.Ftp;
-using Welbeza.Services.Manager;
 using Welbeza.Diagnostic;
 using System.Net;
 
@@ -21,13 +19,9 @@ using iTextSharp.text;
 using iTextSharp.text.pdf;
 using iTextSharp.text.pdf.annotations;
 using iTextSharp.text.html.simpleparser;
-using Base64 = iTextSharp.text.pdf.codec.Base64;
-using AL_WSReferences;
 using PDF = iTextSharp.text.pdf;
 
 using System.Linq;
-using Welbeza.Engines;
-using ALWebServiceInterface;
 namespace Welbeza.ProcessManager
 {
 	public partial class ProcessManagerClass : WelbezaBase
@@ -38,7 +32,7 @@ namespace Welbeza.ProcessManager
 			// Convert.ToInt16 throws OverflowException for page numbers above 32767, and a page
 			// missing from the reader makes GetPageNRelease or GetPageSize fail.
 			int interval = Convert.ToInt16(o["PageNo"]);
-			Rectangle size = reader.GetPageSize(reader.GetPageNRelease(interval));
+			Rectangle size = PdfReader.GetPageSize(reader.GetPageNRelease(interval));
 
 			float x = size.Width;
 			float y = size.Height;
@@ -73,17 +67,17 @@ namespace Welbeza.ProcessManager
 			// The first circle paints a grey-to-white radial halo just past the radius; the second
 			// circle, drawn after it, fills the annotation colour with a white outline, so the
 			// order keeps the coloured disc on top.
-			PdfShadingPattern pattern = new PdfShadingPattern(PdfShading.SimpleRadial(stamper.Writer, minX, minY, num5 - 2f, minX, minY, num5 + 1f, BaseColor.LIGHT_GRAY, BaseColor.WHITE));
+			PdfShadingPattern pattern = new PdfShadingPattern(PdfShading.SimpleRadial(stamper.Writer, minX, minY, num5 - 2f, minX, minY, num5 + 1f, BaseColor.LightGray, BaseColor.White));
             radialCircle.SetShadingFill(pattern);
             radialCircle.Circle(minX, minY, num5 + 1f);
             radialCircle.Fill();
-            radialCircle.SetRGBColorStroke(System.Drawing.Color.White.R, System.Drawing.Color.White.G, System.Drawing.Color.White.B);
-            radialCircle.SetRGBColorFill(color.R, color.G, color.B);
+            radialCircle.SetRgbColorStroke(System.Drawing.Color.White.R, System.Drawing.Color.White.G, System.Drawing.Color.White.B);
+            radialCircle.SetRgbColorFill(color.R, color.G, color.B);
             radialCircle.Circle(minX, minY, num5);
             radialCircle.FillStroke();
 			// The template becomes the normal appearance, so viewers draw this icon instead of a
 			// default one.
-			annotation.SetAppearance(PdfAnnotation.APPEARANCE_NORMAL, radialCircle);
+			annotation.SetAppearance(PdfAnnotation.AppearanceNormal, radialCircle);
             stamper.AddAnnotation(annotation, interval);
 			// Only comments[0] fills the annotation itself; AddComments receives the full set.
 			AddComments(annotation, rect, comments, stamper, interval);
@@ -93,7 +87,7 @@ namespace Welbeza.ProcessManager
 		private void AddAreaAnnotation(Hashtable o, Hashtable comments, PdfStamper stamper, PdfReader reader)
 		{
 			int interval = Convert.ToInt16(o["PageNo"]);
-			Rectangle size = reader.GetPageSize(reader.GetPageNRelease(interval));
+			Rectangle size = PdfReader.GetPageSize(reader.GetPageNRelease(interval));
 
 			float x = size.Width;
 			float y = size.Height;
@@ -101,7 +95,7 @@ namespace Welbeza.ProcessManager
             Rectangle rect = getBounds(stamper, interval, x, y, rect2);
             PdfContentByte canvas = stamper.GetOverContent(interval);
             System.Drawing.Color color = System.Drawing.Color.FromArgb(Convert.ToInt32(o["color"]));
-            canvas.SetRGBColorStroke(color.R, color.G, color.B);
+            canvas.SetRgbColorStroke(color.R, color.G, color.B);
             // Border 15 sets all four side flags (left, right, top, bottom) so the stroked box is
             // closed.
             rect.Border = 15;
@@ -128,7 +122,7 @@ namespace Welbeza.ProcessManager
 		private void AddHighlightAnnotation(Hashtable o, Hashtable comments, PdfStamper stamper, PdfReader reader)
 		{
 			int interval = Convert.ToInt16(o["PageNo"]);
-			Rectangle size = reader.GetPageSize(reader.GetPageNRelease(interval));
+			Rectangle size = PdfReader.GetPageSize(reader.GetPageNRelease(interval));
 
 			float x = size.Width;
 			float y = size.Height;
@@ -169,7 +163,7 @@ namespace Welbeza.ProcessManager
                 annotation.DateTime = DateTime.ParseExact(lastModified, "ddd MMM dd HH:mm:ss zzzz yyyy", null);
                 // QuadPoints sets the marked regions, while Rectangle keeps the outer box of the
                 // whole selection.
-                annotation.Put(PdfName.QUADPOINTS, array);
+                annotation.Put(PdfName.Quadpoints, array);
                 stamper.AddAnnotation(annotation, interval);
                 AddComments(annotation, rect, comments, stamper, interval);
             }
@@ -179,7 +173,7 @@ namespace Welbeza.ProcessManager
 		private void AddStrikeoutAnnotation(Hashtable o, Hashtable comments, PdfStamper stamper, PdfReader reader)
 		{
 			int interval = Convert.ToInt16(o["PageNo"]);
-			Rectangle size = reader.GetPageSize(reader.GetPageNRelease(interval));
+			Rectangle size = PdfReader.GetPageSize(reader.GetPageNRelease(interval));
 
 			float x = size.Width;
 			float y = size.Height;
@@ -215,7 +209,7 @@ namespace Welbeza.ProcessManager
                 }
                 string lastModified = Convert.ToString((comments[0] as Hashtable)["lastModified"]).Replace("GMT", "");
                 annotation.DateTime = DateTime.ParseExact(lastModified, "ddd MMM dd HH:mm:ss zzzz yyyy",null);
-                annotation.Put(PdfName.QUADPOINTS, array);
+                annotation.Put(PdfName.Quadpoints, array);
                 stamper.AddAnnotation(annotation, interval);
                 AddComments(annotation, rect, comments, stamper, interval);
             }

@@ -4,11 +4,9 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using Welbeza.Services.Engines;
-using Welbeza.Services.Contracts;
 using System.IO;
 using System.Xml.XPath;
 using Welbeza.Framework;
-using Welbeza.SCEngine;
 using Welbeza.Diagnostic;
 using System.Collections;
 
@@ -585,7 +583,7 @@ namespace Welbeza.ProcessManager
 
             // The parameter is reused to receive the search result, so after this call it holds
             // XML rather than the process ID.
-            strError = oOM.GetHierarchialData(strBSearchXML.ToString(), out str_WorkflowProcessID);
+            strError = oOM.GetHierarchialData(strBSearchXML.ToString(), ref str_WorkflowProcessID);
 
             if (strError == null)
             {

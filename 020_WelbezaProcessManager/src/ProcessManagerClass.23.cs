@@ -1,7 +1,5 @@
 using System.Xml;
 using System.Text;
-using Welbeza.Infrastructure.Engine;
-using AL_WSReferences;
 
 namespace Welbeza.ProcessManager
 {

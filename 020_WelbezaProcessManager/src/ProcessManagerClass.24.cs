@@ -11,8 +11,6 @@ using System.Data;
 using System.Text;
 using Welbeza.Framework;
 using Welbeza.Services.Engines;
-using Welbeza.DAM;
-using Welbeza.Web.WebSecurity;
 
 
 #endregion

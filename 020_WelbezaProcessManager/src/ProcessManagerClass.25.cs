@@ -5,15 +5,8 @@ using System.Xml.XPath;
 using System.IO;
 using System.Xml;
 using System.Text;
-using Welbeza.Common;
 using Welbeza.Diagnostic;
-using Welbeza.Utilities;
-using Welbeza.AlCommonExtention;
-using AL_WSReferences;
-using WSResHandler = AL_WSReferences.WorkFlowDesignerWSResHandler;
-using ALXMLValidation;
 using System.Xml.Linq;
-using DAMEngine;
 
 namespace Welbeza.ProcessManager
 {

@@ -7,8 +7,6 @@ using System.IO;
 using System.Security;
 using Welbeza.Services.Engines;
 using Welbeza.Framework;
-using WorkflowAPI;
-using Welbeza.Activity;
 using Welbeza.Diagnostic;
 
 namespace Welbeza.ProcessManager
@@ -212,7 +210,7 @@ namespace Welbeza.ProcessManager
                     {
                         // Create all the Activities and transitions of the Process Definition in Process Instance
                         errorobj = CreateActivitiesAndTransitionsForProcess(ProcessDefinitionID, PackageDefinitionID, strProcessInstanceID, startDate
-                                                                     , navigator, processInstXPathDoc, out duration, out strInputXML);
+                                                                     , navigator, processInstXPathDoc, out duration, out strInputXML); System.Console.Error.WriteLine("DBG26 " + errorobj);
 
                         // A failure from CreateActivitiesAndTransitionsForProcess does not return
                         // at once; errorobj keeps the error, the steps below still run, and
@@ -401,7 +399,7 @@ namespace Welbeza.ProcessManager
                         operation.AddParameter("INPUTXML", sb.ToString());
                         queue.AddOperation(operation);
                         strInputXML = queue.Xml;
-                        errorobj = omifce.Execute(ref strInputXML);
+                        errorobj = omifce.Execute(ref strInputXML); System.Console.Error.WriteLine("DBG " + errorobj + "\nIN " + strInputXML);
                         if (errorobj != null)
                         {
                             sb = new StringBuilder();

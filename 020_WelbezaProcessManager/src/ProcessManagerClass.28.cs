@@ -1,9 +1,8 @@
 using System;
-using Welbeza.Framework.Storage;
 
 namespace Welbeza.ProcessManager
 {
-    public class ProcessManagerClass : WelbezaBase
+    public partial class ProcessManagerClass : WelbezaBase
     {
         /// <summary>
         /// This function calculates the Expected Start Date and Expected Due date for the activities of a process instance

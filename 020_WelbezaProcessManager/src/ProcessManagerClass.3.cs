@@ -3,9 +3,7 @@ using System.Text;
 using System.Xml;
 using Welbeza.Framework;
 using Welbeza.Diagnostic;
-using Welbeza.Services.Common;
 using Welbeza.Services.Engines;
-using Welbeza.Framework.ObjectModelEngine;
 
 
 namespace Welbeza.ProcessManager

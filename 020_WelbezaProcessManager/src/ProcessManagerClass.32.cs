@@ -4,18 +4,8 @@ using System.Text;
 using System.Xml;
 using System.Xml.XPath;
 using Welbeza;
-using Welbeza.ALEngine;
-using Welbeza.Infrastructureengine;
-using Welbeza.Common;
-using Welbeza.Common.VO;
 using System.IO;
 using System.Security;
-using Welbeza.AccountDefinition;
-using ALWebServiceInterface.Messaging;
-using Welbeza.ALWebService.Messaging.VO;
-using Welbeza.WebserviceReferences;
-using Welbeza.MessageBoardEngine;
-using Welbeza.ObjectManager;
 
 #pragma warning disable 1591
 

@@ -1,20 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Welbeza.Threading;
 using System.Xml;
 using System.IO;
-using Welbeza.MessageBoard;
 using System.Security.Policy;
 using System.Web;
 using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.Diagnostics;
-using ProcessManager;
-using AL_WSReferences.ObjectManagerWS;
-using AL_WSReferences.MessageEngineWS;
 using System.Linq;
-using AL_WSReferences.DMSWS;
 
 namespace Welbeza.ProcessManager
 {

@@ -14,18 +14,6 @@ using System.IO;
 using System.Xml.Xsl;
 using System.Xml.XPath;
 
-using Welbeza.Infrastructure;
-using Welbeza.Messaging;
-using Welbeza.Spooler;
-using Welbeza.CentralException;
-using Welbeza.Interface;
-using Welbeza.CoreEngine;
-using Welbeza.DAMEngine;
-using Welbeza.AccessLayer;
-using Welbeza.XmlValidator;
-using Welbeza.InfrastructureEngine;
-using ALSM;
-using ALBiz;
 #endregion
 
 namespace Welbeza.ProcessManager
@@ -513,7 +501,7 @@ namespace Welbeza.ProcessManager
 			Port objPort = null;
 			Service objService = null;
 			Binding objBinding = null;
-			Operation objOperation = null;
+			System.Web.Services.Description.Operation objOperation = null;
 			Message obj_WSDLMessage = null;
 
 			//-------Variables for Manipulate SOAPBinding and Operation Actions
@@ -576,7 +564,7 @@ namespace Welbeza.ProcessManager
 
 							//---Fill NameValueCollection
 							int32_KeyCount = 0;
-							foreach (Operation objOperation1 in objPortType.Operations)
+							foreach (System.Web.Services.Description.Operation objOperation1 in objPortType.Operations)
 							{
 								// NameValueCollection.Add keeps every value added under the same
 								// key, so an overloaded name collects several indices. For

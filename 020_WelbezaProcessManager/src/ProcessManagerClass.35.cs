@@ -12,26 +12,15 @@ namespace Welbeza.ProcessManager
     using System.Threading;
     using System.Collections.Specialized;
     using System.Data;
-    using Common;
-    using Sequel;
-    using Sequel.FilterEngine;
-    using Sequel.FilterEngine.Interface;
-    using Framework.PSReplicate;
     using Welbeza.Framework;    
-    using Event;
-    using WorkOfLifeEngine;
     using Welbeza.Services;
-    using Welbeza.Notification;
     using Welbeza.Services.Engines;
     using System.Xml.Schema;
-    using Proxies.AL_WSReferences;
     using System.Web.Services.Description;
-    using Welbeza.Services.WF;
-    using Welbeza.ALWebServiceInterface;
 
     #endregion
 
-    public class ProcessManagerClass : WelbezaBase
+    public partial class ProcessManagerClass : WelbezaBase
     {
         #region WebService Activity
 

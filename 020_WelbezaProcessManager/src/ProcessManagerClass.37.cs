@@ -8,7 +8,6 @@ using System.Xml.XPath;
 using Welbeza.Diagnostic;
 using Welbeza.Framework;
 using Welbeza.Services.Engines;
-using Norvano.AL.Framework.Engine.ProcessManagerEngine;
 using System.Collections.Generic;
 #endregion
 

@@ -12,6 +12,7 @@ namespace Welbeza.ProcessManager
 
     using Welbeza.Services.Engines;
     using Welbeza.Services.Engines.DAMEngine;
+    using DAMEngine = Welbeza.Services.Engines.DAMEngine;
     using Welbeza.Services.Engines.MessageBoardEngine;
 
     using Welbeza.Framework;

@@ -10,13 +10,11 @@ using System.Xml.Linq;
 using Welbeza.Diagnostic;
 using Welbeza.Framework;
 using Welbeza.Services.Engines;
-using AL.WSReference;
-using WelbezaWS.Approvals;
 
 
 namespace Welbeza.ProcessManager
 {
-    public class ProcessManagerClass : WelbezaBase
+    public partial class ProcessManagerClass : WelbezaBase
     {
         /// <summary>
         /// Gets the quck preview file from the arguments from the Workflow Process

@@ -279,7 +279,7 @@ namespace Welbeza.ProcessManager
 				{
 					objDT.AddSourceFilter("SRC_TARGET_FILTER", sbFilter.ToString());
 					objDT.SolutionName = solutionName;
-					errorXML = objDT.GetTransferredDataXML("CREATE", ref outputXML);
+					errorXML = objDT.GetTransferredDataXML("CREATE", out outputXML);
 					if (string.IsNullOrEmpty(errorXML) && !string.IsNullOrEmpty(outputXML))
 					{
 						xpd = new XPathDocument(new StringReader(outputXML));
@@ -584,7 +584,7 @@ namespace Welbeza.ProcessManager
 
 			strInstallDir = ALCommon.GetInstallationDir();
 			sbXslPath = new StringBuilder();
-			sbXslPath.AppendFormat("{0}\\XSLT\\PROCESSDESIGNER\\GetHierarchicalData.xslt", strInstallDir);
+			sbXslPath.AppendFormat("{0}\\XSLT\\ProcessDesigner\\GetHierarchicalData.xslt", strInstallDir);
 			myXslCompiledTrans = new XslCompiledTransform();
 			// The stylesheet is read from the installation directory on every call, so a missing
 			// or invalid file throws here before any search runs.
@@ -614,9 +614,9 @@ namespace Welbeza.ProcessManager
 				memStream.Flush();
 				srReader.Close();
 				// The text before the first line break is dropped, which removes the leading
-				// declaration line from the output. If the output has no "\r\n", IndexOf returns
-				// -1 and Substring throws.
-				int index = strXsltOutput.IndexOf("\r\n", 0);
+				// declaration line from the output. Lines end in "\n" (alone on Mono, after "\r" on
+				// Windows); if the output has none, IndexOf returns -1 and Substring throws.
+				int index = strXsltOutput.IndexOf("\n", 0);
 				strXsltOutput = strXsltOutput.Substring(index);
 			}
 
@@ -640,7 +640,7 @@ namespace Welbeza.ProcessManager
 					sbXslPath.Remove(0, sbXslPath.Length);
 					// The filter XML goes through a second stylesheet that puts the filters into
 					// the sequence the search expects, and the builder is reused for that path.
-					sbXslPath.AppendFormat("{0}\\XSLT\\PROCESSDESIGNER\\GetHierarchicalFilter.xslt", strInstallDir);
+					sbXslPath.AppendFormat("{0}\\XSLT\\ProcessDesigner\\GetHierarchicalFilter.xslt", strInstallDir);
 					myXslCompiledTrans = new XslCompiledTransform();
 					myXslCompiledTrans.Load(sbXslPath.ToString());
 					srStringReader = new StringReader(FilterXML);
@@ -667,7 +667,7 @@ namespace Welbeza.ProcessManager
 
 						memStream.Flush();
 						srReader.Close();
-						int index = strXsltOutput.IndexOf("\r\n", 0);
+						int index = strXsltOutput.IndexOf("\n", 0);
 						strXMLOutput = strXsltOutput.Substring(index);
 					}
 

@@ -10,7 +10,6 @@ using System.Linq;
 
 using Welbeza.Framework ;
 using Welbeza.Diagnostic;
-using Welbeza.License;
 
 namespace Welbeza.ProcessManager
 {

@@ -11,20 +11,10 @@ namespace Welbeza.ProcessManager
     using System.Xml;
     using System.Xml.XPath;
 
-    using Welbeza.Comments;
     using Welbeza.Diagnostic;
     using Welbeza.Framework;
-    using Welbeza.Localization;
-    using Welbeza.Sql;
-    using Welbeza.WorkflowEngine.Procedures;
 
-    using Fentavio.AL.Common;
-    using Fentavio.AL.Common.Cache;
-    using Fentavio.AL.Common.Common;
-    using Fentavio.AL.Common.DataAccessLayer;
 
-    using Rules = WelbezaWCFService.Library.BusinessLogicLayer.Procedures.Rules;
-    using Workflow = WelbezaWCFService.Library.BusinessLogicLayer.Procedures.Workflow;
 
     public partial class ProcessManagerClass : WelbezaBase
     {

@@ -6,9 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using Welbeza.Contracts;
 using Welbeza;
-using Welbeza.Contracts.ReadOnly;
 namespace Welbeza.ProcessManager
 {
     public partial class ProcessManagerClass : WelbezaBase

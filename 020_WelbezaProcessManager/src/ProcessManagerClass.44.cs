@@ -9,8 +9,8 @@ using System.Security;
 using Welbeza.Diagnostic;
 using Welbeza.Framework;
 
-using Welbeza.Services.Engines.InfrastructureEngine;
 using Welbeza.Services.Engines;
+using Welbeza.Services.Engines.NotificationEngine;
 #region Namespace Description
 /// WhatsInIt:
 /// This dll contains method to manage processes and related events.
@@ -707,7 +707,7 @@ namespace Welbeza.ProcessManager
                         RDFXml = stbuilder.ToString();
                         // Execute takes RDFXml by reference, so afterwards RDFXml holds the
                         // response that the ID extraction and parsing below read.
-                        call_Error = om.Execute(ref RDFXml);
+                        call_Error = om.Execute(ref RDFXml); System.Console.Error.WriteLine("DBG44 " + call_Error + "\n" + RDFXml);
 
                         if (string.IsNullOrEmpty(call_Error))
                         {

@@ -3,10 +3,6 @@ using Welbeza.Diagnostic;
 using System.Text;
 using System.Collections.Generic;
 using log4net;
-using Welbeza.EngineCommon;
-using Common;
-using ObjectManagerInterface;
-using DAMEngine;
 
 namespace Welbeza.ProcessManager
 {

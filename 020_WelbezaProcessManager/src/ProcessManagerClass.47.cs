@@ -5,13 +5,8 @@ using System.Xml.Xsl;
 using System.Data;
 using System.Xml.XPath;
 using System.Resources;
-using Welbeza.Log;
 using Welbeza.Framework;
-using Common;
-using Welbeza.ALCommonExtension;
-using Welbeza.ServiceInterface;
 using Microsoft.Win32;
-using Welbeza.BizComponents;
 using System.Diagnostics;
 using System.Collections;
 

@@ -15,15 +15,8 @@ using System.Drawing.Drawing2D;
 
 #region Welbeza Namespaces
 using Welbeza.Framework;
-using Welbeza.Services.Framework;
 using Welbeza.Diagnostic;
 using Welbeza.Services.Engines;
-using Welbeza.WSServices;
-using Welbeza.ObjectManager;
-using Welbeza.Common;
-using ALResourceManager.Managers;
-using ALResourceManager.Converters;
-using Welbeza.WorkflowProxy;
 using iTextSharp.text.pdf;
 using iTextSharp.text;
 using log4net;

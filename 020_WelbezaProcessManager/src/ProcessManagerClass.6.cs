@@ -7,17 +7,9 @@ using System.Text;
 using System.Xml.XPath;
 using System.Xml.Xsl;
 using System.Xml.Schema;
-using ALEngine;
-using Welbeza.Engines.DAMEngine;
-using Welbeza.Collaboration.MessageBoardEngine;
-using Welbeza.Collaboration.ProcessManager;
-using Welbeza.Collaboration.Records;
-using Welbeza.eQMS.Changerequest;
 using Welbeza.Diagnostic;
 
-using WorkFlowManager = ALWorkFlowManager.WorkFlowManager;
 using System.Web.Services.Protocols;
-using ALEngine.WebServiceClasses;
 
 namespace Welbeza.ProcessManager
 {
@@ -296,7 +288,7 @@ namespace Welbeza.ProcessManager
 					{
 						// A failed search is wrapped as a process-fetch error. No update is
 						// attempted, and the out values keep the caller's figures.
-						objALError = new ALError(ErrorCodes.ProcessMgmt.PROCESS_WF_GETPROCESS,"Error while getting process",ErrorObjectType.ProcessObj,"Entity",ErrorType.FW_ERR,null,strALError);
+						objALError = new ALError(ErrorCodes.PROCESS_WF_GETPROCESS,"Error while getting process",ErrorObjectType.ProcessObj,"Entity",ErrorType.FW_ERR,null,strALError);
 						strALError = objALError.Serialize();						
 					}
 				}
@@ -341,7 +333,7 @@ namespace Welbeza.ProcessManager
 					{
 						// A save failure is wrapped with the percent-done error code before it is
 						// returned to the caller.
-						strALError = PrepareErrorXML(strALError,ErrorCodes.ProcessMgmt.PROCESS_WF_CHKCALC_UPD_PERCENTDONE,ErrorObjectType.ProcessObj);					
+						strALError = PrepareErrorXML(strALError,ErrorCodes.PROCESS_WF_CHKCALC_UPD_PERCENTDONE,ErrorObjectType.ProcessObj);					
 					}
 				}
 			}
@@ -349,7 +341,7 @@ namespace Welbeza.ProcessManager
             {            
 				// Any exception is logged and reported, and all three out values are reset to 0 so
 				// callers do not act on partial results.
-				objALError = new ALError(ErrorCodes.ProcessMgmt.PROCESS_WF_CHKCALC_UPD_PERCENTDONE,"Exception while Calculating PercentDone for process .",ErrorObjectType.ProcessObj,"Entity",ErrorType.FW_ERR,ExceptionObj,WFProcessNode.ToString());
+				objALError = new ALError(ErrorCodes.PROCESS_WF_CHKCALC_UPD_PERCENTDONE,"Exception while Calculating PercentDone for process .",ErrorObjectType.ProcessObj,"Entity",ErrorType.FW_ERR,ExceptionObj,WFProcessNode.ToString());
 				strALError = objALError.Serialize();
 				ExceptionTracing.LogError(TenantName, strALError); 
 				PercentDone = 0;
@@ -428,7 +420,7 @@ namespace Welbeza.ProcessManager
 			{
 				sbNameValues = new StringBuilder(10);
 				sbNameValues.Append("Number of Days = " + NoOfDays);
-				objALError = new ALError(ErrorCodes.ProcessMgmt.PROCESS_WF_CHANGEWFTIME,"Exception while converting Days to minutes.",ErrorObjectType.ActivityObj,"Entity",ErrorType.FW_ERR,ExceptionObj,sbNameValues.ToString());
+				objALError = new ALError(ErrorCodes.PROCESS_WF_CHANGEWFTIME,"Exception while converting Days to minutes.",ErrorObjectType.ActivityObj,"Entity",ErrorType.FW_ERR,ExceptionObj,sbNameValues.ToString());
 				strALError = objALError.Serialize();
 				ExceptionTracing.LogError(TenantName, strALError); 
 				return 0;
@@ -612,7 +604,7 @@ namespace Welbeza.ProcessManager
                   
                 sbNameValues = new StringBuilder(10);
                 sbNameValues.Append("ProcessID  = " + WFProcessID);
-                objALError = new ALError(ErrorCodes.ProcessMgmt.PROCESS_WF_ISSUBMIT_VALID, "Exception in IsSubmitValid().", ErrorObjectType.ProcessObj, "Entity", ErrorType.FW_ERR,objException,sbNameValues.ToString());
+                objALError = new ALError(ErrorCodes.PROCESS_WF_ISSUBMIT_VALID, "Exception in IsSubmitValid().", ErrorObjectType.ProcessObj, "Entity", ErrorType.FW_ERR,objException,sbNameValues.ToString());
                 strALError = objALError.Serialize();
                 ExceptionTracing.LogError(TenantName, strALError); 
                 return false;

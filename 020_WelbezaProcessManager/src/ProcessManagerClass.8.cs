@@ -4,7 +4,6 @@ using System.Text;
 using System.Xml.XPath;
 using Welbeza.Framework;
 using Welbeza.Services.Engines;
-using Common;
 
 namespace Welbeza.ProcessManager
 {

@@ -8,9 +8,7 @@ using System.Collections.Specialized;
 using System.Web;
 using System.Web.Services;
 using Welbeza.Services;
-using Welbeza.Services.Document;
 using Welbeza.Services.Engines;
-using ALWebServiceInterface;
 
 namespace Welbeza.ProcessManager
 {

@@ -1,5 +1,3 @@
-using Welbeza.ALExtension;
-using Welbeza.ALStorage;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -9,9 +7,6 @@ using System.Text;
 using System.Web.Services;
 using System.Xml;
 using Welbeza.Services.Engines;
-using Welbeza.ALCommon.ObjectTypeNavigation;
-using Welbeza.ALCommon.Search;
-using Welbeza.ALCommon.Interfaces;
 using Welbeza.Diagnostic;
 using Welbeza.Framework;
 

@@ -10,11 +10,8 @@ using System.Xml.Xsl; //to use XslCompiledTransform class.
 using System.Text; //to use StringBuilder class.
 using System.IO; //to use MemoryStream class..
 using Welbeza.Framework;
-using Welbeza.EngineConnector;
 using Welbeza.Diagnostic;
-using Welbeza.Data;
 using Welbeza.Services.Engines;
-using Welbeza.ResourceMgt;
 
 #endregion
 namespace Welbeza.ProcessManager

@@ -6,19 +6,11 @@ using System.Text;
 using System.Web;
 using System.Security.Cryptography;
 using System.Web.Services.Protocols;
-using ALCommon;
 using ALCommonExtension;
 
-using EngineDAM;
 using Welbeza.Services.Engines;
-using Welbeza.Services.DAM;
-using Welbeza.Services.Security.Authentication;
-using Welbeza.Services.Security;
 using Welbeza.Services;
-using Welbeza.TransactionQueue;
-using Welbeza.ProcessEngine;
 using Welbeza.Framework;
-using Welbeza.Framework.SMTPMail;
 
 namespace Welbeza.ProcessManager
 {

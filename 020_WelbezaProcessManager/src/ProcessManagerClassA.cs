@@ -5,13 +5,8 @@ using System.IO;
 using System.Xml.XPath;
 using System.Xml.Serialization;
 using System.Text;
-using AL_WSReferences.Framework;
-using AL_WSReferences.InfrastructureEngine;
 using Welbeza.Framework;
 using Welbeza.Services.Engines;
-using Welbeza.Services.Workflow;
-using Welbeza.Integration.MappingEngine;
-using Welbeza.Integration.AddToQueue;
 
 namespace Welbeza.ProcessManager
 {

@@ -10,8 +10,6 @@ using System.Web.Services.Description;
 using Welbeza.Services.Engines;
 using Welbeza.Framework;
 using Welbeza.Diagnostic;
-using Welbeza.Framework.DAOObjects;
-using Welbeza.Services.Configuration;
 
 namespace Welbeza.ProcessManager
 {
@@ -263,8 +261,8 @@ namespace Welbeza.ProcessManager
             <RELATIONSHIP NAME='SUBFLOWACTIVITY'>
                 <SELECTLIST>
                     <EXPRESSION>
-                        <FIELDNAME>ACTIVITYID</FIELDNAME>
-                        <ALIAS>ACTIVITYID</ALIAS>
+                        <FIELDNAME>WORKFLOWPROCESSID</FIELDNAME>
+                        <ALIAS>WORKFLOWPROCESSID</ALIAS>
                     </EXPRESSION>
                     <EXPRESSION>
                         <FIELDNAME>STATUS</FIELDNAME>

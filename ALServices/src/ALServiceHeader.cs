@@ -17,5 +17,6 @@ namespace Welbeza.ALServices
         public UInt64 UserID;
         public string TenantName;
         public string Language;
+        public string SolutionName;
     }
 }

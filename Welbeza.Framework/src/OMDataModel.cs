@@ -16,6 +16,8 @@ namespace Welbeza.Framework
         public string Key;
         public int TypeID;
         public bool Facet;
+        // The field that finds the object when an UPDATE carries no key ("" for none)
+        public string FindBy;
         public Dictionary<string, string> Attributes = new Dictionary<string, string>();
 
         public string Table
@@ -73,6 +75,7 @@ namespace Welbeza.Framework
                 objEntity.Key = objEntityNode.GetAttribute("KEY");
                 objEntity.TypeID = ++iTypeID;
                 objEntity.Facet = objEntityNode.GetAttribute("FACET") == "TRUE";
+                objEntity.FindBy = objEntityNode.GetAttribute("FINDBY");
                 foreach (string strKind in new string[] { "TEXT", "NUMBER", "DATE", "XML", "FILE" })
                 {
                     foreach (string strAttribute in objEntityNode.GetAttribute(strKind).Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))

@@ -37,7 +37,8 @@ namespace Welbeza.Framework
                 XmlDocument objQueueDoc = Load(OperationQueueXML);
                 objConnection = OMDatabase.Open(TenantName);
                 objTransaction = objConnection.BeginTransaction();
-                foreach (XmlElement objOperation in objQueueDoc.SelectNodes("INPUTXML/OPERATION"))
+                // The queue's own element names in any case (005 writes <InputXML><Operation>)
+                foreach (XmlElement objOperation in objQueueDoc.SelectNodes("*[translate(name(), 'inputxml', 'INPUTXML') = 'INPUTXML']/*[translate(name(), 'operation', 'OPERATION') = 'OPERATION']"))
                 {
                     RunOperation(objConnection, objOperation);
                 }
@@ -231,7 +232,7 @@ namespace Welbeza.Framework
         private void RunOperation(NpgsqlConnection Connection, XmlElement Operation)
         {
             string strOperation = (OMSearch.Text(Operation, "OBJECTNAME") + "." + OMSearch.Text(Operation, "METHOD")).ToUpperInvariant();
-            XmlNode objInput = Operation.SelectSingleNode("PARAM[@Name='INPUTXML']");
+            XmlNode objInput = ParamNode(Operation, "INPUTXML");
             switch (strOperation)
             {
                 case "ENTITY.CREATEDATA":
@@ -253,7 +254,11 @@ namespace Welbeza.Framework
                     }
                     break;
                 case "ENTITY.DELETE":
-                    Delete(Connection, OMDataModel.Entity(Param(Operation, "ENTITYTYPENAME")), long.Parse(Param(Operation, "ENTITYID")));
+                    Delete(Connection, OMDataModel.Entity(Param(Operation, "ENTITYTYPENAME")), long.Parse(Param(Operation, "ENTITYID")), true);
+                    break;
+                case "FACET.DELETE":
+                    // A facet that is not there counts as deleted: 005 deletes a file's text before it stores it again.
+                    Delete(Connection, OMDataModel.Entity(Param(Operation, "FACETTYPENAME")), long.Parse(Param(Operation, "FACETID")), false);
                     break;
                 case "RELATION.ASSOCIATEINSTANCE":
                     foreach (XmlElement objAssembly in objInput.SelectNodes("descendant-or-self::ASSEMBLY"))
@@ -344,6 +349,10 @@ namespace Welbeza.Framework
             List<XmlElement> listRelations = new List<XmlElement>();
             XmlElement objFileSystem = null;
 
+            if ((objKeyNode == null || objKeyNode.InnerText.Trim() == "") && Mode == UPDATE && objEntity.FindBy != "")
+            {
+                objKeyNode = FindKey(Connection, objEntity, EntityNode) ?? objKeyNode;
+            }
             if (objKeyNode == null || objKeyNode.InnerText.Trim() == "")
             {
                 if (Mode == UPDATE)
@@ -405,6 +414,30 @@ namespace Welbeza.Framework
                 Relate(Connection, objEntity, lID, objRelNode);
             }
             return lID;
+        }
+
+        /// <summary>
+        /// The key of the object that an UPDATE without the key means, found by the entity's FINDBY field (a
+        /// SEARCHABLE_FILE_ALERT by its FILEID) and written into its XML; null when there is none.
+        /// </summary>
+        private static XmlNode FindKey(NpgsqlConnection Connection, OMEntityType Entity, XmlElement EntityNode)
+        {
+            XmlElement objFindNode = EntityNode.SelectSingleNode(Entity.FindBy) as XmlElement;
+            NpgsqlCommand objCommand = new NpgsqlCommand("", Connection);
+            if (objFindNode == null)
+            {
+                return null;
+            }
+            objCommand.CommandText = string.Format("SELECT {0} FROM {1} WHERE {2} = {3}", OMDataModel.Quote(Entity.Key), Entity.Table, OMDataModel.Quote(Entity.FindBy),
+                OMDatabase.Param(objCommand, OMDatabase.FromXml(Entity.KindOf(Entity.FindBy), objFindNode)));
+            object objKey = objCommand.ExecuteScalar();
+            if (objKey == null)
+            {
+                return null;
+            }
+            XmlNode objKeyNode = EntityNode.SelectSingleNode(Entity.Key) ?? EntityNode.AppendChild(EntityNode.OwnerDocument.CreateElement(Entity.Key));
+            objKeyNode.InnerText = objKey.ToString();
+            return objKeyNode;
         }
 
         /// <summary>
@@ -531,13 +564,14 @@ namespace Welbeza.Framework
         }
 
         /// <summary>
-        /// Deletes the object with its relation instances, authorization rows and files.
+        /// Deletes the object with its relation instances, authorization rows and files; when it does not exist, an error
+        /// if MustExist.
         /// </summary>
-        private static void Delete(NpgsqlConnection Connection, OMEntityType Entity, long EntityID)
+        private static void Delete(NpgsqlConnection Connection, OMEntityType Entity, long EntityID, bool MustExist)
         {
             NpgsqlCommand objCommand = new NpgsqlCommand(string.Format("DELETE FROM {0} WHERE {1} = @p0", Entity.Table, OMDataModel.Quote(Entity.Key)), Connection);
             objCommand.Parameters.AddWithValue("@p0", EntityID);
-            if (objCommand.ExecuteNonQuery() == 0)
+            if (objCommand.ExecuteNonQuery() == 0 && MustExist)
             {
                 throw new OMException(OMErrorCodes.ENTITY_NOT_FOUND, OMErrorObjectType.ENTITY, Entity.Name, Entity.Name + " " + EntityID + " does not exist.");
             }
@@ -673,12 +707,21 @@ namespace Welbeza.Framework
 
         private static string Param(XmlElement Operation, string Name)
         {
-            XmlNode objParam = Operation.SelectSingleNode("PARAM[@Name='" + Name + "']");
+            XmlNode objParam = ParamNode(Operation, Name);
             if (objParam == null)
             {
                 throw new OMException(OMErrorCodes.OPERATION_PARAMETER_NOTFOUND, OMErrorObjectType.OPERATION, Name, "The operation has no parameter " + Name + ".");
             }
             return objParam.InnerText.Trim();
+        }
+
+        /// <summary>
+        /// The operation's PARAM named Name (upper case); the element and the name are matched in any case (005 writes
+        /// &lt;Param Name='FacetID'&gt;).
+        /// </summary>
+        private static XmlNode ParamNode(XmlElement Operation, string Name)
+        {
+            return Operation.SelectSingleNode("*[translate(name(), 'param', 'PARAM') = 'PARAM'][translate(@Name, 'abcdefghijklmnopqrstuvwxyz', 'ABCDEFGHIJKLMNOPQRSTUVWXYZ') = '" + Name + "']");
         }
 
         private static List<XmlElement> Elements(XmlNode Parent)

@@ -217,12 +217,15 @@ namespace Welbeza.Framework
 
         /// <summary>
         /// The WHERE condition of the FILTERLIST under Scope: the filters joined by FILTERCOMBINATION (filter
-        /// numbers with AND, OR, NOT and parentheses) or else all of them with AND.
+        /// numbers with AND, OR, NOT and parentheses) or else all of them with AND, where the matching filters
+        /// (EQUALTO, IN, STARTSWITH, ENDSWITH, LIKE, CONTAINS) on one field are alternatives joined with OR: STATUS
+        /// Released or In-Progress, ORIGINALPATH empty or under a folder.
         /// </summary>
         public static string FilterClause(NpgsqlCommand Command, OMEntityType Entity, string Alias, XmlNode Scope)
         {
             Dictionary<string, string> dictByID = new Dictionary<string, string>();
             List<string> listAll = new List<string>();
+            Dictionary<string, int> dictMatching = new Dictionary<string, int>();
             XmlNodeList objFilters = Scope.SelectNodes("FILTERLIST/FILTER");
             string strCombination = Text(Scope, "FILTERLIST/FILTERCOMBINATION");
             StringBuilder sbClause = new StringBuilder();
@@ -235,7 +238,18 @@ namespace Welbeza.Framework
             {
                 string strCondition = FilterCondition(Command, Entity, Alias, (XmlElement)objFilters[i]);
                 string strID = Text(objFilters[i], "FILTERID");
+                string strField = Text(objFilters[i], "EXPRESSION") + Text(objFilters[i], "FIELDNAME") + "|" + Text(objFilters[i], "RELATIONSHIPNAME");
+                bool bMatching = Array.IndexOf(new string[] { "EQUALTO", "IN", "STARTSWITH", "ENDSWITH", "LIKE", "CONTAINS" }, Text(objFilters[i], "OPERATOR").ToUpperInvariant()) >= 0;
                 dictByID[strID == "" ? (i + 1).ToString() : strID] = strCondition;
+                if (bMatching && dictMatching.ContainsKey(strField))
+                {
+                    listAll[dictMatching[strField]] += " OR " + strCondition;
+                    continue;
+                }
+                if (bMatching)
+                {
+                    dictMatching[strField] = listAll.Count;
+                }
                 listAll.Add(strCondition);
             }
             if (listAll.Count == 0)
@@ -244,7 +258,7 @@ namespace Welbeza.Framework
             }
             if (strCombination == "")
             {
-                return "(" + string.Join(" AND ", listAll.ToArray()) + ")";
+                return "((" + string.Join(") AND (", listAll.ToArray()) + "))";
             }
             if (!NSearchCommon.ValidateFilterCombination(strCombination))
             {

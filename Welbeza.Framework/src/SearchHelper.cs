@@ -120,6 +120,17 @@ namespace Welbeza
                     objWhole.RemoveChild(objSelect);
                 }
             }
+            // A filter on "TARGET.REL" also narrows the REL objects asked for, to the ones that match
+            foreach (XmlElement objFilter in objSearch.SelectNodes("//FILTER[RELATIONSHIPNAME]"))
+            {
+                XmlNode objRelScope = objFilter.ParentNode.ParentNode.SelectSingleNode("RELATIONSHIP[@NAME='" + objFilter.SelectSingleNode("RELATIONSHIPNAME").InnerText + "']");
+                if (objRelScope != null)
+                {
+                    XmlNode objCopy = objFilter.CloneNode(true);
+                    objCopy.RemoveChild(objCopy.SelectSingleNode("RELATIONSHIPNAME"));
+                    (objRelScope.SelectSingleNode("FILTERLIST") ?? objRelScope.AppendChild(m_SearchDoc.CreateElement("FILTERLIST"))).AppendChild(objCopy);
+                }
+            }
             return new OMInterface(UserID, CurrentLanguage, TenantName).GetHierarchialData(m_SearchDoc.OuterXml, ref OutputXML);
         }
 

@@ -19,6 +19,12 @@ namespace Welbeza.Services.MediaProcessor.ManagedMediaProcessorWrapper
         private string m_SourceFile;
         private string m_FileType;
         private string m_ExtraInformationXML;
+        private string m_OutputFile;
+        private int m_OutputHeight;
+        private int m_OutputWidth;
+        private int m_Quality;
+        private string m_OutputFormat;
+        private string m_MediaProcessor;
 
         public string GeneratorName { get; set; }
         public string MediaProcessorFolderPath { get; set; }
@@ -28,6 +34,17 @@ namespace Welbeza.Services.MediaProcessor.ManagedMediaProcessorWrapper
         public int Width { get; private set; }
         public int Depth { get; private set; }
         public int DPI { get; private set; }
+        // Where and how a remote media processor is reached (its application server and client certificate) and the
+        // object the request is for; the media processor here runs in this process, so they are kept, not needed.
+        public string AppServerURL { get; set; }
+        public string CCCDName { get; set; }
+        public string CertContext { get; set; }
+        public string CertStore { get; set; }
+        public bool Use128BitEncryption { get; set; }
+        public int ObjectIDLD { get; set; }
+        public int ObjectIDLH { get; set; }
+        public string AssetPtr { get; set; }
+        public string AlertPtr { get; set; }
 
         public MediaProcessorWrapper(UInt64 SessionID, UInt64 UserID, string TenantName, string Language)
         {
@@ -47,6 +64,63 @@ namespace Welbeza.Services.MediaProcessor.ManagedMediaProcessorWrapper
             m_SourceFile = SourceFile;
             m_FileType = FileType;
             m_ExtraInformationXML = ExtraInformationXML;
+            m_OutputFile = OutputFile;
+            m_OutputHeight = OutputHeight;
+            m_OutputWidth = OutputWidth;
+            m_Quality = Quality;
+            m_OutputFormat = OutputFormat;
+        }
+
+        /// <summary>
+        /// As above, for the media processor application MediaProcessor (the file format's APPLICATIONTYPE).
+        /// </summary>
+        public void SetFileAttributes(string SourceFile, string TempSourceFile, string OutputFile, string OutputFormat, string FileType,
+            int OutputHeight, int OutputWidth, int OutputDepth, int OutputDPI, int Quality, string SourceFileName, string ExtraInformationXML, string MediaProcessor)
+        {
+            SetFileAttributes(SourceFile, TempSourceFile, OutputFile, OutputFormat, FileType, OutputHeight, OutputWidth, OutputDepth, OutputDPI, Quality, SourceFileName, ExtraInformationXML);
+            m_MediaProcessor = MediaProcessor;
+        }
+
+        /// <summary>
+        /// Generates the preview of the source file into the output file, in the output format, through the media
+        /// processor; ReturnValue 0 on success, with the preview's height, width, depth and DPI.
+        /// </summary>
+        public void GeneratePreviewFile()
+        {
+            InvokeMediaProcessorClass objMediaProcessor = new InvokeMediaProcessorClass();
+            objMediaProcessor.SetFileAttributes(m_SourceFile, null, m_OutputFile, m_OutputFormat, m_FileType, m_OutputHeight, m_OutputWidth, 0, 0, m_Quality, null);
+            objMediaProcessor.GeneratorName = GeneratorName;
+            objMediaProcessor.ThreadTimeout = ThreadTimeout;
+            objMediaProcessor.GeneratePreviewFile();
+            ReturnValue = objMediaProcessor.ReturnValue;
+            Height = objMediaProcessor.Height;
+            Width = objMediaProcessor.Width;
+            Depth = objMediaProcessor.Depth;
+            DPI = objMediaProcessor.DPI;
+            if (ReturnValue != 0)
+            {
+                ALCommon.WriteLog(m_TenantName, "MediaProcessor", "ManagedMediaProcessorWrapper", m_SessionID.ToString(),
+                    "GeneratePreviewFile (" + GeneratorName + ", " + m_MediaProcessor + ") failed: " + objMediaProcessor.ErrorMessage + " Extra information: " + m_ExtraInformationXML);
+            }
+        }
+
+        /// <summary>
+        /// Generates the thumbnail of the source file into the output file through the media processor; ReturnValue 0
+        /// on success.
+        /// </summary>
+        public void GenerateThumbnailFile()
+        {
+            InvokeMediaProcessorClass objMediaProcessor = new InvokeMediaProcessorClass();
+            objMediaProcessor.SetFileAttributes(m_SourceFile, null, m_OutputFile, "JPEG", m_FileType, m_OutputHeight, m_OutputWidth, 0, 0, m_Quality, null);
+            objMediaProcessor.GeneratorName = GeneratorName;
+            objMediaProcessor.ThreadTimeout = ThreadTimeout;
+            objMediaProcessor.GenerateThumbnailFile();
+            ReturnValue = objMediaProcessor.ReturnValue;
+            if (ReturnValue != 0)
+            {
+                ALCommon.WriteLog(m_TenantName, "MediaProcessor", "ManagedMediaProcessorWrapper", m_SessionID.ToString(),
+                    "GenerateThumbnailFile (" + GeneratorName + ") failed: " + objMediaProcessor.ErrorMessage + " Extra information: " + m_ExtraInformationXML);
+            }
         }
 
         public void GetInfo()

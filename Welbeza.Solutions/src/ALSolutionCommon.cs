@@ -65,6 +65,16 @@ namespace Welbeza.Solutions
         }
 
         /// <summary>
+        /// A tenant web file's URL ("/&lt;Tenant&gt;/Common/JS/x.js", the tenant's folder &lt;InstallDir&gt;&lt;Tenant&gt;) with
+        /// the file's last write time as a query, so that browsers fetch it again once it changes.
+        /// </summary>
+        public static string AppendLastModifiedOn(string URL)
+        {
+            string str_FilePath = GetInstallationDir() + URL.TrimStart('/').Replace('/', '\\');
+            return URL + (URL.Contains("?") ? "&" : "?") + "LastModifiedOn=" + File.GetLastWriteTimeUtc(str_FilePath).Ticks;
+        }
+
+        /// <summary>
         /// The error collection XML of a message.
         /// </summary>
         public static string PrepareErrorXML(string ErrorMessage)

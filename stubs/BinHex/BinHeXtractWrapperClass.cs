@@ -1,6 +1,6 @@
 // Stand-in for BINHEXTRACTLib.BinHeXtractWrapperClass, the BinHeXtract COM library, which no
-// registry serves. Only the members that 004's XMPHelper calls: GetMacTypeAndCreator, IsBinHex,
-// Type and Creator. It reads the header of a BinHex 4.0 file: after the line
+// registry serves. Only the members that 004's XMPHelper and 011's JobHandler call: GetMacTypeAndCreator,
+// IsBinHex, Type, Creator and GetDataForkFromFile. It reads the header of a BinHex 4.0 file: after the line
 // "(This file must be converted with BinHex 4.0)" the data runs from ':' to ':' in 6-bit
 // characters, then run-length encoding with 0x90, and the decoded header is name length, name,
 // version, type (4 bytes) and creator (4 bytes).
@@ -36,7 +36,7 @@ namespace BINHEXTRACTLib
                 {
                     return;
                 }
-                byte[] arrHeader = ReadHeader(objReader);
+                byte[] arrHeader = ReadHeader(objReader, false);
                 if (arrHeader == null)
                 {
                     return;
@@ -46,6 +46,28 @@ namespace BINHEXTRACTLib
                 Type = Encoding.GetEncoding("ISO-8859-1").GetString(arrHeader, iNameLength + 2, 4);
                 Creator = Encoding.GetEncoding("ISO-8859-1").GetString(arrHeader, iNameLength + 6, 4);
                 IsBinHex = true;
+            }
+        }
+
+        /// <summary>
+        /// Writes the data fork of the BinHex 4.0 file SourcePath (after the header: name length, name,
+        /// version, type, creator, flags, data fork length, resource fork length, CRC) to DestinationPath.
+        /// </summary>
+        public void GetDataForkFromFile(string SourcePath, string DestinationPath)
+        {
+            byte[] arrFile = null;
+            using (StreamReader objReader = new StreamReader(SourcePath, Encoding.GetEncoding("ISO-8859-1")))
+            {
+                if (!FindMarker(objReader) || (arrFile = ReadHeader(objReader, true)) == null)
+                {
+                    throw new InvalidDataException(SourcePath + " is not a BinHex 4.0 file.");
+                }
+            }
+            int iDataStart = arrFile[0] + 22;
+            int iDataLength = (arrFile[arrFile[0] + 12] << 24) | (arrFile[arrFile[0] + 13] << 16) | (arrFile[arrFile[0] + 14] << 8) | arrFile[arrFile[0] + 15];
+            using (FileStream objOutput = new FileStream(DestinationPath, FileMode.Create))
+            {
+                objOutput.Write(arrFile, iDataStart, Math.Min(iDataLength, arrFile.Length - iDataStart));
             }
         }
 
@@ -65,10 +87,10 @@ namespace BINHEXTRACTLib
         }
 
         /// <summary>
-        /// Decodes the data after the marker until the header is complete. Returns null when the
-        /// data ends first or holds a character outside the BinHex alphabet.
+        /// Decodes the data after the marker until the header is complete (WholeFile: up to the closing
+        /// colon). Returns null when the data ends first or holds a character outside the BinHex alphabet.
         /// </summary>
-        private static byte[] ReadHeader(StreamReader objReader)
+        private static byte[] ReadHeader(StreamReader objReader, bool WholeFile)
         {
             MemoryStream objHeader = new MemoryStream();
             int iChar;
@@ -138,12 +160,12 @@ namespace BINHEXTRACTLib
                 {
                     iHeaderLength = 1 + objHeader.GetBuffer()[0] + 1 + 4 + 4;
                 }
-                if (iHeaderLength > 0 && objHeader.Length >= iHeaderLength)
+                if (iHeaderLength > 0 && objHeader.Length >= iHeaderLength && !WholeFile)
                 {
                     return objHeader.ToArray();
                 }
             }
-            return null;
+            return WholeFile && iChar == ':' && iHeaderLength > 0 && objHeader.Length >= iHeaderLength + 12 ? objHeader.ToArray() : null;
         }
     }
 }

@@ -1,11 +1,15 @@
 // Stand-in for MEDIAPROCESSORWRAPPERLib.InvokeMediaProcessorClass, the COM wrapper of the native media processor
 // (it ran the generator programs named by the file format list), which no registry serves and which needs COM.
-// Only GetInfo, with the members its callers use around it: SetFileAttributes names the file, GetInfo reads the
-// image's height, width, depth (bits per pixel) and resolution (DPI) from the file's own header for JPEG, PNG, GIF,
-// BMP and TIFF, found by their signatures. A file that gives no resolution counts as 72 DPI. ReturnValue is 0 on
-// success; otherwise ErrorMessage tells why. GeneratorName, MediaProcessorFolderPath and ThreadTimeout are kept
-// but not needed: no outside program runs.
+// Only GetInfo, GeneratePreviewFile and GenerateThumbnailFile, with the members their callers use around them: SetFileAttributes names the
+// file, GetInfo reads the image's height, width, depth (bits per pixel) and resolution (DPI) from the file's own header
+// for JPEG, PNG, GIF, BMP and TIFF, found by their signatures. A file that gives no resolution counts as 72 DPI.
+// GenerateThumbnailFile writes the image scaled to fit the output size as a JPEG of the given quality (System.Drawing),
+// GeneratePreviewFile likewise in the output format.
+// ReturnValue is 0 on success; otherwise ErrorMessage tells why. GeneratorName, MediaProcessorFolderPath and
+// ThreadTimeout are kept but not needed: no outside program runs.
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Text;
 
@@ -15,6 +19,11 @@ namespace MEDIAPROCESSORWRAPPERLib
     {
         private const int DefaultDPI = 72;
         private string m_SourceFile;
+        private string m_OutputFile;
+        private int m_OutputHeight;
+        private int m_OutputWidth;
+        private int m_Quality;
+        private string m_OutputFormat;
 
         public string GeneratorName { get; set; }
         public string MediaProcessorFolderPath { get; set; }
@@ -25,6 +34,11 @@ namespace MEDIAPROCESSORWRAPPERLib
         public int Width { get; private set; }
         public int Depth { get; private set; }
         public int DPI { get; private set; }
+        // The object and the asset the request is for (the native processor's own bookkeeping); kept, not needed.
+        public int ObjectIDLD { get; set; }
+        public int ObjectIDLH { get; set; }
+        public string AssetPtr { get; set; }
+        public string AlertPtr { get; set; }
 
         /// <summary>
         /// Names the file to work on (SourceFile); the other values describe an output to generate, which GetInfo
@@ -34,6 +48,91 @@ namespace MEDIAPROCESSORWRAPPERLib
             int OutputHeight, int OutputWidth, int OutputDepth, int OutputDPI, int Quality, string SourceFileName)
         {
             m_SourceFile = SourceFile;
+            m_OutputFile = OutputFile;
+            m_OutputHeight = OutputHeight;
+            m_OutputWidth = OutputWidth;
+            m_Quality = Quality;
+            m_OutputFormat = OutputFormat;
+        }
+
+        /// <summary>
+        /// The source image, scaled down to fit OutputWidth x OutputHeight (0: no limit) with its proportions kept, in
+        /// OutputFile as OutputFormat (JPEG, PNG, GIF, BMP or TIFF; JPEG otherwise); Height, Width, Depth and DPI are
+        /// the preview's.
+        /// </summary>
+        public void GeneratePreviewFile()
+        {
+            ImageFormat objFormat = ImageFormat.Jpeg;
+            string strFormat = (m_OutputFormat ?? "").ToUpper() == "TIF" ? "TIFF" : m_OutputFormat;
+            ErrorMessage = null;
+            try
+            {
+                foreach (ImageFormat objOne in new ImageFormat[] { ImageFormat.Png, ImageFormat.Gif, ImageFormat.Bmp, ImageFormat.Tiff })
+                {
+                    if (string.Compare(objOne.ToString(), strFormat, true) == 0)
+                    {
+                        objFormat = objOne;
+                    }
+                }
+                using (Image objSource = Image.FromStream(new MemoryStream(File.ReadAllBytes(m_SourceFile))))
+                {
+                    double dblScale = Math.Min(1.0, Math.Min(m_OutputWidth > 0 ? (double)m_OutputWidth / objSource.Width : 1.0, m_OutputHeight > 0 ? (double)m_OutputHeight / objSource.Height : 1.0));
+                    using (Bitmap objPreview = new Bitmap(Math.Max(1, (int)(objSource.Width * dblScale)), Math.Max(1, (int)(objSource.Height * dblScale))))
+                    {
+                        using (Graphics objGraphics = Graphics.FromImage(objPreview))
+                        {
+                            objGraphics.DrawImage(objSource, 0, 0, objPreview.Width, objPreview.Height);
+                        }
+                        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(m_OutputFile)));
+                        objPreview.Save(m_OutputFile, objFormat);
+                        Width = objPreview.Width;
+                        Height = objPreview.Height;
+                        Depth = Image.GetPixelFormatSize(objPreview.PixelFormat);
+                        DPI = (int)Math.Round(objPreview.HorizontalResolution);
+                    }
+                }
+                ReturnValue = 0;
+            }
+            catch (Exception ex)
+            {
+                ReturnValue = 1;
+                ErrorMessage = "GeneratePreviewFile failed for " + m_SourceFile + ": " + ex.Message;
+            }
+        }
+
+        /// <summary>
+        /// The source image, scaled down to fit OutputWidth x OutputHeight with its proportions kept, as a JPEG of
+        /// the given quality in OutputFile.
+        /// </summary>
+        public void GenerateThumbnailFile()
+        {
+            ErrorMessage = null;
+            try
+            {
+                using (Image objSource = Image.FromStream(new MemoryStream(File.ReadAllBytes(m_SourceFile))))
+                {
+                    double dblScale = Math.Min(1.0, Math.Min((double)m_OutputWidth / objSource.Width, (double)m_OutputHeight / objSource.Height));
+                    using (Bitmap objThumbnail = new Bitmap(Math.Max(1, (int)(objSource.Width * dblScale)), Math.Max(1, (int)(objSource.Height * dblScale))))
+                    {
+                        using (Graphics objGraphics = Graphics.FromImage(objThumbnail))
+                        {
+                            objGraphics.DrawImage(objSource, 0, 0, objThumbnail.Width, objThumbnail.Height);
+                        }
+                        EncoderParameters objParameters = new EncoderParameters(1);
+                        objParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)m_Quality);
+                        using (FileStream objOutput = new FileStream(m_OutputFile, FileMode.Create))
+                        {
+                            objThumbnail.Save(objOutput, Array.Find(ImageCodecInfo.GetImageEncoders(), c => c.FormatID == ImageFormat.Jpeg.Guid), objParameters);
+                        }
+                    }
+                }
+                ReturnValue = 0;
+            }
+            catch (Exception ex)
+            {
+                ReturnValue = 1;
+                ErrorMessage = "GenerateThumbnailFile failed for " + m_SourceFile + ": " + ex.Message;
+            }
         }
 
         public void GetInfo()
@@ -275,5 +374,15 @@ namespace MEDIAPROCESSORWRAPPERLib
             }
             return iValue;
         }
+    }
+}
+
+namespace MEDIAPROCESSORWRAPPERLib
+{
+    /// <summary>
+    /// The library's other name for the media processor (the COM interface its callers create with new).
+    /// </summary>
+    public class InvokeMediaProcessor : InvokeMediaProcessorClass
+    {
     }
 }

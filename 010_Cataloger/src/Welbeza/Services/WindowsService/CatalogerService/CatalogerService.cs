@@ -166,7 +166,7 @@ namespace Welbeza.Services.WindowsService.CatalogerService
         /// Lets the worker thread stop its own service, since it holds no reference to the
         /// ServiceBase.
         /// </summary>
-        ServiceController ServiceControllerObj;
+        ServiceControllerStandIn.ServiceController ServiceControllerObj;
 
         public EventLog EventLogObj;
         public string EnableTraceLog;
@@ -183,7 +183,7 @@ namespace Welbeza.Services.WindowsService.CatalogerService
                 Thread ThreadStart;
                 // Created before the thread starts, because every failure path in ProcessReadyJobs
                 // calls ServiceControllerObj.Stop().
-                ServiceControllerObj = new ServiceController(ServiceName);
+                ServiceControllerObj = new ServiceControllerStandIn.ServiceController(ServiceName);
                 // A foreground thread by default, so it keeps the process alive while the queue
                 // loop runs.
                 ThreadStart = new Thread(new ThreadStart(ProcessReadyJobs));
@@ -558,7 +558,7 @@ namespace Welbeza.Services.WindowsService.CatalogerService
                                 // Blocks up to the current timeout. A timeout arrives as
                                 // MSMQReadTimeoutException in the catch below, not as a return
                                 // value.
-                                ReturnValue = MSMQObj.ReceiveMessage(new System.TimeSpan(intHours, intMinutes, intSeconds), ref LookupId);
+                                ReturnValue = MSMQObj.ReceiveMessage(new System.TimeSpan(intHours, intMinutes, intSeconds), out LookupId);
                                 CatalogerHelper.WriteTraceLogs("Completed: Waiting on queue(" + strPath + ") completed as job occured in queue.", null, MethodInfo.GetCurrentMethod().DeclaringType.ToString() + "." + MethodInfo.GetCurrentMethod().Name);
                                 if (ReturnValue != null)  // Unsuccessful receive
                                 {

@@ -45,7 +45,7 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
         Welbeza.WebServices.ALDAMWS.ALDAMWS DAMWSObj;
         Welbeza.WebServices.ALInfrastructureWS.InfrastructureService InfraWSObj;
 
-        ServiceController ServiceControllerObj;
+        ServiceControllerStandIn.ServiceController ServiceControllerObj;
         public EventLog EventLogObj;
         Welbeza.WebServices.ALInfrastructureWS.ALServiceHeader RequestHeader2;
         Welbeza.WebServices.ALDAMWS.ALServiceHeader RequestHeader1;
@@ -74,7 +74,7 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
         {
             Thread MainThread = new Thread(StartProcessingDAMJobCopy);
             MainThread.Name = "MainThread";
-            ServiceControllerObj = new ServiceController(ServiceName);
+            ServiceControllerObj = new ServiceControllerStandIn.ServiceController(ServiceName);
             MainThread.Start();
         }
 
@@ -335,7 +335,8 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
                     {
                         if (EventArgs.ChangeType == System.IO.WatcherChangeTypes.Created)
                         {
-                            JobCopyRecovery = new ProcessFileNotification(TenantInfoObj, EventArgs.FullPath);
+                            // The path below the mount point is taken apart at '\' (Mono's watcher gives '/'), after the mount point as ValidateJobPath ends it
+                            JobCopyRecovery = new ProcessFileNotification(TenantInfoObj, TenantInfoObj.ExternalMountPoint + (TenantInfoObj.ExternalMountPoint.EndsWith("\\") ? "" : "\\") + EventArgs.Name.Replace('/', '\\'));
                             DamJobThread = new Thread(JobCopyRecovery.ProcessNewJob);
                             DamJobThread.Start();
                         }
