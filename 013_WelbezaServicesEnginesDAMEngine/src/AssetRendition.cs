@@ -1098,7 +1098,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                             strFileExtension = strFileExtension.ToUpper();
 
-                            sbPath.AppendFormat(@"\{0}_{1}.{2}", strFilePath.Substring(strFilePath.LastIndexOf('\\') + 1), ulUniqueID, TargetFormat);
+                            sbPath.AppendFormat(@"\{0}_{1}.{2}", strFilePath.Substring(strFilePath.LastIndexOfAny(new char[] { '\\', '/' }) + 1), ulUniqueID, TargetFormat);
 
                             strTargetFilePath = sbPath.ToString();
 
@@ -1214,7 +1214,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                 }
 
-                sbPath.AppendFormat(@"\{0}_{1}.{2}", FilePath.Substring(FilePath.LastIndexOf('\\') + 1), ulUniqueID, TargetFormat);
+                sbPath.AppendFormat(@"\{0}_{1}.{2}", FilePath.Substring(FilePath.LastIndexOfAny(new char[] { '\\', '/' }) + 1), ulUniqueID, TargetFormat);
 
                 objDynamicRendering.ActionListInformation = ActionListXML;
                 objDynamicRendering.ProcessingConditions = this.ProcessingConditions;

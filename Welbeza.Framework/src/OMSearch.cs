@@ -334,10 +334,11 @@ namespace Welbeza.Framework
             }
             switch (Operator)
             {
+                // The prefix or suffix is literal: its \ (folder paths), % and _ are escaped for LIKE
                 case "STARTSWITH":
-                    return strColumn + " LIKE " + OMDatabase.Param(Command, Value + "%");
+                    return strColumn + " LIKE " + OMDatabase.Param(Command, Regex.Replace(Value, @"[\\%_]", @"\$0") + "%");
                 case "ENDSWITH":
-                    return strColumn + " LIKE " + OMDatabase.Param(Command, "%" + Value);
+                    return strColumn + " LIKE " + OMDatabase.Param(Command, "%" + Regex.Replace(Value, @"[\\%_]", @"\$0"));
                 case "CONTAINS":
                 case "LIKE":
                 case "NOTLIKE":
