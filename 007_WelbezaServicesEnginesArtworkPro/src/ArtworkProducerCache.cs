@@ -1947,7 +1947,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 {
                     try
                     {
-                        File.Copy(fileInfoFiles[i].FullName, DestinationFolderPath + "\\" + fileInfoFiles[i], true);
+                        File.Copy(fileInfoFiles[i].FullName, DestinationFolderPath + "\\" + fileInfoFiles[i].Name, true);
                     }
                     catch (Exception anException)
                     {

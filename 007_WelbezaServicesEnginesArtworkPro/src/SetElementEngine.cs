@@ -149,8 +149,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 objSB.Append("<TARGETOBJECT>SETELEMENT</TARGETOBJECT>");
                 objSB.Append("<TARGETOBJECTTYPE>ENTITY</TARGETOBJECTTYPE>");
                 objSB.Append("<FILTERLIST><FILTER>");
-                // The given SetElementID is matched against the DESIGNID field.
-                objSB.Append("<FIELDNAME>DESIGNID</FIELDNAME>");
+                objSB.Append("<FIELDNAME>SETELEMENTID</FIELDNAME>");
                 objSB.Append("<OPERATOR>EQUALTO</OPERATOR>");
                 objSB.Append("<FIELDVALUE>" + SetElementID.ToString() + "</FIELDVALUE>");
                 objSB.Append("<NAVIGATIONPATH>SETELEMENT</NAVIGATIONPATH>");

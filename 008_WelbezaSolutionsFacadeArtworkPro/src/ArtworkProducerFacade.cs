@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Data;
-using System.Data.OleDb;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
@@ -397,8 +396,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 //Load the Relevant Spread sheet in data table
                 strConnection = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + ExcelFilePath
                     + ";Extended Properties='Excel 8.0;HDR=Yes;IMEX=1'";
-                da = new System.Data.OleDb.OleDbDataAdapter();
-                oObjConnection = new System.Data.OleDb.OleDbConnection(strConnection);
+                da = new OleDbDataAdapter();
+                oObjConnection = new OleDbConnection(strConnection);
                 oObjConnection.Open();
 
                 dtSchema = oObjConnection.GetSchema("Tables");
@@ -805,8 +804,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 //Load the Relevant Spread sheet in data table
                 strConnection = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + ExcelFilePath
                     + ";Extended Properties='Excel 8.0;HDR=Yes;IMEX=1'";
-                da = new System.Data.OleDb.OleDbDataAdapter();
-                oObjConnection = new System.Data.OleDb.OleDbConnection(strConnection);
+                da = new OleDbDataAdapter();
+                oObjConnection = new OleDbConnection(strConnection);
                 oObjConnection.Open();
 
                 dtSchema = oObjConnection.GetSchema("Tables");

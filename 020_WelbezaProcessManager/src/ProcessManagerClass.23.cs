@@ -380,8 +380,8 @@ namespace Welbeza.ProcessManager
 			                                            <RELATIONSHIP NAME='SUBFLOWACTIVITY'>
 				                                            <SELECTLIST>
 					                                            <EXPRESSION>
-						                                            <FIELDNAME>ACTIVITYID</FIELDNAME>
-						                                            <ALIAS>ACTIVITYID</ALIAS>
+						                                            <FIELDNAME>WORKFLOWPROCESSID</FIELDNAME>
+						                                            <ALIAS>WORKFLOWPROCESSID</ALIAS>
 					                                            </EXPRESSION>
 					                                            <EXPRESSION>
 						                                            <FIELDNAME>STATUS</FIELDNAME>

@@ -210,7 +210,7 @@ namespace Welbeza.ProcessManager
                     {
                         // Create all the Activities and transitions of the Process Definition in Process Instance
                         errorobj = CreateActivitiesAndTransitionsForProcess(ProcessDefinitionID, PackageDefinitionID, strProcessInstanceID, startDate
-                                                                     , navigator, processInstXPathDoc, out duration, out strInputXML); System.Console.Error.WriteLine("DBG26 " + errorobj);
+                                                                     , navigator, processInstXPathDoc, out duration, out strInputXML);
 
                         // A failure from CreateActivitiesAndTransitionsForProcess does not return
                         // at once; errorobj keeps the error, the steps below still run, and
@@ -399,7 +399,7 @@ namespace Welbeza.ProcessManager
                         operation.AddParameter("INPUTXML", sb.ToString());
                         queue.AddOperation(operation);
                         strInputXML = queue.Xml;
-                        errorobj = omifce.Execute(ref strInputXML); System.Console.Error.WriteLine("DBG " + errorobj + "\nIN " + strInputXML);
+                        errorobj = omifce.Execute(ref strInputXML);
                         if (errorobj != null)
                         {
                             sb = new StringBuilder();

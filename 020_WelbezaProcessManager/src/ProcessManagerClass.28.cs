@@ -102,10 +102,10 @@ namespace Welbeza.ProcessManager
                 TotalProcessDuration = null;
                 UpdatedProcessDueDate = new DateTime();
 
-                // GetProcess returns null on success and puts the full process XML into
+                // GetHierarchialData returns null on success and puts the full process XML into
                 // strInputXMLForUpdate. Every later step works on that XML, so a non-null result
                 // skips the calculation and is passed back as the error.
-                strInputXML = GetProcess(Convert.ToUInt64(ProcessInstanceID), strInput,null,out strInputXMLForUpdate);
+                strInputXML = objOM.GetHierarchialData(strInput, ref strInputXMLForUpdate);
 
                 if (strInputXML == null)
                 {
@@ -115,6 +115,7 @@ namespace Welbeza.ProcessManager
                     inputXML.AppendChild(root);
 
                     xmlDOMProcess.LoadXml(strInputXMLForUpdate);
+                    xmlDOMProcess.LoadXml(xmlDOMProcess.DocumentElement.InnerXml);
 
                     processNode = xmlDOMProcess.SelectSingleNode("WORKFLOWPROCESS");
                     activitysetnode = processNode.SelectSingleNode("PROCESS_ACTIVITY");

@@ -451,7 +451,7 @@ namespace Welbeza.ProcessManager
                         // On failure the whole process instance is deleted. The creation error is
                         // replaced by the delete result, which is null when the delete succeeds,
                         // so this path can return null even though activity creation failed.
-                        System.Console.Error.WriteLine("DBG29 " + returnString); returnString = DeleteCreatedActivitiesAndProcess(ProcessInstanceID);
+                        returnString = DeleteCreatedActivitiesAndProcess(ProcessInstanceID);
                     }
                     else
                     {

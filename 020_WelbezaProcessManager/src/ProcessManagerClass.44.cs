@@ -707,7 +707,7 @@ namespace Welbeza.ProcessManager
                         RDFXml = stbuilder.ToString();
                         // Execute takes RDFXml by reference, so afterwards RDFXml holds the
                         // response that the ID extraction and parsing below read.
-                        call_Error = om.Execute(ref RDFXml); System.Console.Error.WriteLine("DBG44 " + call_Error + "\n" + RDFXml);
+                        call_Error = om.Execute(ref RDFXml);
 
                         if (string.IsNullOrEmpty(call_Error))
                         {

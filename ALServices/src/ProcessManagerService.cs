@@ -175,6 +175,26 @@ namespace Welbeza.ALServices
             return Engine().ChangeActivityState(ActivityID, ActivityStatus, Check_IsSubmissionValid, TransferData);
         }
 
+        /// <summary>
+        /// The reaction to a process's StatusModified message (queue PROCESSMANAGER): starts its start activity.
+        /// </summary>
+        [WebMethod]
+        [SoapHeader("ALServiceHeaderValue")]
+        public string ProcessStatusChanged(string ProcessID, string PrevStatus, string NewStatus)
+        {
+            return Engine().ProcessStatusChanged(ProcessID, PrevStatus, NewStatus);
+        }
+
+        /// <summary>
+        /// The reaction to an activity's StatusModified message (queue PROCESSMANAGER): starts the next activities.
+        /// </summary>
+        [WebMethod]
+        [SoapHeader("ALServiceHeaderValue")]
+        public string ActivityStatusChanged(string ActivityID, string PrevStatus, string NewStatus, bool TransferData)
+        {
+            return Engine().ActivityStatusChanged(ActivityID, PrevStatus, NewStatus, TransferData);
+        }
+
         [WebMethod]
         [SoapHeader("ALServiceHeaderValue")]
         public bool IsSubmitValid(string WFProcessID)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Security;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Npgsql;
@@ -100,7 +101,8 @@ namespace Welbeza.Framework
 
         /// <summary>
         /// The flat search: SEARCH/FILTERLIST/FILTER with FIELDNAME, OPERATOR, FIELDVALUE and NAVIGATIONPATH
-        /// ("E" or "E.RELATIONSHIP"), and the fields named in FIELDCOLLECTION/TARGETENTITYFIELDS/FIELD (all when null).
+        /// ("E" or "E.RELATIONSHIP"), and the fields named in FIELDCOLLECTION/TARGETENTITYFIELDS/FIELD (all when null), with
+        /// the related objects of FIELDCOLLECTION/RELATEDENTITYFIELDS.
         /// </summary>
         public string GetData(string SearchXML, string FieldCollectionXML, ref string OutputXML)
         {
@@ -124,9 +126,32 @@ namespace Welbeza.Framework
                 if (!string.IsNullOrEmpty(FieldCollectionXML))
                 {
                     XmlNode objSelect = objTarget.AppendChild(objSearchDoc.CreateElement("SELECTLIST"));
-                    foreach (XmlNode objField in Load(FieldCollectionXML).SelectNodes("FIELDCOLLECTION/TARGETENTITYFIELDS/FIELD"))
+                    XmlDocument objFieldsDoc = Load(FieldCollectionXML);
+                    foreach (XmlNode objField in objFieldsDoc.SelectNodes("FIELDCOLLECTION/TARGETENTITYFIELDS/FIELD"))
                     {
                         objSelect.AppendChild(objSearchDoc.CreateElement("EXPRESSION")).AppendChild(objSearchDoc.CreateElement("FIELDNAME")).InnerText = objField.InnerText.Trim();
+                    }
+                    // RELATEDENTITYFIELDS NavigationPath='E.REL1[.REL2…]': the objects of those relationships (all their
+                    // fields when no FIELD is named), nested as a hierarchical search nests them
+                    foreach (XmlElement objRelated in objFieldsDoc.SelectNodes("FIELDCOLLECTION/RELATEDENTITYFIELDS"))
+                    {
+                        XmlNode objScope = objTarget;
+                        string[] strPath = objRelated.GetAttribute("NavigationPath").Split('.');
+                        for (int i = 1; i < strPath.Length; i++)
+                        {
+                            XmlElement objRelNode = (XmlElement)objScope.SelectSingleNode("RELATIONSHIP[@NAME='" + strPath[i] + "']");
+                            if (objRelNode == null)
+                            {
+                                objRelNode = (XmlElement)objScope.AppendChild(objSearchDoc.CreateElement("RELATIONSHIP"));
+                                objRelNode.SetAttribute("NAME", strPath[i]);
+                            }
+                            objScope = objRelNode;
+                        }
+                        foreach (XmlNode objField in objRelated.SelectNodes("FIELD"))
+                        {
+                            XmlNode objRelSelect = objScope.SelectSingleNode("SELECTLIST") ?? objScope.AppendChild(objSearchDoc.CreateElement("SELECTLIST"));
+                            objRelSelect.AppendChild(objSearchDoc.CreateElement("EXPRESSION")).AppendChild(objSearchDoc.CreateElement("FIELDNAME")).InnerText = objField.InnerText.Trim();
+                        }
                     }
                 }
                 objSearchDoc.DocumentElement.AppendChild(objTarget);
@@ -144,7 +169,7 @@ namespace Welbeza.Framework
 
         /// <summary>
         /// Describes types from the data model, for the last operation of the queue: RELATION READRELATIONSHIPBYNAME,
-        /// ENTITYTYPE or FACETTYPE READBYNAME, RELATION READTYPEHIERARCHY (the facet types below a type) and FACETTYPE
+        /// ENTITYTYPE or FACETTYPE READBYNAME and READBYID, RELATION READTYPEHIERARCHY (the facet types below a type) and FACETTYPE
         /// READALL.
         /// </summary>
         public string GetTypeData(string OperationQueueXML, ref string OutputXML)
@@ -167,6 +192,21 @@ namespace Welbeza.Framework
                     case "ENTITYTYPE.READBYNAME":
                     case "FACETTYPE.READBYNAME":
                         objOutputDoc.AppendChild(TypeNode(objOutputDoc, OMDataModel.Entity(Param(objOperation, strOperation.StartsWith("ENTITY") ? "ENTITYTYPENAME" : "FACETTYPENAME")), true, null));
+                        break;
+                    case "ENTITYTYPE.READBYID":
+                    case "FACETTYPE.READBYID":
+                        string strTypeID = Param(objOperation, strOperation.StartsWith("ENTITY") ? "ENTITYTYPEID" : "FACETTYPEID");
+                        foreach (OMEntityType objType in OMDataModel.Entities.Values)
+                        {
+                            if (objType.TypeID.ToString() == strTypeID)
+                            {
+                                objOutputDoc.AppendChild(TypeNode(objOutputDoc, objType, true, null));
+                            }
+                        }
+                        if (objOutputDoc.DocumentElement == null)
+                        {
+                            throw new OMException(OMErrorCodes.ENTITY_TYPE_NOT_FOUND, OMErrorObjectType.ENTITYTYPE, strTypeID, "There is no type " + strTypeID + " in the data model.");
+                        }
                         break;
                     case "RELATION.READTYPEHIERARCHY":
                         objOutputDoc.AppendChild(TypeNode(objOutputDoc, OMDataModel.Entity(Param(objOperation, "TYPENAME")), false, null));
@@ -194,8 +234,8 @@ namespace Welbeza.Framework
         }
 
         /// <summary>
-        /// Fills each FILE of &lt;FILESYSTEM ObjectID='id'&gt; (found by FILEID, or by the object and FIELDNAME) with
-        /// the stored file details, PATH among them.
+        /// Fills each FILE of &lt;FILESYSTEM ObjectID='id'&gt; (found by FILEID, or by the object and FIELDNAME, and the
+        /// NAME when it has one) with the stored file details, PATH among them.
         /// </summary>
         public string GetFiles(ref string FileSystemXML)
         {
@@ -207,7 +247,11 @@ namespace Welbeza.Framework
                 {
                     foreach (XmlElement objFile in objFilesDoc.DocumentElement.SelectNodes(".//FILE"))
                     {
-                        NpgsqlCommand objCommand = new NpgsqlCommand("SELECT \"filexml\" FROM \"filesystem\" WHERE \"fileid\" = @f OR (\"objectid\" = @o AND \"fieldname\" = @n) ORDER BY \"fileid\" LIMIT 1", objConnection);
+                        NpgsqlCommand objCommand = new NpgsqlCommand("SELECT \"filexml\" FROM \"filesystem\" WHERE \"fileid\" = @f OR (\"objectid\" = @o AND \"fieldname\" = @n " +
+                            "AND (@m = '' OR \"filexml\" LIKE @m)) ORDER BY \"fileid\" LIMIT 1", objConnection);
+                        XmlElement objName = objFilesDoc.CreateElement("NAME");
+                        objName.InnerText = OMSearch.Text(objFile, "NAME");
+                        objCommand.Parameters.AddWithValue("@m", objName.InnerText == "" ? "" : "%" + Regex.Replace(objName.OuterXml, @"[\\%_]", @"\$0") + "%");
                         objCommand.Parameters.AddWithValue("@f", OMSearch.Text(objFile, "FILEID") == "" ? 0L : long.Parse(OMSearch.Text(objFile, "FILEID")));
                         objCommand.Parameters.AddWithValue("@o", strObjectID == "" ? 0L : long.Parse(strObjectID));
                         objCommand.Parameters.AddWithValue("@n", OMSearch.Text(objFile, "FIELDNAME"));
@@ -633,7 +677,9 @@ namespace Welbeza.Framework
 
         /// <summary>
         /// Keeps each FILE (or FIELDTYPE) with a FIELDNAME under FILESYSTEM, replacing the object's earlier files of
-        /// that field; FILEID and OBJECTID are written into the XML.
+        /// that field; FILEID and OBJECTID are written into the XML, and where the file store (016) keeps the file
+        /// (StoredFile). A binder's file is kept with the binder's NAME (BINDERNAME), by which the searches put it back
+        /// under its BINDER.
         /// </summary>
         private static void SaveFiles(NpgsqlConnection Connection, OMEntityType Entity, long ObjectID, XmlElement FileSystem)
         {
@@ -656,9 +702,40 @@ namespace Welbeza.Framework
                     objIDNode.InnerText = NewID().ToString();
                 }
                 objObjectNode.InnerText = ObjectID.ToString();
+                bool bBinder = objFile.ParentNode.Name == "BINDER";
+                StoredFile(Connection, ObjectID, objFile);
                 Run(Connection, (listReplaced.Contains(strFieldName) ? "" : "DELETE FROM \"filesystem\" WHERE (\"objectid\" = @p1 AND \"fieldname\" = @p2) OR \"fileid\" = @p0; ") +
-                    "INSERT INTO \"filesystem\" VALUES (@p0, @p1, @p2, @p3)", long.Parse(objIDNode.InnerText.Trim()), ObjectID, strFieldName, objFile.InnerXml);
+                    "INSERT INTO \"filesystem\" VALUES (@p0, @p1, @p2, @p3)", long.Parse(objIDNode.InnerText.Trim()), ObjectID, strFieldName, objFile.InnerXml +
+                    (bBinder ? "<BINDERNAME>" + SecurityElement.Escape(OMSearch.Text(objFile.ParentNode, "NAME")) + "</BINDERNAME>" : ""));
                 listReplaced.Add(strFieldName);
+            }
+        }
+
+        /// <summary>
+        /// Writes into a FILE just stored for the object where the file store (016) keeps it (its row found by the NAME):
+        /// PATH (the store's PATH\FILEID) and the field's SCHEMAID. A file the store did not take is left as it is.
+        /// </summary>
+        private static void StoredFile(NpgsqlConnection Connection, long ObjectID, XmlElement File)
+        {
+            using (NpgsqlCommand objCommand = new NpgsqlCommand("SELECT \"path\" || '\\' || \"fileid\", \"schemaid\" FROM \"alfs_file\" WHERE \"objectid\" = @p0 AND \"name\" = @p1 " +
+                "ORDER BY \"createdon\" DESC, \"fileid\" DESC LIMIT 1", Connection))
+            {
+                OMDatabase.Param(objCommand, ObjectID);
+                OMDatabase.Param(objCommand, OMSearch.Text(File, "NAME"));
+                using (NpgsqlDataReader objReader = objCommand.ExecuteReader())
+                {
+                    if (objReader.Read())
+                    {
+                        string[] strNames = { "PATH", "SCHEMAID" };
+                        for (int i = 0; i < strNames.Length; i++)
+                        {
+                            if (!objReader.IsDBNull(i))
+                            {
+                                (File.SelectSingleNode(strNames[i]) ?? File.AppendChild(File.OwnerDocument.CreateElement(strNames[i]))).InnerText = objReader.GetValue(i).ToString();
+                            }
+                        }
+                    }
+                }
             }
         }
         #endregion

@@ -133,7 +133,8 @@ namespace Welbeza.Framework
         }
 
         /// <summary>
-        /// Appends FILESYSTEM/FILE for the file fields selected (all of them when nothing is selected).
+        /// Appends FILESYSTEM/FILE (FILESYSTEM/BINDER/FILE for a binder's file) for the file fields selected (all of them
+        /// when nothing is selected).
         /// </summary>
         private void AddFiles(OMEntityType Entity, List<string> Fields, Dictionary<long, List<XmlElement>> Rows)
         {
@@ -162,7 +163,7 @@ namespace Welbeza.Framework
                             XmlNode objFileSystem = objRow.SelectSingleNode("FILESYSTEM") ?? objRow.AppendChild(m_OutputDoc.CreateElement("FILESYSTEM"));
                             XmlElement objFile = m_OutputDoc.CreateElement("FILE");
                             objFile.InnerXml = objReader.GetString(1);
-                            objFileSystem.AppendChild(objFile);
+                            (Binder(objFileSystem, objFile) ?? objFileSystem).AppendChild(objFile);
                         }
                     }
                 }
@@ -170,8 +171,33 @@ namespace Welbeza.Framework
         }
 
         /// <summary>
-        /// The SELECT columns after the key, from SELECTLIST/EXPRESSION (FIELDNAME, ALIAS), or every attribute when
-        /// there is no SELECTLIST. Fields lists "FIELD|ALIAS" in the same order (file fields take no column).
+        /// The BINDER of FileSystem for a file kept from a binder (its BINDERNAME, see OMInterface.SaveFiles), made with
+        /// the binder's FIELDNAME and NAME for its first file; null for a file of no binder.
+        /// </summary>
+        private XmlNode Binder(XmlNode FileSystem, XmlElement File)
+        {
+            XmlNode objName = File.SelectSingleNode("BINDERNAME");
+            if (objName == null)
+            {
+                return null;
+            }
+            File.RemoveChild(objName);
+            foreach (XmlNode objBinder in FileSystem.SelectNodes("BINDER"))
+            {
+                if (Text(objBinder, "FIELDNAME") == Text(File, "FIELDNAME") && Text(objBinder, "NAME") == objName.InnerText.Trim())
+                {
+                    return objBinder;
+                }
+            }
+            XmlNode objNew = FileSystem.AppendChild(m_OutputDoc.CreateElement("BINDER"));
+            objNew.AppendChild(m_OutputDoc.CreateElement("FIELDNAME")).InnerText = Text(File, "FIELDNAME");
+            objNew.AppendChild(m_OutputDoc.CreateElement("NAME")).InnerText = objName.InnerText;
+            return objNew;
+        }
+
+        /// <summary>
+        /// The SELECT columns after the key, from SELECTLIST/EXPRESSION (FIELDNAME, ALIAS; fields the entity does not
+        /// have are skipped), or every attribute when there is no SELECTLIST. Fields lists "FIELD|ALIAS" in the same order (file fields take no column).
         /// </summary>
         private static string Columns(OMEntityType Entity, XmlNode Scope, string Alias, out List<string> Fields)
         {
@@ -189,9 +215,9 @@ namespace Welbeza.Framework
             {
                 string strField = Text(objExpression, "FIELDNAME");
                 string strAlias = Text(objExpression, "ALIAS");
-                if (strField != Entity.Key)
+                // A field the entity does not have is left out of the answer (006 asks the users' TOPICID)
+                if (strField != Entity.Key && Entity.KindOf(strField) != null)
                 {
-                    Check(Entity, strField);
                     Fields.Add(strField + "|" + (strAlias == "" ? strField : strAlias));
                 }
             }

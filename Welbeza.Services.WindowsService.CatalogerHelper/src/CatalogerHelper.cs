@@ -30,13 +30,16 @@ namespace Welbeza.Services.WindowsService.CatalogerHelper
 
         /// <summary>
         /// Starts the service again once this process has ended (callers are ending it: an unhandled exception).
-        /// Mono has no service control manager, so a shell waits for this process to end and runs its command line
+        /// Mono has no service control manager, so a shell waits for this process to end, removes mono-service's lock
+        /// file (-l:, left behind by a process that did not stop as a service) and runs the process's command line
         /// (mono-service and its arguments) again in the same folder. Only the first call of a process does this.
         /// </summary>
         public static void Restart(string ServiceName)
         {
             StringBuilder sbArguments = new StringBuilder();
             ProcessStartInfo objStart = null;
+            string[] strCommandLine = null;
+            string strLockFile = "";
             lock (typeof(CatalogerHelper))
             {
                 if (m_Restarting)
@@ -47,9 +50,14 @@ namespace Welbeza.Services.WindowsService.CatalogerHelper
             }
             try
             {
-                sbArguments.Append("-c \"while kill -0 $0 2>/dev/null; do sleep 1; done; exec \\\"$@\\\"\" ");
-                sbArguments.Append(Process.GetCurrentProcess().Id);
-                foreach (string strArgument in File.ReadAllText("/proc/self/cmdline").TrimEnd('\0').Split('\0'))
+                strCommandLine = File.ReadAllText("/proc/self/cmdline").TrimEnd('\0').Split('\0');
+                foreach (string strArgument in strCommandLine)
+                {
+                    strLockFile = strArgument.StartsWith("-l:") ? strArgument.Substring(3) : strLockFile;
+                }
+                sbArguments.Append("-c \"while kill -0 $0 2>/dev/null; do sleep 1; done; rm -f \\\"$1\\\"; shift; exec \\\"$@\\\"\" ");
+                sbArguments.Append(Process.GetCurrentProcess().Id).Append(" \"").Append(strLockFile.Replace("\"", "\\\"")).Append("\"");
+                foreach (string strArgument in strCommandLine)
                 {
                     sbArguments.Append(" \"").Append(strArgument.Replace("\"", "\\\"")).Append("\"");
                 }

@@ -26,6 +26,24 @@ namespace Welbeza.Solutions
         }
 
         /// <summary>
+        /// The HTTP address of the tenant's download folder, ending with '/'.
+        /// </summary>
+        public static string GetHTTPDownloadFilePath(string TenantName)
+        {
+            return ReplaceFilePathWithSharedDriveHTTPPath(GetDownloadFilePath(TenantName));
+        }
+
+        public static void EncodeSpecialCharacters(ref string str_InputString)
+        {
+            ALSpecialCharHandling.EncodeSpecialCharacters(ref str_InputString);
+        }
+
+        public static void DecodeSpecialCharacters(ref string str_InputString)
+        {
+            ALSpecialCharHandling.DecodeSpecialCharacters(ref str_InputString);
+        }
+
+        /// <summary>
         /// The session's temp folder, made when missing: &lt;Temp&gt;&lt;SessionID&gt; (no separator at the end).
         /// </summary>
         public static string GetTempPath(string SessionID)

@@ -1427,8 +1427,9 @@ namespace Welbeza
 
         private static void EnsureInsideFolder(string baseFolder, string path)
         {
-            string fullBase = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "\\" : baseFolder).TrimEnd('\\') + "\\";
-            string fullPath = Path.GetFullPath(path).TrimEnd('\\') + "\\";
+            // Compared with '/' throughout: on Mono (MONO_IOMAP) GetFullPath gives '/' where the paths were joined with '\'.
+            string fullBase = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "\\" : baseFolder).Replace('\\', '/').TrimEnd('/') + "/";
+            string fullPath = Path.GetFullPath(path).Replace('\\', '/').TrimEnd('/') + "/";
             if (!fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase))
             {
                 throw new ArgumentException(string.Format("Folder {0} is not located under {1}", path, baseFolder));

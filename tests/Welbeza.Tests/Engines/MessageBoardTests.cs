@@ -25,7 +25,7 @@ namespace Welbeza.Tests.Engines
         [Fact]
         public void DeleteTopicDeletesTheTopicWithItsPosts()
         {
-            XmlElement objCreated = EngineData.Create("<TOPIC><TOPICTITLE>to go</TOPICTITLE><TOPICPOST TYPE=\"RELATION\"><POST><POSTATTACHMENTS/></POST></TOPICPOST></TOPIC>");
+            XmlElement objCreated = EngineData.Create("<TOPIC><TOPICTITLE>to go</TOPICTITLE><TOPICPOST TYPE=\"RELATION\"><POST/></TOPICPOST></TOPIC>");
             string strTopic = EngineData.Text(objCreated, "TOPICID");
             string strPost = EngineData.Text(objCreated, "TOPICPOST/POST/POSTID");
 

@@ -1,0 +1,189 @@
+using System;
+using System.Xml;
+using Welbeza.Tests.ALServices;
+using Xunit;
+using static Welbeza.Tests.ProcessManager.ProcessManagerWorld;
+
+namespace Welbeza.Tests.ProcessManager
+{
+    /// <summary>
+    /// The process manager (020) over SOAP through ALProcessManagerWS, one test per job (survey J1 - J13).
+    /// </summary>
+    [Collection("ALServices")]
+    public class ProcessManagerTests
+    {
+        private readonly ProcessManagerWorld m_World = ProcessManagerWorld.Get;
+
+        /// <summary>
+        /// The StatusModified message the state engine queued for the instance (queue PROCESSMANAGER of
+        /// MediaRequestRouter.xml), as REQUEST/INPUTXML; other messages on the queue are read past.
+        /// </summary>
+        private static XmlNode StatusMessage(ulong InstanceID)
+        {
+            MSMQWrapper objQueue = new MSMQWrapper(@".\private$\processmanager", QueueAccessMode.ReadMessage);
+            XmlDocument objMessageDoc = new XmlDocument();
+            string strBody = null;
+            do
+            {
+                objQueue.ReceiveMessage(new TimeSpan(0, 0, 10), out strBody);
+                objMessageDoc.LoadXml(strBody);
+            }
+            while (objMessageDoc.SelectSingleNode("REQUEST/INPUTXML/INSTANCEID").InnerText != InstanceID.ToString());
+            return objMessageDoc.SelectSingleNode("REQUEST/INPUTXML");
+        }
+
+        [Fact]
+        public void J1_APackageDefinitionIsCreatedListedReadAndDeleted()
+        {
+            string strPackageID = NewID();
+            string strPackageXML = Package(strPackageID, m_World.WSDLID);
+            string strListXML = null, strProcessXML = null, strErrorXML = null;
+
+            Ok(m_World.Service().CreatePackageDefinition(ref strPackageXML));
+            Ok(m_World.Service().GetPackageDefinitionList(false, ref strListXML));
+            Assert.Equal("Publish " + strPackageID, Text(strListXML, "PACKAGEDEFINITIONCOLLECTION/PACKAGEDEFINITION[PACKAGEDEFINITIONID='" + strPackageID + "']/PACKAGENAME"));
+            Ok(m_World.Service().GetProcessDefinitionByID(ulong.Parse(strPackageID), "CHILD", ref strProcessXML));
+            Assert.Equal("Check", Text(strProcessXML, "WORKFLOWPROCESS/PROCESSNAME"));
+
+            Ok(m_World.Service().DeletePackageDefinitionByID(ulong.Parse(strPackageID)));
+            strErrorXML = m_World.Service().GetPackageDefinitionByID(ulong.Parse(strPackageID), ref strProcessXML);
+            Assert.NotNull(strErrorXML);
+        }
+
+        [Fact]
+        public void J2_AProcessIsCreatedWithItsActivitiesTransitionsAndSubflow()
+        {
+            XmlDocument objProcessDoc = m_World.CreateProcess();
+
+            Assert.Equal(5, objProcessDoc.SelectNodes("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY").Count);
+            Assert.Equal(4, objProcessDoc.SelectNodes("WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION").Count);
+            Assert.Equal(ActivityID(objProcessDoc, "Prepare").ToString(), objProcessDoc.SelectSingleNode("WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION[TRANSITIONNAME='M2']/FROMACTIVITY").InnerText);
+            Assert.Equal(3, objProcessDoc.SelectNodes("//SUBFLOWACTIVITY/WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY").Count);
+            Assert.Equal("ROLE", objProcessDoc.SelectSingleNode("//ACTIVITY[ACTIVITYNAME='Prepare']/ACTIVITY_RESOURCE/RESOURCE/RESOURCETYPE").InnerText);
+        }
+
+        [Fact]
+        public void J3_AProcessIsReadBackAndDeleted()
+        {
+            ulong ulProcessID = ProcessID(m_World.CreateProcess());
+            XmlDocument objProcessDoc = m_World.GetProcess(ulProcessID);
+            string strProcessXML = null;
+
+            Assert.Equal("Publish", objProcessDoc.SelectSingleNode("WORKFLOWPROCESS/PROCESSNAME").InnerText);
+            Assert.Equal("New", objProcessDoc.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='Number']/STATUS").InnerText);
+            Assert.Equal(4, objProcessDoc.SelectNodes("WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION").Count);
+
+            Ok(m_World.Service().DeleteProcess(ulProcessID));
+            Assert.Equal("PROCESS_DOESNOT_EXIST", Text(m_World.Service().GetProcess(ulProcessID, "<ASSOCIATION/>", null, ref strProcessXML), "//ERRORCODE"));
+        }
+
+        [Fact]
+        public void J4_AnActivityIsUpdated()
+        {
+            ulong ulActivityID = ActivityID(m_World.CreateProcess(), "Prepare");
+            string strActivityXML = "<ACTIVITY><ACTIVITYID>" + ulActivityID + "</ACTIVITYID><ACTIVITYNAME>Prepare the draft</ACTIVITYNAME></ACTIVITY>";
+
+            Ok(m_World.Service().UpdateActivity(ref strActivityXML, false, false, false, false));
+
+            strActivityXML = null;
+            Ok(m_World.Service().GetActivity(ulActivityID, "<ASSOCIATION><ACTIVITY_INFORMATION Type='RELATION'/></ASSOCIATION>", "<ACTIVITY><ACTIVITYNAME/></ACTIVITY>", ref strActivityXML));
+            Assert.Equal("Prepare the draft", Text(strActivityXML, "ACTIVITY/ACTIVITYNAME"));
+            Assert.Equal("960", Text(strActivityXML, "ACTIVITY/ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION"));
+        }
+
+        [Fact]
+        public void J5_StatesChangeThroughTheQueuedMessagesAndTheRulesRefuseAnEarlySubmission()
+        {
+            XmlDocument objProcessDoc = m_World.CreateProcess();
+            ulong ulProcessID = ProcessID(objProcessDoc), ulPrepareID = ActivityID(objProcessDoc, "Prepare");
+            XmlNode objMessage = null;
+
+            Ok(m_World.Service().ChangeProcessState(ulProcessID, "Active", false, false));
+            objMessage = StatusMessage(ulProcessID);
+            Ok(m_World.Service().ProcessStatusChanged(ulProcessID.ToString(), objMessage.SelectSingleNode("PREVSTATUS").InnerText, objMessage.SelectSingleNode("NEWSTATUS").InnerText));
+            Assert.Equal("Completed", m_World.Status(ulProcessID, "Start"));
+            Assert.Equal("Active", m_World.Status(ulProcessID, "Prepare"));
+
+            Assert.False(m_World.Service().IsSubmitValid(ChildID(objProcessDoc).ToString()));
+            Ok(m_World.Service().ChangeActivityState(ActivityID(objProcessDoc, "Check"), "Active", true, false));
+            Assert.Equal("New", m_World.Status(ulProcessID, "Check"));
+
+            Ok(m_World.Service().ChangeActivityState(ulPrepareID, "Completed", false, false));
+            objMessage = StatusMessage(ulPrepareID);
+            Ok(m_World.Service().ActivityStatusChanged(ulPrepareID.ToString(), objMessage.SelectSingleNode("PREVSTATUS").InnerText, objMessage.SelectSingleNode("NEWSTATUS").InnerText, false));
+            Assert.True(m_World.Service().IsSubmitValid(ChildID(objProcessDoc).ToString()));
+            Assert.Equal("Active", m_World.Status(ulProcessID, "Check"));
+        }
+
+        [Fact]
+        public void J6_TheTimelineAndPercentDoneFollowTheTenantsWorkingHours()
+        {
+            XmlDocument objProcessDoc = m_World.CreateProcess();
+            ulong ulProcessID = ProcessID(objProcessDoc), ulPrepareID = ActivityID(objProcessDoc, "Prepare");
+            string strTimeLineXML = null, strDuration = null;
+            DateTime dtDue = DateTime.MinValue;
+
+            // Monday 14 December 2026, 8 working hours a day (SampleTenant.xml): Prepare's 960 minutes take two days
+            Ok(m_World.Service().CalculateTimeLine(ulProcessID.ToString(), new DateTime(2026, 12, 14, 9, 0, 0), ref strTimeLineXML, ref strDuration, ref dtDue));
+            Assert.Equal("1500", strDuration);
+            Assert.Equal(new DateTime(2026, 12, 17), dtDue);
+            Assert.Equal("15", Text(strTimeLineXML, "//ACTIVITY[ACTIVITYID='" + ulPrepareID + "']/DUEDATE/DAY"));
+            Assert.Equal("16", Text(strTimeLineXML, "//ACTIVITY[ACTIVITYID='" + ActivityID(objProcessDoc, "Check") + "']/STARTDATE/DAY"));
+
+            Ok(m_World.Service().ChangeProcessState(ulProcessID, "Active", false, false));
+            Ok(m_World.Service().ChangeActivityState(ulPrepareID, "Active", false, false));
+            Ok(m_World.Service().ChangeActivityState(ulPrepareID, "Completed", false, false));
+            Ok(m_World.Service().CalculatePercentDoneForParent(ulProcessID.ToString(), true));
+            Assert.Equal("64", m_World.GetProcess(ulProcessID).SelectSingleNode("WORKFLOWPROCESS/PROCESS_INFORMATION/WORKFLOWPROCESSINFO/PERCENTDONE").InnerText);
+        }
+
+        [Fact]
+        public void J7_AWebServiceActivityCallsTheUtilityServiceAndKeepsItsAnswer()
+        {
+            XmlDocument objProcessDoc = m_World.CreateProcess();
+            ulong ulProcessID = ProcessID(objProcessDoc);
+            ulong ulNextID = 0;
+
+            Ok(m_World.Service().ChangeProcessState(ulProcessID, "Active", false, false));
+            Ok(m_World.Service().ChangeActivityState(ActivityID(objProcessDoc, "Number"), "Active", false, false));
+
+            objProcessDoc = m_World.GetProcess(ulProcessID);
+            Assert.Equal("Completed", objProcessDoc.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='Number']/STATUS").InnerText);
+            Assert.True(ulong.TryParse(objProcessDoc.SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSUNIQUEID").InnerText, out ulNextID) && ulNextID > 0);
+        }
+
+        [Fact]
+        public void J8_ASubflowTakesItsParentsDataOnInitialisation()
+        {
+            XmlDocument objProcessDoc = m_World.CreateProcess();
+
+            Assert.Equal("Check the text", m_World.GetProcess(ChildID(objProcessDoc)).SelectSingleNode("WORKFLOWPROCESS/DESCRIPTION").InnerText);
+            Ok(m_World.Service().TransferDataOnProcessInitialisation(ActivityID(objProcessDoc, "Check").ToString(), "Active"));
+            Assert.Equal("Prepare, check, number and publish", m_World.GetProcess(ChildID(objProcessDoc)).SelectSingleNode("WORKFLOWPROCESS/DESCRIPTION").InnerText);
+        }
+
+        [Fact]
+        public void J12_AnActivitysDiagramNodeKeepsItsGeometryAndGetsTheDefaults()
+        {
+            string strGraphicsXML = m_World.Service().GetActivityGraphicInformationNode(
+                "<ACTIVITY><NodeGraphicsInfos><NodeGraphicsInfo Height='99'><Coordinates YCoordinate='40'/></NodeGraphicsInfo></NodeGraphicsInfos></ACTIVITY>", false, false);
+
+            Assert.Equal("150", Text(strGraphicsXML, "GRAPHICSINFO/NodeGraphicsInfos/NodeGraphicsInfo/@Width"));
+            Assert.Equal("99", Text(strGraphicsXML, "GRAPHICSINFO/NodeGraphicsInfos/NodeGraphicsInfo/@Height"));
+            Assert.Equal("10", Text(strGraphicsXML, "GRAPHICSINFO/NodeGraphicsInfos/NodeGraphicsInfo/Coordinates/@XCoordinate"));
+            Assert.Equal("40", Text(strGraphicsXML, "GRAPHICSINFO/NodeGraphicsInfos/NodeGraphicsInfo/Coordinates/@YCoordinate"));
+        }
+
+        [Fact]
+        public void J13_TypeInformationComesFromTheDataModel()
+        {
+            string strTypesXML = null;
+
+            Ok(m_World.Service().GetTypeInfobyName("WORKFLOWPROCESS", "ACTIVITYINFORMATION", "PROCESS_ACTIVITY", ref strTypesXML));
+
+            Assert.Equal("WORKFLOWPROCESSID", Text(strTypesXML, "TYPEINFOCOLLECTION/TYPE[TYPENAME='WORKFLOWPROCESS']/PRIMARYKEY"));
+            Assert.Equal("XML", Text(strTypesXML, "TYPEINFOCOLLECTION/TYPE[TYPENAME='ACTIVITYINFORMATION']/FIELDCOLLECTION/FIELD[FIELDNAME='ACTUALPARAMETERS']/FIELDTYPE"));
+            Assert.Equal("ENTITY", Text(strTypesXML, "TYPEINFOCOLLECTION/RELATIONSHIPTYPE[RELATIONSHIPNAME='PROCESS_ACTIVITY']/CONTAINSTYPE"));
+        }
+    }
+}
