@@ -20,6 +20,7 @@ using Procurios.Public;
 using FluorineFx.AMF3;
 using System.Drawing;
 using Rectangle = iTextSharp.text.Rectangle;
+using IOProxy = Welbeza.IOProxy;
 
 namespace QuavoVik
 {
@@ -268,6 +269,7 @@ namespace QuavoVik
                 {
                     obj_PostDS = new XPathDocument(new StringReader(Response));
                     obj_PostXP = obj_PostDS.CreateNavigator();
+                    obj_PostXP.MoveToFirstChild(); // onto POST: GetFile looks for the post's FILESYSTEM below it
                     ErrorMessage = GetFile(obj_PostXP, AttachementType.Comments, out strPath);
                     if (string.IsNullOrEmpty(ErrorMessage) && File.Exists(strPath))
                     {
@@ -497,7 +499,7 @@ namespace QuavoVik
                     document.Open();
                     using (FileStream imageStream = new FileStream(inFileName, FileMode.Open))
                     {
-                        iTextSharp.text.Image itsImage = iTextSharp.text.Image.GetInstance(System.Drawing.Image.FromStream(imageStream), ImageFormat.Jpeg);
+                        iTextSharp.text.Image itsImage = iTextSharp.text.Image.GetInstance(new BinaryReader(imageStream).ReadBytes((int)imageStream.Length));
                         itsImage.BorderWidth = 0;
                         document.Add(itsImage);
                     }
@@ -673,16 +675,16 @@ namespace QuavoVik
             {
                 Color color = Color.FromArgb(System.Convert.ToInt32((comments[i] as Hashtable)["color"]));
                 PdfAnnotation PCellAnn = new PdfAnnotation(stamper.Writer, rect);
-                PCellAnn.Put(PdfName.SUBTYPE, PdfName.TEXT);
-                PCellAnn.Put(PdfName.TYPE, PdfName.ANNOT);
+                PCellAnn.Put(PdfName.Subtype, PdfName.Text);
+                PCellAnn.Put(PdfName.TYPE, PdfName.Annot);
                 PCellAnn.Color = new iTextSharp.text.BaseColor(color);
                 PCellAnn.Put(PdfName.T, new PdfString(System.Convert.ToString((comments[i] as Hashtable)["authorName"]), PdfObject.TEXT_UNICODE));
-                PCellAnn.Put(PdfName.CONTENTS, new PdfString(System.Convert.ToString((comments[i] as Hashtable)["content"]), PdfObject.TEXT_UNICODE));
+                PCellAnn.Put(PdfName.Contents, new PdfString(System.Convert.ToString((comments[i] as Hashtable)["content"]), PdfObject.TEXT_UNICODE));
 
                 string lastModified = System.Convert.ToString((comments[i] as Hashtable)["lastModified"]).Replace("GMT", "");
                 PCellAnn.Put(PdfName.M, new PdfDate(DateTime.ParseExact(lastModified, "ddd MMM dd HH:mm:ss zzzz yyyy", null)));
 
-                PCellAnn.Put(PdfName.IRT, ann.IndirectReference);
+                PCellAnn.Put(PdfName.Irt, ann.IndirectReference);
                 stamper.AddAnnotation(PCellAnn, pageno);
             }
         }
@@ -690,7 +692,7 @@ namespace QuavoVik
         private void AddAnchorAnnotation(Hashtable o, Hashtable comments, PdfStamper stamper, PdfReader reader)
         {
             int pageno = Convert.ToInt16(o["PageNo"]);
-            iTextSharp.text.Rectangle pageSize = reader.GetPageSize(reader.GetPageNRelease(pageno));
+            iTextSharp.text.Rectangle pageSize = PdfReader.GetPageSize(reader.GetPageNRelease(pageno));
             float pageWidth = pageSize.Width;
             float pageHeight = pageSize.Height;
             Rectangle PCellRectangle = new Rectangle(float.Parse(o["x"].ToString()), float.Parse(o["y"].ToString()) + float.Parse(o["height"].ToString()), float.Parse(o["x"].ToString()) + float.Parse(o["width"].ToString()), float.Parse(o["y"].ToString()));
@@ -716,17 +718,17 @@ namespace QuavoVik
 
             PdfTemplate PCellTemplate = PdfTemplate.CreateTemplate(stamper.Writer, float.Parse(o["width"].ToString()) + 2, float.Parse(o["height"].ToString()) + 2);
 
-            PdfShadingPattern p1 = new PdfShadingPattern(PdfShading.SimpleRadial(stamper.Writer, cx, cy, radius - 2, cx, cy, radius + 1, iTextSharp.text.BaseColor.LIGHT_GRAY, iTextSharp.text.BaseColor.WHITE));
+            PdfShadingPattern p1 = new PdfShadingPattern(PdfShading.SimpleRadial(stamper.Writer, cx, cy, radius - 2, cx, cy, radius + 1, iTextSharp.text.BaseColor.LightGray, iTextSharp.text.BaseColor.White));
             PCellTemplate.SetShadingFill(p1);
             PCellTemplate.Circle(cx, cy, radius + 1);
             PCellTemplate.Fill();
 
-            PCellTemplate.SetRGBColorStroke(Color.White.R, Color.White.G, Color.White.B);
-            PCellTemplate.SetRGBColorFill(color.R, color.G, color.B);
+            PCellTemplate.SetRgbColorStroke(Color.White.R, Color.White.G, Color.White.B);
+            PCellTemplate.SetRgbColorFill(color.R, color.G, color.B);
             PCellTemplate.Circle(cx, cy, radius);
             PCellTemplate.FillStroke();
 
-            PCellAnn.SetAppearance(PdfAnnotation.APPEARANCE_NORMAL, PCellTemplate);
+            PCellAnn.SetAppearance(PdfAnnotation.AppearanceNormal, PCellTemplate);
 
             stamper.AddAnnotation(PCellAnn, pageno);
             AddComments(PCellAnn, rect, comments, stamper, pageno);
@@ -734,7 +736,7 @@ namespace QuavoVik
         private void AddAreaAnnotation(Hashtable o, Hashtable comments, PdfStamper stamper, PdfReader reader)
         {
             int pageno = Convert.ToInt16(o["PageNo"]);
-            iTextSharp.text.Rectangle pageSize = reader.GetPageSize(reader.GetPageNRelease(pageno));
+            iTextSharp.text.Rectangle pageSize = PdfReader.GetPageSize(reader.GetPageNRelease(pageno));
             float pageWidth = pageSize.Width;
             float pageHeight = pageSize.Height;
             Rectangle PCellRectangle = new Rectangle(float.Parse(o["x"].ToString()), float.Parse(o["y"].ToString()) + float.Parse(o["height"].ToString()), float.Parse(o["x"].ToString()) + float.Parse(o["width"].ToString()), float.Parse(o["y"].ToString()));
@@ -745,7 +747,7 @@ namespace QuavoVik
 
             Color color = Color.FromArgb(System.Convert.ToInt32(o["color"]));
 
-            cb.SetRGBColorStroke(color.R, color.G, color.B);
+            cb.SetRgbColorStroke(color.R, color.G, color.B);
             rect.Border = Rectangle.RIGHT_BORDER | Rectangle.LEFT_BORDER | Rectangle.TOP_BORDER | Rectangle.BOTTOM_BORDER;
             rect.BorderWidth = 1;
             rect.BorderColor = new iTextSharp.text.BaseColor(color);
@@ -766,7 +768,7 @@ namespace QuavoVik
         private void AddHighlightAnnotation(Hashtable o, Hashtable comments, PdfStamper stamper, PdfReader reader)
         {
             int pageno = Convert.ToInt16(o["PageNo"]);
-            iTextSharp.text.Rectangle pageSize = reader.GetPageSize(reader.GetPageNRelease(pageno));
+            iTextSharp.text.Rectangle pageSize = PdfReader.GetPageSize(reader.GetPageNRelease(pageno));
             float pageWidth = pageSize.Width;
             float pageHeight = pageSize.Height;
             Rectangle PCellRectangle = new Rectangle(float.Parse(o["x"].ToString()), float.Parse(o["y"].ToString()) + float.Parse(o["height"].ToString()), float.Parse(o["x"].ToString()) + float.Parse(o["width"].ToString()), float.Parse(o["y"].ToString()));
@@ -808,7 +810,7 @@ namespace QuavoVik
                 string lastModified = System.Convert.ToString((comments[0] as Hashtable)["lastModified"]).Replace("GMT", "");
                 PCellAnn.DateTime = DateTime.ParseExact(lastModified, "ddd MMM dd HH:mm:ss zzzz yyyy", null);
 
-                PCellAnn.Put(PdfName.QUADPOINTS, array);
+                PCellAnn.Put(PdfName.Quadpoints, array);
                 stamper.AddAnnotation(PCellAnn, pageno);
                 AddComments(PCellAnn, rect, comments, stamper, pageno);
             }
@@ -816,7 +818,7 @@ namespace QuavoVik
         private void AddStrikeoutAnnotation(Hashtable o, Hashtable comments, PdfStamper stamper, PdfReader reader)
         {
             int pageno = Convert.ToInt16(o["PageNo"]);
-            iTextSharp.text.Rectangle pageSize = reader.GetPageSize(reader.GetPageNRelease(pageno));
+            iTextSharp.text.Rectangle pageSize = PdfReader.GetPageSize(reader.GetPageNRelease(pageno));
             float pageWidth = pageSize.Width;
             float pageHeight = pageSize.Height;
             Rectangle PCellRectangle = new Rectangle(float.Parse(o["x"].ToString()), float.Parse(o["y"].ToString()) + float.Parse(o["height"].ToString()), float.Parse(o["x"].ToString()) + float.Parse(o["width"].ToString()), float.Parse(o["y"].ToString()));
@@ -860,7 +862,7 @@ namespace QuavoVik
                 string lastModified = System.Convert.ToString((comments[0] as Hashtable)["lastModified"]).Replace("GMT", "");
                 PCellAnn.DateTime = DateTime.ParseExact(lastModified, "ddd MMM dd HH:mm:ss zzzz yyyy", null);
 
-                PCellAnn.Put(PdfName.QUADPOINTS, array);
+                PCellAnn.Put(PdfName.Quadpoints, array);
                 stamper.AddAnnotation(PCellAnn, pageno);
                 AddComments(PCellAnn, rect, comments, stamper, pageno);
             }
@@ -1141,7 +1143,7 @@ namespace QuavoVik
             obsgActual.Add(obsrectTile);
             int tileWidth = 500;
             int tileHeight = 500;
-            using (System.Drawing.Image img = System.Drawing.Image.FromFile(filePath))
+            using (System.Drawing.Image img = System.Drawing.Image.FromFile(filePath.Replace('\\', Path.DirectorySeparatorChar)))
             {
                 int width = img.Width;
                 int height = img.Height;

@@ -314,12 +314,13 @@ namespace QuavoVik
             {
                 obj_PostFacade = new Welbeza.Solutions.Facade.MessageBoardFacade.Post(SessionID, UserID, TenantName, Language);
 
-                strSavePostRetVal = obj_PostFacade.GetPost(CommentID, "", "", out strBld_Post);
+                strSavePostRetVal = obj_PostFacade.GetPost(CommentID, "", "", ref strBld_Post);
 
                 if (string.IsNullOrEmpty(strSavePostRetVal))
                 {
                     xPathDocPost = new XPathDocument(new StringReader(strBld_Post));
                     xPathPost = xPathDocPost.CreateNavigator();
+                    xPathPost.MoveToFirstChild(); // onto POST: GetFile looks for the post's FILESYSTEM below it
 
                     strSavePostRetVal = GetFile(xPathPost, AttachementType.Comments, out filePath);
 
@@ -483,7 +484,7 @@ namespace QuavoVik
                 Discussion = new Discussion();
                 obj_Topic = new Welbeza.Solutions.Facade.MessageBoardFacade.Topic(SessionID, UserID, TenantName, Language);
 
-                GetPostReturnVal = obj_Topic.GetPostList(DiscussionId, out TopicXML_Post);
+                GetPostReturnVal = obj_Topic.GetPostList(DiscussionId, ref TopicXML_Post);
 
                 StringBuilder errLogs = new StringBuilder(100);
 
@@ -526,7 +527,7 @@ namespace QuavoVik
                     Discussion.DiscussionId = Convert.ToUInt64(DiscussionId);
                 }
 
-                GetTopicReturnVal = obj_Topic.GetTopic(DiscussionId.ToString(), null, null, out strBld_Topic);
+                GetTopicReturnVal = obj_Topic.GetTopic(DiscussionId.ToString(), null, null, ref strBld_Topic);
 
                 if (string.IsNullOrEmpty(GetTopicReturnVal))
                 {

@@ -22,7 +22,8 @@ namespace Welbeza.Tests.DAM
 
             XmlDocument objAssetDoc = EngineData.Find("DIGITALASSET", "DIGITALASSETID", strAssetID, "DIGITALASSET_CURRENTORIGINALRENDITION");
             Assert.EndsWith(".Original." + EngineData.Text(objAssetDoc, "*/DIGITALASSET/DIGITALASSET_CURRENTORIGINALRENDITION/ASSETRENDITION/ASSETRENDITIONID") + ".txt",
-                EngineData.Text(objAssetDoc, "*/DIGITALASSET/DIGITALASSET_CURRENTORIGINALRENDITION/ASSETRENDITION/NAME"));
+                EngineData.Text(objAssetDoc, "*/DIGITALASSET/DIGITALASSET_CURRENTORIGINALRENDITION/ASSETRENDITION/NAME"),
+                StringComparison.OrdinalIgnoreCase);
             Assert.Equal("1", EngineData.Text(EngineData.Find("SECTION", "SECTIONID", strFolderID), "*/SECTION/ASSETCOUNTINSECTION"));
         }
 

@@ -11,8 +11,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.IO;
-using ALEnterpriseOutliner;
-using Welbeza.Solutions.FileRetrieval;
 namespace Welbeza.CustomControls
 {
     /// <summary>
@@ -280,23 +278,23 @@ namespace Welbeza.CustomControls
         private string GetLocalizedStrings()
         {
             StringBuilder localizedLabels = new StringBuilder();
-            localizedLabels.Append("LABEL_VIDEO$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "CC_QuavoVik_Video_Shared", "Video") + "$ALNXT$");
-            localizedLabels.Append("LABEL_VIEW_COMMENTS$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "ViewComments_Shared", "View Comments") + "$ALNXT$");
-            localizedLabels.Append("LABEL_ADDCOMMENTS$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "AddComment_Shared", "Add Comment") + "$ALNXT$");
-            localizedLabels.Append("ERR_NOCOMMENTSFOUND$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALErrorResource", TenantName, "ERR_QuavoVik_NoCommentsFound", "No Comments found here") + "$ALNXT$");
-            localizedLabels.Append("LABEL_SAVE$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "Save_Shared", "Save") + "$ALNXT$");
-            localizedLabels.Append("LABEL_CANCEL$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "Cancel_Shared", "Cancel") + "$ALNXT$");
-            localizedLabels.Append("LABEL_TEXT$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "Text_Shared", "Text") + "$ALNXT$");
-            localizedLabels.Append("LABEL_PEN$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "CC_QuavoVik_Pen_Shared", "Pen") + "$ALNXT$");
-            localizedLabels.Append("LABEL_FRAME$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "CC_QuavoVik_Frame_Shared", "Frame") + "$ALNXT$");
-            localizedLabels.Append("LABEL_POINTER$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "CC_QuavoVik_Pointer_Shared", "Pointer") + "$ALNXT$");
-            localizedLabels.Append("LABEL_DELETE$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "Delete_Shared", "Delete") + "$ALNXT$");
-            localizedLabels.Append("LABEL_BY$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "By_Shared", "By") + "$ALNXT$");
-            localizedLabels.Append("LABEL_CONFRIM$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "Confirm_Shared", "Confirm") + "$ALNXT$");
-            localizedLabels.Append("LABEL_OK$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "OK_Shared", "Ok") + "$ALNXT$");
-            localizedLabels.Append("LABEL_CONFIRMDELETION$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALJSResource", TenantName, "Cnfm_ConfirmDeletion", "Do you want to delete") + "$ALNXT$");
-            localizedLabels.Append("LABEL_SELREVIEWER$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "CC_QuavoVik_SelReviewer", "Select reviewer") + "$ALNXT$");
-            localizedLabels.Append("LABEL_ALL$ALSEP$" + Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "All_Shared", "All") + "$ALNXT$");
+            localizedLabels.Append("LABEL_VIDEO$ALSEP$" + Welbeza.Localization.GetString("ALResource", TenantName, "CC_QuavoVik_Video_Shared", "Video") + "$ALNXT$");
+            localizedLabels.Append("LABEL_VIEW_COMMENTS$ALSEP$" + Welbeza.Localization.GetString("ALResource", TenantName, "ViewComments_Shared", "View Comments") + "$ALNXT$");
+            localizedLabels.Append("LABEL_ADDCOMMENTS$ALSEP$" + Welbeza.Localization.GetString("ALResource", TenantName, "AddComment_Shared", "Add Comment") + "$ALNXT$");
+            localizedLabels.Append("ERR_NOCOMMENTSFOUND$ALSEP$" + Welbeza.Localization.GetString("ALErrorResource", TenantName, "ERR_QuavoVik_NoCommentsFound", "No Comments found here") + "$ALNXT$");
+            localizedLabels.Append("LABEL_SAVE$ALSEP$" + Welbeza.Localization.GetString("ALResource", TenantName, "Save_Shared", "Save") + "$ALNXT$");
+            localizedLabels.Append("LABEL_CANCEL$ALSEP$" + Welbeza.Localization.GetString("ALResource", TenantName, "Cancel_Shared", "Cancel") + "$ALNXT$");
+            localizedLabels.Append("LABEL_TEXT$ALSEP$" + Welbeza.Localization.GetString("ALResource", TenantName, "Text_Shared", "Text") + "$ALNXT$");
+            localizedLabels.Append("LABEL_PEN$ALSEP$" + Welbeza.Localization.GetString("ALResource", TenantName, "CC_QuavoVik_Pen_Shared", "Pen") + "$ALNXT$");
+            localizedLabels.Append("LABEL_FRAME$ALSEP$" + Welbeza.Localization.GetString("ALResource", TenantName, "CC_QuavoVik_Frame_Shared", "Frame") + "$ALNXT$");
+            localizedLabels.Append("LABEL_POINTER$ALSEP$" + Welbeza.Localization.GetString("ALResource", TenantName, "CC_QuavoVik_Pointer_Shared", "Pointer") + "$ALNXT$");
+            localizedLabels.Append("LABEL_DELETE$ALSEP$" + Welbeza.Localization.GetString("ALResource", TenantName, "Delete_Shared", "Delete") + "$ALNXT$");
+            localizedLabels.Append("LABEL_BY$ALSEP$" + Welbeza.Localization.GetString("ALResource", TenantName, "By_Shared", "By") + "$ALNXT$");
+            localizedLabels.Append("LABEL_CONFRIM$ALSEP$" + Welbeza.Localization.GetString("ALResource", TenantName, "Confirm_Shared", "Confirm") + "$ALNXT$");
+            localizedLabels.Append("LABEL_OK$ALSEP$" + Welbeza.Localization.GetString("ALResource", TenantName, "OK_Shared", "Ok") + "$ALNXT$");
+            localizedLabels.Append("LABEL_CONFIRMDELETION$ALSEP$" + Welbeza.Localization.GetString("ALJSResource", TenantName, "Cnfm_ConfirmDeletion", "Do you want to delete") + "$ALNXT$");
+            localizedLabels.Append("LABEL_SELREVIEWER$ALSEP$" + Welbeza.Localization.GetString("ALResource", TenantName, "CC_QuavoVik_SelReviewer", "Select reviewer") + "$ALNXT$");
+            localizedLabels.Append("LABEL_ALL$ALSEP$" + Welbeza.Localization.GetString("ALResource", TenantName, "All_Shared", "All") + "$ALNXT$");
             return localizedLabels.ToString();
         }
         /// <summary>
@@ -307,60 +305,60 @@ namespace Welbeza.CustomControls
         {
             StringBuilder localizedLabels = new StringBuilder();
             //localized labels for loading
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Indicator_Loadingdocument", "Loading document") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Indicator_SavingChanges", "Saving changes") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Indicator_CreatingDocument", "Creating print document") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Indicator_Loadingdocument", "Loading document") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Indicator_SavingChanges", "Saving changes") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Indicator_CreatingDocument", "Creating print document") + ";");
             //localized labels for buttons 
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Label_Delete", "Delete") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Label_Reply", "Reply") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Tooltip_HideComment", "Hide Comments") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Tooltip_ShowComment", "Show Comments") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Label_Comments", "Comments") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Label_SearchDocument", "Search document") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Tooltip_Search", "Search") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Tooltip_NextResult", "Next Result") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Tooltip_PreviousResult", "Previous Result") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Label_Page", "Page") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Tooltip_NextPage", "Next Page") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Tooltip_PreviousPage", "Previous Page") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Tooltip_Comment", "Make a Comment") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Tooltip_Area", "Make a Area") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Tooltip_Highlight", "Create a Highlight") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Tooltip_Strikeout", "Strikeout text") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Tooltip_Hand", "Hand Mode") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Tooltip_ZoomIn", "Zoom In") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Tooltip_ZoomOut", "Zoom Out") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Button_Close", "Close") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Button_Cancel", "Cancel") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Button_Download", "Download") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Button_Save", "Save") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Label_Delete", "Delete") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Label_Reply", "Reply") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Tooltip_HideComment", "Hide Comments") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Tooltip_ShowComment", "Show Comments") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Label_Comments", "Comments") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Label_SearchDocument", "Search document") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Tooltip_Search", "Search") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Tooltip_NextResult", "Next Result") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Tooltip_PreviousResult", "Previous Result") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Label_Page", "Page") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Tooltip_NextPage", "Next Page") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Tooltip_PreviousPage", "Previous Page") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Tooltip_Comment", "Make a Comment") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Tooltip_Area", "Make a Area") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Tooltip_Highlight", "Create a Highlight") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Tooltip_Strikeout", "Strikeout text") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Tooltip_Hand", "Hand Mode") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Tooltip_ZoomIn", "Zoom In") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Tooltip_ZoomOut", "Zoom Out") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Button_Close", "Close") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Button_Cancel", "Cancel") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Button_Download", "Download") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Button_Save", "Save") + ";");
             //localized labels for Alert
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Label_Alert", "Alert") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Label_Delete_Confirmation", "Do you really want to delete?") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Button_Yes", "Yes") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Button_No", "No") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Button_Ok", "Ok") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Label_Alert", "Alert") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Label_Delete_Confirmation", "Do you really want to delete?") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Button_Yes", "Yes") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Button_No", "No") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Button_Ok", "Ok") + ";");
             // Close appears twice on purpose as a position in the list; removing either shifts
             // every later label.
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Button_Close", "Close") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Warning_UnsavedAnnotations", "You have few unsaved annotations. Do you really want to close?") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Button_Close", "Close") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Warning_UnsavedAnnotations", "You have few unsaved annotations. Do you really want to close?") + ";");
             //localized labels for people who Like
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Unlike_Link", "Unlike") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Agree_Text", "agree") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MA_Lablel_Agreed_List", "People who agree") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Unlike_Link", "Unlike") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Agree_Text", "agree") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "MA_Lablel_Agreed_List", "People who agree") + ";");
             //localized labels for Months
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "January_Short_Shared", "Jan") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "Febuary_Short_Shared", "Feb") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "March_Short_Shared", "Mar") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "April_Short_Shared", "Apr") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "May_Short_Shared", "May") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "June_Short_Shared", "Jun") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "July_Short_Shared", "Jul") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "August_Short_Shared", "Aug") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "September_Short_Shared", "Sep") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "October_Short_Shared", "Oct") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "November_Short_Shared", "Nov") + ";");
-            localizedLabels.Append(Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "December_Short_Shared", "Dec") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "January_Short_Shared", "Jan") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "Febuary_Short_Shared", "Feb") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "March_Short_Shared", "Mar") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "April_Short_Shared", "Apr") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "May_Short_Shared", "May") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "June_Short_Shared", "Jun") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "July_Short_Shared", "Jul") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "August_Short_Shared", "Aug") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "September_Short_Shared", "Sep") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "October_Short_Shared", "Oct") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "November_Short_Shared", "Nov") + ";");
+            localizedLabels.Append(Welbeza.Localization.GetString("ALResource", TenantName, "December_Short_Shared", "Dec") + ";");
             return localizedLabels.ToString();
 
         }

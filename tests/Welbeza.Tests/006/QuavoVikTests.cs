@@ -1,0 +1,199 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Text;
+using System.Web;
+using System.Xml;
+using iTextSharp.text.pdf;
+using QuavoVik;
+using Welbeza.Solutions;
+using Welbeza.Tests.Engines;
+using Xunit;
+
+namespace Welbeza.Tests.Review
+{
+    /// <summary>
+    /// 006's review services as the AMF gateway calls them: one RemoteService per Flash session, over the message board,
+    /// the file services of the ALServices host and the process manager. A discussion is a topic with the document under
+    /// review, titled "&lt;name&gt;_&lt;process id&gt;", whose process has two reviewing activities (anna's and ben's).
+    /// </summary>
+    [Collection("ALServices")]
+    public class QuavoVikTests
+    {
+        private const string Tenant = EngineData.Tenant;
+        private const string Session = "6006";
+        private static readonly Lazy<string[]> m_Users = new Lazy<string[]>(() => new string[] { User("anna"), User("ben"), User("carl") });
+        private static readonly Lazy<string> m_Process = new Lazy<string>(() => Process());
+
+        private static string Anna { get { return m_Users.Value[0]; } }
+        private static string Ben { get { return m_Users.Value[1]; } }
+        private static string Carl { get { return m_Users.Value[2]; } }
+
+        private static string User(string Name)
+        {
+            return EngineData.Text(EngineData.Create("<USER><LOGINNAME>" + Name + Guid.NewGuid().ToString("N").Substring(0, 6) + "</LOGINNAME><FIRSTNAME>" + Name +
+                "</FIRSTNAME><LASTNAME>Reviewer</LASTNAME></USER>"), "USERID");
+        }
+
+        private static string Process()
+        {
+            string strActivity = "<ACTIVITY><ACTIVITYNAME>{0}</ACTIVITYNAME><STARTACTIVITY>{1}</STARTACTIVITY><ENDACTIVITY>FALSE</ENDACTIVITY><STATUS>Active</STATUS>{2}</ACTIVITY>";
+            return EngineData.Text(EngineData.Create("<WORKFLOWPROCESS><PROCESSNAME>Review</PROCESSNAME><PROCESS_ACTIVITY TYPE='RELATION'>" +
+                string.Format(strActivity, "Start", "TRUE", "") +
+                string.Format(strActivity, "Review", "FALSE", "<ACTIVITY_CONTRIBUTOR TYPE='RELATION'>" + Anna + "</ACTIVITY_CONTRIBUTOR>") +
+                string.Format(strActivity, "Review", "FALSE", "<ACTIVITY_CONTRIBUTOR TYPE='RELATION'>" + Ben + "</ACTIVITY_CONTRIBUTOR>") +
+                "</PROCESS_ACTIVITY></WORKFLOWPROCESS>"), "WORKFLOWPROCESSID");
+        }
+
+        /// <summary>
+        /// A new discussion of a one-page PDF, which is also its file for approval.
+        /// </summary>
+        private static ulong Discussion()
+        {
+            string strPdf = Path.Combine(Path.GetTempPath(), "review" + Guid.NewGuid().ToString("N") + ".pdf");
+            iTextSharp.text.Document objDocument = new iTextSharp.text.Document(iTextSharp.text.PageSize.A4);
+            using (FileStream objStream = new FileStream(strPdf, FileMode.Create))
+            {
+                PdfWriter.GetInstance(objDocument, objStream);
+                objDocument.Open();
+                objDocument.Add(new iTextSharp.text.Paragraph("The poster under review"));
+                objDocument.Close();
+            }
+            string strFile = "<FIELDNAME>{0}</FIELDNAME><PATH>" + strPdf + "</PATH><NAME>poster.pdf</NAME><DISPLAYNAME>poster.pdf</DISPLAYNAME>";
+            return ulong.Parse(EngineData.Text(EngineData.Create("<TOPIC><TOPICTITLE>poster.pdf_" + m_Process.Value + "</TOPICTITLE><TOPICDESCRIPTION>Poster</TOPICDESCRIPTION>" +
+                "<TOPICOWNER TYPE='RELATION'>" + Anna + "</TOPICOWNER><FILESYSTEM><BINDER><FIELDNAME>TOPICATTACHMENTS</FIELDNAME><NAME>MESSAGEBOARD_TOPIC_ATTACHMENTS</NAME><FILE>" +
+                string.Format(strFile, "TOPICATTACHMENTS") + "</FILE></BINDER></FILESYSTEM><TOPIC_REVIEWDETAILS TYPE='RELATION'><PROCESSREVIEWDETAILS><FILESYSTEM><FILE>" +
+                string.Format(strFile, "FILEFORAPPROVAL") + "</FILE></FILESYSTEM></PROCESSREVIEWDETAILS></TOPIC_REVIEWDETAILS></TOPIC>"), "TOPICID"));
+        }
+
+        private static string Base64(string Text)
+        {
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(Text));
+        }
+
+        [Fact]
+        public void ACommentIsStoredWithItsCommentsXmlReadBackAndItsBackgroundGiven()
+        {
+            ulong ulDiscussion = Discussion();
+            Comment objComment = new Comment();
+            byte[] objBackground = null;
+            objComment.DiscussionID = ulDiscussion;
+            objComment.AddedAt = "00:00:12";
+            using (Bitmap objBitmap = new Bitmap(40, 30))
+            using (MemoryStream objStream = new MemoryStream())
+            {
+                objBitmap.Save(objStream, ImageFormat.Png);
+                objBackground = objStream.ToArray();
+            }
+            objComment.Background = Convert.ToBase64String(objBackground);
+
+            List<string> listAdded = new Service().AddComment(objComment, Session, "English", Tenant, Ben, 7);
+            string strPostID = listAdded[1];
+            RemoteService objService = new RemoteService();
+            List<string> listBackground = objService.GetCommentBackground(EngineData.Text(EngineData.Find("POST", "POSTID", strPostID), "//FILE[NAME='Background.png']/SCHEMAID"),
+                strPostID, Session, "English", Tenant, Ben, "viewer", ulong.Parse(strPostID));
+
+            Assert.Equal("7", listAdded[0]);
+            Assert.Equal(new List<string> { strPostID, ALSolutionCommon.GetHTTPDownloadFilePath(Tenant) + strPostID + "_Background.png", "viewer" }, listBackground);
+            Assert.Equal(objBackground, File.ReadAllBytes(ALSolutionCommon.GetDownloadFilePath(Tenant) + strPostID + "_Background.png"));
+            Assert.Contains("AddedAt=\"00:00:12\"", objService.GetComment(ulDiscussion, ulong.Parse(strPostID)));
+        }
+
+        [Fact]
+        public void TheDiscussionListsItsReviewersWithTheirColoursAndAllComments()
+        {
+            ulong ulDiscussion = Discussion();
+            List<string> listReviewers = new List<string>();
+            XmlDocument objDiscussion = new XmlDocument();
+            foreach (string strUser in new string[] { Anna, Ben, Carl })
+            {
+                Assert.True(ulong.TryParse(new RemoteService().AddComment(ulDiscussion, null, "<comment text='by " + strUser + "'/>", Session, "English", Tenant, strUser), out ulong ulPost));
+            }
+
+            objDiscussion.LoadXml(new RemoteService().GetDiscussion(ulDiscussion, Session, "English", "", Tenant, Anna, listReviewers));
+
+            Dictionary<string, string> dictColours = new Dictionary<string, string>();
+            foreach (XmlElement objReviewer in objDiscussion.SelectNodes("DISCUSSION/REVIEWERS/REVIEWER"))
+            {
+                dictColours[objReviewer.GetAttribute("id")] = objReviewer.GetAttribute("color");
+            }
+            Assert.Equal(new SortedSet<string> { Anna, Ben }, new SortedSet<string>(listReviewers));
+            Assert.Equal(new SortedSet<string> { Anna, Ben }, new SortedSet<string>(dictColours.Keys));
+            Assert.Equal(new SortedSet<string> { "0xFF0000", "0x0000FF" }, new SortedSet<string>(dictColours.Values));
+            Assert.Equal(3, objDiscussion.SelectNodes("DISCUSSION/POSTLIST/comment").Count);
+            Assert.Equal("0xFFFF00", ((XmlElement)objDiscussion.SelectSingleNode("DISCUSSION/NONREVIEWERS/NONREVIEWER[@id='" + Carl + "']")).GetAttribute("color"));
+            // The colours are kept with the discussion, after its description
+            string strDescription = EngineData.Text(EngineData.Find("TOPIC", "TOPICID", ulDiscussion.ToString()), "//TOPICDESCRIPTION");
+            Assert.StartsWith("Poster$AL$", strDescription);
+            Assert.Contains(" " + Anna + ":" + dictColours[Anna], strDescription);
+            Assert.Contains(" " + Ben + ":" + dictColours[Ben], strDescription);
+        }
+
+        [Fact]
+        public void ThePrintIsAPdfWithTheAnnotationsAndCommentsStampedIn()
+        {
+            string strComment = "{{\"annoId\":\"{0}\",\"orderIndex\":{1},\"authorName\":\"{2}\",\"content\":\"{3}\",\"lastModified\":\"Tue Dec 12 10:00:00 GMT+0100 2023\",\"color\":255}}";
+            string strAnnotations = "<print><annotations>" +
+                "<anchor data='" + Base64("{\"guid\":\"a1\",\"PageNo\":1,\"x\":100,\"y\":100,\"width\":20,\"height\":20,\"color\":16711680}") + "'/>" +
+                "<area data='" + Base64("{\"guid\":\"a2\",\"PageNo\":1,\"x\":200,\"y\":300,\"width\":120,\"height\":60,\"color\":255}") + "'/></annotations><comments>" +
+                "<comment data='" + Base64(string.Format(strComment, "a1", 0, "anna", "Logo too small")) + "'/>" +
+                "<comment data='" + Base64(string.Format(strComment, "a1", 1, "ben", "Agreed")) + "'/>" +
+                "<comment data='" + Base64(string.Format(strComment, "a2", 0, "ben", "Wrong photo")) + "'/></comments></print>";
+            // The session's download folder, which the sign-in makes
+            Directory.CreateDirectory(ALSolutionCommon.GetDownloadFilePath(Tenant, Session));
+
+            string strUrl = new RemoteService().CreatePrintDocument(strAnnotations, Discussion(), Session, "English", Tenant, "", Anna, false, Base64("poster.pdf"));
+
+            string strQuery = new ALCommon().DecryptURL(HttpUtility.UrlDecode(strUrl.Substring(strUrl.IndexOf("Param=") + 6)));
+            string strHttpPath = HttpUtility.ParseQueryString(strQuery)["HTTPPath"];
+            byte[] objPdf = File.ReadAllBytes(ALSolutionCommon.GetDownloadFilePath(Tenant, Session) + strHttpPath.Substring(strHttpPath.LastIndexOf('/') + 1));
+            List<string> listContents = new List<string>();
+            foreach (PdfObject objAnnotation in new PdfReader(objPdf).GetPageN(1).GetAsArray(PdfName.Annots).ArrayList)
+            {
+                listContents.Add(((PdfDictionary)PdfReader.GetPdfObject(objAnnotation)).GetAsString(PdfName.Contents).ToUnicodeString());
+            }
+            Assert.StartsWith("/" + Tenant + "/Common/ASPX/FileDownload.aspx?", strUrl);
+            Assert.Equal("poster.pdf", HttpUtility.ParseQueryString(strQuery)["DownloadFileName"]);
+            Assert.Equal("%PDF", Encoding.ASCII.GetString(objPdf, 0, 4));
+            Assert.Equal(new List<string> { "Logo too small", "Agreed", "Wrong photo" }, listContents);
+        }
+
+        [Fact]
+        public void AnImageIsCutIntoTilesOfAtMost500Pixels()
+        {
+            string strName = "tiles" + Guid.NewGuid().ToString("N") + ".png";
+            using (Bitmap objBitmap = new Bitmap(700, 600))
+            using (FileStream objStream = new FileStream(ALSolutionCommon.GetDownloadFilePath(Tenant) + strName, FileMode.Create))
+            {
+                objBitmap.Save(objStream, ImageFormat.Png);
+            }
+
+            FluorineFx.AMF3.ArrayCollection objTiles = new RemoteService().GetImageTiles(strName, Tenant);
+
+            ArrayList objRows = (ArrayList)objTiles[1];
+            Assert.Equal(new object[] { 700, 600, 500, 500 }, ((ArrayList)objTiles[0]).ToArray());
+            Assert.Equal(new int[] { 2, 2 }, new int[] { objRows.Count, ((ArrayList)objRows[1]).Count });
+            using (Image objLast = Image.FromStream(new MemoryStream(((FluorineFx.AMF3.ByteArray)((ArrayList)objRows[1])[1]).ToArray())))
+            {
+                Assert.Equal(new Size(200, 100), objLast.Size);
+                Assert.Equal(ImageFormat.Jpeg, objLast.RawFormat);
+            }
+        }
+
+        [Fact]
+        public void ADeletedCommentIsGone()
+        {
+            ulong ulDiscussion = Discussion();
+            RemoteService objService = new RemoteService();
+            string strPostID = objService.AddComment(ulDiscussion, null, "<comment text='to go'/>", Session, "English", Tenant, Anna);
+
+            Assert.Null(objService.DeleteComment(strPostID, Session, "English", Tenant, Anna));
+
+            Assert.Null(objService.GetComment(ulDiscussion, ulong.Parse(strPostID)));
+            Assert.Null(EngineData.Find("POST", "POSTID", strPostID).SelectSingleNode("POSTCOLLECTION/POST"));
+        }
+    }
+}
