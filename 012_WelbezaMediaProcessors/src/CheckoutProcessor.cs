@@ -209,7 +209,7 @@ namespace Welbeza.MediaProcessors
             {
                 AppendToClientLog("Start of exception in ProcessMessage - " + e.Message, ThreadObj);
 
-                ThreadObj.ErrorXML = e.Message;
+                ThreadObj.ErrorXML = System.Security.SecurityElement.Escape(e.Message);
 
                 UpdateRequestXML("ERROR", xpNav_MediaRequest, ThreadObj, str_DAMJobId);
 
