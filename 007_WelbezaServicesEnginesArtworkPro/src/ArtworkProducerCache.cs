@@ -158,7 +158,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                         if (!string.IsNullOrEmpty(String_FormatFilePath))
                         {
                             Directory.CreateDirectory(String_CacheOriginalPath_format);
-                            File.Move(String_FormatFilePath, String_CacheOriginalPath_format + "\\" + String_FormatFileName);
+                            File.Copy(String_FormatFilePath, String_CacheOriginalPath_format + "\\" + String_FormatFileName);
                         }
                         xpathNodeIterator_Format = XPathNavigator_Root.Select("FORMAT/FILESYSTEM/BINDER/FILE");
                         if (xpathNodeIterator_Format.Count > 0)

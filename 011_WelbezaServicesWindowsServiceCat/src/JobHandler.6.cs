@@ -701,7 +701,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                 }
 
                 xmlnode_AssetRenditionChild = xmldoc_DigitalAsset.CreateElement("ASSETRENDITION");
-                xmlnode_AssetRendition.AppendChild(xmlnode_AssetRenditionChild);
+                xmlnode_AssetRendition = xmlnode_AssetRendition.AppendChild(xmlnode_AssetRenditionChild);
 
                 xmlnode_AssetRenditionChild = xmldoc_DigitalAsset.CreateElement("NAME");
 

@@ -183,6 +183,26 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [SoapHeader("ALServiceHeaderValue")]
+        [SoapDocumentMethod(Ns + "CreateMediaProcessorJob", RequestNamespace = Ns, ResponseNamespace = Ns)]
+        public string CreateMediaProcessorJob(string ProcessID)
+        {
+            return (string)Call("CreateMediaProcessorJob", ProcessID)[0];
+        }
+
+        [SoapHeader("ALServiceHeaderValue")]
+        [SoapDocumentMethod(Ns + "GetPredefinedSectionForProcess", RequestNamespace = Ns, ResponseNamespace = Ns)]
+        public string GetPredefinedSectionForProcess(string ProcessID, string PackageDefID, string ProcessDefID, ref string FixedSectionPath, ref string FixedSectionID,
+            ref string FinalSectionPath, ref string FinalSectionID)
+        {
+            object[] r = Call("GetPredefinedSectionForProcess", ProcessID, PackageDefID, ProcessDefID, FixedSectionPath, FixedSectionID, FinalSectionPath, FinalSectionID);
+            FixedSectionPath = (string)r[1];
+            FixedSectionID = (string)r[2];
+            FinalSectionPath = (string)r[3];
+            FinalSectionID = (string)r[4];
+            return (string)r[0];
+        }
+
+        [SoapHeader("ALServiceHeaderValue")]
         [SoapDocumentMethod(Ns + "GetActivityGraphicInformationNode", RequestNamespace = Ns, ResponseNamespace = Ns)]
         public string GetActivityGraphicInformationNode(string ActivityXML, bool IsStartActivity, bool IsEndActivity)
         {

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Xml;
+using Welbeza.Tests.Engines;
 using Welbeza.Tests.ALServices;
 using Xunit;
 using static Welbeza.Tests.ProcessManager.ProcessManagerWorld;
@@ -15,12 +17,13 @@ namespace Welbeza.Tests.ProcessManager
         private readonly ProcessManagerWorld m_World = ProcessManagerWorld.Get;
 
         /// <summary>
-        /// The StatusModified message the state engine queued for the instance (queue PROCESSMANAGER of
-        /// MediaRequestRouter.xml), as REQUEST/INPUTXML; other messages on the queue are read past.
+        /// The message the state engine queued for the instance's move to NewStatus (MediaRequestRouter.xml:
+        /// processmanager for StatusModified, processmanagerinfrastructure for the status-changed events), as
+        /// REQUEST/INPUTXML; other messages on the queue are read past.
         /// </summary>
-        private static XmlNode StatusMessage(ulong InstanceID)
+        private static XmlNode StatusMessage(string Queue, ulong InstanceID, string NewStatus)
         {
-            MSMQWrapper objQueue = new MSMQWrapper(@".\private$\processmanager", QueueAccessMode.ReadMessage);
+            MSMQWrapper objQueue = new MSMQWrapper(@".\private$\" + Queue, QueueAccessMode.ReadMessage);
             XmlDocument objMessageDoc = new XmlDocument();
             string strBody = null;
             do
@@ -28,7 +31,8 @@ namespace Welbeza.Tests.ProcessManager
                 objQueue.ReceiveMessage(new TimeSpan(0, 0, 10), out strBody);
                 objMessageDoc.LoadXml(strBody);
             }
-            while (objMessageDoc.SelectSingleNode("REQUEST/INPUTXML/INSTANCEID").InnerText != InstanceID.ToString());
+            while (objMessageDoc.SelectSingleNode("REQUEST/INPUTXML/INSTANCEID").InnerText != InstanceID.ToString() ||
+                objMessageDoc.SelectSingleNode("REQUEST/INPUTXML/NEWSTATUS").InnerText.ToUpper() != NewStatus);
             return objMessageDoc.SelectSingleNode("REQUEST/INPUTXML");
         }
 
@@ -36,7 +40,7 @@ namespace Welbeza.Tests.ProcessManager
         public void J1_APackageDefinitionIsCreatedListedReadAndDeleted()
         {
             string strPackageID = NewID();
-            string strPackageXML = Package(strPackageID, m_World.WSDLID);
+            string strPackageXML = Package(strPackageID, m_World.WSDLID, m_World.PackageID);
             string strListXML = null, strProcessXML = null, strErrorXML = null;
 
             Ok(m_World.Service().CreatePackageDefinition(ref strPackageXML));
@@ -74,7 +78,7 @@ namespace Welbeza.Tests.ProcessManager
             Assert.Equal(4, objProcessDoc.SelectNodes("WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION").Count);
 
             Ok(m_World.Service().DeleteProcess(ulProcessID));
-            Assert.Equal("PROCESS_DOESNOT_EXIST", Text(m_World.Service().GetProcess(ulProcessID, "<ASSOCIATION/>", null, ref strProcessXML), "//ERRORCODE"));
+            Assert.Equal("PROCESS_NOT_FOUND", Text(m_World.Service().GetProcess(ulProcessID, "<ASSOCIATION/>", null, ref strProcessXML), "//ERRORCODE"));
         }
 
         [Fact]
@@ -99,7 +103,7 @@ namespace Welbeza.Tests.ProcessManager
             XmlNode objMessage = null;
 
             Ok(m_World.Service().ChangeProcessState(ulProcessID, "Active", false, false));
-            objMessage = StatusMessage(ulProcessID);
+            objMessage = StatusMessage("processmanager", ulProcessID, "ACTIVE");
             Ok(m_World.Service().ProcessStatusChanged(ulProcessID.ToString(), objMessage.SelectSingleNode("PREVSTATUS").InnerText, objMessage.SelectSingleNode("NEWSTATUS").InnerText));
             Assert.Equal("Completed", m_World.Status(ulProcessID, "Start"));
             Assert.Equal("Active", m_World.Status(ulProcessID, "Prepare"));
@@ -109,7 +113,7 @@ namespace Welbeza.Tests.ProcessManager
             Assert.Equal("New", m_World.Status(ulProcessID, "Check"));
 
             Ok(m_World.Service().ChangeActivityState(ulPrepareID, "Completed", false, false));
-            objMessage = StatusMessage(ulPrepareID);
+            objMessage = StatusMessage("processmanagerinfrastructure", ulPrepareID, "COMPLETED");
             Ok(m_World.Service().ActivityStatusChanged(ulPrepareID.ToString(), objMessage.SelectSingleNode("PREVSTATUS").InnerText, objMessage.SelectSingleNode("NEWSTATUS").InnerText, false));
             Assert.True(m_World.Service().IsSubmitValid(ChildID(objProcessDoc).ToString()));
             Assert.Equal("Active", m_World.Status(ulProcessID, "Check"));
@@ -160,6 +164,50 @@ namespace Welbeza.Tests.ProcessManager
             Assert.Equal("Check the text", m_World.GetProcess(ChildID(objProcessDoc)).SelectSingleNode("WORKFLOWPROCESS/DESCRIPTION").InnerText);
             Ok(m_World.Service().TransferDataOnProcessInitialisation(ActivityID(objProcessDoc, "Check").ToString(), "Active"));
             Assert.Equal("Prepare, check, number and publish", m_World.GetProcess(ChildID(objProcessDoc)).SelectSingleNode("WORKFLOWPROCESS/DESCRIPTION").InnerText);
+        }
+
+        [Fact]
+        public void J10_AMediaJobTakesTheProcessFileToThePreviewQueue()
+        {
+            string strProofPath = Path.Combine(Path.GetTempPath(), "proof" + NewID() + ".pdf");
+            ulong ulProcessID = 0;
+            MSMQWrapper objQueue = new MSMQWrapper(@".\private$\pdf2swf", QueueAccessMode.ReadMessage);
+            XmlDocument objRequestDoc = new XmlDocument();
+            string strBody = null;
+
+            File.WriteAllText(strProofPath, "%PDF-1.4\n%%EOF\n");
+            ulProcessID = ProcessID(m_World.CreateProcess("<WORKFLOWPROCESS ProcessDefinitionID='MAIN'><FILESYSTEM><FILE><FIELDNAME>PROCESSFILE</FIELDNAME><PATH>" + strProofPath +
+                "</PATH><NAME>proof.pdf</NAME><DISPLAYNAME>proof.pdf</DISPLAYNAME><FILEFORMAT>.pdf</FILEFORMAT></FILE></FILESYSTEM></WORKFLOWPROCESS>"));
+
+            Ok(m_World.Service().CreateMediaProcessorJob(ulProcessID.ToString()));
+            do
+            {
+                objQueue.ReceiveMessage(new TimeSpan(0, 0, 10), out strBody);
+                objRequestDoc.LoadXml(strBody);
+            }
+            while (Text(strBody, "REQUEST/EXTRAINFORMATION/JOBDETAILS/WORKFLOWPROCESSID") != ulProcessID.ToString());
+            Assert.Equal("CONVERTPDFTOSWF", Text(strBody, "REQUEST/INPUTXML/FILECONVERTER/INPUT/@EVENT"));
+            Assert.Equal("%PDF-1.4\n%%EOF\n", File.ReadAllText(Text(strBody, "REQUEST/INPUTXML/FILECONVERTER/INPUT/@FILENAME").Replace('\\', '/')));
+        }
+
+        [Fact]
+        public void J11_TheProcessFilesGoToASectionNamedAfterTheProcessInTheTargetVault()
+        {
+            DAM.DAMWorld objDAM = DAM.DAMWorld.Get;
+            string strPackageID = NewID();
+            string strPackageXML = Package(strPackageID, m_World.WSDLID, m_World.PackageID).Replace("<PROCESSNAME>Publish</PROCESSNAME>", "<PROCESSNAME>Publish</PROCESSNAME>" +
+                "<TARGETVAULT><FIXEDPATH><SECTIONPATH>" + objDAM.Name + "</SECTIONPATH><SECTIONID>" + objDAM.RootID + "</SECTIONID></FIXEDPATH>" +
+                "<VARIABLEPATH><SECTIONPATH><SECTION><NAVIGATIONPATH>WORKFLOWPROCESSID</NAVIGATIONPATH></SECTION></SECTIONPATH></VARIABLEPATH></TARGETVAULT>");
+            string strFixedPath = null, strFixedID = null, strFinalPath = null, strFinalID = null;
+            ulong ulProcessID = 0;
+
+            Ok(m_World.Service().CreatePackageDefinition(ref strPackageXML));
+            ulProcessID = ProcessID(m_World.CreateProcess(null, strPackageID));
+
+            Ok(m_World.Service().GetPredefinedSectionForProcess(ulProcessID.ToString(), strPackageID, "MAIN", ref strFixedPath, ref strFixedID, ref strFinalPath, ref strFinalID));
+            Assert.Equal(objDAM.RootID, strFixedID);
+            Assert.Equal(objDAM.Name + "\\" + ulProcessID, strFinalPath);
+            Assert.Equal(strFinalID, EngineData.Text(EngineData.Find("SECTION", "PATH", strFinalPath), "SECTIONCOLLECTION/SECTION/SECTIONID"));
         }
 
         [Fact]

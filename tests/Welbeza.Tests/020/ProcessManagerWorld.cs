@@ -39,7 +39,7 @@ namespace Welbeza.Tests.ProcessManager
             Ok(Service().CreateWSDL(ref strWSDLXML));
             WSDLID = Text(strWSDLXML, "REGISTEREDWSDL/REGISTEREDWSDLID");
             PackageID = NewID();
-            strPackageXML = Package(PackageID, WSDLID);
+            strPackageXML = Package(PackageID, WSDLID, PackageID);
             Ok(Service().CreatePackageDefinition(ref strPackageXML));
         }
 
@@ -72,13 +72,14 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         /// <summary>
-        /// A new process of MAIN with its activities, transitions and the CHILD subflow process.
+        /// A new process of MAIN (of the package PackageDefinitionID, the world's by default) with its activities,
+        /// transitions and the CHILD subflow process; InputXML gives its own values (WORKFLOWPROCESS ProcessDefinitionID='MAIN').
         /// </summary>
-        public XmlDocument CreateProcess()
+        public XmlDocument CreateProcess(string InputXML = null, string PackageDefinitionID = null)
         {
-            string strProcessXML = null;
+            string strProcessXML = InputXML;
             XmlDocument objProcessDoc = new XmlDocument();
-            Ok(Service().CreateProcess(PackageID, "MAIN", true, false, "PM", ref strProcessXML));
+            Ok(Service().CreateProcess(PackageDefinitionID ?? PackageID, "MAIN", true, false, "PM", ref strProcessXML));
             objProcessDoc.LoadXml(strProcessXML);
             return objProcessDoc;
         }
@@ -120,7 +121,7 @@ namespace Welbeza.Tests.ProcessManager
             return GetProcess(ProcessID).SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='" + ActivityName + "']/STATUS").InnerText;
         }
 
-        public static string Package(string PackageID, string WSDLID)
+        public static string Package(string PackageID, string WSDLID, string SubflowPackageID)
         {
             string strTask = "<STARTACTIVITY>False</STARTACTIVITY><ENDACTIVITY>False</ENDACTIVITY><ACTIVITYTYPE>Implementation</ACTIVITYTYPE>";
             string strFacets = "<PROCESS_RELATEDFACETS><FACET><RELATIONSHIPNAME>WORKFLOWPROCESS_WORKFLOWINFORMATION</RELATIONSHIPNAME>" +
@@ -137,7 +138,7 @@ namespace Welbeza.Tests.ProcessManager
                 "<IMPLEMENTATIONTYPE>Task</IMPLEMENTATIONTYPE><TASKTYPE>TaskUser</TASKTYPE><ACTIVITY_PERFORMER><PERFORMER><PERFORMERID>Editor</PERFORMERID></PERFORMER></ACTIVITY_PERFORMER>" +
                 Timing(960, "Manual") + "</ACTIVITY>" +
                 "<ACTIVITY><ACTIVITYID>CHECK</ACTIVITYID><ACTIVITYNAME>Check</ACTIVITYNAME><DESCRIPTION>Check it in a subflow</DESCRIPTION>" + strTask +
-                "<IMPLEMENTATIONTYPE>SubFlow</IMPLEMENTATIONTYPE><ACTIVITY_SUBFLOWINFORMATION><SUBFLOWINFORMATION><PACKAGEREFID>" + PackageID + "</PACKAGEREFID><PROCESSREFID>CHILD</PROCESSREFID>" +
+                "<IMPLEMENTATIONTYPE>SubFlow</IMPLEMENTATIONTYPE><ACTIVITY_SUBFLOWINFORMATION><SUBFLOWINFORMATION><PACKAGEREFID>" + SubflowPackageID + "</PACKAGEREFID><PROCESSREFID>CHILD</PROCESSREFID>" +
                 "<ACTUALPARAMETERS><ACTUALPARAMETER><ACTUALPARAMETERID>RESULTFIELD</ACTUALPARAMETERID><SEQUENCENUMBER>1</SEQUENCENUMBER></ACTUALPARAMETER></ACTUALPARAMETERS></SUBFLOWINFORMATION></ACTIVITY_SUBFLOWINFORMATION>" +
                 Timing(480, "Automatic") + "</ACTIVITY>" +
                 "<ACTIVITY><ACTIVITYID>NUMBER</ACTIVITYID><ACTIVITYNAME>Number</ACTIVITYNAME><DESCRIPTION>Get a number from the utility service</DESCRIPTION>" + strTask +

@@ -1358,7 +1358,7 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
                             XmlNodeObj.AppendChild(XmlSubNodeObj);
 
                             XmlSubSubNodeObj = XmlDocObj.CreateElement("NOTIFICATION_MESSAGE");
-                            XmlSubNodeObj.AppendChild(XmlSubSubNodeObj);
+                            XmlNodeObj.AppendChild(XmlSubSubNodeObj);
 
                             XmlSubNodeObj = XmlDocObj.CreateElement("SUBJECT");
                             XmlSubNodeObj.InnerText = "";

@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.Xml;
+using Welbeza.ALServices;
+using Welbeza.MediaProcessors;
+using Welbeza.Services.WindowsService.QueueHost;
+using Welbeza.Tests.DAM;
+using Welbeza.Tests.Engines;
+using Xunit;
+
+namespace Welbeza.Tests
+{
+    /// <summary>
+    /// 009 AssetProcessor fed the media processor's replies for an asset of a catalog job (as 011's cataloger records the
+    /// job: one CATALOGJOBDETAILS per asset) through RabbitMQ by the queue host's dispatcher. It writes the renditions
+    /// through ALDAMWS (the ALServices host) and the job's progress through ALSearchWS and ALDAMWS.
+    /// </summary>
+    [Collection("ALServices")]
+    public class AssetProcessorTests
+    {
+        private readonly DAMWorld m_World = DAMWorld.Get;
+
+        /// <summary>
+        /// The reply of JobType for the rendition RenditionType of the asset, with the file the media processor made where the cataloger asked for it.
+        /// </summary>
+        private static string Reply(string JobType, string RenditionType, string JobID, string AssetID, string RevisionID, string OriginalID, string FilePath)
+        {
+            ALServiceHeader objAdmin = DAMWorld.Get.Admin;
+            return "<REQUEST><REQUESTHEADER><TENANTNAME>SampleTenant</TENANTNAME><USERID>" + objAdmin.UserID + "</USERID><SESSIONID>" + objAdmin.SessionID + "</SESSIONID>" +
+                "<LANGUAGE>English</LANGUAGE><SOLUTIONNAME>DAM</SOLUTIONNAME><REQUESTID>" + Guid.NewGuid().ToString("N") + "</REQUESTID></REQUESTHEADER><INPUTXML><FILECONVERTEROUTPUT>" +
+                "<OUTPUTLIST><OUTPUT STATUS='SUCCESS' FILENAME='" + FilePath + "' DESTINATIONFILENAME='" + FilePath + "' WIDTH='10' HEIGHT='20' DPI='72' DEPTH='8'/></OUTPUTLIST>" +
+                "</FILECONVERTEROUTPUT></INPUTXML><EXTRAINFORMATION><FILEPATH><REPLACEABLEPATH>/var/lib/welbeza</REPLACEABLEPATH><NETWORKPATH>/var/lib/welbeza</NETWORKPATH></FILEPATH><JOBDETAILS><JOBHANDLER>AssetProcessor</JOBHANDLER><REQUESTGENERATOR>CatalogerGenericQWrapper.dll</REQUESTGENERATOR>" +
+                "<JOBTYPE>" + JobType + "</JOBTYPE><RENDITIONTYPE>" + RenditionType + "</RENDITIONTYPE><LOGINNAME>Admin</LOGINNAME><NETWORKFOLDERPATH></NETWORKFOLDERPATH><JOBID>" + JobID +
+                "</JOBID><DIGITALASSETID>" + AssetID + "</DIGITALASSETID><CATALOGERANDOMTOGETHER>true</CATALOGERANDOMTOGETHER><MOUNTPOINT>/var/lib/welbeza/SampleTenant/Vaults/" +
+                DAMWorld.Get.Name + "</MOUNTPOINT><JOBPROCESSINGDETAILS><JOBDATA><DIGITALASSETID>" + AssetID + "</DIGITALASSETID><CONTENTREVISIONID>" + RevisionID +
+                "</CONTENTREVISIONID><PARENTDIGITALASSETNAME>a.txt</PARENTDIGITALASSETNAME><ORIGINALATTROBJ><ASSETRENDITIONID>" + OriginalID + "</ASSETRENDITIONID>" +
+                "<ORIGINALFILENAME>a.txt</ORIGINALFILENAME><ORIGINALFILEFORMAT>.txt</ORIGINALFILEFORMAT></ORIGINALATTROBJ><PREVIEWATTROBJ><PREVIEWFILENAME>a.Preview.jpg</PREVIEWFILENAME><PREVIEWFILEPATH>" + FilePath + "</PREVIEWFILEPATH>" +
+                "<PREVIEWFILEFORMAT>.jpg</PREVIEWFILEFORMAT></PREVIEWATTROBJ><THUMBNAILATTROBJ><THUMBNAILFILENAME>a.Thumbnail.jpg</THUMBNAILFILENAME><THUMBNAILFILEPATH>" + FilePath + "</THUMBNAILFILEPATH><THUMBNAILFILEFORMAT>.jpg" +
+                "</THUMBNAILFILEFORMAT></THUMBNAILATTROBJ></JOBDATA></JOBPROCESSINGDETAILS></JOBDETAILS></EXTRAINFORMATION></REQUEST>";
+        }
+
+        [Fact]
+        public void GetInfoPreviewAndThumbnailRepliesFinishTheAssetsRenditionsAndItsJob()
+        {
+            string strQueue = @".\private$\test_assetprocessor";
+            string strAssetID = m_World.NewAsset("a.txt");
+            XmlDocument objAssetDoc = EngineData.Find("DIGITALASSET", "DIGITALASSETID", strAssetID, "DIGITALASSET_CONTENTREVISION");
+            string strRevisionID = EngineData.Text(objAssetDoc, "*/DIGITALASSET/DIGITALASSET_CONTENTREVISION/CONTENTREVISION/CONTENTREVISIONID");
+            string strOriginalID = EngineData.Text(EngineData.Find("DIGITALASSET", "DIGITALASSETID", strAssetID, "DIGITALASSET_CURRENTORIGINALRENDITION"),
+                "*/DIGITALASSET/DIGITALASSET_CURRENTORIGINALRENDITION/ASSETRENDITION/ASSETRENDITIONID");
+            string strJobID = EngineData.Create("<CATALOGJOB><JOBNAME>Catalog</JOBNAME><STATUS>In-Progress</STATUS><TOTALASSETS>1</TOTALASSETS><NOOFPROCESSEDASSETS>0</NOOFPROCESSEDASSETS>" +
+                "<CATALOGJOB_PROCESSINGDETAILS TYPE='RELATION'><CATALOGJOBDETAILS><ASSETID>" + strAssetID + "</ASSETID><ASSETNAME>a.txt</ASSETNAME><ORGATTRIBUTEUPDATED>0</ORGATTRIBUTEUPDATED>" +
+                "<PREVIEWGENERATED>0</PREVIEWGENERATED><PRVATTRIBUTEUPDATED>0</PRVATTRIBUTEUPDATED><THUMBNAILGENERATED>0</THUMBNAILGENERATED><THBATTRIBUTEUPDATED>0</THBATTRIBUTEUPDATED>" +
+                "<ISVALIDBUSINESSINFO>1</ISVALIDBUSINESSINFO><PROCESSINGSTATUS>In-Progress</PROCESSINGSTATUS></CATALOGJOBDETAILS></CATALOGJOB_PROCESSINGDETAILS></CATALOGJOB>")
+                .SelectSingleNode("CATALOGJOBID").InnerText;
+            QueueDispatcher objDispatcher = new QueueDispatcher(strQueue, new AssetProcessor());
+            MSMQWrapper objSender = new MSMQWrapper(strQueue, QueueAccessMode.SendMessage);
+
+            foreach (string[] strReply in new string[][] { new string[] { "GETINFO", "ORIGINAL" }, new string[] { "GENERATEPREVIEWFILE", "PREVIEW" }, new string[] { "GENERATETHUMBNAILFILE", "THUMBNAIL" } })
+            {
+                string strFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
+                File.WriteAllText(strFile, "rendition");
+                Assert.Null(objSender.SendMessage(strReply[0], Reply(strReply[0], strReply[1], strJobID, strAssetID, strRevisionID, strOriginalID, strFile)));
+                Assert.True(objDispatcher.ProcessNext(TimeSpan.FromSeconds(30)));
+            }
+
+            XmlDocument objRevisionDoc = EngineData.Find("CONTENTREVISION", "CONTENTREVISIONID", strRevisionID, "CONTENTREVISION_RENDITION");
+            Assert.Equal("10", EngineData.Text(objRevisionDoc, "*/CONTENTREVISION/CONTENTREVISION_RENDITION/ASSETRENDITION[ASSETRENDITIONID=" + strOriginalID + "]/WIDTH"));
+            Assert.NotNull(objRevisionDoc.SelectSingleNode("*/CONTENTREVISION/CONTENTREVISION_RENDITION/ASSETRENDITION[RENDITIONTYPE='Preview']"));
+            Assert.NotNull(objRevisionDoc.SelectSingleNode("*/CONTENTREVISION/CONTENTREVISION_RENDITION/ASSETRENDITION[RENDITIONTYPE='Thumbnail']"));
+            XmlDocument objJobDoc = EngineData.Find("CATALOGJOB", "CATALOGJOBID", strJobID, "CATALOGJOB_PROCESSINGDETAILS");
+            Assert.Equal("Done", EngineData.Text(objJobDoc, "*/CATALOGJOB/CATALOGJOB_PROCESSINGDETAILS/CATALOGJOBDETAILS/PROCESSINGSTATUS"));
+        }
+    }
+}

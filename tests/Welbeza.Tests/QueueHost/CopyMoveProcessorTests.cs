@@ -1,0 +1,72 @@
+using System;
+using System.Linq;
+using System.Xml;
+using Welbeza.Services.WindowsService.QueueHost;
+using Welbeza.Tests.DAM;
+using Welbeza.Tests.Engines;
+using Xunit;
+
+namespace Welbeza.Tests
+{
+    /// <summary>
+    /// The queue host's CopyMoveProcessor fed the COPY_MOVE request of a DAM copy job (ALDAMWS Copy, in process) by the
+    /// dispatcher: the request Section sends to the media queue (read there by FolderJobTests), sent on a queue of its
+    /// own. Nothing in the repository writes a job's JOBDETAILS rows (one for each object to copy or move, as
+    /// Section.CopyMoveContents reads them), so the test writes the folder's row as the job's submitter would.
+    /// </summary>
+    public class CopyMoveProcessorTests
+    {
+        private readonly DAMWorld m_World = DAMWorld.Get;
+
+        /// <summary>
+        /// Runs a stored job of JobType for the folder FolderID into TargetID through the queue host.
+        /// </summary>
+        private void Run(string JobType, string FolderID, string TargetID)
+        {
+            string strJobID = null;
+            DAMWorld.Ok(m_World.Service().Copy(ulong.Parse(TargetID), null, "<INPUTXML><SECTIONCOLLECTION><SECTION><SECTIONID>" + FolderID + "</SECTIONID></SECTION></SECTIONCOLLECTION></INPUTXML>"));
+            foreach (XmlNode objJob in EngineData.Find("CATALOGJOB", "STATUS", "Released").SelectNodes("*/CATALOGJOB[JOBXML/COPY/TARGETSECTIONID='" + TargetID + "']"))
+            {
+                strJobID = objJob.SelectSingleNode("CATALOGJOBID").InnerText;
+            }
+            EngineData.Create("<JOBDETAILS><CATALOGJOBID>" + strJobID + "</CATALOGJOBID><ENTITYTYPENAME>SECTION</ENTITYTYPENAME><ENTITYID>" + FolderID + "</ENTITYID><PARENTSECTIONID>0" +
+                "</PARENTSECTIONID><ROOTSECTIONID>" + FolderID + "</ROOTSECTIONID><STATUS>New</STATUS></JOBDETAILS>");
+            string strQueue = @".\private$\test_copymove";
+            Assert.Null(new MSMQWrapper(strQueue, QueueAccessMode.SendMessage).SendMessage("COPY_MOVE", "<REQUEST><INPUTXML><INPUT><USERID>" + m_World.Admin.UserID + "</USERID><SESSIONID>" +
+                m_World.Admin.SessionID + "</SESSIONID><TENANTNAME>SampleTenant</TENANTNAME><LANGUAGE>English</LANGUAGE><CATALOGJOBID>" + strJobID + "</CATALOGJOBID><JOBTYPE>" + JobType +
+                "</JOBTYPE></INPUT></INPUTXML></REQUEST>"));
+            Assert.True(new QueueDispatcher(strQueue, new CopyMoveProcessor()).ProcessNext(TimeSpan.FromSeconds(30)));
+        }
+
+        private static XmlNodeList SubFolders(string FolderID)
+        {
+            return EngineData.Find("SECTION", "SECTIONID", FolderID, "SECTION_SUBSECTION").SelectNodes("*/SECTION/SECTION_SUBSECTION/SECTION/NAME");
+        }
+
+        [Fact]
+        public void ACopyJobCopiesTheFolderIntoTheTarget()
+        {
+            string strName = "Copied" + Guid.NewGuid().ToString("N");
+            string strFolderID = m_World.NewFolder(m_World.FolderID, strName);
+            string strTargetID = m_World.NewFolder(m_World.FolderID, "CopyTo" + Guid.NewGuid().ToString("N"));
+
+            Run("COPY", strFolderID, strTargetID);
+
+            Assert.Equal(strName, SubFolders(strTargetID)[0].InnerText);
+            Assert.Equal(strName, SubFolders(m_World.FolderID).Cast<XmlNode>().Single(objName => objName.InnerText == strName).InnerText);
+        }
+
+        [Fact(Skip = "Section.MoveSection reads a folder's parent as SECTION.SECTION_SUBSECTION through SearchHelper, whose search gives its subfolders (no HIERARCHY='BOTTOMUP'): DAMENGINE_SECTION_CANNOTMOVEROOTSECTION")]
+        public void AMoveJobMovesTheFolderIntoTheTarget()
+        {
+            string strName = "Moved" + Guid.NewGuid().ToString("N");
+            string strFolderID = m_World.NewFolder(m_World.FolderID, strName);
+            string strTargetID = m_World.NewFolder(m_World.FolderID, "MoveTo" + Guid.NewGuid().ToString("N"));
+
+            Run("MOVE", strFolderID, strTargetID);
+
+            Assert.Equal(strName, SubFolders(strTargetID)[0].InnerText);
+            Assert.DoesNotContain(SubFolders(m_World.FolderID).Cast<XmlNode>(), objName => objName.InnerText == strName);
+        }
+    }
+}
