@@ -1,0 +1,74 @@
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Welbeza.Solutions.Facade.ArtworkProducerFacade;
+using Welbeza.Tests.Engines;
+using Xunit;
+
+namespace Welbeza.Tests.Artwork
+{
+    [Collection("ALServices")]
+    public class ArtworkTests
+    {
+        private readonly ArtworkWorld m_World = ArtworkWorld.Get;
+
+        /// <summary>
+        /// J8: an artwork is created from a format, copied, listed with the format's artworks and deleted with its copy.
+        /// </summary>
+        [Fact]
+        public void AnArtworkIsCreatedCopiedListedAndDeleted()
+        {
+            ArtworkFacade objFacade = m_World.Artworks();
+            string strArtworkID = m_World.NewArtwork("Leaflet A"), strListXML;
+            ulong ulCopyID;
+
+            ArtworkWorld.Ok(objFacade.CopyArtwork(strArtworkID, "Leaflet B", m_World.FormatID, out ulCopyID));
+            ArtworkWorld.Ok(objFacade.GetAllArtwork("<SEARCH><TARGETOBJECT>ARTWORK</TARGETOBJECT><TARGETOBJECTTYPE>ENTITY</TARGETOBJECTTYPE><FILTERLIST><FILTER><FIELDNAME>FORMATID</FIELDNAME>" +
+                "<OPERATOR>EQUALTO</OPERATOR><FIELDVALUE>" + m_World.FormatID + "</FIELDVALUE><NAVIGATIONPATH>ARTWORK.FORMAT_ARTWORK</NAVIGATIONPATH></FILTER></FILTERLIST></SEARCH>",
+                "<FIELDCOLLECTION><TARGETENTITYFIELDS><FIELD>ARTWORKNAME</FIELD></TARGETENTITYFIELDS></FIELDCOLLECTION>", out strListXML));
+            Assert.Equal("Leaflet A", ArtworkWorld.Text(strListXML, "ARTWORKCOLLECTION/ARTWORK[ARTWORKID='" + strArtworkID + "']/ARTWORKNAME"));
+            Assert.Equal("Leaflet B", ArtworkWorld.Text(strListXML, "ARTWORKCOLLECTION/ARTWORK[ARTWORKID='" + ulCopyID + "']/ARTWORKNAME"));
+            ArtworkWorld.Ok(objFacade.DeleteArtworks(strArtworkID + ";" + ulCopyID));
+        }
+    
+        /// <summary>
+        /// J9: a tag value of an artwork is set; the artwork's cache holds it, and it is there again after the cache is made
+        /// anew; a live Illustrator session of the artwork is asked of the media processor.
+        /// </summary>
+        [Fact]
+        public void AnArtworksTagValueIsSetAndKeptInItsCache()
+        {
+            string strArtworkID = m_World.NewArtwork("Poster"), strTagValuesXML;
+
+            m_World.SetHeadline(strArtworkID, "Spring sale");
+            ArtworkWorld.Ok(m_World.Artworks().GetTagValuesForArtwork(strArtworkID, out strTagValuesXML));
+            Assert.Equal("Spring sale", ArtworkWorld.Text(strTagValuesXML, "ARTWORK/TEXTTAGS/TAG[@NAME='ALTAG_TE_Headline']/VALUE"));
+            ArtworkWorld.Ok(m_World.Artworks().PrepareArtworkCache(strArtworkID));
+            ArtworkWorld.Ok(m_World.Artworks().GetTagValuesForArtwork(strArtworkID, out strTagValuesXML));
+            Assert.Equal("Spring sale", ArtworkWorld.Text(strTagValuesXML, "ARTWORK/TEXTTAGS/TAG[@NAME='ALTAG_TE_Headline']/VALUE"));
+            ArtworkWorld.Ok(m_World.Artworks().OpenIllustratorSession(strArtworkID, ArtworkWorld.Solution));
+        }
+    
+        /// <summary>
+        /// J10: an artwork is generated as HTML with its tag values; the output is zipped and stored as a DAM asset of the
+        /// artwork.
+        /// </summary>
+        [Fact]
+        public void AnArtworkIsGeneratedAsHTMLAndStoredAsADAMAsset()
+        {
+            string strArtworkID = m_World.NewArtwork("Banner"), strZipPath;
+
+            m_World.SetHeadline(strArtworkID, "Summer offer");
+            ArtworkWorld.Ok(m_World.Artworks().CreateArtwork_HTML(strArtworkID, "Banner", m_World.FormatID, ArtworkWorld.Solution, "ARTWORK GENERATION JOB", out strZipPath));
+            using (ZipArchive objZip = ZipFile.OpenRead(strZipPath))
+            {
+                ZipArchiveEntry objPage = objZip.Entries.First(e => e.Name.EndsWith(".html"));
+                using (StreamReader objReader = new StreamReader(objPage.Open()))
+                {
+                    Assert.Contains("Summer offer", objReader.ReadToEnd());
+                }
+            }
+            Assert.NotNull(EngineData.Find("ARTWORK", "ARTWORKID", strArtworkID, "ARTWORK_DIGITALASSET").SelectSingleNode("//ARTWORK_DIGITALASSET/DIGITALASSET/DIGITALASSETID"));
+        }
+    }
+}

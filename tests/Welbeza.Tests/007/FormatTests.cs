@@ -1,0 +1,68 @@
+using System.Xml;
+using Welbeza.Solutions.Facade.ArtworkProducerFacade;
+using Xunit;
+
+namespace Welbeza.Tests.Artwork
+{
+    [Collection("ALServices")]
+    public class FormatTests
+    {
+        private readonly ArtworkWorld m_World = ArtworkWorld.Get;
+
+        /// <summary>
+        /// J3: an HTML format is created from its template (default page and group, the template's tags extracted into
+        /// text and graphic elements, the format cache written), read, renamed and deleted.
+        /// </summary>
+        [Fact]
+        public void AnHTMLFormatIsCreatedWithItsTagsReadUpdatedAndDeleted()
+        {
+            FormatFacade objFacade = m_World.Facade(new FormatFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English"));
+            string strPageID, strGroupID, strFormatXML, strFieldsXML = null;
+            string strFormatID = m_World.NewHTMLFormat("Leaflet", out strPageID, out strGroupID);
+            int iMaxCount;
+
+            ArtworkWorld.Ok(objFacade.GetTextElements(strFormatID, "ALTAG_TE_", out iMaxCount, out strFormatXML));
+            Assert.Contains("ALTAG_TE_Headline", strFormatXML);
+            ArtworkWorld.Ok(objFacade.GetGraphicElements(strFormatID, "ALTAG_GE_", out strFormatXML));
+            Assert.Contains("ALTAG_GE_Logo", strFormatXML);
+            strFormatXML = "<FORMAT><FORMATID>" + strFormatID + "</FORMATID><FORMATNAME>Brochure</FORMATNAME></FORMAT>";
+            ArtworkWorld.Ok(objFacade.UpdateFormat(ref strFormatXML, false));
+            ArtworkWorld.Ok(objFacade.GetFormat(strFormatID, ref strFieldsXML, out strFormatXML));
+            Assert.Equal("Brochure", ArtworkWorld.Text(strFormatXML, "FORMATCOLLECTION/FORMAT/FORMATNAME"));
+            ArtworkWorld.Ok(objFacade.DeleteFormat(strFormatID));
+        }
+
+        /// <summary>
+        /// A format id that is not a number comes back from the service as error XML.
+        /// </summary>
+        [Fact]
+        public void ABadFormatIDComesBackAsErrorXML()
+        {
+            string strFieldsXML = null, strFormatXML;
+            XmlDocument objErrorDoc = new XmlDocument();
+
+            objErrorDoc.LoadXml(m_World.Facade(new FormatFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English")).GetFormat("not-a-number", ref strFieldsXML, out strFormatXML));
+            Assert.Equal("APENGINE_FORMAT_GETFORMAT_FAILED", objErrorDoc.SelectSingleNode("ERRORCOLLECTION/ERROR/ERRORCODE").InnerText);
+            Assert.Null(strFormatXML);
+        }
+    
+        /// <summary>
+        /// J18: the task pane of a format's pages, for the pages to show: a section per page linking to the page's
+        /// customization, the first one selected.
+        /// </summary>
+        [Fact]
+        public void TheTaskPaneOfAFormatsPagesLinksEachPage()
+        {
+            string strTaskPane = "Pages", strTaskPaneXML = null, strPageID, strGroupID;
+            string strFormatID = m_World.NewHTMLFormat("Pages", out strPageID, out strGroupID);
+
+            ArtworkWorld.Ok(m_World.Facade(new FormatFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English")).GetPageListTaskPaneXML(ref strTaskPane, "Customize.aspx",
+                "URL", null, strFormatID, "FORMATID", "FORMAT_ARTWORKPAGE", "DEFAULT", ArtworkWorld.Solution, "EDIT", null, ref strTaskPaneXML));
+            XmlElement objSection = (XmlElement)new XmlDocument { InnerXml = strTaskPaneXML }.SelectSingleNode("TaskPanes/TaskPane[@TaskPaneName='Pages']/TaskPaneDetails/Section");
+            Assert.Equal("true", objSection.GetAttribute("Selected"));
+            Assert.StartsWith("/SampleTenant/ArtworkProducer/ASPX/Customize.aspx?", objSection.GetAttribute("URL"));
+            string strParam = System.Web.HttpUtility.ParseQueryString(new System.Uri("http://host" + objSection.GetAttribute("URL")).Query)["Param"];
+            Assert.Contains("PageId=" + strPageID, new ALCommon().DecryptURL(strParam));
+        }
+    }
+}
