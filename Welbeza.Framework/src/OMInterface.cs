@@ -642,6 +642,9 @@ namespace Welbeza.Framework
             {
                 m_FileSystemManager = new FileSystemManager(UserID, TenantName, false, new DataManager(TenantName, Connection));
             }
+            // Queues saving files at the same time would both find a type or field row missing and both insert it:
+            // the lock, held until this transaction ends, lets one register them at a time.
+            new NpgsqlCommand("SELECT pg_advisory_xact_lock(hashtext('ALOM_SCHEMA'))", Connection).ExecuteNonQuery();
             objTypeData.DataProvider.AddClause(strType + "ID", OMFieldDataType.INTEGER, OMOperator.EQUALTO, Entity.TypeID.ToString(), OMConjunction.NOTHING);
             objError = objTypeData.DataProvider.ReadRecord("TYPE", "ALOM_" + strType, null, ref strTypeXML);
             if (objError == null && strTypeXML == null)
