@@ -104,8 +104,8 @@ using BINHEXTRACTLib;
                                     TempFilePath.Append(GetUNCPath(ThreadContextObj.OriginalAttrObj.OriginalFilePath.ToString(), ThreadContextObj.MediaProcessor));
                                 }
 
-                                // Only the four listed generators record the intermediate path for
-                                // the original here. For preview and thumbnail, the intermediate
+                                // The intermediate path for the original is recorded here (and for the
+                                // local copy below). For preview and thumbnail, the intermediate
                                 // path is recorded after SetFileAttributes in each generator
                                 // branch.
                                 ThreadContextObj.OriginalAttrObj.IntermidiateOrgFilePath = TempFilePath.ToString();
@@ -120,6 +120,7 @@ using BINHEXTRACTLib;
                                 TempFilePath.AppendFormat("{0}\\{1}.{2}", ThreadContextObj.TempFolderPath, uniquekeyshortvalue, TempExtension); //uniquekey
                                 FileInfoObj = new FileInfo(ThreadContextObj.OriginalAttrObj.OriginalFilePath);
                                 FileInfoObj.CopyTo(TempFilePath.ToString());
+                                ThreadContextObj.OriginalAttrObj.IntermidiateOrgFilePath = TempFilePath.ToString();
                                 break;
                         }
 

@@ -360,7 +360,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                 JobName = JobNode.SelectSingleNode("JOBNAME").InnerText;
                 IsProcessingComplete = false;
 
-                if (JobNode.SelectSingleNode("RETRYCOUNT") != null)
+                if (JobNode.SelectSingleNode("RETRYCOUNT") != null && JobNode.SelectSingleNode("RETRYCOUNT").InnerText.Length > 0)
                 {
                     RetryCountElement = JobNode.SelectSingleNode("RETRYCOUNT");
                     RetryCount = Convert.ToUInt64(RetryCountElement.InnerText);
@@ -369,9 +369,9 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                 }
                 else
                 {
-                    // On a job's first run the count starts at "0" and is not incremented. The
-                    // in-progress check then sees the element on the next pass.
-                    RetryCountElement = JobNode.OwnerDocument.CreateElement("RETRYCOUNT");
+                    // On a job's first run (no RETRYCOUNT, or an empty one) the count starts at "0" and is
+                    // not incremented. The in-progress check then sees the element on the next pass.
+                    RetryCountElement = JobNode.SelectSingleNode("RETRYCOUNT") ?? JobNode.OwnerDocument.CreateElement("RETRYCOUNT");
                     RetryCountElement.InnerText = "0";
                     JobNode.AppendChild(RetryCountElement);
                 }

@@ -82,6 +82,15 @@ namespace Welbeza.Services.WindowsService.CatalogerHelper
             ((XmlElement)AssetNode).SetAttribute(StatusName, StatusValue);
             if (AssetNode.OwnerDocument == CatalogerContextObj.JobInformationObj.AssetInfoDocument && !string.IsNullOrEmpty(CatalogerContextObj.JobInformationObj.JobPath))
             {
+                // The cataloguer works on a clone of the asset's node: the status goes on the asset of that name in the document.
+                if (AssetNode.ParentNode == null && AssetNode.SelectSingleNode("NAME") != null)
+                {
+                    XmlElement objAssetElement = (XmlElement)AssetNode.OwnerDocument.SelectSingleNode("//DIGITALASSET[NAME=" + ALXmlUtil.GetXpathValueString(AssetNode.SelectSingleNode("NAME").InnerText) + "]");
+                    if (objAssetElement != null)
+                    {
+                        objAssetElement.SetAttribute(StatusName, StatusValue);
+                    }
+                }
                 AssetNode.OwnerDocument.Save(CatalogerContextObj.JobInformationObj.JobPath + "\\AssetInfo");
             }
         }

@@ -1,0 +1,73 @@
+using System;
+using System.Collections;
+using System.Collections.Specialized;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Xml;
+using Welbeza.Services.WindowsService.CatalogJobProcessor;
+using Welbeza.Tests.DAM;
+using Welbeza.Tests.Engines;
+using Xunit;
+
+namespace Welbeza.Tests.Cataloger
+{
+    /// <summary>
+    /// One run of 011's JobProcessor as 010's service starts it (the tenant settings it reads from the tenant XML, the
+    /// file formats from ALDAMWS): a released catalog job of this machine, by Admin, of one image whose file format
+    /// names .NET preview and thumbnail generators, is catalogued into the DAM folder its AssetInfo names.
+    /// </summary>
+    [Collection("ALServices")]
+    public class CatalogerTests : IDisposable
+    {
+        private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "cat" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            Directory.Delete(m_Folder, true);
+        }
+
+        [Fact]
+        public void AReleasedCatalogJobIsCataloguedIntoItsFolderWithPreviewAndThumbnail()
+        {
+            DAMWorld objWorld = DAMWorld.Get;
+            string strExtension = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string strJobName = "Job" + strExtension;
+            string strJobPath = Path.Combine(m_Folder, "Admin", strJobName);
+            string strFolderPath = objWorld.Name + "\\Folder";
+            Directory.CreateDirectory(Path.Combine(strJobPath, "Originals"));
+            using (Bitmap objImage = new Bitmap(40, 30))
+            {
+                objImage.Save(Path.Combine(strJobPath, "Originals", "photo." + strExtension), ImageFormat.Png);
+            }
+            File.WriteAllText(Path.Combine(strJobPath, "AssetInfo"), "<ASSETINFO><DIGITALASSETCOUNT>1</DIGITALASSETCOUNT><SECTION Path='" + strFolderPath +
+                "'><DIGITALASSET><NAME>photo." + strExtension + "</NAME></DIGITALASSET></SECTION></ASSETINFO>");
+            string strJpegID = EngineData.Create("<FILEFORMAT><FILEEXTENSION>jpg" + strExtension + "</FILEEXTENSION><FILEFORMAT>JPEG</FILEFORMAT></FILEFORMAT>").SelectSingleNode("FILEFORMATID").InnerText;
+            EngineData.Create("<FILEFORMAT><FILEEXTENSION>" + strExtension + "</FILEEXTENSION><FILEFORMAT>PNG</FILEFORMAT><PREVIEWGENERATOR>ImageGenerator</PREVIEWGENERATOR>" +
+                "<THUMBNAILGENERATOR>ImageGenerator</THUMBNAILGENERATOR><GENERATORTYPE>.NET</GENERATORTYPE><APPLICATIONTYPE>DEFAULT</APPLICATIONTYPE><PREVIEWFORMATID>" + strJpegID +
+                "</PREVIEWFORMATID></FILEFORMAT>");
+            string strJobID = EngineData.Create("<CATALOGJOB><JOBNAME>" + strJobName + "</JOBNAME><STATUS>Released</STATUS><TYPEOFJOB>CATALOGING</TYPEOFJOB><CATALOGERMACHINEIP>" +
+                ALCommon.ReadRegistryValue(@"SOFTWARE\WELBEZA", "CatalogerMachineIP") + "</CATALOGERMACHINEIP><CATALOGJOB_CREATOR TYPE='RELATION'>" + objWorld.Admin.UserID +
+                "</CATALOGJOB_CREATOR></CATALOGJOB>").SelectSingleNode("CATALOGJOBID").InnerText;
+            XmlDocument objTenantXML = new XmlDocument();
+            objTenantXML.Load(ALCommon.GetTenantXMLPath(EngineData.Tenant));
+            Hashtable objTenants = new Hashtable();
+            objTenants.Add(EngineData.Tenant, new StringCollection { m_Folder, "TRUE", objTenantXML.SelectSingleNode("CONFIGURATION/CATALOGER/THREADTIMEOUT").InnerText, "1", "", "NO", "" });
+            string strFileFormats = null;
+            DAMWorld.Ok(objWorld.Service().GetAllFileFormats(out strFileFormats));
+            XmlDocument objFileFormats = new XmlDocument();
+            objFileFormats.LoadXml(strFileFormats);
+
+            new JobProcessor(objTenants, objFileFormats, null, null).ProcessReadyJobs();
+
+            XmlDocument objAsset = EngineData.Find("DIGITALASSET", "NAME", "photo." + strExtension, "SECTION_DIGITALASSET");
+            Assert.Equal(objWorld.FolderID, EngineData.Text(objAsset, "//SECTION/SECTIONID"));
+            XmlDocument objAssetInfo = new XmlDocument();
+            objAssetInfo.Load(Path.Combine(strJobPath, "AssetInfo"));
+            XmlElement objInfo = (XmlElement)objAssetInfo.SelectSingleNode("ASSETINFO/SECTION/DIGITALASSET");
+            Assert.Equal("True", objInfo.GetAttribute("GeneratePrvRequestSent"));
+            Assert.Equal("True", objInfo.GetAttribute("GenerateThbRequestSent"));
+            Assert.NotEqual("Released", EngineData.Text(EngineData.Find("CATALOGJOB", "CATALOGJOBID", strJobID), "CATALOGJOBCOLLECTION/CATALOGJOB/STATUS"));
+        }
+    }
+}
