@@ -154,6 +154,7 @@ namespace Welbeza
         private XmlNode Scope(string[] Path, int Count)
         {
             XmlNode objScope = m_SearchDoc.DocumentElement.SelectSingleNode("TARGETENTITY");
+            OMRelationshipType objRel = null;
             for (int i = 1; i < Count; i++)
             {
                 XmlNode objNext = objScope.SelectSingleNode("RELATIONSHIP[@NAME='" + Path[i] + "']");
@@ -161,6 +162,12 @@ namespace Welbeza
                 {
                     objNext = objScope.AppendChild(m_SearchDoc.CreateElement("RELATIONSHIP"));
                     ((XmlElement)objNext).SetAttribute("NAME", Path[i]);
+                    // A relationship of an entity to itself (SECTION_SUBSECTION) is followed to the container: the
+                    // callers of SearchHelper read a section's parent through it.
+                    if (OMDataModel.Relationships.TryGetValue(Path[i], out objRel) && objRel.Parent == objRel.Child)
+                    {
+                        ((XmlElement)objNext).SetAttribute("HIERARCHY", "BOTTOMUP");
+                    }
                 }
                 objScope = objNext;
             }

@@ -56,7 +56,7 @@ namespace Welbeza.Tests
             Assert.Equal(strName, SubFolders(m_World.FolderID).Cast<XmlNode>().Single(objName => objName.InnerText == strName).InnerText);
         }
 
-        [Fact(Skip = "Section.MoveSection reads a folder's parent as SECTION.SECTION_SUBSECTION through SearchHelper, whose search gives its subfolders (no HIERARCHY='BOTTOMUP'): DAMENGINE_SECTION_CANNOTMOVEROOTSECTION")]
+        [Fact]
         public void AMoveJobMovesTheFolderIntoTheTarget()
         {
             string strName = "Moved" + Guid.NewGuid().ToString("N");
