@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using Welbeza.ALServices;
 using Welbeza.MediaProcessors;
 using Welbeza.Tests.DAM;
@@ -89,6 +90,9 @@ namespace Welbeza.Tests
                 Assert.Equal("asset", new StreamReader(objZip.GetEntry("a.txt").Open()).ReadToEnd());
             }
             AssertDone(strJobID);
+            // The mail to the job's owner with the link to the job's status page, in the pickup folder
+            Assert.Contains(Directory.GetFiles("/var/lib/welbeza/MailPickup").Select(File.ReadAllText),
+                strMail => strMail.Contains("Subject: Zip file created successfully: batch") && strMail.Contains("CompressionJobStatusPage") && strMail.Contains(strJobID));
             Directory.Delete(strFolder, true);
         }
 
