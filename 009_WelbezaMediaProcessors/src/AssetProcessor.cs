@@ -3005,7 +3005,7 @@ namespace Welbeza.MediaProcessors
                 if (!Connect(LoginName))
                     return false;
             }
-            return bretval;
+            return true;
         }
 
         private void GetSenderDetails()

@@ -1,4 +1,6 @@
 using System;
+using System.Security;
+using System.Xml;
 using MEDIAPROCESSORWRAPPERLib;
 
 namespace Welbeza.Services.MediaProcessor.ManagedMediaProcessorWrapper
@@ -8,7 +10,10 @@ namespace Welbeza.Services.MediaProcessor.ManagedMediaProcessorWrapper
     /// .NET in the file format list). GetInfo reads the file's height, width, depth and DPI through the media
     /// processor (MEDIAPROCESSORWRAPPERLib) and answers them with ReturnValue 0, or ReturnValue non-zero when it
     /// cannot. The extra information XML (EXTRAINFORMATION: the requesting part, the application type ...) travels
-    /// with the request.
+    /// with the request. The media processor runs in this process; when the extra information names the queue of the
+    /// asset processor (UPDATEPROCESSQPATH, the cataloguer's requests), its answer goes there as the media processor
+    /// sends it: the request's header, the output file with its attributes (or the error), and the extra information
+    /// under JOBDETAILS with the job type and the handler (009's AssetProcessor finishes the rendition).
     /// </summary>
     public class MediaProcessorWrapper
     {
@@ -102,6 +107,7 @@ namespace Welbeza.Services.MediaProcessor.ManagedMediaProcessorWrapper
                 ALCommon.WriteLog(m_TenantName, "MediaProcessor", "ManagedMediaProcessorWrapper", m_SessionID.ToString(),
                     "GeneratePreviewFile (" + GeneratorName + ", " + m_MediaProcessor + ") failed: " + objMediaProcessor.ErrorMessage + " Extra information: " + m_ExtraInformationXML);
             }
+            Reply("GENERATEPREVIEWFILE", m_OutputFile, objMediaProcessor);
         }
 
         /// <summary>
@@ -121,6 +127,7 @@ namespace Welbeza.Services.MediaProcessor.ManagedMediaProcessorWrapper
                 ALCommon.WriteLog(m_TenantName, "MediaProcessor", "ManagedMediaProcessorWrapper", m_SessionID.ToString(),
                     "GenerateThumbnailFile (" + GeneratorName + ") failed: " + objMediaProcessor.ErrorMessage + " Extra information: " + m_ExtraInformationXML);
             }
+            Reply("GENERATETHUMBNAILFILE", m_OutputFile, objMediaProcessor);
         }
 
         public void GetInfo()
@@ -140,6 +147,40 @@ namespace Welbeza.Services.MediaProcessor.ManagedMediaProcessorWrapper
             {
                 ALCommon.WriteLog(m_TenantName, "MediaProcessor", "ManagedMediaProcessorWrapper", m_SessionID.ToString(),
                     "GetInfo (" + GeneratorName + ") failed: " + objMediaProcessor.ErrorMessage + " Extra information: " + m_ExtraInformationXML);
+            }
+            Reply("GETINFO", m_SourceFile, objMediaProcessor);
+        }
+
+        /// <summary>
+        /// Sends the media processor's answer for JobType on FileName to the queue UPDATEPROCESSQPATH of the extra
+        /// information, when it names one.
+        /// </summary>
+        private void Reply(string JobType, string FileName, InvokeMediaProcessorClass MediaProcessor)
+        {
+            XmlDocument objExtraInformation = new XmlDocument();
+            XmlNode objQueuePath = null;
+            string strError = null;
+            if (string.IsNullOrEmpty(m_ExtraInformationXML))
+            {
+                return;
+            }
+            objExtraInformation.LoadXml(m_ExtraInformationXML);
+            objQueuePath = objExtraInformation.SelectSingleNode("EXTRAINFORMATION/UPDATEPROCESSQPATH");
+            if (objQueuePath == null || objQueuePath.InnerText.Length == 0)
+            {
+                return;
+            }
+            strError = new MSMQWrapper(objQueuePath.InnerText, QueueAccessMode.SendMessage).SendMessage(JobType, string.Format(
+                "<REQUEST><REQUESTHEADER><USERID>{0}</USERID><SESSIONID>{1}</SESSIONID><SOLUTIONNAME>DAM</SOLUTIONNAME><TENANTNAME>{2}</TENANTNAME><LANGUAGE>{3}</LANGUAGE>" +
+                "<REQUESTID>{4}</REQUESTID><REQUESTSTATUS>{5}</REQUESTSTATUS></REQUESTHEADER><INPUTXML><FILECONVERTEROUTPUT><OUTPUTLIST><OUTPUT STATUS='{5}' FILENAME='{6}' " +
+                "DESTINATIONFILENAME='{6}' HEIGHT='{7}' WIDTH='{8}' DEPTH='{9}' DPI='{10}'/></OUTPUTLIST></FILECONVERTEROUTPUT>{11}</INPUTXML><EXTRAINFORMATION><JOBDETAILS>" +
+                "<JOBHANDLER>AssetProcessor</JOBHANDLER><JOBTYPE>{12}</JOBTYPE>{13}</JOBDETAILS></EXTRAINFORMATION></REQUEST>", m_UserID, m_SessionID, m_TenantName, m_Language,
+                Guid.NewGuid().ToString("N"), MediaProcessor.ReturnValue == 0 ? "SUCCESS" : "ERROR", SecurityElement.Escape(FileName), MediaProcessor.Height, MediaProcessor.Width,
+                MediaProcessor.Depth, MediaProcessor.DPI, MediaProcessor.ReturnValue == 0 ? "" : "<ERRORXML><ERROR><MESSAGE>" + SecurityElement.Escape(MediaProcessor.ErrorMessage) +
+                "</MESSAGE></ERROR></ERRORXML>", JobType, objExtraInformation.DocumentElement.InnerXml));
+            if (strError != null)
+            {
+                ALCommon.WriteLog(m_TenantName, "MediaProcessor", "ManagedMediaProcessorWrapper", m_SessionID.ToString(), JobType + " answer not sent: " + strError);
             }
         }
     }

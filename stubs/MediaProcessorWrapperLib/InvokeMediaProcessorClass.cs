@@ -4,7 +4,7 @@
 // file, GetInfo reads the image's height, width, depth (bits per pixel) and resolution (DPI) from the file's own header
 // for JPEG, PNG, GIF, BMP and TIFF, found by their signatures. A file that gives no resolution counts as 72 DPI.
 // GenerateThumbnailFile writes the image scaled to fit the output size as a JPEG of the given quality (System.Drawing),
-// GeneratePreviewFile likewise in the output format.
+// GeneratePreviewFile likewise in the output format; both answer the output's height, width, depth and DPI.
 // ReturnValue is 0 on success; otherwise ErrorMessage tells why. GeneratorName, MediaProcessorFolderPath and
 // ThreadTimeout are kept but not needed: no outside program runs.
 using System;
@@ -84,7 +84,10 @@ namespace MEDIAPROCESSORWRAPPERLib
                             objGraphics.DrawImage(objSource, 0, 0, objPreview.Width, objPreview.Height);
                         }
                         Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(m_OutputFile)));
-                        objPreview.Save(m_OutputFile, objFormat);
+                        using (FileStream objOutput = new FileStream(m_OutputFile, FileMode.Create))
+                        {
+                            objPreview.Save(objOutput, objFormat);
+                        }
                         Width = objPreview.Width;
                         Height = objPreview.Height;
                         Depth = Image.GetPixelFormatSize(objPreview.PixelFormat);
@@ -124,6 +127,10 @@ namespace MEDIAPROCESSORWRAPPERLib
                         {
                             objThumbnail.Save(objOutput, Array.Find(ImageCodecInfo.GetImageEncoders(), c => c.FormatID == ImageFormat.Jpeg.Guid), objParameters);
                         }
+                        Width = objThumbnail.Width;
+                        Height = objThumbnail.Height;
+                        Depth = Image.GetPixelFormatSize(objThumbnail.PixelFormat);
+                        DPI = (int)Math.Round(objThumbnail.HorizontalResolution);
                     }
                 }
                 ReturnValue = 0;

@@ -5,7 +5,9 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Xml;
+using Welbeza.MediaProcessors;
 using Welbeza.Services.WindowsService.CatalogJobProcessor;
+using Welbeza.Services.WindowsService.QueueHost;
 using Welbeza.Tests.DAM;
 using Welbeza.Tests.Engines;
 using Xunit;
@@ -15,7 +17,8 @@ namespace Welbeza.Tests.Cataloger
     /// <summary>
     /// One run of 011's JobProcessor as 010's service starts it (the tenant settings it reads from the tenant XML, the
     /// file formats from ALDAMWS): a released catalog job of this machine, by Admin, of one image whose file format
-    /// names .NET preview and thumbnail generators, is catalogued into the DAM folder its AssetInfo names.
+    /// names .NET preview and thumbnail generators, is catalogued into the DAM folder its AssetInfo names; the media
+    /// processor's answers, taken by 009's AssetProcessor as the queue host hands them on, finish the asset's renditions.
     /// </summary>
     [Collection("ALServices")]
     public class CatalogerTests : IDisposable
@@ -43,8 +46,8 @@ namespace Welbeza.Tests.Cataloger
             File.WriteAllText(Path.Combine(strJobPath, "AssetInfo"), "<ASSETINFO><DIGITALASSETCOUNT>1</DIGITALASSETCOUNT><SECTION Path='" + strFolderPath +
                 "'><DIGITALASSET><NAME>photo." + strExtension + "</NAME></DIGITALASSET></SECTION></ASSETINFO>");
             string strJpegID = EngineData.Create("<FILEFORMAT><FILEEXTENSION>jpg" + strExtension + "</FILEEXTENSION><FILEFORMAT>JPEG</FILEFORMAT></FILEFORMAT>").SelectSingleNode("FILEFORMATID").InnerText;
-            EngineData.Create("<FILEFORMAT><FILEEXTENSION>" + strExtension + "</FILEEXTENSION><FILEFORMAT>PNG</FILEFORMAT><PREVIEWGENERATOR>ImageGenerator</PREVIEWGENERATOR>" +
-                "<THUMBNAILGENERATOR>ImageGenerator</THUMBNAILGENERATOR><GENERATORTYPE>.NET</GENERATORTYPE><APPLICATIONTYPE>DEFAULT</APPLICATIONTYPE><PREVIEWFORMATID>" + strJpegID +
+            EngineData.Create("<FILEFORMAT><FILEEXTENSION>" + strExtension + "</FILEEXTENSION><FILEFORMAT>PNG</FILEFORMAT><PREVIEWGENERATOR>CatalogerGenericQWrapper.dll</PREVIEWGENERATOR>" +
+                "<THUMBNAILGENERATOR>CatalogerGenericQWrapper.dll</THUMBNAILGENERATOR><GENERATORTYPE>.NET</GENERATORTYPE><APPLICATIONTYPE>DEFAULT</APPLICATIONTYPE><PREVIEWFORMATID>" + strJpegID +
                 "</PREVIEWFORMATID></FILEFORMAT>");
             string strJobID = EngineData.Create("<CATALOGJOB><JOBNAME>" + strJobName + "</JOBNAME><STATUS>Released</STATUS><TYPEOFJOB>CATALOGING</TYPEOFJOB><CATALOGERMACHINEIP>" +
                 ALCommon.ReadRegistryValue(@"SOFTWARE\WELBEZA", "CatalogerMachineIP") + "</CATALOGERMACHINEIP><CATALOGJOB_CREATOR TYPE='RELATION'>" + objWorld.Admin.UserID +
@@ -58,7 +61,16 @@ namespace Welbeza.Tests.Cataloger
             XmlDocument objFileFormats = new XmlDocument();
             objFileFormats.LoadXml(strFileFormats);
 
+            MSMQWrapper objAnswers = new MSMQWrapper(@".\private$\test_updateassetprocess", QueueAccessMode.ReadMessage);
+            objAnswers.EmptyQueue();
+
             new JobProcessor(objTenants, objFileFormats, null, null).ProcessReadyJobs();
+            // The media processor's answers (the original's attributes, the preview, the thumbnail) reach 009 through the queue host
+            QueueDispatcher objDispatcher = new QueueDispatcher(@".\private$\test_updateassetprocess", new AssetProcessor());
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.True(objDispatcher.ProcessNext(TimeSpan.FromSeconds(30)));
+            }
 
             XmlDocument objAsset = EngineData.Find("DIGITALASSET", "NAME", "photo." + strExtension, "SECTION_DIGITALASSET");
             Assert.Equal(objWorld.FolderID, EngineData.Text(objAsset, "//SECTION/SECTIONID"));
@@ -67,7 +79,12 @@ namespace Welbeza.Tests.Cataloger
             XmlElement objInfo = (XmlElement)objAssetInfo.SelectSingleNode("ASSETINFO/SECTION/DIGITALASSET");
             Assert.Equal("True", objInfo.GetAttribute("GeneratePrvRequestSent"));
             Assert.Equal("True", objInfo.GetAttribute("GenerateThbRequestSent"));
-            Assert.NotEqual("Released", EngineData.Text(EngineData.Find("CATALOGJOB", "CATALOGJOBID", strJobID), "CATALOGJOBCOLLECTION/CATALOGJOB/STATUS"));
+            XmlDocument objRevision = EngineData.Find("CONTENTREVISION", "CONTENTREVISIONID", EngineData.Text(EngineData.Find("DIGITALASSET", "NAME",
+                "photo." + strExtension, "DIGITALASSET_CONTENTREVISION"), "//CONTENTREVISION/CONTENTREVISIONID"), "CONTENTREVISION_RENDITION");
+            Assert.NotNull(objRevision.SelectSingleNode("//ASSETRENDITION[WIDTH='40' and HEIGHT='30']"));
+            Assert.NotNull(objRevision.SelectSingleNode("//ASSETRENDITION[RENDITIONTYPE='Preview']"));
+            Assert.NotNull(objRevision.SelectSingleNode("//ASSETRENDITION[RENDITIONTYPE='Thumbnail']"));
+            Assert.Equal("Done", EngineData.Text(EngineData.Find("CATALOGJOB", "CATALOGJOBID", strJobID, "CATALOGJOB_PROCESSINGDETAILS"), "//CATALOGJOBDETAILS/PROCESSINGSTATUS"));
         }
     }
 }
