@@ -3,7 +3,6 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 using Welbeza.Services.Engines;
 using Welbeza.Services.Engines.ArtworkProducerEngine;
-using Welbeza.Services.Engines.InfrastructureEngine;
 using Welbeza.WebServices;
 
 namespace Welbeza.ALServices
@@ -16,10 +15,8 @@ namespace Welbeza.ALServices
     /// </summary>
     [WebService(Namespace = WebServiceNamespace.Value)]
     [WebServiceBinding(Name = "ALArtworkProducerWSSoap", Namespace = WebServiceNamespace.Value)]
-    public class ALArtworkProducerWS : WebService
+    public class ALArtworkProducerWS : ALSessionService
     {
-        public ALServiceHeader ALServiceHeaderValue;
-
         [WebMethod]
         [SoapHeader("ALServiceHeaderValue")]
         public string LogError(string ApplicationName, string ErrorMessage, Welbeza.ErrorType ErrorTypeValue, string ContainerID, string RelationshipName)
@@ -836,31 +833,6 @@ namespace Welbeza.ALServices
             return Engine(new TextElementValueEngine(UserID, Language, TenantName)).DeleteTextElementValues(TextElementValueIDList);
         }
 
-        private UInt64 SessionID
-        {
-            get { return ALServiceHeaderValue.SessionID; }
-        }
-
-        private UInt64 UserID
-        {
-            get { return ALServiceHeaderValue.UserID; }
-        }
-
-        private string Language
-        {
-            get { return ALServiceHeaderValue.Language; }
-        }
-
-        private string TenantName
-        {
-            get { return ALServiceHeaderValue.TenantName; }
-        }
-
-        private string SolutionName
-        {
-            get { return ALServiceHeaderValue.SolutionName; }
-        }
-
         /// <summary>
         /// The engine, for the header's session and solution.
         /// </summary>
@@ -869,19 +841,6 @@ namespace Welbeza.ALServices
             objEngine.SessionID = SessionID;
             objEngine.SolutionName = SolutionName;
             return objEngine;
-        }
-
-        /// <summary>
-        /// Raises the SOAP fault WELBEZA_INVALID_SESSION unless the header's session is valid (InfrastructureEngine).
-        /// </summary>
-        private void CheckSession()
-        {
-            bool bValid = false;
-            string strErrorXML = new InfrastructureEngineClass(SessionID, UserID, Language, TenantName).IsSessionValid(ref bValid);
-            if (strErrorXML != null || !bValid)
-            {
-                throw new SoapException("WELBEZA_INVALID_SESSION " + strErrorXML, SoapException.ClientFaultCode);
-            }
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using Welbeza.Services.Engines.DAMEngine;
-using Welbeza.Services.Engines.InfrastructureEngine;
 using Welbeza.WebServices;
 
 namespace Welbeza.ALServices
@@ -16,10 +15,8 @@ namespace Welbeza.ALServices
     /// </summary>
     [WebService(Namespace = WebServiceNamespace.Value)]
     [WebServiceBinding(Name = "ALDAMWSSoap", Namespace = WebServiceNamespace.Value)]
-    public class ALDAMWS : WebService
+    public class ALDAMWS : ALSessionService
     {
-        public ALServiceHeader ALServiceHeaderValue;
-
         #region Assets, revisions and renditions
         [WebMethod]
         [SoapHeader("ALServiceHeaderValue")]
@@ -371,41 +368,6 @@ namespace Welbeza.ALServices
         {
             CheckSession();
             return new CommonFunctions(UserID, Language, TenantName) { SessionID = SessionID }.LogError(ref InputErrorXML);
-        }
-        #endregion
-
-        #region Session
-        private UInt64 SessionID
-        {
-            get { return ALServiceHeaderValue.SessionID; }
-        }
-
-        private UInt64 UserID
-        {
-            get { return ALServiceHeaderValue.UserID; }
-        }
-
-        private string Language
-        {
-            get { return ALServiceHeaderValue.Language; }
-        }
-
-        private string TenantName
-        {
-            get { return ALServiceHeaderValue.TenantName; }
-        }
-
-        /// <summary>
-        /// Raises the SOAP fault WELBEZA_INVALID_SESSION unless the header's session is valid (InfrastructureEngine).
-        /// </summary>
-        private void CheckSession()
-        {
-            bool bValid = false;
-            string strErrorXML = new InfrastructureEngineClass(SessionID, UserID, Language, TenantName).IsSessionValid(ref bValid);
-            if (strErrorXML != null || !bValid)
-            {
-                throw new SoapException("WELBEZA_INVALID_SESSION " + strErrorXML, SoapException.ClientFaultCode);
-            }
         }
         #endregion
     }

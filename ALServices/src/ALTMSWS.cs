@@ -1,7 +1,6 @@
 using System;
 using System.Web.Services;
 using System.Web.Services.Protocols;
-using Welbeza.Services.Engines.InfrastructureEngine;
 using Welbeza.Services.Engines.TMSEngine;
 using Welbeza.WebServices;
 
@@ -15,10 +14,8 @@ namespace Welbeza.ALServices
     /// </summary>
     [WebService(Namespace = WebServiceNamespace.Value)]
     [WebServiceBinding(Name = "ALTMSWSSoap", Namespace = WebServiceNamespace.Value)]
-    public class ALTMSWS : WebService
+    public class ALTMSWS : ALSessionService
     {
-        public ALServiceHeader ALServiceHeaderValue;
-
         [WebMethod]
         [SoapHeader("ALServiceHeaderValue")]
         public string GetAssociatedObjectTypes(string ObjectType, string TypeName, ref string AssociatedTypesXML)
@@ -42,21 +39,7 @@ namespace Welbeza.ALServices
 
         private TMEngine Engine()
         {
-            return new TMEngine(ALServiceHeaderValue.UserID, ALServiceHeaderValue.Language, ALServiceHeaderValue.TenantName) { SessionID = ALServiceHeaderValue.SessionID };
-        }
-
-        /// <summary>
-        /// Raises the SOAP fault WELBEZA_INVALID_SESSION unless the header's session is valid (InfrastructureEngine).
-        /// </summary>
-        private void CheckSession()
-        {
-            bool bValid = false;
-            string strErrorXML = new InfrastructureEngineClass(ALServiceHeaderValue.SessionID, ALServiceHeaderValue.UserID, ALServiceHeaderValue.Language,
-                ALServiceHeaderValue.TenantName).IsSessionValid(ref bValid);
-            if (strErrorXML != null || !bValid)
-            {
-                throw new SoapException("WELBEZA_INVALID_SESSION " + strErrorXML, SoapException.ClientFaultCode);
-            }
+            return new TMEngine(UserID, Language, TenantName) { SessionID = SessionID };
         }
     }
 }
