@@ -17,7 +17,8 @@ namespace Welbeza.Tests.Cataloger
     /// <summary>
     /// One run of 011's JobProcessor as 010's service starts it (the tenant settings it reads from the tenant XML, the
     /// file formats from ALDAMWS): a released catalog job of this machine, by Admin, of one image whose file format
-    /// names .NET preview and thumbnail generators, is catalogued into the DAM folder its AssetInfo names; the media
+    /// names .NET preview and thumbnail generators (TOTALASSETS 1, as its submitter records it), is catalogued into the
+    /// DAM folder its AssetInfo names; the media
     /// processor's answers, taken by 009's AssetProcessor as the queue host hands them on, finish the asset's renditions.
     /// </summary>
     [Collection("ALServices")]
@@ -49,7 +50,7 @@ namespace Welbeza.Tests.Cataloger
             EngineData.Create("<FILEFORMAT><FILEEXTENSION>" + strExtension + "</FILEEXTENSION><FILEFORMAT>PNG</FILEFORMAT><PREVIEWGENERATOR>CatalogerGenericQWrapper.dll</PREVIEWGENERATOR>" +
                 "<THUMBNAILGENERATOR>CatalogerGenericQWrapper.dll</THUMBNAILGENERATOR><GENERATORTYPE>.NET</GENERATORTYPE><APPLICATIONTYPE>DEFAULT</APPLICATIONTYPE><PREVIEWFORMATID>" + strJpegID +
                 "</PREVIEWFORMATID></FILEFORMAT>");
-            string strJobID = EngineData.Create("<CATALOGJOB><JOBNAME>" + strJobName + "</JOBNAME><STATUS>Released</STATUS><TYPEOFJOB>CATALOGING</TYPEOFJOB><CATALOGERMACHINEIP>" +
+            string strJobID = EngineData.Create("<CATALOGJOB><JOBNAME>" + strJobName + "</JOBNAME><STATUS>Released</STATUS><TYPEOFJOB>CATALOGING</TYPEOFJOB><TOTALASSETS>1</TOTALASSETS><CATALOGERMACHINEIP>" +
                 ALCommon.ReadRegistryValue(@"SOFTWARE\WELBEZA", "CatalogerMachineIP") + "</CATALOGERMACHINEIP><CATALOGJOB_CREATOR TYPE='RELATION'>" + objWorld.Admin.UserID +
                 "</CATALOGJOB_CREATOR></CATALOGJOB>").SelectSingleNode("CATALOGJOBID").InnerText;
             XmlDocument objTenantXML = new XmlDocument();
@@ -84,7 +85,7 @@ namespace Welbeza.Tests.Cataloger
             Assert.NotNull(objRevision.SelectSingleNode("//ASSETRENDITION[WIDTH='40' and HEIGHT='30']"));
             Assert.NotNull(objRevision.SelectSingleNode("//ASSETRENDITION[RENDITIONTYPE='Preview']"));
             Assert.NotNull(objRevision.SelectSingleNode("//ASSETRENDITION[RENDITIONTYPE='Thumbnail']"));
-            Assert.Equal("Done", EngineData.Text(EngineData.Find("CATALOGJOB", "CATALOGJOBID", strJobID, "CATALOGJOB_PROCESSINGDETAILS"), "//CATALOGJOBDETAILS/PROCESSINGSTATUS"));
+            Assert.Equal("Done", EngineData.Text(EngineData.Find("CATALOGJOB", "CATALOGJOBID", strJobID), "CATALOGJOBCOLLECTION/CATALOGJOB/STATUS"));
         }
     }
 }
