@@ -18,8 +18,8 @@ namespace Welbeza.Tests.Cataloger
     /// One run of 011's JobProcessor as 010's service starts it (the tenant settings it reads from the tenant XML, the
     /// file formats from ALDAMWS): a released catalog job of this machine, by Admin, of one image whose file format
     /// names .NET preview and thumbnail generators (TOTALASSETS 1, as its submitter records it), is catalogued into the
-    /// DAM folder its AssetInfo names; the media
-    /// processor's answers, taken by 009's AssetProcessor as the queue host hands them on, finish the asset's renditions.
+    /// DAM folder its AssetInfo names; the media processor's answers, taken by 009's AssetProcessor as the queue host
+    /// hands them on, finish the asset's renditions and the job.
     /// </summary>
     [Collection("ALServices")]
     public class CatalogerTests : IDisposable
