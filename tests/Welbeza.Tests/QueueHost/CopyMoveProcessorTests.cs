@@ -11,8 +11,7 @@ namespace Welbeza.Tests
     /// <summary>
     /// The queue host's CopyMoveProcessor fed the COPY_MOVE request of a DAM copy job (ALDAMWS Copy, in process) by the
     /// dispatcher: the request Section sends to the media queue (read there by FolderJobTests), sent on a queue of its
-    /// own. Nothing in the repository writes a job's JOBDETAILS rows (one for each object to copy or move, as
-    /// Section.CopyMoveContents reads them), so the test writes the folder's row as the job's submitter would.
+    /// own. The processor records the job's JOBDETAILS rows (the folder and what is below it) before it runs the job.
     /// </summary>
     public class CopyMoveProcessorTests
     {
@@ -29,8 +28,6 @@ namespace Welbeza.Tests
             {
                 strJobID = objJob.SelectSingleNode("CATALOGJOBID").InnerText;
             }
-            EngineData.Create("<JOBDETAILS><CATALOGJOBID>" + strJobID + "</CATALOGJOBID><ENTITYTYPENAME>SECTION</ENTITYTYPENAME><ENTITYID>" + FolderID + "</ENTITYID><PARENTSECTIONID>0" +
-                "</PARENTSECTIONID><ROOTSECTIONID>" + FolderID + "</ROOTSECTIONID><STATUS>New</STATUS></JOBDETAILS>");
             string strQueue = @".\private$\test_copymove";
             Assert.Null(new MSMQWrapper(strQueue, QueueAccessMode.SendMessage).SendMessage("COPY_MOVE", "<REQUEST><INPUTXML><INPUT><USERID>" + m_World.Admin.UserID + "</USERID><SESSIONID>" +
                 m_World.Admin.SessionID + "</SESSIONID><TENANTNAME>SampleTenant</TENANTNAME><LANGUAGE>English</LANGUAGE><CATALOGJOBID>" + strJobID + "</CATALOGJOBID><JOBTYPE>" + JobType +
@@ -43,16 +40,25 @@ namespace Welbeza.Tests
             return EngineData.Find("SECTION", "SECTIONID", FolderID, "SECTION_SUBSECTION").SelectNodes("*/SECTION/SECTION_SUBSECTION/SECTION/NAME");
         }
 
+        /// <summary>
+        /// The id of the subfolder Name of FolderID.
+        /// </summary>
+        private static string SubFolder(string FolderID, string Name)
+        {
+            return EngineData.Text(EngineData.Find("SECTION", "SECTIONID", FolderID, "SECTION_SUBSECTION"), "*/SECTION/SECTION_SUBSECTION/SECTION[NAME='" + Name + "']/SECTIONID");
+        }
+
         [Fact]
         public void ACopyJobCopiesTheFolderIntoTheTarget()
         {
             string strName = "Copied" + Guid.NewGuid().ToString("N");
             string strFolderID = m_World.NewFolder(m_World.FolderID, strName);
+            m_World.NewFolder(m_World.NewFolder(strFolderID, "Inner"), "Innermost");
             string strTargetID = m_World.NewFolder(m_World.FolderID, "CopyTo" + Guid.NewGuid().ToString("N"));
 
             Run("COPY", strFolderID, strTargetID);
 
-            Assert.Equal(strName, SubFolders(strTargetID)[0].InnerText);
+            Assert.Equal("Innermost", SubFolders(SubFolder(SubFolder(strTargetID, strName), "Inner"))[0].InnerText);
             Assert.Equal(strName, SubFolders(m_World.FolderID).Cast<XmlNode>().Single(objName => objName.InnerText == strName).InnerText);
         }
 
@@ -61,11 +67,12 @@ namespace Welbeza.Tests
         {
             string strName = "Moved" + Guid.NewGuid().ToString("N");
             string strFolderID = m_World.NewFolder(m_World.FolderID, strName);
+            m_World.NewFolder(strFolderID, "Inner");
             string strTargetID = m_World.NewFolder(m_World.FolderID, "MoveTo" + Guid.NewGuid().ToString("N"));
 
             Run("MOVE", strFolderID, strTargetID);
 
-            Assert.Equal(strName, SubFolders(strTargetID)[0].InnerText);
+            Assert.Equal("Inner", SubFolders(SubFolder(strTargetID, strName))[0].InnerText);
             Assert.DoesNotContain(SubFolders(m_World.FolderID).Cast<XmlNode>(), objName => objName.InnerText == strName);
         }
     }
