@@ -67,12 +67,13 @@ namespace Welbeza.Tests
         {
             string strName = "Moved" + Guid.NewGuid().ToString("N");
             string strFolderID = m_World.NewFolder(m_World.FolderID, strName);
-            m_World.NewFolder(strFolderID, "Inner");
+            m_World.NewAsset("moved.txt", m_World.NewFolder(strFolderID, "Inner"));
             string strTargetID = m_World.NewFolder(m_World.FolderID, "MoveTo" + Guid.NewGuid().ToString("N"));
 
             Run("MOVE", strFolderID, strTargetID);
 
             Assert.Equal("Inner", SubFolders(SubFolder(strTargetID, strName))[0].InnerText);
+            Assert.Equal("moved.txt", EngineData.Text(EngineData.Find("SECTION", "SECTIONID", SubFolder(SubFolder(strTargetID, strName), "Inner"), "SECTION_DIGITALASSET"), "*/SECTION/SECTION_DIGITALASSET/DIGITALASSET/NAME"));
             Assert.DoesNotContain(SubFolders(m_World.FolderID).Cast<XmlNode>(), objName => objName.InnerText == strName);
         }
     }
