@@ -22,6 +22,7 @@ namespace Welbeza.Tests
             Directory.CreateDirectory(Path.Combine(strFolder, "local"));
             File.WriteAllText(strServerFile, "replicated");
             QueueDispatcher objDispatcher = new QueueDispatcher(strQueue, new ReplicationAgent.ReplicationAgent());
+            new MSMQWrapper(strQueue, QueueAccessMode.ReadMessage).EmptyQueue();
 
             Assert.Null(new MSMQWrapper(strQueue, QueueAccessMode.SendMessage).SendMessage("CREATED",
                 "<REQUEST><INPUTXML><EVENTTYPE>CREATED</EVENTTYPE><REPLICATIONPATH>" + strFolder + "\\local\\a.txt</REPLICATIONPATH>" +

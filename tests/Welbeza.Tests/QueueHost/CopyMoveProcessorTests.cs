@@ -13,6 +13,7 @@ namespace Welbeza.Tests
     /// dispatcher: the request Section sends to the media queue (read there by FolderJobTests), sent on a queue of its
     /// own. The processor records the job's JOBDETAILS rows (the folder and what is below it) before it runs the job.
     /// </summary>
+    [Collection("ALServices")]
     public class CopyMoveProcessorTests
     {
         private readonly DAMWorld m_World = DAMWorld.Get;
@@ -29,6 +30,7 @@ namespace Welbeza.Tests
                 strJobID = objJob.SelectSingleNode("CATALOGJOBID").InnerText;
             }
             string strQueue = @".\private$\test_copymove";
+            new MSMQWrapper(strQueue, QueueAccessMode.ReadMessage).EmptyQueue();
             Assert.Null(new MSMQWrapper(strQueue, QueueAccessMode.SendMessage).SendMessage("COPY_MOVE", "<REQUEST><INPUTXML><INPUT><USERID>" + m_World.Admin.UserID + "</USERID><SESSIONID>" +
                 m_World.Admin.SessionID + "</SESSIONID><TENANTNAME>SampleTenant</TENANTNAME><LANGUAGE>English</LANGUAGE><CATALOGJOBID>" + strJobID + "</CATALOGJOBID><JOBTYPE>" + JobType +
                 "</JOBTYPE></INPUT></INPUTXML></REQUEST>"));
