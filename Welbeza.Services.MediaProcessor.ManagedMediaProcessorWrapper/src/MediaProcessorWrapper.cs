@@ -97,17 +97,11 @@ namespace Welbeza.Services.MediaProcessor.ManagedMediaProcessorWrapper
             objMediaProcessor.GeneratorName = GeneratorName;
             objMediaProcessor.ThreadTimeout = ThreadTimeout;
             objMediaProcessor.GeneratePreviewFile();
-            ReturnValue = objMediaProcessor.ReturnValue;
             Height = objMediaProcessor.Height;
             Width = objMediaProcessor.Width;
             Depth = objMediaProcessor.Depth;
             DPI = objMediaProcessor.DPI;
-            if (ReturnValue != 0)
-            {
-                ALCommon.WriteLog(m_TenantName, "MediaProcessor", "ManagedMediaProcessorWrapper", m_SessionID.ToString(),
-                    "GeneratePreviewFile (" + GeneratorName + ", " + m_MediaProcessor + ") failed: " + objMediaProcessor.ErrorMessage + " Extra information: " + m_ExtraInformationXML);
-            }
-            Reply("GENERATEPREVIEWFILE", m_OutputFile, objMediaProcessor);
+            Finish("GeneratePreviewFile (" + GeneratorName + ", " + m_MediaProcessor + ")", "GENERATEPREVIEWFILE", m_OutputFile, objMediaProcessor);
         }
 
         /// <summary>
@@ -121,13 +115,7 @@ namespace Welbeza.Services.MediaProcessor.ManagedMediaProcessorWrapper
             objMediaProcessor.GeneratorName = GeneratorName;
             objMediaProcessor.ThreadTimeout = ThreadTimeout;
             objMediaProcessor.GenerateThumbnailFile();
-            ReturnValue = objMediaProcessor.ReturnValue;
-            if (ReturnValue != 0)
-            {
-                ALCommon.WriteLog(m_TenantName, "MediaProcessor", "ManagedMediaProcessorWrapper", m_SessionID.ToString(),
-                    "GenerateThumbnailFile (" + GeneratorName + ") failed: " + objMediaProcessor.ErrorMessage + " Extra information: " + m_ExtraInformationXML);
-            }
-            Reply("GENERATETHUMBNAILFILE", m_OutputFile, objMediaProcessor);
+            Finish("GenerateThumbnailFile (" + GeneratorName + ")", "GENERATETHUMBNAILFILE", m_OutputFile, objMediaProcessor);
         }
 
         public void GetInfo()
@@ -138,17 +126,26 @@ namespace Welbeza.Services.MediaProcessor.ManagedMediaProcessorWrapper
             objMediaProcessor.MediaProcessorFolderPath = MediaProcessorFolderPath;
             objMediaProcessor.ThreadTimeout = ThreadTimeout;
             objMediaProcessor.GetInfo();
-            ReturnValue = objMediaProcessor.ReturnValue;
             Height = objMediaProcessor.Height;
             Width = objMediaProcessor.Width;
             Depth = objMediaProcessor.Depth;
             DPI = objMediaProcessor.DPI;
+            Finish("GetInfo (" + GeneratorName + ")", "GETINFO", m_SourceFile, objMediaProcessor);
+        }
+
+        /// <summary>
+        /// Takes the media processor's ReturnValue, logs a failure of Operation, and sends the answer for JobType on
+        /// FileName (Reply).
+        /// </summary>
+        private void Finish(string Operation, string JobType, string FileName, InvokeMediaProcessorClass MediaProcessor)
+        {
+            ReturnValue = MediaProcessor.ReturnValue;
             if (ReturnValue != 0)
             {
                 ALCommon.WriteLog(m_TenantName, "MediaProcessor", "ManagedMediaProcessorWrapper", m_SessionID.ToString(),
-                    "GetInfo (" + GeneratorName + ") failed: " + objMediaProcessor.ErrorMessage + " Extra information: " + m_ExtraInformationXML);
+                    Operation + " failed: " + MediaProcessor.ErrorMessage + " Extra information: " + m_ExtraInformationXML);
             }
-            Reply("GETINFO", m_SourceFile, objMediaProcessor);
+            Reply(JobType, FileName, MediaProcessor);
         }
 
         /// <summary>
