@@ -561,6 +561,12 @@ namespace Welbeza.ProcessManager
 						xn_ActualResource = tempNav.SelectSingleNode("RESOURCECOUNT");
 						if (xn_ActualResource != null)
 						{
+							// A performer of the definition without RESOURCECOUNT gets it from the input.
+							if (xn_ResourceCount == null)
+							{
+								xn_ResourceCount = xdoc_TaskInformation.CreateElement("RESOURCECOUNT");
+								xn_Performer.AppendChild(xn_ResourceCount);
+							}
 							xn_ResourceCount.InnerText = xn_ActualResource.Value;
 							// A RESOURCECOUNT found in the input wins over the definition's count,
 							// both in the output and in the limit passed to GetActualResources.

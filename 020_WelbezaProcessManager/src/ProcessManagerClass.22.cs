@@ -45,7 +45,7 @@ namespace Welbeza.ProcessManager
             List<ActivityInfo> lstUpdateActivityInfo = null;
 
             DateTime dt_NewStartDate, dt_StartDate;
-            Welbeza.Services.Engines.ALEngineError oALEngineError = null;
+            Welbeza.Services.Engines.ALEngineError oALEngineError = new Welbeza.Services.Engines.ALEngineError();
             string str_Solution = null;
             Welbeza.Framework.OMInterface oOM = null;
 
@@ -194,8 +194,9 @@ namespace Welbeza.ProcessManager
                                 // the removed ones. For example, a process of 20 with removed
                                 // activities of 5 and 3 ends at 12. The running value is written
                                 // back to str_ProcessDuration so the next subtraction starts from
-                                // the reduced total.
-                                long_NewDuration = Convert.ToInt64(str_ProcessDuration) - Convert.ToInt64(str_ActivityDuration);
+                                // the reduced total. A process made without a timeline has a total of 0,
+                                // which stays 0.
+                                long_NewDuration = Math.Max(0, Convert.ToInt64(str_ProcessDuration) - Convert.ToInt64(str_ActivityDuration));
                                 str_ProcessDuration = long_NewDuration.ToString();
                             }
 

@@ -445,6 +445,9 @@ namespace Welbeza.ProcessManager
                                 case ".XLSX":
                                     strProcessOutput = objALMSOfficeProcessorWS.ConsolidateExcelSpreadSheet(strSASSourceFilePath, strWFInfoFilePath);
                                     break;
+                                default:
+                                    strProcessOutput = ALEngineError.PrepareErrorXML("No consolidation for a document of type '" + strSourceFileExtension + "'.");
+                                    break;
                             }
 
                             // An empty reply from the web service means the merge succeeded. Any

@@ -114,6 +114,13 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [SoapHeader("ALServiceHeaderValue")]
+        [SoapDocumentMethod(Ns + "DeleteActivitiesFromProcess", RequestNamespace = Ns, ResponseNamespace = Ns)]
+        public string DeleteActivitiesFromProcess(string ProcessID, string ActivityIDs, bool CalculateTimeLine)
+        {
+            return (string)Call("DeleteActivitiesFromProcess", ProcessID, ActivityIDs, CalculateTimeLine)[0];
+        }
+
+        [SoapHeader("ALServiceHeaderValue")]
         [SoapDocumentMethod(Ns + "ChangeProcessState", RequestNamespace = Ns, ResponseNamespace = Ns)]
         public string ChangeProcessState(ulong WorkflowProcessID, string ProcessStatus, bool Check_IsSubmissionValid, bool TransferData)
         {
@@ -180,6 +187,13 @@ namespace Welbeza.Tests.ProcessManager
         public string TransferDataOnProcessInitialisation(string SubflowActivityID, string Status)
         {
             return (string)Call("TransferDataOnProcessInitialisation", SubflowActivityID, Status)[0];
+        }
+
+        [SoapHeader("ALServiceHeaderValue")]
+        [SoapDocumentMethod(Ns + "ConsolidateDocument", RequestNamespace = Ns, ResponseNamespace = Ns)]
+        public string ConsolidateDocument(string TaskID)
+        {
+            return (string)Call("ConsolidateDocument", TaskID)[0];
         }
 
         [SoapHeader("ALServiceHeaderValue")]

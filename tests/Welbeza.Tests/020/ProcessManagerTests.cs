@@ -1,6 +1,10 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Xml;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using Welbeza.Services.WindowsService.QueueHost;
 using Welbeza.Tests.Engines;
 using Welbeza.Tests.ALServices;
 using Xunit;
@@ -36,6 +40,50 @@ namespace Welbeza.Tests.ProcessManager
             return objMessageDoc.SelectSingleNode("REQUEST/INPUTXML");
         }
 
+        /// <summary>
+        /// Waits up to a minute for Condition, which the queue host brings about on its own thread.
+        /// </summary>
+        private static void Until(Func<bool> Condition)
+        {
+            for (int i = 0; i < 120 && !Condition(); i++)
+            {
+                Thread.Sleep(500);
+            }
+            Assert.True(Condition());
+        }
+
+        /// <summary>
+        /// A one-page proof in Folder, with the reviewer's comment when one is given.
+        /// </summary>
+        private static string Proof(string Folder, string Name, string Comment)
+        {
+            string strPath = Path.Combine(Folder, Name);
+            using (MemoryStream objProof = new MemoryStream())
+            {
+                Document objDocument = new Document();
+                PdfWriter.GetInstance(objDocument, objProof);
+                objDocument.Open();
+                objDocument.Add(new Paragraph("Spring campaign"));
+                objDocument.Close();
+                using (FileStream objFile = new FileStream(strPath, FileMode.Create))
+                {
+                    PdfStamper objStamper = new PdfStamper(new PdfReader(objProof.ToArray()), objFile);
+                    if (Comment != null)
+                    {
+                        objStamper.AddAnnotation(PdfAnnotation.CreateText(objStamper.Writer, new Rectangle(50, 700, 80, 730), Name, Comment, false, "Comment"), 1);
+                    }
+                    objStamper.Close();
+                }
+            }
+            return strPath;
+        }
+
+        private static string FileXML(string FieldName, string FilePath)
+        {
+            return "<FILESYSTEM><FILE><FIELDNAME>" + FieldName + "</FIELDNAME><PATH>" + FilePath + "</PATH><NAME>proof.pdf</NAME><DISPLAYNAME>proof.pdf</DISPLAYNAME>" +
+                "<FILEFORMAT>.pdf</FILEFORMAT></FILE></FILESYSTEM>";
+        }
+
         [Fact]
         public void J1_APackageDefinitionIsCreatedListedReadAndDeleted()
         {
@@ -67,6 +115,20 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
+        public void J2_AUserAssignedToAnActivityReadsBackWithTheResourceCountOfTheInput()
+        {
+            ulong ulActivityID = ActivityID(m_World.CreateProcess("<WORKFLOWPROCESS ProcessDefinitionID='MAIN'><PROCESS_ACTIVITY><ACTIVITY ActivityDefinitionID='PREPARE'>" +
+                "<IMPLEMENTATIONTYPE>Task</IMPLEMENTATIONTYPE><ACTIVITY_RESOURCE><RESOURCE ResourceDefinitionID='Editor'><RESOURCECOUNT>2</RESOURCECOUNT><ACTUAL_RESOURCE><RESOURCE><RESOURCEID>" +
+                m_World.UserID + "</RESOURCEID><RESOURCETYPE>USER</RESOURCETYPE></RESOURCE></ACTUAL_RESOURCE></RESOURCE></ACTIVITY_RESOURCE></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS>"), "Prepare");
+            string strActivityXML = null;
+
+            Ok(m_World.Service().GetActivity(ulActivityID, "<ASSOCIATION><ACTIVITY_RESOURCE Type='RELATION'><ACTUAL_RESOURCE Type='RELATION'/></ACTIVITY_RESOURCE></ASSOCIATION>",
+                "<ACTIVITY><ACTIVITYNAME/></ACTIVITY>", ref strActivityXML));
+            Assert.Equal("2", Text(strActivityXML, "ACTIVITY/ACTIVITY_RESOURCE/RESOURCE/RESOURCECOUNT"));
+            Assert.Equal(m_World.UserID.ToString(), Text(strActivityXML, "ACTIVITY/ACTIVITY_RESOURCE/RESOURCE/ACTUAL_RESOURCE/RESOURCE/RESOURCEID"));
+        }
+
+        [Fact]
         public void J3_AProcessIsReadBackAndDeleted()
         {
             ulong ulProcessID = ProcessID(m_World.CreateProcess());
@@ -93,6 +155,56 @@ namespace Welbeza.Tests.ProcessManager
             Ok(m_World.Service().GetActivity(ulActivityID, "<ASSOCIATION><ACTIVITY_INFORMATION Type='RELATION'/></ASSOCIATION>", "<ACTIVITY><ACTIVITYNAME/></ACTIVITY>", ref strActivityXML));
             Assert.Equal("Prepare the draft", Text(strActivityXML, "ACTIVITY/ACTIVITYNAME"));
             Assert.Equal("960", Text(strActivityXML, "ACTIVITY/ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION"));
+        }
+
+        [Fact]
+        public void J4_AnActivityIsDeletedFromAProcessWithoutATimelineAndFromAnUnknownProcessWithAnError()
+        {
+            XmlDocument objProcessDoc = m_World.CreateProcess();
+            ulong ulProcessID = ProcessID(objProcessDoc);
+
+            Ok(m_World.Service().DeleteActivitiesFromProcess(ulProcessID.ToString(), ActivityID(objProcessDoc, "Number").ToString(), false));
+            objProcessDoc = m_World.GetProcess(ulProcessID);
+            Assert.Equal(4, objProcessDoc.SelectNodes("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY").Count);
+            Assert.Equal(3, objProcessDoc.SelectNodes("WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION").Count);
+
+            Assert.Equal("PROCESS_MODIFICATION_FAILED", Text(m_World.Service().DeleteActivitiesFromProcess(NewID(), "1", false), "//ERRORCODE"));
+        }
+
+        [Fact]
+        public void J5_TheQueueHostMovesAnActivatedProcessOnToCompleted()
+        {
+            string strPackageID = NewID();
+            string strPackageXML = TwoStepPackage(strPackageID);
+            XmlDocument objConfig = new XmlDocument();
+            ulong ulProcessID = 0;
+            XmlDocument objProcessDoc = null;
+
+            // The queue host's reader of the state engine's queue, as its App.config names it
+            objConfig.Load(typeof(QueueDispatcher).Assembly.Location + ".config");
+            XmlElement objEntry = (XmlElement)objConfig.SelectSingleNode(@"configuration/queueComponents/component[@queue='.\private$\processmanagerinfrastructure']");
+            new MSMQWrapper(objEntry.GetAttribute("queue"), QueueAccessMode.ReadMessage).EmptyQueue();
+            QueueDispatcher objHost = new QueueDispatcher(objEntry.GetAttribute("queue"), (ALQueueComponent)Activator.CreateInstance(Type.GetType(objEntry.GetAttribute("type"), true)));
+            Ok(m_World.Service().CreatePackageDefinition(ref strPackageXML));
+            objProcessDoc = m_World.CreateProcess(null, strPackageID);
+            ulProcessID = ProcessID(objProcessDoc);
+            objHost.Start();
+            try
+            {
+                Ok(m_World.Service().ChangeProcessState(ulProcessID, "Active", false, false));
+                Until(() => m_World.Status(ulProcessID, "First") == "Active");
+                Assert.Equal("Completed", m_World.Status(ulProcessID, "Start"));
+
+                Ok(m_World.Service().ChangeActivityState(ActivityID(objProcessDoc, "First"), "Completed", false, false));
+                Until(() => m_World.Status(ulProcessID, "Second") == "Active");
+                Ok(m_World.Service().ChangeActivityState(ActivityID(objProcessDoc, "Second"), "Completed", false, false));
+                Until(() => m_World.GetProcess(ulProcessID).SelectSingleNode("WORKFLOWPROCESS/STATUS").InnerText == "Completed");
+                Assert.Equal("Completed", m_World.Status(ulProcessID, "End"));
+            }
+            finally
+            {
+                objHost.Stop();
+            }
         }
 
         [Fact]
@@ -164,6 +276,36 @@ namespace Welbeza.Tests.ProcessManager
             Assert.Equal("Check the text", m_World.GetProcess(ChildID(objProcessDoc)).SelectSingleNode("WORKFLOWPROCESS/DESCRIPTION").InnerText);
             Ok(m_World.Service().TransferDataOnProcessInitialisation(ActivityID(objProcessDoc, "Check").ToString(), "Active"));
             Assert.Equal("Prepare, check, number and publish", m_World.GetProcess(ChildID(objProcessDoc)).SelectSingleNode("WORKFLOWPROCESS/DESCRIPTION").InnerText);
+        }
+
+        [Fact]
+        public void J9_ASimultaneousPDFReviewConsolidatesBothReviewersAnnotationsIntoOnePDF()
+        {
+            string strFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "review" + NewID())).FullName;
+            string strPackageID = NewID();
+            string strPackageXML = TwoStepPackage(strPackageID);
+            string strActivityXML = null;
+            XmlDocument objProcessDoc = null;
+            ulong ulProcessID = 0;
+
+            Ok(m_World.Service().CreatePackageDefinition(ref strPackageXML));
+            objProcessDoc = m_World.CreateProcess("<WORKFLOWPROCESS ProcessDefinitionID='MAIN'><WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><ROUTEMETHOD>Simultaneous</ROUTEMETHOD>" +
+                "</WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION>" + FileXML("PROCESSFILE", Proof(strFolder, "proof.pdf", null)) + "</WORKFLOWPROCESS>", strPackageID);
+            ulProcessID = ProcessID(objProcessDoc);
+            foreach (string strReviewer in new string[] { "First", "Second" })
+            {
+                strActivityXML = "<ACTIVITY><ACTIVITYID>" + ActivityID(objProcessDoc, strReviewer) + "</ACTIVITYID>" +
+                    FileXML("ACTIVITYFILE", Proof(strFolder, strReviewer + ".pdf", "Comment of " + strReviewer)) + "</ACTIVITY>";
+                Ok(m_World.Service().UpdateActivity(ref strActivityXML, false, false, false, false));
+            }
+
+            Ok(m_World.Service().ConsolidateDocument(ulProcessID.ToString()));
+            PdfReader objConsolidated = new PdfReader(EngineData.Text(EngineData.Find("WORKFLOWPROCESS", "WORKFLOWPROCESSID", ulProcessID.ToString()),
+                "*/WORKFLOWPROCESS/FILESYSTEM/FILE[FIELDNAME='CONSOLIDATEDFILE']/PATH"));
+            PdfArray objAnnotations = objConsolidated.GetPageN(1).GetAsArray(PdfName.Annots);
+            Assert.Equal(2, objAnnotations.Size);
+            Assert.Equal("Comment of First", objAnnotations.GetAsDict(0).GetAsString(PdfName.Contents).ToUnicodeString());
+            Assert.Equal("Comment of Second", objAnnotations.GetAsDict(1).GetAsString(PdfName.Contents).ToUnicodeString());
         }
 
         [Fact]
