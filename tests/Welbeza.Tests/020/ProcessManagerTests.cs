@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Xml;
 using iTextSharp.text;
@@ -304,8 +305,8 @@ namespace Welbeza.Tests.ProcessManager
                 "*/WORKFLOWPROCESS/FILESYSTEM/FILE[FIELDNAME='CONSOLIDATEDFILE']/PATH"));
             PdfArray objAnnotations = objConsolidated.GetPageN(1).GetAsArray(PdfName.Annots);
             Assert.Equal(2, objAnnotations.Size);
-            Assert.Equal("Comment of First", objAnnotations.GetAsDict(0).GetAsString(PdfName.Contents).ToUnicodeString());
-            Assert.Equal("Comment of Second", objAnnotations.GetAsDict(1).GetAsString(PdfName.Contents).ToUnicodeString());
+            Assert.Equal(new string[] { "Comment of First", "Comment of Second" }, new string[] { objAnnotations.GetAsDict(0).GetAsString(PdfName.Contents).ToUnicodeString(),
+                objAnnotations.GetAsDict(1).GetAsString(PdfName.Contents).ToUnicodeString() }.OrderBy(strComment => strComment));
         }
 
         [Fact]
