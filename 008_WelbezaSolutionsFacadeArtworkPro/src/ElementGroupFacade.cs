@@ -466,7 +466,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 }
                 else
                 {
-                    objError.AppendError("APFACADE_ELEMENTGROUP_GETDEFAULTGROUP_INVALIDID", this.GetType().ToString(), "GetDefaultGroup", null);
+                    objError.AppendError("APFACADE_ELEMENTGROUP_GETDEFAULTGROUP_INVALIDID", this.GetType().ToString(), "GetDefaultGroup", null, null);
                     strErrorXML = objError.ErrorCollectionXML;
                 }
                 return strErrorXML;
@@ -497,7 +497,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 }
                 else
                 {
-                    objError.AppendError("APFACADE_ELEMENTGROUP_GETELEMENTGROUP_INVALIDID", this.GetType().ToString(), "GetElementGroup", null);
+                    objError.AppendError("APFACADE_ELEMENTGROUP_GETELEMENTGROUP_INVALIDID", this.GetType().ToString(), "GetElementGroup", null, null);
                     strErrorXML = objError.ErrorCollectionXML;
                     return strErrorXML;
                 }
@@ -595,7 +595,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 }
                 else
                 {
-                    objError.AppendError("APFACADE_ELEMENTGROUP_GETALLELEMENTS_INVALIDINPUT", this.GetType().ToString(), "GetAllElements", null);
+                    objError.AppendError("APFACADE_ELEMENTGROUP_GETALLELEMENTS_INVALIDINPUT", this.GetType().ToString(), "GetAllElements", null, null);
                     strErrorXML = objError.ErrorCollectionXML;
                     return strErrorXML;
                 }
@@ -633,7 +633,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 }
                 else
                 {
-                    objError.AppendError("APFACADE_ELEMENTGROUP_DELETEELEMENTGROUP_INVALIDINPUT", this.GetType().ToString(), "DeleteElementGroup", null);
+                    objError.AppendError("APFACADE_ELEMENTGROUP_DELETEELEMENTGROUP_INVALIDINPUT", this.GetType().ToString(), "DeleteElementGroup", null, null);
                     strErrorXML = objError.ErrorCollectionXML;
                     return strErrorXML;
                 }

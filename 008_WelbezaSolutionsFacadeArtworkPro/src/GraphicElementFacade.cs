@@ -73,7 +73,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 {
                     // The error is added to this instance's error collection, and the whole
                     // collection is returned as XML.
-                    objError.AppendError("APFACADE_GRAPHICELEMENT_CREATEGRAPHICELEMENT_INVALIDINPUT", this.GetType().ToString(), "CreateGraphicElement", null);
+                    objError.AppendError("APFACADE_GRAPHICELEMENT_CREATEGRAPHICELEMENT_INVALIDINPUT", this.GetType().ToString(), "CreateGraphicElement", null, null);
                     ErrorXML = objError.ErrorCollectionXML;
                     return ErrorXML;
                 }
@@ -153,7 +153,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 }
                 else
                 {
-                    objError.AppendError("APFACADE_GRAPHICELEMENT_CREATEGRAPHICELEMENT_INVALIDINPUT", this.GetType().ToString(), "CreateGraphicElement", null);
+                    objError.AppendError("APFACADE_GRAPHICELEMENT_CREATEGRAPHICELEMENT_INVALIDINPUT", this.GetType().ToString(), "CreateGraphicElement", null, null);
                     ErrorXML = objError.ErrorCollectionXML;
                     return ErrorXML;
                 }
@@ -232,7 +232,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 }
                 else
                 {
-                    objError.AppendError("APFACADE_GRAPHICELEMENT_UPDATEGRAPHICELEMENT_INVALIDINPUT", this.GetType().ToString(), "UpdateGraphicElement", null);
+                    objError.AppendError("APFACADE_GRAPHICELEMENT_UPDATEGRAPHICELEMENT_INVALIDINPUT", this.GetType().ToString(), "UpdateGraphicElement", null, null);
                     ErrorXML = objError.ErrorCollectionXML;
                     return ErrorXML;
                 }
@@ -270,7 +270,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 }
                 else
                 {
-                    objError.AppendError("APFACADE_GRAPHICELEMENT_GETGRAPHICELEMENT_INVALIDID", this.GetType().ToString(), "GetGraphicElement", null);
+                    objError.AppendError("APFACADE_GRAPHICELEMENT_GETGRAPHICELEMENT_INVALIDID", this.GetType().ToString(), "GetGraphicElement", null, null);
                     ErrorXML = objError.ErrorCollectionXML;
                 }
                 return ErrorXML;
@@ -306,7 +306,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 }
                 else
                 {
-                    objError.AppendError("APFACADE_GRAPHICELEMENT_DELETEGRAPHICELEMENTS_INVALIDINPUT", this.GetType().ToString(), "DeleteGraphicElements", null);
+                    objError.AppendError("APFACADE_GRAPHICELEMENT_DELETEGRAPHICELEMENTS_INVALIDINPUT", this.GetType().ToString(), "DeleteGraphicElements", null, null);
                     ErrorXML = objError.ErrorCollectionXML;
                     return ErrorXML;
                 }

@@ -59,7 +59,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 }
                 else
                 {
-                    objError.AppendError("APFACADE_TEXTELEMENT_DELETETEXTELEMENTVALUES_INVALIDINPUT", this.GetType().ToString(), "DeleteTextElementValues", null);
+                    objError.AppendError("APFACADE_TEXTELEMENT_DELETETEXTELEMENTVALUES_INVALIDINPUT", this.GetType().ToString(), "DeleteTextElementValues", null, null);
                     ErrorXML = objError.ErrorCollectionXML;
                     return ErrorXML;
                 }

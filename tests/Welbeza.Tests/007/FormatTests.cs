@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.Xml;
+using Welbeza.CustomControls;
 using Welbeza.Solutions.Facade.ArtworkProducerFacade;
+using Welbeza.Solutions.Facade.CommonFacade;
 using Xunit;
 
 namespace Welbeza.Tests.Artwork
@@ -46,6 +49,54 @@ namespace Welbeza.Tests.Artwork
             Assert.Null(strFormatXML);
         }
     
+        /// <summary>
+        /// A format's page (through its form) and group are renamed, the facades stamping MODIFIEDON, and read back with
+        /// their new names.
+        /// </summary>
+        [Fact]
+        public void AFormatsPageAndGroupAreUpdated()
+        {
+            ArtworkPageFacade objPages = m_World.Facade(new ArtworkPageFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English"));
+            ElementGroupFacade objGroups = m_World.Facade(new ElementGroupFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English"));
+            string strPageID, strGroupID, strDataXML, strFormInputXML;
+            List<ObjectInfo> objInfoList;
+            Form objForm = new Form();
+            m_World.NewHTMLFormat("Renamed parts", out strPageID, out strGroupID);
+
+            ArtworkWorld.Ok(objPages.GetArtworkPage(strPageID, "EDIT", null, out strDataXML, out strFormInputXML, out objInfoList));
+            objForm.Values["ARTWORKPAGENAME"] = "Cover";
+            ArtworkWorld.Ok(objPages.UpdateArtworkPage(null, ref objForm, ref objInfoList));
+            ArtworkWorld.Ok(objPages.GetArtworkPage(strPageID, "EDIT", null, out strDataXML, out strFormInputXML, out objInfoList));
+            Assert.Equal("Cover", ArtworkWorld.Text(strDataXML, "//ARTWORKPAGE/ARTWORKPAGENAME"));
+            strDataXML = "<ELEMENTGROUP><ELEMENTGROUPID>" + strGroupID + "</ELEMENTGROUPID><ELEMENTGROUPNAME>Masthead</ELEMENTGROUPNAME></ELEMENTGROUP>";
+            ArtworkWorld.Ok(objGroups.UpdateElementGroup(ref strDataXML));
+            ArtworkWorld.Ok(objGroups.GetElementGroup(strGroupID, null, "<FIELDCOLLECTION><TARGETENTITYFIELDS><FIELD>ELEMENTGROUPNAME</FIELD></TARGETENTITYFIELDS></FIELDCOLLECTION>", out strDataXML));
+            Assert.Equal("Masthead", ArtworkWorld.Text(strDataXML, "//ELEMENTGROUP/ELEMENTGROUPNAME"));
+        }
+
+        /// <summary>
+        /// Empty input to the element facades is refused with their error XML before any service call.
+        /// </summary>
+        [Fact]
+        public void EmptyInputToTheElementFacadesAnswersTheirErrorXML()
+        {
+            GraphicElementFacade objGraphics = m_World.Facade(new GraphicElementFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English"));
+            ElementGroupFacade objGroups = m_World.Facade(new ElementGroupFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English"));
+            string strEmpty = "", strOut, strFieldsXML = null, strGroupID = m_World.FormatGroupID;
+            List<ObjectInfo> objInfoList;
+
+            Assert.Contains("GRAPHICELEMENT_CREATEGRAPHICELEMENT_INVALIDINPUT", objGraphics.CreateGraphicElement(strGroupID, "ELEMENTGROUPID", strGroupID, "ELEMENTGROUP_GRAPHICELEMENT", ref strEmpty, out strOut));
+            Assert.Contains("GRAPHICELEMENT_CREATEGRAPHICELEMENT_INVALIDINPUT", new GraphicElementFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English").CreateGraphicElement(ref strEmpty, out strOut));
+            Assert.Contains("GRAPHICELEMENT_UPDATEGRAPHICELEMENT_INVALIDINPUT", objGraphics.UpdateGraphicElement(null, ref strEmpty));
+            Assert.Contains("GRAPHICELEMENT_GETGRAPHICELEMENT_INVALIDID", objGraphics.GetGraphicElement("", ref strFieldsXML, out strOut));
+            Assert.Contains("GRAPHICELEMENT_DELETEGRAPHICELEMENTS_INVALIDINPUT", objGraphics.DeleteGraphicElements(""));
+            Assert.Contains("ELEMENTGROUP_GETDEFAULTGROUP_INVALIDID", objGroups.GetElementGroup("", "EDIT", out strOut, out strOut, out objInfoList));
+            Assert.Contains("ELEMENTGROUP_GETELEMENTGROUP_INVALIDID", objGroups.GetElementGroup("", null, null, out strOut));
+            Assert.Contains("ELEMENTGROUP_GETALLELEMENTS_INVALIDINPUT", objGroups.GetAllElements("GRAPHICELEMENT", "ELEMENTGROUPID", strGroupID, "ELEMENTGROUP_GRAPHICELEMENT", "", out strOut));
+            Assert.Contains("ELEMENTGROUP_DELETEELEMENTGROUP_INVALIDINPUT", objGroups.DeleteElementGroup("", "FORMAT", "FORMATID", m_World.FormatID, "FORMAT_ELEMENTGROUP"));
+            Assert.Contains("TEXTELEMENT_DELETETEXTELEMENTVALUES_INVALIDINPUT", new TextElementValueFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English").DeleteTextElementValues(""));
+        }
+
         /// <summary>
         /// J18: the task pane of a format's pages, for the pages to show: a section per page linking to the page's
         /// customization, the first one selected.
