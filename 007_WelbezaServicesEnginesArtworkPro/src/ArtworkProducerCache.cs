@@ -1675,6 +1675,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
             try
             {
+                objErrorCommon = new ALErrorCommon();
                 strBldr_InputXml.Append("<ARTWORK>");
 
                 string artworkValuesXmlPath = GetArtworkValuesXMLPath(TenantName, ArtworkID);

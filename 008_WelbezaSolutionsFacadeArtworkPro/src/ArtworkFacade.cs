@@ -697,6 +697,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
         public string GetTagValuesForArtwork(string ArtworkID, out string TagValuesXML)
         {
             ErrorXML = ArtworkProducerWSobj.GetTagValuesForArtwork(ArtworkID, out TagValuesXML);
+            if (ErrorXML != null)
+                return ErrorXML;
 
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;

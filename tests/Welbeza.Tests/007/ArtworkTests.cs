@@ -50,6 +50,17 @@ namespace Welbeza.Tests.Artwork
         }
     
         /// <summary>
+        /// The tag values of an artwork id that is not a number come back from the service as error XML.
+        /// </summary>
+        [Fact]
+        public void ABadArtworkIDComesBackAsErrorXML()
+        {
+            string strTagValuesXML;
+
+            Assert.Contains("<ERRORCODE>APENGINE_APCACHE_GETALLTAGVALUE_EXCEPTION</ERRORCODE>", m_World.Artworks().GetTagValuesForArtwork("not-a-number", out strTagValuesXML));
+        }
+
+        /// <summary>
         /// J10: an artwork is generated as HTML with its tag values; the output is zipped and stored as a DAM asset of the
         /// artwork.
         /// </summary>
