@@ -372,6 +372,13 @@ namespace Welbeza.WebServices.ALArtworkProducerWS
         }
 
         [SoapHeader("ALServiceHeaderValue")]
+        [SoapDocumentMethod(Ns + "IncludeSpreads", RequestNamespace = Ns, ResponseNamespace = Ns)]
+        public string IncludeSpreads(string SpreadList)
+        {
+            return (string)this.Invoke("IncludeSpreads", new object[] { SpreadList })[0];
+        }
+
+        [SoapHeader("ALServiceHeaderValue")]
         [SoapDocumentMethod(Ns + "ResetSpreadsAndArtworks", RequestNamespace = Ns, ResponseNamespace = Ns)]
         public string ResetSpreadsAndArtworks(string SpreadList, string ArtworkList)
         {

@@ -441,8 +441,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             try
             {
                 ALCommon.WriteLog(TenantName, "ArtworkProducer", "BookFacade.cs", SessionID.ToString(), "Begin IncludeSpreads");
-                // Returns the error XML left by whatever call last ran on this instance. No
-                // service call is made here.
+                ErrorXML = ArtworkProducerWSobj.IncludeSpreads(SpreadList);
                 return ErrorXML;
             }
             catch (Exception ex)

@@ -355,6 +355,14 @@ namespace Welbeza.ALServices
 
         [WebMethod]
         [SoapHeader("ALServiceHeaderValue")]
+        public string IncludeSpreads(string SpreadList)
+        {
+            CheckSession();
+            return new Book(SessionID, UserID, Language, TenantName, SolutionName).IncludeSpreads(SpreadList);
+        }
+
+        [WebMethod]
+        [SoapHeader("ALServiceHeaderValue")]
         public string ResetSpreadsAndArtworks(string SpreadList, string ArtworkList)
         {
             CheckSession();

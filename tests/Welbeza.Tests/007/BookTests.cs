@@ -12,7 +12,7 @@ namespace Welbeza.Tests.Artwork
 
         /// <summary>
         /// J15: a book of one spread with an InDesign artwork is generated (a media job per artwork goes to the InDesign
-        /// renderer and the book is in progress), copied, and deleted.
+        /// renderer and the book is in progress) once its spread, excluded, is included again; copied, and deleted.
         /// </summary>
         [Fact]
         public void ABookIsGeneratedCopiedAndDeleted()
@@ -22,8 +22,14 @@ namespace Welbeza.Tests.Artwork
             string strArtworkID = m_World.NewArtwork("Page one", strFormatID);
             string strBookID = EngineData.Text(EngineData.Create("<BOOK><NAME>Catalogue</NAME><STATUS>Draft</STATUS><MARKEDASDELETED>0</MARKEDASDELETED><BOOK_SPREAD><SPREAD><NAME>Catalogue</NAME><SPREADORDER>1</SPREADORDER>" +
                 "<FORMAT_SPREAD TYPE='RELATION'>" + strFormatID + "</FORMAT_SPREAD><EXCLUDEWHILEGENERATION>0</EXCLUDEWHILEGENERATION><SPREAD_ARTWORK TYPE='RELATION'>" + strArtworkID + "</SPREAD_ARTWORK></SPREAD></BOOK_SPREAD></BOOK>"), "BOOKID");
+            string strSpreadID = EngineData.Text(EngineData.Find("BOOK", "BOOKID", strBookID, "BOOK_SPREAD"), "//SPREAD/SPREADID");
             ulong ulCopyID = 0;
 
+            // An excluded spread is left out of the generation until it is included again
+            ArtworkWorld.Ok(objFacade.ExcludeSpreads(strSpreadID));
+            ArtworkWorld.Ok(objFacade.GenerateBook(ulong.Parse(strBookID), "BOOK GENERATION JOB", ""));
+            Assert.Equal("Draft", EngineData.Text(EngineData.Find("BOOK", "BOOKID", strBookID), "BOOKCOLLECTION/BOOK/STATUS"));
+            ArtworkWorld.Ok(objFacade.IncludeSpreads(strSpreadID));
             ArtworkWorld.Ok(objFacade.GenerateBook(ulong.Parse(strBookID), "BOOK GENERATION JOB", ""));
             Assert.Equal("Book Generation In Progress", EngineData.Text(EngineData.Find("BOOK", "BOOKID", strBookID), "BOOKCOLLECTION/BOOK/STATUS"));
             string strJobID = EngineData.Text(EngineData.Find("ARTWORK", "ARTWORKID", strArtworkID, "ARTWORK_MEDIAJOB"), "//ARTWORK_MEDIAJOB/MEDIAJOB/JOBID");
