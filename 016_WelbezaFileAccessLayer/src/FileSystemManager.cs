@@ -1948,7 +1948,7 @@ namespace Welbeza.FileAccessLayer
                 FileIDs = new StringBuilder();
                 if ((ErrorObj = FILEDMObj.DataProvider.AddClause("OBJECTID", OMFieldDataType.IntegerType, OMOperator.Equalto, ObjectID.ToString(), OMConjunction.Or)) == null)
                 {
-                    if ((ErrorObj = FILEDMObj.DataProvider.ReadAllRecord("FILE", "ALFS_FOLDER", null, ref FOLDERDetails)) == null)
+                    if ((ErrorObj = FILEDMObj.DataProvider.ReadAllRecord("FILE", "ALFS_FILE", null, ref FOLDERDetails)) == null)
                     {
                         if (FOLDERDetails != null)
                         {
@@ -1963,13 +1963,19 @@ namespace Welbeza.FileAccessLayer
                                 sbPath.Remove(0, sbPath.Length);
                                 FileDetails = null;
 
-                                FileID = FileNode.SelectSingleNode("//FILEID").InnerText;
-                                strPath = FileNode.SelectSingleNode("//PATH").InnerText;
-                                strPath = strPath.Substring(0, strPath.LastIndexOf('\\'));
+                                // The file PATH\FILEID goes to the shadow folder; the commit deletes it there, a rollback brings it back.
+                                FileID = FileNode.SelectSingleNode("FILEID").InnerText;
+                                strPath = FileNode.SelectSingleNode("PATH").InnerText;
 
                                 FileIDs.AppendFormat("{0}{1}", strSeperator, FileID);
                                 sbPath.AppendFormat("{0}\\{1}", strPath, FileID);
                                 Parameters.Add(sbPath.ToString());
+                                Parameters.Add(GetShadowFolderPath(strPath, FileNode) + "\\" + FileID);
+                                if ((ErrorObj = PerformOperation("MoveFile", Parameters, GetFileSystemInterface(FileNode).IFileSystemInstance)) != null)
+                                {
+                                    ErrorObj.TransactionId = TransactionID.ToString();
+                                    return ErrorObj;
+                                }
                                 FormPamareterXML(Parameters, ref ParameterXml);
                                 FormDurableLogXML(TransactionID, "DeleteFile", GetFileSystemInterface(FileNode), ParameterXml, null, ref FileTxnXml);
                                 if ((ErrorObj = LOGDMObj.DataProvider.PrepareInsertQuery("ALFS_DURABLELOG", FileTxnXml, ref StrQuery)) != null)
@@ -1993,6 +1999,11 @@ namespace Welbeza.FileAccessLayer
                             }
                         }
                     }
+                }
+                if (ErrorObj != null)
+                {
+                    ErrorObj.TransactionId = TransactionID.ToString();
+                    return ErrorObj;
                 }
 
                 // table delete query
@@ -2025,7 +2036,7 @@ namespace Welbeza.FileAccessLayer
 
                 if ((ErrorObj = FILEDMObj.DataProvider.AddClause("OBJECTID", OMFieldDataType.IntegerType, OMOperator.Equalto, ObjectID.ToString(), OMConjunction.Or)) == null)
                 {
-                    if ((ErrorObj = FILEDMObj.DataProvider.PrepareDeleteQuery("ALFS_FOLDER", ref StrQuery)) == null)
+                    if ((ErrorObj = FILEDMObj.DataProvider.PrepareDeleteQuery("ALFS_BINDER", ref StrQuery)) == null)
                     {
                         strLogQuery.AppendFormat("{0}{1}", strSeperator1, StrQuery);
                         StrQuery = null;
@@ -3309,7 +3320,7 @@ namespace Welbeza.FileAccessLayer
                         }
                     }
                 }
-                if (sbFilePath != null)
+                if (sbFilePath.Length > 0)
                 {
                     StringBuilder sbTempFilePath = new StringBuilder();
                     string strShadowFolderPath = GetShadowFolderPath(RepositoryFilePath, xmlDoc_ObjInfo.DocumentElement);
@@ -3405,6 +3416,12 @@ namespace Welbeza.FileAccessLayer
                     }
 
                     DecrementFolderCount(sbFilePath.ToString());
+                }
+                else
+                {
+                    AssetProcessErrorObj = new OMError(OMErrorCodes.ResultSetEmpty, @"File not found", OMErrorObjectType.Framework, "FileSystemManager", OMErrorType.Error, null, null);
+                    AssetProcessErrorObj.TransactionId = TransactionID.ToString();
+                    return AssetProcessErrorObj;
                 }
                 return null;
             }
@@ -3913,7 +3930,7 @@ namespace Welbeza.FileAccessLayer
                         }
                     }
                 }
-                if (sbFilePath != null)
+                if (sbFilePath.Length > 0)
                 {
                     StringBuilder sbTempFilePath = new StringBuilder();
                     string strShadowFolderPath = GetShadowFolderPath(RepositoryFilePath, xmlDoc_File.DocumentElement);
@@ -4006,6 +4023,12 @@ namespace Welbeza.FileAccessLayer
                         }
                     }
                     DecrementFolderCount(sbFilePath.ToString());
+                }
+                else
+                {
+                    AssetProcessErrorObj = new OMError(OMErrorCodes.ResultSetEmpty, @"File not found", OMErrorObjectType.Framework, "FileSystemManager", OMErrorType.Error, null, null);
+                    AssetProcessErrorObj.TransactionId = TransactionID.ToString();
+                    return AssetProcessErrorObj;
                 }
                 return null;
             }

@@ -42,7 +42,8 @@ namespace Welbeza.Framework
 
     /// <summary>
     /// One relationship of the data model: the parent (container) and child (contains) entity. ONE="TRUE" keeps one
-    /// child per parent, so a new association replaces the old one.
+    /// child per parent, so a new association replaces the old one; COMPOSITION="TRUE" makes the children part of the
+    /// parent, deleted with it.
     /// </summary>
     internal class OMRelationshipType
     {
@@ -50,6 +51,7 @@ namespace Welbeza.Framework
         public string Parent;
         public string Child;
         public bool One;
+        public bool Composition;
         public int TypeID;
     }
 
@@ -92,6 +94,7 @@ namespace Welbeza.Framework
                 objRel.Parent = objRelNode.GetAttribute("PARENT");
                 objRel.Child = objRelNode.GetAttribute("CHILD");
                 objRel.One = objRelNode.GetAttribute("ONE") == "TRUE";
+                objRel.Composition = objRelNode.GetAttribute("COMPOSITION") == "TRUE";
                 objRel.TypeID = ++iTypeID;
                 Relationships[objRel.Name] = objRel;
             }

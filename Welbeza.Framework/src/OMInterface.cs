@@ -235,7 +235,8 @@ namespace Welbeza.Framework
 
         /// <summary>
         /// Fills each FILE of &lt;FILESYSTEM ObjectID='id'&gt; (found by FILEID, or by the object and FIELDNAME, and the
-        /// NAME when it has one) with the stored file details, PATH among them.
+        /// NAME when it has one) with the stored file details as the searches hand them out; a FILE with FileRequired='YES'
+        /// gets a copy of the file, its whole path in PATH (ALFile.Retrieve).
         /// </summary>
         public string GetFiles(ref string FileSystemXML)
         {
@@ -261,6 +262,10 @@ namespace Welbeza.Framework
                             throw new OMException(OMErrorCodes.FILESYSTEM_FILE_NOT_FOUND, OMErrorObjectType.FILESYSTEM, strObjectID, "No stored file for " + objFile.InnerXml);
                         }
                         objFile.InnerXml = strFileXML;
+                        if (string.Compare(objFile.GetAttribute("FileRequired"), "YES", true) == 0)
+                        {
+                            ALFile.Retrieve(objFile);
+                        }
                     }
                 }
                 FileSystemXML = objFilesDoc.OuterXml;
@@ -423,7 +428,15 @@ namespace Welbeza.Framework
                 }
                 else
                 {
+                    // A field given twice is saved once, with the value given last
                     string strInsertValue = null;
+                    int iGiven = listColumns.IndexOf(OMDataModel.Quote(objField.Name));
+                    if (iGiven >= 0)
+                    {
+                        listSets.RemoveAt(iGiven);
+                        listColumns.RemoveAt(iGiven);
+                        listValues.RemoveAt(iGiven);
+                    }
                     listSets.Add(OMDataModel.Quote(objField.Name) + " = " + Assign(objCommand, objEntity, objField, out strInsertValue));
                     listColumns.Add(OMDataModel.Quote(objField.Name));
                     listValues.Add(strInsertValue);
@@ -608,11 +621,35 @@ namespace Welbeza.Framework
         }
 
         /// <summary>
-        /// Deletes the object with its relation instances, authorization rows and files; when it does not exist, an error
-        /// if MustExist.
+        /// Deletes the object with the children of its COMPOSITION relationships, its relation instances, authorization
+        /// rows, file rows and stored files (through the file store, so they commit and roll back with the queue); when it
+        /// does not exist, an error if MustExist.
         /// </summary>
-        private static void Delete(NpgsqlConnection Connection, OMEntityType Entity, long EntityID, bool MustExist)
+        private void Delete(NpgsqlConnection Connection, OMEntityType Entity, long EntityID, bool MustExist)
         {
+            foreach (OMRelationshipType objRel in OMDataModel.Relationships.Values)
+            {
+                if (objRel.Composition && objRel.Parent == Entity.Name)
+                {
+                    List<long> listChildren = new List<long>();
+                    using (NpgsqlCommand objChildren = new NpgsqlCommand("SELECT \"containsid\" FROM \"assembly\" WHERE \"relationshipname\" = @p0 AND \"containerid\" = @p1", Connection))
+                    {
+                        OMDatabase.Param(objChildren, objRel.Name);
+                        OMDatabase.Param(objChildren, EntityID);
+                        using (NpgsqlDataReader objReader = objChildren.ExecuteReader())
+                        {
+                            while (objReader.Read())
+                            {
+                                listChildren.Add(objReader.GetInt64(0));
+                            }
+                        }
+                    }
+                    foreach (long lChild in listChildren)
+                    {
+                        Delete(Connection, OMDataModel.Entity(objRel.Child), lChild, false);
+                    }
+                }
+            }
             NpgsqlCommand objCommand = new NpgsqlCommand(string.Format("DELETE FROM {0} WHERE {1} = @p0", Entity.Table, OMDataModel.Quote(Entity.Key)), Connection);
             objCommand.Parameters.AddWithValue("@p0", EntityID);
             if (objCommand.ExecuteNonQuery() == 0 && MustExist)
@@ -621,6 +658,27 @@ namespace Welbeza.Framework
             }
             Run(Connection, "DELETE FROM \"assembly\" WHERE \"containerid\" = @p0 OR \"containsid\" = @p0; DELETE FROM \"authorization\" WHERE \"objectid\" = @p0; " +
                 "DELETE FROM \"filesystem\" WHERE \"objectid\" = @p0", EntityID);
+            if (Entity.Attributes.ContainsValue("FILE"))
+            {
+                OMError objError = FileStore(Connection).DeleteFileSystem((ulong)EntityID);
+                if (objError != null)
+                {
+                    throw new OMException(objError.ErrorCode, OMErrorObjectType.FILESYSTEM, Entity.Name, objError.ErrorMessage +
+                        (objError.ExceptionObject == null ? "" : ": " + objError.ExceptionObject.Message));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The file store (016 FileSystemManager) of the running Execute, on its connection, made at its first use.
+        /// </summary>
+        private FileSystemManager FileStore(NpgsqlConnection Connection)
+        {
+            if (m_FileSystemManager == null)
+            {
+                m_FileSystemManager = new FileSystemManager(UserID, TenantName, false, new DataManager(TenantName, Connection));
+            }
+            return m_FileSystemManager;
         }
 
         /// <summary>
@@ -638,10 +696,6 @@ namespace Welbeza.Framework
             string strSchemaXML = null;
             OMError objError = null;
 
-            if (m_FileSystemManager == null)
-            {
-                m_FileSystemManager = new FileSystemManager(UserID, TenantName, false, new DataManager(TenantName, Connection));
-            }
             // Queues saving files at the same time would both find a type or field row missing and both insert it:
             // the lock, held until this transaction ends, lets one register them at a time.
             new NpgsqlCommand("SELECT pg_advisory_xact_lock(hashtext('ALOM_SCHEMA'))", Connection).ExecuteNonQuery();
@@ -670,7 +724,7 @@ namespace Welbeza.Framework
                     }
                 }
             }
-            objError = objError ?? m_FileSystemManager.ProcessFileSystem((ulong)ObjectID, Entity.Facet ? "FACET" : "ENTITY", (ulong)Entity.TypeID, FileSystem.OuterXml);
+            objError = objError ?? FileStore(Connection).ProcessFileSystem((ulong)ObjectID, Entity.Facet ? "FACET" : "ENTITY", (ulong)Entity.TypeID, FileSystem.OuterXml);
             if (objError != null)
             {
                 throw new OMException(objError.ErrorCode, OMErrorObjectType.FILESYSTEM, Entity.Name, objError.ErrorMessage +
@@ -679,10 +733,12 @@ namespace Welbeza.Framework
         }
 
         /// <summary>
-        /// Keeps each FILE (or FIELDTYPE) with a FIELDNAME under FILESYSTEM, replacing the object's earlier files of
-        /// that field; FILEID and OBJECTID are written into the XML, and where the file store (016) keeps the file
-        /// (StoredFile). A binder's file is kept with the binder's NAME (BINDERNAME), by which the searches put it back
-        /// under its BINDER.
+        /// Keeps each FILE (or FIELDTYPE) with a FIELDNAME under FILESYSTEM as the searches hand it out, replacing the
+        /// object's earlier files of that field (a file of a binder given with Operation='UPDATE' replaces only itself);
+        /// a FILE with Operation='DELETE' is dropped. A file the file store (016) took is kept as the store keeps it
+        /// (StoredFile): its folder in PATH, its id, which is its name in that folder, in FILEID. FILEID and OBJECTID are
+        /// written into the XML. A binder's file is kept with the binder's NAME (BINDERNAME), by which the searches put
+        /// it back under its BINDER.
         /// </summary>
         private static void SaveFiles(NpgsqlConnection Connection, OMEntityType Entity, long ObjectID, XmlElement FileSystem)
         {
@@ -698,46 +754,71 @@ namespace Welbeza.Framework
                 {
                     throw new OMException(OMErrorCodes.FILESYSTEM_FILECREATION_FAILED, OMErrorObjectType.FILESYSTEM, Entity.Name, "'" + strFieldName + "' is not a file field of " + Entity.Name + ".");
                 }
+                bool bBinder = objFile.ParentNode.Name == "BINDER";
+                if (string.Compare(objFile.GetAttribute("Operation"), "DELETE", true) == 0)
+                {
+                    Run(Connection, "DELETE FROM \"filesystem\" WHERE \"objectid\" = @p0 AND \"fieldname\" = @p1 AND (\"fileid\"::text = @p2 OR @p2 = '' AND \"filexml\" LIKE @p3)",
+                        ObjectID, strFieldName, OMSearch.Text(objFile, "FILEID"), "%<NAME>" + Regex.Replace(SecurityElement.Escape(OMSearch.Text(objFile, "NAME")), @"[\\%_]", @"\$0") + "</NAME>%");
+                    continue;
+                }
+                string[] strStored = StoredFile(Connection, ObjectID, objFile);
                 XmlNode objIDNode = objFile.SelectSingleNode("FILEID") ?? objFile.AppendChild(objFile.OwnerDocument.CreateElement("FILEID"));
                 XmlNode objObjectNode = objFile.SelectSingleNode("OBJECTID") ?? objFile.AppendChild(objFile.OwnerDocument.CreateElement("OBJECTID"));
-                if (objIDNode.InnerText.Trim() == "")
+                if (strStored != null)
                 {
+                    objIDNode.InnerText = strStored[1];
+                }
+                else if (objIDNode.InnerText.Trim() == "" || (objObjectNode.InnerText.Trim() != "" && objObjectNode.InnerText.Trim() != ObjectID.ToString()))
+                {
+                    // A file given with another object's FILEID (an imported or copied one) is a file of its own
                     objIDNode.InnerText = NewID().ToString();
                 }
                 objObjectNode.InnerText = ObjectID.ToString();
-                bool bBinder = objFile.ParentNode.Name == "BINDER";
-                StoredFile(Connection, ObjectID, objFile);
-                Run(Connection, (listReplaced.Contains(strFieldName) ? "" : "DELETE FROM \"filesystem\" WHERE (\"objectid\" = @p1 AND \"fieldname\" = @p2) OR \"fileid\" = @p0; ") +
-                    "INSERT INTO \"filesystem\" VALUES (@p0, @p1, @p2, @p3)", long.Parse(objIDNode.InnerText.Trim()), ObjectID, strFieldName, objFile.InnerXml +
+                // The caller's XML keeps its own PATH (the file it gave); the kept FILE names the stored one
+                XmlElement objKept = (XmlElement)objFile.CloneNode(true);
+                string[] strNames = { "PATH", "FILEID", "SCHEMAID", "SEQUENCEORDER" };
+                for (int i = 0; strStored != null && i < strNames.Length; i++)
+                {
+                    if (strStored[i] != null)
+                    {
+                        (objKept.SelectSingleNode(strNames[i]) ?? objKept.AppendChild(objKept.OwnerDocument.CreateElement(strNames[i]))).InnerText = strStored[i];
+                    }
+                }
+                bool bReplace = !listReplaced.Contains(strFieldName) && !(bBinder && string.Compare(((XmlElement)objFile.ParentNode).GetAttribute("Operation"), "UPDATE", true) == 0);
+                Run(Connection, (bReplace ? "DELETE FROM \"filesystem\" WHERE (\"objectid\" = @p1 AND \"fieldname\" = @p2) OR \"fileid\" = @p0; " : "DELETE FROM \"filesystem\" WHERE \"fileid\" = @p0; ") +
+                    "INSERT INTO \"filesystem\" VALUES (@p0, @p1, @p2, @p3)", long.Parse(objIDNode.InnerText.Trim()), ObjectID, strFieldName, objKept.InnerXml +
                     (bBinder ? "<BINDERNAME>" + SecurityElement.Escape(OMSearch.Text(objFile.ParentNode, "NAME")) + "</BINDERNAME>" : ""));
                 listReplaced.Add(strFieldName);
             }
         }
 
         /// <summary>
-        /// Writes into a FILE just stored for the object where the file store (016) keeps it (its row found by the NAME):
-        /// PATH (the store's PATH\FILEID) and the field's SCHEMAID. A file the store did not take is left as it is.
+        /// Where the file store (016) keeps the FILE just stored for the object, found by its NAME (or, for a file copied
+        /// in the store by its FILEID, that file's name): PATH (the store's folder), FILEID (the store's id, the file's
+        /// name in that folder), the field's SCHEMAID and, for a binder's file, its SEQUENCEORDER (null when it has
+        /// none); null when the store did not take it.
         /// </summary>
-        private static void StoredFile(NpgsqlConnection Connection, long ObjectID, XmlElement File)
+        private static string[] StoredFile(NpgsqlConnection Connection, long ObjectID, XmlElement File)
         {
-            using (NpgsqlCommand objCommand = new NpgsqlCommand("SELECT \"path\" || '\\' || \"fileid\", \"schemaid\" FROM \"alfs_file\" WHERE \"objectid\" = @p0 AND \"name\" = @p1 " +
-                "ORDER BY \"createdon\" DESC, \"fileid\" DESC LIMIT 1", Connection))
+            using (NpgsqlCommand objCommand = new NpgsqlCommand("SELECT f.\"path\", f.\"fileid\", f.\"schemaid\", b.\"sequenceorder\" FROM \"alfs_file\" f " +
+                "LEFT JOIN \"alfs_assofilebinder\" b ON b.\"fileid\" = f.\"fileid\" WHERE f.\"objectid\" = @p0 AND (f.\"name\" = @p1 OR f.\"name\" = " +
+                "(SELECT s.\"name\" FROM \"alfs_file\" s WHERE s.\"fileid\"::text = @p2)) ORDER BY f.\"createdon\" DESC, f.\"fileid\" DESC LIMIT 1", Connection))
             {
                 OMDatabase.Param(objCommand, ObjectID);
                 OMDatabase.Param(objCommand, OMSearch.Text(File, "NAME"));
+                OMDatabase.Param(objCommand, OMSearch.Text(File, "FILEID"));
                 using (NpgsqlDataReader objReader = objCommand.ExecuteReader())
                 {
-                    if (objReader.Read())
+                    if (!objReader.Read())
                     {
-                        string[] strNames = { "PATH", "SCHEMAID" };
-                        for (int i = 0; i < strNames.Length; i++)
-                        {
-                            if (!objReader.IsDBNull(i))
-                            {
-                                (File.SelectSingleNode(strNames[i]) ?? File.AppendChild(File.OwnerDocument.CreateElement(strNames[i]))).InnerText = objReader.GetValue(i).ToString();
-                            }
-                        }
+                        return null;
                     }
+                    string[] strValues = new string[4];
+                    for (int i = 0; i < strValues.Length; i++)
+                    {
+                        strValues[i] = objReader.IsDBNull(i) ? null : objReader.GetValue(i).ToString();
+                    }
+                    return strValues;
                 }
             }
         }

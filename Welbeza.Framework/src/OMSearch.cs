@@ -134,16 +134,22 @@ namespace Welbeza.Framework
 
         /// <summary>
         /// Appends FILESYSTEM/FILE (FILESYSTEM/BINDER/FILE for a binder's file) for the file fields selected (all of them
-        /// when nothing is selected).
+        /// when nothing is selected), as they are kept (PATH the store's folder, FILEID the file's name in it); a field
+        /// selected with FileRequired='YES' hands out a copy of each file, its whole path in PATH (ALFile.Retrieve).
         /// </summary>
         private void AddFiles(OMEntityType Entity, List<string> Fields, Dictionary<long, List<XmlElement>> Rows)
         {
             List<string> listFileFields = new List<string>();
+            List<string> listRequired = new List<string>();
             foreach (string strField in Fields)
             {
                 if (Entity.KindOf(strField.Split('|')[0]) == "FILE")
                 {
                     listFileFields.Add(strField.Split('|')[0]);
+                    if (strField.Split('|').Length > 2)
+                    {
+                        listRequired.Add(strField.Split('|')[0]);
+                    }
                 }
             }
             if (listFileFields.Count == 0 || Rows.Count == 0)
@@ -163,6 +169,10 @@ namespace Welbeza.Framework
                             XmlNode objFileSystem = objRow.SelectSingleNode("FILESYSTEM") ?? objRow.AppendChild(m_OutputDoc.CreateElement("FILESYSTEM"));
                             XmlElement objFile = m_OutputDoc.CreateElement("FILE");
                             objFile.InnerXml = objReader.GetString(1);
+                            if (listRequired.Contains(Text(objFile, "FIELDNAME")))
+                            {
+                                ALFile.Retrieve(objFile);
+                            }
                             (Binder(objFileSystem, objFile) ?? objFileSystem).AppendChild(objFile);
                         }
                     }
@@ -197,7 +207,8 @@ namespace Welbeza.Framework
 
         /// <summary>
         /// The SELECT columns after the key, from SELECTLIST/EXPRESSION (FIELDNAME, ALIAS; fields the entity does not
-        /// have are skipped), or every attribute when there is no SELECTLIST. Fields lists "FIELD|ALIAS" in the same order (file fields take no column).
+        /// have are skipped), or every attribute when there is no SELECTLIST. Fields lists "FIELD|ALIAS" in the same order (file fields take no column;
+        /// "FIELD|ALIAS|YES" for one selected with FileRequired='YES').
         /// </summary>
         private static string Columns(OMEntityType Entity, XmlNode Scope, string Alias, out List<string> Fields)
         {
@@ -218,7 +229,8 @@ namespace Welbeza.Framework
                 // A field the entity does not have is left out of the answer (006 asks the users' TOPICID)
                 if (strField != Entity.Key && Entity.KindOf(strField) != null)
                 {
-                    Fields.Add(strField + "|" + (strAlias == "" ? strField : strAlias));
+                    Fields.Add(strField + "|" + (strAlias == "" ? strField : strAlias) +
+                        (string.Compare(((XmlElement)objExpression.SelectSingleNode("FIELDNAME")).GetAttribute("FileRequired"), "YES", true) == 0 ? "|YES" : ""));
                 }
             }
             foreach (string strField in Fields)

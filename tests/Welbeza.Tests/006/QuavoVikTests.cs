@@ -132,6 +132,34 @@ namespace Welbeza.Tests.Review
             Assert.Contains(" " + Ben + ":" + dictColours[Ben], strDescription);
         }
 
+        /// <summary>
+        /// The text of each comment of the discussion as a new session of User reads it (GetDiscussion).
+        /// </summary>
+        private static List<string> CommentTexts(ulong Discussion, string SessionID, string User)
+        {
+            XmlDocument objDiscussion = new XmlDocument();
+            List<string> listTexts = new List<string>();
+            objDiscussion.LoadXml(new RemoteService().GetDiscussion(Discussion, SessionID, "English", "", Tenant, User, new List<string>()));
+            foreach (XmlElement objComment in objDiscussion.SelectNodes("DISCUSSION/POSTLIST/comment"))
+            {
+                listTexts.Add(objComment.GetAttribute("text"));
+            }
+            return listTexts;
+        }
+
+        [Fact]
+        public void ACommentIsThereForEverySessionAndAnUpdatedCommentReadsBackWithItsNewText()
+        {
+            ulong ulDiscussion = Discussion();
+            string strPostID = new RemoteService().AddComment(ulDiscussion, null, "<comment text='Logo too small'/>", Session, "English", Tenant, Ben);
+
+            Assert.Equal(new List<string> { "Logo too small" }, CommentTexts(ulDiscussion, "6106", Anna));
+            Assert.Equal(new List<string> { "Logo too small" }, CommentTexts(ulDiscussion, "6206", Carl));
+
+            Assert.Equal(strPostID, new RemoteService().AddComment(ulDiscussion, strPostID, "<comment text='Logo far too small'/>", Session, "English", Tenant, Ben));
+            Assert.Equal(new List<string> { "Logo far too small" }, CommentTexts(ulDiscussion, "6306", Anna));
+        }
+
         [Fact]
         public void ThePrintIsAPdfWithTheAnnotationsAndCommentsStampedIn()
         {

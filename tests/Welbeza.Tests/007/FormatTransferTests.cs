@@ -1,5 +1,11 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Threading;
+using System.Xml;
 using Welbeza.Solutions.Facade.ArtworkProducerFacade;
+using Welbeza.Tests.Engines;
 using Xunit;
 
 namespace Welbeza.Tests.Artwork
@@ -10,16 +16,40 @@ namespace Welbeza.Tests.Artwork
         private readonly ArtworkWorld m_World = ArtworkWorld.Get;
 
         /// <summary>
-        /// J6: a format is exported to a zip in the background, and the zip is imported again as a new format of the
-        /// design with the same tags.
+        /// The text of the format's stored template (the file FILEID in the folder PATH of its ORIGINALFILE).
+        /// </summary>
+        private static string StoredTemplate(string FormatID)
+        {
+            XmlNode objFile = EngineData.Find("FORMAT", "FORMATID", FormatID).SelectSingleNode("*/FORMAT/FILESYSTEM/FILE[FIELDNAME='ORIGINALFILE']");
+            Assert.Equal(FormatID, objFile.SelectSingleNode("OBJECTID").InnerText);
+            return File.ReadAllText(objFile.SelectSingleNode("PATH").InnerText + "/" + objFile.SelectSingleNode("FILEID").InnerText);
+        }
+
+        /// <summary>
+        /// The text of the .html file in the zip.
+        /// </summary>
+        private static string ZippedTemplate(string ZipPath)
+        {
+            using (ZipArchive objZip = ZipFile.OpenRead(ZipPath))
+            using (StreamReader objReader = new StreamReader(objZip.Entries.Single(objEntry => objEntry.Name.EndsWith(".html")).Open()))
+            {
+                return objReader.ReadToEnd();
+            }
+        }
+
+        /// <summary>
+        /// J6: a format is exported to a zip in the background, then downloaded to another, each holding its template,
+        /// which the format keeps; the zip is imported again as a new format of the design with the same tags, and the
+        /// new format and the first each keep a template of their own.
         /// </summary>
         [Fact]
         public void AFormatIsExportedAndImportedAgain()
         {
             FormatFacade objFacade = m_World.Facade(new FormatFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English"));
-            string strPageID, strGroupID, strZipPath = null, strFormatXML;
+            string strPageID, strGroupID, strZipPath = null, strDownloadZip = null, strFormatXML;
             string strFormatName = "Export " + System.Guid.NewGuid().ToString("N").Substring(0, 8);
             string strFormatID = m_World.NewHTMLFormat(strFormatName, out strPageID, out strGroupID);
+            string strTemplate = StoredTemplate(strFormatID);
             int iMaxCount;
 
             string strRequestID = objFacade.ExportFormat(strFormatID);
@@ -30,6 +60,17 @@ namespace Welbeza.Tests.Artwork
                 eExport = objFacade.GetExportFormatStatus(strRequestID, strFormatID, out strZipPath);
             }
             Assert.Equal(FormatFacade.FormatExportStatus.Done, eExport);
+            strRequestID = objFacade.DownloadFormatFiles(strFormatID);
+            FormatFacade.FormatDownloadStatus eDownload = FormatFacade.FormatDownloadStatus.RetrivingFormatFiles;
+            for (int i = 0; i < 100 && eDownload != FormatFacade.FormatDownloadStatus.Done && eDownload != FormatFacade.FormatDownloadStatus.Error; i++)
+            {
+                Thread.Sleep(200);
+                eDownload = objFacade.GetDownloadFormatStatus(strRequestID, strFormatID, out strDownloadZip);
+            }
+            Assert.Equal(FormatFacade.FormatDownloadStatus.Done, eDownload);
+            Assert.Equal(strTemplate, ZippedTemplate(strZipPath));
+            Assert.Equal(strTemplate, ZippedTemplate(strDownloadZip));
+            Assert.Equal(strTemplate, StoredTemplate(strFormatID));
 
             strRequestID = objFacade.ImportFormat(strZipPath, m_World.DesignID, m_World.CampaignID);
             FormatFacade.FormatImportStatus eImport = FormatFacade.FormatImportStatus.UnzippingFormatFile;
@@ -45,6 +86,8 @@ namespace Welbeza.Tests.Artwork
             string strImportedID = ArtworkWorld.Text(strFormatXML, "FORMATCOLLECTION/FORMAT[FORMATID!='" + strFormatID + "']/FORMATID");
             ArtworkWorld.Ok(objFacade.GetTextElements(strImportedID, "ALTAG_TE_", out iMaxCount, out strFormatXML));
             Assert.Contains("ALTAG_TE_Headline", strFormatXML);
+            Assert.Equal(strTemplate, StoredTemplate(strFormatID));
+            Assert.Equal(strTemplate, StoredTemplate(strImportedID));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml;
+using Welbeza.DataAccessLayer;
 using Welbeza.Framework;
 using Xunit;
 
@@ -32,9 +33,19 @@ namespace Welbeza.Tests
                 "<NAME>" + FileName + "</NAME><PATH>" + Path.Combine(m_Folder, FileName) + "</PATH></FILE></FILESYSTEM></ASSETRENDITION>";
         }
 
-        private static string Execute(string[] EntitiesXML, out XmlDocument QueueDoc)
+        /// <summary>
+        /// Runs a queue creating each entity of EntitiesXML, after deleting the ASSETRENDITION DeleteID when given.
+        /// </summary>
+        private static string Execute(string[] EntitiesXML, out XmlDocument QueueDoc, string DeleteID = null)
         {
             OperationQueue objQueue = new OperationQueue(true);
+            if (DeleteID != null)
+            {
+                Operation objDelete = new Operation("ENTITY", "DELETE");
+                objDelete.AddParameter("ENTITYID", DeleteID);
+                objDelete.AddParameter("ENTITYTYPENAME", "ASSETRENDITION");
+                objQueue.AddOperation(objDelete);
+            }
             foreach (string strEntity in EntitiesXML)
             {
                 Operation objOperation = new Operation("ENTITY", "CREATEDATA");
@@ -46,6 +57,48 @@ namespace Welbeza.Tests
             QueueDoc = new XmlDocument();
             QueueDoc.LoadXml(strQueue);
             return strError;
+        }
+
+        /// <summary>
+        /// The object's files as the object manager answers them (GetFiles) and its rows in the file store (ALFS_FILE).
+        /// </summary>
+        private static string Files(string ObjectID)
+        {
+            string strFilesXML = "<FILESYSTEM ObjectID='" + ObjectID + "'><FILE><FIELDNAME>ACTUALFILE</FIELDNAME></FILE></FILESYSTEM>";
+            string strRows = null;
+            DataManager objStore = new DataManager(Tenant);
+            Assert.Null(objStore.DataProvider.AddClause("OBJECTID", OMFieldDataType.INTEGER, OMOperator.EQUALTO, ObjectID, OMConjunction.NOTHING));
+            Assert.Null(objStore.DataProvider.ReadAllRecord("FILE", "ALFS_FILE", null, ref strRows));
+            objStore.DataProvider.Close();
+            return (new OMInterface(1, "English", Tenant).GetFiles(ref strFilesXML) == null ? "GetFiles: " + strFilesXML : "GetFiles failed") + "; ALFS_FILE: " + strRows;
+        }
+
+        [Fact]
+        public void ADeletedObjectTakesItsStoredFileAndRowsAlongUnlessItsQueueIsRolledBack()
+        {
+            XmlDocument objQueue = null;
+            string strMount = Path.Combine(m_Folder, "mount");
+            Assert.Null(Execute(new string[] { Rendition("gone.txt") }, out objQueue));
+            string strID = objQueue.SelectSingleNode("//ASSETRENDITIONID").InnerText;
+            string[] strStored = Directory.GetFiles(strMount, "*", SearchOption.AllDirectories);
+            string strFiles = Files(strID);
+            Assert.Contains("gone.txt", strFiles);
+
+            Assert.NotNull(Execute(new string[] { "<NOSUCHENTITY><NAME>x</NAME></NOSUCHENTITY>" }, out objQueue, strID));
+            Assert.Equal(strStored, Directory.GetFiles(strMount, "*", SearchOption.AllDirectories));
+            Assert.Equal(strFiles, Files(strID));
+
+            OperationQueue objUpdate = new OperationQueue(true);
+            Operation objOperation = new Operation("ENTITY", "UPDATE");
+            objOperation.AddParameter("INPUTXML", "<ASSETRENDITION><ASSETRENDITIONID>" + strID + "</ASSETRENDITIONID><FILESYSTEM><FILE Operation='DELETE'><FIELDNAME>ACTUALFILE</FIELDNAME>" +
+                "<NAME>never.txt</NAME></FILE></FILESYSTEM></ASSETRENDITION>");
+            objUpdate.AddOperation(objOperation);
+            string strUpdate = objUpdate.Xml;
+            Assert.Contains("File not found", new OMInterface(1, "English", Tenant).Execute(ref strUpdate));
+
+            Assert.Null(Execute(new string[0], out objQueue, strID));
+            Assert.Empty(Directory.GetFiles(strMount, "*", SearchOption.AllDirectories));
+            Assert.Equal("GetFiles failed; ALFS_FILE: ", Files(strID));
         }
 
         [Fact]

@@ -89,6 +89,15 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [SoapHeader("ALServiceHeaderValue")]
+        [SoapDocumentMethod(Ns + "CopyProcess", RequestNamespace = Ns, ResponseNamespace = Ns)]
+        public string CopyProcess(string ProcessID, string AssociationXML, string InputXML, bool CopyAttachments, ref string NewProcessID)
+        {
+            object[] r = Call("CopyProcess", ProcessID, AssociationXML, InputXML, CopyAttachments, NewProcessID);
+            NewProcessID = (string)r[1];
+            return (string)r[0];
+        }
+
+        [SoapHeader("ALServiceHeaderValue")]
         [SoapDocumentMethod(Ns + "DeleteProcess", RequestNamespace = Ns, ResponseNamespace = Ns)]
         public string DeleteProcess(ulong WorkflowProcessID)
         {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Welbeza.Tests.Engines;
 using Welbeza.Tests.ALServices;
@@ -67,18 +68,45 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J3_AProcessIsReadBackAndDeleted()
+        public void J3_AProcessIsReadBackAndDeletedWithItsActivitiesTransitionsAndInformation()
         {
             ulong ulProcessID = ProcessID(m_World.CreateProcess());
             XmlDocument objProcessDoc = m_World.GetProcess(ulProcessID);
             string strProcessXML = null;
+            string[] strParts = { "ACTIVITY", "ACTIVITYID", "TRANSITION", "TRANSITIONID", "WORKFLOWPROCESSINFO", "WORKFLOWPROCESSINFOID", "ACTIVITYINFORMATION", "ACTIVITYINFORMATIONID" };
+            string strActivityID = objProcessDoc.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='Prepare']/ACTIVITYID").InnerText;
+            XmlNode objActivityInfo = EngineData.Find("ACTIVITY", "ACTIVITYID", strActivityID, "ACTIVITY_INFORMATION").SelectSingleNode("//ACTIVITYINFORMATION");
 
             Assert.Equal("Publish", objProcessDoc.SelectSingleNode("WORKFLOWPROCESS/PROCESSNAME").InnerText);
             Assert.Equal("New", objProcessDoc.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='Number']/STATUS").InnerText);
             Assert.Equal(4, objProcessDoc.SelectNodes("WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION").Count);
+            objProcessDoc.DocumentElement.AppendChild(objProcessDoc.ImportNode(objActivityInfo, true));
 
             Ok(m_World.Service().DeleteProcess(ulProcessID));
             Assert.Equal("PROCESS_NOT_FOUND", Text(m_World.Service().GetProcess(ulProcessID, "<ASSOCIATION/>", null, ref strProcessXML), "//ERRORCODE"));
+            for (int i = 0; i < strParts.Length; i += 2)
+            {
+                XmlNodeList objIDs = objProcessDoc.SelectNodes("//" + strParts[i] + "/" + strParts[i + 1]);
+                Assert.NotEmpty(objIDs);
+                foreach (XmlNode objID in objIDs)
+                {
+                    Assert.Null(EngineData.Find(strParts[i], strParts[i + 1], objID.InnerText).SelectSingleNode("*/" + strParts[i]));
+                }
+            }
+        }
+
+        [Fact]
+        public void J14_ACopyOfAProcessWithItsWholeInformationHasItsDataFields()
+        {
+            ulong ulProcessID = ProcessID(m_World.CreateProcess());
+            string strNewProcessID = null;
+
+            Ok(m_World.Service().CopyProcess(ulProcessID.ToString(), "<ASSOCIATION><PROCESS_INFORMATION Type='RELATION' PrimaryKey='WORKFLOWPROCESSINFOID' Operation='COPY' IsFacet='False'/></ASSOCIATION>",
+                null, false, ref strNewProcessID));
+
+            XmlNode objInformation = m_World.GetProcess(ulong.Parse(strNewProcessID)).SelectSingleNode("WORKFLOWPROCESS/PROCESS_INFORMATION/WORKFLOWPROCESSINFO");
+            Assert.Equal("MAIN", objInformation.SelectSingleNode("PROCESSDEFINITIONID").InnerText);
+            Assert.Equal(new[] { "WORKFLOWPROCESSUNIQUEID", "DESCRIPTION" }, objInformation.SelectNodes("RELEVANTDATAFIELDS//DATAFIELD/DATAFIELDNAME").Cast<XmlNode>().Select(objName => objName.InnerText).ToArray());
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Xml;
 using Welbeza.Services.WindowsService.QueueHost;
@@ -50,18 +51,40 @@ namespace Welbeza.Tests
             return EngineData.Text(EngineData.Find("SECTION", "SECTIONID", FolderID, "SECTION_SUBSECTION"), "*/SECTION/SECTION_SUBSECTION/SECTION[NAME='" + Name + "']/SECTIONID");
         }
 
+        /// <summary>
+        /// The name of each asset of FolderID with the text of its original rendition's stored file, which the object
+        /// manager hands out as the store keeps it: the folder in PATH, the file's name in FILEID.
+        /// </summary>
+        private static string[] AssetFiles(string FolderID)
+        {
+            XmlDocument objFolder = EngineData.Find("SECTION", "SECTIONID", FolderID, "SECTION_DIGITALASSET");
+            return objFolder.SelectNodes("*/SECTION/SECTION_DIGITALASSET/DIGITALASSET/DIGITALASSETID").Cast<XmlNode>().Select(objID =>
+            {
+                XmlNode objAsset = EngineData.Find("DIGITALASSET", "DIGITALASSETID", objID.InnerText, "DIGITALASSET_CURRENTORIGINALRENDITION").SelectSingleNode("*/DIGITALASSET");
+                XmlNode objFile = objAsset.SelectSingleNode("DIGITALASSET_CURRENTORIGINALRENDITION/ASSETRENDITION/FILESYSTEM/FILE");
+                return objAsset.SelectSingleNode("NAME").InnerText + ": " + File.ReadAllText(objFile.SelectSingleNode("PATH").InnerText + "/" + objFile.SelectSingleNode("FILEID").InnerText);
+            }).OrderBy(strFile => strFile).ToArray();
+        }
+
         [Fact]
         public void ACopyJobCopiesTheFolderIntoTheTarget()
         {
             string strName = "Copied" + Guid.NewGuid().ToString("N");
             string strFolderID = m_World.NewFolder(m_World.FolderID, strName);
-            m_World.NewFolder(m_World.NewFolder(strFolderID, "Inner"), "Innermost");
+            string strInnerID = m_World.NewFolder(strFolderID, "Inner");
+            m_World.NewFolder(strInnerID, "Innermost");
+            m_World.NewAsset("one.txt", strFolderID);
+            m_World.NewAsset("two.txt", strFolderID);
+            m_World.NewAsset("inner.txt", strInnerID);
             string strTargetID = m_World.NewFolder(m_World.FolderID, "CopyTo" + Guid.NewGuid().ToString("N"));
 
             Run("COPY", strFolderID, strTargetID);
 
             Assert.Equal("Innermost", SubFolders(SubFolder(SubFolder(strTargetID, strName), "Inner"))[0].InnerText);
             Assert.Equal(strName, SubFolders(m_World.FolderID).Cast<XmlNode>().Single(objName => objName.InnerText == strName).InnerText);
+            Assert.Equal(new[] { "one.txt: The content of one.txt", "two.txt: The content of two.txt" }, AssetFiles(SubFolder(strTargetID, strName)));
+            Assert.Equal(new[] { "inner.txt: The content of inner.txt" }, AssetFiles(SubFolder(SubFolder(strTargetID, strName), "Inner")));
+            Assert.Equal(AssetFiles(strFolderID), AssetFiles(SubFolder(strTargetID, strName)));
         }
 
         [Fact]
