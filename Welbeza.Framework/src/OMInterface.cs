@@ -18,7 +18,7 @@ namespace Welbeza.Framework
     public class OMInterface : WelbezaBase
     {
         private const int CREATE = 0, UPDATE = 1, NESTED = 2;
-        // The file store of the running Execute, made at the first entity carrying files.
+        // The file store of the running Execute, made at the first entity carrying or deleting files (FileStore).
         private FileSystemManager m_FileSystemManager = null;
 
         public OMInterface(UInt64 UserID, string Language, string TenantName) : base(UserID, Language, TenantName)
