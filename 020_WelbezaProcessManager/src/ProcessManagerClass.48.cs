@@ -317,8 +317,8 @@ namespace Welbeza.ProcessManager
 
                     string strSourceFileExtension = System.IO.Path.GetExtension(strPath);
 
-                    // The file name is the last backslash-separated segment of the stored path.
-                    arrFileName = strPath.Split('\\');
+                    // The file name is the last segment of the stored path (separated by '\\' or '/').
+                    arrFileName = strPath.Split('\\', '/');
                     strFileName = arrFileName[arrFileName.Length - 1];
 
                     objMediaRequestRouter = new MediaRequestRouter(this.TenantName, this.UserID.ToString(), this.SessionID.ToString(), this.CurrentLanguage, "WELBEZASYSTEM");
@@ -400,7 +400,7 @@ namespace Welbeza.ProcessManager
                                     else if (strSourceFileExtension.ToUpper() == ".XLS" || strSourceFileExtension.ToUpper() == ".XLSX")
                                     {
                                         strNewDestinationFile = new StringBuilder();
-                                        string[] strPath_Array = strPath.Split('\\');
+                                        string[] strPath_Array = strPath.Split('\\', '/');
                                         newFilePath = strPath_Array[strPath_Array.Length - 1];
 
                                         //Strip the extension from the FileName.
@@ -512,7 +512,7 @@ namespace Welbeza.ProcessManager
                             WorkflowProcess_ProcessFileNav = WorkflowProcess_FileSystemNav.SelectSingleNode("FILE[FIELDNAME='" + LastFileField + "']");
                             strPath = WorkflowProcess_ProcessFileNav.SelectSingleNode("PATH").Value;
 
-                            string[] strPath_Array = strPath.Split('\\');
+                            string[] strPath_Array = strPath.Split('\\', '/');
 
                             string OnlyFileName = strPath_Array[strPath_Array.Length - 1];
                             strNewDestinationFile.AppendFormat("\\{0}", OnlyFileName);

@@ -81,8 +81,17 @@ namespace Welbeza.Tests.ProcessManager
 
         private static string FileXML(string FieldName, string FilePath)
         {
-            return "<FILESYSTEM><FILE><FIELDNAME>" + FieldName + "</FIELDNAME><PATH>" + FilePath + "</PATH><NAME>proof.pdf</NAME><DISPLAYNAME>proof.pdf</DISPLAYNAME>" +
-                "<FILEFORMAT>.pdf</FILEFORMAT></FILE></FILESYSTEM>";
+            return "<FILESYSTEM><FILE><FIELDNAME>" + FieldName + "</FIELDNAME><PATH>" + FilePath + "</PATH><NAME>" + Path.GetFileName(FilePath) + "</NAME><DISPLAYNAME>" +
+                Path.GetFileName(FilePath) + "</DISPLAYNAME><FILEFORMAT>" + Path.GetExtension(FilePath) + "</FILEFORMAT></FILE></FILESYSTEM>";
+        }
+
+        /// <summary>
+        /// A new process of the review package PackageID, reviewed simultaneously, whose process file is ProcessFile.
+        /// </summary>
+        private XmlDocument ReviewProcess(string PackageID, string ProcessFile)
+        {
+            return m_World.CreateProcess("<WORKFLOWPROCESS ProcessDefinitionID='MAIN'><WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION>" +
+                "<ROUTEMETHOD>Simultaneous</ROUTEMETHOD></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION>" + FileXML("PROCESSFILE", ProcessFile) + "</WORKFLOWPROCESS>", PackageID);
         }
 
         [Fact]
@@ -130,18 +139,45 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J3_AProcessIsReadBackAndDeleted()
+        public void J3_AProcessIsReadBackAndDeletedWithItsActivitiesTransitionsAndInformation()
         {
             ulong ulProcessID = ProcessID(m_World.CreateProcess());
             XmlDocument objProcessDoc = m_World.GetProcess(ulProcessID);
             string strProcessXML = null;
+            string[] strParts = { "ACTIVITY", "ACTIVITYID", "TRANSITION", "TRANSITIONID", "WORKFLOWPROCESSINFO", "WORKFLOWPROCESSINFOID", "ACTIVITYINFORMATION", "ACTIVITYINFORMATIONID" };
+            string strActivityID = objProcessDoc.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='Prepare']/ACTIVITYID").InnerText;
+            XmlNode objActivityInfo = EngineData.Find("ACTIVITY", "ACTIVITYID", strActivityID, "ACTIVITY_INFORMATION").SelectSingleNode("//ACTIVITYINFORMATION");
 
             Assert.Equal("Publish", objProcessDoc.SelectSingleNode("WORKFLOWPROCESS/PROCESSNAME").InnerText);
             Assert.Equal("New", objProcessDoc.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='Number']/STATUS").InnerText);
             Assert.Equal(4, objProcessDoc.SelectNodes("WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION").Count);
+            objProcessDoc.DocumentElement.AppendChild(objProcessDoc.ImportNode(objActivityInfo, true));
 
             Ok(m_World.Service().DeleteProcess(ulProcessID));
             Assert.Equal("PROCESS_NOT_FOUND", Text(m_World.Service().GetProcess(ulProcessID, "<ASSOCIATION/>", null, ref strProcessXML), "//ERRORCODE"));
+            for (int i = 0; i < strParts.Length; i += 2)
+            {
+                XmlNodeList objIDs = objProcessDoc.SelectNodes("//" + strParts[i] + "/" + strParts[i + 1]);
+                Assert.NotEmpty(objIDs);
+                foreach (XmlNode objID in objIDs)
+                {
+                    Assert.Null(EngineData.Find(strParts[i], strParts[i + 1], objID.InnerText).SelectSingleNode("*/" + strParts[i]));
+                }
+            }
+        }
+
+        [Fact]
+        public void J14_ACopyOfAProcessWithItsWholeInformationHasItsDataFields()
+        {
+            ulong ulProcessID = ProcessID(m_World.CreateProcess());
+            string strNewProcessID = null;
+
+            Ok(m_World.Service().CopyProcess(ulProcessID.ToString(), "<ASSOCIATION><PROCESS_INFORMATION Type='RELATION' PrimaryKey='WORKFLOWPROCESSINFOID' Operation='COPY' IsFacet='False'/></ASSOCIATION>",
+                null, false, ref strNewProcessID));
+
+            XmlNode objInformation = m_World.GetProcess(ulong.Parse(strNewProcessID)).SelectSingleNode("WORKFLOWPROCESS/PROCESS_INFORMATION/WORKFLOWPROCESSINFO");
+            Assert.Equal("MAIN", objInformation.SelectSingleNode("PROCESSDEFINITIONID").InnerText);
+            Assert.Equal(new[] { "WORKFLOWPROCESSUNIQUEID", "DESCRIPTION" }, objInformation.SelectNodes("RELEVANTDATAFIELDS//DATAFIELD/DATAFIELDNAME").Cast<XmlNode>().Select(objName => objName.InnerText).ToArray());
         }
 
         [Fact]
@@ -280,7 +316,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J9_ASimultaneousPDFReviewConsolidatesBothReviewersAnnotationsIntoOnePDF()
+        public void J9_ASimultaneousPDFReviewConsolidatesBothReviewersAnnotationsIntoOnePDFAndAnotherTypeIsRefused()
         {
             string strFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "review" + NewID())).FullName;
             string strPackageID = NewID();
@@ -290,8 +326,7 @@ namespace Welbeza.Tests.ProcessManager
             ulong ulProcessID = 0;
 
             Ok(m_World.Service().CreatePackageDefinition(ref strPackageXML));
-            objProcessDoc = m_World.CreateProcess("<WORKFLOWPROCESS ProcessDefinitionID='MAIN'><WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><ROUTEMETHOD>Simultaneous</ROUTEMETHOD>" +
-                "</WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION>" + FileXML("PROCESSFILE", Proof(strFolder, "proof.pdf", null)) + "</WORKFLOWPROCESS>", strPackageID);
+            objProcessDoc = ReviewProcess(strPackageID, Proof(strFolder, "proof.pdf", null));
             ulProcessID = ProcessID(objProcessDoc);
             foreach (string strReviewer in new string[] { "First", "Second" })
             {
@@ -301,12 +336,17 @@ namespace Welbeza.Tests.ProcessManager
             }
 
             Ok(m_World.Service().ConsolidateDocument(ulProcessID.ToString()));
-            PdfReader objConsolidated = new PdfReader(EngineData.Text(EngineData.Find("WORKFLOWPROCESS", "WORKFLOWPROCESSID", ulProcessID.ToString()),
-                "*/WORKFLOWPROCESS/FILESYSTEM/FILE[FIELDNAME='CONSOLIDATEDFILE']/PATH"));
+            // The stored file: the file FILEID in the folder PATH
+            XmlNode objFile = EngineData.Find("WORKFLOWPROCESS", "WORKFLOWPROCESSID", ulProcessID.ToString()).SelectSingleNode("*/WORKFLOWPROCESS/FILESYSTEM/FILE[FIELDNAME='CONSOLIDATEDFILE']");
+            PdfReader objConsolidated = new PdfReader(objFile.SelectSingleNode("PATH").InnerText + "/" + objFile.SelectSingleNode("FILEID").InnerText);
             PdfArray objAnnotations = objConsolidated.GetPageN(1).GetAsArray(PdfName.Annots);
             Assert.Equal(2, objAnnotations.Size);
             Assert.Equal(new string[] { "Comment of First", "Comment of Second" }, new string[] { objAnnotations.GetAsDict(0).GetAsString(PdfName.Contents).ToUnicodeString(),
                 objAnnotations.GetAsDict(1).GetAsString(PdfName.Contents).ToUnicodeString() }.OrderBy(strComment => strComment));
+
+            File.WriteAllText(Path.Combine(strFolder, "notes.txt"), "Spring campaign");
+            Assert.Equal("PROCESS_MODIFICATION_FAILED", Text(m_World.Service().ConsolidateDocument(ProcessID(ReviewProcess(strPackageID, Path.Combine(strFolder, "notes.txt"))).ToString()),
+                "//ERRORCODE"));
         }
 
         [Fact]
