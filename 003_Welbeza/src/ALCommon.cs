@@ -112,11 +112,13 @@ namespace Welbeza
         }
 
         /// <summary>
-        /// Folder the files of a session are downloaded to: &lt;InstallDir&gt;&lt;Tenant&gt;\Download\&lt;SessionID&gt;\
+        /// Folder the files of a session are downloaded to, made when missing: &lt;InstallDir&gt;&lt;Tenant&gt;\Download\&lt;SessionID&gt;\
         /// </summary>
         public static string GetDownloadFilePath(string TenantName, string SessionID)
         {
-            return GetTenantPath(TenantName) + "Download\\" + SessionID + "\\";
+            string str_DownloadPath = GetTenantPath(TenantName) + "Download\\" + SessionID + "\\";
+            Directory.CreateDirectory(str_DownloadPath);
+            return str_DownloadPath;
         }
 
         /// <summary>

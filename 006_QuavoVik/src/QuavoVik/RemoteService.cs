@@ -1188,7 +1188,11 @@ namespace QuavoVik
                             }
                         }
                         Bitmap croppedRectangle = new Bitmap(tileWidth, tileHeight);
-                        croppedRectangle.SetResolution(img.HorizontalResolution, img.VerticalResolution);
+                        // An image without a dpi unit (a JPEG's default) reads 0 dpi: the tile keeps its own
+                        if (img.HorizontalResolution > 0 && img.VerticalResolution > 0)
+                        {
+                            croppedRectangle.SetResolution(img.HorizontalResolution, img.VerticalResolution);
+                        }
 
 
                         using (Graphics graphics = Graphics.FromImage(croppedRectangle))

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Net;
 using System.Text;
 using System.Web;
 using System.Xml;
@@ -103,6 +104,20 @@ namespace Welbeza.Tests.Review
         }
 
         [Fact]
+        public void AMalformedCommentAndAMissingBackgroundAnswerTheirOwnErrorTexts()
+        {
+            ulong ulDiscussion = Discussion();
+            RemoteService objService = new RemoteService();
+            string strPostID = objService.AddComment(ulDiscussion, null, "<comment text='no background'/>", Session, "English", Tenant, Ben);
+
+            string strError = objService.AddComment(ulDiscussion, null, "<comment text='unclosed'", Session, "English", Tenant, Ben);
+            List<string> listBackground = objService.GetCommentBackground("0", strPostID, Session, "English", Tenant, Ben, "viewer", ulong.Parse(strPostID));
+
+            Assert.StartsWith("An unexpected error occurred: ", strError);
+            Assert.Equal(new List<string> { strPostID, "The file could not be fetched.", "viewer" }, listBackground);
+        }
+
+        [Fact]
         public void TheDiscussionListsItsReviewersWithTheirColoursAndAllComments()
         {
             ulong ulDiscussion = Discussion();
@@ -142,14 +157,15 @@ namespace Welbeza.Tests.Review
                 "<comment data='" + Base64(string.Format(strComment, "a1", 0, "anna", "Logo too small")) + "'/>" +
                 "<comment data='" + Base64(string.Format(strComment, "a1", 1, "ben", "Agreed")) + "'/>" +
                 "<comment data='" + Base64(string.Format(strComment, "a2", 0, "ben", "Wrong photo")) + "'/></comments></print>";
-            // The session's download folder, which the sign-in makes
-            Directory.CreateDirectory(ALSolutionCommon.GetDownloadFilePath(Tenant, Session));
+            // A new session, whose download folder nothing has made yet
+            ulong ulSession = 0;
+            ALCommon.GenerateUniqueID(ref ulSession);
 
-            string strUrl = new RemoteService().CreatePrintDocument(strAnnotations, Discussion(), Session, "English", Tenant, "", Anna, false, Base64("poster.pdf"));
+            string strUrl = new RemoteService().CreatePrintDocument(strAnnotations, Discussion(), ulSession.ToString(), "English", Tenant, "", Anna, false, Base64("poster.pdf"));
 
             string strQuery = new ALCommon().DecryptURL(HttpUtility.UrlDecode(strUrl.Substring(strUrl.IndexOf("Param=") + 6)));
             string strHttpPath = HttpUtility.ParseQueryString(strQuery)["HTTPPath"];
-            byte[] objPdf = File.ReadAllBytes(ALSolutionCommon.GetDownloadFilePath(Tenant, Session) + strHttpPath.Substring(strHttpPath.LastIndexOf('/') + 1));
+            byte[] objPdf = new WebClient().DownloadData(strHttpPath);
             List<string> listContents = new List<string>();
             foreach (PdfObject objAnnotation in new PdfReader(objPdf).GetPageN(1).GetAsArray(PdfName.Annots).ArrayList)
             {
@@ -162,13 +178,16 @@ namespace Welbeza.Tests.Review
         }
 
         [Fact]
-        public void AnImageIsCutIntoTilesOfAtMost500Pixels()
+        public void AJpegWithoutADpiUnitIsCutIntoTilesOfAtMost500Pixels()
         {
-            string strName = "tiles" + Guid.NewGuid().ToString("N") + ".png";
+            string strName = "tiles" + Guid.NewGuid().ToString("N") + ".jpg";
             using (Bitmap objBitmap = new Bitmap(700, 600))
-            using (FileStream objStream = new FileStream(ALSolutionCommon.GetDownloadFilePath(Tenant) + strName, FileMode.Create))
+            using (MemoryStream objStream = new MemoryStream())
             {
-                objBitmap.Save(objStream, ImageFormat.Png);
+                objBitmap.Save(objStream, ImageFormat.Jpeg);
+                byte[] arrJpeg = objStream.ToArray();
+                arrJpeg[13] = 0;        // the JFIF density unit: none, libjpeg's default
+                File.WriteAllBytes(ALSolutionCommon.GetDownloadFilePath(Tenant) + strName, arrJpeg);
             }
 
             FluorineFx.AMF3.ArrayCollection objTiles = new RemoteService().GetImageTiles(strName, Tenant);
