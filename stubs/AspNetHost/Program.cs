@@ -3,7 +3,10 @@
 //   mono AspNetHost.exe <web application folder> [port]
 // The port defaults to the "Port" setting of AspNetHost.exe.config (8080, as in Welbeza.xml).
 // As IIS's virtual directory, the folder's name is the application's path: ALServices answers
-// http://127.0.0.1:<port>/ALServices/X.asmx.
+// http://127.0.0.1:<port>/ALServices/X.asmx. The site's root, as in an IIS layout of this installation, is the
+// installation folder (HKLM\SOFTWARE\WELBEZA "Installed Path", written by Installation/register.sh): other paths
+// (the tenants' scripts /<Tenant>/Common/JS/x.js, their downloads /<Tenant>/Download/...) are its static files, and
+// a path with no file there answers 404. The process runs in the application folder, as xsp does when started there.
 // ApplicationHost builds the ASP.NET application domain for the folder; the HttpListener runs
 // inside that domain (an HttpListenerContext cannot cross domains) and hands each request to
 // HttpRuntime.ProcessRequest through ListenerWorkerRequest.
@@ -12,6 +15,7 @@ using System.Configuration;
 using System.IO;
 using System.Threading;
 using System.Web.Hosting;
+using Microsoft.Win32;
 
 namespace AspNetHost
 {
@@ -34,9 +38,10 @@ namespace AspNetHost
             File.Copy(strHostPath, Path.Combine(strBinDir, Path.GetFileName(strHostPath)), true);
 
             string strVirtualDir = "/" + Path.GetFileName(strPhysicalDir.TrimEnd(Path.DirectorySeparatorChar));
+            Directory.SetCurrentDirectory(strPhysicalDir);
             Listener objListener = (Listener)ApplicationHost.CreateApplicationHost(typeof(Listener), strVirtualDir, strPhysicalDir);
             string strPrefix = "http://127.0.0.1:" + iPort + "/";
-            objListener.Start(strPrefix);
+            objListener.Start(strPrefix, (string)Registry.LocalMachine.OpenSubKey("SOFTWARE\\WELBEZA").GetValue("Installed Path"));
             Console.WriteLine("Serving " + strPhysicalDir + " at " + strPrefix + strVirtualDir.TrimStart('/'));
 
             ManualResetEvent objStop = new ManualResetEvent(false);

@@ -87,6 +87,24 @@ namespace Welbeza.Tests.CustomControls
             File.Delete(Path.Combine(TargetFolder, strName));
         }
 
+        [Fact]
+        public void ThePagesTenantScriptsAreServedAndAnUnknownPathAnswers404()
+        {
+            List<string> lstScripts = new List<string>();
+            using (WebClient objClient = new WebClient())
+            {
+                foreach (Match objScript in Regex.Matches(objClient.DownloadString(PageUrl), "src=\"(/SampleTenant/[^\"?]+)"))
+                {
+                    string strPath = objScript.Groups[1].Value;
+                    lstScripts.Add(strPath);
+                    Assert.Equal(File.ReadAllText(ALCommon.GetInstallationDir() + strPath.TrimStart('/')), objClient.DownloadString(new Uri(PageUrl, strPath)));
+                }
+                WebException objMissing = Assert.Throws<WebException>(() => objClient.DownloadString(new Uri(PageUrl, "/SampleTenant/Common/JS/Missing.js")));
+                Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)objMissing.Response).StatusCode);
+            }
+            Assert.Equal(new List<string> { "/SampleTenant/Common/JS/SpecialCharHandling.js", "/SampleTenant/Common/JS/Localization.js" }, lstScripts);
+        }
+
         // The postback of the example page's upload button with the files: the page's hidden fields, the button as the
         // event target, and File1, File2... as the file inputs; the ID the page gave the upload comes back in UploadID.
         private static HttpWebRequest PreparePost(string[] arrFileNames, string[] arrContents, out int UploadID, out byte[] Body)
