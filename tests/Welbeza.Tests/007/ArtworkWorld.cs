@@ -45,8 +45,6 @@ namespace Welbeza.Tests.Artwork
             InfrastructureServiceTests.ImpersonateAdmin(out ulSessionID, out ulUserID);
             SessionID = ulSessionID.ToString();
             UserID = ulUserID.ToString();
-            // The session's download folder, which the web application (not in the files) makes at sign-in
-            Directory.CreateDirectory(Welbeza.Solutions.ALSolutionCommon.GetDownloadFilePath(EngineData.Tenant, SessionID));
             if (EngineData.Find("VAULT", "NAME", Vault).SelectSingleNode("*/VAULT") == null)
             {
                 Welbeza.ALServices.ALDAMWS objDAM = new Welbeza.ALServices.ALDAMWS();
