@@ -24,6 +24,15 @@ namespace Welbeza.WebServices.ALDAMWS
         }
 
         [SoapHeader("ALServiceHeaderValue")]
+        [SoapDocumentMethod(Ns + "CreateAndProcessJob", RequestNamespace = Ns, ResponseNamespace = Ns)]
+        public string CreateAndProcessJob(ref string DAMJobXML)
+        {
+            object[] results = this.Invoke("CreateAndProcessJob", new object[] { DAMJobXML });
+            DAMJobXML = (string)results[1];
+            return (string)results[0];
+        }
+
+        [SoapHeader("ALServiceHeaderValue")]
         [SoapDocumentMethod(Ns + "LogError", RequestNamespace = Ns, ResponseNamespace = Ns)]
         public string LogError(ref string InputErrorXML)
         {

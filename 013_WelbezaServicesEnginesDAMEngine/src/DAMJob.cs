@@ -1272,7 +1272,7 @@ WriteLog(TenantName, "DAMEngine", JobID.ToString(), SessionID.ToString(),
 
                 DirPath = strBasePath + "\\" + TenantName + "\\Logs\\" + SolutionName;
 
-                FilePath = strBasePath + "\\" + TenantName + "\\Logs\\" + SolutionName + " \\" + PageName + ".txt";
+                FilePath = strBasePath + "\\" + TenantName + "\\Logs\\" + SolutionName + "\\" + PageName + ".txt";
 
                 fileStreamObj = null;
                 streamWriterObj = null;

@@ -250,6 +250,18 @@ namespace Welbeza.ALServices
             return new DAMJob(SessionID, UserID, Language, TenantName).UpdateJob(DAMJobXML);
         }
 
+        /// <summary>
+        /// DAMJob.CreateAndProcessJob: stores the job and runs it (zip, FTP or copy, by its DAMJOB_DAMASSETPROCESS) on
+        /// a thread of its own; DAMJobXML then holds the stored job.
+        /// </summary>
+        [WebMethod]
+        [SoapHeader("ALServiceHeaderValue")]
+        public string CreateAndProcessJob(ref string DAMJobXML)
+        {
+            CheckSession();
+            return new DAMJob(SessionID, UserID, Language, TenantName).CreateAndProcessJob(ref DAMJobXML);
+        }
+
         [WebMethod]
         [SoapHeader("ALServiceHeaderValue")]
         public string CreateCatalogJob(ref string CatalogJobXML)

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 using System.Xml;
 using Welbeza.Diagnostic;
@@ -18,8 +19,8 @@ namespace Welbeza.Services.Engines.DirectoryEngine
         }
 
         /// <summary>
-        /// Sends the file at FileNode/PATH to the media server; PATH becomes the file's path there and ONMEDIASERVER
-        /// TRUE.
+        /// Sends the file at FileNode/PATH to the media server (for a tenant with none, copies it into a new temp folder);
+        /// PATH becomes the file's path there and ONMEDIASERVER TRUE.
         /// </summary>
         public string PushFileToMediaServer(ref XmlNode FileNode)
         {
@@ -28,13 +29,27 @@ namespace Welbeza.Services.Engines.DirectoryEngine
             string strSourcePath = null;
             string strDestinationPath = null;
             string strResult = null;
+            ulong ulFolderID = 0;
 
             try
             {
                 strSourcePath = FileNode.SelectSingleNode("PATH").InnerText;
-                objTransfer = new FileTransferInfrastructure(SessionID.ToString(), UserID.ToString(), TenantName, Language);
-                objTransfer.UseMediaServer = true;
-                strResult = objTransfer.SaveFileToMediaServer(strSourcePath, ref strDestinationPath, "SOLUTION", SessionID.ToString(), UserID.ToString(), TenantName, Language);
+                if (!ALCommon.IsMediaServerActivated(TenantName))
+                {
+                    // A tenant without a media server: a new folder of this machine's temp folder stands for it, and the
+                    // file is copied there (the vault keeps its own)
+                    ALCommon.GenerateUniqueID(ref ulFolderID);
+                    strDestinationPath = Path.Combine(ALCommon.GetTempPath(), ulFolderID.ToString());
+                    Directory.CreateDirectory(strDestinationPath);
+                    strDestinationPath = Path.Combine(strDestinationPath, strSourcePath.Substring(strSourcePath.LastIndexOfAny(new char[] { '\\', '/' }) + 1));
+                    File.Copy(strSourcePath, strDestinationPath);
+                }
+                else
+                {
+                    objTransfer = new FileTransferInfrastructure(SessionID.ToString(), UserID.ToString(), TenantName, Language);
+                    objTransfer.UseMediaServer = true;
+                    strResult = objTransfer.SaveFileToMediaServer(strSourcePath, ref strDestinationPath, "SOLUTION", SessionID.ToString(), UserID.ToString(), TenantName, Language);
+                }
                 if (!string.IsNullOrEmpty(strResult) || string.IsNullOrEmpty(strDestinationPath))
                 {
                     objError.AppendError("MEDIASERVEROPERATIONS_PUSHFILE_FAILED", GetType().ToString(), "PushFileToMediaServer",

@@ -2,117 +2,131 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using Welbeza.ALServices;
+using System.Xml;
 using Welbeza.MediaProcessors;
 using Welbeza.Tests.DAM;
 using Welbeza.Tests.Engines;
 using Welbeza.Services.WindowsService.QueueHost;
+using Welbeza.WebServices.ALDAMWS;
 using Xunit;
 
 namespace Welbeza.Tests
 {
     /// <summary>
-    /// 012 CheckoutProcessor fed a DAM batch-download request, as 013's DAMJob routes it, through RabbitMQ by the queue
-    /// host's dispatcher. The FTP job uploads to the server of Installation/start-ftp.sh (127.0.0.1, test account
-    /// welbezaftp, FTP root /var/lib/welbeza/FTP). Run with MONO_IOMAP=all: the job path uses '\'. Each job ends by
-    /// setting its DAMJOB's status through ALDAMWS (the ALServices host), so the tests make that DAMJOB first, as
-    /// Admin, and name the job folder by its id, as DAMJob does.
+    /// The DAM's download jobs, as a user starts them: a DAMJOB of the zip, FTP or copy process (the sample tenant's
+    /// DAMASSETPROCESS) on two assets, made through the ALDAMWS proxy against the ALServices host, whose DAMJob moves
+    /// the assets' files into its job folder and routes the request (Configuration/XML/MediaRequestRouter.xml); the
+    /// queue host's dispatcher of that queue hands it to 012 CheckoutProcessor, which ends the job through ALDAMWS. The
+    /// FTP job uploads to the server of Installation/start-ftp.sh (127.0.0.1, test account welbezaftp, FTP root
+    /// /var/lib/welbeza/FTP). Run with MONO_IOMAP=all: the job path uses '\'.
     /// </summary>
     [Collection("ALServices")]
     public class CheckoutProcessorTests
     {
-        private readonly ALServiceHeader m_Admin = DAMWorld.Login("Admin");
+        private readonly DAMWorld m_World = DAMWorld.Get;
+        private readonly ALDAMWS m_Service = new ALDAMWS { Url = ALCommon.GetWebServiceURL("ALDAMWS") };
 
-        /// <summary>
-        /// A new DAMJOB; answers its id.
-        /// </summary>
-        private string NewJob()
+        public CheckoutProcessorTests()
         {
-            string strJobXML = "<DAMJOB><JOBNAME>Checkout</JOBNAME><STATUS>In-Progress</STATUS></DAMJOB>";
-            DAMWorld.Ok(new ALDAMWS { ALServiceHeaderValue = m_Admin }.CreateJob(ref strJobXML));
-            return DAMWorld.Text(strJobXML, "DAMJOB/DAMJOBID");
+            m_Service.ALServiceHeaderValue = new ALServiceHeader { SessionID = m_World.Admin.SessionID, UserID = m_World.Admin.UserID, TenantName = EngineData.Tenant, Language = "English" };
         }
 
         /// <summary>
-        /// The request DAMJob sends for the job JobID in JobPath, in Admin's session.
+        /// The ASSET of a job's BATCHDOWNLOAD for a new asset Name (a text file) of the folder Folder (FolderID), made
+        /// through ALDAMWS.
         /// </summary>
-        private string Request(string Processor, string JobID, string JobPath, string AssetXML, string ConfigXML)
+        private string Asset(string Name, string FolderID, string Folder)
         {
-            string strSession = "<USERID>" + m_Admin.UserID + "</USERID><SESSIONID>" + m_Admin.SessionID + "</SESSIONID>";
-            return "<REQUEST><REQUESTHEADER>" + strSession + "<SOLUTIONNAME>DAM</SOLUTIONNAME><TENANTNAME>SampleTenant</TENANTNAME><LANGUAGE>English</LANGUAGE><REQUESTID>" +
-                JobID + "</REQUESTID></REQUESTHEADER><INPUTXML><DAMJOBINFO><BATCHDOWNLOAD><SESSIONINFO>" + strSession + "<LANGUAGE>English</LANGUAGE><TENANTNAME>SampleTenant" +
-                "</TENANTNAME></SESSIONINFO><JOBINFO><JOBNAME>J_" + JobID + "</JOBNAME><DAMJOBID>" + JobID + "</DAMJOBID></JOBINFO><ASSET><NAME>a.txt</NAME>" +
-                "<DOWNLOADFILENAME>a.txt</DOWNLOADFILENAME>" + AssetXML + "</ASSET></BATCHDOWNLOAD><CONFIGURATION>" + ConfigXML + "</CONFIGURATION><JOBPATH>" + JobPath +
-                "</JOBPATH><DOBLOCKINGCALL>False</DOBLOCKINGCALL><PROCESSORNAME>" + Processor + "</PROCESSORNAME></DAMJOBINFO></INPUTXML></REQUEST>";
+            string strAssetXML = m_World.AssetXML(Name, FolderID);
+            DAMWorld.Ok(m_Service.CreateDigitalAsset(false, ref strAssetXML));
+            return "<ASSET><NAME>" + Name + "</NAME><DIGITALASSETID>" + DAMWorld.Text(strAssetXML, "DIGITALASSET/DIGITALASSETID") + "</DIGITALASSETID><ASSETRENDITIONID>" +
+                DAMWorld.Text(strAssetXML, "//ASSETRENDITION/ASSETRENDITIONID") + "</ASSETRENDITIONID><RENDITIONTYPE>Original</RENDITIONTYPE><SECTIONPATH>" + m_World.Name + "\\" + Folder +
+                "</SECTIONPATH></ASSET>";
         }
 
-        private void AssertDone(string JobID)
+        /// <summary>
+        /// Makes and starts the job of Process on the assets a and b of a new folder through ALDAMWS, and lets the
+        /// dispatcher of Queue hand its request to 012; answers the job (named after its folder) with its errors.
+        /// </summary>
+        private XmlDocument RunJob(string Queue, string Process, string ConfigXML)
         {
-            Assert.Equal("Done", EngineData.Text(EngineData.Find("DAMJOB", "DAMJOBID", JobID), "*/DAMJOB/STATUS"));
+            string strFolder = Process + Guid.NewGuid().ToString("N");
+            string strFolderID = m_World.NewFolder(m_World.RootID, strFolder);
+            string strProcessID = EngineData.Text(EngineData.Find("DAMASSETPROCESS", "PROCESSNAME", Process), "*/DAMASSETPROCESS/DAMASSETPROCESSID");
+            string strJobXML = "<DAMJOB><JOBNAME>" + strFolder + "</JOBNAME><STATUS>Released</STATUS><SUBMISSIONTIME>" + ALCommon.CurrentDateTimeToXml() + "</SUBMISSIONTIME><INPUTXML>" +
+                "<BATCHDOWNLOAD>" + Asset("a", strFolderID, strFolder) + Asset("b", strFolderID, strFolder) + "</BATCHDOWNLOAD></INPUTXML><CONFIGXML><CONFIGURATION>" + ConfigXML +
+                "</CONFIGURATION></CONFIGXML><DAMJOB_DAMASSETPROCESS TYPE='RELATION'>" + strProcessID + "</DAMJOB_DAMASSETPROCESS></DAMJOB>";
+            new MSMQWrapper(Queue, QueueAccessMode.ReadMessage).EmptyQueue();
+
+            DAMWorld.Ok(m_Service.CreateAndProcessJob(ref strJobXML));
+            Assert.True(new QueueDispatcher(Queue, new CheckoutProcessor()).ProcessNext(TimeSpan.FromSeconds(60)));
+
+            return EngineData.Find("DAMJOB", "DAMJOBID", DAMWorld.Text(strJobXML, "DAMJOB/DAMJOBID"), "DAMJOB_JOBERROR");
+        }
+
+        private static string JobID(XmlDocument Job)
+        {
+            return EngineData.Text(Job, "*/DAMJOB/DAMJOBID");
+        }
+
+        private static void AssertDone(XmlDocument Job)
+        {
+            Assert.Null(Job.SelectSingleNode("//JOBERROR"));
+            Assert.Equal("Done", EngineData.Text(Job, "*/DAMJOB/STATUS"));
         }
 
         [Fact]
-        public void AnFTPJobUploadsTheJobsFilesIntoTheJobsFolder()
+        public void AZipJobZipsTheAssetsIntoTheJobsOutputFolder()
         {
-            string strQueue = @".\private$\test_sequentialdownload";
-            string strJobName = NewJob();
-            string strJobPath = Path.Combine(Path.GetTempPath(), "ftp" + Guid.NewGuid().ToString("N")) + "\\" + strJobName;
-            Directory.CreateDirectory(Path.Combine(strJobPath.Replace('\\', '/'), "INPUT"));
-            File.WriteAllText(Path.Combine(strJobPath.Replace('\\', '/'), "INPUT", "a.txt"), "asset");
-            QueueDispatcher objDispatcher = new QueueDispatcher(strQueue, new CheckoutProcessor());
+            XmlDocument objJob = RunJob(@".\private$\sequentialdownload", "DAMCOMPRESSION", "<ZIPFILENAME>batch</ZIPFILENAME><COMPRESSIONLEVEL>9</COMPRESSIONLEVEL><CREATESEA>FALSE</CREATESEA>");
 
-            Assert.Null(new MSMQWrapper(strQueue, QueueAccessMode.SendMessage).SendMessage("DAMFTP", Request("DAMFTP", strJobName, strJobPath, "",
-                "<HOSTNAME>127.0.0.1</HOSTNAME><USERNAME>welbezaftp</USERNAME><PASSWORD>FTP_USER_PASSWORD_PLACEHOLDER</PASSWORD><DESTINATIONDIRECTORY>uploads</DESTINATIONDIRECTORY>" +
-                "<NOTIFICATIONONERROR>FALSE</NOTIFICATIONONERROR><NOTIFICATIONONCOMPLETION>FALSE</NOTIFICATIONONCOMPLETION><NOTIFYUSERSLIST />")));
-            Assert.True(objDispatcher.ProcessNext(TimeSpan.FromSeconds(30)));
-
-            Assert.Equal("asset", File.ReadAllText("/var/lib/welbeza/FTP/uploads/" + strJobName + "/a.txt"));
-            AssertDone(strJobName);
-            Directory.Delete("/var/lib/welbeza/FTP/uploads/" + strJobName, true);
-        }
-
-        [Fact]
-        public void AZipJobZipsTheJobsFilesIntoItsOutputFolder()
-        {
-            string strQueue = @".\private$\test_sequentialdownload";
-            string strJobID = NewJob();
-            string strFolder = Path.Combine(Path.GetTempPath(), "zip" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(strFolder, strJobID, "INPUT"));
-            File.WriteAllText(Path.Combine(strFolder, strJobID, "INPUT", "a.txt"), "asset");
-            QueueDispatcher objDispatcher = new QueueDispatcher(strQueue, new CheckoutProcessor());
-
-            Assert.Null(new MSMQWrapper(strQueue, QueueAccessMode.SendMessage).SendMessage("DAMCOMPRESSION", Request("DAMCOMPRESSION", strJobID, strFolder + "\\" + strJobID, "",
-                "<ZIPFILENAME>batch</ZIPFILENAME><COMPRESSIONLEVEL>9</COMPRESSIONLEVEL><CREATESEA>FALSE</CREATESEA>")));
-            Assert.True(objDispatcher.ProcessNext(TimeSpan.FromSeconds(30)));
-
-            using (ZipArchive objZip = ZipFile.OpenRead(Path.Combine(strFolder, strJobID, "OUTPUT", "batch.zip")))
+            AssertDone(objJob);
+            using (ZipArchive objZip = ZipFile.OpenRead("/var/lib/welbeza/DAM/Plugins/" + JobID(objJob) + "/OUTPUT/batch.zip"))
             {
-                Assert.Equal("asset", new StreamReader(objZip.GetEntry("a.txt").Open()).ReadToEnd());
+                Assert.Equal("The content of a", new StreamReader(objZip.GetEntry("a_1_Original.txt").Open()).ReadToEnd());
+                Assert.Equal("The content of b", new StreamReader(objZip.GetEntry("b_1_Original.txt").Open()).ReadToEnd());
             }
-            AssertDone(strJobID);
             // The mail to the job's owner with the link to the job's status page, in the pickup folder
             Assert.Contains(Directory.GetFiles("/var/lib/welbeza/MailPickup").Select(File.ReadAllText),
-                strMail => strMail.Contains("Subject: Zip file created successfully: batch") && strMail.Contains("CompressionJobStatusPage") && strMail.Contains(strJobID));
+                strMail => strMail.Contains("Subject: Zip file created successfully: batch") && strMail.Contains("CompressionJobStatusPage") && strMail.Contains(JobID(objJob)));
+        }
+
+        [Fact]
+        public void AZipJobWithoutAZipFileNameEndsWithItsError()
+        {
+            XmlDocument objJob = RunJob(@".\private$\sequentialdownload", "DAMCOMPRESSION", "<COMPRESSIONLEVEL>9</COMPRESSIONLEVEL><CREATESEA>FALSE</CREATESEA>");
+
+            Assert.Equal("DAMCOMPRESSION", EngineData.Text(objJob, "//JOBERROR/APPLICATIONNAME"));
+            Assert.Contains("Failed to create the ZIP file", EngineData.Text(objJob, "//JOBERROR/ERRORMESSAGE"));
+        }
+
+        [Fact]
+        public void AnFTPJobUploadsTheAssetsIntoAFolderNamedAfterTheJob()
+        {
+            XmlDocument objJob = RunJob(@".\private$\simultaneousdownload", "DAMFTP", "<HOSTNAME>127.0.0.1</HOSTNAME><USERNAME>welbezaftp</USERNAME><PASSWORD>FTP_USER_PASSWORD_PLACEHOLDER</PASSWORD>" +
+                "<DESTINATIONDIRECTORY>uploads</DESTINATIONDIRECTORY><NOTIFICATIONONERROR>FALSE</NOTIFICATIONONERROR><NOTIFICATIONONCOMPLETION>FALSE</NOTIFICATIONONCOMPLETION><NOTIFYUSERSLIST />");
+            string strFolder = "/var/lib/welbeza/FTP/uploads/" + EngineData.Text(objJob, "*/DAMJOB/JOBNAME");
+
+            AssertDone(objJob);
+            Assert.Equal("The content of a", File.ReadAllText(strFolder + "/a_1_Original.txt"));
+            Assert.Equal("The content of b", File.ReadAllText(strFolder + "/b_1_Original.txt"));
             Directory.Delete(strFolder, true);
         }
 
         [Fact]
-        public void ACopyJobCopiesTheJobsFilesIntoEachUsersFolder()
+        public void ACopyJobCopiesTheAssetsIntoEachUsersFolder()
         {
-            string strQueue = @".\private$\test_simultaneousdownload";
-            string strJobID = NewJob();
             string strFolder = Path.Combine(Path.GetTempPath(), "cpy" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(strFolder, strJobID, "INPUT"));
-            File.WriteAllText(Path.Combine(strFolder, strJobID, "INPUT", "a.txt"), "asset");
-            QueueDispatcher objDispatcher = new QueueDispatcher(strQueue, new CheckoutProcessor());
+            XmlDocument objJob = RunJob(@".\private$\simultaneousdownload", "DAMCOPY", "<DESTINATIONDIRECTORY>" + strFolder + "</DESTINATIONDIRECTORY><USERNAME>user1,user2</USERNAME>" +
+                "<NOTIFYUSERSLIST /><NOTIFYSENDER /><FOLDERNAME>batch</FOLDERNAME><USERLIST><USER><LOGINNAME>user1</LOGINNAME><FIRSTNAME>U</FIRSTNAME>" +
+                "<LASTNAME>One</LASTNAME></USER><USER><LOGINNAME>user2</LOGINNAME><FIRSTNAME>U</FIRSTNAME><LASTNAME>Two</LASTNAME></USER></USERLIST>");
 
-            Assert.Null(new MSMQWrapper(strQueue, QueueAccessMode.SendMessage).SendMessage("DAMCOPY", Request("DAMCOPY", strJobID, strFolder + "\\" + strJobID,
-                "<SECTIONPATH>F1</SECTIONPATH>", "<DESTINATIONDIRECTORY>" + strFolder + "\\out</DESTINATIONDIRECTORY><USERNAME>user1</USERNAME><NOTIFYUSERSLIST />" +
-                "<NOTIFYSENDER /><FOLDERNAME>batch</FOLDERNAME><USERLIST><USER><LOGINNAME>user1</LOGINNAME><FIRSTNAME>U</FIRSTNAME><LASTNAME>One</LASTNAME></USER></USERLIST>")));
-            Assert.True(objDispatcher.ProcessNext(TimeSpan.FromSeconds(30)));
-
-            Assert.Equal("asset", File.ReadAllText(Path.Combine(strFolder, "out", "user1", "batch", "a.txt")));
-            AssertDone(strJobID);
+            AssertDone(objJob);
+            foreach (string strUser in new[] { "user1", "user2" })
+            {
+                Assert.Equal("The content of a", File.ReadAllText(Path.Combine(strFolder, strUser, "batch", "a_1_Original.txt")));
+                Assert.Equal("The content of b", File.ReadAllText(Path.Combine(strFolder, strUser, "batch", "b_1_Original.txt")));
+            }
             Directory.Delete(strFolder, true);
         }
     }
