@@ -60,7 +60,9 @@ namespace Welbeza.Tests.DAM
             DAMWorld.Ok(m_World.Service().GetTenantwiseXMPFacetConfigXML(out strMappingsXML));
 
             Assert.Equal("." + m_World.Name, DAMWorld.Text(strFormatsXML, "TENANTCOLLECTION/" + EngineData.Tenant + "/FILEFORMAT[FILEFORMATID='" + strFormatID + "']/FILEEXTENSION"));
-            Assert.StartsWith("<TENANTCOLLECTION", strMappingsXML);
+            // The sample tenant's MetadataFacetMapping.xml, under its name
+            Assert.Equal("dc:title", DAMWorld.Text(strMappingsXML, "TENANTCOLLECTION/" + EngineData.Tenant.ToUpper() +
+                "/MetadataFacetMapping/Solution[@Name='DAM']/FacetToXMP/Facet[@RelationshipName='DIGITALASSET_XMPINFO']/XMP/XMPProperty[@FieldName='TITLE']/@Name"));
         }
 
         [Fact]
