@@ -480,11 +480,13 @@ namespace PelneVan
         }
 
         /// <summary>
-        /// Deletes files from temporary location
+        /// Deletes files from temporary location: the copy that GetFile made and the folder it made for it
         /// </summary>
         /// <param name="CompleteFilePath"></param>
         private void DeleteFileFromTemporaryLocation(string CompleteFilePath)
         {
+            File.Delete(CompleteFilePath);
+            Directory.Delete(Path.GetDirectoryName(CompleteFilePath));
         }
 
         /// <summary>

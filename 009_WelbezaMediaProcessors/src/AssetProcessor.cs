@@ -281,6 +281,8 @@ namespace Welbeza.MediaProcessors
                 sb_JobStatus = new StringBuilder(100);
                 ThreadContextObj = new ThreadContext();
                 IsJobProcessingComplete = false;
+                // An error id logged for the message before (after its asset's details were written) is not this asset's
+                LoggedERRORID = null;
 
                 MediaRequestXML2 = MediaRequestXML;
                 MediaRequestRouterObj = new MediaRequestRouter(str_TenantName, str_UserID, str_SessionID, str_Language, str_SolutionName);
@@ -339,6 +341,13 @@ namespace Welbeza.MediaProcessors
                 if (xpNav_MediaResponseXML.SelectSingleNode("EXTRAINFORMATION/JOBDETAILS/MOUNTPOINT") != null)
                 {
                     MountPoint = xpNav_MediaResponseXML.SelectSingleNode("EXTRAINFORMATION/JOBDETAILS/MOUNTPOINT").Value;
+                }
+
+                // The job's folder as 011 names it; a JOBPATH of the job record (GetCatalogJobProcessingDetails) comes first
+                JobPath = null;
+                if (xpNav_MediaResponseXML.SelectSingleNode("EXTRAINFORMATION/JOBDETAILS/JOBPATH") != null)
+                {
+                    JobPath = xpNav_MediaResponseXML.SelectSingleNode("EXTRAINFORMATION/JOBDETAILS/JOBPATH").Value;
                 }
 
                 StringBuilder sb_CatalogerMountPoint  ;
@@ -3488,7 +3497,7 @@ namespace Welbeza.MediaProcessors
                 {
                     xDoc = new XmlDocument();
                     xDoc.LoadXml(outData);
-                    temp = xDoc.SelectSingleNode("//USER_DAMPERSONALISATION/DAMPERSONALIZATION/CONFIGURATIONXML/APPLICATIONSETTINGS/CATALOGERPREFERENCES");
+                    temp = xDoc.SelectSingleNode("//USER_DAMPERSONALISATION/USERDAMPERSONALIZATION/CONFIGURATIONXML/APPLICATIONSETTINGS/CATALOGERPREFERENCES");
 
                     if (temp != null)
                     {

@@ -41,7 +41,7 @@ internal partial class JobHandler
     XMLObj.XmlResolver = null;
     XMLObj.LoadXml(XMLError);
 
-    UserCATPreferencesNode = XMLObj.SelectSingleNode("//USER_DAMPERSONALISATION/DAMPERSONALIZATION/CONFIGURATIONXML/APPLICATIONSETTINGS/CATALOGERPREFERENCES");
+    UserCATPreferencesNode = XMLObj.SelectSingleNode("//USER_DAMPERSONALISATION/USERDAMPERSONALIZATION/CONFIGURATIONXML/APPLICATIONSETTINGS/CATALOGERPREFERENCES");
 
     // This path starts only when the user node is missing, so a user who saved any preferences
     // never gets tenant values, even for elements the user left out.

@@ -1,6 +1,7 @@
 using System;
 using System.Web.Services;
 using System.Web.Services.Protocols;
+using Welbeza.Framework;
 using Welbeza.Services.Engines.InfrastructureEngine;
 using Welbeza.WebServices;
 
@@ -69,6 +70,24 @@ namespace Welbeza.ALServices
         public string GetTenantSetting(string TenantName, string SettingXPath, ref string SettingValue)
         {
             return InfrastructureEngineClass.GetTenantSetting(TenantName, SettingXPath, ref SettingValue);
+        }
+
+        /// <summary>
+        /// Sets the fields of every ObjectType object ("ENTITY") that an entry of EntityCollectionXML
+        /// (&lt;ENTITYCOLLECTION&gt;&lt;name&gt;&lt;FILTERLIST/&gt;fields&lt;/name&gt;&lt;/ENTITYCOLLECTION&gt;) selects, for the header's user, in
+        /// one transaction; a NUMBER field may be written as "FIELD+1".
+        /// </summary>
+        [WebMethod]
+        [SoapHeader("ALServiceHeaderValue")]
+        public string BatchUpdateEntityFacetInstances(string EntityCollectionXML, string ObjectType, bool ForbidPartialUpdate)
+        {
+            OperationQueue objQueue = new OperationQueue(true);
+            Operation objOperation = new Operation(ObjectType, "BATCHUPDATE", ForbidPartialUpdate);
+            string strQueueXML = null;
+            objOperation.AddParameter("INPUTXML", EntityCollectionXML);
+            objQueue.AddOperation(objOperation);
+            strQueueXML = objQueue.Xml;
+            return new OMInterface(ALServiceHeaderValue.UserID, ALServiceHeaderValue.Language, ALServiceHeaderValue.TenantName).Execute(ref strQueueXML);
         }
 
         private InfrastructureEngineClass Engine()

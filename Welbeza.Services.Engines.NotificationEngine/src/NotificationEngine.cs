@@ -24,9 +24,9 @@ namespace Welbeza.Services.Engines.NotificationEngine
         }
 
         /// <summary>
-        /// Stores the notification and sends its mails: subject and message are the texts of SUBJECT and MESSAGE
-        /// (one line per text of a structured MESSAGE); recipients are e-mail addresses (EMAILID), users or groups
-        /// (RECIPIENTID, ISGROUPRECIPIENT) as TO, CC or BCC; FILECOLLECTION/FILE paths are attached.
+        /// Stores the notification and sends its mails: subject and message are the texts and attributes of SUBJECT and
+        /// MESSAGE (one line per text or attribute of a structured MESSAGE); recipients are e-mail addresses (EMAILID),
+        /// users or groups (RECIPIENTID, ISGROUPRECIPIENT) as TO, CC or BCC; FILECOLLECTION/FILE paths are attached.
         /// </summary>
         public string StampNotification(string NotificationXML)
         {
@@ -190,7 +190,8 @@ namespace Welbeza.Services.Engines.NotificationEngine
         }
 
         /// <summary>
-        /// The texts under the node, trimmed and joined with Separator ("" when there is no node).
+        /// The texts under the node, and the values of its and its elements' attributes as "Name: value" (014 puts the
+        /// job's data there), trimmed and joined with Separator in document order ("" when there is no node).
         /// </summary>
         private static string Text(XmlNode Parent, string Path, string Separator)
         {
@@ -198,11 +199,11 @@ namespace Welbeza.Services.Engines.NotificationEngine
             List<string> listTexts = new List<string>();
             if (objNode != null)
             {
-                foreach (XmlNode objText in objNode.SelectNodes("descendant::text()"))
+                foreach (XmlNode objText in objNode.SelectNodes("descendant-or-self::*/@* | descendant::text()"))
                 {
                     if (objText.Value.Trim() != "")
                     {
-                        listTexts.Add(objText.Value.Trim());
+                        listTexts.Add((objText.NodeType == XmlNodeType.Attribute ? objText.Name + ": " : "") + objText.Value.Trim());
                     }
                 }
             }

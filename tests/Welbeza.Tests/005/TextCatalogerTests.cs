@@ -62,10 +62,14 @@ namespace Welbeza.Tests
             return objResult.SelectSingleNode(EntityName + "COLLECTION/" + EntityName);
         }
 
+        /// <summary>
+        /// The copy of the file that the run reads goes again, with the folder made for it.
+        /// </summary>
         [Fact]
         public void TheTextOfASavedTextFileBecomesItsSearchableFileTextAndTheAlertSucceeds()
         {
-            string strRenditionID = Store("notes.txt", "Quarterly <report> & notes\r\nsecond line").SelectSingleNode("//ASSETRENDITIONID").InnerText;
+            string strFileName = "notes" + Guid.NewGuid().ToString("N") + ".txt";
+            string strRenditionID = Store(strFileName, "Quarterly <report> & notes\r\nsecond line").SelectSingleNode("//ASSETRENDITIONID").InnerText;
 
             new TextCatalogerManager().ProcessSearchableFilesForAllTenants();
 
@@ -74,6 +78,7 @@ namespace Welbeza.Tests
             XmlNode objText = Find("SEARCHABLE_FILE_TEXT", "FILEID", objAlert.SelectSingleNode("FILEID").InnerText);
             Assert.Equal("Quarterly <report> & notes  second line", objText.SelectSingleNode("FILETEXT").InnerText);
             Assert.Equal(strRenditionID, objText.SelectSingleNode("OBJECTID").InnerText);
+            Assert.DoesNotContain(Directory.GetDirectories(ALCommon.GetTempPath()), strFolder => strFolder != m_Folder && File.Exists(Path.Combine(strFolder, strFileName)));
         }
 
         /// <summary>

@@ -4,7 +4,9 @@ using System.Collections.Specialized;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Xml;
+using Welbeza.ALServices;
 using Welbeza.MediaProcessors;
 using Welbeza.Services.WindowsService.CatalogJobProcessor;
 using Welbeza.Services.WindowsService.QueueHost;
@@ -15,77 +17,184 @@ using Xunit;
 namespace Welbeza.Tests.Cataloger
 {
     /// <summary>
-    /// One run of 011's JobProcessor as 010's service starts it (the tenant settings it reads from the tenant XML, the
-    /// file formats from ALDAMWS): a released catalog job of this machine, by Admin, of one image whose file format
-    /// names .NET preview and thumbnail generators (TOTALASSETS 1, as its submitter records it), is catalogued into the
-    /// DAM folder its AssetInfo names; the media processor's answers, taken by 009's AssetProcessor as the queue host
-    /// hands them on, finish the asset's renditions and the job.
+    /// Runs of 011's JobProcessor as 010's service starts them (the tenant settings it reads from the tenant XML, the
+    /// file formats from ALDAMWS): a released catalog job of this machine, of images whose file format names .NET
+    /// preview and thumbnail generators (TOTALASSETS as its submitter records it), is catalogued into the DAM folder its
+    /// AssetInfo names; the media processor's answers, taken by 009's AssetProcessor as the queue host hands them on
+    /// (one component for all jobs), finish the assets' renditions and the job.
     /// </summary>
     [Collection("ALServices")]
     public class CatalogerTests : IDisposable
     {
         private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "cat" + Guid.NewGuid().ToString("N"));
+        private readonly string m_Extension = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        private readonly DAMWorld m_World = DAMWorld.Get;
+        private readonly QueueDispatcher m_Dispatcher = new QueueDispatcher(@".\private$\test_updateassetprocess", new AssetProcessor());
+
+        public CatalogerTests()
+        {
+            string strJpegID = EngineData.Create("<FILEFORMAT><FILEEXTENSION>jpg" + m_Extension + "</FILEEXTENSION><FILEFORMAT>JPEG</FILEFORMAT></FILEFORMAT>").SelectSingleNode("FILEFORMATID").InnerText;
+            EngineData.Create("<FILEFORMAT><FILEEXTENSION>" + m_Extension + "</FILEEXTENSION><FILEFORMAT>PNG</FILEFORMAT><PREVIEWGENERATOR>CatalogerGenericQWrapper.dll</PREVIEWGENERATOR>" +
+                "<THUMBNAILGENERATOR>CatalogerGenericQWrapper.dll</THUMBNAILGENERATOR><GENERATORTYPE>.NET</GENERATORTYPE><APPLICATIONTYPE>DEFAULT</APPLICATIONTYPE><PREVIEWFORMATID>" + strJpegID +
+                "</PREVIEWFORMATID></FILEFORMAT>");
+            new MSMQWrapper(@".\private$\test_updateassetprocess", QueueAccessMode.ReadMessage).EmptyQueue();
+        }
 
         public void Dispose()
         {
             Directory.Delete(m_Folder, true);
         }
 
-        [Fact]
-        public void AReleasedCatalogJobIsCataloguedIntoItsFolderWithPreviewAndThumbnail()
+        /// <summary>
+        /// The job folder of JobName by UserID (LoginName) with the images (Width x Height) for FolderPath, and its released
+        /// catalog job; answers the job's id.
+        /// </summary>
+        private string Submit(ulong UserID, string LoginName, string JobName, string FolderPath, int Width, int Height, params string[] Names)
         {
-            DAMWorld objWorld = DAMWorld.Get;
-            string strExtension = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            string strJobName = "Job" + strExtension;
-            string strJobPath = Path.Combine(m_Folder, "Admin", strJobName);
-            string strFolderPath = objWorld.Name + "\\Folder";
+            string strJobPath = Path.Combine(m_Folder, LoginName, JobName);
+            string strAssets = "";
             Directory.CreateDirectory(Path.Combine(strJobPath, "Originals"));
-            using (Bitmap objImage = new Bitmap(40, 30))
+            foreach (string strName in Names)
             {
-                objImage.Save(Path.Combine(strJobPath, "Originals", "photo." + strExtension), ImageFormat.Png);
+                using (Bitmap objImage = new Bitmap(Width, Height))
+                {
+                    objImage.Save(Path.Combine(strJobPath, "Originals", strName + "." + m_Extension), ImageFormat.Png);
+                }
+                strAssets += "<DIGITALASSET><NAME>" + strName + "." + m_Extension + "</NAME></DIGITALASSET>";
             }
-            File.WriteAllText(Path.Combine(strJobPath, "AssetInfo"), "<ASSETINFO><DIGITALASSETCOUNT>1</DIGITALASSETCOUNT><SECTION Path='" + strFolderPath +
-                "'><DIGITALASSET><NAME>photo." + strExtension + "</NAME></DIGITALASSET></SECTION></ASSETINFO>");
-            string strJpegID = EngineData.Create("<FILEFORMAT><FILEEXTENSION>jpg" + strExtension + "</FILEEXTENSION><FILEFORMAT>JPEG</FILEFORMAT></FILEFORMAT>").SelectSingleNode("FILEFORMATID").InnerText;
-            EngineData.Create("<FILEFORMAT><FILEEXTENSION>" + strExtension + "</FILEEXTENSION><FILEFORMAT>PNG</FILEFORMAT><PREVIEWGENERATOR>CatalogerGenericQWrapper.dll</PREVIEWGENERATOR>" +
-                "<THUMBNAILGENERATOR>CatalogerGenericQWrapper.dll</THUMBNAILGENERATOR><GENERATORTYPE>.NET</GENERATORTYPE><APPLICATIONTYPE>DEFAULT</APPLICATIONTYPE><PREVIEWFORMATID>" + strJpegID +
-                "</PREVIEWFORMATID></FILEFORMAT>");
-            string strJobID = EngineData.Create("<CATALOGJOB><JOBNAME>" + strJobName + "</JOBNAME><STATUS>Released</STATUS><TYPEOFJOB>CATALOGING</TYPEOFJOB><TOTALASSETS>1</TOTALASSETS><CATALOGERMACHINEIP>" +
-                ALCommon.ReadRegistryValue(@"SOFTWARE\WELBEZA", "CatalogerMachineIP") + "</CATALOGERMACHINEIP><CATALOGJOB_CREATOR TYPE='RELATION'>" + objWorld.Admin.UserID +
-                "</CATALOGJOB_CREATOR></CATALOGJOB>").SelectSingleNode("CATALOGJOBID").InnerText;
+            File.WriteAllText(Path.Combine(strJobPath, "AssetInfo"), "<ASSETINFO><DIGITALASSETCOUNT>" + Names.Length + "</DIGITALASSETCOUNT><SECTION Path='" + FolderPath + "'>" +
+                strAssets + "</SECTION></ASSETINFO>");
+            return EngineData.Create("<CATALOGJOB><JOBNAME>" + JobName + "</JOBNAME><STATUS>Released</STATUS><TYPEOFJOB>CATALOGING</TYPEOFJOB><TOTALASSETS>" + Names.Length +
+                "</TOTALASSETS><CATALOGERMACHINEIP>" + ALCommon.ReadRegistryValue(@"SOFTWARE\WELBEZA", "CatalogerMachineIP") + "</CATALOGERMACHINEIP><CATALOGJOB_CREATOR TYPE='RELATION'>" +
+                UserID + "</CATALOGJOB_CREATOR></CATALOGJOB>").SelectSingleNode("CATALOGJOBID").InnerText;
+        }
+
+        /// <summary>
+        /// One run of the cataloguer.
+        /// </summary>
+        private void Catalog()
+        {
             XmlDocument objTenantXML = new XmlDocument();
             objTenantXML.Load(ALCommon.GetTenantXMLPath(EngineData.Tenant));
             Hashtable objTenants = new Hashtable();
             objTenants.Add(EngineData.Tenant, new StringCollection { m_Folder, "TRUE", objTenantXML.SelectSingleNode("CONFIGURATION/CATALOGER/THREADTIMEOUT").InnerText, "1", "", "NO", "" });
             string strFileFormats = null;
-            DAMWorld.Ok(objWorld.Service().GetAllFileFormats(out strFileFormats));
+            DAMWorld.Ok(m_World.Service().GetAllFileFormats(out strFileFormats));
             XmlDocument objFileFormats = new XmlDocument();
             objFileFormats.LoadXml(strFileFormats);
 
-            MSMQWrapper objAnswers = new MSMQWrapper(@".\private$\test_updateassetprocess", QueueAccessMode.ReadMessage);
-            objAnswers.EmptyQueue();
-
             new JobProcessor(objTenants, objFileFormats, null, null).ProcessReadyJobs();
-            // The media processor's answers (the original's attributes, the preview, the thumbnail) reach 009 through the queue host
-            QueueDispatcher objDispatcher = new QueueDispatcher(@".\private$\test_updateassetprocess", new AssetProcessor());
-            for (int i = 0; i < 3; i++)
-            {
-                Assert.True(objDispatcher.ProcessNext(TimeSpan.FromSeconds(30)));
-            }
+        }
 
-            XmlDocument objAsset = EngineData.Find("DIGITALASSET", "NAME", "photo." + strExtension, "SECTION_DIGITALASSET");
-            Assert.Equal(objWorld.FolderID, EngineData.Text(objAsset, "//SECTION/SECTIONID"));
+        /// <summary>
+        /// The media processor's Answers (each asset's original attributes, preview, thumbnail) through the queue host's component.
+        /// </summary>
+        private void Answer(int Answers)
+        {
+            for (int i = 0; i < Answers; i++)
+            {
+                Assert.True(m_Dispatcher.ProcessNext(TimeSpan.FromSeconds(30)));
+            }
+        }
+
+        /// <summary>
+        /// A new user with the cataloguer preferences Preferences (CATALOGERPREFERENCES' elements), saved as the user
+        /// saves them, with complete access to a folder; answers the user's session and (FolderPath) the folder.
+        /// </summary>
+        private ALServiceHeader User(string LoginName, string Preferences, out string FolderPath)
+        {
+            string strPolicyXML = DAMWorld.Policy("Catalog" + LoginName, 100);
+            string strFolderName = "Catalog" + LoginName;
+            EngineData.Create("<USER><LOGINNAME>" + LoginName + "</LOGINNAME><FIRSTNAME>Cat</FIRSTNAME><LASTNAME>User</LASTNAME><EMAILID>cat@localhost</EMAILID></USER>");
+            ALServiceHeader objUser = DAMWorld.Login(LoginName);
+            DAMWorld.Ok(m_World.Service(objUser).UpdateUserDAMPesonalization("<USERDAMPERSONALIZATION><CONFIGURATIONXML><APPLICATIONSETTINGS><CATALOGERPREFERENCES>" + Preferences +
+                "</CATALOGERPREFERENCES></APPLICATIONSETTINGS></CONFIGURATIONXML><USER_DAMPERSONALISATION TYPE='RELATION' PARENTID='TRUE'>" + objUser.UserID +
+                "</USER_DAMPERSONALISATION></USERDAMPERSONALIZATION>"));
+            DAMWorld.Ok(m_World.Service().CreateSecurityPolicy(ref strPolicyXML));
+            DAMWorld.Ok(m_World.Service().SetAccessRights(ulong.Parse(m_World.NewFolder(m_World.RootID, strFolderName)), m_World.Admin.UserID.ToString(),
+                ulong.Parse(DAMWorld.Text(strPolicyXML, "SECURITYPOLICY/SECURITYPOLICYID")), DAM_SecurityPolicyLevel.SECTION));
+            FolderPath = m_World.Name + "\\" + strFolderName;
+            return objUser;
+        }
+
+        [Fact]
+        public void AReleasedCatalogJobIsCataloguedIntoItsFolderWithPreviewAndThumbnail()
+        {
+            string strJobName = "Job" + m_Extension;
+            string strJobID = Submit(m_World.Admin.UserID, "Admin", strJobName, m_World.Name + "\\Folder", 40, 30, "photo");
             XmlDocument objAssetInfo = new XmlDocument();
-            objAssetInfo.Load(Path.Combine(strJobPath, "AssetInfo"));
+
+            Catalog();
+            objAssetInfo.Load(Path.Combine(m_Folder, "Admin", strJobName, "AssetInfo"));
+            Answer(3);
+
             XmlElement objInfo = (XmlElement)objAssetInfo.SelectSingleNode("ASSETINFO/SECTION/DIGITALASSET");
             Assert.Equal("True", objInfo.GetAttribute("GeneratePrvRequestSent"));
             Assert.Equal("True", objInfo.GetAttribute("GenerateThbRequestSent"));
+
+            XmlDocument objAsset = EngineData.Find("DIGITALASSET", "NAME", "photo." + m_Extension, "SECTION_DIGITALASSET");
+            Assert.Equal(m_World.FolderID, EngineData.Text(objAsset, "//SECTION/SECTIONID"));
             XmlDocument objRevision = EngineData.Find("CONTENTREVISION", "CONTENTREVISIONID", EngineData.Text(EngineData.Find("DIGITALASSET", "NAME",
-                "photo." + strExtension, "DIGITALASSET_CONTENTREVISION"), "//CONTENTREVISION/CONTENTREVISIONID"), "CONTENTREVISION_RENDITION");
+                "photo." + m_Extension, "DIGITALASSET_CONTENTREVISION"), "//CONTENTREVISION/CONTENTREVISIONID"), "CONTENTREVISION_RENDITION");
             Assert.NotNull(objRevision.SelectSingleNode("//ASSETRENDITION[WIDTH='40' and HEIGHT='30']"));
             Assert.NotNull(objRevision.SelectSingleNode("//ASSETRENDITION[RENDITIONTYPE='Preview']"));
             Assert.NotNull(objRevision.SelectSingleNode("//ASSETRENDITION[RENDITIONTYPE='Thumbnail']"));
             Assert.Equal("Done", EngineData.Text(EngineData.Find("CATALOGJOB", "CATALOGJOBID", strJobID), "CATALOGJOBCOLLECTION/CATALOGJOB/STATUS"));
+        }
+
+        /// <summary>
+        /// The user's preferences: thumbnails of at most 60 pixels, the end-of-job mail always, to the address given there.
+        /// The job of two images counts both as processed and its folder goes once it is done.
+        /// </summary>
+        [Fact]
+        public void AUsersJobGetsThumbnailsAndTheMailOfTheUsersPreferencesItsCountAndLosesItsFolder()
+        {
+            string strLogin = "cat-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            string strFolderPath = null;
+            string strJobName = "Job" + m_Extension;
+            ALServiceHeader objUser = User(strLogin, "<THUMBNAILHEIGHT>60</THUMBNAILHEIGHT><THUMBNAILWIDTH>60</THUMBNAILWIDTH><EMAILNOTIFICATION>ALWAYS</EMAILNOTIFICATION>" +
+                "<EMAILADDRESS>" + strLogin + "@localhost</EMAILADDRESS>", out strFolderPath);
+            string strJobID = Submit(objUser.UserID, strLogin, strJobName, strFolderPath, 200, 100, "one", "two");
+
+            Catalog();
+            Answer(6);
+
+            foreach (string strName in new string[] { "one", "two" })
+            {
+                XmlDocument objRevision = EngineData.Find("CONTENTREVISION", "CONTENTREVISIONID", EngineData.Text(EngineData.Find("DIGITALASSET", "NAME",
+                    strName + "." + m_Extension, "DIGITALASSET_CONTENTREVISION"), "//CONTENTREVISION/CONTENTREVISIONID"), "CONTENTREVISION_RENDITION");
+                Assert.Equal("60", EngineData.Text(objRevision, "//ASSETRENDITION[RENDITIONTYPE='Thumbnail']/WIDTH"));
+            }
+            XmlDocument objJob = EngineData.Find("CATALOGJOB", "CATALOGJOBID", strJobID);
+            Assert.Equal("Done", EngineData.Text(objJob, "CATALOGJOBCOLLECTION/CATALOGJOB/STATUS"));
+            Assert.Equal("2", EngineData.Text(objJob, "CATALOGJOBCOLLECTION/CATALOGJOB/NOOFPROCESSEDASSETS"));
+            Assert.False(Directory.Exists(Path.Combine(m_Folder, strLogin, strJobName)));
+            Assert.Contains(Directory.GetFiles("/var/lib/welbeza/MailPickup").Select(File.ReadAllText),
+                strMail => strMail.Contains("To: " + strLogin + "@localhost") && strMail.Contains(strJobName));
+        }
+
+        /// <summary>
+        /// A job whose end-of-job mail cannot go out (the user's address is no address) has that error; the next job the
+        /// queue host's component finishes lists none of it.
+        /// </summary>
+        [Fact]
+        public void TheErrorOfAJobsEndIsNotListedByTheNextJob()
+        {
+            string strLogin = "cat-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            string strFolderPath = null;
+            ALServiceHeader objUser = User(strLogin, "<EMAILNOTIFICATION>ALWAYS</EMAILNOTIFICATION><EMAILADDRESS>nobody</EMAILADDRESS>", out strFolderPath);
+            string strFailedID = Submit(objUser.UserID, strLogin, "Mail" + m_Extension, strFolderPath, 40, 30, "mail");
+            Catalog();
+            Answer(3);
+            Assert.NotNull(EngineData.Find("CATALOGJOB", "CATALOGJOBID", strFailedID, "CATALOGJOB_JOBERROR").SelectSingleNode("//JOBERROR[ERRORMESSAGE//ERRORCODE='CATALOGJOBPROCESSOR_JOBHANDLER_STAMPNOTIFICATIONFAILED']"));
+
+            string strJobID = Submit(m_World.Admin.UserID, "Admin", "Next" + m_Extension, m_World.Name + "\\Folder", 40, 30, "next");
+            Catalog();
+            Answer(3);
+
+            XmlDocument objJob = EngineData.Find("CATALOGJOB", "CATALOGJOBID", strJobID, "CATALOGJOB_PROCESSINGDETAILS");
+            Assert.Equal("Done", EngineData.Text(objJob, "CATALOGJOBCOLLECTION/CATALOGJOB/STATUS"));
+            Assert.Equal("", EngineData.Text(objJob, "//CATALOGJOBDETAILS/ERRORIDLIST").Trim(','));
         }
     }
 }

@@ -210,7 +210,7 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
                                                             {
 
                                                                 FWProcessorObj = new FWProcessor();
-                                                                OrigPathTemp.AppendFormat("{0}Assetinfo", OrigPath.Substring(0, OrigPath.LastIndexOf("Originals", StringComparison.CurrentCultureIgnoreCase)));
+                                                                OrigPathTemp.AppendFormat("{0}AssetInfo", OrigPath.Substring(0, OrigPath.LastIndexOf("Originals", StringComparison.CurrentCultureIgnoreCase)));
                                                                 FWProcessorObj.TenantInfoObj.ExternalMountPoint = ExternalMountPoint;
                                                                 FWProcessorObj.TenantInfoObj.MountPoint = MountPoint;
                                                                 FWProcessorObj.TenantInfoObj.TenantName = TenantName;

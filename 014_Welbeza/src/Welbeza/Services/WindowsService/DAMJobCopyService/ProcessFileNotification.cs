@@ -1443,7 +1443,7 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
                 {
                     xpd_CatalogerPref = new XPathDocument(new StringReader(CatalogerPrefXml));
                     xpNav_UserRoot = xpd_CatalogerPref.CreateNavigator();
-                    xpnav_CatalogerPref = xpNav_UserRoot.SelectSingleNode("USERCOLLECTION/USER/USER_DAMPERSONALISATION/DAMPERSONALIZATION/CONFIGURATIONXML/APPLICATIONSETTINGS/CATALOGERPREFERENCES");
+                    xpnav_CatalogerPref = xpNav_UserRoot.SelectSingleNode("USERCOLLECTION/USER/USER_DAMPERSONALISATION/USERDAMPERSONALIZATION/CONFIGURATIONXML/APPLICATIONSETTINGS/CATALOGERPREFERENCES");
                     if (xpnav_CatalogerPref != null)
                     {
                         // A missing or empty EMAILADDRESS falls back to the admin address taken in
