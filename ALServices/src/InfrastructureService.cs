@@ -73,9 +73,9 @@ namespace Welbeza.ALServices
         }
 
         /// <summary>
-        /// Sets the fields of every ObjectType object ("ENTITY") that an entry of EntityCollectionXML
-        /// (&lt;ENTITYCOLLECTION&gt;&lt;name&gt;&lt;FILTERLIST/&gt;fields&lt;/name&gt;&lt;/ENTITYCOLLECTION&gt;) selects, for the header's user, in
-        /// one transaction; a NUMBER field may be written as "FIELD+1".
+        /// Sets the fields of every ObjectType object ("ENTITY") that an entry of EntityCollectionXML selects
+        /// (&lt;ENTITYCOLLECTION&gt;&lt;name&gt;&lt;FILTERLIST/&gt;fields&lt;/name&gt;&lt;/ENTITYCOLLECTION&gt;), for the header's
+        /// user, in one transaction; a NUMBER field may be written as "FIELD+1".
         /// </summary>
         [WebMethod]
         [SoapHeader("ALServiceHeaderValue")]
