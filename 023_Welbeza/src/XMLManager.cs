@@ -898,7 +898,7 @@ namespace Welbeza
 				XmlNode = null;
 				if (BasePath != null && BasePath.Length > 0)
 				{
-					BasePath = BasePath.Trim().ToUpper();
+					BasePath = BasePath.Trim();
 					TypeName = TypeName.Trim().ToUpper();
 					DirectoryPath.AppendFormat(@"{0}\{1}", BasePath, TypeName);
 					// Checks that the type name stays directly under the mount point and cannot
@@ -946,7 +946,7 @@ namespace Welbeza
 				XmlNode = null;
 				if (BasePath != null && BasePath.Length > 0)
 				{
-					BasePath = BasePath.Trim().ToUpper();
+					BasePath = BasePath.Trim();
 					TypeName = TypeName.Trim().ToUpper();
 					// The shadow tree is MOUNT\SHADOW_FOLDER\TransactionID\TYPE, so every file
 					// moved within one transaction shares one folder that commit or rollback can
@@ -1019,8 +1019,8 @@ namespace Welbeza
 		{
 			// A separator is appended to the base path so that a sibling with a longer name does
 			// not pass. For example, C:\A\B\ does not match C:\A\BC\x.xml, whereas a plain prefix
-			// test on C:\A\B would match. The comparison ignores case because the paths are
-			// upper-cased elsewhere.
+			// test on C:\A\B would match. The comparison ignores case because the type names
+			// are upper-cased elsewhere.
 			string baseFull = Path.GetFullPath(BaseFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 			// GetFullPath resolves ".." segments first, so a name such as ..\OTHER is judged by
 			// where it really points. A path equal to the base folder itself fails, because the

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Welbeza.DataAccessLayer;
 using Welbeza.FileAccessLayer;
@@ -9,8 +10,10 @@ namespace Welbeza.Tests
 {
     /// <summary>
     /// 023 XMLManager through its public calls, for a tenant of the test's own: SampleTenant's configuration with the
-    /// XML mount point in a temp folder. Run with MONO_IOMAP=all: the paths use '\' and the mount point is upper-cased.
+    /// XML mount point in a temp folder that XMLManager makes. Run with MONO_IOMAP=all: the paths use '\'.
     /// </summary>
+    // Folders are deleted through 004's SASMOMDirectory, which asks ALInfrastructureWS for the mount points on this machine
+    [Collection("ALServices")]
     public class XMLManagerTests : IDisposable
     {
         private readonly string m_Tenant = "XmlTest" + Guid.NewGuid().ToString("N");
@@ -23,7 +26,6 @@ namespace Welbeza.Tests
             objTenantDoc.SelectSingleNode("CONFIGURATION/XMLFILESYSTEM/XMLMOUNTPOINT").InnerText = m_Mount;
             Directory.CreateDirectory(Path.GetDirectoryName(ALCommon.GetTenantXMLPath(m_Tenant)));
             objTenantDoc.Save(ALCommon.GetTenantXMLPath(m_Tenant));
-            Directory.CreateDirectory(m_Mount);
         }
 
         public void Dispose()
@@ -58,6 +60,8 @@ namespace Welbeza.Tests
             Assert.Null(objFirst.Save("Order", 7, "Notes", "<NOTES>one</NOTES>"));
             Assert.Null(objFirst.Save("Order", 7, "Terms", "<TERMS>net 30</TERMS>"));
             Assert.Null(objFirst.CommitXMLOperations());
+            // Under the mount point as the tenant names it (MONO_IOMAP would find an upper-cased copy too)
+            Assert.Contains(Path.GetFileName(m_Mount), Directory.GetDirectories(Path.GetTempPath()).Select(Path.GetFileName));
 
             XMLManager objSecond = Begin();
             Assert.Null(objSecond.Save("Order", 7, "Notes", "<NOTES>two</NOTES>"));
