@@ -922,18 +922,18 @@ namespace Welbeza
                     ErrorXMLDoc = new XmlDocument();
                     ErrorXMLDoc.XmlResolver = null;
                     ErrorXMLDoc.LoadXml(ErrorXML);
-                    // Only the root element is checked, because SelectSingleNode from the document
-                    // with a bare name matches the document element alone. The three names are
-                    // tried in order, LOGDATETIME, then ERRORDATETIME, then ERRORTIME.
-                    DateTimeNode = ErrorXMLDoc.SelectSingleNode("LOGDATETIME");
+                    // Each field is the first of its name anywhere in the error XML (an ERROR, or an
+                    // ERRORCOLLECTION of them). The three date names are tried in order,
+                    // LOGDATETIME, then ERRORDATETIME, then ERRORTIME.
+                    DateTimeNode = ErrorXMLDoc.SelectSingleNode("//LOGDATETIME");
                     if (DateTimeNode == null)
                     {
-                        DateTimeNode = ErrorXMLDoc.SelectSingleNode("ERRORDATETIME");
+                        DateTimeNode = ErrorXMLDoc.SelectSingleNode("//ERRORDATETIME");
 
                     }
                     if (DateTimeNode == null)
                     {
-                        DateTimeNode = ErrorXMLDoc.SelectSingleNode("ERRORTIME");
+                        DateTimeNode = ErrorXMLDoc.SelectSingleNode("//ERRORTIME");
                     }
                     if (DateTimeNode != null)
                     {
@@ -968,7 +968,7 @@ namespace Welbeza
                         }
                     }
                     // ADding message
-                    ErrorNode = ErrorXMLDoc.SelectSingleNode("MESSAGE");
+                    ErrorNode = ErrorXMLDoc.SelectSingleNode("//MESSAGE");
                     if (ErrorNode != null)
                     {
                         strMessage = ErrorNode.InnerText;
@@ -981,7 +981,7 @@ namespace Welbeza
                         }
                     }
                     // Adding stacktrace
-                    ErrorNode = ErrorXMLDoc.SelectSingleNode("STACKTRACE");
+                    ErrorNode = ErrorXMLDoc.SelectSingleNode("//STACKTRACE");
                     if (ErrorNode != null)
                     {
                         strStackTrace = ErrorNode.InnerText;
@@ -991,43 +991,43 @@ namespace Welbeza
                         }
                     }
                     //adding method name
-                    ErrorNode = ErrorXMLDoc.SelectSingleNode("METHODNAME");
+                    ErrorNode = ErrorXMLDoc.SelectSingleNode("//METHODNAME");
                     if (ErrorNode != null)
                     {
                         strMethodName = ErrorNode.InnerText;
                     }
                     //adding error type
-                    ErrorNode = ErrorXMLDoc.SelectSingleNode("ERRORTYPE");
+                    ErrorNode = ErrorXMLDoc.SelectSingleNode("//ERRORTYPE");
                     if (ErrorNode != null)
                     {
                         strErrorType = ErrorNode.InnerText;
                     }
                     //adding error code
-                    ErrorNode = ErrorXMLDoc.SelectSingleNode("ERRORCODE");
+                    ErrorNode = ErrorXMLDoc.SelectSingleNode("//ERRORCODE");
                     if (ErrorNode != null)
                     {
                         strErrorCode = ErrorNode.InnerText;
                     }
                     //object type
-                    ErrorNode = ErrorXMLDoc.SelectSingleNode("OBJECTTYPE");
+                    ErrorNode = ErrorXMLDoc.SelectSingleNode("//OBJECTTYPE");
                     if (ErrorNode != null)
                     {
                         strObjectType = ErrorNode.InnerText;
                     }
                     //object type name
-                    ErrorNode = ErrorXMLDoc.SelectSingleNode("OBJECTTYPENAME");
+                    ErrorNode = ErrorXMLDoc.SelectSingleNode("//OBJECTTYPENAME");
                     if (ErrorNode != null)
                     {
                         strObjectTypeName = ErrorNode.InnerText;
                     }
                     // adding exception type
-                    ErrorNode = ErrorXMLDoc.SelectSingleNode("EXCEPTIONTYPE");
+                    ErrorNode = ErrorXMLDoc.SelectSingleNode("//EXCEPTIONTYPE");
                     if (ErrorNode != null)
                     {
                         strExceptionType = ErrorNode.InnerText;
                     }
                     // adding Error Information
-                    ErrorNode = ErrorXMLDoc.SelectSingleNode("ERRORINFORMATION");
+                    ErrorNode = ErrorXMLDoc.SelectSingleNode("//ERRORINFORMATION");
                     if (ErrorNode != null)
                     {
                         // The ErrorXML parameter is reassigned to the ERRORINFORMATION text here.
@@ -1040,19 +1040,19 @@ namespace Welbeza
                         }
                     }
                     // Machine Name
-                    ErrorNode = ErrorXMLDoc.SelectSingleNode("MACHINENAME");
+                    ErrorNode = ErrorXMLDoc.SelectSingleNode("//MACHINENAME");
                     if (ErrorNode != null)
                     {
                         strMachineName = ErrorNode.InnerText;
                     }
                     // App Domain Name
-                    ErrorNode = ErrorXMLDoc.SelectSingleNode("APPDOMAINNAME");
+                    ErrorNode = ErrorXMLDoc.SelectSingleNode("//APPDOMAINNAME");
                     if (ErrorNode != null)
                     {
                         strAppDomainName = ErrorNode.InnerText;
                     }
                     // Assembly Name
-                    ErrorNode = ErrorXMLDoc.SelectSingleNode("ASSEMBLYNAME");
+                    ErrorNode = ErrorXMLDoc.SelectSingleNode("//ASSEMBLYNAME");
                     if (ErrorNode != null)
                     {
                         strAssemblyName = ErrorNode.InnerText;
@@ -1133,8 +1133,8 @@ namespace Welbeza
         }
         /// <summary>
         /// Builds the SQL text for the LOGDATETIME value. For SQL types it is a CONVERT with style
-        /// 101, which is month/day/year. For Oracle types it is TO_DATE. For any other type, Date
-        /// is left unchanged.
+        /// 101, which is month/day/year. For Oracle types it is TO_DATE. For PostgreSQL it is
+        /// TO_TIMESTAMP of a parameter. For any other type, Date is left unchanged.
         /// </summary>
         private void ConvertDate(DateTime LogDateTime, ref string Date)
         {
@@ -1162,6 +1162,10 @@ namespace Welbeza
                         LogDateTime.Minute.ToString("00"), LogDateTime.Second.ToString("00"));
                     Date = "TO_DATE('" + sbdate.ToString() + "','DD-MON-YY HH24.MI.SS')";
                     break;
+                case "POSTGRESQL":
+                    Date = "TO_TIMESTAMP(@LOGDATETIME,'MM/DD/YYYY HH24:MI:SS')";
+                    AddParameter("@LOGDATETIME", sbdate.ToString());
+                    break;
             }
         }
         private void GetDatabaseIndependentWriter(string TenantName)
@@ -1186,7 +1190,7 @@ namespace Welbeza
                     if (databaseTypeNode != null)
                     {
                         this.DataBaseType = databaseTypeNode.InnerText;
-                        // Only SQLEXPRESS, SQLSERVER, ORACLE and ORACLEEXPRESS open a connection,
+                        // Only SQLEXPRESS, SQLSERVER, ORACLE, ORACLEEXPRESS and POSTGRESQL open a connection,
                         // matched case-insensitively. Any other value leaves the connection and
                         // command objects unset.
                         switch (this.DataBaseType.ToUpper())
@@ -1203,6 +1207,12 @@ namespace Welbeza
                                 ConnectionObj = new System.Data.OracleClient.OracleConnection(TenantConnectionString);
                                 ConnectionObj.Open();
                                 CommandObj = new OracleCommand();
+                                TransactionObj = ConnectionObj.BeginTransaction();
+                                break;
+                            case "POSTGRESQL":
+                                ConnectionObj = new Npgsql.NpgsqlConnection(TenantConnectionString);
+                                ConnectionObj.Open();
+                                CommandObj = new Npgsql.NpgsqlCommand();
                                 TransactionObj = ConnectionObj.BeginTransaction();
                                 break;
                         }

@@ -50,6 +50,18 @@ namespace Welbeza.Tests.DAM
         }
 
         [Fact]
+        public void ASearchThatFailsAnswersItsErrorAndLogsItInTheTenantsExceptionLog()
+        {
+            string strResultXML = null;
+            XmlDocument objErrorDoc = new XmlDocument();
+
+            objErrorDoc.LoadXml(m_World.Service().ExecuteSearch("<SEARCH><TARGETOBJECT>SECTION</TARGETOBJECT></SEARCH>", "<SEARCHCONFIGURATION>", ref strResultXML));
+
+            Assert.Equal("DAMENGINE_DAMSEARCH_DOSEARCH_EXCEPTION", EngineData.Text(objErrorDoc, "ERRORCOLLECTION/ERROR/ERRORCODE"));
+            Assert.Equal("DAMENGINE_DAMSEARCH_DOSEARCH_EXCEPTION", ALErrorCommonTests.ExceptionLogRow(EngineData.Text(objErrorDoc, "ERRORCOLLECTION/ERROR/EXCEPTION/MESSAGE"))[0]);
+        }
+
+        [Fact]
         public void ClearFromCartTakesTheAssetOutOfTheUsersCart()
         {
             string strAssetID = m_World.NewAsset("carted.txt");
