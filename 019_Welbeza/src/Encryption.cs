@@ -51,8 +51,8 @@ namespace Welbeza
         }
         #region Private Methods
         /// <summary>
-        /// ASCII encoding turns every non-ASCII character into '?', so such text does not come back
-        /// the same after a round trip.
+        /// The text is encrypted as UTF-8, so non-ASCII characters come back as they went in; ASCII
+        /// text gives the same bytes as before.
         /// </summary>
         private static string encryptStringUsingAES256(string StringToEncrypt)
         {
@@ -61,7 +61,7 @@ namespace Welbeza
             {
                 AES256 aes256 = new AES256();
                 aes256.KeyBytes = Encoding.ASCII.GetBytes(m_HashKey);
-                byte[] encryptedData = Encoding.ASCII.GetBytes(StringToEncrypt);
+                byte[] encryptedData = Encoding.UTF8.GetBytes(StringToEncrypt);
                 if (encryptedData.Length > 0)
                 {
                     byte[] encryptedText = aes256.EncryptionFormatter.Encrypt(encryptedData);
@@ -90,9 +90,9 @@ namespace Welbeza
                     byte[] decryptedText = aes256.EncryptionFormatter.Decrypt(encryptedData);
                     if (decryptedText.Length > 0)
                     {
-                        // Decodes the result as ASCII, which matches the encoding that
-                        // encryptStringUsingAES256 uses.
-                        aes256encryptedstring = Encoding.ASCII.GetString(decryptedText, 0, decryptedText.Length);
+                        // Decodes the result as UTF-8, which matches the encoding that
+                        // encryptStringUsingAES256 uses (and reads ASCII ciphers made before).
+                        aes256encryptedstring = Encoding.UTF8.GetString(decryptedText, 0, decryptedText.Length);
                     }
                 }
             }
