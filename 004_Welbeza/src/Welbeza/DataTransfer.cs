@@ -522,7 +522,7 @@ namespace Welbeza {
                     }
                 }
 
-                xListGetPaths = xnLayout.SelectNodes("descendant::*[translate(@TYPE,'abcdefghijklmnopqrstuvwxyz" +
+                xListGetPaths = xnLayout.SelectNodes("descendant::*[translate(@TYPE,'abcdefghijklmnopqrstuvwxyz'" +
                                 ",'ABCDEFGHIJKLMNOPQRSTUVWXYZ') = 'RELATION' and @GETPATH != '']");
                 for (int i = 0; i < xListGetPaths.Count; i++) {
                     GetPath = ((XmlElement)xListGetPaths[i]).GetAttribute("GETPATH");
@@ -555,7 +555,7 @@ namespace Welbeza {
                     }
                 }
 
-                xListGetPaths = xnLayout.SelectNodes("descendant::*[translate(@TYPE,'abcdefghijklmnopqrstuvwxyz" +
+                xListGetPaths = xnLayout.SelectNodes("descendant::*[translate(@TYPE,'abcdefghijklmnopqrstuvwxyz'" +
                                 ",'ABCDEFGHIJKLMNOPQRSTUVWXYZ') = 'RELATION' and @ASSOCIATETO != '']");
                 for (int i = 0; i < xListGetPaths.Count; i++) {
                     GetPath = ((XmlElement)xListGetPaths[i]).GetAttribute("ASSOCIATETO");
@@ -897,7 +897,7 @@ namespace Welbeza {
             // This case will be exceuted only when there are no left over getpaths inside the child relation
             xListDestChildRlnNodes = null;
             xListSrcChildRlnNodes = null;
-            xListDestChildRlnNodes = TONodeObj.SelectNodes("*[(translate(@TYPE,'abcdefghijklmnopqrstuvwxyz" + 
+            xListDestChildRlnNodes = TONodeObj.SelectNodes("*[(translate(@TYPE,'abcdefghijklmnopqrstuvwxyz'" + 
                         ",'ABCDEFGHIJKLMNOPQRSTUVWXYZ') = 'RELATION') " +
                         "and (not(@GETPATH) or @GETPATH = '')]");
             for (int i = 0; i < xListDestChildRlnNodes.Count; i++) {
@@ -918,7 +918,7 @@ namespace Welbeza {
                 }
             }
 
-            xListGetPaths = TONodeObj.SelectNodes("*[translate(@TYPE,'abcdefghijklmnopqrstuvwxyz" +
+            xListGetPaths = TONodeObj.SelectNodes("*[translate(@TYPE,'abcdefghijklmnopqrstuvwxyz'" +
                             ",'ABCDEFGHIJKLMNOPQRSTUVWXYZ') = 'RELATION' and @GETPATH != '']");
             for (int i = 0; i < xListGetPaths.Count; i++) {
                 GetPath = ((XmlElement)xListGetPaths[i]).GetAttribute("GETPATH");
