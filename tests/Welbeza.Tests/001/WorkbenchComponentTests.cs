@@ -10,6 +10,8 @@ namespace Welbeza.Tests
     /// 001 AL_WorkbenchComponent fed a CLEAR_WEBDAV_LOCATION request through RabbitMQ by the queue host's dispatcher.
     /// The WebDAV base is Welbeza.xml's WEBDAVLOCATION (/var/lib/welbeza/WebDAV). Run with MONO_IOMAP=all.
     /// </summary>
+    // Folders are deleted through 004's SASMOMDirectory, which asks ALInfrastructureWS for the mount points on this machine
+    [Collection("ALServices")]
     public class WorkbenchComponentTests
     {
         [Fact]

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml;
 using Xunit;
 
@@ -42,6 +45,39 @@ namespace Welbeza.Tests.ALServices
             Assert.Equal(objContent, File.ReadAllBytes(Path.Combine(strFolder, "back", "a.bin")));
             Directory.Delete(strFolder, true);
             Directory.Delete(Path.GetDirectoryName(strServerPath), true);
+        }
+
+        [Fact]
+        public void AFileConverterJobIsSubmittedToTheWebServiceMachineAndItsOutputComesBack()
+        {
+            string strFolder = Path.Combine(Path.GetTempPath(), "Convert" + Guid.NewGuid().ToString("N"));
+            string strJobs = Path.Combine(strFolder, "Jobs");
+            string strInputXML = "<FILECONVERTERINPUT><INPUTFILE FILENAME='" + Path.Combine(strFolder, "a.txt") + "'/><OUTPUTFILE FILENAME='" +
+                Path.Combine(strFolder, "converted.pdf") + "'/></FILECONVERTERINPUT>";
+            string strJobFile = null;
+            XmlDocument objJobDoc = new XmlDocument();
+            Directory.CreateDirectory(strFolder);
+            File.WriteAllText(Path.Combine(strFolder, "a.txt"), "artwork");
+
+            FileTransferInfrastructure objTransfer = new FileTransferInfrastructure("0", "0", InfrastructureServiceTests.Tenant, "English");
+            Task<string> objSubmit = Task.Run(() => objTransfer.SubmitJobToFileConverter(ref strInputXML, strJobs, Path.Combine(strFolder, "a.pdf")));
+
+            // The file converter (none ships here) takes the job from its folder, converts the uploaded file and answers
+            for (int i = 0; i < 120 && strJobFile == null && !objSubmit.IsCompleted; i++)
+            {
+                Thread.Sleep(500);
+                strJobFile = Directory.Exists(strJobs) ? Directory.GetFiles(strJobs, "FILECONVERTERINPUT.XML", SearchOption.AllDirectories).FirstOrDefault() : null;
+            }
+            Assert.True(strJobFile != null, objSubmit.IsCompleted ? objSubmit.Result : "no job");
+            objJobDoc.Load(strJobFile);
+            File.WriteAllText(objJobDoc.SelectSingleNode("*/OUTPUTFILE/@FILENAME").Value, File.ReadAllText(objJobDoc.SelectSingleNode("*/INPUTFILE/@FILENAME").Value).ToUpper());
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(strJobFile), "FILECONVERTEROUTPUT.XML"), "<FILECONVERTEROUTPUT><OUTPUT ErrorMessage='Success' WIDTH='595'/></FILECONVERTEROUTPUT>");
+
+            Assert.True(objSubmit.Wait(TimeSpan.FromMinutes(1)));
+            Assert.Null(objSubmit.Result);
+            Assert.Equal("ARTWORK", File.ReadAllText(Path.Combine(strFolder, "a.pdf")));
+            Assert.Contains("WIDTH=\"595\"", strInputXML);
+            Directory.Delete(strFolder, true);
         }
     }
 }

@@ -6,6 +6,8 @@ using Xunit;
 
 namespace Welbeza.Tests.Engines
 {
+    // Folders are deleted through 004's SASMOMDirectory, which asks ALInfrastructureWS for the mount points on this machine
+    [Collection("ALServices")]
     public class DirectoryOperationsTests
     {
         private static DirectoryOperations Local()

@@ -519,9 +519,9 @@ namespace Welbeza.IOProxy
     public class Utility
     {
         /// <summary>
-        /// Example: " c:\\Data\\\Sub " becomes "C:\DATA\SUB\". A UNC path such as "\\srv\share"
-        /// becomes "\\SRV\SHARE\"; its leading pair of backslashes is restored after collapsing.
-        /// Only spaces are trimmed.
+        /// Example: " c:\\Data\\\Sub " becomes "C:\DATA\SUB\", and "/var//data/sub" becomes
+        /// "\VAR\DATA\SUB\". A UNC path such as "\\srv\share" becomes "\\SRV\SHARE\"; its leading
+        /// pair of backslashes is restored after collapsing. Only spaces are trimmed.
         /// </summary>
         public static void NormalizeFolderPath(ref string FolderPath)
         {
@@ -537,8 +537,8 @@ namespace Welbeza.IOProxy
             //Make sure that the input folder path ends with 'BackSlash' and has only one 'BackSlash' at the end
             FolderPath = FolderPath + @"\";
 
-            //Replce multiple '\' with single '\' 
-            FolderPath = Regex.Replace(FolderPath, @"\\+", @"\").ToUpper();
+            //Replce multiple '\' or '/' with single '\' 
+            FolderPath = Regex.Replace(FolderPath, @"[\\/]+", @"\").ToUpper();
 
             if (IsUNCFolder)
             {
