@@ -17,7 +17,7 @@ namespace Welbeza.Tests
         {
             string strName = "DT" + Guid.NewGuid().ToString("N");
             string strTransferredXML = null;
-            string strAdminID = EngineData.Text(EngineData.Find("USER", "LOGINNAME", "Admin"), "USERCOLLECTION/USER/USERID");
+            string strUserID = EngineData.Text(EngineData.Create("<USER><LOGINNAME>" + strName + "</LOGINNAME><FIRSTNAME>Data</FIRSTNAME></USER>"), "USERID");
             EngineData.Create("<DATATRANSFERCONFIG><DTCONFIGNAME>" + strName + "</DTCONFIGNAME><CONFIGXML><DATATRANSFERCONFIGURATION NAME='" + strName + "'>" +
                 "<SOURCE><SEARCH><TARGETOBJECT>USER</TARGETOBJECT><TARGETOBJECTTYPE>ENTITY</TARGETOBJECTTYPE><AUTHORIZATIONREQUIRED>FALSE</AUTHORIZATIONREQUIRED>" +
                 "<TARGETENTITY><ALSEARCHFILTER NAME='SRC_TARGET_FILTER'/></TARGETENTITY></SEARCH></SOURCE>" +
@@ -28,13 +28,13 @@ namespace Welbeza.Tests
             objTransfer.ConfigurationName = strName;
 
             Assert.True(objTransfer.IsConfigurationExist());
-            objTransfer.AddSourceFilter("SRC_TARGET_FILTER", "<FILTERLIST><FILTER><EXPRESSION>LOGINNAME</EXPRESSION><OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>Admin</EXPRESSIONVALUE></FILTER></FILTERLIST>");
+            objTransfer.AddSourceFilter("SRC_TARGET_FILTER", "<FILTERLIST><FILTER><EXPRESSION>LOGINNAME</EXPRESSION><OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>" + strName + "</EXPRESSIONVALUE></FILTER></FILTERLIST>");
             Assert.Null(objTransfer.GetTransferredDataXML("CREATE", out strTransferredXML));
-            Assert.Equal("<DIGITALASSETCOLLECTION><DIGITALASSET><NAME>Copy of Admin</NAME><DIGITALASSET_OWNER TYPE=\"relation\">" + strAdminID +
+            Assert.Equal("<DIGITALASSETCOLLECTION><DIGITALASSET><NAME>Copy of " + strName + "</NAME><DIGITALASSET_OWNER TYPE=\"relation\">" + strUserID +
                 "</DIGITALASSET_OWNER></DIGITALASSET></DIGITALASSETCOLLECTION>", strTransferredXML);
             // Each object of the source, laid out on its own
             Assert.Null(objTransfer.GetNLevelTransferredDataXML(out strTransferredXML));
-            Assert.Equal("<DIGITALASSETCOLLECTION><DIGITALASSET><NAME>Copy of Admin</NAME><DIGITALASSET_OWNER TYPE=\"relation\">" + strAdminID +
+            Assert.Equal("<DIGITALASSETCOLLECTION><DIGITALASSET><NAME>Copy of " + strName + "</NAME><DIGITALASSET_OWNER TYPE=\"relation\">" + strUserID +
                 "</DIGITALASSET_OWNER></DIGITALASSET></DIGITALASSETCOLLECTION>", strTransferredXML);
         }
     }

@@ -14,11 +14,11 @@ namespace Welbeza.Tests
         [Fact]
         public void ARequestArrivesOnTheQueueOfItsSolutionsProcessor()
         {
-            MSMQWrapper objQueue = new MSMQWrapper(@".\private$\copy_move", QueueAccessMode.ReadMessage);
+            MSMQWrapper objQueue = new MSMQWrapper(@".\private$\xmpprocessor", QueueAccessMode.ReadMessage);
             objQueue.EmptyQueue();
             MediaRequestRouter objRouter = new MediaRequestRouter("SampleTenant", "5", "7", "English", "Dam");
 
-            Assert.Null(objRouter.SendRequestToMediaProcessor("<INPUT><CATALOGJOBID>11</CATALOGJOBID><FILENAME>Café Noël.jpg</FILENAME></INPUT>", "copy_move", "42", "<JOB>1</JOB>"));
+            Assert.Null(objRouter.SendRequestToMediaProcessor("<INPUT><CATALOGJOBID>11</CATALOGJOBID><FILENAME>Café Noël.jpg</FILENAME></INPUT>", "xmpprocessor", "42", "<JOB>1</JOB>"));
 
             string strBody;
             objQueue.ReceiveMessage(new TimeSpan(0, 0, 10), out strBody);
