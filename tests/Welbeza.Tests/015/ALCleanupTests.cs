@@ -8,6 +8,8 @@ namespace Welbeza.Tests
     /// 015 ALCleanup.exe run (its Main, in a domain of its own) on a temp folder named by an ALCleanUp.xml under the
     /// SHAREDDRIVEROOT its config file gives. Run with MONO_IOMAP=all: the paths use '\'.
     /// </summary>
+    // ALCleanup asks SASMOMDirectory whether a folder may go, which asks ALInfrastructureWS for the mount points on this machine
+    [Collection("ALServices")]
     public class ALCleanupTests : IDisposable
     {
         private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "cln" + Guid.NewGuid().ToString("N"));
