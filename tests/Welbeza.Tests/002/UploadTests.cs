@@ -45,6 +45,24 @@ namespace Welbeza.Tests.CustomControls
         }
 
         [Fact]
+        public void AnEmptyFileIsNotSavedAndShownAsAWarning()
+        {
+            string strName = Guid.NewGuid().ToString("N") + ".txt";
+            int iUploadID;
+            byte[] arrBody;
+            HttpWebRequest objRequest = PreparePost(new string[] { strName }, new string[] { "" }, out iUploadID, out arrBody);
+            using (Stream objStream = objRequest.GetRequestStream())
+            {
+                objStream.Write(arrBody, 0, arrBody.Length);
+            }
+            using (StreamReader objResponse = new StreamReader(objRequest.GetResponse().GetResponseStream()))
+            {
+                Assert.Contains("class=\"TextWarning\">0 byte files cannot be uploaded</td>", objResponse.ReadToEnd());
+            }
+            Assert.False(File.Exists(Path.Combine(TargetFolder, strName)));
+        }
+
+        [Fact]
         public void TheProgressPageReportsAnUploadWhileItRuns()
         {
             string strName = Guid.NewGuid().ToString("N") + ".bin";
