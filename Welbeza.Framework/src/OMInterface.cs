@@ -761,7 +761,7 @@ namespace Welbeza.Framework
                         ObjectID, strFieldName, OMSearch.Text(objFile, "FILEID"), "%<NAME>" + Regex.Replace(SecurityElement.Escape(OMSearch.Text(objFile, "NAME")), @"[\\%_]", @"\$0") + "</NAME>%");
                     continue;
                 }
-                string[] strStored = StoredFile(Connection, ObjectID, objFile);
+                string[] strStored = StoredFile(Connection, Entity, ObjectID, strFieldName, objFile);
                 XmlNode objIDNode = objFile.SelectSingleNode("FILEID") ?? objFile.AppendChild(objFile.OwnerDocument.CreateElement("FILEID"));
                 XmlNode objObjectNode = objFile.SelectSingleNode("OBJECTID") ?? objFile.AppendChild(objFile.OwnerDocument.CreateElement("OBJECTID"));
                 if (strStored != null)
@@ -793,20 +793,23 @@ namespace Welbeza.Framework
         }
 
         /// <summary>
-        /// Where the file store (016) keeps the FILE just stored for the object, found by its NAME (or, for a file copied
-        /// in the store by its FILEID, that file's name): PATH (the store's folder), FILEID (the store's id, the file's
+        /// Where the file store (016) keeps the FILE just stored for the object's field FieldName (the field's SCHEMA row),
+        /// found by its NAME (or, for a file copied in the store by its FILEID, that file's name): PATH (the store's folder), FILEID (the store's id, the file's
         /// name in that folder), the field's SCHEMAID and, for a binder's file, its SEQUENCEORDER (null when it has
         /// none); null when the store did not take it.
         /// </summary>
-        private static string[] StoredFile(NpgsqlConnection Connection, long ObjectID, XmlElement File)
+        private static string[] StoredFile(NpgsqlConnection Connection, OMEntityType Entity, long ObjectID, string FieldName, XmlElement File)
         {
             using (NpgsqlCommand objCommand = new NpgsqlCommand("SELECT f.\"path\", f.\"fileid\", f.\"schemaid\", b.\"sequenceorder\" FROM \"alfs_file\" f " +
                 "LEFT JOIN \"alfs_assofilebinder\" b ON b.\"fileid\" = f.\"fileid\" WHERE f.\"objectid\" = @p0 AND (f.\"name\" = @p1 OR f.\"name\" = " +
-                "(SELECT s.\"name\" FROM \"alfs_file\" s WHERE s.\"fileid\"::text = @p2)) ORDER BY f.\"createdon\" DESC, f.\"fileid\" DESC LIMIT 1", Connection))
+                "(SELECT s.\"name\" FROM \"alfs_file\" s WHERE s.\"fileid\"::text = @p2)) AND f.\"schemaid\" = " +
+                "(SELECT \"schemaid\" FROM \"alom_schema\" WHERE \"objecttypeid\" = @p3 AND \"fieldname\" = @p4) ORDER BY f.\"createdon\" DESC, f.\"fileid\" DESC LIMIT 1", Connection))
             {
                 OMDatabase.Param(objCommand, ObjectID);
                 OMDatabase.Param(objCommand, OMSearch.Text(File, "NAME"));
                 OMDatabase.Param(objCommand, OMSearch.Text(File, "FILEID"));
+                OMDatabase.Param(objCommand, (long)Entity.TypeID);
+                OMDatabase.Param(objCommand, FieldName);
                 using (NpgsqlDataReader objReader = objCommand.ExecuteReader())
                 {
                     if (!objReader.Read())

@@ -124,5 +124,28 @@ namespace Welbeza.Tests
             Assert.NotNull(Execute(new string[] { Rendition("other.txt"), "<NOSUCHENTITY><NAME>x</NAME></NOSUCHENTITY>" }, out objQueue));
             Assert.Equal(strStored, Directory.GetFiles(strMount, "*", SearchOption.AllDirectories));
         }
+
+        [Fact]
+        public void TwoFieldsHoldingFilesOfOneNameEachKeepTheirOwn()
+        {
+            XmlDocument objQueue = null;
+            string strFiles = "";
+            foreach (string strField in new string[] { "ORIGINALFILE", "PREVIEWFILE" })
+            {
+                File.WriteAllText(Path.Combine(m_Folder, strField), "text of " + strField);
+                strFiles += "<FILE MountPoint='" + Path.Combine(m_Folder, "mount") + "'><FIELDNAME>" + strField + "</FIELDNAME><NAME>layout.txt</NAME><PATH>" +
+                    Path.Combine(m_Folder, strField) + "</PATH></FILE>";
+            }
+            Assert.Null(Execute(new string[] { "<FORMAT><FORMATNAME>Two files</FORMATNAME><FILESYSTEM>" + strFiles + "</FILESYSTEM></FORMAT>" }, out objQueue));
+
+            foreach (string strField in new string[] { "ORIGINALFILE", "PREVIEWFILE" })
+            {
+                string strFilesXML = "<FILESYSTEM ObjectID='" + objQueue.SelectSingleNode("//FORMATID").InnerText + "'><FILE FileRequired='YES'><FIELDNAME>" + strField + "</FIELDNAME></FILE></FILESYSTEM>";
+                Assert.Null(new OMInterface(1, "English", Tenant).GetFiles(ref strFilesXML));
+                XmlDocument objFiles = new XmlDocument();
+                objFiles.LoadXml(strFilesXML);
+                Assert.Equal("text of " + strField, File.ReadAllText(objFiles.SelectSingleNode("//PATH").InnerText));
+            }
+        }
     }
 }
