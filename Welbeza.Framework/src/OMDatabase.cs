@@ -56,6 +56,8 @@ namespace Welbeza.Framework
                 {
                     HashSet<string> setExisting = new HashSet<string>();
                     string strSql = null;
+                    // Processes making a new database's tables at once would collide on them: one at a time
+                    new NpgsqlCommand("SELECT pg_advisory_lock(hashtext('ALOM_DATAMODEL'))", objConnection).ExecuteNonQuery();
                     using (NpgsqlCommand objCommand = new NpgsqlCommand("SELECT table_name || '.' || column_name FROM information_schema.columns WHERE table_schema = current_schema()", objConnection))
                     using (NpgsqlDataReader objReader = objCommand.ExecuteReader())
                     {
@@ -72,6 +74,7 @@ namespace Welbeza.Framework
                             objCommand.ExecuteNonQuery();
                         }
                     }
+                    new NpgsqlCommand("SELECT pg_advisory_unlock(hashtext('ALOM_DATAMODEL'))", objConnection).ExecuteNonQuery();
                     m_ReadyTenants.Add(TenantName);
                 }
             }
