@@ -11,6 +11,8 @@ namespace Welbeza
 	/// <span class='code_keyword'>&lt;/summary&gt;</span>
 	public class RegistrySettings
 	{
+		private static readonly object m_ReadLock = new object();
+
 		/// <span class='code_keyword'>&lt;summary&gt;</span>
 		/// Reads a string value from registry from a specified key.
 		/// By default, assumes value to be residing in LocalMachine. 
@@ -25,8 +27,12 @@ namespace Welbeza
 			string Value = null;
 			try
 			{
-				// The two-argument overload always reads under HKEY_LOCAL_MACHINE.
-				Value = ReadValue(Key, StringKey, RegistryHive.LocalMachine);
+				// The two-argument overload always reads under HKEY_LOCAL_MACHINE. One read at a time: Mono's
+				// registry loses a key's values when one thread closes the key while another opens it.
+				lock (m_ReadLock)
+				{
+					Value = ReadValue(Key, StringKey, RegistryHive.LocalMachine);
+				}
 			}
 			catch(System.Exception e)
 			{throw e;}
