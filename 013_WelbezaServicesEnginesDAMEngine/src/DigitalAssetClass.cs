@@ -491,6 +491,8 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNode SecurityPolicy = null;
             XmlNode OwnerID = null;
             ALEngineError clsALEngineError = null;
+            string MoveContentsXML = null;
+            bool PartialMovePossible = false;
 
             try
             {
@@ -560,6 +562,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                     return (FunctionReturn);
                 }
 
+                // The assets go into a MOVE catalog job, as a cart's contents do, which the
+                // COPY_MOVE queue's processor runs.
+                MoveContentsXML = "<CARTCONTENTS>" + DigitalAssetIDListXML + "</CARTCONTENTS>";
+                ErrorXML = SectionObj.Stamp_Copy_Move_CatalogJob(Section.JobType.MOVE, null, TargetSectionID, ref MoveContentsXML, true, ref PartialMovePossible);
                 if (ErrorXML != null)
                 {
                     clsALEngineError.AppendError("DAMENGINE_DIGITALASSET_DIGITALASSETMOVEFAILED", this.GetType().ToString(), "Move", null, ErrorXML);

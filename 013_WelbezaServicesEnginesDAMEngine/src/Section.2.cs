@@ -20,6 +20,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNode SecurityPolicyNode = null;
             XmlNode OwnerUserNode = null;
             ALEngineError Errors = null;
+            bool PartialMovePossible = false;
 
 
             try
@@ -93,6 +94,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                     return Output;
                 }
 
+                // The sections go into a MOVE catalog job, as a cart's contents do, which the
+                // COPY_MOVE queue's processor runs.
+                SectionIDListXML = "<CARTCONTENTS>" + SectionIDListXML + "</CARTCONTENTS>";
+                ErrorXML = Stamp_Copy_Move_CatalogJob(JobType.MOVE, null, TargetSectionID, ref SectionIDListXML, true, ref PartialMovePossible);
                 if (ErrorXML != null)
                 {
                     Errors.AppendError("DAMENGINE_SECTION_SECTIONMOVEFAILED", this.GetType().ToString(), "MoveSection"

@@ -13,7 +13,7 @@ namespace Welbeza.Services.Engines.DAMEngine
         /// <summary>
         /// This function is used to perform either COPY or MOVE depending on type of job.
         /// </summary>
-        private string Stamp_Copy_Move_CatalogJob(JobType TypeOfJob, string CartID, ulong SectionID, ref string SelectedContentsXML, bool ValidationRequired, ref bool PartialCopyMovePossible)
+        internal string Stamp_Copy_Move_CatalogJob(JobType TypeOfJob, string CartID, ulong SectionID, ref string SelectedContentsXML, bool ValidationRequired, ref bool PartialCopyMovePossible)
         {
             // Runs a COPY or MOVE from a cart into the section SectionID. The return value is the
             // error collection XML. A null or empty result means the job was recorded and handed

@@ -208,6 +208,18 @@ namespace Welbeza.ALServices
             return new Section(this.SessionID, UserID, Language, TenantName).Copy(SectionID, SectionPath, InputXML);
         }
 
+        /// <summary>
+        /// Writes a move catalog job of SectionIDListXML's folders (SECTIONCOLLECTION) into the folder TargetSectionID
+        /// and sends its COPY_MOVE request to the media processor's queue.
+        /// </summary>
+        [WebMethod]
+        [SoapHeader("ALServiceHeaderValue")]
+        public string MoveSection(UInt64 TargetSectionID, string SectionIDListXML)
+        {
+            CheckSession();
+            return new Section(this.SessionID, UserID, Language, TenantName).MoveSection(TargetSectionID, SectionIDListXML);
+        }
+
         [WebMethod]
         [SoapHeader("ALServiceHeaderValue")]
         public string IsAccessAllowed(UInt64 SectionID, string RequestedAccessRight, out bool RequestedAccessRightGranted)

@@ -10,9 +10,10 @@ using Xunit;
 namespace Welbeza.Tests
 {
     /// <summary>
-    /// The queue host's CopyMoveProcessor fed the COPY_MOVE request of a DAM copy job (ALDAMWS Copy, in process) by the
-    /// dispatcher: the request Section sends to the media queue (read there by FolderJobTests), sent on a queue of its
-    /// own. The processor records the job's JOBDETAILS rows (the folder and what is below it) before it runs the job.
+    /// The queue host's CopyMoveProcessor fed the COPY_MOVE request of a DAM copy or move job (ALDAMWS Copy, MoveSection
+    /// or MoveDigitalAsset, in process) by the dispatcher: the request Section sends to the media queue (read there by
+    /// FolderJobTests), sent on a queue of its own. The processor records the job's JOBDETAILS rows (the folder and what is
+    /// below it) before it runs the job.
     /// </summary>
     [Collection("ALServices")]
     public class CopyMoveProcessorTests
@@ -20,22 +21,29 @@ namespace Welbeza.Tests
         private readonly DAMWorld m_World = DAMWorld.Get;
 
         /// <summary>
-        /// Runs a stored job of JobType for the folder FolderID into TargetID through the queue host.
+        /// Runs the released catalog job into TargetID (written by ALDAMWS Copy, MoveSection or MoveDigitalAsset) through
+        /// the queue host, sent as its TYPEOFJOB; answers the job's status.
         /// </summary>
-        private void Run(string JobType, string FolderID, string TargetID)
+        private string Run(string TargetID)
         {
-            string strJobID = null;
-            DAMWorld.Ok(m_World.Service().Copy(ulong.Parse(TargetID), null, "<INPUTXML><SECTIONCOLLECTION><SECTION><SECTIONID>" + FolderID + "</SECTIONID></SECTION></SECTIONCOLLECTION></INPUTXML>"));
-            foreach (XmlNode objJob in EngineData.Find("CATALOGJOB", "STATUS", "Released").SelectNodes("*/CATALOGJOB[JOBXML/COPY/TARGETSECTIONID='" + TargetID + "']"))
-            {
-                strJobID = objJob.SelectSingleNode("CATALOGJOBID").InnerText;
-            }
+            XmlNode objJob = EngineData.Find("CATALOGJOB", "STATUS", "Released").SelectSingleNode("*/CATALOGJOB[JOBXML/*/TARGETSECTIONID='" + TargetID + "']");
+            string strJobID = objJob.SelectSingleNode("CATALOGJOBID").InnerText;
             string strQueue = @".\private$\test_copymove";
             new MSMQWrapper(strQueue, QueueAccessMode.ReadMessage).EmptyQueue();
             Assert.Null(new MSMQWrapper(strQueue, QueueAccessMode.SendMessage).SendMessage("COPY_MOVE", "<REQUEST><INPUTXML><INPUT><USERID>" + m_World.Admin.UserID + "</USERID><SESSIONID>" +
-                m_World.Admin.SessionID + "</SESSIONID><TENANTNAME>SampleTenant</TENANTNAME><LANGUAGE>English</LANGUAGE><CATALOGJOBID>" + strJobID + "</CATALOGJOBID><JOBTYPE>" + JobType +
-                "</JOBTYPE></INPUT></INPUTXML></REQUEST>"));
+                m_World.Admin.SessionID + "</SESSIONID><TENANTNAME>SampleTenant</TENANTNAME><LANGUAGE>English</LANGUAGE><CATALOGJOBID>" + strJobID + "</CATALOGJOBID><JOBTYPE>" +
+                objJob.SelectSingleNode("TYPEOFJOB").InnerText + "</JOBTYPE></INPUT></INPUTXML></REQUEST>"));
             Assert.True(new QueueDispatcher(strQueue, new CopyMoveProcessor()).ProcessNext(TimeSpan.FromSeconds(30)));
+            return EngineData.Text(EngineData.Find("CATALOGJOB", "CATALOGJOBID", strJobID), "*/CATALOGJOB/STATUS");
+        }
+
+        /// <summary>
+        /// Copies the folder FolderID into TargetID; answers the job's status.
+        /// </summary>
+        private string Copy(string FolderID, string TargetID)
+        {
+            DAMWorld.Ok(m_World.Service().Copy(ulong.Parse(TargetID), null, "<INPUTXML>" + DAMWorld.IDList("SECTIONCOLLECTION", "SECTION", FolderID) + "</INPUTXML>"));
+            return Run(TargetID);
         }
 
         private static XmlNodeList SubFolders(string FolderID)
@@ -78,7 +86,7 @@ namespace Welbeza.Tests
             m_World.NewAsset("inner.txt", strInnerID);
             string strTargetID = m_World.NewFolder(m_World.FolderID, "CopyTo" + Guid.NewGuid().ToString("N"));
 
-            Run("COPY", strFolderID, strTargetID);
+            Assert.Equal("Done", Copy(strFolderID, strTargetID));
 
             Assert.Equal("Innermost", SubFolders(SubFolder(SubFolder(strTargetID, strName), "Inner"))[0].InnerText);
             Assert.Equal(strName, SubFolders(m_World.FolderID).Cast<XmlNode>().Single(objName => objName.InnerText == strName).InnerText);
@@ -88,18 +96,37 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void AMoveJobMovesTheFolderIntoTheTarget()
+        public void MoveSectionMovesTheFolderIntoTheTargetAndRefusesAUserWithoutTheCreateRight()
         {
             string strName = "Moved" + Guid.NewGuid().ToString("N");
             string strFolderID = m_World.NewFolder(m_World.FolderID, strName);
             m_World.NewAsset("moved.txt", m_World.NewFolder(strFolderID, "Inner"));
             string strTargetID = m_World.NewFolder(m_World.FolderID, "MoveTo" + Guid.NewGuid().ToString("N"));
+            XmlDocument objErrorDoc = new XmlDocument();
 
-            Run("MOVE", strFolderID, strTargetID);
+            objErrorDoc.LoadXml(m_World.Service(DAMWorld.NewUser()).MoveSection(ulong.Parse(strTargetID), DAMWorld.IDList("SECTIONCOLLECTION", "SECTION", strFolderID)));
+            Assert.Equal("DAMENGINE_SECTION_ACCESSDENIED", EngineData.Text(objErrorDoc, "//ERRORCODE"));
+
+            DAMWorld.Ok(m_World.Service().MoveSection(ulong.Parse(strTargetID), DAMWorld.IDList("SECTIONCOLLECTION", "SECTION", strFolderID)));
+            Assert.Equal("Done", Run(strTargetID));
 
             Assert.Equal("Inner", SubFolders(SubFolder(strTargetID, strName))[0].InnerText);
             Assert.Equal("moved.txt", EngineData.Text(EngineData.Find("SECTION", "SECTIONID", SubFolder(SubFolder(strTargetID, strName), "Inner"), "SECTION_DIGITALASSET"), "*/SECTION/SECTION_DIGITALASSET/DIGITALASSET/NAME"));
             Assert.DoesNotContain(SubFolders(m_World.FolderID).Cast<XmlNode>(), objName => objName.InnerText == strName);
+        }
+
+        [Fact]
+        public void MoveDigitalAssetMovesTheAssetsIntoTheTarget()
+        {
+            string strFolderID = m_World.NewFolder(m_World.FolderID, "MoveFrom" + Guid.NewGuid().ToString("N"));
+            string strTargetID = m_World.NewFolder(m_World.FolderID, "MoveTo" + Guid.NewGuid().ToString("N"));
+
+            DAMWorld.Ok(m_World.Service().MoveDigitalAsset(ulong.Parse(strTargetID), DAMWorld.IDList("DIGITALASSETCOLLECTION", "DIGITALASSET", m_World.NewAsset("first.txt", strFolderID),
+                m_World.NewAsset("second.txt", strFolderID))));
+            Assert.Equal("Done", Run(strTargetID));
+
+            Assert.Equal(new[] { "first.txt: The content of first.txt", "second.txt: The content of second.txt" }, AssetFiles(strTargetID));
+            Assert.Empty(AssetFiles(strFolderID));
         }
     }
 }
