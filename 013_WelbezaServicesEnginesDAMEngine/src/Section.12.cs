@@ -682,7 +682,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                 // Caller overrides are appended as raw XML after all the other steps. An entry for
                 // this item is used without its DIGITALASSETID element, which is removed by a text
                 // replace of its exact serialized form. If there is no such entry, the first
-                // DIGITALASSET entry in the list is applied to every item, including children.
+                // DIGITALASSET entry in the list is applied, also without its DIGITALASSETID, to
+                // every item, including children and the assets of a copied section.
                 if (CopyXMLDoc.SelectSingleNode("COPY/DIGITALASSETLIST/DIGITALASSET[DIGITALASSETID='" + DigitalAssetID +
                                                             "']/DIGITALASSETID") != null)
                 {
@@ -695,7 +696,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                 else if (CopyXMLDoc.SelectSingleNode("COPY/DIGITALASSETLIST/DIGITALASSET") != null)
                 {
                     DigitalAssetNode.InnerXml = DigitalAssetNode.InnerXml +
-                                                CopyXMLDoc.SelectSingleNode("COPY/DIGITALASSETLIST/DIGITALASSET").InnerXml;
+                                                CopyXMLDoc.SelectSingleNode("COPY/DIGITALASSETLIST/DIGITALASSET").InnerXml.Replace(
+                                                         CopyXMLDoc.SelectSingleNode("COPY/DIGITALASSETLIST/DIGITALASSET/DIGITALASSETID").OuterXml, "");
                 }
 
                 s_DigitalAssetXML = DigitalAssetNode.OuterXml;

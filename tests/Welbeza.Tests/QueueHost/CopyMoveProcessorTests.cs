@@ -38,11 +38,11 @@ namespace Welbeza.Tests
         }
 
         /// <summary>
-        /// Copies the folder FolderID into TargetID; answers the job's status.
+        /// Copies the folder FolderID (and what InputXML adds) into TargetID; answers the job's status.
         /// </summary>
-        private string Copy(string FolderID, string TargetID)
+        private string Copy(string FolderID, string TargetID, string InputXML = "")
         {
-            DAMWorld.Ok(m_World.Service().Copy(ulong.Parse(TargetID), null, "<INPUTXML>" + DAMWorld.IDList("SECTIONCOLLECTION", "SECTION", FolderID) + "</INPUTXML>"));
+            DAMWorld.Ok(m_World.Service().Copy(ulong.Parse(TargetID), null, "<INPUTXML>" + DAMWorld.IDList("SECTIONCOLLECTION", "SECTION", FolderID) + InputXML + "</INPUTXML>"));
             return Run(TargetID);
         }
 
@@ -93,6 +93,27 @@ namespace Welbeza.Tests
             Assert.Equal(new[] { "one.txt: The content of one.txt", "two.txt: The content of two.txt" }, AssetFiles(SubFolder(strTargetID, strName)));
             Assert.Equal(new[] { "inner.txt: The content of inner.txt" }, AssetFiles(SubFolder(SubFolder(strTargetID, strName), "Inner")));
             Assert.Equal(AssetFiles(strFolderID), AssetFiles(SubFolder(strTargetID, strName)));
+        }
+
+        [Fact]
+        public void ACopyJobOfAFolderALooseAssetAndACollectionCopiesEveryAsset()
+        {
+            string strName = "Mixed" + Guid.NewGuid().ToString("N");
+            string strFolderID = m_World.NewFolder(m_World.FolderID, strName);
+            m_World.NewAsset("outer.txt", strFolderID);
+            m_World.NewAsset("inner.txt", m_World.NewFolder(strFolderID, "Inner"));
+            string strCollectionXML = "<COLLECTION><NAME>" + strName + "</NAME><MARKEDASDELETED>0</MARKEDASDELETED><SECTION_COLLECTION TYPE='RELATION' PARENTID='TRUE'>" + m_World.FolderID +
+                "</SECTION_COLLECTION></COLLECTION>";
+            DAMWorld.Ok(m_World.Service().CreateCollection(ref strCollectionXML));
+            string strTargetID = m_World.NewFolder(m_World.FolderID, "CopyTo" + Guid.NewGuid().ToString("N"));
+
+            Assert.Equal("Done", Copy(strFolderID, strTargetID, DAMWorld.IDList("DIGITALASSETCOLLECTION", "DIGITALASSET", m_World.NewAsset("loose.txt")) +
+                DAMWorld.IDList("COLLECTIONLIST", "COLLECTION", DAMWorld.Text(strCollectionXML, "COLLECTION/COLLECTIONID"))));
+
+            Assert.Equal(new[] { "loose.txt: The content of loose.txt" }, AssetFiles(strTargetID));
+            Assert.Equal(strName, EngineData.Text(EngineData.Find("SECTION", "SECTIONID", strTargetID, "SECTION_COLLECTION"), "*/SECTION/SECTION_COLLECTION/COLLECTION/NAME"));
+            Assert.Equal(new[] { "outer.txt: The content of outer.txt" }, AssetFiles(SubFolder(strTargetID, strName)));
+            Assert.Equal(new[] { "inner.txt: The content of inner.txt" }, AssetFiles(SubFolder(SubFolder(strTargetID, strName), "Inner")));
         }
 
         [Fact]
