@@ -862,7 +862,7 @@ namespace Welbeza.MediaProcessors
                                 sbError.Append("Failed to Embedd XMP.");
                             }
                             sb_ErrorCollection.Append(sbError.ToString());
-                            LogError(DAMWSObj, JobID, sbError.ToString(), ErrorType.Error);
+                            LogError(DAMWSObj, JobID, PrepareErrorMessageXml(sbError.ToString(), "", null, ""), ErrorType.Error);
                         }
                     }
                     AppendToClientLog("End Processing EmbeddXMPInToOriginalFiles for RequestID:" + ThreadObj.RequestID, ThreadObj);
@@ -919,7 +919,7 @@ namespace Welbeza.MediaProcessors
                 {
                     IsErrorOccured = true;
                     sb_ErrorCollection.Append(sbError.ToString());
-                    LogError(DAMWSObj, JobID, sbError.ToString(), ErrorType.Error);
+                    LogError(DAMWSObj, JobID, PrepareErrorMessageXml(sbError.ToString(), "", null, ""), ErrorType.Error);
                     AppendToClientLog("End Processing copy files to Network folder for RequestID:" + ThreadObj.RequestID + "Error: " + sbError.ToString(), ThreadObj);
                 }
                 else
@@ -966,7 +966,7 @@ namespace Welbeza.MediaProcessors
                     sbError.Append("Failed to update DamJob entry");
                     IsErrorOccured = true;
                     sb_ErrorCollection.Append(sbError.ToString());
-                    LogError(DAMWSObj, JobID, sbError.ToString(), ErrorType.Error);
+                    LogError(DAMWSObj, JobID, PrepareErrorMessageXml(sbError.ToString(), "", null, ""), ErrorType.Error);
                     return sbError.ToString();
                 }
 
@@ -979,7 +979,7 @@ namespace Welbeza.MediaProcessors
                 sbError.AppendFormat("Failed to Send Files to Folder : {0}", ex.Message);
                 IsErrorOccured = true;
                 sb_ErrorCollection.Append(sbError.ToString());
-                LogError(DAMWSObj, JobID, sbError.ToString(), ErrorType.Warning);
+                LogError(DAMWSObj, JobID, PrepareErrorMessageXml(sbError.ToString(), "", null, ""), ErrorType.Warning);
                 return sbError.ToString();
             }
             return null;

@@ -129,5 +129,19 @@ namespace Welbeza.Tests
             }
             Directory.Delete(strFolder, true);
         }
+
+        [Fact]
+        public void ACopyJobWhoseDestinationCannotBeWrittenEndsWithItsError()
+        {
+            // A file where the destination folder should be
+            string strFile = Path.GetTempFileName();
+            XmlDocument objJob = RunJob(@".\private$\simultaneousdownload", "DAMCOPY", "<DESTINATIONDIRECTORY>" + strFile + "</DESTINATIONDIRECTORY><USERNAME>user1</USERNAME>" +
+                "<NOTIFYUSERSLIST /><NOTIFYSENDER /><FOLDERNAME>batch</FOLDERNAME><USERLIST><USER><LOGINNAME>user1</LOGINNAME><FIRSTNAME>U</FIRSTNAME><LASTNAME>One</LASTNAME></USER></USERLIST>");
+
+            Assert.Equal("Error", EngineData.Text(objJob, "*/DAMJOB/STATUS"));
+            Assert.Equal("DAMCOPY", EngineData.Text(objJob, "//JOBERROR/APPLICATIONNAME"));
+            Assert.Contains("Failed to Send Files to Folder", EngineData.Text(objJob, "//JOBERROR/ERRORMESSAGE"));
+            File.Delete(strFile);
+        }
     }
 }
