@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Xml;
+using Welbeza.ALServices;
+using Welbeza.Services.Engines.DAMEngine;
+using Welbeza.Tests.Engines;
+using Xunit;
+
+namespace Welbeza.Tests.DAM
+{
+    /// <summary>
+    /// The DAM engine's (013) calls that ALDAMWS does not serve (vaults, folders, owners, freeze, processors, policies,
+    /// work areas), in process on the engine classes built as ALDAMWS builds them; in the "ALServices" collection, whose
+    /// host guards the deletion of a vault's folder on disk.
+    /// </summary>
+    [Collection("ALServices")]
+    public class VaultFolderTests
+    {
+        private readonly DAMWorld m_World = DAMWorld.Get;
+
+        private static Section Folders(ALServiceHeader Header)
+        {
+            return new Section(Header.SessionID, Header.UserID, Header.Language, Header.TenantName);
+        }
+
+        [Fact]
+        public void UpdateVaultFreezeAndCreateProcessesStoreTheirFields()
+        {
+            ALServiceHeader objAdmin = m_World.Admin;
+            string strFirstID = m_World.NewAsset("freeze-1.txt"), strSecondID = m_World.NewAsset("freeze-2.txt");
+            string strProcessXML = "<DAMPROCESSCOLLECTION><DAMASSETPROCESSORS><PROCESSNAME>" + m_World.Name + "-zip</PROCESSNAME><BLOCKING>1</BLOCKING></DAMASSETPROCESSORS>" +
+                "<DAMASSETPROCESSORS><PROCESSNAME>" + m_World.Name + "-ftp</PROCESSNAME><BLOCKING>0</BLOCKING></DAMASSETPROCESSORS></DAMPROCESSCOLLECTION>";
+
+            DAMWorld.Ok(new Vault(objAdmin.UserID, "English", EngineData.Tenant) { SessionID = objAdmin.SessionID }.UpdateVault("<VAULT><VAULTID>" + m_World.VaultID +
+                "</VAULTID><DESCRIPTION>Photos</DESCRIPTION></VAULT>"));
+            DAMWorld.Ok(new DigitalAsset(objAdmin.UserID, "English", EngineData.Tenant) { SessionID = objAdmin.SessionID }.Freeze(DAMWorld.IDList("DIGITALASSETCOLLECTION", "DIGITALASSET", strFirstID, strSecondID)));
+            DAMWorld.Ok(new DAMProcess(objAdmin.UserID, "English", EngineData.Tenant).CreateProcesses(ref strProcessXML));
+
+            Assert.Equal("Photos", EngineData.Text(EngineData.Find("VAULT", "VAULTID", m_World.VaultID), "*/VAULT/DESCRIPTION"));
+            Assert.Equal("Photos", EngineData.Text(EngineData.Find("SECTION", "SECTIONID", m_World.RootID), "*/SECTION/DESCRIPTION"));
+            foreach (string strAssetID in new[] { strFirstID, strSecondID })
+            {
+                XmlDocument objAssetDoc = EngineData.Find("DIGITALASSET", "DIGITALASSETID", strAssetID);
+                Assert.Equal("1", EngineData.Text(objAssetDoc, "*/DIGITALASSET/ISFROZEN"));
+                Assert.Equal(DateTime.Now.Year.ToString(), EngineData.Text(objAssetDoc, "*/DIGITALASSET/FROZENON/YEAR"));
+            }
+            Assert.Equal("1", EngineData.Text(EngineData.Find("DAMASSETPROCESSORS", "PROCESSNAME", m_World.Name + "-zip"), "*/DAMASSETPROCESSORS/BLOCKING"));
+            Assert.Equal("0", EngineData.Text(EngineData.Find("DAMASSETPROCESSORS", "PROCESSNAME", m_World.Name + "-ftp"), "*/DAMASSETPROCESSORS/BLOCKING"));
+        }
+    }
+}
