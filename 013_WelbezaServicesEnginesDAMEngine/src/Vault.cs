@@ -569,8 +569,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                         UseMediaServer = VaultNode.SelectSingleNode("ONMEDIASERVER").InnerText;
                     }
                     QMQueueObj = new OperationQueue(true);
-                    // Only the VAULT entity is deleted here. This branch is reached only when the
-                    // root section has no child records.
+                    // The VAULT is deleted with its root section (VAULT_ROOTSECTION is a composition).
+                    // This branch is reached only when the root section has no child records.
                     OperObj = new Operation("ENTITY", "DELETE");
                     OperObj.AddParameter("ENTITYID", VaultID.ToString());
                     OperObj.AddParameter("ENTITYTYPENAME", "VAULT");

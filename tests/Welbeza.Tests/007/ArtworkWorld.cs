@@ -75,14 +75,15 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
-        /// A new HTML format of the design, made through FormatFacade.CreateFormat_HTML from a template with the text tag
-        /// ALTAG_TE_Headline and the graphic tag ALTAG_GE_Logo; answers its id, default page and default group.
+        /// A new HTML format of the design (the shared one by default), made through FormatFacade.CreateFormat_HTML from a
+        /// template with the text tag ALTAG_TE_Headline and the graphic tag ALTAG_GE_Logo; answers its id, default page and
+        /// default group.
         /// </summary>
-        public string NewHTMLFormat(string FormatName, out string PageID, out string GroupID)
+        public string NewHTMLFormat(string FormatName, out string PageID, out string GroupID, string OfDesignID = null)
         {
             string strTemplate = Path.Combine(Path.GetTempPath(), "Format-" + Guid.NewGuid().ToString("N") + ".html");
             string strRelationships = "DESIGN_FORMAT$AL$CAMPAIGN_FORMAT";
-            string strRelatedIDs = DesignID + "$AL$" + CampaignID;
+            string strRelatedIDs = (OfDesignID ?? DesignID) + "$AL$" + CampaignID;
             string strFormatID = null, strStatus;
             File.WriteAllText(strTemplate, "<html><head><title>" + FormatName + "</title></head><body><h1 id='ALTAG_TE_Headline'>Hello</h1>" +
                 "<img id='ALTAG_GE_Logo' src='logo.png'/></body></html>");

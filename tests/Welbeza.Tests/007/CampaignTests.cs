@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Welbeza.CustomControls;
 using Welbeza.Solutions.Facade.ArtworkProducerFacade;
 using Welbeza.Solutions.Facade.CommonFacade;
+using Welbeza.Tests.Engines;
 using Xunit;
 
 namespace Welbeza.Tests.Artwork
@@ -38,7 +39,7 @@ namespace Welbeza.Tests.Artwork
 
         /// <summary>
         /// J2: a design is created under a campaign (with its DAM folder), listed with the campaign's designs, read, renamed
-        /// and deleted.
+        /// and deleted with its folder and the folder of its format.
         /// </summary>
         [Fact]
         public void ADesignIsCreatedReadUpdatedAndDeleted()
@@ -59,7 +60,9 @@ namespace Welbeza.Tests.Artwork
             ArtworkWorld.Ok(objFacade.UpdateDesign(null, ref objForm, ref objInfoList));
             ArtworkWorld.Ok(objFacade.GetDesign(strDesignID, "READONLY", out strDesignXML, out strFormInputXML, out objInfoList));
             Assert.Contains(">Flyer<", strFormInputXML);
+            string strPageID, strGroupID, strFormatID = m_World.NewHTMLFormat("Leaflet", out strPageID, out strGroupID, strDesignID);
             ArtworkWorld.Ok(objFacade.DeleteDesigns(strDesignID));
+            Assert.Null(EngineData.Find("SECTION", "NAME", "Leaflet_" + strFormatID).SelectSingleNode("*/SECTION"));
         }
     }
 }

@@ -47,5 +47,21 @@ namespace Welbeza.Tests.DAM
             Assert.Equal("1", EngineData.Text(EngineData.Find("DAMASSETPROCESSORS", "PROCESSNAME", m_World.Name + "-zip"), "*/DAMASSETPROCESSORS/BLOCKING"));
             Assert.Equal("0", EngineData.Text(EngineData.Find("DAMASSETPROCESSORS", "PROCESSNAME", m_World.Name + "-ftp"), "*/DAMASSETPROCESSORS/BLOCKING"));
         }
+
+        [Fact]
+        public void DeleteVaultDeletesTheVaultWithItsRootFolder()
+        {
+            string strName = m_World.Name + "Deleted";
+            string strVaultXML = "<VAULT><NAME>" + strName + "</NAME><VAULTTYPE>USER</VAULTTYPE><MOUNTPOINT>/var/lib/welbeza/SampleTenant/Vaults/" + strName +
+                "</MOUNTPOINT><VAULT_SECURITYPOLICY>" + m_World.PolicyID + "</VAULT_SECURITYPOLICY></VAULT>";
+            DAMWorld.Ok(m_World.Service().CreateVault(ref strVaultXML));
+            string strVaultID = DAMWorld.Text(strVaultXML, "VAULT/VAULTID");
+
+            DAMWorld.Ok(new Vault(m_World.Admin.UserID, "English", EngineData.Tenant) { SessionID = m_World.Admin.SessionID }.DeleteVault(ulong.Parse(strVaultID)));
+
+            Assert.Null(EngineData.Find("VAULT", "VAULTID", strVaultID).SelectSingleNode("*/VAULT"));
+            Assert.Null(EngineData.Find("SECTION", "PATH", strName).SelectSingleNode("*/SECTION"));
+            Assert.False(Directory.Exists("/var/lib/welbeza/SampleTenant/Vaults/" + strName));
+        }
     }
 }
