@@ -200,7 +200,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                                 if (SectionOwnerUserIDNode.InnerText != UserID.ToString() || !scSecurityPolicyIDsWithDeleteAccess.Contains(strSecurityPolicyID))
                                 {
                                     // check if section has the required delete access
-                                    if (!IsAccessAllowed(SectionOwnerUserIDNode.InnerText, SecurityPolicyNode.SelectSingleNode(@"POLICYDETAILS").InnerXml, @"DW_DELETE_PERMISSION", ref bIsAllowed))
+                                    bIsAllowed = IsAccessAllowed(SectionOwnerUserIDNode.InnerText, SecurityPolicyNode.SelectSingleNode(@"POLICYDETAILS").InnerXml, @"DW_DELETE_PERMISSION");
+                                    if (!bIsAllowed)
                                     {
                                         sb.Remove(0, sb.Length);
                                         sb.AppendFormat("User does not have delete access on Section : {0} Path : {1}", tempNode.SelectSingleNode(@"NAME").InnerText, tempNode.SelectSingleNode(@"PATH").InnerText);

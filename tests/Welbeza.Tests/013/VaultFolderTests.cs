@@ -63,5 +63,19 @@ namespace Welbeza.Tests.DAM
             Assert.Null(EngineData.Find("SECTION", "PATH", strName).SelectSingleNode("*/SECTION"));
             Assert.False(Directory.Exists("/var/lib/welbeza/SampleTenant/Vaults/" + strName));
         }
+
+        [Fact]
+        public void TheAdminsFolderGoesToTheRecycleBinWithItsSubfolderAndIsRestored()
+        {
+            string strFolderID = m_World.NewFolder(m_World.FolderID, "Recycled" + Guid.NewGuid().ToString("N"));
+            string strSubfolderID = m_World.NewFolder(strFolderID, "Sub");
+            string strList = DAMWorld.IDList("SECTIONCOLLECTION", "SECTION", strFolderID);
+
+            DAMWorld.Ok(Folders(m_World.Admin).MarkSectionForDelete(strList));
+            Assert.Equal("1", EngineData.Text(EngineData.Find("SECTION", "SECTIONID", strSubfolderID), "*/SECTION/MARKEDASDELETED"));
+
+            DAMWorld.Ok(Folders(m_World.Admin).RestoreSections(strList));
+            Assert.Equal("0", EngineData.Text(EngineData.Find("SECTION", "SECTIONID", strFolderID), "*/SECTION/MARKEDASDELETED"));
+        }
     }
 }
