@@ -184,6 +184,16 @@ namespace Welbeza.Services.Engines.DAMEngine
                     ErrorXMLVariable = ALEngineErrorObj.ErrorCollectionXML;
                     return ErrorXMLVariable;
                 }
+
+                // The new owner gets the rights the section's security policy gives its owner
+                QMQueueObj = new OperationQueue(true);
+                ErrorXML = SetAccessRights(SectionID, OwnerID.ToString(), Convert.ToUInt64(securityPolicyNode.SelectSingleNode("SECURITYPOLICYID").InnerText), DAM_SecurityPolicyLevel.Section, ref QMQueueObj, true);
+                if (ErrorXML != null)
+                {
+                    ALEngineErrorObj.AppendError("DAMENGINE_SECTION_CHANGESECTIONOWNERFAILED", this.GetType().ToString(), "ChangeSectionOwner", null, ErrorXML);
+                    ErrorXMLVariable = ALEngineErrorObj.ErrorCollectionXML;
+                    return ErrorXMLVariable;
+                }
             }
             catch (System.Exception exceptionObj)
             {

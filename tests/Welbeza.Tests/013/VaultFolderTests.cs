@@ -77,5 +77,17 @@ namespace Welbeza.Tests.DAM
             DAMWorld.Ok(Folders(m_World.Admin).RestoreSections(strList));
             Assert.Equal("0", EngineData.Text(EngineData.Find("SECTION", "SECTIONID", strFolderID), "*/SECTION/MARKEDASDELETED"));
         }
+
+        [Fact]
+        public void TheNewOwnerOfAFolderWritesItsConfiguration()
+        {
+            string strFolderID = m_World.NewFolder(m_World.FolderID, "Owned" + Guid.NewGuid().ToString("N"));
+            ALServiceHeader objUser = DAMWorld.NewUser();
+
+            DAMWorld.Ok(Folders(m_World.Admin).ChangeSectionOwner(ulong.Parse(strFolderID), objUser.UserID));
+            DAMWorld.Ok(Folders(objUser).SetSectionConfiguration(ulong.Parse(strFolderID), "<SORTCOLUMN>NAME</SORTCOLUMN>", DAM_AssetDescriptorLevel.CURRENTSECTION));
+
+            Assert.Equal("NAME", EngineData.Text(EngineData.Find("SECTION", "SECTIONID", strFolderID), "*/SECTION/CONFIGURATIONXML/SORTCOLUMN"));
+        }
     }
 }
