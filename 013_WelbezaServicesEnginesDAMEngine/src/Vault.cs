@@ -1292,14 +1292,15 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // The builder is reused on every pass, so it is cleared before each existing
                     // mount point is formatted.
                     sb_dirPath.Remove(0, sb_dirPath.Length);
-                    // The trailing backslash limits the match to whole folder names: "D:\Vault1\"
+                    // The trailing separator ("\" or "/") limits the match to whole folder names: "D:\Vault1\"
                     // is a prefix of "D:\Vault1\Sub" but not of "D:\Vault10". A new mount point
                     // that exactly equals an existing one has no trailing separator, so this
                     // prefix test does not match it.
                     sb_dirPath.AppendFormat(@"{0}\", SectionNode.InnerText);
                     // The comparison ignores case under the current culture, so "d:\vaults\a"
                     // counts as lying inside "D:\Vaults".
-                    if (MountPoint.StartsWith(sb_dirPath.ToString(), StringComparison.CurrentCultureIgnoreCase))
+                    if (MountPoint.StartsWith(sb_dirPath.ToString(), StringComparison.CurrentCultureIgnoreCase) ||
+                        MountPoint.StartsWith(SectionNode.InnerText + "/", StringComparison.CurrentCultureIgnoreCase))
                     {
                         return true;
                     }

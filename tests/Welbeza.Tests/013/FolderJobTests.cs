@@ -34,7 +34,7 @@ namespace Welbeza.Tests.DAM
         }
 
         [Fact]
-        public void CreateVaultMakesTheRootFolderAndTheFolderOnDiskAndRefusesATakenName()
+        public void CreateVaultMakesTheRootFolderAndTheFolderOnDiskAndRefusesATakenNameAndANestedMountPoint()
         {
             string strVaultXML = "<VAULT><NAME>" + m_World.Name + "</NAME><VAULTTYPE>USER</VAULTTYPE><MOUNTPOINT>/var/lib/welbeza/SampleTenant/Vaults/" + Guid.NewGuid().ToString("N") +
                 "</MOUNTPOINT><VAULT_SECURITYPOLICY>" + m_World.PolicyID + "</VAULT_SECURITYPOLICY></VAULT>";
@@ -45,6 +45,9 @@ namespace Welbeza.Tests.DAM
 
             objErrorDoc.LoadXml(m_World.Service().CreateVault(ref strVaultXML));
             Assert.Equal("DAMENGINE_VAULT_VAULTWITHTHISNAMEEXISTS", EngineData.Text(objErrorDoc, "//ERRORCODE"));
+            strVaultXML = strVaultXML.Replace("<NAME>" + m_World.Name, "<NAME>" + m_World.Name + "Nested").Replace("/Vaults/", "/Vaults/" + m_World.Name + "/");
+            objErrorDoc.LoadXml(m_World.Service().CreateVault(ref strVaultXML));
+            Assert.Equal("DAMENGINE_VAULT_MOUNTPOINTALREADYUSED", EngineData.Text(objErrorDoc, "//ERRORCODE"));
         }
 
         [Fact]
