@@ -89,5 +89,38 @@ namespace Welbeza.Tests.DAM
 
             Assert.Equal("NAME", EngineData.Text(EngineData.Find("SECTION", "SECTIONID", strFolderID), "*/SECTION/CONFIGURATIONXML/SORTCOLUMN"));
         }
+
+        [Fact]
+        public void DeleteSecurityPolicyMovesItsFoldersToDefaultSP()
+        {
+            string strFolderID = m_World.NewFolder(m_World.FolderID, "Policy" + Guid.NewGuid().ToString("N"));
+            string strPolicyXML = DAMWorld.Policy("Deleted" + Guid.NewGuid().ToString("N"), 10);
+            DAMWorld.Ok(m_World.Service().CreateSecurityPolicy(ref strPolicyXML));
+            string strPolicyID = DAMWorld.Text(strPolicyXML, "SECURITYPOLICY/SECURITYPOLICYID");
+            DAMWorld.Ok(m_World.Service().SetAccessRights(ulong.Parse(strFolderID), m_World.Admin.UserID.ToString(), ulong.Parse(strPolicyID), DAM_SecurityPolicyLevel.SECTION));
+
+            DAMWorld.Ok(new SecurityPolicy(m_World.Admin.UserID, "English", EngineData.Tenant) { SessionID = m_World.Admin.SessionID }.DeleteSecurityPolicy(
+                DAMWorld.IDList("SECURITYPOLICYCOLLECTION", "SECURITYPOLICY", strPolicyID)));
+
+            Assert.Null(EngineData.Find("SECURITYPOLICY", "SECURITYPOLICYID", strPolicyID).SelectSingleNode("*/SECURITYPOLICY"));
+            Assert.Equal("DefaultSP", EngineData.Text(EngineData.Find("SECTION", "SECTIONID", strFolderID, "SECTION_SECURITYPOLICY"), "*/SECTION/SECTION_SECURITYPOLICY/SECURITYPOLICY/POLICYNAME"));
+        }
+
+        /// <summary>
+        /// The tenant's seed data holds the folder "My Files" and the policy SP_USERWORKAREA of the work areas.
+        /// </summary>
+        [Fact]
+        public void CreateUserWorkAreaMakesEachUsersFolderInMyFiles()
+        {
+            foreach (ALServiceHeader objUser in new[] { DAMWorld.NewUser(), DAMWorld.NewUser() })
+            {
+                DAMWorld.Ok(Folders(objUser).CreateUserWorkArea());
+
+                XmlDocument objUserDoc = EngineData.Find("USER", "USERID", objUser.UserID.ToString(), "USER_WORKAREA");
+                Assert.Equal("My Files\\" + EngineData.Text(objUserDoc, "*/USER/LOGINNAME"), EngineData.Text(objUserDoc, "*/USER/USER_WORKAREA/SECTION/PATH"));
+                Assert.Equal("SP_USERWORKAREA", EngineData.Text(EngineData.Find("SECTION", "SECTIONID", EngineData.Text(objUserDoc, "*/USER/USER_WORKAREA/SECTION/SECTIONID"),
+                    "SECTION_SECURITYPOLICY"), "*/SECTION/SECTION_SECURITYPOLICY/SECURITYPOLICY/POLICYNAME"));
+            }
+        }
     }
 }
