@@ -569,8 +569,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                         UseMediaServer = VaultNode.SelectSingleNode("ONMEDIASERVER").InnerText;
                     }
                     QMQueueObj = new OperationQueue(true);
-                    // Only the VAULT entity is deleted here. This branch is reached only when the
-                    // root section has no child records.
+                    // The VAULT is deleted with its root section (VAULT_ROOTSECTION is a composition).
+                    // This branch is reached only when the root section has no child records.
                     OperObj = new Operation("ENTITY", "DELETE");
                     OperObj.AddParameter("ENTITYID", VaultID.ToString());
                     OperObj.AddParameter("ENTITYTYPENAME", "VAULT");
@@ -1292,14 +1292,15 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // The builder is reused on every pass, so it is cleared before each existing
                     // mount point is formatted.
                     sb_dirPath.Remove(0, sb_dirPath.Length);
-                    // The trailing backslash limits the match to whole folder names: "D:\Vault1\"
+                    // The trailing separator ("\" or "/") limits the match to whole folder names: "D:\Vault1\"
                     // is a prefix of "D:\Vault1\Sub" but not of "D:\Vault10". A new mount point
                     // that exactly equals an existing one has no trailing separator, so this
                     // prefix test does not match it.
                     sb_dirPath.AppendFormat(@"{0}\", SectionNode.InnerText);
                     // The comparison ignores case under the current culture, so "d:\vaults\a"
                     // counts as lying inside "D:\Vaults".
-                    if (MountPoint.StartsWith(sb_dirPath.ToString(), StringComparison.CurrentCultureIgnoreCase))
+                    if (MountPoint.StartsWith(sb_dirPath.ToString(), StringComparison.CurrentCultureIgnoreCase) ||
+                        MountPoint.StartsWith(SectionNode.InnerText + "/", StringComparison.CurrentCultureIgnoreCase))
                     {
                         return true;
                     }
