@@ -101,8 +101,9 @@ namespace Welbeza.Framework
 
         /// <summary>
         /// The flat search: SEARCH/FILTERLIST/FILTER with FIELDNAME, OPERATOR, FIELDVALUE and NAVIGATIONPATH
-        /// ("E" or "E.RELATIONSHIP"), and the fields named in FIELDCOLLECTION/TARGETENTITYFIELDS/FIELD (all when null), with
-        /// the related objects of FIELDCOLLECTION/RELATEDENTITYFIELDS.
+        /// ("E" or "E.RELATIONSHIP"), sorted by SEARCH/SORTCOLUMN (a field of the data model) in SORTORDER, and the fields
+        /// named in FIELDCOLLECTION/TARGETENTITYFIELDS/FIELD (all when null), with the related objects of
+        /// FIELDCOLLECTION/RELATEDENTITYFIELDS.
         /// </summary>
         public string GetData(string SearchXML, string FieldCollectionXML, ref string OutputXML)
         {
@@ -122,6 +123,12 @@ namespace Welbeza.Framework
                         }
                     }
                     objTarget.AppendChild(objFilterList);
+                }
+                if (OMSearch.Text(objSearchDoc.DocumentElement, "SORTCOLUMN") != "")
+                {
+                    XmlNode objSort = objTarget.AppendChild(objSearchDoc.CreateElement("SORTLIST")).AppendChild(objSearchDoc.CreateElement("SORTEXPRESSION"));
+                    objSort.AppendChild(objSearchDoc.CreateElement("COLUMNNAME")).InnerText = OMSearch.Text(objSearchDoc.DocumentElement, "SORTCOLUMN");
+                    objSort.AppendChild(objSearchDoc.CreateElement("SORTORDER")).InnerText = OMSearch.Text(objSearchDoc.DocumentElement, "SORTORDER");
                 }
                 if (!string.IsNullOrEmpty(FieldCollectionXML))
                 {

@@ -38,9 +38,9 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
-        /// J6: a format is exported to a zip in the background, then downloaded to another, each holding its template,
-        /// which the format keeps; the zip is imported again as a new format of the design with the same tags, and the
-        /// new format and the first each keep a template of their own.
+        /// J6: a format with an option set is exported to a zip in the background, then downloaded to another, each holding
+        /// its template, which the format keeps; the zip is imported again as a new format of the design with the same tags
+        /// and option set, and the new format and the first each keep a template of their own.
         /// </summary>
         [Fact]
         public void AFormatIsExportedAndImportedAgain()
@@ -49,8 +49,15 @@ namespace Welbeza.Tests.Artwork
             string strPageID, strGroupID, strZipPath = null, strDownloadZip = null, strFormatXML;
             string strFormatName = "Export " + System.Guid.NewGuid().ToString("N").Substring(0, 8);
             string strFormatID = m_World.NewHTMLFormat(strFormatName, out strPageID, out strGroupID);
-            string strTemplate = StoredTemplate(strFormatID);
+            string strTemplate = StoredTemplate(strFormatID), strFieldsXML = null, strSetsXML;
+            SetCollectionFacade objSets = m_World.Facade(new SetCollectionFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English"));
             int iMaxCount;
+
+            ArtworkWorld.Ok(m_World.Facade(new TextElementFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English")).GetAllTextElements(strGroupID, ref strFieldsXML, out strSetsXML));
+            strSetsXML = "<SETCOLLECTION><SETCOLLECTIONNAME>" + strFormatName + "</SETCOLLECTIONNAME><SETCOLLECTIONORDER>1</SETCOLLECTIONORDER><SETCOLLECTION_SET TYPE='RELATION'><SET>" +
+                "<SETNAME>Sizes</SETNAME><SETORDER>1</SETORDER><SET_SETELEMENT TYPE='RELATION'><SETELEMENT><SETELEMENTNAME>Size</SETELEMENTNAME><ISHIDDEN>1</ISHIDDEN>" +
+                "<SETELEMENT_TEXTELEMENT TYPE='RELATION'>" + ArtworkWorld.Text(strSetsXML, "//TEXTELEMENTID") + "</SETELEMENT_TEXTELEMENT></SETELEMENT></SET_SETELEMENT></SET></SETCOLLECTION_SET></SETCOLLECTION>";
+            ArtworkWorld.Ok(objSets.CreateSetCollection(strGroupID, "ELEMENTGROUP_SETCOLLECTION", ref strSetsXML));
 
             string strRequestID = objFacade.ExportFormat(strFormatID);
             FormatFacade.FormatExportStatus eExport = FormatFacade.FormatExportStatus.RetrivingFormatInfo;
@@ -86,6 +93,9 @@ namespace Welbeza.Tests.Artwork
             string strImportedID = ArtworkWorld.Text(strFormatXML, "FORMATCOLLECTION/FORMAT[FORMATID!='" + strFormatID + "']/FORMATID");
             ArtworkWorld.Ok(objFacade.GetTextElements(strImportedID, "ALTAG_TE_", out iMaxCount, out strFormatXML));
             Assert.Contains("ALTAG_TE_Headline", strFormatXML);
+            ArtworkWorld.Ok(objSets.GetSetCollections("<FILTER><FIELDNAME>SETCOLLECTIONNAME</FIELDNAME><OPERATOR>EQUALTO</OPERATOR><FIELDVALUE>" + strFormatName + "</FIELDVALUE>" +
+                "<NAVIGATIONPATH>SETCOLLECTION</NAVIGATIONPATH></FILTER>", "<FIELDCOLLECTION><RELATEDENTITYFIELDS NavigationPath='SETCOLLECTION.SETCOLLECTION_SET.SET_SETELEMENT'/></FIELDCOLLECTION>", out strSetsXML));
+            Assert.Equal("1", ArtworkWorld.Text(strSetsXML, "*/SETCOLLECTION[2]/SETCOLLECTION_SET/SET/SET_SETELEMENT/SETELEMENT/ISHIDDEN"));
             Assert.Equal(strTemplate, StoredTemplate(strFormatID));
             Assert.Equal(strTemplate, StoredTemplate(strImportedID));
         }

@@ -9,8 +9,9 @@ namespace Welbeza.Tests.Artwork
         private readonly ArtworkWorld m_World = ArtworkWorld.Get;
 
         /// <summary>
-        /// J5: an option set collection is made for an element group, a set in it (which gets the next set order) and a
-        /// set element for a text element; each is read back, and the collection is deleted.
+        /// J5: two option set collections are made for an element group and ordered (they come back in their order), a set
+        /// in the first (which gets the next set order) and a set element for a text element; each is read back, and the
+        /// collections are deleted.
         /// </summary>
         [Fact]
         public void AnOptionSetIsBuiltReadAndDeleted()
@@ -25,6 +26,16 @@ namespace Welbeza.Tests.Artwork
             string strCollectionXML = "<SETCOLLECTION></SETCOLLECTION>";
             ArtworkWorld.Ok(objCollections.CreateSetCollection(strGroupID, "ELEMENTGROUP_SETCOLLECTION", ref strCollectionXML));
             string strCollectionID = ArtworkWorld.Text(strCollectionXML, "SETCOLLECTION/SETCOLLECTIONID");
+            string strSecondXML = "<SETCOLLECTION></SETCOLLECTION>";
+            ArtworkWorld.Ok(objCollections.CreateSetCollection(strGroupID, "ELEMENTGROUP_SETCOLLECTION", ref strSecondXML));
+            string strSecondID = ArtworkWorld.Text(strSecondXML, "SETCOLLECTION/SETCOLLECTIONID");
+            strCollectionXML = "<SETCOLLECTION><SETCOLLECTIONID>" + strCollectionID + "</SETCOLLECTIONID><SETCOLLECTIONNAME>Sizes</SETCOLLECTIONNAME><SETCOLLECTIONORDER>2</SETCOLLECTIONORDER></SETCOLLECTION>";
+            ArtworkWorld.Ok(objCollections.UpdateSetCollection(ref strCollectionXML));
+            strSecondXML = "<SETCOLLECTION><SETCOLLECTIONID>" + strSecondID + "</SETCOLLECTIONID><SETCOLLECTIONNAME>Colours</SETCOLLECTIONNAME><SETCOLLECTIONORDER>1</SETCOLLECTIONORDER></SETCOLLECTION>";
+            ArtworkWorld.Ok(objCollections.UpdateSetCollection(ref strSecondXML));
+            ArtworkWorld.Ok(objCollections.GetSetCollections("ELEMENTGROUPID", strGroupID, "ELEMENTGROUP_SETCOLLECTION", null, null, out strCollectionXML));
+            Assert.Equal(strSecondID, ArtworkWorld.Text(strCollectionXML, "*/SETCOLLECTION[1]/SETCOLLECTIONID"));
+            Assert.Equal(strCollectionID, ArtworkWorld.Text(strCollectionXML, "*/SETCOLLECTION[2]/SETCOLLECTIONID"));
             string strSetXML = "<SET><SETCOLLECTION_SET TYPE='RELATION'>" + strCollectionID + "</SETCOLLECTION_SET></SET>";
             ArtworkWorld.Ok(objSets.CreateSet(null, null, ref strSetXML));
             string strSetID = ArtworkWorld.Text(strSetXML, "SET/SETID");
@@ -37,7 +48,7 @@ namespace Welbeza.Tests.Artwork
             Assert.Equal(strSetElementID, ArtworkWorld.Text(strSetElementXML, "SETELEMENTCOLLECTION/SETELEMENT/SETELEMENTID"));
             ArtworkWorld.Ok(objSets.GetSets("SETCOLLECTIONID", strCollectionID, "SETCOLLECTION_SET", null, null, out strSetsXML));
             Assert.Equal("1", ArtworkWorld.Text(strSetsXML, "SETCOLLECTION/SET/SETORDER"));
-            ArtworkWorld.Ok(objCollections.DeleteSetCollections(strCollectionID, "ELEMENTGROUPID", strGroupID, "ELEMENTGROUP_SETCOLLECTION"));
+            ArtworkWorld.Ok(objCollections.DeleteSetCollections(strCollectionID + "," + strSecondID, "ELEMENTGROUPID", strGroupID, "ELEMENTGROUP_SETCOLLECTION"));
         }
     }
 }

@@ -100,6 +100,21 @@ namespace Welbeza.Tests.Framework
         }
 
         [Fact]
+        public void AFlatSearchComesBackInItsSortOrderOnAFieldOfTheDataModelOnly()
+        {
+            string strName = Guid.NewGuid().ToString("N"), strResult = null;
+            Execute(1, Op("ENTITY", "CREATEDATA", "INPUTXML", "<SECTION><NAME>" + strName + "A</NAME></SECTION>"), Op("ENTITY", "CREATEDATA", "INPUTXML", "<SECTION><NAME>" + strName + "B</NAME></SECTION>"));
+            string strSearch = "<SEARCH><TARGETOBJECT>SECTION</TARGETOBJECT><SORTCOLUMN>{0}</SORTCOLUMN><SORTORDER>DESC</SORTORDER><FILTERLIST><FILTER><FIELDNAME>NAME</FIELDNAME>" +
+                "<OPERATOR>STARTSWITH</OPERATOR><FIELDVALUE>" + strName + "</FIELDVALUE><NAVIGATIONPATH>SECTION</NAVIGATIONPATH></FILTER></FILTERLIST></SEARCH>";
+
+            Assert.Null(new OMInterface(1, "English", Tenant).GetData(string.Format(strSearch, "NAME"), null, ref strResult));
+            XmlNodeList objNames = new XmlDocument { InnerXml = strResult }.SelectNodes("SECTIONCOLLECTION/SECTION/NAME");
+            Assert.Equal(strName + "B", objNames[0].InnerText);
+            Assert.Equal(strName + "A", objNames[1].InnerText);
+            Assert.Contains("is not in the data model", new OMInterface(1, "English", Tenant).GetData(string.Format(strSearch, "NAME\" DESC; --"), null, ref strResult));
+        }
+
+        [Fact]
         public void AnAuthorizedSearchLeavesOutObjectsTheUserHasNoRightsOn()
         {
             string strSectionID = Execute(1, Op("ENTITY", "CREATEDATA", "INPUTXML", "<SECTION><NAME>Private</NAME></SECTION>")).SelectSingleNode("//SECTIONID").InnerText;
