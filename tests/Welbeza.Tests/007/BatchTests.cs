@@ -15,8 +15,8 @@ namespace Welbeza.Tests.Artwork
 
         /// <summary>
         /// J13: the Excel template of a format is made, an artwork row is filled in, the workbook is read into an
-        /// artwork collection, and a batch job makes its artworks and hands BatchArtworkGeneration.xml to the media
-        /// processor.
+        /// artwork collection, and a batch job makes its artworks (its progress stored: one in progress of one) and hands
+        /// BatchArtworkGeneration.xml to the media processor.
         /// </summary>
         [Fact]
         public void ABatchOfArtworksIsMadeFromAnExcelFile()
@@ -52,6 +52,7 @@ namespace Welbeza.Tests.Artwork
             ArtworkWorld.Ok(objJobs.CreateBatchArtworks(strJobID, ref strArtworksXML));
             string strArtworkID = ArtworkWorld.Text(strArtworksXML, "ARTWORKCOLLECTION/ARTWORK/ARTWORKID");
             Assert.Equal(strArtworkID, EngineData.Text(EngineData.Find("ARTWORKJOB", "JOBID", strJobID, "ARTWORKJOB_ARTWORK"), "//ARTWORKJOB_ARTWORK/ARTWORK/ARTWORKID"));
+            Assert.Equal("0$1$0$1", EngineData.Text(EngineData.Find("ARTWORKJOB", "JOBID", strJobID), "*/ARTWORKJOB/ARTWORKCOUNTS"));
             Assert.Contains("Autumn", File.ReadAllText(Path.Combine(objFacade.GetArtworkJobPath(strJobID), "BatchArtworkGeneration.xml")));
         }
     }

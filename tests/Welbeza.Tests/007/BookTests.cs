@@ -1,4 +1,5 @@
 using System.IO;
+using Welbeza.Services.Engines.ArtworkProducerEngine;
 using Welbeza.Solutions.Facade.ArtworkProducerFacade;
 using Welbeza.Tests.Engines;
 using Xunit;
@@ -12,7 +13,8 @@ namespace Welbeza.Tests.Artwork
 
         /// <summary>
         /// J15: a book of one spread with an InDesign artwork is generated (a media job per artwork goes to the InDesign
-        /// renderer and the book is in progress) once its spread, excluded, is included again; copied, and deleted.
+        /// renderer and the book is in progress) once its spread, excluded, is included again; copied; the generation
+        /// progress of the book and its copy is stored; both are deleted, then deleted for good with their spreads.
         /// </summary>
         [Fact]
         public void ABookIsGeneratedCopiedAndDeleted()
@@ -35,9 +37,21 @@ namespace Welbeza.Tests.Artwork
             string strJobID = EngineData.Text(EngineData.Find("ARTWORK", "ARTWORKID", strArtworkID, "ARTWORK_MEDIAJOB"), "//ARTWORK_MEDIAJOB/MEDIAJOB/JOBID");
             Assert.True(File.Exists(Path.Combine(Path.GetTempPath(), "ArtworkRenderers", "InDesign", strJobID + ".xml")));
             ArtworkWorld.Ok(objFacade.CopyBook(ulong.Parse(strBookID), "Catalogue copy", ref ulCopyID, ref strBookXML));
-            Assert.NotNull(EngineData.Find("BOOK", "BOOKID", ulCopyID.ToString(), "BOOK_SPREAD").SelectSingleNode("//BOOK_SPREAD/SPREAD/SPREADID"));
-            ArtworkWorld.Ok(objFacade.DeleteBooks("<BOOKCOLLECTION><BOOK><BOOKID>" + strBookID + "</BOOKID></BOOK><BOOK><BOOKID>" + ulCopyID + "</BOOKID></BOOK></BOOKCOLLECTION>"));
+            string strCopySpreadID = EngineData.Text(EngineData.Find("BOOK", "BOOKID", ulCopyID.ToString(), "BOOK_SPREAD"), "//BOOK_SPREAD/SPREAD/SPREADID");
+
+            // The engine's calls that no service serves, as a library caller makes them
+            Book objBook = new Book(ulong.Parse(m_World.SessionID), ulong.Parse(m_World.UserID), "English", "SampleTenant", ArtworkWorld.Solution);
+            Book.BookStatus eOld, eNew;
+            ArtworkWorld.Ok(objBook.CalculateBookGenerationProgress(strBookID, out eOld, out eNew));
+            ArtworkWorld.Ok(objBook.CalculateBookGenerationProgress(ulCopyID.ToString(), out eOld, out eNew));
+            Assert.Equal("0$1$0$1", EngineData.Text(EngineData.Find("BOOK", "BOOKID", strBookID), "BOOKCOLLECTION/BOOK/ARTWORKCOUNTS"));
+            Assert.Equal("0$0$0$1", EngineData.Text(EngineData.Find("BOOK", "BOOKID", ulCopyID.ToString()), "BOOKCOLLECTION/BOOK/ARTWORKCOUNTS"));
+            string strBooksXML = "<BOOKCOLLECTION><BOOK><BOOKID>" + strBookID + "</BOOKID></BOOK><BOOK><BOOKID>" + ulCopyID + "</BOOKID></BOOK></BOOKCOLLECTION>";
+            ArtworkWorld.Ok(objFacade.DeleteBooks(strBooksXML));
             Assert.Equal("1", EngineData.Text(EngineData.Find("BOOK", "BOOKID", strBookID), "BOOKCOLLECTION/BOOK/MARKEDASDELETED"));
+            ArtworkWorld.Ok(objBook.DeleteBooksPermanently(strBooksXML));
+            Assert.Null(EngineData.Find("SPREAD", "SPREADID", strSpreadID).SelectSingleNode("*/SPREAD"));
+            Assert.Null(EngineData.Find("SPREAD", "SPREADID", strCopySpreadID).SelectSingleNode("*/SPREAD"));
         }
     }
 }
