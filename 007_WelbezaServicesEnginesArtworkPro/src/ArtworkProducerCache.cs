@@ -167,7 +167,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                             while (xpathNodeIterator_Format.MoveNext())
                             {
                                 String_BinderFilePath = xpathNodeIterator_Format.Current.SelectSingleNode("PATH").Value;
-                                String_BinderFileName = String_BinderFilePath.Substring(String_BinderFilePath.LastIndexOf("\\") + 1);
+                                String_BinderFileName = String_BinderFilePath.Substring(String_BinderFilePath.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
                                 xpathNodeIterator_Artwork = XPathNavigator_Root.Select("//FILE[PATH/text()='" + String_BinderFilePath + "']");
                                 if (xpathNodeIterator_Artwork.Count > 1)
                                     File.Copy(String_BinderFilePath, String_CacheRootPath_Format + "\\AdditionalFiles\\" + String_BinderFileName, true);
@@ -3319,6 +3319,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
             try
             {
+                objErrorCommon = new ALErrorCommon();
                 strBldr_ArtworkID = new StringBuilder(100);
                 objOMInterface = new OMInterface(UserID, Language, TenantName);
                 strBldr_ArtworkID.AppendFormat("<SEARCH>"
@@ -3372,7 +3373,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 {
 
 
-                                    str_CurretFolderName = DirectoryPath.Substring(DirectoryPath.LastIndexOf("\\") + 1);
+                                    str_CurretFolderName = DirectoryPath.Substring(DirectoryPath.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
 
                                     if (long.TryParse(str_CurretFolderName, out l_OutIntValue))
                                     {

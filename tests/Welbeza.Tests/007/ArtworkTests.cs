@@ -1,6 +1,8 @@
+using System.Configuration;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using Welbeza.Services.Engines.ArtworkProducerEngine;
 using Welbeza.Solutions.Facade.ArtworkProducerFacade;
 using Welbeza.Tests.Engines;
 using Xunit;
@@ -49,6 +51,27 @@ namespace Welbeza.Tests.Artwork
             ArtworkWorld.Ok(m_World.Artworks().OpenIllustratorSession(strArtworkID, ArtworkWorld.Solution));
         }
     
+        /// <summary>
+        /// J9: the artwork caches of another engine machine (the tests' process, with caches of its own) are cleaned up:
+        /// the cache of an artwork deleted (on the ALServices host) goes, the cache of a live artwork stays; a clean-up for
+        /// a tenant that is not there answers error XML.
+        /// </summary>
+        [Fact]
+        public void TheCacheCleanUpDeletesTheCachesOfDeletedArtworksOnly()
+        {
+            string strDeletedID = m_World.NewArtwork("Flyer A"), strKeptID = m_World.NewArtwork("Flyer B");
+            ArtworkEngine objEngine = new ArtworkEngine(ulong.Parse(m_World.SessionID), ulong.Parse(m_World.UserID), "English", "SampleTenant", ArtworkWorld.Solution);
+            ArtworkProducerCache objCache = new ArtworkProducerCache(ulong.Parse(m_World.UserID), "English", "SampleTenant");
+
+            ArtworkWorld.Ok(objEngine.PrepareArtworkCache(strDeletedID));
+            ArtworkWorld.Ok(objEngine.PrepareArtworkCache(strKeptID));
+            ArtworkWorld.Ok(m_World.Artworks().DeleteArtworks(strDeletedID));
+            ArtworkWorld.Ok(objCache.CleanUpArtwokCache());
+            Assert.False(Directory.Exists(Path.Combine(ConfigurationManager.AppSettings["AP_ArtworkCachePath"], "SampleTenant", strDeletedID)));
+            Assert.True(Directory.Exists(Path.Combine(ConfigurationManager.AppSettings["AP_ArtworkCachePath"], "SampleTenant", strKeptID)));
+            Assert.NotNull(new ArtworkProducerCache(ulong.Parse(m_World.UserID), "English", "NoSuchTenant").CleanUpArtwokCache());
+        }
+
         /// <summary>
         /// The tag values of an artwork id that is not a number come back from the service as error XML.
         /// </summary>

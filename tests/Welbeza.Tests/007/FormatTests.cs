@@ -1,6 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
 using System.Xml;
 using Welbeza.CustomControls;
+using Welbeza.Services.Engines.ArtworkProducerEngine;
 using Welbeza.Solutions.Facade.ArtworkProducerFacade;
 using Welbeza.Solutions.Facade.CommonFacade;
 using Xunit;
@@ -33,6 +37,33 @@ namespace Welbeza.Tests.Artwork
             ArtworkWorld.Ok(objFacade.GetFormat(strFormatID, ref strFieldsXML, out strFormatXML));
             Assert.Equal("Brochure", ArtworkWorld.Text(strFormatXML, "FORMATCOLLECTION/FORMAT/FORMATNAME"));
             ArtworkWorld.Ok(objFacade.DeleteFormat(strFormatID));
+        }
+
+        /// <summary>
+        /// J3, as a library caller makes it (FormatEngine.CreateFormatWithElements, which no service serves): an InDesign
+        /// format is made with a text and a graphic element and an additional file, which the format's cache holds.
+        /// </summary>
+        [Fact]
+        public void AFormatIsMadeWithItsElementsAndAnAdditionalFile()
+        {
+            string strTemplate = Path.Combine(Path.GetTempPath(), "Format-" + Guid.NewGuid().ToString("N") + ".indd"), strFont = Path.ChangeExtension(strTemplate, ".otf");
+            FormatEngine objEngine = new FormatEngine(ulong.Parse(m_World.UserID), "English", "SampleTenant") { SessionID = ulong.Parse(m_World.SessionID), SolutionName = ArtworkWorld.Solution };
+            int iMaxCount;
+            File.WriteAllText(strTemplate, "Flyer");
+            File.WriteAllText(strFont, "Font");
+            string strFormatXML = "<FORMATINFORMATION><FORMAT><FORMATNAME>Flyer</FORMATNAME><FORMATTYPE>INDESIGN</FORMATTYPE><DESIGN_FORMAT TYPE='RELATION'>" + m_World.DesignID +
+                "</DESIGN_FORMAT><CAMPAIGN_FORMAT TYPE='RELATION'>" + m_World.CampaignID + "</CAMPAIGN_FORMAT><FILESYSTEM><FILE><FIELDNAME>ORIGINALFILE</FIELDNAME><PATH>" + strTemplate +
+                "</PATH><DISPLAYNAME>Flyer.indd</DISPLAYNAME><NAME>Flyer.indd</NAME></FILE><BINDER><FIELDNAME>ADDITIONALFILES</FIELDNAME><NAME>ADDITIONALFILES</NAME><FILE>" +
+                "<FIELDNAME>ADDITIONALFILES</FIELDNAME><PATH>" + strFont + "</PATH><DISPLAYNAME>Flyer.otf</DISPLAYNAME><NAME>Flyer.otf</NAME></FILE></BINDER></FILESYSTEM></FORMAT>" +
+                "<ELEMENTGROUP_TEXTELEMENT TYPE='RELATION'><TEXTELEMENT><TEXTELEMENTNAME>Headline</TEXTELEMENTNAME><TEXTTAGNAME>ALTAG_TE_Headline</TEXTTAGNAME></TEXTELEMENT>" +
+                "</ELEMENTGROUP_TEXTELEMENT><ELEMENTGROUP_GRAPHICELEMENT TYPE='RELATION'><GRAPHICELEMENT><GRAPHICELEMENTNAME>Logo</GRAPHICELEMENTNAME><GRAPHICTAGNAME>ALTAG_GE_Logo" +
+                "</GRAPHICTAGNAME></GRAPHICELEMENT></ELEMENTGROUP_GRAPHICELEMENT></FORMATINFORMATION>";
+
+            ArtworkWorld.Ok(objEngine.CreateFormatWithElements(ref strFormatXML));
+            string strFormatID = ArtworkWorld.Text(strFormatXML, "FORMAT/FORMATID");
+            ArtworkWorld.Ok(m_World.Facade(new FormatFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English")).GetTextElements(strFormatID, "ALTAG_TE_", out iMaxCount, out strFormatXML));
+            Assert.Contains("ALTAG_TE_Headline", strFormatXML);
+            Assert.Equal("Font", File.ReadAllText(Path.Combine(ConfigurationManager.AppSettings["AP_FormatCachePath"], "SampleTenant", strFormatID, "AdditionalFiles", Path.GetFileName(strFont))));
         }
 
         /// <summary>
