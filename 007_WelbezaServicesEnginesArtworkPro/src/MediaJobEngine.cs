@@ -470,7 +470,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 					objNavigator = objXPathDocument.CreateNavigator();
 					// If the job has no JOBRETRYCOUNT, the ref value is left as the caller set it,
 					// which is 0 in UpdateMediaJobStatusForInProgressJobs.
-					if (objNavigator.SelectSingleNode("MEDIAJOBCOLLECTION/MEDIAJOB/JOBRETRYCOUNT") != null)
+					if (objNavigator.SelectSingleNode("MEDIAJOBCOLLECTION/MEDIAJOB/JOBRETRYCOUNT[text()]") != null)
 					{
 						JobRetryCount = Convert.ToInt32(objNavigator.SelectSingleNode("MEDIAJOBCOLLECTION/MEDIAJOB/JOBRETRYCOUNT").Value);
 					}
