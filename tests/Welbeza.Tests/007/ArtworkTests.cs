@@ -1,6 +1,9 @@
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Web.UI;
+using System.Xml;
 using Welbeza.Solutions.Facade.ArtworkProducerFacade;
 using Welbeza.Tests.Engines;
 using Xunit;
@@ -49,6 +52,30 @@ namespace Welbeza.Tests.Artwork
             ArtworkWorld.Ok(m_World.Artworks().OpenIllustratorSession(strArtworkID, ArtworkWorld.Solution));
         }
     
+        /// <summary>
+        /// J9: two artworks open in the designer: in preview mode the page fetched from its URL holds each one's text; in
+        /// edit mode the HTML holds it, the text tag with its edit handlers (the popup sized by the tenant's artwork
+        /// producer configuration).
+        /// </summary>
+        [Fact]
+        public void TwoArtworksOpenInTheDesignerInBothModes()
+        {
+            foreach (string strHeadline in new string[] { "Spring sale", "Autumn sale" })
+            {
+                string strArtworkID = m_World.NewArtwork(strHeadline);
+                m_World.SetHeadline(strArtworkID, strHeadline);
+
+                using (WebClient objClient = new WebClient())
+                {
+                    Assert.Contains(">" + strHeadline + "<", objClient.DownloadString(m_World.Artworks().setupFormatImage(strArtworkID, m_World.FormatID, "PREVIEWMODE", null)));
+                }
+                XmlElement objTag = (XmlElement)new XmlDocument { InnerXml = m_World.Artworks().setupFormatImage(strArtworkID, m_World.FormatID, "EDITMODE", new Page()) }.SelectSingleNode("//*[@id='ALTAG_TE_Headline']");
+                Assert.Equal(strHeadline, objTag.InnerText);
+                Assert.Equal("javascript:HandleMouseOverTag(this);", objTag.GetAttribute("onmouseover"));
+                Assert.Matches(@"^javascript:TagClk\(this,'\d+', 'TEXT', 'false','600','400'\);$", objTag.GetAttribute("onclick"));
+            }
+        }
+
         /// <summary>
         /// The tag values of an artwork id that is not a number come back from the service as error XML.
         /// </summary>
