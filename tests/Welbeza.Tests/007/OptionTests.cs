@@ -1,4 +1,5 @@
 using Welbeza.Solutions.Facade.ArtworkProducerFacade;
+using Welbeza.Tests.DAM;
 using Welbeza.Tests.Engines;
 using Xunit;
 
@@ -35,6 +36,43 @@ namespace Welbeza.Tests.Artwork
             ArtworkWorld.Ok(m_World.Artworks().AutoPopulateOptions(strArtworkID, null, "OPTIONS", out bPopulated));
             Assert.True(bPopulated);
             Assert.Equal("Hello", Value(strArtworkID, "TEXTELEMENTACTUALVALUE"));
+        }
+
+        /// <summary>
+        /// J11: a graphic tag whose options are the DAM assets with the artwork's keywords (the tenant's taxonomy filter
+        /// Keywords: XMP keywords holding the artwork's description), for two artworks: each one's taxonomy input and
+        /// form search hold its description, the tag's form shows the filter, and its DAM search and options find the
+        /// asset with those keywords alone.
+        /// </summary>
+        [Fact]
+        public void ATagsTaxonomyComesBackForTwoArtworks()
+        {
+            Welbeza.Solutions.Facade.ArtworkProducerFacade.ArtworkProducerFacade objFacade = m_World.Facade(new Welbeza.Solutions.Facade.ArtworkProducerFacade.ArtworkProducerFacade(
+                m_World.SessionID, m_World.UserID, "SampleTenant", "English", ArtworkWorld.Solution));
+            string strHidden = "<TAGCONFIGURATION><SPECIFICFILTERS><FILTER Name='Keywords' DisplayMode='Hidden'/></SPECIFICFILTERS></TAGCONFIGURATION>", strFoundXML;
+            foreach (string strSeason in new string[] { "spring", "autumn" })
+            {
+                string strKeyword = strSeason + System.Guid.NewGuid().ToString("N").Substring(0, 8), strArtworkID = m_World.NewArtwork(strSeason), strFormConfigurationXML;
+                string strAssetXML = DAMWorld.Get.AssetXML(strKeyword).Replace("</DIGITALASSET>", "<DIGITALASSET_XMPINFO TYPE='RELATION'><XMPINFO><KEYWORDS>photo; " + strKeyword +
+                    "</KEYWORDS></XMPINFO></DIGITALASSET_XMPINFO></DIGITALASSET>");
+                string strArtworkXML = "<ARTWORK><ARTWORKID>" + strArtworkID + "</ARTWORKID><ARTWORKDESCRIPTION>" + strKeyword + "</ARTWORKDESCRIPTION></ARTWORK>";
+                string strSearchXML = "<SEARCH><TARGETOBJECT>DIGITALASSET</TARGETOBJECT><TARGETOBJECTTYPE>ENTITY</TARGETOBJECTTYPE><TARGETENTITY><FILTERLIST></FILTERLIST></TARGETENTITY>" +
+                    "<SESSIONINFO Language='English' TenantName='SampleTenant' UserID='" + m_World.UserID + "' SessionID='" + m_World.SessionID + "'/></SEARCH>";
+                int iFilters = 1;
+                DAMWorld.Ok(DAMWorld.Get.Service().CreateDigitalAsset(false, ref strAssetXML));
+                ArtworkWorld.Ok(m_World.Artworks().UpdateArtwork(ref strArtworkXML, false));
+
+                objFacade.PrepareTaxonomyInputXML(strArtworkID, "ARTWORK");
+                ArtworkWorld.Ok(objFacade.GetFormRelatedSearchOutputXML(strArtworkID, "ARTWORK", out strFoundXML));
+                Assert.Equal(strKeyword, ArtworkWorld.Text(strFoundXML, "ARTWORKCOLLECTION/ARTWORK/ARTWORKDESCRIPTION"));
+                ArtworkWorld.Ok(objFacade.PrepareFormConfiguration(null, strArtworkID, strHidden.Replace("Hidden", "Edit"), out strFormConfigurationXML));
+                Assert.Equal("KEYWORDS", ArtworkWorld.Text(strFormConfigurationXML, "Form/Section/Column/Field[@Name='Keywords'][@RELATIONSHIPNAME='DIGITALASSET_XMPINFO']/@FIELDNAME"));
+                objFacade.GetDAMSearchXML(null, strArtworkID, "ALTAG_GE_Logo", strHidden, "", ref iFilters, ref strSearchXML);
+                ArtworkWorld.Ok(objFacade.GetOptions(strSearchXML, out strFoundXML));
+                Assert.Equal(DAMWorld.Text(strAssetXML, "DIGITALASSET/DIGITALASSETID"), ArtworkWorld.Text(strFoundXML, "DIGITALASSETCOLLECTION[count(DIGITALASSET)=1]/DIGITALASSET/DIGITALASSETID"));
+                ArtworkWorld.Ok(objFacade.GetOptions(null, strArtworkID, "ALTAG_GE_Logo", strHidden, out strFoundXML));
+                Assert.Equal(DAMWorld.Text(strAssetXML, "DIGITALASSET/DIGITALASSETID"), ArtworkWorld.Text(strFoundXML, "DIGITALASSETCOLLECTION[count(DIGITALASSET)=1]/DIGITALASSET/DIGITALASSETID"));
+            }
         }
 
         /// <summary>
