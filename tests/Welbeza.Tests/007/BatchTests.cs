@@ -15,8 +15,8 @@ namespace Welbeza.Tests.Artwork
 
         /// <summary>
         /// J13: the Excel template of a format is made, an artwork row is filled in, the workbook is read into an
-        /// artwork collection, and a batch job makes its artworks and hands BatchArtworkGeneration.xml to the media
-        /// processor.
+        /// artwork collection (the grid's rows hold it), and a batch job makes its artworks and hands
+        /// BatchArtworkGeneration.xml to the media processor.
         /// </summary>
         [Fact]
         public void ABatchOfArtworksIsMadeFromAnExcelFile()
@@ -46,6 +46,7 @@ namespace Welbeza.Tests.Artwork
             Assert.True(objFacade.ValidateFormatExcel(objFormats, strExcelPath));
             string strArtworksXML = objFacade.GenerateArtworkCollectionXMLFromExcel(strExcelPath);
             Assert.Equal("Autumn", ArtworkWorld.Text(strArtworksXML, "ARTWORKCOLLECTION/ARTWORK[ARTWORKNAME='Batch leaflet']/*[starts-with(name(), 'ALTE_')]"));
+            Assert.Equal("Autumn", ArtworkWorld.Text(objFacade.GenerateGridXMLFromArtworkCollectionXML(strArtworksXML), "ARTWORKCOLLECTION/ARTWORK[ARTWORKNAME='Batch leaflet']/*[starts-with(name(), 'ALTE_')]"));
 
             ArtworkWorld.Ok(objJobs.CreateArtworkJob(ref strJobXML));
             string strJobID = ArtworkWorld.Text(strJobXML, "ARTWORKJOB/JOBID");
