@@ -75,6 +75,25 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
+        /// The element group widget's form: an empty group's form in CREATE mode, and a format's default group with its
+        /// name in EDIT mode.
+        /// </summary>
+        [Fact]
+        public void TheElementGroupFormAnswersCreateAndEdit()
+        {
+            ElementGroupFacade objGroups = m_World.Facade(new ElementGroupFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English"));
+            string strPageID, strGroupID, strDataXML, strFormInputXML;
+            List<ObjectInfo> objInfoList;
+            m_World.NewHTMLFormat("Grouped", out strPageID, out strGroupID);
+
+            ArtworkWorld.Ok(objGroups.GetElementGroup(null, "CREATE", out strDataXML, out strFormInputXML, out objInfoList));
+            Assert.Equal("", ArtworkWorld.Text(strFormInputXML, "FORM[@NAME='ElementGroup_Details'][@MODE='CREATE']/FIELD[@DATAFIELD='ELEMENTGROUPNAME']"));
+            ArtworkWorld.Ok(objGroups.GetElementGroup(strGroupID, "EDIT", out strDataXML, out strFormInputXML, out objInfoList));
+            Assert.Equal("Grouped Group", ArtworkWorld.Text(strFormInputXML, "FORM[@MODE='EDIT']/FIELD[@DATAFIELD='ELEMENTGROUPNAME']"));
+            Assert.Equal(strGroupID, objInfoList[0].ObjectID);
+        }
+
+        /// <summary>
         /// Empty input to the element facades is refused with their error XML before any service call.
         /// </summary>
         [Fact]
