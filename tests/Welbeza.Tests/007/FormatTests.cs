@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Xml;
+using System.Xml.XPath;
 using Welbeza.CustomControls;
 using Welbeza.Solutions.Facade.ArtworkProducerFacade;
 using Welbeza.Solutions.Facade.CommonFacade;
@@ -133,6 +134,32 @@ namespace Welbeza.Tests.Artwork
             Assert.StartsWith("/SampleTenant/ArtworkProducer/ASPX/Customize.aspx?", objSection.GetAttribute("URL"));
             string strParam = System.Web.HttpUtility.ParseQueryString(new System.Uri("http://host" + objSection.GetAttribute("URL")).Query)["Param"];
             Assert.Contains("PageId=" + strPageID, new ALCommon().DecryptURL(strParam));
+        }
+
+        /// <summary>
+        /// J18: the task pane of an artwork from each form of CreateTaskPaneXML: the artwork's own section first, selected,
+        /// with its title (the tenant's text "Name your artwork", or the caller's), then the format's pages.
+        /// </summary>
+        [Fact]
+        public void TheTaskPaneOverloadsPutTheArtworkBeforeItsPages()
+        {
+            FormatFacade objFacade = m_World.Facade(new FormatFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English"));
+            string strArtworkID = m_World.NewArtwork("Task pane"), strFormatID = m_World.FormatID;
+            string[] strTaskPanes = new string[4];
+
+            ArtworkWorld.Ok(objFacade.CreateTaskPaneXML("Pages", "EDITAD", null, strFormatID, strArtworkID, "EDIT", "Customize.aspx", "URL", null, ref strTaskPanes[0]));
+            ArtworkWorld.Ok(objFacade.CreateTaskPaneXML("Pages", "EDITAD", strFormatID, strArtworkID, "EDIT", "URL", null, "PARTNER_NAME", "1", "0", "Your artwork", "Choices", "Partner",
+                "Photo", "Customize.aspx", "", ref strTaskPanes[1]));
+            ArtworkWorld.Ok(objFacade.CreateTaskPaneXML("Pages", "EDITAD", ArtworkWorld.Solution, strFormatID, strArtworkID, "EDIT", "1", null, null, "Customize.aspx", ref strTaskPanes[2]));
+            ArtworkWorld.Ok(objFacade.CreateTaskPaneXML("Pages", "EDITAD", null, ArtworkWorld.Solution, strFormatID, strArtworkID, "EDIT", "1", null, null, "Customize.aspx", "URL", null,
+                "FALSE", "", ref strTaskPanes[3]));
+            string[] strTitles = { "Name your artwork", "Your artwork", "Name Your Ad", "Name Your Artwork" };
+            for (int i = 0; i < 4; i++)
+            {
+                XPathNavigator objSections = new XPathDocument(new System.IO.StringReader(strTaskPanes[i])).CreateNavigator().SelectSingleNode("TaskPanes/TaskPane/TaskPaneDetails");
+                Assert.Equal(strTitles[i], objSections.SelectSingleNode("Section[1][@Selected='true']/Text/@Title").Value);
+                Assert.Contains("Customize.aspx", objSections.SelectSingleNode("Section[last()]/@URL").Value);
+            }
         }
     }
 }
