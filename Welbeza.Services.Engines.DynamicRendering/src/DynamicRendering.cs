@@ -11,8 +11,9 @@ namespace Welbeza.Services.Engines
 {
     /// <summary>
     /// Renders an image into another format, size and resolution, after the actions of ActionListInformation
-    /// (&lt;ACTIONLIST&gt;&lt;ACTION SEQUENCENUMBER='1' NAME='crop' ARGUMENT='WxH+X+Y'/&gt;&lt;/ACTIONLIST&gt;), with System.Drawing on
-    /// this machine. It reads and writes JPEG, PNG, GIF, BMP and TIFF (the resolution is written for JPEG, PNG and
+    /// (&lt;ACTIONLIST&gt;&lt;ACTION SEQUENCENUMBER='1' NAME='crop' ARGUMENT='WxH+X+Y'/&gt;&lt;/ACTIONLIST&gt;; also resize 'WxH',
+    /// flip '0' left to right or '1' top to bottom, rotate by degrees clockwise), with System.Drawing on this machine.
+    /// It reads and writes JPEG, PNG, GIF, BMP and TIFF (the resolution is written for JPEG, PNG and
     /// BMP; GIF has none, and a TIFF keeps what libgdiplus writes); an image is already flat, so the flatten
     /// condition of ProcessingConditions changes nothing. UseMediaProcessor (rendering by the media server's processor)
     /// is kept, but the rendering always runs here.
@@ -56,28 +57,45 @@ namespace Welbeza.Services.Engines
                 }
                 foreach (XmlElement objAction in Actions())
                 {
-                    Match objGeometry = Regex.Match(objAction.GetAttribute("ARGUMENT"), @"^(\d+)x(\d+)([+-]\d+)([+-]\d+)$");
-                    if (string.Compare(objAction.GetAttribute("NAME"), "crop", true) != 0 || !objGeometry.Success)
+                    Match objGeometry = Regex.Match(objAction.GetAttribute("ARGUMENT"), @"^(\d+)x(\d+)(([+-]\d+)([+-]\d+))?$");
+                    double dAngle;
+                    switch (objAction.GetAttribute("NAME").ToLower())
                     {
-                        objError.AppendError("DYNAMICRENDERING_ACTIONNOTSUPPORTED", GetType().ToString(), "Render", "The action " + objAction.OuterXml + " is not supported.");
-                        return objError.ErrorCollectionXML;
+                        case "crop":
+                            if (objGeometry.Groups[3].Success)
+                            {
+                                Rectangle objArea = Rectangle.Intersect(new Rectangle(0, 0, objImage.Width, objImage.Height), new Rectangle(int.Parse(objGeometry.Groups[4].Value),
+                                    int.Parse(objGeometry.Groups[5].Value), int.Parse(objGeometry.Groups[1].Value), int.Parse(objGeometry.Groups[2].Value)));
+                                objImage = Replace(objImage, objImage.Clone(objArea, objImage.PixelFormat));
+                                continue;
+                            }
+                            break;
+                        case "resize":
+                            if (objGeometry.Success && !objGeometry.Groups[3].Success)
+                            {
+                                objImage = Replace(objImage, Scaled(objImage, int.Parse(objGeometry.Groups[1].Value), int.Parse(objGeometry.Groups[2].Value)));
+                                continue;
+                            }
+                            break;
+                        case "flip":
+                            objImage = Replace(objImage, Flipped(objImage, objAction.GetAttribute("ARGUMENT") == "0"));
+                            continue;
+                        case "rotate":
+                            if (double.TryParse(objAction.GetAttribute("ARGUMENT"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dAngle))
+                            {
+                                objImage = Replace(objImage, Rotated(objImage, dAngle));
+                                continue;
+                            }
+                            break;
                     }
-                    Rectangle objArea = Rectangle.Intersect(new Rectangle(0, 0, objImage.Width, objImage.Height), new Rectangle(int.Parse(objGeometry.Groups[3].Value),
-                        int.Parse(objGeometry.Groups[4].Value), int.Parse(objGeometry.Groups[1].Value), int.Parse(objGeometry.Groups[2].Value)));
-                    objImage = Replace(objImage, objImage.Clone(objArea, objImage.PixelFormat));
+                    objError.AppendError("DYNAMICRENDERING_ACTIONNOTSUPPORTED", GetType().ToString(), "Render", "The action " + objAction.OuterXml + " is not supported.");
+                    return objError.ErrorCollectionXML;
                 }
                 if (TargetHeight > 0 || TargetWidth > 0)
                 {
                     int iWidth = TargetWidth > 0 ? TargetWidth : Math.Max(1, (int)Math.Round((double)objImage.Width * TargetHeight / objImage.Height));
                     int iHeight = TargetHeight > 0 ? TargetHeight : Math.Max(1, (int)Math.Round((double)objImage.Height * TargetWidth / objImage.Width));
-                    Bitmap objResized = new Bitmap(iWidth, iHeight);
-                    using (Graphics objGraphics = Graphics.FromImage(objResized))
-                    {
-                        objGraphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-                        objGraphics.DrawImage(objImage, 0, 0, iWidth, iHeight);
-                    }
-                    objResized.SetResolution(objImage.HorizontalResolution, objImage.VerticalResolution);
-                    objImage = Replace(objImage, objResized);
+                    objImage = Replace(objImage, Scaled(objImage, iWidth, iHeight));
                 }
                 if (TargetDPI > 0)
                 {
@@ -199,6 +217,54 @@ namespace Welbeza.Services.Engines
                 }
             }
             return ~uiCrc;
+        }
+
+        /// <summary>
+        /// The image drawn at Width by Height, keeping its resolution.
+        /// </summary>
+        private static Bitmap Scaled(Bitmap Image, int Width, int Height)
+        {
+            Bitmap objResized = new Bitmap(Width, Height);
+            using (Graphics objGraphics = Graphics.FromImage(objResized))
+            {
+                objGraphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+                objGraphics.DrawImage(Image, 0, 0, Width, Height);
+            }
+            objResized.SetResolution(Image.HorizontalResolution, Image.VerticalResolution);
+            return objResized;
+        }
+
+        /// <summary>
+        /// The image mirrored left to right (Horizontal) or top to bottom. Drawn, as RotateFlip's flips leave the image as
+        /// it was on libgdiplus.
+        /// </summary>
+        private static Bitmap Flipped(Bitmap Image, bool Horizontal)
+        {
+            Bitmap objFlipped = new Bitmap(Image.Width, Image.Height);
+            using (Graphics objGraphics = Graphics.FromImage(objFlipped))
+            {
+                objGraphics.DrawImage(Image, Horizontal ? new Point[] { new Point(Image.Width, 0), new Point(0, 0), new Point(Image.Width, Image.Height) } :
+                    new Point[] { new Point(0, Image.Height), new Point(Image.Width, Image.Height), new Point(0, 0) });
+            }
+            objFlipped.SetResolution(Image.HorizontalResolution, Image.VerticalResolution);
+            return objFlipped;
+        }
+
+        /// <summary>
+        /// The image turned Angle degrees clockwise, on a canvas that holds it whole (its corners left transparent).
+        /// </summary>
+        private static Bitmap Rotated(Bitmap Image, double Angle)
+        {
+            double dCos = Math.Abs(Math.Cos(Angle * Math.PI / 180)), dSin = Math.Abs(Math.Sin(Angle * Math.PI / 180));
+            Bitmap objRotated = new Bitmap((int)Math.Round(Image.Width * dCos + Image.Height * dSin), (int)Math.Round(Image.Width * dSin + Image.Height * dCos));
+            using (Graphics objGraphics = Graphics.FromImage(objRotated))
+            {
+                objGraphics.TranslateTransform(objRotated.Width / 2f, objRotated.Height / 2f);
+                objGraphics.RotateTransform((float)Angle);
+                objGraphics.DrawImage(Image, -Image.Width / 2f, -Image.Height / 2f, Image.Width, Image.Height);
+            }
+            objRotated.SetResolution(Image.HorizontalResolution, Image.VerticalResolution);
+            return objRotated;
         }
 
         private static Bitmap Replace(Bitmap Old, Bitmap New)

@@ -1,7 +1,10 @@
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.IO.Compression;
 using System.Threading;
 using System.Xml;
+using System.Xml.XPath;
 using Welbeza.Solutions.Facade.ArtworkProducerFacade;
 using Welbeza.Tests.Engines;
 using Xunit;
@@ -31,6 +34,36 @@ namespace Welbeza.Tests.Artwork
             string strReorderXML = "<ARTWORKPAGE><ARTWORKPAGEID>" + strPageID + "</ARTWORKPAGEID><ARTWORKPAGEORDER>3</ARTWORKPAGEORDER></ARTWORKPAGE>";
             ArtworkWorld.Ok(objFacade.ObjectReordering(ref strReorderXML));
             Assert.Equal("3", EngineData.Text(EngineData.Find("ARTWORKPAGE", "ARTWORKPAGEID", strPageID), "ARTWORKPAGECOLLECTION/ARTWORKPAGE/ARTWORKPAGEORDER"));
+        }
+
+        /// <summary>
+        /// J18: an image is flipped, turned and resized in the designer's image editor (processFile, through ALDAMWS's
+        /// rendering): the edited image comes back.
+        /// </summary>
+        [Fact]
+        public void AnImageIsFlippedRotatedAndResized()
+        {
+            string strPath = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + ".png");
+            using (Bitmap objImage = new Bitmap(40, 20))
+            using (Graphics objGraphics = Graphics.FromImage(objImage))
+            {
+                objGraphics.Clear(Color.Blue);
+                objGraphics.FillRectangle(Brushes.Red, 0, 0, 20, 20);
+                objImage.Save(strPath, ImageFormat.Png);
+            }
+            XPathNavigator objActions = new XPathDocument(new StringReader("<ImageActionList><FlipAction Direction='0'/><RotateAction Angle='90'/><ResizeAction width='10' height='20'/>" +
+                "</ImageActionList>")).CreateNavigator().SelectSingleNode("ImageActionList");
+
+            ArtworkWorld.Ok(m_World.Facade(new Welbeza.Solutions.Facade.ArtworkProducerFacade.ArtworkProducerFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English",
+                ArtworkWorld.Solution)).processFile(ref strPath, objActions, "PNG", "LOCAL"));
+            // The left half was red: flipped to the right, then turned down to the bottom
+            using (FileStream objStream = new FileStream(strPath, FileMode.Open))
+            using (Bitmap objResult = new Bitmap(objStream))
+            {
+                Assert.Equal(new Size(10, 20), objResult.Size);
+                Assert.Equal(Color.Blue.ToArgb(), objResult.GetPixel(5, 3).ToArgb());
+                Assert.Equal(Color.Red.ToArgb(), objResult.GetPixel(5, 16).ToArgb());
+            }
         }
 
         /// <summary>
