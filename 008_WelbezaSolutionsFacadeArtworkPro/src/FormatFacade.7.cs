@@ -215,10 +215,10 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                                                 <IMPORTERROR>{1}</IMPORTERROR>
                                         </FORMATIMPORTSTATUS>", Status, Error);
                 string strTempPath = ALSolutionCommon.GetTempPath(this.SessionID);
-                // FormatToImport is joined onto the temp path as it stands. A name holding "..\"
+                // FormatToImport is joined onto the session's temp folder as it stands. A name holding "..\"
                 // or a rooted path could therefore resolve outside the session's temp folder,
                 // which the check below rejects.
-                string strStatusFile = strTempPath + FormatToImport + "_Status.xml";
+                string strStatusFile = strTempPath + "\\" + FormatToImport + "_Status.xml";
                 if (!IsPathInsideFolder(strTempPath, strStatusFile))
                 {
                     throw new ArgumentException("The format name does not form a valid status file name.");
@@ -293,8 +293,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 // The status is marked as processing before any existing ExportStatus.xml in the
                 // session's temp folder is deleted.
                 UpdateExportStatusXML("Processing....");
-                if (File.Exists(ALSolutionCommon.GetTempPath(this.SessionID) + "ExportStatus.xml")) 
-                    File.Delete(ALSolutionCommon.GetTempPath(this.SessionID) + "ExportStatus.xml");
+                if (File.Exists(ALSolutionCommon.GetTempPath(this.SessionID) + "\\ExportStatus.xml")) 
+                    File.Delete(ALSolutionCommon.GetTempPath(this.SessionID) + "\\ExportStatus.xml");
 
                 // Placeholders {0} to {4} are language, tenant, user, the second Params entry and
                 // session. Authorization is turned off, and the search walks pages, element

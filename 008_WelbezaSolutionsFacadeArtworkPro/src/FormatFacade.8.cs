@@ -430,7 +430,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 oStatus.AppendFormat(@"<FORMATEXPORTSTATUS>
                                     <EXPORTSTATUS>{0}</EXPORTSTATUS>
                                     </FORMATEXPORTSTATUS>", FStatus);
-                File.WriteAllText(ALSolutionCommon.GetTempPath(SessionID) + @"ExportStatus.xml", oStatus.ToString());
+                File.WriteAllText(ALSolutionCommon.GetTempPath(SessionID) + @"\ExportStatus.xml", oStatus.ToString());
 
             }
             catch (Exception Ex)

@@ -40,7 +40,8 @@ namespace Welbeza.Tests.Artwork
         /// <summary>
         /// J6: a format is exported to a zip in the background, then downloaded to another, each holding its template,
         /// which the format keeps; the zip is imported again as a new format of the design with the same tags, and the
-        /// new format and the first each keep a template of their own.
+        /// new format and the first each keep a template of their own. The export's and the import's status files are
+        /// read back from the session's temp folder.
         /// </summary>
         [Fact]
         public void AFormatIsExportedAndImportedAgain()
@@ -49,7 +50,7 @@ namespace Welbeza.Tests.Artwork
             string strPageID, strGroupID, strZipPath = null, strDownloadZip = null, strFormatXML;
             string strFormatName = "Export " + System.Guid.NewGuid().ToString("N").Substring(0, 8);
             string strFormatID = m_World.NewHTMLFormat(strFormatName, out strPageID, out strGroupID);
-            string strTemplate = StoredTemplate(strFormatID);
+            string strTemplate = StoredTemplate(strFormatID), strSessionTemp = Welbeza.Solutions.ALSolutionCommon.GetTempPath(m_World.SessionID);
             int iMaxCount;
 
             string strRequestID = objFacade.ExportFormat(strFormatID);
@@ -60,6 +61,7 @@ namespace Welbeza.Tests.Artwork
                 eExport = objFacade.GetExportFormatStatus(strRequestID, strFormatID, out strZipPath);
             }
             Assert.Equal(FormatFacade.FormatExportStatus.Done, eExport);
+            Assert.Contains("<EXPORTSTATUS>", File.ReadAllText(strSessionTemp + "/ExportStatus.xml"));
             strRequestID = objFacade.DownloadFormatFiles(strFormatID);
             FormatFacade.FormatDownloadStatus eDownload = FormatFacade.FormatDownloadStatus.RetrivingFormatFiles;
             for (int i = 0; i < 100 && eDownload != FormatFacade.FormatDownloadStatus.Done && eDownload != FormatFacade.FormatDownloadStatus.Error; i++)
@@ -81,6 +83,7 @@ namespace Welbeza.Tests.Artwork
                 eImport = objFacade.GetImportFormatStatus(strRequestID);
             }
             Assert.Equal(FormatFacade.FormatImportStatus.Done, eImport);
+            Assert.Contains("<IMPORTSTATUS>Done</IMPORTSTATUS>", File.ReadAllText(strSessionTemp + "/" + strFormatName.Replace(' ', '_') + "_Status.xml"));
             ArtworkWorld.Ok(objFacade.GetAllFormats("<SEARCH><TARGETOBJECT>FORMAT</TARGETOBJECT><TARGETOBJECTTYPE>ENTITY</TARGETOBJECTTYPE><FILTERLIST><FILTER><FIELDNAME>FORMATNAME</FIELDNAME>" +
                 "<OPERATOR>EQUALTO</OPERATOR><FIELDVALUE>" + strFormatName + "</FIELDVALUE><NAVIGATIONPATH>FORMAT</NAVIGATIONPATH></FILTER></FILTERLIST></SEARCH>", null, out strFormatXML));
             string strImportedID = ArtworkWorld.Text(strFormatXML, "FORMATCOLLECTION/FORMAT[FORMATID!='" + strFormatID + "']/FORMATID");
