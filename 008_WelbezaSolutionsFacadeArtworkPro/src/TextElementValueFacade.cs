@@ -234,7 +234,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                                 else if ((TEValueInputStr.ToUpper()).Contains((ActualText).ToUpper()))
                                 {
                                     if (RepString != null)
-                                        TEValueInputStr = TEValueInputStr.Replace(ActualText, RepString);
+                                        TEValueInputStr = System.Text.RegularExpressions.Regex.Replace(TEValueInputStr, System.Text.RegularExpressions.Regex.Escape(ActualText), objMatch => RepString, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                                 }
 
                             }

@@ -95,6 +95,20 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
+        /// A replaceable text of a text value matched without case (no ISCASESENSETIVE TRUE) is replaced as it is written.
+        /// </summary>
+        [Fact]
+        public void AReplaceableTextIsReplacedWithoutCase()
+        {
+            string strReplaced = null;
+            XPathNavigator objTexts = new XPathDocument(new System.IO.StringReader("<ReplacableStrings><ReplacableString><ACTUALTEXT>world</ACTUALTEXT>" +
+                "<REPLACABLETEXT>Earth</REPLACABLETEXT></ReplacableString></ReplacableStrings>")).CreateNavigator();
+
+            ArtworkWorld.Ok(new TextElementValueFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English").GetReplacableText(objTexts, "Hello WORLD, hello world", "CONTAINS", ref strReplaced));
+            Assert.Equal("Hello Earth, hello Earth", strReplaced);
+        }
+
+        /// <summary>
         /// Empty input to the element facades is refused with their error XML before any service call.
         /// </summary>
         [Fact]
