@@ -298,8 +298,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             string strLangXPath = "'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ'";
             DisplayStatus = null;
 
-            Key = EntityType + "_" + base.SolutionName + "_" + ActualStatus;
-            // The display status is cached per entity type, solution and actual status. The cache
+            Key = TenantName + "_" + EntityType + "_" + base.SolutionName + "_" + ActualStatus;
+            // The display status is cached per tenant, entity type, solution and actual status. The cache
             // entry depends on the status file, so editing the file refreshes it.
             if (!CacheManager.IsCached(Key))
             {
