@@ -3,6 +3,9 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using Welbeza.Services.Engines.ArtworkProducerEngine;
+using System.Net;
+using System.Web.UI;
+using System.Xml;
 using Welbeza.Solutions.Facade.ArtworkProducerFacade;
 using Welbeza.Tests.Engines;
 using Xunit;
@@ -70,6 +73,30 @@ namespace Welbeza.Tests.Artwork
             Assert.False(Directory.Exists(Path.Combine(ConfigurationManager.AppSettings["AP_ArtworkCachePath"], "SampleTenant", strDeletedID)));
             Assert.True(Directory.Exists(Path.Combine(ConfigurationManager.AppSettings["AP_ArtworkCachePath"], "SampleTenant", strKeptID)));
             Assert.NotNull(new ArtworkProducerCache(ulong.Parse(m_World.UserID), "English", "NoSuchTenant").CleanUpArtwokCache());
+        }
+
+        /// <summary>
+        /// J9: two artworks open in the designer: in preview mode the page fetched from its URL holds each one's text; in
+        /// edit mode the HTML holds it, the text tag with its edit handlers (the popup sized by the tenant's artwork
+        /// producer configuration).
+        /// </summary>
+        [Fact]
+        public void TwoArtworksOpenInTheDesignerInBothModes()
+        {
+            foreach (string strHeadline in new string[] { "Spring sale", "Autumn sale" })
+            {
+                string strArtworkID = m_World.NewArtwork(strHeadline);
+                m_World.SetHeadline(strArtworkID, strHeadline);
+
+                using (WebClient objClient = new WebClient())
+                {
+                    Assert.Contains(">" + strHeadline + "<", objClient.DownloadString(m_World.Artworks().setupFormatImage(strArtworkID, m_World.FormatID, "PREVIEWMODE", null)));
+                }
+                XmlElement objTag = (XmlElement)new XmlDocument { InnerXml = m_World.Artworks().setupFormatImage(strArtworkID, m_World.FormatID, "EDITMODE", new Page()) }.SelectSingleNode("//*[@id='ALTAG_TE_Headline']");
+                Assert.Equal(strHeadline, objTag.InnerText);
+                Assert.Equal("javascript:HandleMouseOverTag(this);", objTag.GetAttribute("onmouseover"));
+                Assert.Matches(@"^javascript:TagClk\(this,'\d+', 'TEXT', 'false','600','400'\);$", objTag.GetAttribute("onclick"));
+            }
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Xml;
+using System.Xml.XPath;
 using Welbeza.CustomControls;
 using Welbeza.Services.Engines.ArtworkProducerEngine;
 using Welbeza.Solutions.Facade.ArtworkProducerFacade;
@@ -106,6 +107,39 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
+        /// The element group widget's form: an empty group's form in CREATE mode, and a format's default group with its
+        /// name in EDIT mode.
+        /// </summary>
+        [Fact]
+        public void TheElementGroupFormAnswersCreateAndEdit()
+        {
+            ElementGroupFacade objGroups = m_World.Facade(new ElementGroupFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English"));
+            string strPageID, strGroupID, strDataXML, strFormInputXML;
+            List<ObjectInfo> objInfoList;
+            m_World.NewHTMLFormat("Grouped", out strPageID, out strGroupID);
+
+            ArtworkWorld.Ok(objGroups.GetElementGroup(null, "CREATE", out strDataXML, out strFormInputXML, out objInfoList));
+            Assert.Equal("", ArtworkWorld.Text(strFormInputXML, "FORM[@NAME='ElementGroup_Details'][@MODE='CREATE']/FIELD[@DATAFIELD='ELEMENTGROUPNAME']"));
+            ArtworkWorld.Ok(objGroups.GetElementGroup(strGroupID, "EDIT", out strDataXML, out strFormInputXML, out objInfoList));
+            Assert.Equal("Grouped Group", ArtworkWorld.Text(strFormInputXML, "FORM[@MODE='EDIT']/FIELD[@DATAFIELD='ELEMENTGROUPNAME']"));
+            Assert.Equal(strGroupID, objInfoList[0].ObjectID);
+        }
+
+        /// <summary>
+        /// A replaceable text of a text value matched without case (no ISCASESENSETIVE TRUE) is replaced as it is written.
+        /// </summary>
+        [Fact]
+        public void AReplaceableTextIsReplacedWithoutCase()
+        {
+            string strReplaced = null;
+            XPathNavigator objTexts = new XPathDocument(new System.IO.StringReader("<ReplacableStrings><ReplacableString><ACTUALTEXT>world</ACTUALTEXT>" +
+                "<REPLACABLETEXT>Earth</REPLACABLETEXT></ReplacableString></ReplacableStrings>")).CreateNavigator();
+
+            ArtworkWorld.Ok(new TextElementValueFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English").GetReplacableText(objTexts, "Hello WORLD, hello world", "CONTAINS", ref strReplaced));
+            Assert.Equal("Hello Earth, hello Earth", strReplaced);
+        }
+
+        /// <summary>
         /// Empty input to the element facades is refused with their error XML before any service call.
         /// </summary>
         [Fact]
@@ -145,6 +179,32 @@ namespace Welbeza.Tests.Artwork
             Assert.StartsWith("/SampleTenant/ArtworkProducer/ASPX/Customize.aspx?", objSection.GetAttribute("URL"));
             string strParam = System.Web.HttpUtility.ParseQueryString(new System.Uri("http://host" + objSection.GetAttribute("URL")).Query)["Param"];
             Assert.Contains("PageId=" + strPageID, new ALCommon().DecryptURL(strParam));
+        }
+
+        /// <summary>
+        /// J18: the task pane of an artwork from each form of CreateTaskPaneXML: the artwork's own section first, selected,
+        /// with its title (the tenant's text "Name your artwork", or the caller's), then the format's pages.
+        /// </summary>
+        [Fact]
+        public void TheTaskPaneOverloadsPutTheArtworkBeforeItsPages()
+        {
+            FormatFacade objFacade = m_World.Facade(new FormatFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English"));
+            string strArtworkID = m_World.NewArtwork("Task pane"), strFormatID = m_World.FormatID;
+            string[] strTaskPanes = new string[4];
+
+            ArtworkWorld.Ok(objFacade.CreateTaskPaneXML("Pages", "EDITAD", null, strFormatID, strArtworkID, "EDIT", "Customize.aspx", "URL", null, ref strTaskPanes[0]));
+            ArtworkWorld.Ok(objFacade.CreateTaskPaneXML("Pages", "EDITAD", strFormatID, strArtworkID, "EDIT", "URL", null, "PARTNER_NAME", "1", "0", "Your artwork", "Choices", "Partner",
+                "Photo", "Customize.aspx", "", ref strTaskPanes[1]));
+            ArtworkWorld.Ok(objFacade.CreateTaskPaneXML("Pages", "EDITAD", ArtworkWorld.Solution, strFormatID, strArtworkID, "EDIT", "1", null, null, "Customize.aspx", ref strTaskPanes[2]));
+            ArtworkWorld.Ok(objFacade.CreateTaskPaneXML("Pages", "EDITAD", null, ArtworkWorld.Solution, strFormatID, strArtworkID, "EDIT", "1", null, null, "Customize.aspx", "URL", null,
+                "FALSE", "", ref strTaskPanes[3]));
+            string[] strTitles = { "Name your artwork", "Your artwork", "Name Your Ad", "Name Your Artwork" };
+            for (int i = 0; i < 4; i++)
+            {
+                XPathNavigator objSections = new XPathDocument(new System.IO.StringReader(strTaskPanes[i])).CreateNavigator().SelectSingleNode("TaskPanes/TaskPane/TaskPaneDetails");
+                Assert.Equal(strTitles[i], objSections.SelectSingleNode("Section[1][@Selected='true']/Text/@Title").Value);
+                Assert.Contains("Customize.aspx", objSections.SelectSingleNode("Section[last()]/@URL").Value);
+            }
         }
     }
 }

@@ -40,7 +40,8 @@ namespace Welbeza.Tests.Artwork
         /// <summary>
         /// J6: a format with an option set is exported to a zip in the background, then downloaded to another, each holding
         /// its template, which the format keeps; the zip is imported again as a new format of the design with the same tags
-        /// and option set, and the new format and the first each keep a template of their own.
+        /// and option set, and the new format and the first each keep a template of their own. The export's and the import's
+        /// status files are read back from the session's temp folder.
         /// </summary>
         [Fact]
         public void AFormatIsExportedAndImportedAgain()
@@ -50,6 +51,7 @@ namespace Welbeza.Tests.Artwork
             string strFormatName = "Export " + System.Guid.NewGuid().ToString("N").Substring(0, 8);
             string strFormatID = m_World.NewHTMLFormat(strFormatName, out strPageID, out strGroupID);
             string strTemplate = StoredTemplate(strFormatID), strFieldsXML = null, strSetsXML;
+            string strSessionTemp = Welbeza.Solutions.ALSolutionCommon.GetTempPath(m_World.SessionID);
             SetCollectionFacade objSets = m_World.Facade(new SetCollectionFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English"));
             int iMaxCount;
 
@@ -67,6 +69,7 @@ namespace Welbeza.Tests.Artwork
                 eExport = objFacade.GetExportFormatStatus(strRequestID, strFormatID, out strZipPath);
             }
             Assert.Equal(FormatFacade.FormatExportStatus.Done, eExport);
+            Assert.Contains("<EXPORTSTATUS>", File.ReadAllText(strSessionTemp + "/ExportStatus.xml"));
             strRequestID = objFacade.DownloadFormatFiles(strFormatID);
             FormatFacade.FormatDownloadStatus eDownload = FormatFacade.FormatDownloadStatus.RetrivingFormatFiles;
             for (int i = 0; i < 100 && eDownload != FormatFacade.FormatDownloadStatus.Done && eDownload != FormatFacade.FormatDownloadStatus.Error; i++)
@@ -88,6 +91,7 @@ namespace Welbeza.Tests.Artwork
                 eImport = objFacade.GetImportFormatStatus(strRequestID);
             }
             Assert.Equal(FormatFacade.FormatImportStatus.Done, eImport);
+            Assert.Contains("<IMPORTSTATUS>Done</IMPORTSTATUS>", File.ReadAllText(strSessionTemp + "/" + strFormatName.Replace(' ', '_') + "_Status.xml"));
             ArtworkWorld.Ok(objFacade.GetAllFormats("<SEARCH><TARGETOBJECT>FORMAT</TARGETOBJECT><TARGETOBJECTTYPE>ENTITY</TARGETOBJECTTYPE><FILTERLIST><FILTER><FIELDNAME>FORMATNAME</FIELDNAME>" +
                 "<OPERATOR>EQUALTO</OPERATOR><FIELDVALUE>" + strFormatName + "</FIELDVALUE><NAVIGATIONPATH>FORMAT</NAVIGATIONPATH></FILTER></FILTERLIST></SEARCH>", null, out strFormatXML));
             string strImportedID = ArtworkWorld.Text(strFormatXML, "FORMATCOLLECTION/FORMAT[FORMATID!='" + strFormatID + "']/FORMATID");
