@@ -15,8 +15,8 @@ namespace Welbeza.Tests.Artwork
 
         /// <summary>
         /// J13: the Excel template of a format is made, an artwork row is filled in, the workbook is read into an
-        /// artwork collection (the grid's rows hold it), and a batch job makes its artworks (its progress stored: one in progress of one) and hands
-        /// BatchArtworkGeneration.xml to the media processor.
+        /// artwork collection (the grid's rows hold it), and a batch job makes its artworks (its progress stored: one in
+        /// progress of one) and hands BatchArtworkGeneration.xml to the media processor.
         /// </summary>
         [Fact]
         public void ABatchOfArtworksIsMadeFromAnExcelFile()
