@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Mail;
+using System.Net.Mime;
+using System.Text;
 using System.Xml;
 using Welbeza.Diagnostic;
 using Welbeza.Framework;
@@ -26,7 +28,9 @@ namespace Welbeza.Services.Engines.NotificationEngine
         /// <summary>
         /// Stores the notification and sends its mails: subject and message are the texts and attributes of SUBJECT and
         /// MESSAGE (one line per text or attribute of a structured MESSAGE); recipients are e-mail addresses (EMAILID),
-        /// users or groups (RECIPIENTID, ISGROUPRECIPIENT) as TO, CC or BCC; FILECOLLECTION/FILE paths are attached.
+        /// users or groups (RECIPIENTID, ISGROUPRECIPIENT) as TO, CC or BCC; FILECOLLECTION/FILE paths are attached, and
+        /// the stored files of NOTIFICATION_MESSAGE/FILECOLLECTION (an object's OBJECTID and FIELDNAME) under FILEDISPLAYNAME;
+        /// NOTIFICATION_CALENDAR_ATTACHMENT is attached as an invitation (text/calendar); READRECIEPT TRUE asks for a read receipt.
         /// </summary>
         public string StampNotification(string NotificationXML)
         {
@@ -63,7 +67,7 @@ namespace Welbeza.Services.Engines.NotificationEngine
                     strErrorXML = PrepareMail(objNotificationDoc, objChannel, ref objMail);
                     if (strErrorXML != null)
                     {
-                        objError.AppendError("NOTIFICATIONENGINE_NOTIFICATION_RECIPIENTREADFAILED", GetType().ToString(), "StampNotification", null, strErrorXML);
+                        objError.AppendError("NOTIFICATIONENGINE_NOTIFICATION_MAILPREPARATIONFAILED", GetType().ToString(), "StampNotification", null, strErrorXML);
                         return objError.ErrorCollectionXML;
                     }
                     using (objMail)
@@ -137,7 +141,55 @@ namespace Welbeza.Services.Engines.NotificationEngine
                 }
                 Mail.Attachments.Add(objAttachment);
             }
+            foreach (XmlElement objFile in NotificationDoc.SelectNodes("NOTIFICATION/NOTIFICATION_MESSAGE/FILECOLLECTION/FILE"))
+            {
+                strErrorXML = strErrorXML ?? AttachStoredFile(objFile, Mail);
+            }
+            if (NotificationDoc.SelectSingleNode("NOTIFICATION/NOTIFICATION_MESSAGE/NOTIFICATION_CALENDAR_ATTACHMENT") != null)
+            {
+                Mail.Attachments.Add(new Attachment(new MemoryStream(Encoding.UTF8.GetBytes(Invitation(NotificationDoc.SelectSingleNode("NOTIFICATION/NOTIFICATION_MESSAGE/NOTIFICATION_CALENDAR_ATTACHMENT")))),
+                    new ContentType("text/calendar; method=REQUEST; charset=utf-8") { Name = "Invitation.ics" }));
+            }
+            if (Text(Channel, "READRECIEPT", "") == "TRUE")
+            {
+                Mail.Headers.Add("Disposition-Notification-To", Mail.From.Address);
+            }
             return strErrorXML;
+        }
+
+        /// <summary>
+        /// Attaches the file stored with the object (OBJECTID) in its field FIELDNAME, as the object manager hands it out
+        /// (PATH\FILEID), under FILEDISPLAYNAME, else the file's stored NAME.
+        /// </summary>
+        private string AttachStoredFile(XmlElement StoredFile, MailMessage Mail)
+        {
+            XmlDocument objFileDoc = new XmlDocument();
+            string strFileXML = "<FILESYSTEM ObjectID='" + Text(StoredFile, "OBJECTID", "") + "'><FILE><FIELDNAME>" + Text(StoredFile, "FIELDNAME", "") + "</FIELDNAME></FILE></FILESYSTEM>";
+            string strErrorXML = new OMInterface(UserID, Language, TenantName).GetFiles(ref strFileXML);
+
+            if (strErrorXML == null)
+            {
+                objFileDoc.LoadXml(strFileXML);
+                Attachment objAttachment = new Attachment(Text(objFileDoc, "FILESYSTEM/FILE/PATH", "") + "\\" + Text(objFileDoc, "FILESYSTEM/FILE/FILEID", ""));
+                objAttachment.Name = Text(StoredFile, "FILEDISPLAYNAME", "") != "" ? Text(StoredFile, "FILEDISPLAYNAME", "") : Text(objFileDoc, "FILESYSTEM/FILE/NAME", "");
+                Mail.Attachments.Add(objAttachment);
+            }
+            return strErrorXML;
+        }
+
+        /// <summary>
+        /// The invitation (iCalendar) of NOTIFICATION_CALENDAR_ATTACHMENT: one VEVENT with a property per child, named as
+        /// NotificationHelper.AddICalendarContent gives it (DTSTART, DTEND, SUMMARY, LOCATION ...; dates yyyyMMddTHHmmss).
+        /// </summary>
+        private static string Invitation(XmlNode Calendar)
+        {
+            StringBuilder sbCalendar = new StringBuilder("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//Welbeza//NotificationEngine//EN\r\nMETHOD:REQUEST\r\nBEGIN:VEVENT\r\n");
+            sbCalendar.AppendFormat("UID:{0}\r\nDTSTAMP:{1}\r\n", Guid.NewGuid(), DateTime.UtcNow.ToString("yyyyMMdd'T'HHmmss'Z'"));
+            foreach (XmlElement objField in Calendar.SelectNodes("*"))
+            {
+                sbCalendar.AppendFormat("{0}:{1}\r\n", objField.Name, objField.InnerText.Trim().Replace("\\", "\\\\").Replace(";", "\\;").Replace(",", "\\,").Replace("\r\n", "\\n").Replace("\n", "\\n"));
+            }
+            return sbCalendar.Append("END:VEVENT\r\nEND:VCALENDAR\r\n").ToString();
         }
 
         /// <summary>
