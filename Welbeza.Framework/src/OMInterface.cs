@@ -796,14 +796,15 @@ namespace Welbeza.Framework
         /// Where the file store (016) keeps the FILE just stored for the object's field FieldName (the field's SCHEMA row),
         /// found by its NAME (or, for a file copied in the store by its FILEID, that file's name): PATH (the store's folder), FILEID (the store's id, the file's
         /// name in that folder), the field's SCHEMAID and, for a binder's file, its SEQUENCEORDER (null when it has
-        /// none); null when the store did not take it.
+        /// none); null when the store did not take it. Of the object's files of that name, the one this transaction wrote
+        /// comes first (the store keeps times to the second: an edited review comment's new comments.xml beside the old).
         /// </summary>
         private static string[] StoredFile(NpgsqlConnection Connection, OMEntityType Entity, long ObjectID, string FieldName, XmlElement File)
         {
             using (NpgsqlCommand objCommand = new NpgsqlCommand("SELECT f.\"path\", f.\"fileid\", f.\"schemaid\", b.\"sequenceorder\" FROM \"alfs_file\" f " +
                 "LEFT JOIN \"alfs_assofilebinder\" b ON b.\"fileid\" = f.\"fileid\" WHERE f.\"objectid\" = @p0 AND (f.\"name\" = @p1 OR f.\"name\" = " +
                 "(SELECT s.\"name\" FROM \"alfs_file\" s WHERE s.\"fileid\"::text = @p2)) AND f.\"schemaid\" = " +
-                "(SELECT \"schemaid\" FROM \"alom_schema\" WHERE \"objecttypeid\" = @p3 AND \"fieldname\" = @p4) ORDER BY f.\"createdon\" DESC, f.\"fileid\" DESC LIMIT 1", Connection))
+                "(SELECT \"schemaid\" FROM \"alom_schema\" WHERE \"objecttypeid\" = @p3 AND \"fieldname\" = @p4) ORDER BY f.\"xmin\" = pg_current_xact_id()::xid DESC, f.\"createdon\" DESC, f.\"fileid\" DESC LIMIT 1", Connection))
             {
                 OMDatabase.Param(objCommand, ObjectID);
                 OMDatabase.Param(objCommand, OMSearch.Text(File, "NAME"));
