@@ -157,7 +157,7 @@ namespace QuavoVik
 
                 if (obj_Comment.CommentID > 0)
                 {
-                    xmlForPost.AppendFormat("<CommentID>{0}</CommentID>", obj_Comment.CommentID.ToString());
+                    xmlForPost.AppendFormat("<POSTID>{0}</POSTID>", obj_Comment.CommentID.ToString());
                 }
 
                 if (obj_Comment.CommentID == 0)
@@ -257,7 +257,7 @@ namespace QuavoVik
 
                 string xmlForPost2 = xmlForPost.ToString();
 
-                SavePostReturnVal = obj_PostFacade.SavePost(ref xmlForPost2);
+                SavePostReturnVal = obj_Comment.CommentID > 0 ? obj_PostFacade.UpdatePost(ref xmlForPost2) : obj_PostFacade.SavePost(ref xmlForPost2);
 
                 if (string.IsNullOrEmpty(SavePostReturnVal))
                 {

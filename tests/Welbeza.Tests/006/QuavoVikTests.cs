@@ -50,9 +50,10 @@ namespace Welbeza.Tests.Review
         }
 
         /// <summary>
-        /// A new discussion of a one-page PDF, which is also its file for approval.
+        /// A new discussion of a one-page PDF, which is also its file for approval; Service reads the description as the
+        /// page's width X height.
         /// </summary>
-        private static ulong Discussion()
+        private static ulong Discussion(string Description = "Poster")
         {
             string strPdf = Path.Combine(Path.GetTempPath(), "review" + Guid.NewGuid().ToString("N") + ".pdf");
             iTextSharp.text.Document objDocument = new iTextSharp.text.Document(iTextSharp.text.PageSize.A4);
@@ -64,7 +65,7 @@ namespace Welbeza.Tests.Review
                 objDocument.Close();
             }
             string strFile = "<FIELDNAME>{0}</FIELDNAME><PATH>" + strPdf + "</PATH><NAME>poster.pdf</NAME><DISPLAYNAME>poster.pdf</DISPLAYNAME>";
-            return ulong.Parse(EngineData.Text(EngineData.Create("<TOPIC><TOPICTITLE>poster.pdf_" + m_Process.Value + "</TOPICTITLE><TOPICDESCRIPTION>Poster</TOPICDESCRIPTION>" +
+            return ulong.Parse(EngineData.Text(EngineData.Create("<TOPIC><TOPICTITLE>poster.pdf_" + m_Process.Value + "</TOPICTITLE><TOPICDESCRIPTION>" + Description + "</TOPICDESCRIPTION>" +
                 "<TOPICOWNER TYPE='RELATION'>" + Anna + "</TOPICOWNER><FILESYSTEM><BINDER><FIELDNAME>TOPICATTACHMENTS</FIELDNAME><NAME>MESSAGEBOARD_TOPIC_ATTACHMENTS</NAME><FILE>" +
                 string.Format(strFile, "TOPICATTACHMENTS") + "</FILE></BINDER></FILESYSTEM><TOPIC_REVIEWDETAILS TYPE='RELATION'><PROCESSREVIEWDETAILS><FILESYSTEM><FILE>" +
                 string.Format(strFile, "FILEFORAPPROVAL") + "</FILE></FILESYSTEM></PROCESSREVIEWDETAILS></TOPIC_REVIEWDETAILS></TOPIC>"), "TOPICID"));
@@ -75,20 +76,27 @@ namespace Welbeza.Tests.Review
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(Text));
         }
 
+        /// <summary>
+        /// A Width x 30 PNG, a comment's background.
+        /// </summary>
+        private static byte[] Background(int Width)
+        {
+            using (Bitmap objBitmap = new Bitmap(Width, 30))
+            using (MemoryStream objStream = new MemoryStream())
+            {
+                objBitmap.Save(objStream, ImageFormat.Png);
+                return objStream.ToArray();
+            }
+        }
+
         [Fact]
         public void ACommentIsStoredWithItsCommentsXmlReadBackAndItsBackgroundGiven()
         {
             ulong ulDiscussion = Discussion();
             Comment objComment = new Comment();
-            byte[] objBackground = null;
+            byte[] objBackground = Background(40);
             objComment.DiscussionID = ulDiscussion;
             objComment.AddedAt = "00:00:12";
-            using (Bitmap objBitmap = new Bitmap(40, 30))
-            using (MemoryStream objStream = new MemoryStream())
-            {
-                objBitmap.Save(objStream, ImageFormat.Png);
-                objBackground = objStream.ToArray();
-            }
             objComment.Background = Convert.ToBase64String(objBackground);
 
             List<string> listAdded = new Service().AddComment(objComment, Session, "English", Tenant, Ben, 7);
@@ -101,6 +109,45 @@ namespace Welbeza.Tests.Review
             Assert.Equal(new List<string> { strPostID, ALSolutionCommon.GetHTTPDownloadFilePath(Tenant) + strPostID + "_Background.png", "viewer" }, listBackground);
             Assert.Equal(objBackground, File.ReadAllBytes(ALSolutionCommon.GetDownloadFilePath(Tenant) + strPostID + "_Background.png"));
             Assert.Contains("AddedAt=\"00:00:12\"", objService.GetComment(ulDiscussion, ulong.Parse(strPostID)));
+        }
+
+        /// <summary>
+        /// Ben's comment with one annotation of Text and the background PNG through one Service: a new one when ID is 0,
+        /// else an edit of the post ID. Answers what AddComment answers after the temp id (the post's id or an error).
+        /// </summary>
+        private static string SaveComment(Service Review, ulong Discussion, ulong ID, string Text, byte[] Background)
+        {
+            Comment objComment = new Comment { DiscussionID = Discussion, CommentID = ID, Background = Convert.ToBase64String(Background) };
+            objComment.AnnotationList.Add(new Annotation { text = Text });
+            return Review.AddComment(objComment, Session, "English", Tenant, Ben, 1)[1];
+        }
+
+        [Fact]
+        public void EditedCommentsReadBackWithTheirNewTextAndBackgroundAndADeletedOneIsNotEdited()
+        {
+            ulong ulDiscussion = Discussion("595X842");
+            Service objReview = new Service();
+            byte[][] arrBackgrounds = { Background(50), Background(60) };
+            string[] arrPosts = { SaveComment(objReview, ulDiscussion, 0, "Logo too small", Background(40)), SaveComment(objReview, ulDiscussion, 0, "Wrong photo", Background(40)) };
+
+            Assert.Equal(arrPosts[0], SaveComment(objReview, ulDiscussion, ulong.Parse(arrPosts[0]), "Logo far too small", arrBackgrounds[0]));
+            Assert.Equal(arrPosts[1], SaveComment(objReview, ulDiscussion, ulong.Parse(arrPosts[1]), "Photo of May", arrBackgrounds[1]));
+
+            Assert.Equal("Logo far too small", objReview.GetComment(ulDiscussion, ulong.Parse(arrPosts[0])).AnnotationList[0].text);
+            Assert.Equal(new SortedSet<string> { "Logo far too small", "Photo of May" }, new SortedSet<string>(
+                objReview.GetDiscussion(ulDiscussion, "6406", "English", Tenant, Anna, new List<string>()).CommentList.ConvertAll(objComment => objComment.AnnotationList[0].text)));
+            for (int i = 0; i < arrPosts.Length; i++)
+            {
+                XmlDocument objPost = EngineData.Find("POST", "POSTID", arrPosts[i]);
+                Assert.Single(objPost.SelectNodes("//FILE[NAME='comments.xml']"));
+                List<string> listBackground = objReview.GetCommentBackground(EngineData.Text(objPost, "//FILE[NAME='Background.png']/SCHEMAID"), arrPosts[i], "6406", "English", Tenant, Anna,
+                    "viewer", ulong.Parse(arrPosts[i]));
+                Assert.Equal(arrBackgrounds[i], new WebClient().DownloadData(listBackground[1]));
+            }
+
+            Assert.Null(objReview.DeleteComment(arrPosts[0], Session, "English", Tenant, Ben));
+            Assert.Contains("MESSAGEBOARDENGINE_POST_POSTUPDATIONFAILED", SaveComment(objReview, ulDiscussion, ulong.Parse(arrPosts[0]), "Logo fine now", Background(40)));
+            Assert.Null(EngineData.Find("POST", "POSTID", arrPosts[0]).SelectSingleNode("POSTCOLLECTION/POST"));
         }
 
         [Fact]
