@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Security;
 using System.Text.RegularExpressions;
 using System.Xml;
@@ -387,7 +388,7 @@ namespace Welbeza.Framework
         /// Inserts (CREATE) or updates (UPDATE) one entity from its XML; a NESTED entity is updated when it exists and
         /// inserted otherwise. A missing or empty key gets a new id, written into the XML. Child elements named after a
         /// relationship hold ids or nested entities to associate (DISASSOCIATE='TRUE' unlinks; PARENTID='TRUE' marks
-        /// the parent's id when both ends are of one type); FILESYSTEM holds the files.
+        /// the parent's id when both ends are of one type); each FILESYSTEM holds files.
         /// </summary>
         private long Save(NpgsqlConnection Connection, XmlElement EntityNode, int Mode)
         {
@@ -396,7 +397,7 @@ namespace Welbeza.Framework
             NpgsqlCommand objCommand = new NpgsqlCommand("", Connection);
             List<string> listColumns = new List<string>(), listValues = new List<string>(), listSets = new List<string>();
             List<XmlElement> listRelations = new List<XmlElement>();
-            XmlElement objFileSystem = null;
+            List<XmlElement> listFileSystems = new List<XmlElement>();
 
             if ((objKeyNode == null || objKeyNode.InnerText.Trim() == "") && Mode == UPDATE && objEntity.FindBy != "")
             {
@@ -420,7 +421,7 @@ namespace Welbeza.Framework
                 }
                 if (objField.Name == "FILESYSTEM")
                 {
-                    objFileSystem = objField;
+                    listFileSystems.Add(objField);
                 }
                 else if (OMDataModel.Relationships.ContainsKey(objField.Name))
                 {
@@ -461,7 +462,7 @@ namespace Welbeza.Framework
                 objCommand.CommandText = string.Format("UPDATE {0} SET {1} WHERE {2} = {3}", objEntity.Table, string.Join(", ", listSets.ToArray()), OMDataModel.Quote(objEntity.Key), strKey);
                 objCommand.ExecuteNonQuery();
             }
-            if (objFileSystem != null)
+            foreach (XmlElement objFileSystem in listFileSystems)
             {
                 ProcessFiles(Connection, objEntity, lID, objFileSystem);
                 SaveFiles(Connection, objEntity, lID, objFileSystem);
@@ -783,6 +784,15 @@ namespace Welbeza.Framework
                     {
                         (objKept.SelectSingleNode(strNames[i]) ?? objKept.AppendChild(objKept.OwnerDocument.CreateElement(strNames[i]))).InnerText = strStored[i];
                     }
+                }
+                // Readers take DESCRIPTION and FILESIZE from every stored file: empty, and the stored file's size, when not given
+                if (objKept.SelectSingleNode("DESCRIPTION") == null)
+                {
+                    objKept.AppendChild(objKept.OwnerDocument.CreateElement("DESCRIPTION"));
+                }
+                if (strStored != null && OMSearch.Text(objKept, "FILESIZE") == "")
+                {
+                    (objKept.SelectSingleNode("FILESIZE") ?? objKept.AppendChild(objKept.OwnerDocument.CreateElement("FILESIZE"))).InnerText = new FileInfo(strStored[0] + "\\" + strStored[1]).Length.ToString();
                 }
                 bool bReplace = !listReplaced.Contains(strFieldName) && !(bBinder && string.Compare(((XmlElement)objFile.ParentNode).GetAttribute("Operation"), "UPDATE", true) == 0);
                 Run(Connection, (bReplace ? "DELETE FROM \"filesystem\" WHERE (\"objectid\" = @p1 AND \"fieldname\" = @p2) OR \"fileid\" = @p0; " : "DELETE FROM \"filesystem\" WHERE \"fileid\" = @p0; ") +

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Xml;
 using Welbeza.Framework;
 using Xunit;
@@ -109,6 +111,23 @@ namespace Welbeza.Tests.Framework
 
             Assert.NotNull(FindSection(101, "SECTIONID", strSectionID, true).SelectSingleNode("//SECTION"));
             Assert.Null(FindSection(202, "SECTIONID", strSectionID, true).SelectSingleNode("//SECTION"));
+        }
+
+        [Fact]
+        public void TheFilesOfEachFilesystemOfAnEntityAreStoredAndComeBackWithTheirDescriptionAndSize()
+        {
+            string strPath = Path.Combine(Path.GetTempPath(), "om" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(strPath, "twelve bytes");
+            string strFile = "</FIELDNAME><NAME>layout.txt</NAME><PATH>" + strPath + "</PATH></FILE></FILESYSTEM>";
+            string strFilesXML = "<FILESYSTEM ObjectID='" + Execute(1, Op("ENTITY", "CREATEDATA", "INPUTXML", "<FORMAT><FORMATNAME>Two files</FORMATNAME><FILESYSTEM><FILE><FIELDNAME>ORIGINALFILE" +
+                strFile + "<FILESYSTEM><FILE><FIELDNAME>PREVIEWFILE" + strFile + "</FORMAT>")).SelectSingleNode("//FORMATID").InnerText +
+                "'><FILE><FIELDNAME>ORIGINALFILE</FIELDNAME></FILE><FILE><FIELDNAME>PREVIEWFILE</FIELDNAME></FILE></FILESYSTEM>";
+
+            Assert.Null(new OMInterface(1, "English", Tenant).GetFiles(ref strFilesXML));
+            XmlDocument objFiles = new XmlDocument();
+            objFiles.LoadXml(strFilesXML);
+            Assert.Equal(new[] { "12", "12" }, objFiles.SelectNodes("FILESYSTEM/FILE/FILESIZE").Cast<XmlNode>().Select(objSize => objSize.InnerText));
+            Assert.Equal(new[] { "", "" }, objFiles.SelectNodes("FILESYSTEM/FILE/DESCRIPTION").Cast<XmlNode>().Select(objDescription => objDescription.InnerText));
         }
 
         [Fact]
