@@ -382,9 +382,9 @@ namespace Welbeza.ProcessManager
                             // get the Extention for checking of Excel WB file name 
                             strEXTN = Path.GetExtension(strFilePath);
                             // get the original file name
-                            strPathSplit = strFilePath.Split('\\');
-                            // The original file name is the last segment after a backslash. For
-                            // example, "D:\Store\Plan.docx" gives "Plan.docx".
+                            strPathSplit = strFilePath.Split('\\', '/');
+                            // The original file name is the last segment after a backslash or a
+                            // slash. For example, "D:\Store\Plan.docx" gives "Plan.docx".
                             strOriginalFileName = strPathSplit[strPathSplit.Length - 1];
                             objMedia = new MediaRequestRouter(TenantName, UserID.ToString(), SessionID.ToString(), CurrentLanguage, "WELBEZASYSTEM");
                             objMedia.GetNetworkPath("MSOFFICEPROCESSOR", out strRootPath, out strNetworkRootPath);
@@ -426,7 +426,7 @@ namespace Welbeza.ProcessManager
                             {
                                 sbfile.AppendFormat(@"\{0}", strOriginalFileName);
                                 strPath = sbfile.ToString();
-                                strSourcePath = strSourceFolder + @"\" + strOriginalFileName;
+                                strSourcePath = strNetworkMSOfficeProcessorFolder + @"\" + strOriginalFileName;
                                 // The original is moved, not copied, into the processor folder.
                                 // The service writes the merged result at this same path, which is
                                 // later recorded as the consolidated file.
@@ -470,7 +470,7 @@ namespace Welbeza.ProcessManager
                                             {
                                                 //To add responseid to the excel wb file name
                                                 StringBuilder sbExcelfile = new StringBuilder();
-                                                strPathSplit = strPathForSourceFile.Split('\\');
+                                                strPathSplit = strPathForSourceFile.Split('\\', '/');
                                                 strAnnotatedFileName = strPathSplit[strPathSplit.Length - 1];
                                                 // Cuts the last four characters as the extension.
                                                 // For example, "Book.xls" from response 42 becomes
@@ -637,7 +637,7 @@ namespace Welbeza.ProcessManager
                                     }
                                     strFilePath = xpathNavReview_FS.SelectSingleNode("PATH").Value;
                                     // get the latest file name
-                                    strPathSplit = strFilePath.Split('\\');
+                                    strPathSplit = strFilePath.Split('\\', '/');
                                     strConsolidatedFileName = strPathSplit[strPathSplit.Length - 1];
                                     // The copy keeps the latest file's name but is recorded under
                                     // the original display name.

@@ -94,6 +94,79 @@ namespace Welbeza.Tests.ProcessManager
                 "<ROUTEMETHOD>Simultaneous</ROUTEMETHOD></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION>" + FileXML("PROCESSFILE", ProcessFile) + "</WORKFLOWPROCESS>", PackageID);
         }
 
+        /// <summary>
+        /// The contents of the annotations on the first page of the stored PDF File (the file FILEID in the folder PATH), in order.
+        /// </summary>
+        private static string[] Comments(XmlNode File)
+        {
+            PdfArray objAnnotations = new PdfReader(File.SelectSingleNode("PATH").InnerText + "/" + File.SelectSingleNode("FILEID").InnerText).GetPageN(1).GetAsArray(PdfName.Annots);
+            return objAnnotations.ArrayList.Select(objAnnotation => ((PdfDictionary)PdfReader.GetPdfObject(objAnnotation)).GetAsString(PdfName.Contents).ToUnicodeString())
+                .OrderBy(strComment => strComment).ToArray();
+        }
+
+        /// <summary>
+        /// A new process of the review package PackageID, a multi-file approval (APPROVALSJOB, Multi-FileRoute) routed
+        /// RouteMethod and annotated by AnnotationMethod, of the review files Files (their PROCESSREVIEWDETAILS).
+        /// </summary>
+        private XmlDocument MultiFileProcess(string PackageID, string RouteMethod, string AnnotationMethod, string Files)
+        {
+            return m_World.CreateProcess("<WORKFLOWPROCESS ProcessDefinitionID='MAIN'><WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION>" +
+                "<WORKFLOWCATEGORY>APPROVALSJOB</WORKFLOWCATEGORY><WORKFLOWSUBCATEGORY>Multi-FileRoute</WORKFLOWSUBCATEGORY><ROUTEMETHOD>" + RouteMethod + "</ROUTEMETHOD><ANNOTATIONMETHOD>" +
+                AnnotationMethod + "</ANNOTATIONMETHOD></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION><WORKFLOWPROCESS_PROCESSREVIEWDETAILS TYPE='RELATION'>" + Files +
+                "</WORKFLOWPROCESS_PROCESSREVIEWDETAILS></WORKFLOWPROCESS>", PackageID);
+        }
+
+        /// <summary>
+        /// A completed multi-file approval routed RouteMethod of approve.pdf and reject.pdf: First and then Second respond
+        /// to each with an annotated copy, and Second's response approves the one and rejects the other. Answers the stored
+        /// process with its review details, once its approved, rejected and for-approval binders hold their files.
+        /// </summary>
+        private XmlDocument MultiFileApproval(string RouteMethod)
+        {
+            string strFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "review" + NewID())).FullName;
+            string strPackageID = NewID();
+            string strPackageXML = TwoStepPackage(strPackageID);
+            string strActivityXML = null;
+            string[] strFiles = { "approve", "reject" }, strStatus = { "Approved", "Rejected" };
+            XmlDocument objProcessDoc = null;
+            ulong ulProcessID = 0;
+
+            Ok(m_World.Service().CreatePackageDefinition(ref strPackageXML));
+            objProcessDoc = MultiFileProcess(strPackageID, RouteMethod, "Acrobat", string.Concat(strFiles.Select(strFile =>
+                "<PROCESSREVIEWDETAILS>" + FileXML("FILEFORAPPROVAL", Proof(strFolder, strFile + ".pdf", null)) + "</PROCESSREVIEWDETAILS>")));
+            ulProcessID = ProcessID(objProcessDoc);
+            Ok(m_World.Service().ChangeProcessState(ulProcessID, "Active", false, false));
+            foreach (string strReviewer in new string[] { "First", "Second" })
+            {
+                strActivityXML = "<ACTIVITY><ACTIVITYID>" + ActivityID(objProcessDoc, strReviewer) + "</ACTIVITYID><ACTIVITY_RESPONSE TYPE='RELATION'>";
+                for (int i = 0; i < strFiles.Length; i++)
+                {
+                    strActivityXML += "<RESPONSE><RESPONSE_ACTIVITYREVIEWDETAILS TYPE='RELATION'><ACTIVITYREVIEWDETAILS>" +
+                        FileXML("FILEWITHCOMMENTS", Proof(strFolder, strReviewer + strFiles[i] + ".pdf", strReviewer + " on " + strFiles[i])) +
+                        "</ACTIVITYREVIEWDETAILS></RESPONSE_ACTIVITYREVIEWDETAILS><RESPONSE_PROCESSREVIEWDETAILS TYPE='RELATION'><PROCESSREVIEWDETAILS><REVIEWFILEID>" +
+                        objProcessDoc.SelectSingleNode("//PROCESSREVIEWDETAILS[FILESYSTEM/FILE/NAME='" + strFiles[i] + ".pdf']/REVIEWFILEID").InnerText + "</REVIEWFILEID>" +
+                        (strReviewer == "Second" ? "<REVIEWSTATUS>" + strStatus[i] + "</REVIEWSTATUS>" : "") + "</PROCESSREVIEWDETAILS></RESPONSE_PROCESSREVIEWDETAILS></RESPONSE>";
+                }
+                strActivityXML += "</ACTIVITY_RESPONSE></ACTIVITY>";
+                Ok(m_World.Service().UpdateActivity(ref strActivityXML, false, false, false, false));
+            }
+
+            Ok(m_World.Service().ChangeProcessState(ulProcessID, "Completed", false, false));
+            objProcessDoc = EngineData.Find("WORKFLOWPROCESS", "WORKFLOWPROCESSID", ulProcessID.ToString(), "WORKFLOWPROCESS_PROCESSREVIEWDETAILS");
+            Assert.Equal(new[] { "approve.pdf" }, objProcessDoc.SelectNodes("//BINDER[FIELDNAME='APPROVEDFILES']/FILE/NAME").Cast<XmlNode>().Select(objName => objName.InnerText));
+            Assert.Equal(new[] { "reject.pdf" }, objProcessDoc.SelectNodes("//BINDER[FIELDNAME='REJECTEDFILES']/FILE/NAME").Cast<XmlNode>().Select(objName => objName.InnerText));
+            Assert.Equal(2, objProcessDoc.SelectNodes("//BINDER[FIELDNAME='FILESFORAPPROVAL']/FILE").Count);
+            return objProcessDoc;
+        }
+
+        /// <summary>
+        /// The CONSOLIDATEDFILE of the review file Name of a completed multi-file approval.
+        /// </summary>
+        private static XmlNode ConsolidatedFile(XmlDocument ProcessDoc, string Name)
+        {
+            return ProcessDoc.SelectSingleNode("//PROCESSREVIEWDETAILS[FILESYSTEM/FILE/NAME='" + Name + "']/FILESYSTEM/FILE[FIELDNAME='CONSOLIDATEDFILE']");
+        }
+
         [Fact]
         public void J1_APackageDefinitionIsCreatedListedReadAndDeleted()
         {
@@ -338,15 +411,66 @@ namespace Welbeza.Tests.ProcessManager
             Ok(m_World.Service().ConsolidateDocument(ulProcessID.ToString()));
             // The stored file: the file FILEID in the folder PATH
             XmlNode objFile = EngineData.Find("WORKFLOWPROCESS", "WORKFLOWPROCESSID", ulProcessID.ToString()).SelectSingleNode("*/WORKFLOWPROCESS/FILESYSTEM/FILE[FIELDNAME='CONSOLIDATEDFILE']");
-            PdfReader objConsolidated = new PdfReader(objFile.SelectSingleNode("PATH").InnerText + "/" + objFile.SelectSingleNode("FILEID").InnerText);
-            PdfArray objAnnotations = objConsolidated.GetPageN(1).GetAsArray(PdfName.Annots);
-            Assert.Equal(2, objAnnotations.Size);
-            Assert.Equal(new string[] { "Comment of First", "Comment of Second" }, new string[] { objAnnotations.GetAsDict(0).GetAsString(PdfName.Contents).ToUnicodeString(),
-                objAnnotations.GetAsDict(1).GetAsString(PdfName.Contents).ToUnicodeString() }.OrderBy(strComment => strComment));
+            Assert.Equal(new string[] { "Comment of First", "Comment of Second" }, Comments(objFile));
 
             File.WriteAllText(Path.Combine(strFolder, "notes.txt"), "Spring campaign");
             Assert.Equal("PROCESS_MODIFICATION_FAILED", Text(m_World.Service().ConsolidateDocument(ProcessID(ReviewProcess(strPackageID, Path.Combine(strFolder, "notes.txt"))).ToString()),
                 "//ERRORCODE"));
+        }
+
+        [Fact]
+        public void J9_ASimultaneousMultiFileApprovalConsolidatesBothReviewersNotesOnEachFileAndFillsItsBinders()
+        {
+            XmlDocument objProcessDoc = MultiFileApproval("Simultaneous");
+
+            Assert.Equal(new[] { "First on approve", "Second on approve" }, Comments(ConsolidatedFile(objProcessDoc, "approve.pdf")));
+            Assert.Equal(new[] { "First on reject", "Second on reject" }, Comments(ConsolidatedFile(objProcessDoc, "reject.pdf")));
+        }
+
+        [Fact]
+        public void J9_ASequentialMultiFileApprovalKeepsTheLastReviewersCopyOfEachFileAndFillsItsBinders()
+        {
+            XmlDocument objProcessDoc = MultiFileApproval("Sequential");
+
+            Assert.Equal(new[] { "Second on approve" }, Comments(ConsolidatedFile(objProcessDoc, "approve.pdf")));
+            Assert.Equal(new[] { "Second on reject" }, Comments(ConsolidatedFile(objProcessDoc, "reject.pdf")));
+        }
+
+        [Fact]
+        public void J9_AMultiFileMediaReviewConsolidatesTheReviewersNotesOnTheImageIntoAPDF()
+        {
+            string strImage = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "review" + NewID())).FullName, "photo.jpg");
+            string strPackageID = NewID();
+            string strPackageXML = TwoStepPackage(strPackageID);
+            string strFile = "<PATH>" + strImage + "</PATH><NAME>photo.jpg</NAME><DISPLAYNAME>photo.jpg</DISPLAYNAME>";
+            string strNote = "{{\"annoId\":\"{0}\",\"orderIndex\":0,\"authorName\":\"{0}\",\"content\":\"{1}\",\"lastModified\":\"Tue Dec 12 10:00:00 GMT+0100 2023\",\"color\":255}}";
+            XmlDocument objProcessDoc = null;
+            ulong ulProcessID = 0;
+
+            using (System.Drawing.Bitmap objBitmap = new System.Drawing.Bitmap(40, 30))
+            {
+                objBitmap.Save(strImage, System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
+            Ok(m_World.Service().CreatePackageDefinition(ref strPackageXML));
+            objProcessDoc = MultiFileProcess(strPackageID, "Simultaneous", "Welbeza Proprietary", "<PROCESSREVIEWDETAILS><FILESYSTEM><FILE><FIELDNAME>FILEFORAPPROVAL</FIELDNAME>" + strFile +
+                "</FILE></FILESYSTEM><TOPIC_REVIEWDETAILS TYPE='RELATION'><TOPIC><TOPICTITLE>photo.jpg</TOPICTITLE><FILESYSTEM><BINDER><FIELDNAME>TOPICATTACHMENTS</FIELDNAME>" +
+                "<NAME>MESSAGEBOARD_TOPIC_ATTACHMENTS</NAME><FILE><FIELDNAME>TOPICATTACHMENTS</FIELDNAME>" + strFile + "</FILE></BINDER></FILESYSTEM></TOPIC></TOPIC_REVIEWDETAILS></PROCESSREVIEWDETAILS>");
+            ulProcessID = ProcessID(objProcessDoc);
+            Ok(m_World.Service().ChangeProcessState(ulProcessID, "Active", false, false));
+            // Each reviewer marks an area of the image with a note in the review client
+            foreach (string strReviewer in new string[] { "First", "Second" })
+            {
+                Assert.True(ulong.TryParse(new QuavoVik.RemoteService().AddComment(ulong.Parse(objProcessDoc.SelectSingleNode("//TOPIC/TOPICID").InnerText), null, "<POST w='40' h='30'><annotations><area data='" +
+                    Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("{\"guid\":\"" + strReviewer + "\",\"PageNo\":1,\"x\":5,\"y\":5,\"width\":10,\"height\":10,\"color\":255}")) +
+                    "'/></annotations><comments><comment data='" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(string.Format(strNote, strReviewer, "Note of " + strReviewer))) +
+                    "'/></comments></POST>", m_World.SessionID.ToString(), "English", InfrastructureServiceTests.Tenant, m_World.UserID.ToString()), out ulong ulPostID));
+            }
+
+            Ok(m_World.Service().ChangeProcessState(ulProcessID, "Completed", false, false));
+            XmlNode objFile = EngineData.Find("WORKFLOWPROCESS", "WORKFLOWPROCESSID", ulProcessID.ToString(), "WORKFLOWPROCESS_PROCESSREVIEWDETAILS")
+                .SelectSingleNode("//PROCESSREVIEWDETAILS/FILESYSTEM/FILE[FIELDNAME='CONSOLIDATEDFILE']");
+            Assert.Equal("photo.pdf", objFile.SelectSingleNode("NAME").InnerText);
+            Assert.Equal(new[] { "Note of First", "Note of Second" }, Comments(objFile));
         }
 
         [Fact]
