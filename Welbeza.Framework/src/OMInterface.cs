@@ -81,6 +81,29 @@ namespace Welbeza.Framework
         }
 
         /// <summary>
+        /// Runs Work while this caller holds the tenant database's lock named LockName (other callers, in any process,
+        /// wait for it), answering what Work answers: a first use that several may start at once is made once.
+        /// </summary>
+        public string RunLocked(string LockName, Func<string> Work)
+        {
+            try
+            {
+                using (NpgsqlConnection objConnection = OMDatabase.Open(TenantName))
+                using (NpgsqlTransaction objTransaction = objConnection.BeginTransaction())
+                {
+                    NpgsqlCommand objCommand = new NpgsqlCommand("", objConnection);
+                    objCommand.CommandText = "SELECT pg_advisory_xact_lock(hashtext(" + OMDatabase.Param(objCommand, LockName) + "))";
+                    objCommand.ExecuteNonQuery();
+                    return Work();
+                }
+            }
+            catch (Exception ex)
+            {
+                return PrepareErrorXML(ex, OMErrorCodes.OMI_EXECUTE_FAILED, "RunLocked");
+            }
+        }
+
+        /// <summary>
         /// Answers a SEARCH as &lt;ECOLLECTION&gt; XML (see OMSearch).
         /// </summary>
         public string GetHierarchialData(string SearchXML, ref string OutputXML)

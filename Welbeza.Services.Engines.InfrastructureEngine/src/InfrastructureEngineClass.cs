@@ -289,26 +289,30 @@ namespace Welbeza.Services.Engines.InfrastructureEngine
         }
 
         /// <summary>
-        /// On the tenant's first use (it has no user Admin yet), stores the objects of its SeedData.xml.
+        /// On the tenant's first use (it has no user Admin yet), stores the objects of its SeedData.xml. First logins at
+        /// once (the web services and a Windows service) look for Admin one at a time, so the seed data is stored once.
         /// </summary>
         private string SeedTenant()
         {
-            XmlElement objAdmin = null;
-            string strSeedPath = ALCommon.GetTenantConfigurationPath(TenantName) + SeedDataFileName;
-            string strQueueXML = null;
-            string strErrorXML = ReadUser(SeedLoginName, ref objAdmin);
+            return new OMInterface(UserID, Language, TenantName).RunLocked("SEEDDATA", delegate
+            {
+                XmlElement objAdmin = null;
+                string strSeedPath = ALCommon.GetTenantConfigurationPath(TenantName) + SeedDataFileName;
+                string strQueueXML = null;
+                string strErrorXML = ReadUser(SeedLoginName, ref objAdmin);
 
-            if (strErrorXML != null || objAdmin != null || !File.Exists(strSeedPath))
-            {
+                if (strErrorXML != null || objAdmin != null || !File.Exists(strSeedPath))
+                {
+                    return strErrorXML;
+                }
+                strQueueXML = File.ReadAllText(strSeedPath);
+                strErrorXML = new OMInterface(UserID, Language, TenantName).Execute(ref strQueueXML);
+                if (strErrorXML == null)
+                {
+                    ALCommon.WriteLog(TenantName, "InfrastructureEngine", "SeedTenant", "0", "Seed data of " + TenantName + " stored.");
+                }
                 return strErrorXML;
-            }
-            strQueueXML = File.ReadAllText(strSeedPath);
-            strErrorXML = new OMInterface(UserID, Language, TenantName).Execute(ref strQueueXML);
-            if (strErrorXML == null)
-            {
-                ALCommon.WriteLog(TenantName, "InfrastructureEngine", "SeedTenant", "0", "Seed data of " + TenantName + " stored.");
-            }
-            return strErrorXML;
+            });
         }
 
         /// <summary>
