@@ -900,9 +900,13 @@ namespace Welbeza.Services.Engines.DAMEngine
                 }
 
                 OperationXML = QMQueueObj.Xml;
-                // The queued removals from the cart run here, and only for a MOVE. For a COPY the
-                // queue holds no operations from this method.
-                OMIObj.Execute(ref OperationXML);
+                // The queued removals from the cart run here, and only for a MOVE from a cart. For a
+                // COPY the queue holds no operations from this method; a MOVE without a cart (Move,
+                // MoveSection) leaves every cart as it was.
+                if (CartID != null)
+                {
+                    OMIObj.Execute(ref OperationXML);
+                }
 
                 strbldr.Remove(0, strbldr.Length);
                 // The request carries only ids and session data. The processor finds the items

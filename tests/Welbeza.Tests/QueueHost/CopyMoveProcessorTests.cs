@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using Welbeza.ALServices;
+using Welbeza.Services.Engines.DAMEngine;
 using Welbeza.Services.WindowsService.QueueHost;
 using Welbeza.Tests.DAM;
 using Welbeza.Tests.Engines;
@@ -74,6 +76,23 @@ namespace Welbeza.Tests
             }).OrderBy(strFile => strFile).ToArray();
         }
 
+        /// <summary>
+        /// A new user whose cart holds the asset AssetID.
+        /// </summary>
+        private static ALServiceHeader CartOwner(string AssetID)
+        {
+            string strLogin = "cart-" + Guid.NewGuid().ToString("N");
+            EngineData.Create("<USER><LOGINNAME>" + strLogin + "</LOGINNAME><USER_CART TYPE='RELATION'><CART><MARKEDASDELETED>0</MARKEDASDELETED><CART_DIGITALASSET TYPE='RELATION'>" +
+                AssetID + "</CART_DIGITALASSET></CART></USER_CART></USER>");
+            return DAMWorld.Login(strLogin);
+        }
+
+        private static XmlNode CartAsset(ALServiceHeader User)
+        {
+            string strCartID = EngineData.Text(EngineData.Find("USER", "USERID", User.UserID.ToString(), "USER_CART"), "*/USER/USER_CART/CART/CARTID");
+            return EngineData.Find("CART", "CARTID", strCartID, "CART_DIGITALASSET").SelectSingleNode("*/CART/CART_DIGITALASSET/DIGITALASSET/DIGITALASSETID");
+        }
+
         [Fact]
         public void ACopyJobCopiesTheFolderIntoTheTarget()
         {
@@ -142,12 +161,42 @@ namespace Welbeza.Tests
             string strFolderID = m_World.NewFolder(m_World.FolderID, "MoveFrom" + Guid.NewGuid().ToString("N"));
             string strTargetID = m_World.NewFolder(m_World.FolderID, "MoveTo" + Guid.NewGuid().ToString("N"));
 
+            string strSecondID = m_World.NewAsset("second.txt", strFolderID);
+            ALServiceHeader objCartOwner = CartOwner(strSecondID);
+
             DAMWorld.Ok(m_World.Service().MoveDigitalAsset(ulong.Parse(strTargetID), DAMWorld.IDList("DIGITALASSETCOLLECTION", "DIGITALASSET", m_World.NewAsset("first.txt", strFolderID),
-                m_World.NewAsset("second.txt", strFolderID))));
+                strSecondID)));
             Assert.Equal("Done", Run(strTargetID));
 
             Assert.Equal(new[] { "first.txt: The content of first.txt", "second.txt: The content of second.txt" }, AssetFiles(strTargetID));
             Assert.Empty(AssetFiles(strFolderID));
+            Assert.Equal(strSecondID, CartAsset(objCartOwner).InnerText);
+        }
+
+        [Fact]
+        public void MoveFromCartTakesTheMovedAssetOutOfTheMoversCartOnly()
+        {
+            string strPolicyXML = DAMWorld.Policy("Open" + Guid.NewGuid().ToString("N"), 100);
+            string strFolderID = m_World.NewFolder(m_World.FolderID, "MoveFrom" + Guid.NewGuid().ToString("N"));
+            string strTargetID = m_World.NewFolder(m_World.FolderID, "MoveTo" + Guid.NewGuid().ToString("N"));
+            DAMWorld.Ok(m_World.Service().CreateSecurityPolicy(ref strPolicyXML));
+            foreach (string strID in new[] { strFolderID, strTargetID })
+            {
+                DAMWorld.Ok(m_World.Service().SetAccessRights(ulong.Parse(strID), m_World.Admin.UserID.ToString(), ulong.Parse(DAMWorld.Text(strPolicyXML, "SECURITYPOLICY/SECURITYPOLICYID")),
+                    DAM_SecurityPolicyLevel.SECTION));
+            }
+            string strAssetID = m_World.NewAsset("carted.txt", strFolderID);
+            ALServiceHeader objMover = CartOwner(strAssetID);
+            ALServiceHeader objOther = CartOwner(strAssetID);
+            string strContentsXML = "<CARTCONTENTS>" + DAMWorld.IDList("DIGITALASSETCOLLECTION", "DIGITALASSET", strAssetID) + "</CARTCONTENTS>";
+            bool bPartialMovePossible = false;
+
+            DAMWorld.Ok(new Section(objMover.SessionID, objMover.UserID, "English", EngineData.Tenant).MoveFromCart(ulong.Parse(strTargetID), ref strContentsXML, true, ref bPartialMovePossible));
+            Assert.Equal("Done", Run(strTargetID));
+
+            Assert.Equal(new[] { "carted.txt: The content of carted.txt" }, AssetFiles(strTargetID));
+            Assert.Null(CartAsset(objMover));
+            Assert.Equal(strAssetID, CartAsset(objOther).InnerText);
         }
     }
 }
