@@ -133,7 +133,7 @@ namespace Welbeza.QueueComponents
                     xmlDoc = new XPathDocument(xmlDataPath.ToString());
                     xPathNav = xmlDoc.CreateNavigator().SelectSingleNode("Welbeza/Settings/add[@name=\"WEBDAVLOCATION\"]");
                     // If the setting is missing, webdavpath stays null, so both containment checks
-                    // resolve against the working directory instead of a configured base.
+                    // fail and nothing is deleted.
                     if (xPathNav != null)
                     {
                         webdavpath = xPathNav.GetAttribute("value", "");
@@ -171,7 +171,7 @@ namespace Welbeza.QueueComponents
 
         private static bool IsInsideFolder(string baseFolder, string path)
         {
-            if (string.IsNullOrEmpty(path))
+            if (string.IsNullOrEmpty(baseFolder) || string.IsNullOrEmpty(path))
             {
                 return false;
             }
