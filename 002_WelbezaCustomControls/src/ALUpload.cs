@@ -953,7 +953,7 @@ namespace Welbeza.CustomControls
                 }
             }
             string str = UploadButtonUniqueID;
-            str = str.Substring(0, str.LastIndexOf("$"));
+            str = str.LastIndexOf("$") >= 0 ? str.Substring(0, str.LastIndexOf("$")) : this.ClientID;
             str = str.Replace("$", "_");
             string strFormName = Page.Form.Name;
             string strScript = "";
