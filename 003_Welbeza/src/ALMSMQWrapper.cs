@@ -625,6 +625,8 @@ namespace Welbeza
             }
             catch (Exception objExcep)
             {
+                iXSDErrorCnt = 0;
+                sb_XSDErrorMessage.Remove(0, sb_XSDErrorMessage.Length);
                 return objExcep.Message;
             }
         }
