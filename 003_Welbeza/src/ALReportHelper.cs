@@ -6,6 +6,7 @@ namespace Welbeza
     using System.Xml;
     using System.Xml.XPath;
     using System.Collections.Specialized;
+    using System.Text.RegularExpressions;
 
     /// <summary>
     /// Summary description for ALReportHelper.
@@ -306,8 +307,8 @@ namespace Welbeza
             if (bIsFilterList_Form)
             {
                 // A caller-supplied combination takes precedence. Otherwise the form's own
-                // FILTERCOMBINATION is used and then removed, so it is not copied into the main
-                // list with the filters.
+                // FILTERCOMBINATION is used and then removed, so it is copied into the main
+                // list only when the main list has no combination of its own.
                 if (string.IsNullOrEmpty(str_FilterCombination))
                 {
                     xmlNode_FilterCombination_Form = xmlNode_TargetFormFilterList.SelectSingleNode("FILTERCOMBINATION");
@@ -316,6 +317,7 @@ namespace Welbeza
                         str_FilterCombination = xmlNode_FilterCombination_Form.InnerText;
                         xmlNode_TargetFormFilterList.RemoveChild(xmlNode_FilterCombination_Form);
                     }
+                    str_FilterCombination = str_FilterCombination ?? string.Empty;
                 }
                 //Check if filter list exists in Main entity search string. If not create a new node otherwise use it
                 xmlNode_TargetMainFilterList = SearchDoc.SelectSingleNode("SEARCH/TARGETENTITY/FILTERLIST");
@@ -361,7 +363,7 @@ namespace Welbeza
                         xmlNode_FilterId = forNode.SelectSingleNode("FILTERID");
                         if (xmlNode_FilterId != null)
                         {
-                            str_FilterCombination = str_FilterCombination.Replace(xmlNode_FilterId.InnerText, xmlNode_FilterId.InnerText + "_ID");
+                            str_FilterCombination = ReplaceFilterId(str_FilterCombination, xmlNode_FilterId.InnerText, xmlNode_FilterId.InnerText + "_ID");
                             xmlNode_FilterId.InnerText = xmlNode_FilterId.InnerText + "_ID";
                         }
                     }
@@ -369,7 +371,7 @@ namespace Welbeza
                     // to new filter
                     foreach (XmlNode forNode in xmlNode_TargetFormFilterList.SelectNodes("FILTER/FILTERID"))
                     {
-                        str_FilterCombination = str_FilterCombination.Replace(forNode.InnerText, iMainFilterId.ToString());
+                        str_FilterCombination = ReplaceFilterId(str_FilterCombination, forNode.InnerText, iMainFilterId.ToString());
                         forNode.InnerText = iMainFilterId.ToString();
                         iMainFilterId++;
                     }
@@ -394,6 +396,18 @@ namespace Welbeza
                             xmlNode_FilterCombination_Main.InnerText = string.Concat("(", xmlNode_FilterCombination_Main.InnerText, ") AND (", str_FilterCombination, ")");
                         }
                     }
+                }
+                // A form combination removed above is restored, with its current ids, when the
+                // main list has no combination to merge it into. A combination names every filter that
+                // applies, so the main list's own filters are ANDed in.
+                if (!bIsFCExist_Form && xmlNode_FilterCombination_Form != null && xmlNode_FilterCombination_Form.ParentNode == null)
+                {
+                    foreach (XmlNode forNode in xmlNode_TargetMainFilterList.SelectNodes("FILTER/FILTERID"))
+                    {
+                        str_FilterCombination = string.Concat("(", forNode.InnerText, ") AND (", str_FilterCombination, ")");
+                    }
+                    xmlNode_FilterCombination_Form.InnerText = str_FilterCombination;
+                    xmlNode_TargetFormFilterList.AppendChild(xmlNode_FilterCombination_Form);
                 }
                 // Now assign form filter list to main filter list in Search xml DOC
                 xmlNode_TargetMainFilterList.InnerXml = xmlNode_TargetMainFilterList.InnerXml + xmlNode_TargetFormFilterList.InnerXml;
@@ -462,9 +476,9 @@ namespace Welbeza
                     }
 
                     str_FilterIdToReplace = string.Format(" (({0}) OR ({1})) ", str_FilterId, formNode.SelectSingleNode("FILTERID").InnerText);
-                    // This is a plain substring replace on the main combination, so a short id
-                    // such as "1" also matches inside "11" or inside ids inserted earlier.
-                    FilterCombinationNode.InnerText = FilterCombinationNode.InnerText.Replace(str_FilterId, str_FilterIdToReplace);
+                    // The id is replaced only where it stands as a whole token, so a short id
+                    // such as "1" does not match inside "11" or inside ids inserted earlier.
+                    FilterCombinationNode.InnerText = ReplaceFilterId(FilterCombinationNode.InnerText, str_FilterId, str_FilterIdToReplace);
                     if (dictComplete.ContainsKey(xmlNode_FilterId.InnerText))
                     {
                         dictComplete[xmlNode_FilterId.InnerText] = str_FilterIdToReplace;
@@ -507,6 +521,13 @@ namespace Welbeza
                 }
             }
             return bIsSimilarNodeExist;
+        }
+        /// <summary>
+        /// Replaces a filter id only where it is not part of a longer word token.
+        /// </summary>
+        private static string ReplaceFilterId(string str_Input, string str_FilterId, string str_Replacement)
+        {
+            return Regex.Replace(str_Input, "(?<!\\w)" + Regex.Escape(str_FilterId) + "(?!\\w)", str_Replacement.Replace("$", "$$"));
         }
         /// <summary>
         /// Constructor
