@@ -268,6 +268,10 @@ namespace Welbeza
                         while (PeerNodes.MoveNext())
                         {
                             UrlNode = PeerNodes.Current.Select("Url");
+                            if (!UrlNode.MoveNext())
+                            {
+                                continue;
+                            }
                             // Only the first Url under each Peer is read. Each Url must already
                             // contain a query string, because the item name is added with &.
                             Url = UrlNode.Current.Value;
@@ -279,9 +283,9 @@ namespace Welbeza
                                 HttpWebRequest peerReq = null;
                                 peerReq = (HttpWebRequest)HttpWebRequest.Create(Url);
                                 peerReq.Method = "GET";
-                                // The response is not read or closed. A failure on one peer is
+                                // The response is closed without being read. A failure on one peer is
                                 // caught so the remaining peers are still told.
-                                peerReq.GetResponse();
+                                peerReq.GetResponse().Close();
                             }
                             catch (Exception ex2)
                             {
