@@ -189,10 +189,11 @@ namespace Welbeza
             set
             {
                 this.m_GetFilePath = value;
-                // Re-reads configuration on every assignment, so any multi-machine flag forced on
-                // by UseMediaServer or ToUseServiceURL is reset to the configured DeploymentMode
-                // value.
+                // Re-reads configuration on every assignment, but keeps any multi-machine flag
+                // forced on by UseMediaServer or ToUseServiceURL.
+                bool wasMultiMachine = this.m_MultiMachine;
                 initConfiguration();
+                this.m_MultiMachine = this.m_MultiMachine || wasMultiMachine;
             }
         }
 
