@@ -1549,7 +1549,7 @@ namespace Welbeza
                 {
                     if (intcounter == intGroupSize.Length - 1)
                     {
-                        strMatch = @"/(\d+)(\d{" + intGroupSize[intcounter] + "})/";
+                        strMatch = @"/^(-?\d+)(\d{" + intGroupSize[intcounter] + "})/";
                         sb_NumberFormatClientScript.Append(@"var rgx = " + strMatch + @";
                         while (rgx.test(firsthalf)) 
                         {
