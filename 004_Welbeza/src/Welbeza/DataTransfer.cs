@@ -1096,7 +1096,7 @@ namespace Welbeza {
                             ((XmlElement)xnChildNode).SetAttribute("Operation", "UPDATE");
                             xnChildNode.InnerXml = sbContent.ToString();
                         } else {
-                            xnChildNode = destDataDoc.SelectSingleNode((xnNode.Value.Substring(0, xnNode.Value.IndexOf("/FILESYSTEM/FILE"))));
+                            xnChildNode = xListGetPaths[i].SelectSingleNode("." + ("/" + desAssocQry).Substring(0, ("/" + desAssocQry).IndexOf("/FILESYSTEM/FILE")));
                             if (xnChildNode != null && sbContent.ToString() != "") {
                                 XmlNode xAppChild = destDataDoc.CreateElement("FILESYSTEM");
                                 xnChildNode.AppendChild(xAppChild);
@@ -1294,15 +1294,15 @@ namespace Welbeza {
                             strDis = strDis + "<" + qName + " TYPE=\"RELATION\" DISASSOCIATE=\"TRUE\">" + strDisAssoPKName + "</" + qName + ">";
                         }
 
-                        xnReferenceSrcNode.ParentNode.InnerXml = xnReferenceSrcNode.ParentNode.InnerXml + strDis;
+                        XmlDocumentFragment xfDisassociate = destDataDoc.CreateDocumentFragment();
+                        xfDisassociate.InnerXml = strDis;
+                        xnReferenceSrcNode.ParentNode.AppendChild(xfDisassociate);
                     }
 
                     xlRefNodes = destDataDoc.SelectNodes((srcSelQry + "[not(@DISASSOCIATE)]"));
                     foreach (XmlNode xAssoNode in xlRefNodes) {
                         xAssoNode.ParentNode.RemoveChild(xAssoNode);
                     }
-
-                    xSrcNodes = xnSrcEntity.Select("descendant::RELATIONSHIP [(@CONFIGTYPE = 'REFERENCE') and @ASSOCIATETO != '']");
 
                     xpRelatedNodes = sourceNav.Select((desAssocQry + "/" + relatedPkAttr));
                     if (xpRelatedNodes.Count > 0) {
@@ -1538,6 +1538,10 @@ namespace Welbeza {
             if (isImpersonated) {
                 InfrastructureWSObj.SignOut();
             }
+
+            if (ReturnXml != null) {
+                throw new Exception(ReturnXml);
+            }
         }
 
         private string ImpersonateUser() {
@@ -1593,6 +1597,7 @@ namespace Welbeza {
                                                      </SEARCH>", TenantName, Language, ulNewUserID, ulNewSessionID, UserID);
 
                         searchObj = new Welbeza.WebServices.ALSearchWS.Search();
+                        searchObj.Url = ALCommon.GetWebServiceURL("ALSearchWS");
                         UserLoginXML = searchObj.GetHierarchialData(sbSearchInput.ToString(), ref exceptionString);
                         InfrastructureWSObj.ALServiceHeaderValue.UserID = ulNewUserID;
                         InfrastructureWSObj.ALServiceHeaderValue.SessionID = ulNewSessionID;
