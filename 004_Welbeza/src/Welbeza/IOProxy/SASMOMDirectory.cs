@@ -111,6 +111,7 @@ namespace Welbeza.IOProxy
 
             try
             {
+                FolderPath = FolderPath.Replace('/', '\\');
                 Utility.NormalizeFolderPath(ref FolderPath);
                 // Checked after normalization, so a path like "C:\A\.." only matches once the
                 // trailing '\' has been appended; a bare ".." segment at the end is caught this
@@ -120,6 +121,9 @@ namespace Welbeza.IOProxy
                     //Malicious path. try to hack the system by using this kind of input. Reject it.
                     throw (new Exception("Malicious Folder Path: " + FolderPath));
                 }
+                // Resolve relative paths and other remaining forms to the absolute path before comparing.
+                FolderPath = Path.GetFullPath(FolderPath);
+                Utility.NormalizeFolderPath(ref FolderPath);
 
                 //If installation linked with Web services then read all tenant setting of folder supported for deletion
                 if (ALCommon.ReadRegistryValue("SOFTWARE\\WELBEZA", "WebServicesInstalled") == "1")
