@@ -375,8 +375,9 @@ namespace Welbeza
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                return "<ERRORCOLLECTION><ERROR><MESSAGE>" + ex.Message + "</MESSAGE></ERROR></ERRORCOLLECTION>";
             }
 
             if (errorOccurred)
@@ -1257,6 +1258,10 @@ namespace Welbeza
                     localAddress = communicatonProtocol + remoteAddress + "/ALServices/ALMTOMWS.asmx";
 
                     mountPointNav = tenantConfigNav.SelectSingleNode("//MEDIASTREAMING/MEDIASTREAMING_MOUNTPOINT");
+                    if (string.IsNullOrEmpty(m_DownloadFileName))
+                    {
+                        m_DownloadFileName = Path.GetFileName(saveFrom);
+                    }
                     remoteMountPoint = mountPointNav.Value + "\\" + m_DownloadFileName;
 
 
@@ -1314,6 +1319,7 @@ namespace Welbeza
                                     }
                                     else
                                     {
+                                        sourceFileStream.Position = readSize;
                                         chunkLength = sourceFileStream.Read(chunk1, 0, ChunkSize);
                                     }
                                     objMediaMTOM.AppendChunk(null, chunk1, readSize, chunkLength, ref remoteMountPoint);
@@ -1366,6 +1372,7 @@ namespace Welbeza
                         newNode.InnerText = LocalSaveFolder;
                         fileNode.AppendChild(newNode);
                     }
+                    m_DownloadFileName = "";
                 }
                 FileListXML = docFileList.OuterXml;
             }
@@ -1690,7 +1697,7 @@ namespace Welbeza
 
             }
 
-            return null;
+            return strError;
 
         }
 
@@ -1760,7 +1767,7 @@ namespace Welbeza
 
                     break;
             }
-            return null;
+            return strError;
         }
 
         private string GetWebServiceURL()

@@ -27,5 +27,20 @@ namespace Welbeza.Tests
             Assert.Contains("<NEWPATH>" + strDestination + "</NEWPATH>", strFileList);
             Directory.Delete(strFolder, true);
         }
+
+        [Fact]
+        public void SaveFileReportsACopyThatFails()
+        {
+            string strFolder = Path.Combine(Path.GetTempPath(), "Save" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(strFolder);
+            string strSource = Path.Combine(strFolder, "a.txt");
+            File.WriteAllText(strSource, "content");
+            File.WriteAllText(Path.Combine(strFolder, "b.txt"), "older");
+            string strFileList = "<FILECOLLECTION><FILE><PATH>" + strSource + "</PATH><NAME>a.txt</NAME><DESTINATIONPATH>" +
+                strFolder + "\\b.txt</DESTINATIONPATH></FILE></FILECOLLECTION>";
+
+            Assert.StartsWith("<ERRORCOLLECTION>", new MTOMFileTransfer("7", "5", "SampleTenant", "English").SaveFile(ref strFileList));
+            Directory.Delete(strFolder, true);
+        }
     }
 }
