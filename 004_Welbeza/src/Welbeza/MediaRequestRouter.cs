@@ -525,7 +525,7 @@ public class MediaRequestRouter
             str_RPath = objNode.SelectSingleNode("EXTRAINFORMATION/FILEPATH/REPLACEABLEPATH").InnerXml;
             str_NWPath = objNode.SelectSingleNode("EXTRAINFORMATION/FILEPATH/NETWORKPATH").InnerXml;
             objNode = objNode.SelectSingleNode("INPUTXML");
-            str_DocText = objNode.InnerXml.Replace(str_NWPath, str_RPath);
+            str_DocText = String.IsNullOrEmpty(str_NWPath) ? objNode.InnerXml : objNode.InnerXml.Replace(str_NWPath, str_RPath);
             objNode.InnerXml = str_DocText;
             ResponseXML = objXMLDoc.OuterXml;
             objXMLDoc = null;

@@ -30,6 +30,8 @@ namespace Welbeza.Tests
             Assert.Equal("Café Noël.jpg", objRequest.SelectSingleNode("REQUEST/INPUTXML/INPUT/FILENAME").InnerText);
             Assert.Equal(@".\private$\mediaoutput", objRequest.SelectSingleNode("REQUEST/OUTPUTQPATH").InnerText);
             Assert.Equal("1", objRequest.SelectSingleNode("REQUEST/EXTRAINFORMATION/JOB").InnerText);
+            // The processor's configuration has no FILEPATH: its reply is taken back as it is
+            Assert.Null(objRouter.TransformResponseXML(ref strBody));
         }
 
         /// <summary>
