@@ -260,8 +260,8 @@ namespace PelneVan
                         try
                         {
                             e = TextProcessor.ExtractText(CompleteFilePath, out strTextFromFile);
-                            // No status is written on this path, so the alert keeps status NEW and
-                            // the next run's search returns it again.
+                            // This path marks the alert ERROR, so the next run's search does not
+                            // return it again.
                             if (e != null)
                             {
                                 Result = e.Serialize();
@@ -269,6 +269,12 @@ namespace PelneVan
                                 log.ErrorFormat("Skipping file. Details: {0}{1}{2}{3}{4}{5}{6}", TenantName, ObjectId, ObjectType, ObjectName, FileId, SchemaId, CompleteFilePath);
                                 sbErrorMsg.Append(Result);
                                 ErrorInProcessing = true;
+                                Result = MarkAlert(TenantName, ObjectId, ObjectType, ObjectName, FileId, "ERROR");
+                                if (!String.IsNullOrEmpty(Result))
+                                {
+                                    log.ErrorFormat("Error: {0}. Details: {1}", "MarkAlert", Result);
+                                    sbErrorMsg.Append(Result);
+                                }
                                 continue;
                             }
                             // 3. Clean up text
@@ -715,7 +721,7 @@ namespace PelneVan
                     // says ONMEDIASERVER is true and the deployment mode is not LOADBALANCE.
                     if (nodeFile.SelectSingleNode("ONMEDIASERVER") != null
                         && bool.Parse(nodeFile.SelectSingleNode("ONMEDIASERVER").InnerText) == true
-                        && DeploymentMode.ToUpper() != "LOADBALANCE")
+                        && (DeploymentMode == null || DeploymentMode.ToUpper() != "LOADBALANCE"))
                           {
                                     MediaServer = new Welbeza.Services.Engines.DirectoryEngine.MediaServerOperations(curUserID, curLanguage, TenantName);
                                     MediaServer.PullFileFromMediaServer(ref nodeFile);
