@@ -527,8 +527,17 @@ namespace QuavoVik
                 FileStream fileStream = new FileStream(str_SourceFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                 BinaryReader binaryReader = null;
                 binaryReader = new BinaryReader(fileStream);
+                bool isConsolidated;
+                try
+                {
+                    isConsolidated = IsConsolidatedFile(binaryReader);
+                }
+                finally
+                {
+                    binaryReader.Close();
+                }
 
-                if (IsConsolidatedFile(binaryReader))
+                if (isConsolidated)
                 {
                     inFileName = str_SourceFileName.Substring(0, str_SourceFileName.LastIndexOf(".")) + "_temp.pdf";
                     using (FileStream fs = new FileStream(str_SourceFileName, FileMode.Open, FileAccess.Read, FileShare.Read))
@@ -1113,7 +1122,7 @@ namespace QuavoVik
                 {
                     txtDesarr[1] = txtDesarr[1].Substring(0, txtDesarr[1].Length - 1);
                     txtDescription = txtDesarr[0] + txtDesarr[1];
-                    string txtdesupdate = "<TOPIC><TOPICID>" + m_DiscussionID + "</TOPICID><TOPICDESCRIPTION>" + txtDescription + "</TOPICDESCRIPTION></TOPIC>";
+                    string txtdesupdate = "<TOPIC><TOPICID>" + m_DiscussionID + "</TOPICID><TOPICDESCRIPTION>" + System.Security.SecurityElement.Escape(txtDescription) + "</TOPICDESCRIPTION></TOPIC>";
                     
                     str_ErrorMessage = Discussion.UpdateTopic(ref txtdesupdate);
                 }
@@ -1213,6 +1222,7 @@ namespace QuavoVik
                                 obsImageTile.Add(bytes);
                             }
                         }
+                        croppedRectangle.Dispose();
                     }
                     obsrectTile.Add(obsImageTile);
                 }

@@ -194,6 +194,16 @@ namespace Welbeza.Tests.Review
             Assert.Contains(" " + Ben + ":" + dictColours[Ben], strDescription);
         }
 
+        [Fact]
+        public void ADescriptionWithAnAmpersandIsKeptWithTheColours()
+        {
+            ulong ulDiscussion = Discussion("Poster &amp; flyer");
+
+            new RemoteService().GetDiscussion(ulDiscussion, Session, "English", "", Tenant, Anna, new List<string>());
+
+            Assert.StartsWith("Poster & flyer$AL$", EngineData.Text(EngineData.Find("TOPIC", "TOPICID", ulDiscussion.ToString()), "//TOPICDESCRIPTION"));
+        }
+
         /// <summary>
         /// The text of each comment of the discussion as a new session of User reads it (GetDiscussion).
         /// </summary>
