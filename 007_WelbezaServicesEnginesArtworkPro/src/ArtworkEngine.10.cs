@@ -322,10 +322,12 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                         // DATABASEFIELD or WEBSERVICE falls through to predefined options and
                         // stored assets, depending on OptionMode.
                         _sTextClassification = _textElement.Current.SelectSingleNode("DATASOURCE").InnerXml;
-                        // These are cleared for each element so an asset list or raw option value
-                        // from the previous element is not carried into this one's XML.
+                        // These are cleared for each element so an asset list, option value or
+                        // lookup result from the previous element is not carried into this one's XML.
                         _sTextIDsAsFilter = null;
                         _sOptionValue = null;
+                        _sFinalOptionValue = null;
+                        _sReturnValue = null;
                         // A prefix or suffix is optional and defaults to empty. Each element
                         // therefore gets only its own decoration, never a neighbour's.
                         if (_textElement.Current.SelectSingleNode("TAGCONFIGURATIONXML/TAGCONFIGURATION/ADDITIONALINFO/TAGPREFIX") != null)
