@@ -735,6 +735,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                         }
 
                     }
+                    else if (RangeValidation)
+                    {
+                        MaxValue = int.MaxValue;
+                    }
                 }
 
                 xValidationNode = xFieldNav.SelectSingleNode("Validators/Validator [translate(@Type,'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ') = 'LENGTH']");
