@@ -731,7 +731,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     }
                 }
 
-                    File.WriteAllText(OutputXMLPath, oRenditionDoc.OuterXml);
+                    File.WriteAllText(OutputXMLPath, oRenditionDoc.OuterXml.Replace("$lt;", "<").Replace("$gt;", ">"));
                 
             }
 
