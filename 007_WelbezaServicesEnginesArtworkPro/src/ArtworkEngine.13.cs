@@ -582,10 +582,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                                 "<ARTWORK_TEXTELEMENTVALUE TYPE='RELATION'>{1}</ARTWORK_TEXTELEMENTVALUE>\r\n" +
                                                                 "<TEXTELEMENT_TEXTELEMENTVALUE TYPE='RELATION'>{2}</TEXTELEMENT_TEXTELEMENTVALUE>\r\n" +
                                                             "</TEXTELEMENTVALUE>", tempNav.InnerXml, ArtworkID, nlist.Current.SelectSingleNode("TEXTELEMENTID").InnerXml);
-                            }
 
-                            string searchString = updateInput.ToString();
-                            finalOutput = ArtworkProducerEngine.CreateAndUpdateData(ref searchString, "CREATEDATA", UserID, Language, TenantName);
+                                string searchString = updateInput.ToString();
+                                finalOutput = ArtworkProducerEngine.CreateAndUpdateData(ref searchString, "CREATEDATA", UserID, Language, TenantName);
+                            }
                         }
                     }
                 }
@@ -694,6 +694,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             {
                 objErrorCommon.AppendError("APENGINE_ARTWORK_CREATEARTWORK_CREATESECTION_FAILED", GetType().ToString(), "CreateArtwork", null, ErrorList);
                 ErrorList = objErrorCommon.ErrorCollectionXML;
+                return ErrorList;
             }
 
 			StringBuilder sb = new StringBuilder(50);
@@ -702,6 +703,11 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 			string inputxml = sb.ToString();
 
 			ErrorList = UpdateArtwork(ref inputxml, false);
+            if (ErrorList != null)
+            {
+                objErrorCommon.AppendError("APENGINE_ARTWORK_CREATEARTWORK_FAILED", GetType().ToString(), "CreateArtwork", null, ErrorList);
+                return objErrorCommon.ErrorCollectionXML;
+            }
             ErrorList = CreateTextElementValueForTE(FormatID, artworkID);
             if (ErrorList != null)
             {
