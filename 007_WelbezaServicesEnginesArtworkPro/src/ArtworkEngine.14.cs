@@ -449,14 +449,13 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                     if (artworkFileTypeNav != null)
                                     {
                                         fileType = artworkFileTypeNav.SelectSingleNode(@"PATH").Value;
-                                        string strFileNameWithoutExt = Path.GetFileNameWithoutExtension(fileType);
                                         // The new name swaps the file-name stem for the artwork
                                         // name plus "_" and the output's QUALITY attribute,
-                                        // keeping the source folder and extension. Replace acts on
-                                        // the whole path string, so every occurrence of the stem
-                                        // in the path is substituted. Overwrite is on, so a rerun
+                                        // keeping the source folder and extension. Only the
+                                        // file-name part is rebuilt, so the folder stays as it is.
+                                        // Overwrite is on, so a rerun
                                         // replaces the earlier copy of the same name.
-                                        string strTempNewFileName = fileType.Replace(strFileNameWithoutExt, strArtworkName+"_"+artworkConfigNIT.Current.GetAttribute("QUALITY", ""));
+                                        string strTempNewFileName = Path.Combine(Path.GetDirectoryName(fileType), strArtworkName+"_"+artworkConfigNIT.Current.GetAttribute("QUALITY", "") + Path.GetExtension(fileType));
                                         File.Copy(fileType, strTempNewFileName, true);
                                         fileType = strTempNewFileName;
                                         rendOrigFileType = Path.GetExtension(fileType);
@@ -477,10 +476,9 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                     if (artworkFileTypeNav != null)
                                     {
                                         previewFile = artworkFileTypeNav.SelectSingleNode(@"PATH").Value;
-                                        string strFileNameWithoutExt = Path.GetFileNameWithoutExtension(previewFile);
                                         // Same renaming as the original rendition, with "_PRV_"
                                         // between the artwork name and the quality.
-                                        string strTempNewFileName = previewFile.Replace(strFileNameWithoutExt, strArtworkName+"_PRV_"+artworkConfigNIT.Current.GetAttribute("QUALITY", ""));
+                                        string strTempNewFileName = Path.Combine(Path.GetDirectoryName(previewFile), strArtworkName+"_PRV_"+artworkConfigNIT.Current.GetAttribute("QUALITY", "") + Path.GetExtension(previewFile));
                                         File.Copy(previewFile, strTempNewFileName, true);
                                         previewFile = strTempNewFileName;
                                         previewType = Path.GetExtension(previewFile);
@@ -501,10 +499,9 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                     if (artworkFileTypeNav != null)
                                     {
                                         thumbnailFile = artworkFileTypeNav.SelectSingleNode(@"PATH").Value;
-                                        string strFileNameWithoutExt = Path.GetFileNameWithoutExtension(thumbnailFile);
                                         // Same renaming as the original rendition, with "_THB_"
                                         // between the artwork name and the quality.
-                                        string strTempNewFileName = thumbnailFile.Replace(strFileNameWithoutExt, strArtworkName+"_THB_"+artworkConfigNIT.Current.GetAttribute("QUALITY", ""));
+                                        string strTempNewFileName = Path.Combine(Path.GetDirectoryName(thumbnailFile), strArtworkName+"_THB_"+artworkConfigNIT.Current.GetAttribute("QUALITY", "") + Path.GetExtension(thumbnailFile));
                                         File.Copy(thumbnailFile, strTempNewFileName, true);
                                         thumbnailFile = strTempNewFileName;
                                         thumbnailFileType = Path.GetExtension(thumbnailFile);
