@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Security;
 using System.Xml;
 using System.Xml.XPath;
 using System.Collections.Specialized;
@@ -94,10 +95,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     {
                         strDescription = string.Empty;
                     }
-                    if (artwork.SelectSingleNode("WIDTH") != null || artwork.SelectSingleNode("HEIGHT") != null)
+                    if (artwork.SelectSingleNode("WIDTH") != null && artwork.SelectSingleNode("HEIGHT") != null)
                     {
-                        strArtworkDimensionsInfo = "<ARTWORK_ARTWORKINFO TYPE='RELATION'>\r\n                                                <ARTWORKINFO><CUSTOM_HEIGHT>" + artwork.SelectSingleNode("HEIGHT").InnerText +
-                                                    "</CUSTOM_HEIGHT><CUSTOM_WIDTH>" + artwork.SelectSingleNode("WIDTH").InnerText + "</CUSTOM_WIDTH></ARTWORKINFO>\r\n                                            </ARTWORK_ARTWORKINFO>";
+                        strArtworkDimensionsInfo = "<ARTWORK_ARTWORKINFO TYPE='RELATION'>\r\n                                                <ARTWORKINFO><CUSTOM_HEIGHT>" + SecurityElement.Escape(artwork.SelectSingleNode("HEIGHT").InnerText) +
+                                                    "</CUSTOM_HEIGHT><CUSTOM_WIDTH>" + SecurityElement.Escape(artwork.SelectSingleNode("WIDTH").InnerText) + "</CUSTOM_WIDTH></ARTWORKINFO>\r\n                                            </ARTWORK_ARTWORKINFO>";
                     }
                     else { strArtworkDimensionsInfo = string.Empty; }
 
@@ -113,6 +114,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     // The section name is the converted name, an underscore and the ID, e.g.
                     // "Cover" with ID 42 gives "Cover_42". The ID suffix keeps sections distinct
                     // when names repeat within a batch.
+                    strSectionXML = null;
                     status = artcommon.CreateSection(strCurrentArtworkName + "_" + intArtworkID.ToString(), null, out colID);
 
                     // A null status means the section was created. Only then is a fresh
@@ -284,7 +286,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
 
 
-                return null;
+                return status;
             }
             catch (Exception ex)
             {

@@ -111,6 +111,19 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
+        /// An artwork's update naming a text element that is not there (gone from the format) answers error XML.
+        /// </summary>
+        [Fact]
+        public void AFailedArtworkUpdateComesBackAsErrorXML()
+        {
+            string strArtworkID = m_World.NewArtwork("Coupon");
+            string strValuesXML = "<ARTWORKVALUES><TEXTELEMENT><TEXTELEMENTID>999999999</TEXTELEMENTID><TEXTELEMENT_TEXTELEMENTVALUE TYPE='RELATION'><TEXTELEMENTVALUE>" +
+                "<TEXTELEMENTACTUALVALUE>Free coffee</TEXTELEMENTACTUALVALUE></TEXTELEMENTVALUE></TEXTELEMENT_TEXTELEMENTVALUE></TEXTELEMENT></ARTWORKVALUES>";
+
+            Assert.Contains("<ERRORCODE>APENGINE_ARTWORK_UPDATEARTWORK_UPDATETEXTELEMENT_FAILED</ERRORCODE>", m_World.Artworks().UpdateArtwork(strArtworkID, ref strValuesXML));
+        }
+
+        /// <summary>
         /// J10: an artwork is generated as HTML with its tag values; the output is zipped and stored as a DAM asset of the
         /// artwork.
         /// </summary>
