@@ -106,6 +106,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                         }
                     }
 
+                    string strCacheResult = xmlResult;
                     //Update Artwork Name in the section file
                     if (ArtworkXML.Contains("<ARTWORKNAME>"))
                     {
@@ -133,6 +134,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 }
                             }                            
                         }
+                    }
+                    if (string.IsNullOrEmpty(xmlResult))
+                    {
+                        xmlResult = strCacheResult;
                     }
                 }
                 else
@@ -222,7 +227,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                           
                 // Only a PENDING artwork has its cache, section and text elements generated before
                 // the new text values are read. Other statuses go straight to reading the values.
-                if (strStatus.ToUpper() == "PENDING")
+                if (strStatus != null && strStatus.ToUpper() == "PENDING")
                 {
                     // On failure the error is logged against the artwork with its name as extra
                     // info, and the caller gets the error collection. Every later step follows the
