@@ -173,9 +173,22 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 			if (ResultSize > 0)
 			{
 				XPathDocument objXPathDocument = null;
-				// The list is parsed without checking strReturn, so a failed search that leaves
-				// ArtworkList null or malformed makes this line throw, and this method has no
-				// catch.
+				if (strReturn != null)
+				{
+					ArtworkList = null;
+					this.objErrorCommon = new ALErrorCommon();
+					this.objErrorCommon.AppendError
+					(
+						"APENGINE_ARTWORK_GETARTWORKS_FAILED",
+						this.GetType().ToString(),
+						"GetArtworks",
+						null,
+						strReturn
+					);
+					return this.objErrorCommon.ErrorCollectionXML;
+				}
+				// The list is parsed only after a successful search; a failed search returns
+				// error XML above.
 				objXPathDocument = new XPathDocument(new StringReader(ArtworkList));
 				XPathNavigator objXPathNavigator = objXPathDocument.CreateNavigator();
 				XPathNodeIterator objArtworkNodes = objXPathNavigator.Select("ARTWORKCOLLECTION/ARTWORK");
