@@ -585,10 +585,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     {
                         if (bt == true)
                         {
-                            resultContent = resultContent.Replace("<html>", "<html" + stmp + ">");
+                            resultContent = resultContent.Replace("<html xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\">", "<html" + stmp + ">");
                         }
                         else
-                            resultContent = resultContent.Replace("<HTML>", "<HTML" + stmp + ">");
+                            resultContent = resultContent.Replace("<HTML xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\">", "<HTML" + stmp + ">");
                     }
 
                     File.WriteAllText(strPathArtworkCache, resultContent, Encoding.UTF8);
@@ -599,6 +599,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     string sZipFileName = ArtworkName + "_Zip";  // ArtworkName_Zip format
                     ArtworkProducerEngine.ConvertToAlphaNumericString(ref sZipFileName);
                     strRet = objZip.ZipFiles(strOutputPath, strOutputPath, sZipFileName);
+                    if (strRet != "SUCCESS")
+                    {
+                        throw new IOException(strRet);
+                    }
                     ZipFilePath = strOutputPath + "\\" + sZipFileName + ".zip";
 
                     // Copy the zip to the preview files folder under a unique name
