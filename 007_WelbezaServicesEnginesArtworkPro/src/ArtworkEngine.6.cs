@@ -312,6 +312,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                 <FIELDNAME>FORMATID</FIELDNAME>
                                                 <ALIAS>FORMATID</ALIAS>
                                               </EXPRESSION>
+                                              <EXPRESSION>
+                                                <FIELDNAME>FORMATTYPE</FIELDNAME>
+                                                <ALIAS>FORMATTYPE</ALIAS>
+                                              </EXPRESSION>
                                             </SELECTLIST>
                                             <RELATIONSHIP NAME='FORMAT_TEXTELEMENT'>
                                               <SELECTLIST>
@@ -355,6 +359,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 							// points at it. Later, FormatId is read back from this node, so the
 							// generation count goes up on the new format, not the source one.
 							Node.SelectSingleNode("FORMATID").InnerText = NewFormatId;
+							XPathNavigator NewFormatTypeNav = FormatTraverser.SelectSingleNode("FORMATCOLLECTION/FORMAT/FORMATTYPE");
+							if (NewFormatTypeNav != null && Node.SelectSingleNode("FORMATTYPE") != null) {
+								Node.SelectSingleNode("FORMATTYPE").InnerText = NewFormatTypeNav.Value;
+							}
 						}
 						while (FormatTextElementIterator.MoveNext()) {
 							// Within one artwork, each text element whose tag name matches a tag
