@@ -446,9 +446,9 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 }
 
                                 // The value before the update, used as PREVIOUSVALUE in the change
-                                // entry. The element must already have a TEXTELEMENTVALUE node,
-                                // otherwise this read throws.
-                                sPrevValue = xnodeIterator.Current.SelectSingleNode("TEXTELEMENT_TEXTELEMENTVALUE/TEXTELEMENTVALUE/TEXTELEMENTACTUALVALUE").InnerXml;
+                                // entry. It stays null when the element has no TEXTELEMENTVALUE node
+                                // yet.
+                                sPrevValue = xnodeIterator.Current.SelectSingleNode("TEXTELEMENT_TEXTELEMENTVALUE/TEXTELEMENTVALUE/TEXTELEMENTACTUALVALUE") != null ? xnodeIterator.Current.SelectSingleNode("TEXTELEMENT_TEXTELEMENTVALUE/TEXTELEMENTVALUE/TEXTELEMENTACTUALVALUE").InnerXml : null;
 
                                 // Only text elements that already carry an asset order are treated
                                 // as asset-based. All other text elements are skipped entirely and
@@ -525,9 +525,11 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                         }
 
                                         // The option-value lookup path comes from the tag's own
-                                        // configuration. These variables are not reset per
-                                        // element, so a value read for an earlier element stays in
-                                        // place when this element leaves the node out.
+                                        // configuration. These variables are reset per element, so
+                                        // a value read for an earlier element is not reused.
+                                        sOptionValueRelationName = null;
+                                        sOptionValueRelatedObjectName = null;
+                                        sOptionValueColumnName = null;
                                         if (xnodeIterator.Current.SelectSingleNode("TAGCONFIGURATIONXML/TAGCONFIGURATION/OPTIONVALUEINFO/RELATIONSHIPNAME") != null)
                                         {
                                             sOptionValueRelationName = xnodeIterator.Current.SelectSingleNode("TAGCONFIGURATIONXML/TAGCONFIGURATION/OPTIONVALUEINFO/RELATIONSHIPNAME").Value;
@@ -565,6 +567,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                 sRetVal = GetFacetDataForWSCall(ArtworkID, IsRelatedToBook,ref sWSCallParam);
                                                 sTagLevelName = xnodeIterator.Current.SelectSingleNode("TAGCONFIGURATIONXML/TAGCONFIGURATION/DATASOURCE_CONFIG/WEBSERVICE_CONFIG/WEBSERVICENAME").Value;
 
+                                                if (sRetVal == null)
+                                                {
                                                 // The format type is added inside the request's
                                                 // closing BOOK or ARTWORK element, so the service
                                                 // can answer for this format.
@@ -594,6 +598,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                     SeperatedFacets = sWSFacetIds.Replace("<ASSETIDLIST>", "").Replace("</ASSETIDLIST>", "");
                                                     sFinalAssetOrder = SeperatedFacets;
 
+                                                }
                                                 }
                                             }
                                         }
@@ -693,7 +698,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                 {
                                                     sUpdatedXml.AppendFormat("<TEXTELEMENTVALUE_DIGITALASSET  TYPE='RELATION' DISASSOCIATE='TRUE'>{0}</TEXTELEMENTVALUE_DIGITALASSET>", xnodeIterator_Asset.Current.Value);
                                                 }
-                                                else if (!SeperatedFacets.Contains(xnodeIterator_Asset.Current.Value))
+                                                else if (!("," + SeperatedFacets + ",").Contains("," + xnodeIterator_Asset.Current.Value + ","))
                                                 {
                                                     sUpdatedXml.AppendFormat("<TEXTELEMENTVALUE_DIGITALASSET  TYPE='RELATION' DISASSOCIATE='TRUE'>{0}</TEXTELEMENTVALUE_DIGITALASSET>", xnodeIterator_Asset.Current.Value);
                                                 }
@@ -702,7 +707,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                     // Removes "id," from the list. A service-supplied
                                                     // list whose last id has no trailing comma keeps
                                                     // that id, and it is associated again below.
-                                                    SeperatedFacets = SeperatedFacets.Replace(xnodeIterator_Asset.Current.Value + ",", "");
+                                                    SeperatedFacets = ("," + SeperatedFacets).Replace("," + xnodeIterator_Asset.Current.Value + ",", ",").Substring(1);
                                                 }
                                             }
 
