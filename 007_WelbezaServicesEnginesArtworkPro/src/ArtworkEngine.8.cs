@@ -157,8 +157,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 #region Find if any artworks are linked to the DigitalAsset
 
                 // A non-null return means the search failed. It is turned into error-collection
-                // XML here, but that value is never returned, so the caller only sees errors from
-                // the per-artwork updates. strExistingXML may still be parsed after a failure.
+                // XML here and returned to the caller, so no artwork is updated after a failure.
                 strSearchRequest = objOMInterface.GetHierarchialData(sbXMLRequest.ToString(), ref strExistingXML);
 
                 if (strSearchRequest != null)
@@ -166,6 +165,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     objErrorCommon.AppendError("APENGINE_ARTWORK_GETARTWORKDETAILS_FAILED", this.GetType().ToString()
                         , "UpdateArtworksForAssetChanges", null, strSearchRequest);
                     strSearchRequest = objErrorCommon.ErrorCollectionXML;
+                    return strSearchRequest;
                 }
 
                 // An empty or null result means no artwork is linked to the asset. The method then
