@@ -63,9 +63,11 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 {
                     try
                     {
-                        Image imgThumbNail = Image.FromFile(ThbFilePath);
-                        ThumbnailHeight = imgThumbNail.Height.ToString(); ;
-                        ThumbnailWidth = imgThumbNail.Width.ToString();
+                        using (Image imgThumbNail = Image.FromFile(ThbFilePath))
+                        {
+                            ThumbnailHeight = imgThumbNail.Height.ToString(); ;
+                            ThumbnailWidth = imgThumbNail.Width.ToString();
+                        }
                     }
                     catch (Exception)
                     { }
