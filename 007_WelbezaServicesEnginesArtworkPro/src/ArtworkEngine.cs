@@ -275,6 +275,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
             objFormatEngine = new FormatEngine(UserID, Language, TenantName);
             ReturnResult = objFormatEngine.UpdateFormat(ref strUpdateFormatXML, true);
+            if (!string.IsNullOrEmpty(ReturnResult))
+            {
+                return ReturnResult;
+            }
 
             ArtworkProducerCache objArtworkCache = new ArtworkProducerCache(UserID, Language, TenantName);
 
@@ -290,7 +294,11 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             objArtworkCache.UpdateArtworkCacheOriginalFile(ArtworkID);
             
             //Following are to update the artwork
-            GetTextTagValues(ArtworkID, strFormatID, out TextTagValues);
+            ReturnResult = GetTextTagValues(ArtworkID, strFormatID, out TextTagValues);
+            if (!string.IsNullOrEmpty(ReturnResult))
+            {
+                return ReturnResult;
+            }
 
           
 
@@ -602,6 +610,12 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 </RELATIONSHIP>
                               </RELATIONSHIP>
                               <RELATIONSHIP NAME='ARTWORK_GRAPHICELEMENTVALUEINFO'>
+                                <SELECTLIST>
+                                  <EXPRESSION>
+                                    <FIELDNAME>GRAPHICELEMENTVALUEID</FIELDNAME>
+                                    <ALIAS>GRAPHICELEMENTVALUEID</ALIAS>
+                                  </EXPRESSION>
+                                </SELECTLIST>
                                 <RELATIONSHIP NAME='GRAPHICELEMENT_GRAPHICELEMENTVALUEINFO'>
                                   <SELECTLIST>
                                     <EXPRESSION>
@@ -665,7 +679,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
             objOmIntf = new OMInterface(UserID, Language, TenantName);
             // On failure the returned string holds the error and TextTagValues may stay null.
-            // SaveArtwork parses it without checking.
+            // SaveArtwork returns that error instead of parsing.
             ReturnResult = objOmIntf.GetHierarchialData(objGovernXml.ToString(), ref TextTagValues);
             return ReturnResult;
         }
@@ -788,12 +802,12 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                         ReturnResult = objAXMLCommon1.CreateSection(strArtworkname + "_" + strArtworkID, null, out strOutputXml);
                     }
 
-                    // A section failure is recorded here, but ReturnResult is replaced by the
-                    // UpdateArtwork result below.
+                    // A section failure is recorded here and returned without linking a section.
                     if (ReturnResult != null)
                     {
                         objErrorCommon.AppendError("APENGINE_ARTWORK_CREATEARTWORK_CREATESECTION_FAILED", this.GetType().ToString(), "CreateBlankArtwork", null, ReturnResult);
                         ReturnResult = objErrorCommon.ErrorCollectionXML;
+                        return ReturnResult;
                     }
 
                     //Append SectionId to ArtworkXML
