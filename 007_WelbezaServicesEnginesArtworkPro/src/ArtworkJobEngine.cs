@@ -574,12 +574,12 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine // Namespace declaratio
 					// configuration file has to supply valid relationship names.
 					string RelName = objXPathNodeIterator_Users.Current.InnerXml;
 					ObjStringBuilderSearchXML.AppendFormat(
-						@"<RELATIONSHIP NAME='{0}'>
+						@"<RELATIONSHIP NAME='{0}'><SELECTLIST>
                                                     <EXPRESSION>
                                                         <FIELDNAME>USERID</FIELDNAME>
                                                         <ALIAS>USERID</ALIAS>
                                                     </EXPRESSION>
-                                                </RELATIONSHIP>"
+                                                </SELECTLIST></RELATIONSHIP>"
 						, RelName);
 				}
 
