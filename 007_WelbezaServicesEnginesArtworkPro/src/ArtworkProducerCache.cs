@@ -918,6 +918,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                 + "<MODE>{1}</MODE>"
                                                 + "</ADDITIOALINFO>", ArtworkID, Mode, Thread.CurrentThread.ManagedThreadId.ToString());
             oContext = new Context(UserID, SessionID, TenantName, SolutionName, strBldr_AddtionlInfo.ToString());
+            objErrorCommon = new ALErrorCommon();
 
             ArtworkCachePath = GetCacheFolderPath(TenantName, ArtworkID, CacheType.ArtworkCache);
 
