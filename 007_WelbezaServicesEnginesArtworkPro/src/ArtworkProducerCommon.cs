@@ -39,12 +39,28 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
         }
 
         /// <summary>
-        /// These static fields are cached across all instances and threads for the life of the
-        /// process, and are filled on first use.
+        /// These static fields are cached per thread for one tenant at a time, are filled on
+        /// first use, and are cleared when a call comes for another tenant.
         /// </summary>
+        [ThreadStatic]
         private static string RecycleBinID;
+        [ThreadStatic]
         private static string DAM_ForumID;
+        [ThreadStatic]
         private static string str_VaultMountPoint;
+        [ThreadStatic]
+        private static string str_CachedTenantName;
+
+        private static void ResetTenantCaches(string TenantName)
+        {
+            if (!string.Equals(str_CachedTenantName, TenantName))
+            {
+                RecycleBinID = null;
+                DAM_ForumID = null;
+                str_VaultMountPoint = null;
+                str_CachedTenantName = TenantName;
+            }
+        }
         
         /// <summary>
         /// Mode selects which configured subfolder CreateSection builds under. Constructors start
@@ -372,6 +388,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                         if (BatchInput.ToString().Contains("<SECTION>"))
                         {
                             str_Result = SectionUtilObject.DeleteSection(BatchInput.ToString());
+                            if (str_Result != null)
+                            {
+                                break;
+                            }
 
                             if(str_Result == null)
                             {
@@ -474,8 +494,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     }
                 }
 
-                // After the loop, str_Result holds only the last section's outcome, so a failure
-                // on an earlier section that did not return is overwritten.
+                // After the loop, str_Result holds a failed delete's outcome, because a failing
+                // delete ends the loop.
                 if (str_Result != null)
                 {
                     objErrorCommon.AppendError("APENGINE_APCOMMON_DELETESECTION_FAILED",
@@ -1067,6 +1087,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             {
                 // The recycle bin id is cached in a static field for the life of the process and
                 // looked up only once, when assets actually need moving.
+                ResetTenantCaches(str_TenantName);
                 if(string.IsNullOrEmpty(RecycleBinID))
                 {
                     SearchHelper searchObject = new SearchHelper(iUserID, str_Language, str_TenantName);
@@ -1165,6 +1186,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 return str_Result;
             }
 
+            ResetTenantCaches(str_TenantName);
             // Unlike DeleteExistingAssets, this always searches again for the recycle bin id and
             // overwrites the shared static value.
             RecycleBinID = ALCommon.GetInnerValue(ref str_SearchResult, "<RECYCLEBINID>", "</RECYCLEBINID>"); 
@@ -1327,6 +1349,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
             // The forum id is cached in a static field. An empty or missing search result leaves
             // it empty, and the lookup runs again on the next call.
+            ResetTenantCaches(str_TenantName);
             if (string.IsNullOrEmpty(DAM_ForumID))
             {
                 SearchHelper searchObject = new SearchHelper(iUserID, str_Language, str_TenantName);
