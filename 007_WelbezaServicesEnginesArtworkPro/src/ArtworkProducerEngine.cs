@@ -755,6 +755,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 case "INTEGER":
                 case "FLOAT":
                 case "DESCIMAL":
+                case "DECIMAL":
                 case "BOOLEAN":
                     strOperator = "EQUALTO";
                     break;

@@ -3975,6 +3975,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 case "INTEGER":
                 case "BOOLEAN":
                 case "DESCIMAL":
+                case "DECIMAL":
                 case "FLOAT":
                     strOperator = "EQUALTO";
                     break;
