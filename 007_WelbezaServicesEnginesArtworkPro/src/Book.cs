@@ -1102,6 +1102,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             catch (Exception ex)
             {
                 string ss = ex.Message;
+                objErrorCommon.AppendError("APENGINE_BOOK_STATUS_UPDATE_FAILED", this.GetType().ToString(), "CalculateBookGenerationProgress", ex, null);
+                stringStatus = objErrorCommon.ErrorCollectionXML;
             }
 
             return stringStatus;
@@ -1291,6 +1293,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             catch (Exception ex)
             {
                 string ss = ex.Message;
+                objErrorCommon.AppendError("APENGINE_BOOK_STATUS_UPDATE_FAILED", this.GetType().ToString(), "VerifyBookPreviewGenerationProgress", ex, null);
+                stringStatus = objErrorCommon.ErrorCollectionXML;
             }
 
             return stringStatus;
@@ -2609,6 +2613,11 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     {
                         sbArtworkIDs.Append("," + strArtworkID);
                     }
+                }
+
+                if (sbArtworkIDs == null)
+                {
+                    return status;
                 }
 
                 // The StringBuilder is reused for the second search, so it is cleared first.

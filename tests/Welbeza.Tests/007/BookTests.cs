@@ -53,5 +53,21 @@ namespace Welbeza.Tests.Artwork
             Assert.Null(EngineData.Find("SPREAD", "SPREADID", strSpreadID).SelectSingleNode("*/SPREAD"));
             Assert.Null(EngineData.Find("SPREAD", "SPREADID", strCopySpreadID).SelectSingleNode("*/SPREAD"));
         }
+
+        /// <summary>
+        /// A book whose spread holds no artwork is copied with its spread.
+        /// </summary>
+        [Fact]
+        public void ABookWithoutArtworksIsCopied()
+        {
+            BookFacade objFacade = new BookFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English", ArtworkWorld.Solution);
+            string strBookXML = null;
+            string strBookID = EngineData.Text(EngineData.Create("<BOOK><NAME>Blank</NAME><STATUS>Draft</STATUS><MARKEDASDELETED>0</MARKEDASDELETED><BOOK_SPREAD><SPREAD><NAME>Blank</NAME><SPREADORDER>1</SPREADORDER>" +
+                "<FORMAT_SPREAD TYPE='RELATION'>" + m_World.FormatID + "</FORMAT_SPREAD><EXCLUDEWHILEGENERATION>0</EXCLUDEWHILEGENERATION></SPREAD></BOOK_SPREAD></BOOK>"), "BOOKID");
+            ulong ulCopyID = 0;
+
+            ArtworkWorld.Ok(objFacade.CopyBook(ulong.Parse(strBookID), "Blank copy", ref ulCopyID, ref strBookXML));
+            Assert.Equal("Blank copy", EngineData.Text(EngineData.Find("BOOK", "BOOKID", ulCopyID.ToString(), "BOOK_SPREAD"), "//BOOK_SPREAD/SPREAD/NAME"));
+        }
     }
 }
