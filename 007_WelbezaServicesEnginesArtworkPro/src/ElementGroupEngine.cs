@@ -870,7 +870,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     sbrDisasociateGraphicElements = new StringBuilder();
                     sbrAssociateGraphicElements = new StringBuilder();
                     orderUpdateGraphicElementsXML = new StringBuilder();
-                    orderUpdateGraphicElementsXML.Append("<ELEMENTGROUP_TEXTELEMENT TYPE='RELATION'>");
+                    orderUpdateGraphicElementsXML.Append("<ELEMENTGROUP_GRAPHICELEMENT TYPE='RELATION'>");
                     sbrCompletePageXPath.Append("/*/GRAPHICELEMENT[");
                     for (int iInputCounter = 0; iInputCounter < GraphicElementIDsToBeMoved.Length; iInputCounter++)
                     {
@@ -918,7 +918,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                             + "</GRAPHICELEMENT>");
                         }
                     }
-                    orderUpdateGraphicElementsXML.Append("</ELEMENTGROUP_TEXTELEMENT>");
+                    orderUpdateGraphicElementsXML.Append("</ELEMENTGROUP_GRAPHICELEMENT>");
                     sbrCompletePageXPath.Append("]");
                     XPathNodeIterator navCompletePageToUpdate = docCompleteXML.CreateNavigator().Select(sbrCompletePageXPath.ToString());
 
