@@ -236,10 +236,12 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
                         //to cache file stating the default page and group id
                         ArtworkProducerCache ArtworkProducerCacheObj = new ArtworkProducerCache(this.UserID, this.Language, this.TenantName);
-                        // This runs on every path through this block, and its result replaces any
-                        // earlier error in retVal, so a page, design or section failure can be
-                        // returned as null when caching succeeds.
-                        retVal = ArtworkProducerCacheObj.CreateCacheForFormat(FormatXML, FormatID, "CREATE");
+                        // This runs only when the earlier steps succeeded, so a page, design or
+                        // section failure stays in retVal and is returned.
+                        if (retVal == null)
+                        {
+                            retVal = ArtworkProducerCacheObj.CreateCacheForFormat(FormatXML, FormatID, "CREATE");
+                        }
                     }
                 }
                 else
