@@ -90,12 +90,25 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                         }
                     }
                 }
+                else
+                {
+                    UInt64 ExistingGroupID;
+                    if (UInt64.TryParse(ElementGroupID, out ExistingGroupID))
+                    {
+                        string ExistingElementsXML = null;
+                        OperationQueueResultXml = GetAllGraphicElements(ExistingGroupID, "<FIELDCOLLECTION><TARGETENTITYFIELDS><FIELD>GRAPHICELEMENTID</FIELD></TARGETENTITYFIELDS></FIELDCOLLECTION>", out ExistingElementsXML);
+                        if (OperationQueueResultXml != null)
+                        {
+                            return OperationQueueResultXml;
+                        }
+                        ElementDisplayOrder = ALCommon.GetTotalOccurrences(ref ExistingElementsXML, "</GRAPHICELEMENTID>");
+                    }
+                }
 
                 sbCreateInput = new StringBuilder();
                 sbCreateInput.Append("<ELEMENTDISPLAYORDER>");
-                // ElementDisplayOrder stays 0 when a group ID was passed in, or when no default
-                // group was looked up. In those cases the new element gets order 1 whatever the
-                // group already holds.
+                // ElementDisplayOrder stays 0 when no existing group was found. In that case the
+                // new element gets order 1.
                 sbCreateInput.Append(ElementDisplayOrder + 1);
                 sbCreateInput.Append("</ELEMENTDISPLAYORDER>");
                 sbCreateInput.Append("<GRAPHICELEMENT_CREATOR TYPE='RELATION'>");
@@ -135,6 +148,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     CreateGroupXML = sbUpdateInput.ToString();
                     ALCommon.WriteLog(this.TenantName, "ArtworkProducer", "GraphicElement.cs", this.SessionID.ToString(), "Before CreateElementGroup");
 
+                    if (objElementGroupEngine == null)
+                    {
+                        objElementGroupEngine = new ElementGroupEngine(this.UserID, this.Language, this.TenantName);
+                    }
                     OperationQueueResultXml = objElementGroupEngine.CreateElementGroup(ref CreateGroupXML);
 
                     ALCommon.WriteLog(this.TenantName, "ArtworkProducer", "GraphicElement.cs", this.SessionID.ToString(), "After CreateElementGroup");

@@ -8,6 +8,7 @@ using Welbeza.CustomControls;
 using Welbeza.Services.Engines.ArtworkProducerEngine;
 using Welbeza.Solutions.Facade.ArtworkProducerFacade;
 using Welbeza.Solutions.Facade.CommonFacade;
+using Welbeza.Tests.Engines;
 using Xunit;
 
 namespace Welbeza.Tests.Artwork
@@ -123,6 +124,36 @@ namespace Welbeza.Tests.Artwork
             ArtworkWorld.Ok(objGroups.GetElementGroup(strGroupID, "EDIT", out strDataXML, out strFormInputXML, out objInfoList));
             Assert.Equal("Grouped Group", ArtworkWorld.Text(strFormInputXML, "FORM[@MODE='EDIT']/FIELD[@DATAFIELD='ELEMENTGROUPNAME']"));
             Assert.Equal(strGroupID, objInfoList[0].ObjectID);
+        }
+
+        /// <summary>
+        /// A graphic element made in a named group comes after the group's elements; a graphic element moved into another
+        /// group comes after that group's elements, and the one left behind moves up.
+        /// </summary>
+        [Fact]
+        public void GraphicElementsTakeTheNextOrderOfTheirGroup()
+        {
+            GraphicElementFacade objGraphics = m_World.Facade(new GraphicElementFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English"));
+            ElementGroupFacade objGroups = m_World.Facade(new ElementGroupFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English"));
+            string strPageID, strGroupID, strPhotoID, strBadgeID, strNewGroupID;
+            m_World.NewHTMLFormat("Ordered", out strPageID, out strGroupID);
+            string strLogoID = EngineData.Text(EngineData.Find("ELEMENTGROUP", "ELEMENTGROUPID", strGroupID, "ELEMENTGROUP_GRAPHICELEMENT"), "//GRAPHICELEMENT[GRAPHICTAGNAME='ALTAG_GE_Logo']/GRAPHICELEMENTID");
+            string strGraphicXML = "<GRAPHICELEMENT><GRAPHICELEMENTNAME>Photo</GRAPHICELEMENTNAME><GRAPHICTAGNAME>ALTAG_GE_Photo</GRAPHICTAGNAME></GRAPHICELEMENT>";
+            ArtworkWorld.Ok(objGraphics.CreateGraphicElement(strGroupID, null, null, null, ref strGraphicXML, out strPhotoID));
+            Assert.Equal("2", Order(strPhotoID));
+
+            string strGroupXML = "<ELEMENTGROUP><ELEMENTGROUPNAME>Footer</ELEMENTGROUPNAME><CONTENTTYPE>$TEXT$GRAPHIC$</CONTENTTYPE></ELEMENTGROUP>";
+            ArtworkWorld.Ok(objGroups.CreateElementGroup(strPageID, ref strGroupXML, out strNewGroupID));
+            strGraphicXML = "<GRAPHICELEMENT><GRAPHICELEMENTNAME>Badge</GRAPHICELEMENTNAME><GRAPHICTAGNAME>ALTAG_GE_Badge</GRAPHICTAGNAME></GRAPHICELEMENT>";
+            ArtworkWorld.Ok(objGraphics.CreateGraphicElement(strNewGroupID, null, null, null, ref strGraphicXML, out strBadgeID));
+            ArtworkWorld.Ok(objGroups.MoveElements(null, strLogoID, strGroupID, strNewGroupID));
+            Assert.Equal("2", Order(strLogoID));
+            Assert.Equal("1", Order(strPhotoID));
+        }
+
+        private static string Order(string GraphicElementID)
+        {
+            return EngineData.Text(EngineData.Find("GRAPHICELEMENT", "GRAPHICELEMENTID", GraphicElementID), "*/GRAPHICELEMENT/ELEMENTDISPLAYORDER");
         }
 
         /// <summary>
