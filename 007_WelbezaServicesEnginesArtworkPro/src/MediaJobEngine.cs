@@ -557,7 +557,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 						this.objErrorCommon.AppendError("APENGINE_MEDIAJOB_INITIATEMEDIAJOBPROCESS_STARTPROCESSING_FAILED", this.GetType().ToString(), "InitiateMediaJobProcess", null, result);
 						// After a failed start the job is set to Error. After a successful start
 						// it is set to Done once StartProcessing returns.
-						result = UpdateMediaJobStatus(JobID, "Error");
+						result = UpdateMediaJobStatusKeepErrors(JobID, "Error");
 						if (result != null)
 						{
 							this.objErrorCommon.AppendError("APENGINE_MEDIAJOB_INITIATEMEDIAJOBPROCESS_UPDATEMEDIAJOBSTATUS_FAILED", this.GetType().ToString(), "InitiateMediaJobProcess", null, result);
@@ -566,7 +566,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 					else 
 					{
 						// Processing succeeded, mark the media job as done
-						result = UpdateMediaJobStatus(JobID, "Done");
+						result = UpdateMediaJobStatusKeepErrors(JobID, "Done");
 						if (result != null)
 						{
 							this.objErrorCommon.AppendError("APENGINE_MEDIAJOB_INITIATEMEDIAJOBPROCESS_UPDATEMEDIAJOBSTATUS_FAILED", this.GetType().ToString(), "InitiateMediaJobProcess", null, result);
@@ -576,15 +576,14 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 				else
 				{
 					this.objErrorCommon.AppendError("APENGINE_MEDIAJOB_INITIATEMEDIAJOBPROCESS_GETJOBDETAILS_FAILED", this.GetType().ToString(), "InitiateMediaJobProcess", null, result);
-					result = UpdateMediaJobStatus(JobID, "Error");
+					result = UpdateMediaJobStatusKeepErrors(JobID, "Error");
 					if (result != null)
 					{
 						this.objErrorCommon.AppendError("APENGINE_MEDIAJOB_INITIATEMEDIAJOBPROCESS_UPDATEMEDIAJOBSTATUSFAILED", this.GetType().ToString(), "InitiateMediaJobProcess", null, result);
 					}
 				}
-				// The collection is read from the field that UpdateMediaJobStatus replaced, so it
-				// holds only errors from that last status update. It is empty when that update
-				// succeeded.
+				// The collection holds the errors appended in this method, including any from
+				// the last status update. It is empty when no step failed.
 				result = this.objErrorCommon.ErrorCollectionXML;
 				if (!string.IsNullOrEmpty(result))
 				{
@@ -599,7 +598,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 				try
 				{
 					this.objErrorCommon.AppendError("APENGINE_MEDIAJOB_INITIATEMEDIAJOBPROCESS_EXCEPTION", this.GetType().ToString(), "InitiateMediaJobProcess", e, this.ReturnErrorXML);
-					result = UpdateMediaJobStatus(JobID, "Error");
+					result = UpdateMediaJobStatusKeepErrors(JobID, "Error");
 					if (result != null)
 					{
 						this.objErrorCommon.AppendError("APENGINE_MEDIAJOB_INITIATEMEDIAJOBPROCESS_UPDATEMEDIAJOBSTATUS_FAILED", this.GetType().ToString(), "InitiateMediaJobProcess", null, result);
@@ -619,6 +618,20 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 			finally
 			{
 				ALCommon.WriteLog(base.TenantName, "ArtworkProducer", "MediaJob.cs", base.SessionID.ToString(), "Engine InitiateMediaJobProcess Ends");
+			}
+		}
+
+		// Updates the media job status while keeping the caller's error collection
+		private string UpdateMediaJobStatusKeepErrors(string JobID, string Status)
+		{
+			ALErrorCommon objSavedErrorCommon = this.objErrorCommon;
+			try
+			{
+				return UpdateMediaJobStatus(JobID, Status);
+			}
+			finally
+			{
+				this.objErrorCommon = objSavedErrorCommon;
 			}
 		}
 

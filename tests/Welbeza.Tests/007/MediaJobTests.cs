@@ -69,5 +69,20 @@ namespace Welbeza.Tests.Artwork
             ArtworkWorld.Ok(objFacade.GetMediaJobStatus(strJobID, ref strStatus));
             Assert.Equal("Done", strStatus);
         }
+
+        /// <summary>
+        /// A media job whose handler has no component fails to start: it is marked Error and the failure comes back as
+        /// error XML.
+        /// </summary>
+        [Fact]
+        public void AMediaJobWithoutItsComponentIsMarkedErrorAndAnswersTheFailure()
+        {
+            MediaJobEngine objEngine = new MediaJobEngine(ulong.Parse(m_World.SessionID), ulong.Parse(m_World.UserID), "English", "SampleTenant");
+            string strJobID = EngineData.Text(EngineData.Create("<MEDIAJOB><JOBNAME>Orphan Job</JOBNAME><JOBTYPE>PREVIEW GENERATION JOB</JOBTYPE><JOBHANDLER>NOSUCHHANDLER</JOBHANDLER>" +
+                "<JOBSTATUS>New</JOBSTATUS></MEDIAJOB>"), "JOBID");
+
+            Assert.Contains("APENGINE_MEDIAJOB_INITIATEMEDIAJOBPROCESS_EXCEPTION", objEngine.InitiateMediaJobProcess(strJobID));
+            Assert.Equal("Error", EngineData.Text(EngineData.Find("MEDIAJOB", "JOBID", strJobID), "*/MEDIAJOB/JOBSTATUS"));
+        }
     }
 }
