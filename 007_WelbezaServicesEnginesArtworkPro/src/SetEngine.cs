@@ -46,6 +46,11 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine {
                     // without SETORDER.
                     if ((!string.IsNullOrEmpty(Id))) {
                         strOMError = this.GetNewSetOrder(Id, out iNewSetOrder);
+                        if ((strOMError != null)) {
+                            this.objErrorCommon = new Welbeza.ALErrorCommon();
+                            objErrorCommon.AppendError("APENGINE_SET_CREATESET_FAILED", this.GetType().ToString(), "CreateSet", null, strOMError);
+                            return objErrorCommon.ErrorCollectionXML;
+                        }
                         objSet = ((System.Xml.XmlElement)(tmpDoc.SelectSingleNode("SET")));
                         objNewOrder = tmpDoc.CreateElement("SETORDER");
                         objNewOrder.InnerText = iNewSetOrder.ToString();
