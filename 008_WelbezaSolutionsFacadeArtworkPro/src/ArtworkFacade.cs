@@ -743,7 +743,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
         /// <param name="ArtworkID">Artwork ID for which the initial files are to be copied</param>
         /// <param name="FormatID">The ID which the Artwork would have to be stored</param>
         /// <param name="PageObj">Page object which needs to be passed when the mode is EditMode</param>
-        /// <returns>returns the prepared artwork HTML, in preview mode the URL of the saved HTML file, or null if the artwork details could not be read</returns>
+        /// <returns>returns the prepared artwork HTML, in preview mode the URL of the saved HTML file, null if the artwork details could not be read, or the error XML if the preview or template file could not be fetched</returns>
         public string setupFormatImage(string ArtworkID, string FormatID, string Mode, Page PageObj)
         {
             string ArtworkHTMLModified = null;
@@ -756,7 +756,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
         /// <param name="ArtworkID">Artwork ID for which the initial files are to be copied</param>
         /// <param name="FormatID">The ID which the Artwork would have to be stored</param>
         /// <param name="PageObj">Page object which needs to be passed when the mode is EditMode</param>
-        /// <returns>returns the prepared artwork HTML, in preview mode the URL of the saved HTML file, or null if the artwork details could not be read</returns>
+        /// <returns>returns the prepared artwork HTML, in preview mode the URL of the saved HTML file, null if the artwork details could not be read, or the error XML if the preview or template file could not be fetched</returns>
         public string setupFormatImage(string ArtworkID, string FormatID, string Mode, Page PageObj, out string ArtworkHTMLTextFormat)
         {
             string strArtworkSourcePath = null;
@@ -1081,6 +1081,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                         strIDList = "<FILESYSTEM>" + "<FILE FileRequired='YES'>" + xpNav_DARend.InnerXml + "</FILE></FILESYSTEM>";
 
                         GDstatus = ObjFileFacade.GetFile(ref strIDList);
+                        if (GDstatus != null)
+                            return GDstatus;
 
 
 
@@ -1090,6 +1092,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                         strIDList = strIDList.Replace("</PATH>", "</SOURCEPATH>");
                         strIDList = strIDList.Insert(strIDList.IndexOf("</FILE>"), "<DESTINATIONPATH>" + ALSolutionCommon.GetDownloadFilePath(this.TenantName, this.SessionID) + "\\" + System.Guid.NewGuid().ToString() + ".jpg</DESTINATIONPATH>");
                         GDstatus = objTransfer.GetFile(ref strIDList);
+                        if (GDstatus != null)
+                            return GDstatus;
 
                         savedPath = ALCommon.GetInnerValue(ref strIDList, "<NEWPATH>", "</NEWPATH>");
                     }
@@ -1104,6 +1108,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                         strIDList = null;
                         strIDList = "<FILESYSTEM>" + "<FILE FileRequired='YES'>" + xpNav_ArtworkOriginalNav.InnerXml + "</FILE></FILESYSTEM>";
                         GDstatus = ObjFileFacade.GetFile(ref strIDList);
+                        if (GDstatus != null)
+                            return GDstatus;
                         objTransfer.GetFilePath = ALSolutionCommon.GetDownloadFilePath(this.TenantName, this.SessionID);
 
                         strIDList = strIDList.Replace("<PATH>", "<SOURCEPATH>");
@@ -1118,6 +1124,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
 
                         strIDList = strIDList.Insert(strIDList.IndexOf("</FILE>"), "<DESTINATIONPATH>" + destJobPath + System.Guid.NewGuid().ToString() + ".html</DESTINATIONPATH>");
                         GDstatus = objTransfer.GetFile(ref strIDList);
+                        if (GDstatus != null)
+                            return GDstatus;
                         savedPath = ALCommon.GetInnerValue(ref strIDList, "<NEWPATH>", "</NEWPATH>");
                     }
 
@@ -1347,7 +1355,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
 
                                     srcGatewayPath = ALSolutionCommon.GetHTTPDownloadFilePath(this.TenantName, this.SessionID);
 
-                                    srcGatewayPath = srcGatewayPath + "/" + System.Web.HttpUtility.UrlEncode(System.IO.Path.GetFileName(NewPath)).Replace("+", " ");
+                                    srcGatewayPath = srcGatewayPath + "/" + ArtworkID + "/images/" + System.Web.HttpUtility.UrlEncode(System.IO.Path.GetFileName(NewPath)).Replace("+", " ");
 
                                     NewPath = srcGatewayPath;
 
