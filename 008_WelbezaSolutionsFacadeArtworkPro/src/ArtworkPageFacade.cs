@@ -201,6 +201,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 objFormFacade.ConfigurationXML = objFormFacade.GetConfigurationXMLPath(base.SolutionName, WidgetName, "ArtworkPage_Details_FormConfiguration");
 
                 strError = objFormFacade.GetFormDataXML("Create", "DATAFIELD", objFormControl, null, ref strArtworkPageXML);
+                if (strError != null)
+                    return strError;
 
 
                 strAuditXML = new StringBuilder();
@@ -311,6 +313,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 objFormFacade.ConfigurationXML = objFormFacade.GetConfigurationXMLPath(base.SolutionName, WidgetName, "ArtworkPage_Details_FormConfiguration");
 
                 strError = objFormFacade.GetFormDataXML("Edit", "DATAFIELD", objFormControl, objInfoList, ref strArtworkPageXML);
+                if (strError != null)
+                    return strError;
 
 
                 strAuditXML = new StringBuilder();
