@@ -234,9 +234,10 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 // With ReturnOnlyRelatedInfo set, the form facade is asked for the related-entity
                 // part of the data along with the edited fields.
                 objFormFacade.ReturnOnlyRelatedInfo = true;
-                // The error returned here is overwritten by the service call below, so a form
-                // error on its own does not stop the update.
+                // An error returned here ends the call before the update is sent.
                 strErrorXml = objFormFacade.GetFormDataXML("Edit", "DATAFIELD", objFormControl, objInfo, ref strCampaignXML);
+                if (strErrorXml != null)
+                    return strErrorXml;
 
                 // Each part of the timestamp reads DateTime.Now separately and in local time, so a
                 // call made just across a second, minute or midnight boundary can mix parts from
@@ -326,9 +327,11 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 objFormFacade.FormName = "Campaign_Details";
                
                 objFormFacade.SolutionName = this.SolutionName;
-                // In create mode the object list is null, and the error returned here is
-                // overwritten by the service call below.
+                // In create mode the object list is null, and an error returned here ends the
+                // call before the campaign is created.
                 strErrorXml = objFormFacade.GetFormDataXML("Create", "DATAFIELD", objFormControl, null, ref strCampaignXML);
+                if (strErrorXml != null)
+                    return strErrorXml;
 
                 strBuild = new StringBuilder();
                 // The creation and modification stamps are built from separate Now reads, so they
