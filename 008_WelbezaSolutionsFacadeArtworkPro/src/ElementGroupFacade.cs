@@ -129,8 +129,11 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 objFormFacade.ConfigurationXML = objFormFacade.GetConfigurationXMLPath(SolutionName, WidgetName, "ElementGroup_Details_FormConfiguration");
 
                 // Only the XML built from the form is passed on. An error from building it is
-                // overwritten by the result of the create call.
+                // returned without calling create.
                 strErrorXML = objFormFacade.GetFormDataXML("Create", "DATAFIELD", objFormControl, null, ref FormInputXML);
+
+                if (strErrorXML != null)
+                    return strErrorXML;
 
                 strErrorXML = CreateElementGroup(ArtworkPageID, FormInputXML, out ElementGroupID);
 
