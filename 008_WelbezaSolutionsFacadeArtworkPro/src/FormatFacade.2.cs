@@ -338,9 +338,10 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 {
                     QParam += customizeParameters;
                 }
+                string pageError = null;
                 if(RedirectURLForPage==null || RedirectURLForPage=="")
                 {
-                    GetPageListTaskPaneXML(ref TaskPaneName,
+                    pageError = GetPageListTaskPaneXML(ref TaskPaneName,
                     "", "JAVASCRIPTEVENT", "SubmitPage",
                     FormatID, "FORMATID",
                     "FORMAT_ARTWORKPAGE",
@@ -349,7 +350,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 }
                 else
                 {
-                    GetPageListTaskPaneXML(ref TaskPaneName,
+                    pageError = GetPageListTaskPaneXML(ref TaskPaneName,
                     RedirectURLForPage + QParam , "URL", null,
                     FormatID, "FORMATID",
                     "FORMAT_ARTWORKPAGE",
@@ -357,7 +358,17 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                      ArtworkID, ref processedXML);
                 }
                           
-                processedXML = processedXML.Insert(processedXML.IndexOf("<Section"), sb.ToString());
+                if (processedXML == null)
+                {
+                    OutputXML = null;
+                    return pageError;
+                }
+                int sectionIndex = processedXML.IndexOf("<Section");
+                if (sectionIndex < 0)
+                {
+                    sectionIndex = processedXML.IndexOf("</TaskPaneDetails>");
+                }
+                processedXML = processedXML.Insert(sectionIndex, sb.ToString());
                 if (processedXML != null)
                 {
                     XmlDocument doc = new XmlDocument();
@@ -515,7 +526,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     
                     if (ContactInfoChoice.ToUpper().CompareTo("SINGLEADVISOR") == 0)
                     {
-                        if (UserInfoChoice.ToUpper().Equals("OTHER"))
+                        if (UserInfoChoice != null && UserInfoChoice.ToUpper().Equals("OTHER"))
                         {
                             completeRedirectURL = solnCommonItr.EncodeURLForResponseRedirects("UserInformation_SingleAdv_Other.aspx" 
                                 + actualVisitedLinks+"&VisitedLink="+VisitedLinks);
@@ -620,14 +631,24 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 { 
                     RedirectURLForPage = "";
                 }
-                GetPageListTaskPaneXML(ref TaskPaneName,
+                string pageError = GetPageListTaskPaneXML(ref TaskPaneName,
                     RedirectURLForPage, EventHandling, JSName,
                     FormatID, "FORMATID",
                     "FORMAT_ARTWORKPAGE",
                      SelectedPageID, SolutionName, Mode,
                      ArtworkID, ref processedXML);
                                 
-                processedXML = processedXML.Insert(processedXML.IndexOf("<Section"), sb.ToString());
+                if (processedXML == null)
+                {
+                    OutputXML = null;
+                    return pageError;
+                }
+                int sectionIndex = processedXML.IndexOf("<Section");
+                if (sectionIndex < 0)
+                {
+                    sectionIndex = processedXML.IndexOf("</TaskPaneDetails>");
+                }
+                processedXML = processedXML.Insert(sectionIndex, sb.ToString());
                 if (processedXML != null)
                 {
                     XmlDocument doc = new XmlDocument();
