@@ -69,8 +69,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 }
 
                 strTPXmlPreFix.Append(">");
-                strTPXmlPreFix.AppendFormat("<Text Title='"
-                    + Welbeza.Localization.GetString("ALResource", base.TenantName, "AP_LeftPane_NameYourArtwork")
+                strTPXmlPreFix.Append("<Text Title='"
+                    + System.Security.SecurityElement.Escape(Welbeza.Localization.GetString("ALResource", base.TenantName, "AP_LeftPane_NameYourArtwork"))
                     + "'/>");
                 strTPXmlPreFix.AppendFormat("</Section>");
 
@@ -101,8 +101,14 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 }
 
                 //Get the taskpane XML
-                GetPageListTaskPaneXML(ref TaskPaneName, RedirectURLForPage, EventHandling, JSName, FormatID, "FORMATID", "FORMAT_ARTWORKPAGE", SelectedPageID, base.SolutionName, Mode, ArtworkID, ref TPDataXMLForEDITAD);
-                TPDataXMLForEDITAD = TPDataXMLForEDITAD.Insert(TPDataXMLForEDITAD.IndexOf("<Section"), strTPXmlPreFix.ToString());
+                string strPageError = GetPageListTaskPaneXML(ref TaskPaneName, RedirectURLForPage, EventHandling, JSName, FormatID, "FORMATID", "FORMAT_ARTWORKPAGE", SelectedPageID, base.SolutionName, Mode, ArtworkID, ref TPDataXMLForEDITAD);
+                if (TPDataXMLForEDITAD == null)
+                {
+                    OutputXML = null;
+                    return strPageError;
+                }
+                int iSectionIndex = TPDataXMLForEDITAD.IndexOf("<Section");
+                TPDataXMLForEDITAD = TPDataXMLForEDITAD.Insert(iSectionIndex < 0 ? TPDataXMLForEDITAD.IndexOf("</TaskPaneDetails>") : iSectionIndex, strTPXmlPreFix.ToString());
 
                 if (TPDataXMLForEDITAD != null)
                 {
@@ -204,7 +210,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 }
 
                 strTPXmlPreFix1.Append(">");
-                strTPXmlPreFix1.AppendFormat("<Text Title='" + EDITAD_DisplayText + "'/>");
+                strTPXmlPreFix1.Append("<Text Title='" + System.Security.SecurityElement.Escape(EDITAD_DisplayText) + "'/>");
                 strTPXmlPreFix1.AppendFormat("</Section>");
 
                 Display_ChoicePage = false;
@@ -239,7 +245,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                         strTPXmlPreFix1.AppendFormat(" Selected='true'");
                     }
                     strTPXmlPreFix1.Append(">");
-                    strTPXmlPreFix1.AppendFormat("<Text Title='" + CHOICE_DisplayText + "'/>");
+                    strTPXmlPreFix1.Append("<Text Title='" + System.Security.SecurityElement.Escape(CHOICE_DisplayText) + "'/>");
                     strTPXmlPreFix1.AppendFormat("</Section>");
 
                     if (Display_ChoicePage)
@@ -261,7 +267,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                             strTPXmlPreFix1.AppendFormat(" Selected='true'");
                         }
                         strTPXmlPreFix1.Append(">");
-                        strTPXmlPreFix1.AppendFormat("<Text Title='" + PARTNERINFO_DisplayText + "'/>");
+                        strTPXmlPreFix1.Append("<Text Title='" + System.Security.SecurityElement.Escape(PARTNERINFO_DisplayText) + "'/>");
                         strTPXmlPreFix1.AppendFormat("</Section>");
                     }
                 }
@@ -283,7 +289,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                         strTPXmlPreFix1.AppendFormat(" Selected='true'");
                     }
                     strTPXmlPreFix1.Append(">");
-                    strTPXmlPreFix1.AppendFormat("<Text Title='" + CHOICE_DisplayText + "'/>");
+                    strTPXmlPreFix1.Append("<Text Title='" + System.Security.SecurityElement.Escape(CHOICE_DisplayText) + "'/>");
                     strTPXmlPreFix1.AppendFormat("</Section>");
                 }
 
@@ -308,7 +314,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                             strTPXmlPreFix1.AppendFormat(" Selected='true'");
                         }
                         strTPXmlPreFix1.Append(">");
-                        strTPXmlPreFix1.AppendFormat("<Text Title='" + PARTNERPHOTO_DisplayText + "'/>");
+                        strTPXmlPreFix1.Append("<Text Title='" + System.Security.SecurityElement.Escape(PARTNERPHOTO_DisplayText) + "'/>");
                         strTPXmlPreFix1.AppendFormat("</Section>");
                     }
                 }
@@ -329,8 +335,14 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 }
 
                 //Get the taskpane XML
-                GetPageListTaskPaneXML(ref TaskPaneName, RedirectURLForPage, EventHandling, JSName, FormatID, "FORMATID", "FORMAT_ARTWORKPAGE", SelectedPageID, base.SolutionName, Mode, ArtworkID, ref TPDataXMLForEDITAD);
-                TPDataXMLForEDITAD = TPDataXMLForEDITAD.Insert(TPDataXMLForEDITAD.IndexOf("<Section"), strTPXmlPreFix1.ToString());
+                string strPageError = GetPageListTaskPaneXML(ref TaskPaneName, RedirectURLForPage, EventHandling, JSName, FormatID, "FORMATID", "FORMAT_ARTWORKPAGE", SelectedPageID, base.SolutionName, Mode, ArtworkID, ref TPDataXMLForEDITAD);
+                if (TPDataXMLForEDITAD == null)
+                {
+                    OutputXML = null;
+                    return strPageError;
+                }
+                int iSectionIndex = TPDataXMLForEDITAD.IndexOf("<Section");
+                TPDataXMLForEDITAD = TPDataXMLForEDITAD.Insert(iSectionIndex < 0 ? TPDataXMLForEDITAD.IndexOf("</TaskPaneDetails>") : iSectionIndex, strTPXmlPreFix1.ToString());
 
                 if (TPDataXMLForEDITAD != null)
                 {
@@ -717,7 +729,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             }
             finally
             {
-                Monty.Undo();                
+                if (Monty != null)
+                    Monty.Undo();                
             }
         }
 

@@ -237,5 +237,23 @@ namespace Welbeza.Tests.Artwork
                 Assert.Contains("Customize.aspx", objSections.SelectSingleNode("Section[last()]/@URL").Value);
             }
         }
+
+        /// <summary>
+        /// J18: the task pane of an artwork whose own title holds an apostrophe and braces keeps that title; with one
+        /// advisor and no user information choice, the advisor's section links to the advisor's own page.
+        /// </summary>
+        [Fact]
+        public void TheTaskPaneTakesAQuotedTitleAndAnAdvisorWithoutAUserChoice()
+        {
+            FormatFacade objFacade = m_World.Facade(new FormatFacade(m_World.SessionID, m_World.UserID, "SampleTenant", "English"));
+            string strTaskPaneXML = null;
+
+            ArtworkWorld.Ok(objFacade.CreateTaskPaneXML("Pages", "EDITAD", m_World.FormatID, null, "EDIT", "URL", null, null, "1", "0", "Partner's {artwork}", "Choices", "Partner",
+                "Photo", "Customize.aspx", "", ref strTaskPaneXML));
+            Assert.Equal("Partner's {artwork}", ArtworkWorld.Text(strTaskPaneXML, "TaskPanes/TaskPane/TaskPaneDetails/Section[1]/Text/@Title"));
+            ArtworkWorld.Ok(objFacade.CreateTaskPaneXML("Pages", "EDITAD", null, ArtworkWorld.Solution, m_World.FormatID, null, "EDIT", "1", null, "SINGLEADVISOR", "Customize.aspx", "URL",
+                null, "FALSE", "", ref strTaskPaneXML));
+            Assert.StartsWith("UserInformation_SingleAdv_Self.aspx?", ArtworkWorld.Text(strTaskPaneXML, "TaskPanes/TaskPane/TaskPaneDetails/Section[@SectionName='PARTNER_INFO']/@URL"));
+        }
     }
 }
