@@ -64,7 +64,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                  strBuilder.Append("<FORMATSTATUS>Draft</FORMATSTATUS>");
                  if (xpNav.SelectSingleNode("FORMATTYPE") != null)
                  {
-                     strBuilder.AppendFormat(xpNav.SelectSingleNode("FORMATTYPE").OuterXml);
+                     strBuilder.Append(xpNav.SelectSingleNode("FORMATTYPE").OuterXml);
                  }
                  if (xpNav.SelectSingleNode("VALIDFROM ") != null)
                  {
@@ -92,7 +92,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                  }
                  if (xpNav.SelectSingleNode("CATEGORY") != null)
                  {
-                     strBuilder.AppendFormat(xpNav.SelectSingleNode("CATEGORY").OuterXml);
+                     strBuilder.Append(xpNav.SelectSingleNode("CATEGORY").OuterXml);
                  }
                  if (xpNav.SelectSingleNode("RESERVEDFORBOOK") != null)
                  {
@@ -116,7 +116,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                  }
                  if (xpNav.SelectSingleNode("USAGE") != null)
                  {
-                     strBuilder.AppendFormat(xpNav.SelectSingleNode("USAGE").OuterXml);
+                     strBuilder.Append(xpNav.SelectSingleNode("USAGE").OuterXml);
                  }
                  /*Uploading Thumbnail,Preview to Format file system*/
                  if (xpNav.SelectSingleNode("FILESYSTEM") != null)
@@ -128,7 +128,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                      // the format XML.
                      if (strErr == null && strMsg != null)
                      {
-                         strBuilder.AppendFormat(strMsg);
+                         strBuilder.Append(strMsg);
                      }
                      else if (strErr != null)
                      {
@@ -395,7 +395,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     }
                     if (iterator.Current.SelectSingleNode("CONTENTTYPE") != null)
                     {
-                        strBuilder.AppendFormat(iterator.Current.SelectSingleNode("CONTENTTYPE").OuterXml);
+                        strBuilder.Append(iterator.Current.SelectSingleNode("CONTENTTYPE").OuterXml);
                     }
                     strBuilder.AppendFormat("<CREATEDON><DAY>{0}</DAY><MONTH>{1}</MONTH><YEAR>{2}</YEAR><HOUR>{3}</HOUR><MINUTE>{4}</MINUTE><SECOND>{5}</SECOND></CREATEDON>", DateTime.Now.Day, DateTime.Now.Month, DateTime.Now.Year,DateTime.Now.Hour,DateTime.Now.Minute,DateTime.Now.Second);
                     // Each group is linked to the page whose new ID was passed in.
@@ -536,7 +536,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                    }
                    if (iterator.Current.SelectSingleNode("TEXTELEMENTTYPE") != null && iterator.Current.SelectSingleNode("TEXTELEMENTTYPE").Value!="")
                    {
-                       strBuilder.AppendFormat(iterator.Current.SelectSingleNode("TEXTELEMENTTYPE").OuterXml);
+                       strBuilder.Append(iterator.Current.SelectSingleNode("TEXTELEMENTTYPE").OuterXml);
                    }
                    else
                    {
@@ -567,11 +567,11 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     //Text Element Tag Configuration
                    if (iterator.Current.SelectSingleNode("FIELDNODE") != null)
                    {
-                       strBuilder.AppendFormat(iterator.Current.SelectSingleNode("FIELDNODE").OuterXml);
+                       strBuilder.Append(iterator.Current.SelectSingleNode("FIELDNODE").OuterXml);
                    }
                    if (iterator.Current.SelectSingleNode("DATATYPE") != null)
                    {
-                       strBuilder.AppendFormat(iterator.Current.SelectSingleNode("DATATYPE").OuterXml);
+                       strBuilder.Append(iterator.Current.SelectSingleNode("DATATYPE").OuterXml);
                    }
                    if (iterator.Current.SelectSingleNode("ISMULTIPLEALLOWED") != null)
                    {
@@ -583,11 +583,11 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                    }
                    if (iterator.Current.SelectSingleNode("TAGCONFIGURATIONXML") != null)
                    {
-                       strBuilder.AppendFormat(iterator.Current.SelectSingleNode("TAGCONFIGURATIONXML").OuterXml);
+                       strBuilder.Append(iterator.Current.SelectSingleNode("TAGCONFIGURATIONXML").OuterXml);
                    }
                    if (iterator.Current.SelectSingleNode("DATASOURCE") != null)
                    {
-                       strBuilder.AppendFormat(iterator.Current.SelectSingleNode("DATASOURCE").OuterXml);
+                       strBuilder.Append(iterator.Current.SelectSingleNode("DATASOURCE").OuterXml);
                    }
                    if (iterator.Current.SelectSingleNode("AUTOPOPULATE") != null)
                    {
