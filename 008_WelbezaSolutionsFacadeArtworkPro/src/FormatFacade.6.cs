@@ -341,7 +341,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     }
                     if (GraphicElementiterator.Current.SelectSingleNode("TAGCONFIGURATIONXML") != null)
                     {
-                        XMLString.AppendFormat(GraphicElementiterator.Current.SelectSingleNode("TAGCONFIGURATIONXML").OuterXml);
+                        XMLString.Append(GraphicElementiterator.Current.SelectSingleNode("TAGCONFIGURATIONXML").OuterXml);
                     }
                     if (GraphicElementiterator.Current.SelectSingleNode("AUTOPOPULATE") != null)
                     {
@@ -397,8 +397,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     }
                     // Linked options are set by a separate update only after creation and
                     // cataloguing succeeded. Each linked option must parse as a UInt64 or the
-                    // whole method ends in the catch. The IDs are written as they appear in the
-                    // input, not looked up in ImportFormatIDs.
+                    // whole method ends in the catch. The input IDs are mapped through
+                    // ImportFormatIDs to the newly created IDs before being written.
                     if (OutputXML == null && GraphicElementiterator.Current.Select("GRAPHICELEMENT_LINKEDOPTIONS/DIGITALASSET/DIGITALASSETID").Count != 0)
                     {
                         LinkedOptionIterator = GraphicElementiterator.Current.Select("GRAPHICELEMENT_LINKEDOPTIONS/DIGITALASSET/DIGITALASSETID");
@@ -409,7 +409,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                         LinkedOptionValues.AppendFormat("<GRAPHICELEMENT MODIFIED=\"TRUE\"><GRAPHICELEMENTID>{0}</GRAPHICELEMENTID>", GraphicElementID);
                         while (LinkedOptionIterator.MoveNext())
                         {
-                            LinkedOption = Convert.ToUInt64(LinkedOptionIterator.Current.InnerXml.ToString());
+                            LinkedOption = Convert.ToUInt64(ImportFormatIDs[LinkedOptionIterator.Current.InnerXml.ToString()]);
                             LinkedOptionValues.AppendFormat("<GRAPHICELEMENT_LINKEDOPTIONS TYPE=\"RELATION\">{0}</GRAPHICELEMENT_LINKEDOPTIONS>", LinkedOption);
                         }
                         LinkedOptionValues.Append("</GRAPHICELEMENT>");
@@ -561,18 +561,18 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                                     // NAME in AssetDetails.xml. If neither matches, the
                                     // DIGITALASSETID lookup returns null, reading .Value throws,
                                     // and cataloguing for this element stops in the catch.
-                                    XPathNavigator Navigator = XPathDoc.CreateNavigator().SelectSingleNode("/SECTIONCOLLECTION/SECTION/SECTION_DIGITALASSET/DIGITALASSET/DIGITALASSET_CURRENTREVISION/CONTENTREVISION/CONTENTREVISION_RENDITION/ASSETRENDITION [FILENAME/text()='" + strFileName + @"']");
+                                    XPathNavigator Navigator = XPathDoc.CreateNavigator().SelectSingleNode("/SECTIONCOLLECTION/SECTION/SECTION_DIGITALASSET/DIGITALASSET/DIGITALASSET_CURRENTREVISION/CONTENTREVISION/CONTENTREVISION_RENDITION/ASSETRENDITION [FILENAME/text()=\"" + strFileName + "\"]");
                                     if (Navigator == null)
                                     {
-                                        Navigator = XPathDoc.CreateNavigator().SelectSingleNode("/SECTIONCOLLECTION/SECTION/SECTION_DIGITALASSET/DIGITALASSET/DIGITALASSET_CURRENTREVISION/CONTENTREVISION/CONTENTREVISION_RENDITION/ASSETRENDITION [NAME/text()='" + strFileName + @"']");
+                                        Navigator = XPathDoc.CreateNavigator().SelectSingleNode("/SECTIONCOLLECTION/SECTION/SECTION_DIGITALASSET/DIGITALASSET/DIGITALASSET_CURRENTREVISION/CONTENTREVISION/CONTENTREVISION_RENDITION/ASSETRENDITION [NAME/text()=\"" + strFileName + "\"]");
                                         // DigitalAssetID holds the imported asset ID of the last
                                         // matched file in the group. It is used as the key when
                                         // the new asset ID is recorded in ImportFormatIDs.
-                                        DigitalAssetID = XPathDoc.CreateNavigator().SelectSingleNode("/SECTIONCOLLECTION/SECTION/SECTION_DIGITALASSET/DIGITALASSET [DIGITALASSET_CURRENTREVISION/CONTENTREVISION/CONTENTREVISION_RENDITION/ASSETRENDITION/NAME/text()='" + strFileName + @"']/DIGITALASSETID").Value;
+                                        DigitalAssetID = XPathDoc.CreateNavigator().SelectSingleNode("/SECTIONCOLLECTION/SECTION/SECTION_DIGITALASSET/DIGITALASSET [DIGITALASSET_CURRENTREVISION/CONTENTREVISION/CONTENTREVISION_RENDITION/ASSETRENDITION/NAME/text()=\"" + strFileName + "\"]/DIGITALASSETID").Value;
                                     }
                                     else
                                     {
-                                        DigitalAssetID = XPathDoc.CreateNavigator().SelectSingleNode("/SECTIONCOLLECTION/SECTION/SECTION_DIGITALASSET/DIGITALASSET [DIGITALASSET_CURRENTREVISION/CONTENTREVISION/CONTENTREVISION_RENDITION/ASSETRENDITION/FILENAME/text()='" + strFileName + @"']/DIGITALASSETID").Value;
+                                        DigitalAssetID = XPathDoc.CreateNavigator().SelectSingleNode("/SECTIONCOLLECTION/SECTION/SECTION_DIGITALASSET/DIGITALASSET [DIGITALASSET_CURRENTREVISION/CONTENTREVISION/CONTENTREVISION_RENDITION/ASSETRENDITION/FILENAME/text()=\"" + strFileName + "\"]/DIGITALASSETID").Value;
                                     }
                                     RenditionXML.Append(GetAssetRenditionXML(strFileName, Input, Navigator));
 
