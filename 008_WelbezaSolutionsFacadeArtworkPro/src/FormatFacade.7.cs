@@ -460,7 +460,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 #region Exception Or Update XML
                 // An error from either search or from the merge marks the export as failed and
                 // returns early, so format files are fetched only when every step succeeded.
-                if (strPrcoessError != null)
+                if (!string.IsNullOrEmpty(strPrcoessError))
                 {
                     UpdateExportStatusXML(strPrcoessError);
                     UpdateExportFormatStatus(strFormatId, strExportStatusXml, FormatExportStatus.Error);
@@ -488,7 +488,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             }
             finally
             {
-                if (blnIsImpersonationContext)
+                if (blnIsImpersonationContext && objNewUserImpersonation != null)
                 {
                     objNewUserImpersonation.Undo();
                 }
