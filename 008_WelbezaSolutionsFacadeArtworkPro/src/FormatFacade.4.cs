@@ -501,7 +501,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             {
                 // Always logs the end of the run, whichever path was taken.
                 Welbeza.ALCommon.WriteLog(TenantName, "ArtworkProducer", "FormatFacade.cs", SessionID, "End ImportFormat");
-                if (IsAttempt)
+                if (IsAttempt && context != null)
                 {
                     context.Undo();
                 }

@@ -71,6 +71,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     sGetXML = FileNode.OuterXml;
                     if (sGetXML.StartsWith("<FILE>") == true)
                     {
+                        sFileTag = null;
                         if (FileNode.SelectSingleNode("DISPLAYNAME") != null)
                         {
                             sFileTag = FileNode.SelectSingleNode("DISPLAYNAME").InnerXml;
@@ -571,9 +572,16 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     File.Move(oFile.FullName, strDestDirPath + "\\" + oFile.Name);
                 }
             }
+            catch (Exception Ex)
+            {
+                ArtworkProducerWSobj.LogError("FormatFacade", Ex.Message, ErrorType.UnManagedCodeError, null, null);
+            }
             finally
             {
-                oImpersonatedUser.Undo();
+                if (oImpersonatedUser != null)
+                {
+                    oImpersonatedUser.Undo();
+                }
             }
         
         }
