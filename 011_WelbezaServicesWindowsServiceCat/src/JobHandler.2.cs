@@ -267,10 +267,12 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                         // run; later assets reuse the cached ID and media server flag.
                         if (!SectionDetailsCache.ContainsKey(SectionName))
                         {
-                            // Sections already found unusable are skipped silently, so only the
-                            // first asset in such a section is logged and counted as failed.
+                            // Sections already found unusable are not created again; each further
+                            // asset in such a section is recorded and counted as failed.
                             if (strCollOfInvalidSectionsCreated.Contains(SectionName))
                             {
+                                UpdateCatalogJobProcessingDetails(ThreadContextObj, "", false);
+                                JobCatalogedCompletely = false;
                                 continue;
                             }
 
@@ -487,6 +489,10 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                                     IsParentThumbnailPreviewSuccess = false;
                                 }
                             }
+                        }
+                        else
+                        {
+                            IsParentThumbnailPreviewSuccess = false;
                         }
                     }
                     else

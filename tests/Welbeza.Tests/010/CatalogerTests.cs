@@ -196,6 +196,29 @@ namespace Welbeza.Tests.Cataloger
         }
 
         /// <summary>
+        /// A user's job of two images into a folder the user may not add to: each image is recorded as failed.
+        /// </summary>
+        [Fact]
+        public void EachAssetOfAJobIntoAFolderTheUserMayNotAddToIsRecordedAsFailed()
+        {
+            string strLogin = "cat-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            EngineData.Create("<USER><LOGINNAME>" + strLogin + "</LOGINNAME><FIRSTNAME>Cat</FIRSTNAME><LASTNAME>User</LASTNAME><EMAILID>cat@localhost</EMAILID></USER>");
+            ALServiceHeader objUser = DAMWorld.Login(strLogin);
+            DAMWorld.Ok(m_World.Service(objUser).UpdateUserDAMPesonalization("<USERDAMPERSONALIZATION><CONFIGURATIONXML><APPLICATIONSETTINGS><CATALOGERPREFERENCES>" +
+                "</CATALOGERPREFERENCES></APPLICATIONSETTINGS></CONFIGURATIONXML><USER_DAMPERSONALISATION TYPE='RELATION' PARENTID='TRUE'>" + objUser.UserID +
+                "</USER_DAMPERSONALISATION></USERDAMPERSONALIZATION>"));
+            string strJobID = Submit(objUser.UserID, strLogin, "Denied" + m_Extension, m_World.Name + "\\Folder", 40, 30, "one", "two");
+
+            Catalog();
+
+            XmlDocument objJob = EngineData.Find("CATALOGJOB", "CATALOGJOBID", strJobID, "CATALOGJOB_PROCESSINGDETAILS");
+            foreach (string strName in new string[] { "one", "two" })
+            {
+                Assert.NotNull(objJob.SelectSingleNode("//CATALOGJOBDETAILS[ASSETNAME='" + strName + "." + m_Extension + "' and PROCESSINGSTATUS='Error']"));
+            }
+        }
+
+        /// <summary>
         /// A job whose end-of-job mail cannot go out (the user's address is no address) has that error; the next job the
         /// queue host's component finishes lists none of it.
         /// </summary>
