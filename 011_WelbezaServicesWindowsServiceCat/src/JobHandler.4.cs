@@ -817,8 +817,8 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                                     }
                                     else
                                     {
-                                        ThreadContextObj.ThumbnailAttrObj.ManagedGenerator = true;
-                                        ThreadContextObj.PreviewAttrObj.ManagedGenerator = true;
+                                        ThreadContextObj.ThumbnailAttrObj.ManagedGenerator = false;
+                                        ThreadContextObj.PreviewAttrObj.ManagedGenerator = false;
                                     }
                                 }
 
@@ -893,8 +893,8 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                                     }
                                     else
                                     {
-                                        ThreadContextObj.ThumbnailAttrObj.ManagedGenerator = true;
-                                        ThreadContextObj.OriginalAttrObj.ManagedGenerator = true;
+                                        ThreadContextObj.ThumbnailAttrObj.ManagedGenerator = false;
+                                        ThreadContextObj.OriginalAttrObj.ManagedGenerator = false;
                                     }
                                 }
 
@@ -960,7 +960,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                                     }
                                     else
                                     {
-                                        ThreadContextObj.ThumbnailAttrObj.ManagedGenerator = true;
+                                        ThreadContextObj.ThumbnailAttrObj.ManagedGenerator = false;
                                     }
                                 }
 
@@ -1023,7 +1023,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                                         }
                                         else
                                         {
-                                            ThreadContextObj.ThumbnailAttrObj.ManagedGenerator = true;
+                                            ThreadContextObj.ThumbnailAttrObj.ManagedGenerator = false;
                                         }
                                     }
 
