@@ -560,14 +560,25 @@ internal partial class JobHandler
      
      clsInvokeMediaProcessorObj.GenerateThumbnailFile();
      
-     // A non-zero ReturnValue is not logged on this path; the requested dimensions remain and the
-     // method still returns true.
+     // On success the requested size is replaced by what the processor actually produced; a
+     // non-zero ReturnValue is logged and the method returns false.
      if (clsInvokeMediaProcessorObj.ReturnValue == 0)
      {
       ThreadContextObj.ThumbnailAttrObj.ThumbnailHeight = clsInvokeMediaProcessorObj.Height;
       ThreadContextObj.ThumbnailAttrObj.ThumbnailWidth = clsInvokeMediaProcessorObj.Width;
       ThreadContextObj.ThumbnailAttrObj.ThumbnailDepth = clsInvokeMediaProcessorObj.Depth;
       ThreadContextObj.ThumbnailAttrObj.ThumbnailDPI = clsInvokeMediaProcessorObj.DPI;
+     }
+     else
+     {
+      strdict_AdditionalInfo.Clear();
+      strdict_AdditionalInfo.Add("DIGITALASSETNAME", ThreadContextObj.ParentDigitalAssetName);
+      strdict_AdditionalInfo.Add("MESSAGE", clsInvokeMediaProcessorObj.ErrorMessage);
+      _strbErrorDescription.AppendFormat("Thumbnail generation failed for {0} : Message : {1}", ThreadContextObj.ParentDigitalAssetName, clsInvokeMediaProcessorObj.ErrorMessage);
+
+      this.LogError("CATALOGJOBPROCESSOR_JOBHANDLER_THUMBNAILGENERATIONFAILED", _strbErrorDescription.ToString(), null, strdict_AdditionalInfo, JobHandler.ErrorType.ERROR);
+
+      return false;
      }
     }
     else
