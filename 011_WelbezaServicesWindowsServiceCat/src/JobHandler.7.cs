@@ -62,6 +62,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                             MethodToInvoke = xpNavigator.SelectSingleNode("METHODTOINVOKE").Value;
                             mytypeArray = assembly.GetTypes();
                             TypeName = xpNavigator.SelectSingleNode("TYPENAME").Value;
+                            t = null;
                             // Types are matched by simple name, ignoring case and namespace, and
                             // the first match in GetTypes order wins.
                             foreach (Type mytype in mytypeArray)
@@ -73,9 +74,8 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                                 }
                             }
 
-                            // t is not reset at the start of each PLUGIN, so if a later plug-in's
-                            // type is not found, the type from the previous plug-in is created and
-                            // invoked again.
+                            // t is reset at the start of each PLUGIN, so a plug-in whose type is
+                            // not found is skipped.
                             if (t != null)
                             {
                                 // The type needs a public parameterless constructor, and the
