@@ -54,6 +54,10 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
 
                 //Get Process Job details XML
                 JobDetailsNode_XmlString = GetJobDetails(ThreadContextObj);
+                if (IsAssetCreatedSuccessfully && string.IsNullOrEmpty(JobDetailsNode_XmlString))
+                {
+                    return false;
+                }
                 //Check Whether AssetCreated or not
                 if (IsAssetCreatedSuccessfully == true)
                 {
@@ -306,9 +310,9 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                         // a closing tag ending at 460 removes 360 characters.
                         JobDetailsNode_XmlString = JobDetailsNode_XmlString.Remove(firstPos, lastPos - firstPos);
                     }
-                    // InnerXml parses the string as child markup. If GetJobDetails failed and
-                    // returned an empty string, this leaves JOBDETAILSXML empty rather than
-                    // throwing.
+                    // InnerXml parses the string as child markup. An empty string from a failed
+                    // GetJobDetails reaches this point only for a failed asset, whose record is
+                    // then saved with empty JOBDETAILSXML.
                     CatalogJobNode.SelectSingleNode("CATALOGJOB_PROCESSINGDETAILS/CATALOGJOBDETAILS/JOBDETAILSXML").InnerXml = JobDetailsNode_XmlString;
                     //Updating CatalogJob
 
@@ -523,7 +527,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                                                             ThreadContextObj.OriginalAttrObj.OriginalGenerator,                                                          //{7}
                                                             ThreadContextObj.OriginalAttrObj.ManagedGenerator.ToString().ToUpper(),                                      //{8}
                                                             ThreadContextObj.ClonedDigitalAssetNode.SelectSingleNode("//CONTENTREVISION_RENDITION/ASSETRENDITION[RENDITIONTYPE[translate(text(), 'ABCDEFGHIJKLMNOPQRSTUVWXYZ','abcdefghijklmnopqrstuvwxyz')='original']]/ASSETRENDITIONID").InnerText,  //{9}
-                                                            ThreadContextObj.OriginalAttrObj.TempOrgFilePath,                                                            //{10}
+                                                            ALCommon.TrimAndReplaceSpecialChars(ThreadContextObj.OriginalAttrObj.TempOrgFilePath),                                                            //{10}
                                                             ALCommon.TrimAndReplaceSpecialChars(ThreadContextObj.OriginalAttrObj.IntermidiateOrgFilePath)                         //{11}
                                                    );
                 // FORMATDETAILS is left empty rather than omitted when no format details were
@@ -594,8 +598,8 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
             }
             catch (Exception ex)
             {
-                // The failure is only logged. The empty return value is what callers see, and it
-                // is embedded as empty job details.
+                // The failure is only logged. The empty return value is what callers see, and the
+                // job record update treats it as a failure.
                 CatalogerHelper.CatalogerHelper.WriteLogToNTFS("Exception Occured while getting Job Processing Details in Method ( " + MethodBase.GetCurrentMethod().Name + " )", new StackTrace(true));
                 CatalogerHelper.CatalogerHelper.WriteLogToNTFS(ex.Message, new StackTrace(true));
                 return string.Empty;
