@@ -797,7 +797,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
 
                             if (entry.Value != null)
                             {
-                                dictNode.InnerXml = entry.Value.ToString();
+                                dictNode.InnerXml = Welbeza.ALCommon.TrimAndReplaceSpecialChars(entry.Value.ToString());
                             }
                             AdditionalinfoNode.AppendChild(dictNode);
                         }
