@@ -171,7 +171,13 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                         tenantName = ProcessInprogressJobXmlNode.Attributes.GetNamedItem("TenantName").Value;
 
                         //Get the tenant specific file format settings
-                        Job =new JobHandler(ImpersonationToken, TenantInfo, PluginsXMLDoc, FileFormatXMLDoc.DocumentElement.SelectSingleNode(tenantName).OuterXml,
+                        XmlElement inprogressFileFormat = FileFormatXMLDoc.DocumentElement[tenantName];
+                        if (inprogressFileFormat == null)
+                        {
+                            CatalogerHelper.CatalogerHelper.WriteLogToNTFS("No file format settings found for tenant: " + tenantName, new StackTrace(true));
+                            continue;
+                        }
+                        Job =new JobHandler(ImpersonationToken, TenantInfo, PluginsXMLDoc, inprogressFileFormat.OuterXml,
                                                                     XMPFacetConfigXMLDoc);
 
                         //Get sender name
@@ -195,7 +201,13 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                         tenantName = ProcessReleasedJobXmlNode.Attributes.GetNamedItem("TenantName").Value;
 
                         //Get the tenant specific file format settings
-                        Job = new JobHandler(ImpersonationToken, TenantInfo, PluginsXMLDoc, FileFormatXMLDoc.DocumentElement.SelectSingleNode(tenantName).OuterXml,
+                        XmlElement releasedFileFormat = FileFormatXMLDoc.DocumentElement[tenantName];
+                        if (releasedFileFormat == null)
+                        {
+                            CatalogerHelper.CatalogerHelper.WriteLogToNTFS("No file format settings found for tenant: " + tenantName, new StackTrace(true));
+                            continue;
+                        }
+                        Job = new JobHandler(ImpersonationToken, TenantInfo, PluginsXMLDoc, releasedFileFormat.OuterXml,
                                                                     XMPFacetConfigXMLDoc);
 
                         //Get sender name
@@ -225,8 +237,8 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
             }
             catch (Exception Ex)
             {
-                // Malformed job XML ends the run here. So do a tenant with no element in the file
-                // format document, a missing sender attribute, or a handler exception. Jobs after
+                // Malformed job XML ends the run here. So do a missing sender attribute or a
+                // handler exception; a job whose tenant has no file format element is skipped. Jobs after
                 // the failing one wait for the next run.
                 CatalogerHelper.CatalogerHelper.WriteLogToNTFS(Ex.Message, new StackTrace(true));
             }
