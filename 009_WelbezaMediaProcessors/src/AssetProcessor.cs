@@ -4050,8 +4050,6 @@ namespace Welbeza.MediaProcessors
             catch
             {
                 ThreadObj.ISClientLogAccessible = false;
-
-                throw;
             }
         }
 

@@ -897,7 +897,7 @@ namespace Welbeza.MediaProcessors
                         {
                             NotificationDetailsXML = NotificationDetailsXML.Replace("</JOBINFO>", "<USERNAME>" + ALCommon.GetFormattedUserName(UserNameNavigator) + "</USERNAME></JOBINFO>");
 
-                            if (arrNotifyUser.Length > 0)
+                            if (arrNotifyUser.Length > intCount)
                             {
                                 NotificationXML = StampCOPYNotification("5607", DisplayDownloadFolderName, arrNotifyUser[intCount].ToString(), NotificationDetailsXML,
                                  SessionID, UserID, TenantName, Language);
@@ -1211,6 +1211,8 @@ namespace Welbeza.MediaProcessors
 
                 }
 
+                if (FacetNodeList.Count == 0)
+                    return NotificationXML;
                 Doc = new XPathDocument(new StringReader(strDigitalAssetsXml));
                 xpNavigator1 = Doc.CreateNavigator();
 
@@ -1953,7 +1955,6 @@ namespace Welbeza.MediaProcessors
             catch
             {
                 ThreadObj.ISClientLogAccessible = false;
-                throw;
             }
         }
 
