@@ -2280,7 +2280,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                 ErrorXML = this.DynamicRendering(strPath, 0, 0, iResolution, "JPG", false, sb_ActionList.ToString(), out strOutputFilePath);
 
-                if (string.IsNullOrEmpty(ErrorXML))
+                if (!string.IsNullOrEmpty(strOutputFilePath))
                 {
                     xpNav_Tag = xpNav_HighResDetailsRoot.SelectSingleNode("tags/tag[@value='" + ID + "']");
                     if (xpNav_Tag != null)
@@ -2335,7 +2335,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             this.ProcessingConditions = "<USE_FALTTEN_ATTRIBUTE>FALSE</USE_FALTTEN_ATTRIBUTE>";
             ErrorXML = this.DynamicRendering(str_InputHighFilePath, 0, 0, iResolution, "JPG", false, null, out strOutputFilePath);
 
-            if (string.IsNullOrEmpty(ErrorXML))
+            if (!string.IsNullOrEmpty(strOutputFilePath))
             {
                 XPathNavigator xpNav_Tag = xpNav_HighResDetailsRoot.SelectSingleNode("tags/tag[@id='" + tagID + "']");
                 if (xpNav_Tag != null)
