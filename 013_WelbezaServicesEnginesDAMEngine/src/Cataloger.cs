@@ -293,11 +293,10 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                     // Copy and move jobs are removed before the tenant and sender attributes are
                     // added, so a cataloging machine never receives them. The removal loop is safe
-                    // because SelectNodes returns a snapshot list, not a live view of the
-                    // document.
-                    foreach(XmlNode MoveCopyJobNode in JobNodesList)
+                    // because reading Count loads the whole list before any node is removed.
+                    for(int j = JobNodesList.Count - 1; j >= 0; j--)
                     {
-                        MoveCopyJobNode.ParentNode.RemoveChild(MoveCopyJobNode);
+                        JobNodesList[j].ParentNode.RemoveChild(JobNodesList[j]);
                     }
 
                     JobNodesList = XmlObj.SelectNodes("CATALOGJOBCOLLECTION/CATALOGJOB");
