@@ -453,6 +453,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 					DigitalAssetCollection.Append(StrBuilder.ToString());
 					DigitalAssetCollection.Append("</DIGITALASSETCOLLECTION>");            
 					ErrorReturn=AddToCollection(CollectionID,DigitalAssetCollection.ToString());
+					return ErrorReturn;
 				}
 			}
 			catch(Exception ex)
@@ -551,7 +552,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 {
                     DigitalAssetIDNode = SelectedNodeTemp.SelectSingleNode("DIGITALASSETID");
                     tempStrBuilder.Remove(0, tempStrBuilder.Length);
-                    tempStrBuilder.AppendFormat("COLLECTIONCOLLECTION/COLLECTION_DIGITALASSETS/DIGITALASSET/DIGITALASSETID[.='{0}']", DigitalAssetIDNode.InnerText);
+                    tempStrBuilder.AppendFormat("COLLECTIONCOLLECTION/COLLECTION/COLLECTION_DIGITALASSETS/DIGITALASSET/DIGITALASSETID[.='{0}']", DigitalAssetIDNode.InnerText);
                     DuplicateList = ReturnXMLDoc.SelectNodes( tempStrBuilder.ToString());
 
                     if (DuplicateList.Count <= 0)
@@ -566,6 +567,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 				{
 					AssetsCartAssets.InnerXml=StrBuilder.ToString();
 					ErrorReturn=AddToCollection(CollectionID,AssetsCartAssets.OuterXml);
+					return ErrorReturn;
 				}
 			}
 			catch(Exception ex)
@@ -1764,7 +1766,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 				OperObj=new Operation("RELATION","DISASSOCIATEINSTANCEEX");
 				OperObj.AddParameter("CONTAINERID", CollectionID.ToString() );
 				OperObj.AddParameter("CONTAINSID", StrOwner );
-				OperObj.AddParameter("RELATIONSHIPNAME","DIGITALASSET_OWNER");
+				OperObj.AddParameter("RELATIONSHIPNAME","COLLECTION_OWNER");
 				QMQueueObj.AddOperation(OperObj);
 
                 OperObj = new Operation("RELATION", "ASSOCIATEINSTANCE");
