@@ -1005,6 +1005,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                 SearchObj.Init("DIGITALASSET", "ENTITY");
                 SearchObj.AddFilter("CONTENTREVISIONID", "EQUALTO", ContentRevisionID, false, "DIGITALASSET.DIGITALASSET_CONTENTREVISION");
                 SearchObj.AddFields("DIGITALASSETID", "DIGITALASSET");
+                SearchObj.AddFields("ASSETEXPIRED", "DIGITALASSET");
+                SearchObj.AddFields("MARKEDASDELETED", "DIGITALASSET");
                 string DigitalAssetXML = null;
                 ErrorXML = SearchObj.DoSearch(ref DigitalAssetXML);
                 if (ErrorXML != null)
@@ -1117,7 +1119,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 #endregion
 
                 OperObj = new Welbeza.Operation("ENTITY", "UPDATEDATA");
-                OperObj.AddParameter("INPUTXML", ContentRevisionXML);
+                OperObj.AddParameter("INPUTXML", ContentRevisionNodeObj.OuterXml);
                 QMQueueObj.AddOperation(OperObj);
                 InputXML = QMQueueObj.Xml;
 
@@ -1731,6 +1733,36 @@ namespace Welbeza.Services.Engines.DAMEngine
                 #endregion
 
                 #region Retrieve Info For ContentRevison
+
+                // The revision must belong to the digital asset whose policy was evaluated above
+                SearchObj = new SearchHelper(UserID, Language, TenantName);
+
+                SearchObj.SearchAllFacets = false;
+
+                SearchObj.SortColumnName = "DIGITALASSETID";
+                SearchObj.SortOrder = "ASC";
+                SearchObj.MaxResultSize = 1;
+
+                SearchObj.Init("DIGITALASSET", "ENTITY");
+                SearchObj.AddFilter("CONTENTREVISIONID", "EQUALTO", ContentRevisionID.ToString(), false, "DIGITALASSET.DIGITALASSET_CONTENTREVISION");
+                SearchObj.AddFields("DIGITALASSETID", "DIGITALASSET");
+                string OwnerAssetXML = null;
+                ErrorXML = SearchObj.DoSearch(ref OwnerAssetXML);
+                if (ErrorXML != null)
+                {
+                    ALEngineErrorObj.AppendError("DAMENGINE_CONTENTREVISION_DIGITALASSETREADFAILED", this.GetType().ToString(), "SetAsCurrentContentRevision", null, ErrorXML);
+                    ALEngineErrorXML = ALEngineErrorObj.ErrorCollectionXML;
+                    return ALEngineErrorXML;
+                }
+                XmlDocument OwnerAssetDocumentObj = new XmlDocument();
+                OwnerAssetDocumentObj.LoadXml(OwnerAssetXML);
+                XmlNode OwnerAssetIDNode = OwnerAssetDocumentObj.SelectSingleNode("DIGITALASSETCOLLECTION/DIGITALASSET/DIGITALASSETID");
+                if (OwnerAssetIDNode == null || OwnerAssetIDNode.InnerText != DigitalAssetID.ToString())
+                {
+                    ALEngineErrorObj.AppendError("DAMENGINE_CONTENTREVISION_ACCESSDENIED", this.GetType().ToString(), "SetAsCurrentContentRevision", null, null);
+                    ErrorXML = ALEngineErrorObj.ErrorCollectionXML;
+                    return ErrorXML;
+                }
 
                 SearchObj = new SearchHelper(UserID, Language, TenantName);
 
