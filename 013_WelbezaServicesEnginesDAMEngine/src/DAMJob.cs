@@ -129,7 +129,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // again.
                     ProcessJob.User = WindowsIdentity.GetCurrent();
 
-                    processJobThread = new ParameterizedThreadStart(ProcessJob_Thread);
+                    DAMJob jobProcessor = new DAMJob(SessionID, UserID, Language, TenantName);
+                    processJobThread = new ParameterizedThreadStart(jobProcessor.ProcessJob_Thread);
                     threadProcessJob = new Thread(processJobThread);
                     // The job is started on a separate thread and this method does not wait for
                     // it. The value returned reflects creation only, and processing errors reach
@@ -396,6 +397,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
             try
             {
+                ALEngineErrorObj = new ALEngineError();
 
                 //******************************************    ADD COMPONENT TO DAMJOB                    ******************************************
                 WriteLog(TenantName, "DAMEngine", JobID.ToString(),
