@@ -1004,6 +1004,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                             XPathNodeIterator xp_DigitalAssetrev = null;
                             StringBuilder DistintnctDigitalAssetsXML = null;
                             bool Flagfirst = true;
+                            HashSet<string> SeenAssetIDs = new HashSet<string>();
                             
                             //To Match only Current revision for Digital Assets Saved in Link type of State
                             xp_SearchOutput = new XPathDocument(new StringReader(str_SearchOutputXML));
@@ -1018,6 +1019,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                                     if (Flagfirst)
                                     {
                                         DistintnctDigitalAssetsXML.Append(xp_Nav.InnerXml);
+                                        foreach (XPathNavigator xp_IdNav in xp_Nav.Select("DIGITALASSET/DIGITALASSETID"))
+                                        {
+                                            SeenAssetIDs.Add(xp_IdNav.InnerXml);
+                                        }
                                         Flagfirst = false;
                                     }
                                     else
@@ -1026,7 +1031,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                         foreach (XPathNavigator xp_digitalNav in xp_DigitalAssetrev)
                                         {
                                             xp_digitalNav.MoveToParent();
-                                            if (DistintnctDigitalAssetsXML.ToString().IndexOf(xp_digitalNav.SelectSingleNode("DIGITALASSETID").InnerXml) < 0)
+                                            if (SeenAssetIDs.Add(xp_digitalNav.SelectSingleNode("DIGITALASSETID").InnerXml))
                                             {
                                                 DistintnctDigitalAssetsXML.Append(xp_digitalNav.OuterXml);
                                             }
