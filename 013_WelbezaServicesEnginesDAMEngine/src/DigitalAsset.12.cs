@@ -382,7 +382,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                 RenditionNode = RenditionParentNode.SelectSingleNode("CONTENTREVISION_RENDITION/ASSETRENDITION");
 
                                 //Before operation, check if parent has check free space            
-                                if (!IsDiskFull)
+                                if (!IsDiskFull || RenditionNode.SelectSingleNode("RENDITIONTYPE").InnerText.ToUpper() == "ORIGINAL")
                                 {
                                     FileNode = RenditionNode.SelectSingleNode("FILESYSTEM/FILE");
                                     IsUsingMediaServer = CommonFunctionsObj.CheckforUsingMediaServer(VaultNode, ref FileNode);
