@@ -38,10 +38,10 @@ namespace Welbeza.Services.Engines.DAMEngine {
                 sbFilter = new StringBuilder();
                 SearchObj = new SearchHelper(UserID, Language, TenantName);
                 SearchObj.SearchAllFacets = false;
-                SearchObj.SortColumnName = "CONTENTREVISIONID";
-                SearchObj.SortOrder = "ASC";
-                // Only one revision is read. With ascending sort on CONTENTREVISIONID, this is the
-                // lowest-numbered revision that lists ChildAssetID as a child.
+                SearchObj.SortColumnName = "VERSIONNUMBER";
+                SearchObj.SortOrder = "DESC";
+                // Only one revision is read. With descending sort on VERSIONNUMBER, this is the
+                // newest revision that lists ChildAssetID as a child.
                 SearchObj.MaxResultSize = 1;
                 SearchObj.Init("CONTENTREVISION", "ENTITY");
                 // Filtering CONTENTREVISION on DigitalAssetID of child.
@@ -159,8 +159,8 @@ namespace Welbeza.Services.Engines.DAMEngine {
             try {
                 SearchObj = new SearchHelper(UserID, Language, TenantName);
                 SearchObj.SearchAllFacets = false;
-                SearchObj.SortColumnName = "CONTENTREVISIONID";
-                SearchObj.SortOrder = "ASC";
+                SearchObj.SortColumnName = "VERSIONNUMBER";
+                SearchObj.SortOrder = "DESC";
                 SearchObj.MaxResultSize = 1;
                 SearchObj.Init("CONTENTREVISION", "ENTITY");
                 // Filtering CONTENTREVISION on DigitalAssetID of child.

@@ -80,6 +80,30 @@ namespace Welbeza.Tests.DAM
         }
 
         [Fact]
+        public void DeletingTheLastChildOfAnAssetClearsItsParentsHasChildsAndRestoringItSetsItAgain()
+        {
+            string strParentXML = m_World.AssetXML("parent.txt");
+            strParentXML = strParentXML.Substring(0, strParentXML.Length - "</DIGITALASSET>".Length) + "<PARENT_CHILDASSET>" + m_World.AssetXML("child.txt") + "</PARENT_CHILDASSET></DIGITALASSET>";
+            DAMWorld.Ok(m_World.Service().CreateDigitalAsset(false, ref strParentXML));
+            string strParentID = DAMWorld.Text(strParentXML, "DIGITALASSET/DIGITALASSETID");
+            string strChildID = EngineData.Text(EngineData.Find("CONTENTREVISION", "CONTENTREVISIONID", EngineData.Text(EngineData.Find("DIGITALASSET", "DIGITALASSETID", strParentID, "DIGITALASSET_CURRENTREVISION"),
+                "*/DIGITALASSET/DIGITALASSET_CURRENTREVISION/CONTENTREVISION/CONTENTREVISIONID"), "CONTENTREVISION_CHILDASSET"), "*/CONTENTREVISION/CONTENTREVISION_CHILDASSET/DIGITALASSET/DIGITALASSETID");
+            // A second revision of the parent, now its current one, that lists the child as well
+            string strFile = Path.Combine(Path.GetTempPath(), m_World.Name + "-parent2.txt");
+            File.WriteAllText(strFile, "The second parent");
+            string strRevisionXML = "<CONTENTREVISION><DIGITALASSET_CONTENTREVISION TYPE='RELATION' PARENTID='TRUE'>" + strParentID + "</DIGITALASSET_CONTENTREVISION><CONTENTREVISION_CHILDASSET TYPE='RELATION'>" +
+                strChildID + "</CONTENTREVISION_CHILDASSET><CONTENTREVISION_RENDITION TYPE='RELATION'>" + DAMWorld.RenditionXML("Original", "parent.txt", strFile) + "</CONTENTREVISION_RENDITION></CONTENTREVISION>";
+            DAMWorld.Ok(m_World.Service().CreateContentRevision(ref strRevisionXML));
+            string strList = DAMWorld.IDList("DIGITALASSETCOLLECTION", "DIGITALASSET", strChildID);
+
+            DAMWorld.Ok(m_World.Service().MarkDigitalAssetForDelete(strList));
+            Assert.Equal("0", EngineData.Text(EngineData.Find("DIGITALASSET", "DIGITALASSETID", strParentID), "*/DIGITALASSET/HASCHILDS"));
+
+            DAMWorld.Ok(m_World.Service().RestoreDigitalAssets(strList));
+            Assert.Equal("1", EngineData.Text(EngineData.Find("DIGITALASSET", "DIGITALASSETID", strParentID), "*/DIGITALASSET/HASCHILDS"));
+        }
+
+        [Fact]
         public void MarkDigitalAssetAsExpiredMarksTheAssetExpiredByTheUser()
         {
             string strAssetID = m_World.NewAsset("expire.txt");
