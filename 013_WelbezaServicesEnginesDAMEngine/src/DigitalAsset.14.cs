@@ -419,12 +419,13 @@ namespace Welbeza.Services.Engines.DAMEngine
                         {
                             foreach (XmlNode xNode_DigitalAssetID in xNodeList_ChildAssetDigitalAssetIDs)
                             {
-                                // Child failures only set the flag; their errors go back in
-                                // ErrorXML and are not added to this call's collection.
+                                // Child failures set the flag, and their errors are added to
+                                // this call's collection.
                                 ErrorXML = MoveDigitalAssetAlongWithChildAsset(ParentDigitalAssetID, ParentDigitalAssetName, xNode_DigitalAssetID.InnerText, false, ParentContentRevisionID, DigitalAssetXMLDoc, TargetSectionID, TargetSectionPath, SectionPath, RelationshipTypeNodes, IsAssetDeleted, RecycleBinID);
-                                if (ErrorXML != null&&!flag_ChildAssetCopyFailed)
+                                if (ErrorXML != null)
                                 {
                                     flag_ChildAssetCopyFailed = true;
+                                    errObj.AppendError("DAMENGINE_DIGITALASSET_MOVINGCHILDDIGITALASSETSFAILED", GetType().ToString(), "MoveDigitalAssetAlongWithChildAsset", null, ErrorXML);
                                     
                                 }
                             }
@@ -480,9 +481,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                     foreach (XmlNode xNode_DigitalAssetID in xNodeList_ChildAssetDigitalAssetIDs)
                     {
                         ErrorXML = MoveDigitalAssetAlongWithChildAsset(ParentDigitalAssetID, ParentDigitalAssetName, xNode_DigitalAssetID.InnerText, false, ParentContentRevisionID, DigitalAssetXMLDoc, TargetSectionID, TargetSectionPath, SectionPath, RelationshipTypeNodes, IsAssetDeleted, RecycleBinID);
-                        if (ErrorXML != null&&!flag_ChildAssetCopyFailed)
+                        if (ErrorXML != null)
                         {
                             flag_ChildAssetCopyFailed = true;
+                            errObj.AppendError("DAMENGINE_DIGITALASSET_MOVINGCHILDDIGITALASSETSFAILED", GetType().ToString(), "MoveDigitalAssetAlongWithChildAsset", null, ErrorXML);
                         }
                     }
                 }
