@@ -187,7 +187,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                 // whole call.
                                 SecPolicyID = xmlnode_SecPolicy.SelectSingleNode("SECURITYPOLICYID").InnerText;
                                 //check if SecurityPolicyID is already stored in the success collection. If not, perform IsAccessAllowed check               
-                                if (!strCol_Success.Contains(SecPolicyID))
+                                if (!strCol_Success.Contains(SecPolicyID) || xmlnode_OwnerID.InnerText == UserID.ToString())
                                 {
                                     //Check for current section and user
                                     if (xmlnode_OwnerID.InnerText == UserID.ToString())
@@ -195,8 +195,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                                         // These three collections cache one result per policy ID,
                                         // so sections that share a policy call IsAccessAllowed
                                         // only once. strCol_Success holds policies that were
-                                        // allowed without hold, and it skips every check for any
-                                        // owner. strCol_Partial holds policies that were allowed
+                                        // allowed without hold, and it skips the check only for
+                                        // sections owned by someone else. strCol_Partial holds policies that were allowed
                                         // with hold; when the user owns the section, that policy
                                         // is neither rechecked nor rejected, and its assets are
                                         // queued. sc_SecPolicyDeleteAccess holds policies denied
