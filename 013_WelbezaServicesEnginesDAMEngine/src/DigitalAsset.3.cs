@@ -531,7 +531,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 								// FinalHasNoChildCollection.
 								if (DigitalAssetNodeObj.SelectSingleNode("ISCHILD[text()=1]")!= null)
 								{
-									GetParentIncaseLastChild(ListViewFilterCriteriaNode.InnerText,CommonParentIDCollection,ref FinalHasNoChildCollection);
+									GetParentIncaseLastChild(DigitalAssetNodeObj.SelectSingleNode("DIGITALASSETID").InnerText,CommonParentIDCollection,ref FinalHasNoChildCollection);
 								}
 							}
 							// Collect the parent DAIDs which have no more children
