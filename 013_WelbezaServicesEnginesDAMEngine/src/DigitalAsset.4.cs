@@ -495,6 +495,20 @@ namespace Welbeza.Services.Engines.DAMEngine
 									CommonFunctionsObj.UpdateJobDetailsStatus(jobID , "Done");	// Update the Job Details record				
 								}
 							}
+							else
+							{
+								StrbDescription.Remove(0 , StrbDescription.Length);
+								StrbDescription.AppendFormat("Source Section: {0} Target Section: {1} DigitalAsset: {2}", SourceSectionID , TargetSectionPath, DigitalAssetName);
+								CommonFunctionsObj.FormExtraInformationNode(DigitalAssetID , DigitalAssetName ,StrbDescription.ToString());
+								strdict_AdditionalInfo.Clear();
+								strdict_AdditionalInfo.Add("SOURCESECTIONPATH", SourceSectionID);
+								strdict_AdditionalInfo.Add("TARGETSECTIONPATH", TargetSectionPath);
+								strdict_AdditionalInfo.Add("DIGITALASSETNAME", DigitalAssetName);
+								StrbDescription.Remove(0 , StrbDescription.Length);
+								StrbDescription.AppendFormat("Source Section: {0} Target Section: {1}.",SourceSectionID , TargetSectionPath);
+								CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_DIGITALASSET_DIGITALASSETMOVEFAILED" , jobID , StrbDescription.ToString() , Result ,strdict_AdditionalInfo, Welbeza.ErrorType.KnownError);
+								MoveErrorObj.AppendError("DAMENGINE_DIGITALASSET_DIGITALASSETMOVEFAILED", this.GetType().ToString(), "Move", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, (Exception) null, Result);
+							}
 						}
 					}
 				}
