@@ -138,9 +138,9 @@ namespace Welbeza.Services.Engines.DAMEngine
                         OperObj.AddParameter("ISCONTAINER", "TRUE");
                         OperObj.AddParameter("ISCONTAINS", "FALSE");
 
-                        // QMQueueObj is not recreated inside this loop, so each iteration adds one
-                        // more operation to the same queue. The queue and its Xml come from state
-                        // this method does not set up.
+                        // QMQueueObj is recreated for each asset, so each execution carries only
+                        // this asset's operation.
+                        QMQueueObj = new OperationQueue(true);
                         QMQueueObj.AddOperation(OperObj);
 
                         OperationXML = QMQueueObj.Xml;
