@@ -207,7 +207,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // without a leading comma.
                     str_Val = "";
 
-					ent_digitalassetid = (nav_Ass.SelectSingleNode("DIGITALASSETID").Value);
+					ent_digitalassetid = ulong.Parse(nav_Ass.SelectSingleNode("DIGITALASSETID").Value, System.Globalization.CultureInfo.InvariantCulture).ToString();
 					// xpathnav_InputXML is reused to point at this asset's LINKASSET node. Its
 					// TYPE attribute picks the linking mode in the switch below.
 					xpathnav_InputXML  = nav_Ass.SelectSingleNode("LINKASSET") ;
@@ -423,7 +423,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 								// Check if AssetID is present in the resultant xml of Search XML
 								// if it not present 
 								// means that the DigitalAsset is not already linked.
-                                str_LinkedAssetID = nav_AssetId.Value;
+                                str_LinkedAssetID = ulong.Parse(nav_AssetId.Value, System.Globalization.CultureInfo.InvariantCulture).ToString();
                                 sb_Search.Remove(0, sb_Search.Length);
 								sb_Search.AppendFormat("DIGITALASSETCOLLECTION/DIGITALASSET/DIGITALASSET_LINKASSET/DIGITALASSET/DIGITALASSETID[text()='{0}']", str_LinkedAssetID);
 

@@ -158,7 +158,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 					// asset's node.
 					objError = new ALEngineError();
 
-					strSourceAssetID = objXPathNavigatorTemp2.SelectSingleNode("DIGITALASSETID").Value;
+					strSourceAssetID = UInt64.Parse(objXPathNavigatorTemp2.SelectSingleNode("DIGITALASSETID").Value).ToString();
 					objXPathNavigator = objXPathNavigatorTemp2.SelectSingleNode("UNLINKASSET");
 					strLinkType = objXPathNavigator.GetAttribute("TYPE", "");
 					objXPathNodeIterator1 = objXPathNavigator.Select("DIGITALASSETCOLLECTION/DIGITALASSET/DIGITALASSETID");
@@ -249,7 +249,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 								// Iterates the linked IDs under this source's UNLINKASSET element.
 								foreach (System.Xml.XPath.XPathNavigator objXPathNavigatorTemp6 in objXPathNodeIterator1)
 								{
-									strLinkedAssetID = objXPathNavigatorTemp6.Value;
+									strLinkedAssetID = UInt64.Parse(objXPathNavigatorTemp6.Value).ToString();
 
 									sbPath.Remove(0, sbPath.Length);
 									sbPath.AppendFormat("SECTIONCOLLECTION/SECTION/SECTION_DIGITALASSET/DIGITALASSET/DIGITALASSETID[text()='{0}']", strLinkedAssetID);
