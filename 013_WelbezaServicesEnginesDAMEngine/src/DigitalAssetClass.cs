@@ -340,6 +340,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                             // Only assets whose ISCHILD text is exactly 1 reach the parent lookup.
                             if (XnodeDigitalAsset.SelectSingleNode(@"ISCHILD[text()=1]") != null)
                             {
+                                XnodeIsChild = XnodeDigitalAsset.SelectSingleNode(@"DIGITALASSETID");
                                 GetParentOnlyIfHasChildSetToFalse(XnodeIsChild.InnerText, ref WelbeZaInstanceIDPair);
                             }
                         }
