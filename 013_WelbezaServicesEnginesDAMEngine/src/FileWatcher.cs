@@ -77,6 +77,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 
                 for (int i = 0; i < TenantCollection.Count; i++)
                 {
+                    FileWatcherNode = null;
                     CongigurationXMLPath.Remove(0, CongigurationXMLPath.Length);
                     CongigurationXMLPath.AppendFormat("{0}", ALCommon.GetTenantXMLPath(TenantCollection[i]));
                     // Every tenant configuration is loaded into the same document, so the elements
@@ -148,7 +149,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         FileWatcherNode.AppendChild(ChildNode);
                     }
 
-                    if ((CommerceNode != null) && (CommerceNode.SelectSingleNode("XMPSUPPORTREQUIRED") != null))
+                    if ((FileWatcherNode != null) && (CommerceNode != null) && (CommerceNode.SelectSingleNode("XMPSUPPORTREQUIRED") != null))
                     {
                         ChildNode = ConfigurationXMLDoc.CreateElement("XMPSUPPORTREQUIRED");
                         ChildNode.InnerText = CommerceNode.SelectSingleNode("XMPSUPPORTREQUIRED").InnerText;
@@ -640,6 +641,8 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                     FileNotificationCollectionXMLDoc.LoadXml(FileNotificationCollectionXML);
                     FileNotificationXMLNodeList = FileNotificationCollectionXMLDoc.SelectNodes("FILENOTIFICATIONCOLLECTION/FILENOTIFICATION[ORIGINALPATH='']");
+                    NotificationIDList.Remove(0, NotificationIDList.Length);
+                    NotificationIDListSeparator = null;
 
                     foreach (XmlNode FileNotificationXMLNode in FileNotificationXMLNodeList)
                     {
@@ -707,12 +710,14 @@ namespace Welbeza.Services.Engines.DAMEngine
                         ((XmlElement)FileNotificationXMLNode).SetAttribute("TenantName", base.TenantName);
                     }
 
-                    // The inner XML of the whole search result is appended, not only the matched
-                    // nodes. The attribute set above changes those nodes inside the same document,
-                    // so the tagged copies are what get appended.
+                    // Only the matched nodes are appended. The attribute set above changes those
+                    // nodes inside the same document, so the tagged copies are what get appended.
                     if (FileNotificationXMLNodeList.Count > 0)
                     {
-                        FileNotificationCollectionNode.InnerXml += FileNotificationCollectionXMLDoc.DocumentElement.InnerXml;
+                        foreach (XmlNode FileNotificationXMLNode in FileNotificationXMLNodeList)
+                        {
+                            FileNotificationCollectionNode.AppendChild(FileNotificationOutputXMLDoc.ImportNode(FileNotificationXMLNode, true));
+                        }
                     }
 
                     // The impersonated session is signed out before the next tenant is handled, so

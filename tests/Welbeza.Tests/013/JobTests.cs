@@ -89,6 +89,7 @@ namespace Welbeza.Tests.DAM
             Assert.Equal(m_World.Admin.UserID.ToString(), EngineData.Text(EngineData.Find("FILENOTIFICATION", "NOTIFICATIONID", strListedID, "USER_FILENOTIFICATION"),
                 "*/FILENOTIFICATION/USER_FILENOTIFICATION/USER/USERID"));
             Assert.Equal("Cancelled", EngineData.Text(EngineData.Find("FILENOTIFICATION", "NOTIFICATIONID", ulLostID.ToString()), "*/FILENOTIFICATION/STATUS"));
+            Assert.DoesNotContain("<NOTIFICATIONID>" + ulLostID + "</NOTIFICATIONID>", strJobsXML);
 
             DAMWorld.Ok(m_World.Service().UpdateFileNotification("<FILENOTIFICATION><NOTIFICATIONID>" + strListedID + "</NOTIFICATIONID><STATUS>Done</STATUS></FILENOTIFICATION>"));
             DAMWorld.Ok(m_World.Service().DeleteFileNotificationJobs("<FILENOTIFICATIONCOLLECTION><FILENOTIFICATION><NOTIFICATIONID>" + strListedID + "</NOTIFICATIONID></FILENOTIFICATION></FILENOTIFICATIONCOLLECTION>"));

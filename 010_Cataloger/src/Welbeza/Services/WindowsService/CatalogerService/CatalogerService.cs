@@ -327,8 +327,9 @@ namespace Welbeza.Services.WindowsService.CatalogerService
                     foreach (XmlNode Tenant in TenantNodeList)
                     {
                         // Only CATALOGER entries are used, compared case-insensitively through
-                        // ToUpper. APPLICATION and TENANTNAME are required elements.
-                        if (Tenant.SelectSingleNode("APPLICATION").InnerText.ToUpper() == "CATALOGER")  // Get the FILEWATCHER for CATALOGER APLICATION only.
+                        // ToUpper. An entry without APPLICATION (a tenant with a network folder but
+                        // no CATALOGER section) is skipped.
+                        if (Tenant.SelectSingleNode("APPLICATION") != null && Tenant.SelectSingleNode("APPLICATION").InnerText.ToUpper() == "CATALOGER")  // Get the FILEWATCHER for CATALOGER APLICATION only.
                         {
                             // Each tenant gets a new collection because TenantHash keeps a
                             // reference to it. Reusing one collection would make all tenants share
