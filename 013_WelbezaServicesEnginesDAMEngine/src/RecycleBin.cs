@@ -1057,6 +1057,11 @@ namespace Welbeza.Services.Engines.DAMEngine
                     strBuilderDelete.Append("<OPERATOR>IN</OPERATOR>");
                     strBuilderDelete.AppendFormat("<EXPRESSIONVALUE>({0})</EXPRESSIONVALUE>", strBuilderSectionID.ToString());
                     strBuilderDelete.Append("</FILTER>");
+                    strBuilderDelete.Append("<FILTER>");
+                    strBuilderDelete.Append("<EXPRESSION>MARKEDASDELETED</EXPRESSION>");
+                    strBuilderDelete.Append("<OPERATOR>EQUALTO</OPERATOR>");
+                    strBuilderDelete.Append("<EXPRESSIONVALUE>1</EXPRESSIONVALUE>");
+                    strBuilderDelete.Append("</FILTER>");
                     strBuilderDelete.Append("</FILTERLIST>");
                     // Setting MARKEDASDELETED to 2 is the permanent removal. A value of 1 means
                     // the item is only in the bin.
@@ -1073,6 +1078,11 @@ namespace Welbeza.Services.Engines.DAMEngine
                     strBuilderDelete.Append("<OPERATOR>IN</OPERATOR>");
                     strBuilderDelete.AppendFormat("<EXPRESSIONVALUE>({0})</EXPRESSIONVALUE>", strBuilderDigitalAssetID.ToString());
                     strBuilderDelete.Append("</FILTER>");
+                    strBuilderDelete.Append("<FILTER>");
+                    strBuilderDelete.Append("<EXPRESSION>MARKEDASDELETED</EXPRESSION>");
+                    strBuilderDelete.Append("<OPERATOR>EQUALTO</OPERATOR>");
+                    strBuilderDelete.Append("<EXPRESSIONVALUE>1</EXPRESSIONVALUE>");
+                    strBuilderDelete.Append("</FILTER>");
                     strBuilderDelete.Append("</FILTERLIST>");
                     strBuilderDelete.Append("<MARKEDASDELETED>2</MARKEDASDELETED>");
                     strBuilderDelete.Append("</DIGITALASSET>");
@@ -1086,6 +1096,11 @@ namespace Welbeza.Services.Engines.DAMEngine
                     strBuilderDelete.Append("<EXPRESSION>COLLECTIONID</EXPRESSION>");
                     strBuilderDelete.Append("<OPERATOR>IN</OPERATOR>");
                     strBuilderDelete.AppendFormat("<EXPRESSIONVALUE>({0})</EXPRESSIONVALUE>", strBuilderCollectionID.ToString());
+                    strBuilderDelete.Append("</FILTER>");
+                    strBuilderDelete.Append("<FILTER>");
+                    strBuilderDelete.Append("<EXPRESSION>MARKEDASDELETED</EXPRESSION>");
+                    strBuilderDelete.Append("<OPERATOR>EQUALTO</OPERATOR>");
+                    strBuilderDelete.Append("<EXPRESSIONVALUE>1</EXPRESSIONVALUE>");
                     strBuilderDelete.Append("</FILTER>");
                     strBuilderDelete.Append("</FILTERLIST>");
                     strBuilderDelete.Append("<MARKEDASDELETED>2</MARKEDASDELETED>");

@@ -79,14 +79,18 @@ namespace Welbeza.Tests.DAM
         }
 
         [Fact]
-        public void MarkForPermanentDeleteDeletesTheAssetsOfTheRecycleBinForGood()
+        public void MarkForPermanentDeleteDeletesTheAssetsOfTheRecycleBinForGoodAndLeavesAnAssetNotInIt()
         {
             string strAssetID = m_World.NewAsset("purged.txt");
+            // A stale selection: an asset that is not (or no longer) in the recycle bin
+            string strLiveID = m_World.NewAsset("live.txt");
             DAMWorld.Ok(m_World.Service().MarkDigitalAssetForDelete(DAMWorld.IDList("DIGITALASSETCOLLECTION", "DIGITALASSET", strAssetID)));
 
-            DAMWorld.Ok(m_World.Service().MarkForPermanentDelete("<RECYCLEBIN><DIGITALASSETIDCOLLECTION><DIGITALASSETID>" + strAssetID + "</DIGITALASSETID></DIGITALASSETIDCOLLECTION></RECYCLEBIN>"));
+            DAMWorld.Ok(m_World.Service().MarkForPermanentDelete("<RECYCLEBIN><DIGITALASSETIDCOLLECTION><DIGITALASSETID>" + strAssetID + "," + strLiveID +
+                "</DIGITALASSETID></DIGITALASSETIDCOLLECTION></RECYCLEBIN>"));
 
             Assert.Equal("2", EngineData.Text(EngineData.Find("DIGITALASSET", "DIGITALASSETID", strAssetID), "*/DIGITALASSET/MARKEDASDELETED"));
+            Assert.Equal("0", EngineData.Text(EngineData.Find("DIGITALASSET", "DIGITALASSETID", strLiveID), "*/DIGITALASSET/MARKEDASDELETED"));
         }
     }
 }
