@@ -198,6 +198,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             {
                 AssetOperationType = "";
                 AssetUpdateInSection = "";
+                AssetCountString = "0";
 
                 AssetOperationType = XPathNavInputSection.GetAttribute("OperationType", "");
                 if (string.IsNullOrEmpty(AssetOperationType))
@@ -566,9 +567,13 @@ namespace Welbeza.Services.Engines.DAMEngine
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                return "";
+                sErrXml = ALEngineError.PrepareExceptionXML(e);
+                ExceptionTracing.LogError(this.TenantName, sErrXml);
+                ALEngineErrorObj.AppendError("DAMENGINE_SECTION_SECTIONSORTORDERUPDATEFAILED", this.GetType().ToString(), "UpdateSortOrder", e, null);
+                sErrXml = ALEngineErrorObj.ErrorCollectionXML;
+                return sErrXml;
             }
             sErrXml = ALEngineErrorObj.ErrorCollectionXML;
             return sErrXml;
