@@ -76,10 +76,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                 //call MoveSectionAlongWithSubsections method which will move a Section along with its Sub-Sections.
                 ErrorXML = MoveSectionAlongWithSubsections(TargetVaultNode, TargetSectionID, SelectedSectionID, TargetSectionPath, SectionID, SectionID, FacetKeyNodeList, RecycleBinID, JobDetailsID, JobDetailsID, ref JobXMLNode, ref CatalogJobDetailsXMLDoc);
 
-                // The search and source delete run only when the recursive move returned null. Any
-                // non-null result skips straight to the "Section move failed" branch, and the
-                // source section is kept.
-                if (ErrorXML == null)
+                // The search and source delete run only when the recursive move returned null or
+                // empty. Any other result skips straight to the "Section move failed" branch, and
+                // the source section is kept.
+                if (String.IsNullOrEmpty(ErrorXML))
                 {
                     //search for the digital assets and collections under the given path
                     SBSearchXML.AppendFormat(@"<SEARCH>
