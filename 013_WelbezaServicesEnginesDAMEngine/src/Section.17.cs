@@ -415,7 +415,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             }
             catch (Exception)
             {
-
+                throw;
             }
             return ALEngineErrorObj.ErrorCollectionXML;
         }
@@ -456,12 +456,12 @@ namespace Welbeza.Services.Engines.DAMEngine
                     LongestPath = SectionPathToCheck;
                 }
 
-                // The trailing backslash stops A\B from matching A\BC. The test is a Contains, not
-                // a prefix match.
+                // The trailing backslash stops A\B from matching A\BC. The test is a prefix match,
+                // so a path that holds the other only in its middle shares nothing with it.
                 CheckPath.AppendFormat("{0}{1}", ShortestPath, @"\");
                 while (!string.IsNullOrEmpty(ShortestPath))
                 {
-                    if (LongestPath.Contains(CheckPath.ToString()))
+                    if (LongestPath.StartsWith(CheckPath.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
                         CommonPath = CheckPath.ToString();
                         break;
