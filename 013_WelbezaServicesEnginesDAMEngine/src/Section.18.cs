@@ -267,6 +267,12 @@ namespace Welbeza.Services.Engines.DAMEngine
                         return ErrorResponse;
                     }
                 }
+                else
+                {
+                    ALEngineErrorObj.AppendError("DAMENGINE_SECTION_SECTIONCREATIONFAILED", this.GetType().ToString(), "CreateSection", null, null);
+                    ErrorResponse = ALEngineErrorObj.ErrorCollectionXML;
+                    return ErrorResponse;
+                }
 
                 OperationXML = QMQueueObj.Xml;
                 OMIObj = new Welbeza.Framework.OMInterface(UserID, Language, TenantName);

@@ -66,6 +66,20 @@ namespace Welbeza.Tests.DAM
         }
 
         [Fact]
+        public void CreateSectionWithoutASecurityPolicyAnswersAnErrorAndMakesNoFolder()
+        {
+            string strName = "NoPolicy" + Guid.NewGuid().ToString("N");
+            string strSectionXML = "<SECTION><NAME>" + strName + "</NAME><SECTION_SUBSECTION TYPE='RELATION' PARENTID='TRUE'>" + m_World.FolderID + "</SECTION_SUBSECTION>" +
+                "<SECTION_VAULT TYPE='RELATION'>" + m_World.VaultID + "</SECTION_VAULT></SECTION>";
+            XmlDocument objErrorDoc = new XmlDocument();
+
+            objErrorDoc.LoadXml(m_World.Service().CreateSection(ref strSectionXML));
+
+            Assert.Equal("DAMENGINE_SECTION_SECTIONCREATIONFAILED", EngineData.Text(objErrorDoc, "//ERRORCODE"));
+            Assert.Null(EngineData.Find("SECTION", "PATH", m_World.Name + "\\Folder\\" + strName).SelectSingleNode("*/SECTION"));
+        }
+
+        [Fact]
         public void AccessRightsSetOnAFolderMakeIsAccessAllowedRefuseAUserWithoutThem()
         {
             string strFolderID = m_World.NewFolder(m_World.FolderID, "Private" + Guid.NewGuid().ToString("N"));
