@@ -318,8 +318,8 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                 ErrorXMLVariable = CommonFunctionsObj.getRelationshipByName("RECYCLEBIN_SECTION", out operationQueueXML);
 
-                // If getRelationshipByName returns an error, the template stays null and the loop
-                // still runs with nodeassemblyID set to null.
+                // If getRelationshipByName returns an error, it is reported and no section is
+                // processed.
                 if (ErrorXMLVariable == null)
                 {
 
@@ -372,6 +372,12 @@ namespace Welbeza.Services.Engines.DAMEngine
                         ErrorXMLVariable = ALEngineErrorObj.ErrorCollectionXML;
                         return ErrorXMLVariable;
                     }
+                }
+                else
+                {
+                    ALEngineErrorObj.AppendError("DAMENGINE_SECTION_SECTIONRECYCLEBINRELATIONSHIPNOTFOUND", this.GetType().ToString(), "MarkSectionForDelete", null, ErrorXMLVariable);
+                    ErrorXMLVariable = ALEngineErrorObj.ErrorCollectionXML;
+                    return ErrorXMLVariable;
                 }
 
                 //Parse the queryresult xml for sections and find root nodes. Mark only eligible sections for deletion
