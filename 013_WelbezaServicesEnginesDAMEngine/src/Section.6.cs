@@ -786,7 +786,11 @@ namespace Welbeza.Services.Engines.DAMEngine
                                 SelectedSectionNode = templateDocument.DocumentElement.SelectSingleNode("SECTIONCOLLECTION/SECTION/SECTIONID[text()='" + strSectionID + "']");
                                 if (SelectedSectionNode != null)
                                 {
-                                    CheckHierarchicalAccess(strSectionID, templateDocument, ulong_CatalogJobID, TypeOfJob, requestedJob, TargetSectionPathNavigator, Sectionobj, BusinessXPathDocumentNavigator, ref PartialCopyMovePossible, ref strcollPolicyIDsForBasicRightsLookup, ref strcollPolicyIDsForSharingRightsLookup, ref strcollPolicyIDsForAccessSpecifierLookup, ref strcollPolicyIDsForOwnerPermissionsLookup); 
+                                    strErrorCollectionXML = CheckHierarchicalAccess(strSectionID, templateDocument, ulong_CatalogJobID, TypeOfJob, requestedJob, TargetSectionPathNavigator, Sectionobj, BusinessXPathDocumentNavigator, ref PartialCopyMovePossible, ref strcollPolicyIDsForBasicRightsLookup, ref strcollPolicyIDsForSharingRightsLookup, ref strcollPolicyIDsForAccessSpecifierLookup, ref strcollPolicyIDsForOwnerPermissionsLookup);
+                                    if (strErrorCollectionXML != null)
+                                    {
+                                        return strErrorCollectionXML;
+                                    }
                                 }
                             }
                         }
@@ -934,9 +938,9 @@ namespace Welbeza.Services.Engines.DAMEngine
             }
             catch (Exception ex)
             {
-                // After an unexpected exception nothing tells which items would pass, so the
-                // result is marked partial and the exception is logged with the error.
-                PartialCopyMovePossible = true;
+                // After an unexpected exception nothing tells which items would pass, so no
+                // partial result is reported and the exception is logged with the error.
+                PartialCopyMovePossible = false;
                 strOutput = ALEngineError.PrepareExceptionXML(ex);
                 Diagnostic.ExceptionTracing.LogError(TenantName, strOutput);
                 //add error to ALEngineErrorObj error collection
