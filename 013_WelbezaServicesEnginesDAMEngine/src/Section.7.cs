@@ -309,6 +309,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 ErrorXML = OMIObj.GetHierarchialData(builder_Query.ToString(), ref exceptionXML);
                 if (ErrorXML != null)
                 {
+                    FailureOccured = true;
                     CommonFunctionsObj.LogError("DAMENGINE_SECTION_CATALOGJOBDETAILSREADFAILED", CopyMoveJobID, "Failed to read Job Details.", ErrorXML, null, ErrorType.Error);
                     ALEngineErrorObj.AppendError("DAMENGINE_SECTION_CATALOGJOBDETAILSREADFAILED", this.GetType().ToString(), "CopyMoveContents", null, ErrorXML);
                     return ALEngineErrorObj.ErrorCollectionXML;
@@ -380,6 +381,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 ErrorXML = OMIObj.GetHierarchialData(builder_Query.ToString(), ref exceptionXML);
                 if (ErrorXML != null)
                 {
+                    FailureOccured = true;
                     CommonFunctionsObj.LogError("DAMENGINE_SECTION_TARGETSECTIONREADFAILED", CopyMoveJobID, "Target section read Failed.", ErrorXML, null, ErrorType.Error);
                     ALEngineErrorObj.AppendError("DAMENGINE_SECTION_TARGETSECTIONREADFAILED", this.GetType().ToString(), "CopyMoveContents", null, ErrorXML);
                     return ALEngineErrorObj.ErrorCollectionXML;
@@ -586,10 +588,12 @@ namespace Welbeza.Services.Engines.DAMEngine
             }
             finally
             {
+                try
+                {
                 // The job's final status depends only on FailureOccured. It is set by a failed
                 // collection, asset or section step, a failed notification stamp, or any
                 // exception. The early returns after a failed job-details read or a failed
-                // target-section read leave it false.
+                // target-section read also set it.
                 if (FailureOccured)
                 {
                     CatalogJobXMLDOMObj.DocumentElement.SelectSingleNode("STATUS").InnerText = "Error";
@@ -618,7 +622,11 @@ namespace Welbeza.Services.Engines.DAMEngine
                     ALEngineErrorObj.AppendError("DAMENGINE_SECTION_CATALOGJOBUPDATIONFAILED", this.GetType().ToString(), "CopyMoveContents", null, ErrorXML);
                 }
 
-                System.Threading.Monitor.Exit(Lock);
+                }
+                finally
+                {
+                    System.Threading.Monitor.Exit(Lock);
+                }
             }
 
             // On the normal path this returns whatever errors have built up: failed steps, a
