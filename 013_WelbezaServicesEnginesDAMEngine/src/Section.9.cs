@@ -482,9 +482,13 @@ namespace Welbeza.Services.Engines.DAMEngine
                             }
                             else
                             {
-                                if (Path.Contains(tmpPath))
+                                if (Path.StartsWith(tmpPath, StringComparison.OrdinalIgnoreCase))
                                 {
-                                    Path = Path.Replace(tmpPath, "").Trim();
+                                    Path = Path.Substring(tmpPath.Length).Trim();
+                                }
+                                else
+                                {
+                                    tmpOutputXML.Remove(0, tmpOutputXML.Length);
                                 }
                             }
                         }
