@@ -102,9 +102,13 @@ namespace Welbeza .Services .Engines .DAMEngine
                     }
                     
                     //To handle recursion
-                    CheckHierarchicalAccess(SectionID, CartContentXMLDoc, CatalogJobID, TypeOfJob, RequiredAccessOnSource,
+                    ErrorXML = CheckHierarchicalAccess(SectionID, CartContentXMLDoc, CatalogJobID, TypeOfJob, RequiredAccessOnSource,
                                              xpNav_SecurityPolicyDetails, xpNav_Section, xpNav_SubSection, ref PartialCopyMovePossible, ref SPIDCollectionForAnyUser, ref
                                             SPIDCollectionForOwner, ref SPIDCollectionDeniedForAnyUser, ref SPIDCollectionDeniedForOwner);
+                    if (ErrorXML != null)
+                    {
+                        return ErrorXML;
+                    }
                 }
                 return null;
         }
@@ -266,9 +270,9 @@ namespace Welbeza .Services .Engines .DAMEngine
                 {
                     // SectionID is replaced by the first section the search returns. When a path
                     // was given, this can differ from the ID the caller passed, and the job's
-                    // TARGETSECTIONID has already been written from the original value at line
-                    // 171.
+                    // TARGETSECTIONID is rewritten here with the resolved value.
                     SectionID = UInt64.Parse(xmlOut.SelectSingleNode("SECTIONCOLLECTION/SECTION/SECTIONID").InnerText);    
+                    NewNode.InnerText = SectionID.ToString();
                     secpolNode = xmlOut.SelectSingleNode("SECTIONCOLLECTION/SECTION/SECTION_SECURITYPOLICY/SECURITYPOLICY/SECURITYPOLICYID");
                     secnode = xmlOut.SelectSingleNode("SECTIONCOLLECTION/SECTION/SECTION_OWNER/USER/USERID");
                     if (secnode != null)
@@ -818,8 +822,12 @@ namespace Welbeza .Services .Engines .DAMEngine
                 output2 = xmlCartDoc.InnerXml;
                 objCart = new Cart(UserID, Language, TenantName);
                 ErrorXML = objCart.PasteFromCart(output2, ref output);
+                if (ErrorXML != null)
+                {
+                    return ErrorXML;
+                }
 
-                // If the cart read fails or returns nothing, no error is appended here, and the
+                // If the cart read returns nothing, no error is appended here, and the
                 // method falls through to return the collection as it stands.
                 if (ErrorXML == null && output != null)
                 {
