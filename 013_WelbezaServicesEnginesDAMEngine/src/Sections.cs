@@ -647,7 +647,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         {
                             sectionNode2.MoveToParent();
                             sectionNode2 = sectionNode2.SelectSingleNode("SECTION_OWNER/USER/USERID");
-                            sp_ID = sectionNode2.Value;
+                            sp_ID = sectionNode2 != null ? sectionNode2.Value : OwnerID;
                         }
                         else
                         {
@@ -756,6 +756,11 @@ namespace Welbeza.Services.Engines.DAMEngine
                                 // have already run are not sent again with the next batch.
                                 OperationQueueObj = new OperationQueue(true);
                             }
+                        }
+                        else
+                        {
+                            RevokeDataXML.Remove(0, RevokeDataXML.Length);
+                            DataXML.Remove(0, DataXML.Length);
                         }
                     }
                     recordCount++;
