@@ -124,7 +124,8 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                 DAMIOObj = new DirectoryOperations(UserID, Language, TenantName, UseMediaServer);
 
-                // ONMEDIASERVER is added only when the caller did not send one. Its value is the
+                // ONMEDIASERVER is added when the caller did not send one, and overwritten
+                // otherwise. Its value is the
                 // same flag used to build DAMIOObj, so later reads through CheckforUseMediaServer
                 // pick the same storage path.
                 if (VaultNode.SelectSingleNode("ONMEDIASERVER") == null)
@@ -132,6 +133,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                     OnMediaServerNode = VaultXMLDom.CreateElement("ONMEDIASERVER");
                     OnMediaServerNode.InnerText = UseMediaServer.ToString().ToUpper();
                     VaultNode.AppendChild(OnMediaServerNode);
+                }
+                else
+                {
+                    VaultNode.SelectSingleNode("ONMEDIASERVER").InnerText = UseMediaServer.ToString().ToUpper();
                 }
 
                 // VaultXML is written back early so the caller gets the added TOTALUSEDSPACE and
