@@ -74,7 +74,10 @@ namespace Welbeza.Services.WindowsService.CatalogerService
             {
                 ErrorMessage.Remove(0, ErrorMessage.Length);
                 ErrorMessage.AppendFormat("Exception thrown by Cataloger service. Message : {0}.", Ex.Message);
-                EventLogObj.WriteEntry(ErrorMessage.ToString(), EventLogEntryType.Error);
+                if (EventLogObj != null)
+                    EventLogObj.WriteEntry(ErrorMessage.ToString(), EventLogEntryType.Error);
+                else
+                    Trace.TraceError(ErrorMessage.ToString());
                 this.Stop();
             }
         }

@@ -74,7 +74,10 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
             {
                 ErrorMessage.Remove(0, ErrorMessage.Length);
                 ErrorMessage.AppendFormat("Exception thrown by DAMJobCopy service. Message : {0}.", Error.Message);
-                EventLogObj.WriteEntry(ErrorMessage.ToString(),System.Diagnostics.EventLogEntryType.Error);
+                if (EventLogObj != null)
+                    EventLogObj.WriteEntry(ErrorMessage.ToString(),System.Diagnostics.EventLogEntryType.Error);
+                else
+                    Trace.TraceError(ErrorMessage.ToString());
                 Stop();
             }
         }
