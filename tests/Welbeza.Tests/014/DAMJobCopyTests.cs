@@ -65,6 +65,26 @@ namespace Welbeza.Tests.DAMJobCopy
         }
 
         /// <summary>
+        /// Originals whose names hold an ampersand, as file names often do, are moved with the job.
+        /// </summary>
+        [Fact]
+        public void AJobWithAnAmpersandInAFileNameIsMoved()
+        {
+            string strLogin = "vendor-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            string strJob = Path.Combine(m_Folder, "drop", strLogin, "Job1");
+            EngineData.Create("<USER><LOGINNAME>" + strLogin + "</LOGINNAME><FIRSTNAME>Job</FIRSTNAME><LASTNAME>Vendor</LASTNAME><EMAILID>vendor@localhost</EMAILID></USER>");
+            Directory.CreateDirectory(Path.Combine(strJob, "Originals"));
+            File.WriteAllText(Path.Combine(strJob, "Originals", "R&D.txt"), "the original");
+            File.WriteAllText(Path.Combine(strJob, "AssetInfo"), "<ASSETINFO><DIGITALASSETCOUNT>1</DIGITALASSETCOUNT><SECTION><DIGITALASSET><NAME>R&amp;D.txt</NAME></DIGITALASSET></SECTION></ASSETINFO>");
+            TenantInfo objTenant = new TenantInfo { ExternalMountPoint = Path.Combine(m_Folder, "drop"), MountPoint = Path.Combine(m_Folder, "cataloger"), TenantName = EngineData.Tenant, ServiceName = "DAMJobCopyTests" };
+
+            new ProcessFileNotification(objTenant, objTenant.ExternalMountPoint + "\\" + strLogin + "\\Job1\\AssetInfo").ProcessNewJob();
+
+            Assert.Equal("the original", File.ReadAllText(Path.Combine(m_Folder, "cataloger", strLogin, "Job1", "Originals", "R&D.txt")));
+            Assert.False(Directory.Exists(strJob));
+        }
+
+        /// <summary>
         /// DAMJobCopy.exe under mono-service (a child process, stopped by a kill as a machine stops it).
         /// </summary>
         private static Process StartService(string LockFile)

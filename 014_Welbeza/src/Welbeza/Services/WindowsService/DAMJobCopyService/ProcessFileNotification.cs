@@ -6,6 +6,7 @@ using System.IO;
 using System.Configuration;
 using System.Diagnostics;
 using System.Threading;
+using System.Security;
 
 using System.Xml;
 using System.Xml.XPath;
@@ -394,11 +395,11 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
                     {
                         InputXML.Append("<SUBFOLDER Name='Originals'>");
                         strArray_FilePaths = Directory.GetFiles(JobPath + "\\Originals");
-                        // File paths are written into the XML unescaped, so a name containing XML
-                        // special characters changes the document structure.
+                        // File paths are escaped before they are written into the XML, so a name
+                        // containing XML special characters keeps the document structure intact.
                         foreach (string FilePath in strArray_FilePaths)
                         {
-                            InputXML.AppendFormat("<FILE>{0}</FILE>", FilePath);
+                            InputXML.AppendFormat("<FILE>{0}</FILE>", SecurityElement.Escape(FilePath));
                         }
                         InputXML.Append("</SUBFOLDER>");
                     }
@@ -415,7 +416,7 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
                         strArray_FilePaths = Directory.GetFiles(JobPath + "\\Previews");
                         foreach (string FilePath in strArray_FilePaths)
                         {
-                            InputXML.AppendFormat("<FILE>{0}</FILE>", FilePath);
+                            InputXML.AppendFormat("<FILE>{0}</FILE>", SecurityElement.Escape(FilePath));
                         }
                         InputXML.Append("</SUBFOLDER>");
                     }
@@ -428,7 +429,7 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
                         strArray_FilePaths = Directory.GetFiles(JobPath + "\\Thumbnails");
                         foreach (string FilePath in strArray_FilePaths)
                         {
-                            InputXML.AppendFormat("<FILE>{0}</FILE>", FilePath);
+                            InputXML.AppendFormat("<FILE>{0}</FILE>", SecurityElement.Escape(FilePath));
                         }
                         InputXML.Append("</SUBFOLDER>");
                     }
@@ -611,7 +612,7 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
                         Node_AdditionalInfoInnerNode = ErrorXMLDoc.CreateElement(AdditionalMessageEnumerator.Key.ToString().ToUpper());
                         if (AdditionalMessageEnumerator.Value != null)
                         {
-                            Node_AdditionalInfoInnerNode.InnerXml = AdditionalMessageEnumerator.Value.ToString();
+                            Node_AdditionalInfoInnerNode.InnerXml = ALCommon.TrimAndReplaceSpecialChars(AdditionalMessageEnumerator.Value.ToString());
                         }
                         Node_AdditionalInfo.AppendChild(Node_AdditionalInfoInnerNode);
                     }
