@@ -239,7 +239,7 @@ namespace Welbeza.ReplicationAgent
             objStrBldrGetFile.Append(@"<DESTINATIONPATH>$DESTPATH$.bkp</DESTINATIONPATH>");
             objStrBldrGetFile.Append(@"</FILE>");
             objStrBldrGetFile.Append("</FILECOLLECTION>");
-            inputXML = objStrBldrGetFile.Replace("$FILENAME$", ActualName).Replace("$SOURCEPATH$", PathonServer).Replace("$DESTPATH$", DestinationPath).ToString();
+            inputXML = objStrBldrGetFile.Replace("$FILENAME$", System.Security.SecurityElement.Escape(ActualName)).Replace("$SOURCEPATH$", System.Security.SecurityElement.Escape(PathonServer)).Replace("$DESTPATH$", System.Security.SecurityElement.Escape(DestinationPath)).ToString();
 
             sRetValue = objReplicationServer.GetFile(ref inputXML);
             return sRetValue;
