@@ -51,8 +51,7 @@ namespace Welbeza.FileAccessLayer
                 // File.Copy() will create the file.
                 if (File.Exists(DestinationPath))
                 {
-                    File.Delete(DestinationPath);
-                    File.Copy(SourcePath, DestinationPath);
+                    File.Copy(SourcePath, DestinationPath, true);
                 }
                 else
                 {
@@ -422,10 +421,13 @@ namespace Welbeza.FileAccessLayer
                 tmpDirs = di.GetDirectories();
                 foreach (DirectoryInfo subdir in tmpDirs)
                 {
-                    // The error returned by the recursive call is discarded, so a failure inside a
-                    // subfolder does not stop the copy or reach the caller; files copied before a
-                    // failure at this level are left in place.
-                    CopyFolder(subdir.FullName, DestinationPath + "\\" + subdir.Name);
+                    // An error returned by the recursive call stops the copy and is passed to the
+                    // caller; files copied before a failure at this level are left in place.
+                    OMError SubError = CopyFolder(subdir.FullName, DestinationPath + "\\" + subdir.Name);
+                    if (SubError != null)
+                    {
+                        return SubError;
+                    }
                 }
             }
             catch (Exception Ex)
