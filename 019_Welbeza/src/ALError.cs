@@ -289,7 +289,7 @@ namespace Welbeza
 				
 				//Setting the Stack Trace information				
 				exceptionNode = XMLDoc.CreateElement("STACKTRACE");
-				StackTrace st = new StackTrace(true);
+				exceptionNode.InnerText = this.StackTraceData;
 				errNode.AppendChild(exceptionNode);
 
 				//Setting the error type
