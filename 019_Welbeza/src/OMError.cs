@@ -180,6 +180,12 @@ namespace Welbeza
                 m_AppDomainName = rootNode.SelectSingleNode("APPDOMAINNAME").InnerText;            
                 m_AssemblyName = rootNode.SelectSingleNode("ASSEMBLYNAME").InnerText;
                 m_ExceptionType = rootNode.SelectSingleNode("EXCEPTIONTYPE").InnerText;
+                XmlNode transactionIdNode = rootNode.SelectSingleNode("TRANSACTIONID");
+                if (transactionIdNode != null)
+                    m_TransactionId = transactionIdNode.InnerText;
+                XmlNode errorInformationNode = rootNode.SelectSingleNode("ERRORINFORMATION");
+                if (errorInformationNode != null)
+                    m_ErrorXML = errorInformationNode.InnerXml;
                 // The date and the exception are kept as raw nodes, so Serialize copies them
                 // across unchanged instead of rebuilding them. LogDateTime stays at its default
                 // value.
@@ -275,7 +281,7 @@ namespace Welbeza
             {
                 System.Diagnostics.StackFrame stackFrame = stackTrace.GetFrame(i);
                 System.Reflection.MethodBase method = stackFrame.GetMethod();
-                if (method.DeclaringType != this.GetType())
+                if (method.DeclaringType == null || !method.DeclaringType.IsAssignableFrom(this.GetType()))
                 {
                     methodName = method.ToString();
                     break;
@@ -397,8 +403,7 @@ namespace Welbeza
                 errorNode.AppendChild(methodNameNode);                               
 
                 stackTraceNode = doc.CreateElement("STACKTRACE");
-                System.Diagnostics.StackTrace stackTrace = new System.Diagnostics.StackTrace(true);
-                // STACKTRACE is always written out as an empty element.
+                stackTraceNode.InnerText = StackTraceData;
                 errorNode.AppendChild(stackTraceNode);
 
                 errorTypeNode = doc.CreateElement("ERRORTYPE");
