@@ -298,7 +298,7 @@ namespace Welbeza.ProcessManager
             // check passes, since each evaluation queries the data service.
             if (isTRConditionMet == true)
             {
-                checkforExpressionCondition = CheckForTransitionCondition(Activity_ID, Root_InputProcessDoc);
+                checkforExpressionCondition = CheckForTransitionCondition(Activity_ID, Root_InputProcessDoc, TR_type != null && TR_type.ToUpper() == "OR");
 
                 if (checkforExpressionCondition == true)
                 {
@@ -327,12 +327,11 @@ namespace Welbeza.ProcessManager
         Return values  : Returns boolean
         *************************Prologue Ends***********************/
 
-        private bool CheckForTransitionCondition(string ActivityID, XPathNavigator Root_InputProcessDoc)
+        private bool CheckForTransitionCondition(string ActivityID, XPathNavigator Root_InputProcessDoc, bool IsOrJoin)
         {
             string expType = null;
-            // seq persists across transitions. Fallback numbering continues from the last number
-            // used on an earlier transition. Both hashtables are also shared across transitions,
-            // so keys can clash between transitions as well.
+            // seq and both hashtables are reset for each transition with more than one condition,
+            // so numbering and keys start afresh on every transition.
             int total_condition_cnt = 0, seq = 0;
             bool isExpresionConditionMet = false;
 
@@ -376,6 +375,9 @@ namespace Welbeza.ProcessManager
                             if (countExp > 1)
                             {
                                 total_condition_cnt = cond_iter.Count;
+                                seq = 0;
+                                sequence_expCheck.Clear();
+                                expression_type.Clear();
 
                                 while (cond_iter.MoveNext())
                                 {
@@ -494,9 +496,14 @@ namespace Welbeza.ProcessManager
                                         }
                                     }
                                 }
-                                // This skips the single-condition loop for this transition. The
-                                // iterator is already exhausted, so that loop would do nothing
-                                // anyway.
+                                // A failed transition ends the check, or a passing one for an OR
+                                // join. Otherwise this skips the single-condition loop for this
+                                // transition. The iterator is already exhausted, so that loop
+                                // would do nothing anyway.
+                                if (isExpresionConditionMet == IsOrJoin)
+                                {
+                                    break;
+                                }
                                 continue;
                             }
                             // This loop is reached only when there is exactly one condition, so
@@ -513,13 +520,22 @@ namespace Welbeza.ProcessManager
                                 }
 
                             }
+                            if (countExp > 0 && isExpresionConditionMet == IsOrJoin)
+                            {
+                                break;
+                            }
                         }
                         else
                         {
                             // A transition without conditions always passes. Transitions are
-                            // checked in turn and each one overwrites the result, so only the last
-                            // transition into the activity decides the return value.
+                            // checked in turn, and the first one whose conditions fail ends the
+                            // check with false; for an OR join the first one that passes ends it
+                            // with true.
                             isExpresionConditionMet = true;
+                            if (IsOrJoin)
+                            {
+                                break;
+                            }
                         }
                     }
                 }
