@@ -546,9 +546,8 @@ namespace Welbeza.ProcessManager
                 else     
                 {
                     // Start and end activities get a zero duration, so their due date equals their
-                    // start date. This path requires both STARTACTIVITY and ENDACTIVITY to exist
-                    // in the definition, because their values are read without a null check.
-                    if (ActivityDefNode.SelectSingleNode("STARTACTIVITY").Value.ToUpper() == "TRUE" || ActivityDefNode.SelectSingleNode("ENDACTIVITY").Value.ToUpper() == "TRUE")
+                    // start date. The flags prepared above default to "False" when missing.
+                    if (strStartOrEndActivity.ToUpper() == "TRUE" || EndOrEndActivity_XML.ToUpper() == "TRUE")
                         overAllDuration = 0;
                     else
                         overAllDuration = ConvertDaysToMinutes(2);
@@ -729,12 +728,12 @@ namespace Welbeza.ProcessManager
             }
             else 
             {
-                // On this path the instruction text is written without TrimAndReplaceSpecialChars,
-                // unlike the input path above.
+                // On this path the instruction text is also passed through TrimAndReplaceSpecialChars,
+                // as on the input path above.
                 NodeValue = (ActivityDefNode.SelectSingleNode("ACTIVITY_EXTENDEDATTRIBUTE/EXTENDEDATTRIBUTE[EXTENDEDATTRIBUTENAME='Instructions']"));
                 if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value)) 
                 {
-                    ActivityXML_SB.AppendFormat("<INSTRUCTIONS>{0}</INSTRUCTIONS>", NodeValue.SelectSingleNode("VALUE").Value);
+                    ActivityXML_SB.AppendFormat("<INSTRUCTIONS>{0}</INSTRUCTIONS>", ALCommon.TrimAndReplaceSpecialChars(NodeValue.SelectSingleNode("VALUE").Value));
                     NodeValue = null;
                 }
             }
@@ -1186,6 +1185,7 @@ namespace Welbeza.ProcessManager
                 RelatedFacetsNode = ActivityDefNode.SelectSingleNode("ACTIVITY_RELATEDFACETS");
                 if (RelatedFacetsNode != null && RelatedFacetsNode.HasChildren)
                 {
+                    sXMLRelatedFacets = "<ACTIVITY><ACTIVITYID>" + ActivityID + "</ACTIVITYID>";
                     RelatedFacetsChildNodes = RelatedFacetsNode.Select("FACET");
                     while (RelatedFacetsChildNodes.MoveNext())
                     {
@@ -1194,7 +1194,33 @@ namespace Welbeza.ProcessManager
                         FacetSeriesNode = RelatedFacetsChildNodes.Current.SelectSingleNode("ISFACETSERIES");
                         if (FacetSeriesNode == null || FacetSeriesNode != null && FacetSeriesNode.Value.ToUpper() != "TRUE")
                         {
-                            ActivityXML_SB.AppendFormat("<{0} TYPE='RELATION'><{1}/></{0}>", sRelationshipName, sFacetName);
+                            if (IsActivityCreated)
+                            {
+                                sXMLRelatedFacets = sXMLRelatedFacets + "<" + sRelationshipName + " TYPE='RELATION'>" + "<" + sFacetName + "/>" + "</" + sRelationshipName + ">";
+                                bFacetsAdded = true;
+                            }
+                            else
+                                ActivityXML_SB.AppendFormat("<{0} TYPE='RELATION'><{1}/></{0}>", sRelationshipName, sFacetName);
+                        }
+                    }
+                    if (IsActivityCreated && bFacetsAdded)
+                    {
+                        sXMLRelatedFacets = sXMLRelatedFacets + "</ACTIVITY>";
+                        strErrorXML = UpdateActivity(ref sXMLRelatedFacets, true, false, false, false);
+                        if (strErrorXML == null)
+                        {
+                            sr_InputXML = new StringReader(sXMLRelatedFacets);
+                            doc_InputXML = new XPathDocument(sr_InputXML);
+                            ActivityNode = doc_InputXML.CreateNavigator();
+                            ActivityNode = ActivityNode.SelectSingleNode("descendant::ACTIVITY");
+                            crsActivityChildNodes = ActivityNode.Select("child::node()[@TYPE='RELATION'or @TYPE='Relation']");
+                            while (crsActivityChildNodes.MoveNext())
+                            {
+                                NodeValue = crsActivityChildNodes.Current;
+                                ActivityXML_SB1.AppendFormat("<{0} TYPE='RELATION'>", NodeValue.Name);
+                                ActivityXML_SB1.AppendFormat("{0}", NodeValue.InnerXml);
+                                ActivityXML_SB1.AppendFormat("</{0}>", NodeValue.Name);
+                            }
                         }
                     }
                 }

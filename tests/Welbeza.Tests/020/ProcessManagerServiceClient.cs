@@ -98,6 +98,15 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [SoapHeader("ALServiceHeaderValue")]
+        [SoapDocumentMethod(Ns + "UpdateProcess", RequestNamespace = Ns, ResponseNamespace = Ns)]
+        public string UpdateProcess(bool CalculateTimeLineFlag, bool Check_IsSubmissionValid, ref string InputXML)
+        {
+            object[] r = Call("UpdateProcess", CalculateTimeLineFlag, Check_IsSubmissionValid, InputXML);
+            InputXML = (string)r[1];
+            return (string)r[0];
+        }
+
+        [SoapHeader("ALServiceHeaderValue")]
         [SoapDocumentMethod(Ns + "DeleteProcess", RequestNamespace = Ns, ResponseNamespace = Ns)]
         public string DeleteProcess(ulong WorkflowProcessID)
         {

@@ -268,6 +268,25 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
+        public void J4_AnActivityAddedToAProcessFromItsDefinitionKeepsItsInstructionsWithAnAmpersand()
+        {
+            string strPackageID = NewID();
+            string strPackageXML = Package(strPackageID, m_World.WSDLID, strPackageID).Replace("<DESCRIPTION>Read the text</DESCRIPTION>", "<DESCRIPTION>Read the text</DESCRIPTION>" +
+                "<ACTIVITY_EXTENDEDATTRIBUTE><EXTENDEDATTRIBUTE><EXTENDEDATTRIBUTENAME>Instructions</EXTENDEDATTRIBUTENAME><VALUE>Spelling &amp; grammar</VALUE></EXTENDEDATTRIBUTE></ACTIVITY_EXTENDEDATTRIBUTE>");
+            string strActivityXML = null, strProcessXML = null;
+            ulong ulProcessID = 0;
+
+            Ok(m_World.Service().CreatePackageDefinition(ref strPackageXML));
+            ulProcessID = ProcessID(m_World.CreateProcess(null, strPackageID));
+            // The child's Read activity is added to the main process from its definition alone
+            strProcessXML = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ulProcessID + "</WORKFLOWPROCESSID><PROCESS_ACTIVITY TYPE='RELATION'><ACTIVITY><PACKAGEDEFINITIONID>" + strPackageID +
+                "</PACKAGEDEFINITIONID><PROCESSDEFINITIONID>CHILD</PROCESSDEFINITIONID><ACTIVITYDEFINITIONID>READ</ACTIVITYDEFINITIONID></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS>";
+            Ok(m_World.Service().UpdateProcess(false, false, ref strProcessXML));
+            Ok(m_World.Service().GetActivity(ActivityID(m_World.GetProcess(ulProcessID), "Read"), null, "<ACTIVITY><INSTRUCTIONS/></ACTIVITY>", ref strActivityXML));
+            Assert.Equal("Spelling & grammar", Text(strActivityXML, "ACTIVITY/INSTRUCTIONS"));
+        }
+
+        [Fact]
         public void J4_AnActivityIsDeletedFromAProcessWithoutATimelineAndFromAnUnknownProcessWithAnError()
         {
             XmlDocument objProcessDoc = m_World.CreateProcess();
