@@ -752,8 +752,7 @@ namespace Welbeza.ProcessManager
             if (blnInputXML)
             {
                 // Every non-relation input child overwrites the process element of the same
-                // upper-cased name. A name with no match in the process makes xmlNodeToRemove null
-                // and throws.
+                // upper-cased name. A name with no match in the process is skipped.
                 strInputSelectNodes = "child::node()[not(@TYPE='RELATION')]";
                 xmlNodeListInputFacets = xmlNodeInputRelatedProcess.SelectNodes(strInputSelectNodes);
                 if (xmlNodeListInputFacets.Count > 0)
@@ -767,11 +766,11 @@ namespace Welbeza.ProcessManager
                             sbInput.Remove(0, sbInput.Length);
                             sbInput.AppendFormat("{0}", xmlNodeItem.Name.ToUpper());
                             xmlNodeToRemove = xmlNodeCurrProcess.SelectSingleNode(sbInput.ToString());
-                            if (xmlNodeItem.HasChildNodes)
+                            if (xmlNodeToRemove != null && xmlNodeItem.HasChildNodes)
                             {
                                 xmlNodeToRemove.InnerXml = xmlNodeItem.InnerXml;
                             }
-                            else
+                            else if (xmlNodeToRemove != null)
                             {
                                 xmlNodeToRemove.InnerText = xmlNodeItem.InnerText;
                             }
@@ -865,16 +864,14 @@ namespace Welbeza.ProcessManager
                                 {
                                     if (blnInputXML)
                                     {
-                                        // sbInput still holds the relation name here only on the
-                                        // first child; the inner loop overwrites it with field
-                                        // names, so later children look up a different path.
-                                        xmlNodeInputList = xmlNodeInputRelatedProcess.SelectSingleNode(sbInput.ToString());
+                                        // The relation name is taken from the association node,
+                                        // because the inner loop reuses sbInput for field names.
+                                        xmlNodeInputList = xmlNodeInputRelatedProcess.SelectSingleNode(xmlNodeChildFacet.Name);
                                         if (xmlNodeInputList != null)
                                         {
                                             // Input overrides come only from the first record
-                                            // under the matching input relation. Every field named
-                                            // there must exist in the record, or xmlNodeToRemove
-                                            // is null and assignment throws.
+                                            // under the matching input relation. A field named
+                                            // there that the record lacks is skipped.
                                             xmlNodeListInputFacets = xmlNodeInputList.FirstChild.ChildNodes;
                                             foreach (XmlNode xmlNodeItem in xmlNodeListInputFacets)
                                             {
@@ -883,6 +880,8 @@ namespace Welbeza.ProcessManager
                                                     sbInput.Remove(0, sbInput.Length);
                                                     sbInput.AppendFormat("{0}", xmlNodeItem.Name.ToUpper());
                                                     xmlNodeToRemove = xmlNodeListElement.SelectSingleNode(sbInput.ToString());
+                                                    if (xmlNodeToRemove == null)
+                                                        continue;
                                                     if (xmlNodeItem.HasChildNodes)
                                                     {
                                                         xmlNodeToRemove.InnerXml = xmlNodeItem.InnerXml;
