@@ -68,7 +68,7 @@ namespace Welbeza.ProcessManager
 
 			strPathOfNode = null;
 			strBld_Path.Remove(0, strBld_Path.Length);
-			// Uses descendant:: so that the first relation of that name anywhere under the process
+			// Uses descendant:: so that the first relation of that name anywhere under the given node
 			// is found, not just a direct child.
 			strBld_Path.AppendFormat("descendant::{0}", RelationShipNode.Name);
 			objNode_CurrentRelation = WFProcessNode.SelectSingleNode(strBld_Path.ToString());
@@ -85,10 +85,9 @@ namespace Welbeza.ProcessManager
 						{
 							if (IsInputIsAvailable == true)
 							{
-								// strBld_Path still holds the descendant path on the first child
-								// only. Later children see it overwritten by the attribute loop
-								// below.
-								objNode_InputRelation = Root_InputXML.SelectSingleNode(strBld_Path.ToString());
+								// The descendant path is built afresh here, because the attribute
+								// loop below reuses strBld_Path.
+								objNode_InputRelation = Root_InputXML.SelectSingleNode(String.Format("descendant::{0}", RelationShipNode.Name));
 
 								if (objNode_InputRelation != null)
 								{
@@ -106,6 +105,8 @@ namespace Welbeza.ProcessManager
 											strBld_Path.Remove(0, strBld_Path.Length);
 											strBld_Path.Append(objNode_CurrentInputAttr.Name.ToUpper());
 											objNode_CurrAttrOfWF = objNode_CurrentFirstLevelChild.SelectSingleNode(strBld_Path.ToString());
+											if (objNode_CurrAttrOfWF == null)
+												continue;
 
 											if (objNode_CurrentInputAttr.HasChildNodes)
 												objNode_CurrAttrOfWF.InnerXml = objNode_CurrentInputAttr.InnerXml;
@@ -158,10 +159,14 @@ namespace Welbeza.ProcessManager
 								//iterate through all child relation nodes & call the copy method recursively
 								foreach (XmlNode objNode_CurrentFacetedRelation in objNodeList_FacetedChild)
 								{
-									// Each recursive call overwrites ReturnXML. Only the last
-									// faceted child's error survives, and failed children are
-									// silently omitted.
-									ReturnXML = GetXMLForCopyProcess(objNode_CurrentFacetedRelation, WFProcessNode, Root_InputXML, CopyAttachment, out XML_CopyProcess);
+									// Each child relation is read from the current record. A
+									// failing child stops the copy and its error is returned.
+									ReturnXML = GetXMLForCopyProcess(objNode_CurrentFacetedRelation, objNode_CurrentFirstLevelChild, Root_InputXML, CopyAttachment, out XML_CopyProcess);
+									if (!String.IsNullOrEmpty(ReturnXML))
+									{
+										XML_CopyProcess = null;
+										return ReturnXML;
+									}
 									if (String.IsNullOrEmpty(ReturnXML) && !String.IsNullOrEmpty(XML_CopyProcess))
 										strBld_XML.Append(XML_CopyProcess);
 								}
@@ -359,8 +364,7 @@ namespace Welbeza.ProcessManager
 							if (objNodeList_InputActivities.Count > 0)
 							{
 								// The same single input ACTIVITY is applied to every copied
-								// activity. A name that the stored activity lacks yields a null
-								// node and throws.
+								// activity. A name that the stored activity lacks is skipped.
 								foreach (XmlNode objNode_CurInputAttr in objNodeList_InputActivities)
 								{
 									if ((objNode_CurInputAttr.Name.ToUpper() != strNameOfPrimaryKey.ToUpper()) && (objNode_CurInputAttr.Name.ToUpper() != "FILESYSTEM"))
@@ -368,6 +372,8 @@ namespace Welbeza.ProcessManager
 										strBld.Remove(0, strBld.Length);
 										strBld.AppendFormat("{0}", objNode_CurInputAttr.Name.ToUpper());
 										objNode_CurAttrOfInput = objNode_CurrentActivity.SelectSingleNode(strBld.ToString());
+										if (objNode_CurAttrOfInput == null)
+											continue;
 										if (objNode_CurInputAttr.HasChildNodes)
 											objNode_CurAttrOfInput.InnerXml = objNode_CurInputAttr.InnerXml;
 										else
@@ -458,11 +464,9 @@ namespace Welbeza.ProcessManager
 											{
 												if (IsCheckInput == true)
 												{
-													// Path is the relation name at this point. The inner
-													// loop below overwrites strBld, so later children of
-													// the same relation look up the last attribute name
-													// instead.
-													objNode_CurrAttrOfWF = objNode_InputActivity.SelectSingleNode(strBld.ToString());
+													// The relation name is used directly, because the
+													// inner loop below reuses strBld.
+													objNode_CurrAttrOfWF = objNode_InputActivity.SelectSingleNode(objNode_CurrentAssociatedEntity.Name.ToUpper());
 
 													if (objNode_CurrAttrOfWF != null)
 													{
@@ -478,6 +482,8 @@ namespace Welbeza.ProcessManager
 																strBld.Remove(0, strBld.Length);
 																strBld.AppendFormat("{0}", objNode_CurrentInputAttr.Name.ToUpper());
 																objNode_CurAttrOfInput = objNode_CurrentFirstLevelChild.SelectSingleNode(strBld.ToString());
+																if (objNode_CurAttrOfInput == null)
+																	continue;
 
 																if (objNode_CurrentInputAttr.HasChildNodes)
 																	objNode_CurAttrOfInput.InnerXml = objNode_CurrentInputAttr.InnerXml;
@@ -700,6 +706,8 @@ namespace Welbeza.ProcessManager
 											strBld_Path.Remove(0, strBld_Path.Length);
 											strBld_Path.AppendFormat("{0}", objNode_CurrentInputAttr.Name.ToUpper());
 											objNode_CurAttrOfInput = objNode_CurrAttrOfWF.SelectSingleNode(strBld_Path.ToString());
+											if (objNode_CurAttrOfInput == null)
+												continue;
 
 											if (objNode_CurrentInputAttr.HasChildNodes)
 												objNode_CurAttrOfInput.InnerXml = objNode_CurrentInputAttr.InnerXml;
@@ -776,10 +784,9 @@ namespace Welbeza.ProcessManager
 												{
 													if (blnCheckInput == true)
 													{
-														// strBld_Path is reused by the inner loop, so only
-														// the first child of a relation sees the
-														// relation-name path.
-														objNode_CurInputEntityAttr = objNode_CurrentEntity.SelectSingleNode(strBld_Path.ToString());
+														// The relation name is used directly, because the
+														// inner loop reuses strBld_Path.
+														objNode_CurInputEntityAttr = objNode_CurrentEntity.SelectSingleNode(objNode_CurrentAssociatedEntity.Name.ToUpper());
 
 														if (objNode_CurInputEntityAttr != null)
 														{
@@ -792,6 +799,8 @@ namespace Welbeza.ProcessManager
 																	strBld_Path.Remove(0, strBld_Path.Length);
 																	strBld_Path.AppendFormat("{0}", objNode_CurrentInputAttr.Name.ToUpper());
 																	objNode_CurAttrOfInput = objNode_CurrentFirstLevelChild.SelectSingleNode(strBld_Path.ToString());
+																	if (objNode_CurAttrOfInput == null)
+																		continue;
 
 																	if (objNode_CurrentInputAttr.HasChildNodes)
 																		objNode_CurAttrOfInput.InnerXml = objNode_CurrentInputAttr.InnerXml;
@@ -843,7 +852,7 @@ namespace Welbeza.ProcessManager
 
 		/// <summary>
 		/// Copies every RESOURCE under an activity without its RESOURCEID or FILESYSTEM.
-		/// ACTUAL_RESOURCE is nested from CopyActualResource. Only the last resource's error is
+		/// ACTUAL_RESOURCE is nested from CopyActualResource. Only the first resource error is
 		/// returned, and a failure does not stop the loop.
 		/// </summary>
 		private string CopyAssociatedResource(XmlNode Activity_ResourceNode, XmlNode Input_ActivityNode, XmlNode Root_AssociationXML, out string str_ResourceXML)
@@ -875,9 +884,11 @@ namespace Welbeza.ProcessManager
 
 				if (objNode_CurrentResrtcResource != null)
 				{
-					// Any error is overwritten by the next resource's result. The partial text in
+					// The first error is kept. The partial text in
 					// strActualResourceXML is still appended when non-empty.
-					strErrorXML = CopyActualResource(objNode_CurrentResrtcResource, Input_ActivityNode, Root_AssociationXML, out strActualResourceXML);
+					string strResourceError = CopyActualResource(objNode_CurrentResrtcResource, Input_ActivityNode, Root_AssociationXML, out strActualResourceXML);
+					if (String.IsNullOrEmpty(strErrorXML))
+						strErrorXML = strResourceError;
 				}
 
 				if (Input_ActivityNode != null)
