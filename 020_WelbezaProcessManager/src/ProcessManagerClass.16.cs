@@ -59,7 +59,7 @@ namespace Welbeza.ProcessManager
             // Activity which is fetching the CompleteEntity
             if (Input_ActivityNode != null)
             {
-                act_C_Root = Input_ActivityNode.SelectSingleNode("ACTIVITY_RESOURCE/ACTUAL_RESOURCE/RESOURCE");
+                act_C_Root = Input_ActivityNode.SelectSingleNode("ACTIVITY_RESOURCE/RESOURCE/ACTUAL_RESOURCE/RESOURCE");
                 if (act_C_Root != null)
                 {
                     b_ActiveTransition = true;
@@ -87,10 +87,8 @@ namespace Welbeza.ProcessManager
 
             if (b_ActiveTransition)
             {
-                // The path here reads ACTIVITY_RESOURCE/RESOURCE/ACTUAL_RESOURCE/RESOURCE and
-                // filters on @TYPE, while act_C_Root was found at
-                // ACTIVITY_RESOURCE/ACTUAL_RESOURCE/RESOURCE and the relation filter above uses
-                // @Type; XPath is case-sensitive, so these select different nodes.
+                // The path here reads ACTIVITY_RESOURCE/RESOURCE/ACTUAL_RESOURCE/RESOURCE, where
+                // act_C_Root was found. The input activity marks its relations with @TYPE.
                 loc_xPath = "ACTIVITY_RESOURCE/RESOURCE/ACTUAL_RESOURCE/RESOURCE/child::node()[not(@TYPE='RELATION')]";
                 lst_ResPropertyNodes = Input_ActivityNode.SelectNodes(loc_xPath);
                 if (lst_ResPropertyNodes.Count > 0)
@@ -104,9 +102,9 @@ namespace Welbeza.ProcessManager
                             strXPath.Remove(0, strXPath.Length);
                             strXPath.AppendFormat("{0}", resPropertyNode.Name.ToUpper());
                             tempNode = act_Root.SelectSingleNode(strXPath.ToString());
-                            // tempNode is used without a null check, so every copied property name
-                            // must already exist as an element of the actual resource or this
-                            // throws.
+                            // A property name that the actual resource lacks is skipped.
+                            if (tempNode == null)
+                                continue;
                             if (resPropertyNode.HasChildNodes)
                             {
                                 tempNode.InnerXml = resPropertyNode.InnerXml;
@@ -168,7 +166,8 @@ namespace Welbeza.ProcessManager
                     // ACTUAL_SUPPLIER gives "RESOURCE/ACTUAL_SUPPLIER".
                     strXPath.AppendFormat("RESOURCE/{0}", parentNode.Name.ToUpper());
                     // Ex. "RESOURCE/ACTUAL_SUPPLIER"
-                    act_P_Root = Actual_ResourceNode.SelectSingleNode(strXPath.ToString());
+                    loc_xPath = strXPath.ToString();
+                    act_P_Root = Actual_ResourceNode.SelectSingleNode(loc_xPath);
                     if (act_P_Root != null)
                     {
                         lst_NestedChildren = act_P_Root.ChildNodes;
@@ -182,11 +181,9 @@ namespace Welbeza.ProcessManager
                                 {
                                     if (b_ActiveTransition) // update the elements with new the view data
                                     {
-                                        // strXPath must still hold the relation path at this
-                                        // point; the inner loop below overwrites it, so for a
-                                        // second child of the same relation this lookup uses the
-                                        // last property name instead.
-                                        act_T_Root = act_C_Root.SelectSingleNode(strXPath.ToString());
+                                        // loc_xPath holds the relation path; the inner loop below
+                                        // overwrites strXPath, so the path is kept separately.
+                                        act_T_Root = act_C_Root.SelectSingleNode(loc_xPath);
                                         if (act_T_Root != null)
                                         {
                                             // Values are taken only from the first child of the
@@ -203,6 +200,8 @@ namespace Welbeza.ProcessManager
                                                     strXPath.Remove(0, strXPath.Length);
                                                     strXPath.AppendFormat("{0}", childNode1.Name.ToUpper());
                                                     tempNode = childNode.SelectSingleNode(strXPath.ToString());
+                                                    if (tempNode == null)
+                                                        continue;
                                                     if (childNode1.HasChildNodes)
                                                     {
                                                         tempNode.InnerXml = childNode1.InnerXml;
