@@ -92,6 +92,7 @@ namespace Welbeza.ProcessManager
             string strInputXML_File = null;
             string strUpdatedFileSize = null, strFileForApp = null;
             string strInputXML = null;
+            string strFirstErrorXML = null;
             StringReader theReader = null;
             XPathDocument xpathDoc = null;
             XPathNavigator xpathNav = null, xpathNavFromFS = null, xpathNavResponse = null;
@@ -339,6 +340,10 @@ namespace Welbeza.ProcessManager
                     // for each process review detal
                     foreach (XPathNavigator xnReview in xpathProcessNodeIterator)
                     {
+                        if (strFirstErrorXML == null && !string.IsNullOrEmpty(retXML))
+                        {
+                            strFirstErrorXML = retXML;
+                        }
                         // A non-empty WEBDAVLOCATION sends a non-media file past both branches
                         // below, so it is not consolidated here.
                         strOrigFilePath = xnReview.SelectSingleNode("WEBDAVLOCATION").Value;
@@ -427,17 +432,17 @@ namespace Welbeza.ProcessManager
                                 sbfile.AppendFormat(@"\{0}", strOriginalFileName);
                                 strPath = sbfile.ToString();
                                 strSourcePath = strNetworkMSOfficeProcessorFolder + @"\" + strOriginalFileName;
-                                // The original is moved, not copied, into the processor folder.
+                                // The original is copied into the processor folder.
                                 // The service writes the merged result at this same path, which is
                                 // later recorded as the consolidated file.
-                                File.Move(strFilePath, sbfile.ToString());
+                                File.Copy(strFilePath, sbfile.ToString(), true);
                                 // Only responses from non-end activities that refer to this review
                                 // file are merged. strReviewFileID is placed directly inside the
                                 // XPath literal.
                                 xpathResNodeIterator = xpathNav.Select("PROCESS_ACTIVITY/ACTIVITY[ENDACTIVITY='False']/ACTIVITY_RESPONSE/RESPONSE[RESPONSE_PROCESSREVIEWDETAILS/PROCESSREVIEWDETAILS/REVIEWFILEID='" + strReviewFileID + @"']");
                                 // With no matching responses, nothing is sent to the service and
-                                // nothing is recorded. The original stays moved and the GUID
-                                // folder is not deleted.
+                                // nothing is recorded. The copy and the GUID
+                                // folder are not deleted.
                                 if (xpathResNodeIterator.Count > 0)
                                 {
                                     while (xpathResNodeIterator.MoveNext())
@@ -464,7 +469,7 @@ namespace Welbeza.ProcessManager
                                                 // example, "Plan.docx" from response 42 becomes
                                                 // "Plan42.docx". Replace removes that extension text
                                                 // wherever it appears in the name.
-                                                File.Move(strPathForSourceFile, strPluginFolder + @"\" + Fileinfo.Name.Replace(Fileinfo.Extension, "") + xpathNavResponse.SelectSingleNode("RESPONSEID").Value + Fileinfo.Extension);
+                                                File.Copy(strPathForSourceFile, strPluginFolder + @"\" + Fileinfo.Name.Replace(Fileinfo.Extension, "") + xpathNavResponse.SelectSingleNode("RESPONSEID").Value + Fileinfo.Extension, true);
                                             }
                                             else if (strEXTN.ToUpper() == ".XLS" || strEXTN.ToUpper() == ".XLSX")
                                             {
@@ -472,19 +477,19 @@ namespace Welbeza.ProcessManager
                                                 StringBuilder sbExcelfile = new StringBuilder();
                                                 strPathSplit = strPathForSourceFile.Split('\\', '/');
                                                 strAnnotatedFileName = strPathSplit[strPathSplit.Length - 1];
-                                                // Cuts the last four characters as the extension.
+                                                // Cuts the extension.
                                                 // For example, "Book.xls" from response 42 becomes
                                                 // "Book" and then "Book_42.XLS".
-                                                strAnnotatedFileName = strAnnotatedFileName.Substring(0, strAnnotatedFileName.Length - 4);
+                                                strAnnotatedFileName = Path.GetFileNameWithoutExtension(strAnnotatedFileName);
                                                 if (strEXTN.ToUpper() == ".XLSX")
                                                 {
-                                                    sbExcelfile.AppendFormat(@"{0}\{1}_{2}XLSX", strPluginFolder, strAnnotatedFileName, xpathNavResponse.SelectSingleNode("RESPONSEID").Value);
+                                                    sbExcelfile.AppendFormat(@"{0}\{1}_{2}.XLSX", strPluginFolder, strAnnotatedFileName, xpathNavResponse.SelectSingleNode("RESPONSEID").Value);
                                                 }
                                                 else
                                                 {
                                                     sbExcelfile.AppendFormat(@"{0}\{1}_{2}.XLS", strPluginFolder, strAnnotatedFileName, xpathNavResponse.SelectSingleNode("RESPONSEID").Value);
                                                 }
-                                                File.Move(strPathForSourceFile, sbExcelfile.ToString());
+                                                File.Copy(strPathForSourceFile, sbExcelfile.ToString(), true);
                                             }
 
                                         }
@@ -705,14 +710,18 @@ namespace Welbeza.ProcessManager
                         }
                     }
                 }
-                // When more than one review file is handled, this holds only the last file's
-                // result. Earlier errors are overwritten.
+                // When more than one review file is handled, the first error found is
+                // returned even if later files succeed.
+                if (strFirstErrorXML != null)
+                {
+                    retXML = strFirstErrorXML;
+                }
                 return retXML;
             }
             catch (Exception Exp)
             {
                 // Every exception, including missing nodes and file move or copy failures, is
-                // reported as PROCESS_MODIFICATION_FAILED and logged. Files already moved stay
+                // reported as PROCESS_MODIFICATION_FAILED and logged. Files already copied stay
                 // where they are.
                 StringDictionary oStrDict = new StringDictionary();
                 oStrDict.Add("WORKFLOWPROCESSID", TaskID);

@@ -365,9 +365,9 @@ namespace Welbeza.ProcessManager
                         strTransformInput_XML = strNewDestinationFile.ToString();
 
                         strWFInfoFilePath = strSASNetworkPath + "\\" + strFileName;
-                        // Moves the process file, so it no longer exists at its original path.
-                        // strWFInfoFilePath names this same file as the web service sees it.
-                        System.IO.File.Move(strPath, strNewDestinationFile.ToString());
+                        // Copies the process file; it stays at its stored path.
+                        // strWFInfoFilePath names this copy as the web service sees it.
+                        System.IO.File.Copy(strPath, strNewDestinationFile.ToString(), true);
 
                         // Only non-end activities are collected, so the end activity's file is
                         // never merged.
@@ -395,7 +395,7 @@ namespace Welbeza.ProcessManager
                                         // activity 42 becomes "Plan42.docx". Replace removes every
                                         // occurrence of the extension text in the name, not only
                                         // the last one.
-                                        System.IO.File.Move(strPath, strSourceFilePath + @"\" + objFileInfo.Name.Replace(objFileInfo.Extension, "") + WFProcessActNav.SelectSingleNode("ACTIVITYID").Value + objFileInfo.Extension);
+                                        System.IO.File.Copy(strPath, strSourceFilePath + @"\" + objFileInfo.Name.Replace(objFileInfo.Extension, "") + WFProcessActNav.SelectSingleNode("ACTIVITYID").Value + objFileInfo.Extension, true);
                                     }
                                     else if (strSourceFileExtension.ToUpper() == ".XLS" || strSourceFileExtension.ToUpper() == ".XLSX")
                                     {
@@ -404,13 +404,13 @@ namespace Welbeza.ProcessManager
                                         newFilePath = strPath_Array[strPath_Array.Length - 1];
 
                                         //Strip the extension from the FileName.
-                                        newFilePath = newFilePath.Substring(0, newFilePath.Length - 4);
+                                        newFilePath = System.IO.Path.GetFileNameWithoutExtension(newFilePath);
 
 
                                         if (strSourceFileExtension.ToUpper() == ".XLSX")
                                         {
 
-                                            strNewDestinationFile.AppendFormat("{0}\\{1}_{2}XLSX", strSourceFilePath, newFilePath, WFProcessActNav.SelectSingleNode("ACTIVITYID").Value);
+                                            strNewDestinationFile.AppendFormat("{0}\\{1}_{2}.XLSX", strSourceFilePath, newFilePath, WFProcessActNav.SelectSingleNode("ACTIVITYID").Value);
                                         }
                                         else
                                         {
@@ -418,7 +418,7 @@ namespace Welbeza.ProcessManager
 
                                         }
 
-                                        System.IO.File.Move(strPath, strNewDestinationFile.ToString());
+                                        System.IO.File.Copy(strPath, strNewDestinationFile.ToString(), true);
                                     }
                                 }
 
