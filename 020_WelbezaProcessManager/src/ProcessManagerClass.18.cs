@@ -323,6 +323,7 @@ namespace Welbeza.ProcessManager
                     {
                         navPost = nodes.Current;
                         navTemp = navPost.SelectSingleNode("FILESYSTEM/BINDER/FILE/PATH");
+                        tempStr_PostPath = null;
                         if (navTemp != null)
                             tempStr_PostPath = navTemp.Value;
 
