@@ -393,13 +393,13 @@ namespace Welbeza.ProcessManager
                 str_TargetActivityID = xNode_Activity.InnerText;
                 if (VisitedVertices.ContainsKey(str_TargetActivityID)) 
                 {                        
-                    MinDate = Convert.ToDateTime(VisitedVertices[str_TargetActivityID]);
+                    TmpDate = Convert.ToDateTime(VisitedVertices[str_TargetActivityID]);
 
                     // The default DateTime is used to mark that no date has been taken yet. An
                     // activity truly dated 1/1/0001 would look the same.
-                    if (TmpDate.Equals(new DateTime(1, 1, 1))) 
+                    if (MinDate.Equals(new DateTime(1, 1, 1))) 
                     {
-                        TmpDate = MinDate;
+                        MinDate = TmpDate;
                         str_MinActID = str_TargetActivityID;
                     }
                     else if (TmpDate < MinDate) 
@@ -566,7 +566,7 @@ namespace Welbeza.ProcessManager
 
                             dt_ActDueDate = dt_ActStartDate;
                             // From here on, str_ActDueDate holds a duration, not a date. The
-                            // non-subflow branch passes it straight to GetStartDate as minutes.
+                            // non-subflow branch does not read it.
                             str_ActDueDate = dbl_TemplateSubflowActivityDuration.ToString();
                         }
                         else 
@@ -576,9 +576,9 @@ namespace Welbeza.ProcessManager
                             {
                                 GetStartDate((ConvertDaysToMinutes(2)).ToString(), dt_TrgtActDueDate, out dt_TrgtActDueDate);
                             }
-                            // str_ActDueDate is only set by a subflow activity earlier in this
-                            // loop. Until then it is null.
-                            GetStartDate(str_ActDueDate, dt_TrgtActDueDate, out dt_ActDueDate);
+                            // The activity's own stored DURATION is passed to GetStartDate as
+                            // minutes.
+                            GetStartDate(xmlNode_Act_TrgtAct.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").InnerText, dt_TrgtActDueDate, out dt_ActDueDate);
                         }
                                
                         str_ReturnValue_ErrorCode = "<DAY>" + dt_ActDueDate.Day + "</DAY><MONTH>" + dt_ActDueDate.Month + "</MONTH><YEAR>" + dt_ActDueDate.Year + "</YEAR>";
