@@ -193,6 +193,11 @@ namespace Welbeza.ProcessManager
                         {
                             htVisitedVertices.Add(str_CurActivityID, actStartDate.ToString());
                         }
+                        int iDeferredIndex = Array.IndexOf(sArr_DependantActivities, str_CurActivityID);
+                        if (iDeferredIndex >= 0)
+                        {
+                            sArr_DependantActivities[iDeferredIndex] = null;
+                        }
                         OutputXMLBuilder.AppendFormat(@"<ACTIVITY MODIFIED='TRUE'>
                                                         <ACTIVITYID>" + str_CurActivityID + @"</ACTIVITYID><STARTDATE>
                                                             <DAY>{0}</DAY>
@@ -238,7 +243,10 @@ namespace Welbeza.ProcessManager
                     {
                         // Deferred activities are handled once, after the queue is empty. By then
                         // all their successors have been scheduled.
-                        sArr_DependantActivities[iDependantActCount++] = str_CurActivityID;
+                        if (Array.IndexOf(sArr_DependantActivities, str_CurActivityID) < 0)
+                        {
+                            sArr_DependantActivities[iDependantActCount++] = str_CurActivityID;
+                        }
                     }
                 }
             }
@@ -306,11 +314,12 @@ namespace Welbeza.ProcessManager
                         DummyDate = MinDate;
                         str_MinActID = str_ActID;
                     }
-                    else if (DummyDate < MinDate)
+                    else if (DummyDate > MinDate)
                     {
-                        MinDate = DummyDate;
+                        DummyDate = MinDate;
                         str_MinActID = str_ActID;
                     }
+                    MinDate = DummyDate;
                 }
                 else
                 {
