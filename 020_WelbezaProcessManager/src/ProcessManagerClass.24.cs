@@ -399,9 +399,11 @@ namespace Welbeza.ProcessManager
                 else if (flag)
                 {
                     FindPredecessorsOfActivity(nav_Temp.Value, nav_ProcessTransition, HT_DeletedActivityIDs, out str_TempActivityIDList);
-                    // If a recursion finds nothing, it appends an empty entry plus a comma, so the
-                    // list can hold empty items or double commas.
-                    sb_ActivityIDList.Append(str_TempActivityIDList + ",");
+                    // If a recursion finds nothing, no entry is appended.
+                    if (!string.IsNullOrEmpty(str_TempActivityIDList))
+                    {
+                        sb_ActivityIDList.Append(str_TempActivityIDList + ",");
+                    }
                 }
             }
 
@@ -507,9 +509,8 @@ namespace Welbeza.ProcessManager
 
             str_NewTransition = null;
             sb_PredXMLTransition = new StringBuilder(250);
-            // It returns only when both lists are empty. If just one is null, the Split below
-            // throws.
-            if (string.IsNullOrEmpty(str_PredActivitiesIDList) && string.IsNullOrEmpty(str_SuccActivitiesIDList))
+            // It returns when either list is empty, since no pair can then be linked.
+            if (string.IsNullOrEmpty(str_PredActivitiesIDList) || string.IsNullOrEmpty(str_SuccActivitiesIDList))
                 return;
 
             //Put transition between predecessors and successors
