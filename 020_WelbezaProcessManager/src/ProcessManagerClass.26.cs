@@ -45,6 +45,7 @@ namespace Welbeza.ProcessManager
             string processNavXPath = null;
             string Message = null;
             string errorobj = null;
+            string creationError = null;
             StringReader stringReader = null;
             StringReader stringReaderForInstance = null;
             string processInstXPath = null;
@@ -211,10 +212,11 @@ namespace Welbeza.ProcessManager
                         // Create all the Activities and transitions of the Process Definition in Process Instance
                         errorobj = CreateActivitiesAndTransitionsForProcess(ProcessDefinitionID, PackageDefinitionID, strProcessInstanceID, startDate
                                                                      , navigator, processInstXPathDoc, out duration, out strInputXML);
+                        creationError = errorobj;
 
                         // A failure from CreateActivitiesAndTransitionsForProcess does not return
-                        // at once; errorobj keeps the error, the steps below still run, and
-                        // errorobj is what the method finally returns.
+                        // at once; creationError keeps the error, the steps below still run, and
+                        // that error is what the method finally returns.
                         if (errorobj == null)
                         {
                             // Load Process Definition XML from DB
@@ -428,10 +430,9 @@ namespace Welbeza.ProcessManager
                     return Message;
                 }
 
-                // Reaching this line, errorobj is null unless the creation of the activities and
-                // transitions failed, in which case the error is returned after the process has
-                // been partly built.
-                return errorobj;
+                // Reaching this line, if the creation of the activities and transitions failed,
+                // that error is returned after the process has been partly built.
+                return creationError ?? errorobj;
             }
             catch (Exception ex)
             {
