@@ -319,12 +319,13 @@ namespace Welbeza.ProcessManager
                                                 }
                                             }
                                             objActivityChildNodeList = objActvityXmlNode.ChildNodes;
-                                            // objSubXmlNode is never reset inside the loop. Once
-                                            // one activity with exactly two children has a
-                                            // SEQUENCENUMBER, every later modified activity is
-                                            // skipped too and stays in the process XML. Activities
+                                            // objSubXmlNode is reset for each activity, so only an
+                                            // activity with exactly two children that has a
+                                            // SEQUENCENUMBER is skipped and stays in the process
+                                            // XML. Activities
                                             // with fewer than two children are also not sent to
                                             // UpdateActivity and stay in the document.
+                                            objSubXmlNode = null;
                                             if (objActivityChildNodeList.Count == 2)
                                             {
                                                 objSubXmlNode = objActvityXmlNode.SelectSingleNode("SEQUENCENUMBER");
@@ -375,12 +376,12 @@ namespace Welbeza.ProcessManager
 
                                             //
                                             // Get Package Define ID, process, activity information for create activity.
+                                            blnPackDefIdPresent = false;
                                             objPackXmlNode = objActvityXmlNode.SelectSingleNode("PACKAGEDEFINITIONID");
                                             // blnPackDefIdPresent is true when an ID is missing,
-                                            // the reverse of what its name says. It is never reset
-                                            // between activities, so after one activity without
-                                            // full IDs every later activity takes the validation
-                                            // path as well.
+                                            // the reverse of what its name says. It is reset for
+                                            // each activity, so each activity is checked on its
+                                            // own.
                                             if (objPackXmlNode != null && objPackXmlNode.InnerText != "")
                                             {
                                                 strPackageDefinitionID = objPackXmlNode.InnerText;
@@ -472,9 +473,9 @@ namespace Welbeza.ProcessManager
                             if (!blnCalculationRequired && CalculateTimeLineFlag)
                             {
                                 // A disassociated PROCESS_ACTIVITY also changes the percent done.
-                                // The check only counts it when the element's Value is not empty.
+                                // The check only counts it when the element's text is not empty.
                                 objActivityXmlNode = objParentXmlNode.SelectSingleNode("descendant::PROCESS_ACTIVITY[@DISASSOCIATE='TRUE']");
-                                if (objActivityXmlNode != null && !String.IsNullOrEmpty(objActivityXmlNode.Value))
+                                if (objActivityXmlNode != null && !String.IsNullOrEmpty(objActivityXmlNode.InnerText))
                                 {
                                     blnCalculationRequired = true;
                                 }
