@@ -267,6 +267,7 @@ namespace Welbeza.ProcessManager
                                         // dequeue. If they were not, a sub-process or modified
                                         // flag from one activity would carry into the next.
                                         dateModified = false;
+                                        predecessorsDone = true;
                                         if (!hashTable.ContainsKey(activityID))
                                         {
                                             hashTable.Add(activityID, true);
@@ -528,8 +529,9 @@ namespace Welbeza.ProcessManager
                                                     dependencyNode.AppendChild(activityid);
                                                     dependencyNode.AppendChild(sourceactivityid);
                                                     // The dependency entry carries the same
-                                                    // ACTIVITYINFORMATION, with MODIFIED='TRUE', in both
-                                                    // documents. For a sub-process activity that
+                                                    // ACTIVITYINFORMATION, with MODIFIED='TRUE'. A copy goes to
+                                                    // this activity's own row in inputXML only if that row
+                                                    // exists. For a sub-process activity that
                                                     // includes the sub-process total as its duration.
                                                     if (subProcessFlag)
                                                     {
@@ -549,7 +551,9 @@ namespace Welbeza.ProcessManager
                                                     actInfo = inputXML.CreateElement("ACTIVITY_INFORMATION");
                                                     ((System.Xml.XmlElement)(actInfo)).SetAttribute("TYPE", "RELATION"); 
                                                     actInfo.InnerXml = sbActInfo.ToString();
-                                                    activitynode.AppendChild(actInfo);
+                                                    activitynode = root.SelectSingleNode("ACTIVITY[ACTIVITYID='" + activityID + "']");
+                                                    if (activitynode != null)
+                                                        activitynode.AppendChild(actInfo);
                                                 }
                                             }
                                             else
@@ -585,7 +589,9 @@ namespace Welbeza.ProcessManager
                                                 actInfo = inputXML.CreateElement("ACTIVITY_INFORMATION");
                                                 ((System.Xml.XmlElement)(actInfo)).SetAttribute("TYPE", "RELATION"); 
                                                 actInfo.InnerXml = sbActInfo.ToString();
-                                                activitynode.AppendChild(actInfo);
+                                                activitynode = root.SelectSingleNode("ACTIVITY[ACTIVITYID='" + activityID + "']");
+                                                if (activitynode != null)
+                                                    activitynode.AppendChild(actInfo);
                                             }
                                         }
                                     }
@@ -659,8 +665,8 @@ namespace Welbeza.ProcessManager
                                 {
                                     foreach (System.Xml.XmlNode activity in activityNodesList)
                                     {
-                                        startDateNode = activityNode.SelectSingleNode("STARTDATE");
-                                        dueDateNode = activityNode.SelectSingleNode("DUEDATE");
+                                        startDateNode = activity.SelectSingleNode("STARTDATE");
+                                        dueDateNode = activity.SelectSingleNode("DUEDATE");
                                         txtActivityInfoID = activity.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").InnerText;
                                         durationNode = activity.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION");
 
@@ -705,6 +711,7 @@ namespace Welbeza.ProcessManager
                                             startDateNode.SelectSingleNode("DAY").InnerText = computedDueDate.Day.ToString();
                                             activitynode.AppendChild(inputXML.ImportNode(startDateNode, true));
                                             activitynode.AppendChild(inputXML.ImportNode(dueDateNode, true));
+                                            dateModified = true;
                                             modifiedNode = inputXML.CreateElement("MODIFIED");
                                             modifiedNode.InnerText = "TRUE";
                                             modifiedNode.InnerText = dateModified.ToString().ToUpper();
