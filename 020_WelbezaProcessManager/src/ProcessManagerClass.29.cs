@@ -449,9 +449,9 @@ namespace Welbeza.ProcessManager
                     if (!string.IsNullOrEmpty(returnString))
                     {
                         // On failure the whole process instance is deleted. The creation error is
-                        // replaced by the delete result, which is null when the delete succeeds,
-                        // so this path can return null even though activity creation failed.
-                        returnString = DeleteCreatedActivitiesAndProcess(ProcessInstanceID);
+                        // returned unless the delete itself fails, in which case the delete error
+                        // is returned instead.
+                        returnString = DeleteCreatedActivitiesAndProcess(ProcessInstanceID) ?? returnString;
                     }
                     else
                     {
