@@ -60,10 +60,12 @@ namespace Welbeza.ProcessManager
                 xmlDocGetActivityDetailsOutputXML = new XmlDocument();
                 xmlDocActivityUpdateXML = new XmlDocument();
 
-                // The association pulls in the owning process with its PROCESS_INFORMATION and any
+                // The association pulls in the activity's own ACTIVITY_INFORMATION, the owning
+                // process with its PROCESS_INFORMATION and any
                 // SUBFLOWACTIVITY with its ACTIVITY_INFORMATION. The XPath lookups below depend on
                 // that nesting.
                 sbAssociationString.AppendFormat(@"<ASSOCIATION>
+                                                <ACTIVITY_INFORMATION Type='RELATION'/>
                                                 <PROCESS_ACTIVITY Type='RELATION'>
                                                     <PROCESS_INFORMATION Type='RELATION'/>
                                                     <SUBFLOWACTIVITY Type='RELATION'>
@@ -139,12 +141,14 @@ namespace Welbeza.ProcessManager
                     iProcessCompletedDurValue = Convert.ToUInt64(xmlNodeProcessCompletedDurValue.InnerText);
 
                 //Deduct the current Activity's duration from Process's duration
-                iProcessDurationValue -= Convert.ToUInt64(sActDurationValue);
+                UInt64 iActDurationValue = Convert.ToUInt64(sActDurationValue);
+                iProcessDurationValue = iProcessDurationValue > iActDurationValue ? iProcessDurationValue - iActDurationValue : 0;
                 // Both deductions are made from details read before the delete runs, so they use
                 // the activity's own durations as they were. For example, a process DURATION of
                 // 100 with an activity DURATION of 30 becomes 70; completed 40 minus the
                 // activity's 10 becomes 30.
-                iProcessCompletedDurValue -= Convert.ToUInt64(sActCompletedDurValue);
+                UInt64 iActCompletedDurValue = Convert.ToUInt64(sActCompletedDurValue);
+                iProcessCompletedDurValue = iProcessCompletedDurValue > iActCompletedDurValue ? iProcessCompletedDurValue - iActCompletedDurValue : 0;
 
                 //Begin delete Activity
                 udtQueue = new OperationQueue(false);
