@@ -140,7 +140,7 @@ namespace Welbeza.ProcessManager
                     XPathNavigator processnavigator = TestActivityObj.InputDocument.CreateNavigator();
                     // "ONCE" creates at most one instance, from the first matching input node. Any
                     // other value creates one instance per matching node.
-                    if (Instantiation.ToUpper() == "ONCE")
+                    if (Instantiation != null && Instantiation.ToUpper() == "ONCE")
                     {
                         ActivityInstanceNode = processnavigator.SelectSingleNode(xpath);
                         if (ActivityInstanceNode != null)
