@@ -663,6 +663,7 @@ namespace Welbeza.ProcessManager
 
                 if (ActualResourceNodeIter.Count > 0)
                 {
+                    ArrayList ActualResourceNavList = new ArrayList();
                     while (ActualResourceNodeIter.MoveNext())
                     {
                         ActualResourceNav = ActualResourceNodeIter.Current;
@@ -857,9 +858,13 @@ namespace Welbeza.ProcessManager
                             ActualResourceNode.InnerXml = ActualResourceXML;
                         }
 
-                        // Each node is deleted while the iterator is still on it. Any later change
-                        // to this loop must allow for that removal.
-                        ActualResourceNav.DeleteSelf();
+                        // Each node is deleted after the loop, once the iterator is done with it.
+                        ActualResourceNavList.Add(ActualResourceNav.Clone());
+                    }
+
+                    foreach (XPathNavigator DeleteNav in ActualResourceNavList)
+                    {
+                        DeleteNav.DeleteSelf();
                     }
 
                 }
