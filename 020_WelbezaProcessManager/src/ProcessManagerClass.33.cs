@@ -236,6 +236,10 @@ namespace Welbeza.ProcessManager
                         strXpath.Append("]");
                     }
                 }
+                if (strXpath.Length == 0)
+                {
+                    return;
+                }
                 // The predicate runs against PROCESS_ACTIVITY, so the predecessors come back in
                 // document order there, not in transition order.
                 nodeActivityOfPredeccesor = nodeActivity.SelectNodes(strXpath.ToString());
@@ -354,12 +358,17 @@ namespace Welbeza.ProcessManager
                         NewDueDate = NewStartDate.AddDays(DaysToAdd-1);
 
                         nodeActivityToUpdate = nodeCreatedActivityCollection.SelectSingleNode(string.Format("ACTIVITY[ACTIVITYID='{0}']", DestinationActivityID));
-                        // An activity already in the collection is taken out here. Only a
-                        // destination that was not present gets the new STARTDATE, DUEDATE and
-                        // MODIFIED elements.
+                        // An activity already in the collection has its old STARTDATE, DUEDATE
+                        // and MODIFIED elements taken out here, and a destination that was not
+                        // present is created. Both then get the new elements.
                         if (nodeActivityToUpdate != null)
                         {
-                            nodeCreatedActivityCollection.RemoveChild(nodeActivityToUpdate);
+                            foreach (string childName in new string[] { "STARTDATE", "DUEDATE", "MODIFIED" })
+                            {
+                                XmlNode nodeOld = nodeActivityToUpdate.SelectSingleNode(childName);
+                                if (nodeOld != null)
+                                    nodeActivityToUpdate.RemoveChild(nodeOld);
+                            }
                         }
                         else
                         {
@@ -368,6 +377,7 @@ namespace Welbeza.ProcessManager
                             XmlNode nodeActId = xmlCreated.CreateElement("ACTIVITYID");
                             nodeActId.InnerText = DestinationActivityID;
                             nodeActivityToUpdate.AppendChild(nodeActId);
+                        }
                             nodeNewStartDate = xmlCreated.CreateElement("STARTDATE");
                             nodeNewDueDate = xmlCreated.CreateElement("DUEDATE");
                             nodeActivityToUpdate.AppendChild(nodeNewStartDate);
@@ -418,7 +428,6 @@ namespace Welbeza.ProcessManager
                             nMod = xmlCreated.CreateElement("MODIFIED");
                             nMod.InnerText = "TRUE";
                             nodeActivityToUpdate.AppendChild(nMod);
-                        }
                     }
                 }
 
