@@ -122,7 +122,7 @@ namespace Welbeza.ProcessManager
 												"Entity",
 												ErrorType.NonCritical,//This is defined in ErrorType Enumeration
 												null, // Exception object 
-												InputXMLRootNode.OuterXml); // XML related to Error
+												InputXMLRootNode != null ? InputXMLRootNode.OuterXml : null); // XML related to Error
 
 				str_Error = objALError.Serialize();
 				WSActivityInformation = null;
@@ -299,7 +299,7 @@ namespace Welbeza.ProcessManager
 										 "Entity",
 										 ErrorType.NonCritical,//This is defined in ErrorType Enumeration
 										 null, // Exception object 
-										 InputXMLRootNode.OuterXml); // XML related to Error
+										 InputXMLRootNode != null ? InputXMLRootNode.OuterXml : null); // XML related to Error
 
 					str_Error = objALError.Serialize();
 					WSActivityInformation = null;
@@ -770,7 +770,7 @@ namespace Welbeza.ProcessManager
 											}
 
 											//---Find OutputParameter for operation from WSDL
-											obj_WSDLMessage = (Message)objServiceDescription.Messages[objOperation.Messages.Output.Message.Name];
+											obj_WSDLMessage = objOperation.Messages.Output != null ? (Message)objServiceDescription.Messages[objOperation.Messages.Output.Message.Name] : null;
 											if (obj_WSDLMessage != null)
 											{
 												if (obj_WSDLMessage.Parts.Count > 0)
