@@ -747,6 +747,11 @@ namespace Welbeza.ProcessManager
                                 // Get the SequenceNumber and SubSequenceNumber for properties belonging to related entity
                                 node_MemberNode = node_ActualParameterdDoc.SelectSingleNode("ACTUALPARAMETER/MEMBERS/MEMBER[ACTUALPARAMETERID='" + propertyParameter.ActualParameterID + "']");
 
+                                if (node_MemberNode == null)
+                                {
+                                    continue;
+                                }
+
                                 if (node_MemberNode != null)
                                 {
                                     XMLSubSeqNumber = node_MemberNode.SelectSingleNode("SEQUENCENUMBER").InnerText;
