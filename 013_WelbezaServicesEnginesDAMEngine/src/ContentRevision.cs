@@ -1734,36 +1734,6 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                 #region Retrieve Info For ContentRevison
 
-                // The revision must belong to the digital asset whose policy was evaluated above
-                SearchObj = new SearchHelper(UserID, Language, TenantName);
-
-                SearchObj.SearchAllFacets = false;
-
-                SearchObj.SortColumnName = "DIGITALASSETID";
-                SearchObj.SortOrder = "ASC";
-                SearchObj.MaxResultSize = 1;
-
-                SearchObj.Init("DIGITALASSET", "ENTITY");
-                SearchObj.AddFilter("CONTENTREVISIONID", "EQUALTO", ContentRevisionID.ToString(), false, "DIGITALASSET.DIGITALASSET_CONTENTREVISION");
-                SearchObj.AddFields("DIGITALASSETID", "DIGITALASSET");
-                string OwnerAssetXML = null;
-                ErrorXML = SearchObj.DoSearch(ref OwnerAssetXML);
-                if (ErrorXML != null)
-                {
-                    ALEngineErrorObj.AppendError("DAMENGINE_CONTENTREVISION_DIGITALASSETREADFAILED", this.GetType().ToString(), "SetAsCurrentContentRevision", null, ErrorXML);
-                    ALEngineErrorXML = ALEngineErrorObj.ErrorCollectionXML;
-                    return ALEngineErrorXML;
-                }
-                XmlDocument OwnerAssetDocumentObj = new XmlDocument();
-                OwnerAssetDocumentObj.LoadXml(OwnerAssetXML);
-                XmlNode OwnerAssetIDNode = OwnerAssetDocumentObj.SelectSingleNode("DIGITALASSETCOLLECTION/DIGITALASSET/DIGITALASSETID");
-                if (OwnerAssetIDNode == null || OwnerAssetIDNode.InnerText != DigitalAssetID.ToString())
-                {
-                    ALEngineErrorObj.AppendError("DAMENGINE_CONTENTREVISION_ACCESSDENIED", this.GetType().ToString(), "SetAsCurrentContentRevision", null, null);
-                    ErrorXML = ALEngineErrorObj.ErrorCollectionXML;
-                    return ErrorXML;
-                }
-
                 SearchObj = new SearchHelper(UserID, Language, TenantName);
 
                 SearchObj.SearchAllFacets = false;
@@ -1776,6 +1746,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 SearchObj.AddFilter("CONTENTREVISIONID", "EQUALTO", ContentRevisionID.ToString(), false, "CONTENTREVISION");
                 SearchObj.AddFields("CONTENTREVISIONID", "CONTENTREVISION");
                 SearchObj.AddFields("DIGITALASSETID", "CONTENTREVISION.CONTENTREVISION_CHILDASSET");
+                SearchObj.AddFields("DIGITALASSETID", "CONTENTREVISION.DIGITALASSET_CONTENTREVISION");
 
                 DigitalAssetRetrieveXML = null;
                 ErrorXML = SearchObj.DoSearch(ref DigitalAssetRetrieveXML);
@@ -1787,6 +1758,14 @@ namespace Welbeza.Services.Engines.DAMEngine
                 }
 
                 CurrentDigitalAssetDocumentObj.LoadXml(DigitalAssetRetrieveXML);
+                // The revision must belong to the digital asset whose policy was evaluated above
+                XmlNode OwnerAssetIDNode = CurrentDigitalAssetDocumentObj.SelectSingleNode("CONTENTREVISIONCOLLECTION/CONTENTREVISION/DIGITALASSET_CONTENTREVISION/DIGITALASSET/DIGITALASSETID");
+                if (OwnerAssetIDNode == null || OwnerAssetIDNode.InnerText != DigitalAssetID.ToString())
+                {
+                    ALEngineErrorObj.AppendError("DAMENGINE_CONTENTREVISION_ACCESSDENIED", this.GetType().ToString(), "SetAsCurrentContentRevision", null, null);
+                    ErrorXML = ALEngineErrorObj.ErrorCollectionXML;
+                    return ErrorXML;
+                }
 
                 DigitalAsset_CurrentRevision_ContentRevisionNode = CurrentDigitalAssetDocumentObj.CreateElement("DIGITALASSET");
                 XmlNode DigitalAssetIDNode = CurrentDigitalAssetDocumentObj.CreateElement("DIGITALASSETID");

@@ -470,32 +470,14 @@ namespace Welbeza.Services.Engines.DAMEngine
 							
 							//Move Children Assets with the digitalasset if present
 							Result = MoveChildAssets(DigitalAssetID , SectionID , TargetSectionID , TargetSectionPath, RelationshipNode , QMQueueObj);
+							// A failure to move the child assets is logged and returned as a failed queue run is.
+							ErrorXML = Result;
 							if(Result == null)
 							{
 								OperationXML = QMQueueObj.Xml ;
 								ErrorXML = OMIObj.Execute (ref OperationXML) ;
-								if(ErrorXML != null)//If Fails
-								{
-									StrbDescription.Remove(0 , StrbDescription.Length);
-									StrbDescription.AppendFormat("Source Section: {0} Target Section: {1} DigitalAsset: {2}", SourceSectionID , TargetSectionPath, DigitalAssetName);
-									CommonFunctionsObj.FormExtraInformationNode(DigitalAssetID , DigitalAssetName ,StrbDescription.ToString());
-									strdict_AdditionalInfo.Clear();
-									strdict_AdditionalInfo.Add("SOURCESECTIONPATH", SourceSectionID);
-									strdict_AdditionalInfo.Add("TARGETSECTIONPATH", TargetSectionPath);
-									strdict_AdditionalInfo.Add("DIGITALASSETNAME", XMLNode_SourceDigitalAsset.SelectSingleNode("NAME").InnerText);
-									StrbDescription.Remove(0 , StrbDescription.Length);
-									StrbDescription.AppendFormat("Source Section: {0} Target Section: {1}.",SourceSectionID , TargetSectionPath);
-									CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_DIGITALASSET_DIGITALASSETMOVEFAILED" , jobID , StrbDescription.ToString() , ErrorXML ,strdict_AdditionalInfo, Welbeza.ErrorType.KnownError);
-									MoveErrorObj.AppendError("DAMENGINE_DIGITALASSET_DIGITALASSETMOVEFAILED", this.GetType().ToString(), "Move", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, (Exception) null, ErrorXML);
-								}
-								else
-								{
-									// Only assets whose whole queue ran without error are marked
-									// Done.
-									CommonFunctionsObj.UpdateJobDetailsStatus(jobID , "Done");	// Update the Job Details record				
-								}
 							}
-							else
+							if(ErrorXML != null)//If Fails
 							{
 								StrbDescription.Remove(0 , StrbDescription.Length);
 								StrbDescription.AppendFormat("Source Section: {0} Target Section: {1} DigitalAsset: {2}", SourceSectionID , TargetSectionPath, DigitalAssetName);
@@ -503,11 +485,17 @@ namespace Welbeza.Services.Engines.DAMEngine
 								strdict_AdditionalInfo.Clear();
 								strdict_AdditionalInfo.Add("SOURCESECTIONPATH", SourceSectionID);
 								strdict_AdditionalInfo.Add("TARGETSECTIONPATH", TargetSectionPath);
-								strdict_AdditionalInfo.Add("DIGITALASSETNAME", DigitalAssetName);
+								strdict_AdditionalInfo.Add("DIGITALASSETNAME", XMLNode_SourceDigitalAsset.SelectSingleNode("NAME").InnerText);
 								StrbDescription.Remove(0 , StrbDescription.Length);
 								StrbDescription.AppendFormat("Source Section: {0} Target Section: {1}.",SourceSectionID , TargetSectionPath);
-								CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_DIGITALASSET_DIGITALASSETMOVEFAILED" , jobID , StrbDescription.ToString() , Result ,strdict_AdditionalInfo, Welbeza.ErrorType.KnownError);
-								MoveErrorObj.AppendError("DAMENGINE_DIGITALASSET_DIGITALASSETMOVEFAILED", this.GetType().ToString(), "Move", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, (Exception) null, Result);
+								CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_DIGITALASSET_DIGITALASSETMOVEFAILED" , jobID , StrbDescription.ToString() , ErrorXML ,strdict_AdditionalInfo, Welbeza.ErrorType.KnownError);
+								MoveErrorObj.AppendError("DAMENGINE_DIGITALASSET_DIGITALASSETMOVEFAILED", this.GetType().ToString(), "Move", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, (Exception) null, ErrorXML);
+							}
+							else
+							{
+								// Only assets whose whole queue ran without error are marked
+								// Done.
+								CommonFunctionsObj.UpdateJobDetailsStatus(jobID , "Done");	// Update the Job Details record				
 							}
 						}
 					}
