@@ -363,12 +363,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     OutputXML = null;
                     return pageError;
                 }
-                int sectionIndex = processedXML.IndexOf("<Section");
-                if (sectionIndex < 0)
-                {
-                    sectionIndex = processedXML.IndexOf("</TaskPaneDetails>");
-                }
-                processedXML = processedXML.Insert(sectionIndex, sb.ToString());
+                processedXML = InsertBeforePages(processedXML, sb.ToString());
                 if (processedXML != null)
                 {
                     XmlDocument doc = new XmlDocument();
@@ -643,12 +638,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     OutputXML = null;
                     return pageError;
                 }
-                int sectionIndex = processedXML.IndexOf("<Section");
-                if (sectionIndex < 0)
-                {
-                    sectionIndex = processedXML.IndexOf("</TaskPaneDetails>");
-                }
-                processedXML = processedXML.Insert(sectionIndex, sb.ToString());
+                processedXML = InsertBeforePages(processedXML, sb.ToString());
                 if (processedXML != null)
                 {
                     XmlDocument doc = new XmlDocument();
@@ -687,5 +677,15 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             }
         }
         #endregion
+
+        /// <summary>
+        /// Puts the artwork's own sections before the page sections of a task pane, or at the end of its details when
+        /// the format has no pages.
+        /// </summary>
+        private static string InsertBeforePages(string TaskPaneXML, string Sections)
+        {
+            int sectionIndex = TaskPaneXML.IndexOf("<Section");
+            return TaskPaneXML.Insert(sectionIndex < 0 ? TaskPaneXML.IndexOf("</TaskPaneDetails>") : sectionIndex, Sections);
+        }
     }
 }

@@ -107,8 +107,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     OutputXML = null;
                     return strPageError;
                 }
-                int iSectionIndex = TPDataXMLForEDITAD.IndexOf("<Section");
-                TPDataXMLForEDITAD = TPDataXMLForEDITAD.Insert(iSectionIndex < 0 ? TPDataXMLForEDITAD.IndexOf("</TaskPaneDetails>") : iSectionIndex, strTPXmlPreFix.ToString());
+                TPDataXMLForEDITAD = InsertBeforePages(TPDataXMLForEDITAD, strTPXmlPreFix.ToString());
 
                 if (TPDataXMLForEDITAD != null)
                 {
@@ -341,8 +340,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     OutputXML = null;
                     return strPageError;
                 }
-                int iSectionIndex = TPDataXMLForEDITAD.IndexOf("<Section");
-                TPDataXMLForEDITAD = TPDataXMLForEDITAD.Insert(iSectionIndex < 0 ? TPDataXMLForEDITAD.IndexOf("</TaskPaneDetails>") : iSectionIndex, strTPXmlPreFix1.ToString());
+                TPDataXMLForEDITAD = InsertBeforePages(TPDataXMLForEDITAD, strTPXmlPreFix1.ToString());
 
                 if (TPDataXMLForEDITAD != null)
                 {
