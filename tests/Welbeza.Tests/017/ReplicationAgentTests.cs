@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security;
 using Welbeza.ReplicationAgent;
 using Welbeza.Services.WindowsService.QueueHost;
 using Xunit;
@@ -15,20 +16,7 @@ namespace Welbeza.Tests
         [Fact]
         public void ACreatedFileEventFetchesTheFileToTheReplicationPath()
         {
-            string strQueue = @".\private$\test_replication";
-            string strFolder = Path.Combine(Path.GetTempPath(), "rep" + Guid.NewGuid().ToString("N"));
-            string strServerFile = Path.Combine(strFolder, "server", "a.txt");
-            Directory.CreateDirectory(Path.GetDirectoryName(strServerFile));
-            Directory.CreateDirectory(Path.Combine(strFolder, "local"));
-            File.WriteAllText(strServerFile, "replicated");
-            QueueDispatcher objDispatcher = new QueueDispatcher(strQueue, new ReplicationAgent.ReplicationAgent());
-            new MSMQWrapper(strQueue, QueueAccessMode.ReadMessage).EmptyQueue();
-
-            Assert.Null(new MSMQWrapper(strQueue, QueueAccessMode.SendMessage).SendMessage("CREATED",
-                "<REQUEST><INPUTXML><EVENTTYPE>CREATED</EVENTTYPE><REPLICATIONPATH>" + strFolder + "\\local\\a.txt</REPLICATIONPATH>" +
-                "<REPLICATIONSERVERTEMPPATH>" + strServerFile + "</REPLICATIONSERVERTEMPPATH><ACTUALNAME>a.txt</ACTUALNAME>" +
-                "<CHANGEELEMENT>FILE</CHANGEELEMENT></INPUTXML></REQUEST>"));
-            Assert.True(objDispatcher.ProcessNext(TimeSpan.FromSeconds(30)));
+            string strFolder = FetchCreated("a.txt");
 
             Assert.Equal("replicated", File.ReadAllText(Path.Combine(strFolder, "local", "a.txt")));
             Assert.Equal(new string[] { Path.Combine(strFolder, "local", "a.txt") }, Directory.GetFiles(Path.Combine(strFolder, "local")));
@@ -41,9 +29,21 @@ namespace Welbeza.Tests
         [Fact]
         public void AFileWithAnAmpersandInItsNameIsFetchedToo()
         {
+            string strFolder = FetchCreated("R&D.txt");
+
+            Assert.Equal("replicated", File.ReadAllText(Path.Combine(strFolder, "local", "R&D.txt")));
+            Directory.Delete(strFolder, true);
+        }
+
+        /// <summary>
+        /// Puts a file of the given name on the replication server's temp path, sends its CREATED event through the queue
+        /// and has the dispatcher process it; answers the test's folder (its "local" folder is the replication path).
+        /// </summary>
+        private static string FetchCreated(string FileName)
+        {
             string strQueue = @".\private$\test_replication";
             string strFolder = Path.Combine(Path.GetTempPath(), "rep" + Guid.NewGuid().ToString("N"));
-            string strServerFile = Path.Combine(strFolder, "server", "R&D.txt");
+            string strServerFile = Path.Combine(strFolder, "server", FileName);
             Directory.CreateDirectory(Path.GetDirectoryName(strServerFile));
             Directory.CreateDirectory(Path.Combine(strFolder, "local"));
             File.WriteAllText(strServerFile, "replicated");
@@ -51,13 +51,11 @@ namespace Welbeza.Tests
             new MSMQWrapper(strQueue, QueueAccessMode.ReadMessage).EmptyQueue();
 
             Assert.Null(new MSMQWrapper(strQueue, QueueAccessMode.SendMessage).SendMessage("CREATED",
-                "<REQUEST><INPUTXML><EVENTTYPE>CREATED</EVENTTYPE><REPLICATIONPATH>" + strFolder + "\\local\\R&amp;D.txt</REPLICATIONPATH>" +
-                "<REPLICATIONSERVERTEMPPATH>" + strFolder + "\\server\\R&amp;D.txt</REPLICATIONSERVERTEMPPATH><ACTUALNAME>R&amp;D.txt</ACTUALNAME>" +
+                "<REQUEST><INPUTXML><EVENTTYPE>CREATED</EVENTTYPE><REPLICATIONPATH>" + SecurityElement.Escape(strFolder + "\\local\\" + FileName) + "</REPLICATIONPATH>" +
+                "<REPLICATIONSERVERTEMPPATH>" + SecurityElement.Escape(strServerFile) + "</REPLICATIONSERVERTEMPPATH><ACTUALNAME>" + SecurityElement.Escape(FileName) + "</ACTUALNAME>" +
                 "<CHANGEELEMENT>FILE</CHANGEELEMENT></INPUTXML></REQUEST>"));
             Assert.True(objDispatcher.ProcessNext(TimeSpan.FromSeconds(30)));
-
-            Assert.Equal("replicated", File.ReadAllText(Path.Combine(strFolder, "local", "R&D.txt")));
-            Directory.Delete(strFolder, true);
+            return strFolder;
         }
     }
 }
