@@ -5,6 +5,7 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Collections.Specialized;
 using System.IO;
+using System.Security;
 
 
 namespace Welbeza.ProcessManager {
@@ -239,8 +240,9 @@ namespace Welbeza.ProcessManager {
 
                     nav_NameSpaceURI = nav_Activity.SelectSingleNode("ACTIVITY_WEBSERVICE/WEBSERVICEINFO/NAMESPACEURI");
                     if (nav_NameSpaceURI != null && !string.IsNullOrEmpty(nav_NameSpaceURI.Value)) {
-                        strBld_HeaderXML.Append("xmlns='" + nav_NameSpaceURI.Value + "'>");
+                        strBld_HeaderXML.Append("xmlns='" + nav_NameSpaceURI.Value + "'");
                     }
+                    strBld_HeaderXML.Append(">");
 
                     //create UserName Password
                     str_erXML = GetUserNamePassword(nav_Activity, out str_UserName, out str_Password);
@@ -262,7 +264,7 @@ namespace Welbeza.ProcessManager {
                         if (!string.IsNullOrEmpty(nav_UserNameParamName.Value)) {
                             // A null user name from an anonymous or unresolved lookup is appended
                             // as nothing, which gives an empty element.
-                            strBld_HeaderXML.Append("<" + nav_UserNameParamName.Value + ">" + str_UserName + "</" + nav_UserNameParamName.Value + ">");
+                            strBld_HeaderXML.Append("<" + nav_UserNameParamName.Value + ">" + SecurityElement.Escape(str_UserName) + "</" + nav_UserNameParamName.Value + ">");
                         }
                     }
 
@@ -270,7 +272,7 @@ namespace Welbeza.ProcessManager {
                     if (nav_PasswordParamName != null) {
                         if (!string.IsNullOrEmpty(nav_PasswordParamName.Value)) {
                             // The decrypted password is written here as element text.
-                            strBld_HeaderXML.Append("<" + nav_PasswordParamName.Value + ">" + str_Password + "</" + nav_PasswordParamName.Value + ">");
+                            strBld_HeaderXML.Append("<" + nav_PasswordParamName.Value + ">" + SecurityElement.Escape(str_Password) + "</" + nav_PasswordParamName.Value + ">");
                         }
                     }
 
@@ -441,8 +443,9 @@ namespace Welbeza.ProcessManager {
 
                         nav_NameSpaceURI = nav_Activity.SelectSingleNode("ACTIVITY_WEBSERVICE/WEBSERVICEINFO/NAMESPACEURI");
                         if (nav_NameSpaceURI != null && !string.IsNullOrEmpty(nav_NameSpaceURI.Value)) {
-                            strBld_SOAPOperations.Append("xmlns='" + nav_NameSpaceURI.Value + "'>");
+                            strBld_SOAPOperations.Append("xmlns='" + nav_NameSpaceURI.Value + "'");
                         }
+                        strBld_SOAPOperations.Append(">");
 
                         // Only the parameter nodes go inside the operation element. The
                         // INPUTPARAMETERS wrapper itself is left out.
@@ -470,8 +473,9 @@ namespace Welbeza.ProcessManager {
                     strBld_SOAPOperations.Append("<" + str_OperationName + " ");
                     nav_NameSpaceURI = nav_Activity.SelectSingleNode("ACTIVITY_WEBSERVICE/WEBSERVICEINFO/NAMESPACEURI");
                     if (nav_NameSpaceURI != null && !string.IsNullOrEmpty(nav_NameSpaceURI.Value)) {
-                        strBld_SOAPOperations.Append("xmlns='" + nav_NameSpaceURI.Value + "'>");
+                        strBld_SOAPOperations.Append("xmlns='" + nav_NameSpaceURI.Value + "'");
                     }
+                    strBld_SOAPOperations.Append(">");
                     if (node_PIP != null) {
                         strBld_SOAPOperations.Append(node_PIP.InnerXml);
                     }
@@ -593,8 +597,8 @@ namespace Welbeza.ProcessManager {
         }
 
         private void DecodeLessThanGraterThan(ref string str_ParameterValue) {
-            str_ParameterValue.Replace("&lt;", "<");
-            str_ParameterValue.Replace("&gt;", ">");
+            str_ParameterValue = str_ParameterValue.Replace("&lt;", "<");
+            str_ParameterValue = str_ParameterValue.Replace("&gt;", ">");
         }
 
         /// <summary>
@@ -746,10 +750,10 @@ namespace Welbeza.ProcessManager {
                     // Contains and IndexOf use the EntityFacetCollection's equality. Fields on the
                     // same entity therefore join one existing collection instead of creating
                     // duplicates.
-                    if (!lstEFObj.Contains(objEF)) {
+                    if (objEF != null && !lstEFObj.Contains(objEF)) {
                         objEF.AddDataField(objPM);
                         lstEFObj.Add(objEF);
-                    } else {
+                    } else if (objEF != null) {
                         index = lstEFObj.IndexOf(objEF);
                         lstEFObj[index].AddDataField(objPM);
                     }
