@@ -670,10 +670,10 @@ namespace Welbeza.ProcessManager
                     foreach (XElement objNode in objXDoc.XPathSelectElements("PROCESSREVIEWDETAILS"))
                     {
                         // For each node, create media processor job.
-                        strXML = this.CreateMediaProcessorJob_MultiFile(str_ProcessID, objNode, sbFile.ToString());
+                        string strJobError = this.CreateMediaProcessorJob_MultiFile(str_ProcessID, objNode, sbFile.ToString());
                         // A failed job is wrapped as an error, and the loop continues with the
                         // next file.
-                        if (!string.IsNullOrEmpty(strXML))
+                        if (!string.IsNullOrEmpty(strJobError))
                         {
                             sdErrorInformation = new StringDictionary();
                             sdErrorInformation.Add("WORKFLOWPROCESSID", str_ProcessID);
@@ -683,7 +683,7 @@ namespace Welbeza.ProcessManager
                             alEngineError.AppendError("GET_MEDIAFILES_FAILED",
                                                         this.GetType().ToString(),
                                                             "GenerateFLVs()",
-                                                                null, strXML);
+                                                                null, strJobError);
 
                             strXML = alEngineError.ErrorCollectionXML;
                         }
