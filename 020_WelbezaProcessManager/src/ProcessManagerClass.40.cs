@@ -380,6 +380,8 @@ namespace Welbeza.ProcessManager
 				// The first WORKFLOWPROCESS in the result is used. SOLUTIONNAME is read without a
 				// null check, so the search must return that field whenever it returns a process.
 				outputxpn = outputxpd.CreateNavigator().SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS");
+				if (outputxpn == null)
+					return errorxml;
 				str_SolutionName = outputxpn.SelectSingleNode("SOLUTIONNAME").Value;
 				xpn = outputxpn.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO");
 				// When the PROCESS_INFORMATION relation is absent, the package and process
