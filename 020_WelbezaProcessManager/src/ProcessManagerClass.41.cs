@@ -62,6 +62,7 @@ namespace Welbeza.ProcessManager
             Hashtable dueDateHashTable = null;
             DateTime fromTime, tranTime;
             List<ActivityTLStatus> ActivityTLList = null;
+            List<string> requeuedActivityIds = new List<string>();
             ActivityTLStatus ActivityTLObj = null;
             bool isLocked = false;
             bool bIsSubProcessLocked = false;
@@ -365,6 +366,7 @@ namespace Welbeza.ProcessManager
                                         // taken from predecessors.
                                         fromTime = ProcessStartDate;
                                         bool processList = false;
+                                        predecessorActivityId = null;
                                         // An activity start date of DateTime(1, 1, 1) means "not
                                         // given". The start is then taken from the latest due date
                                         // among the activity's predecessors.
@@ -443,6 +445,19 @@ namespace Welbeza.ProcessManager
                                             fromTime = totalFromTime;
                                         }
 
+                                        if (str_errorXML != null)
+                                        {
+                                            if (IsFirstTime)
+                                            {
+                                                // In case of any error occurs, File should be deleted in a call
+                                                if (File.Exists(str_FilePath))
+                                                {
+                                                    File.Delete(str_FilePath);
+                                                }
+                                            }
+                                            return str_errorXML;
+                                        }
+
                                         // The recursive call sets TotalProcessDuration and
                                         // UpdatedProcessDueDate to the child's totals. These
                                         // totals become the duration and due date of this sub-flow
@@ -509,11 +524,12 @@ namespace Welbeza.ProcessManager
                                                 {
                                                    TimeLineStatus tlStatus= GetTimeLineStatus(ActivityTLList, childObj.ActivityID);
                                                    // A successor that was already recalculated is
-                                                   // appended again with a fresh NO status so it picks
-                                                   // up the new date. A successor still pending is not
-                                                   // added twice.
-                                                   if (tlStatus == TimeLineStatus.YES)
+                                                   // appended again, at most once per call, with a
+                                                   // fresh NO status so it picks up the new date. A
+                                                   // successor still pending is not added twice.
+                                                   if (tlStatus == TimeLineStatus.YES && !requeuedActivityIds.Contains(predecessorActivityId))
                                                    {
+                                                       requeuedActivityIds.Add(predecessorActivityId);
                                                        childObj = new ActivityInfo(predecessorActivityId, list);
                                                        ActivityInfoList.Add(childObj);
                                                        ActivityTLObj = new ActivityTLStatus(predecessorActivityId, TimeLineStatus.NO);
@@ -552,16 +568,14 @@ namespace Welbeza.ProcessManager
                                             {
                                                 processXpath = "PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID='" + predecessorActivityId + "']";
                                                 predecessorNode = processXPathNav.SelectSingleNode(processXpath);
-                                                // For a finished predecessor, its planned DUEDATE is
-                                                // used here. This differs from Step 6, where the
-                                                // table holds the actual end date for finished
-                                                // activities.
+                                                // For a finished predecessor, its actual end date is
+                                                // used here, as in Step 6.
                                                 if (predecessorNode.SelectSingleNode("STATUS").Value.ToUpper() == "COMPLETED" ||
                                                     predecessorNode.SelectSingleNode("STATUS").Value.ToUpper() == "CANCELLED")
                                                 {
-                                                    updateYear = Convert.ToInt32(predecessorNode.SelectSingleNode("DUEDATE/YEAR").Value);
-                                                    updateMonth = Convert.ToInt32(predecessorNode.SelectSingleNode("DUEDATE/MONTH").Value);
-                                                    updateDay = Convert.ToInt32(predecessorNode.SelectSingleNode("DUEDATE/DAY").Value);
+                                                    updateYear = Convert.ToInt32(predecessorNode.SelectSingleNode("ACTUALENDDATE/YEAR").Value);
+                                                    updateMonth = Convert.ToInt32(predecessorNode.SelectSingleNode("ACTUALENDDATE/MONTH").Value);
+                                                    updateDay = Convert.ToInt32(predecessorNode.SelectSingleNode("ACTUALENDDATE/DAY").Value);
                                                     fromTime = new DateTime(updateYear, updateMonth, updateDay);
                                                 }
                                             }
