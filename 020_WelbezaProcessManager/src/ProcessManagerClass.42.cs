@@ -237,10 +237,11 @@ namespace Welbeza.ProcessManager
                                     {
                                         tempActivityDueDate = ActivityInfoList[i].StartDate;
                                         isDurationNotChanged = true;
+                                        predecessorActivityID = null;
                                     }
 
-                                    // predecessorActivityID keeps its value from an earlier pass
-                                    // if the explicit-start branch above was taken.
+                                    // predecessorActivityID is cleared when the explicit-start
+                                    // branch above is taken.
                                     if (predecessorActivityID != null)
                                     {
                                         compareNav = ProcessNav.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID='" + predecessorActivityID + "']");
@@ -371,12 +372,12 @@ namespace Welbeza.ProcessManager
                                         if (predecessorActivityID != null)
                                         {
                                             compareNav = ProcessNav.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID='" + predecessorActivityID + "']");
-                                            // After a finished predecessor, the planned DUEDATE is
-                                            // used here, not the actual end date that was stored
-                                            // in hashForActivityDueDate.
+                                            // After a finished predecessor, its actual end date is
+                                            // used here, matching the value stored in
+                                            // hashForActivityDueDate.
                                             if (compareNav.SelectSingleNode("STATUS").Value.ToUpper() == "COMPLETED" || compareNav.SelectSingleNode("STATUS").Value.ToUpper() == "CANCELLED")
                                             {
-                                                tempActivityDueDate = new DateTime(Convert.ToInt32(compareNav.SelectSingleNode("DUEDATE/YEAR").Value), Convert.ToInt32(compareNav.SelectSingleNode("DUEDATE/MONTH").Value), Convert.ToInt32(compareNav.SelectSingleNode("DUEDATE/DAY").Value));
+                                                tempActivityDueDate = new DateTime(Convert.ToInt32(compareNav.SelectSingleNode("ACTUALENDDATE/YEAR").Value), Convert.ToInt32(compareNav.SelectSingleNode("ACTUALENDDATE/MONTH").Value), Convert.ToInt32(compareNav.SelectSingleNode("ACTUALENDDATE/DAY").Value));
                                             }
                                         }
 
