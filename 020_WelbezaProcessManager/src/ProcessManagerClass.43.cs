@@ -297,9 +297,8 @@ namespace Welbeza.ProcessManager
 
                                                 // An activity is marked modified unless it is
                                                 // already Completed or Cancelled. The check uses the
-                                                // locked flag from the previous activity because
-                                                // bIsStartDateLockedAL is read again only further
-                                                // down.
+                                                // locked flag of this activity.
+                                                bIsStartDateLockedAL = nv_Activity.SelectSingleNode(@"ACTIVITY_INFORMATION/ACTIVITYINFORMATION/STARTDATELOCKED").Value == "0" ? false : true;
                                                 if (nv_ActivityStatus.Value.ToUpper() == "NEW"
                                                     || nv_ActivityStatus.Value.ToUpper() == "DRAFT"
                                                     || bIsSubProcess ||
@@ -317,7 +316,6 @@ namespace Welbeza.ProcessManager
                                                 s_OccursInProcessInstanceIDLocal = nv_Activity.SelectSingleNode(@"ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").Value;
                                                 s_MainEndActivityDuration = nv_Activity.SelectSingleNode(@"ENDACTIVITY").Value;
                                                 s_ActivityInformationID = nv_Activity.SelectSingleNode(@"ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value;
-                                                bIsStartDateLockedAL = nv_Activity.SelectSingleNode(@"ACTIVITY_INFORMATION/ACTIVITYINFORMATION/STARTDATELOCKED").Value == "0" ? false : true;
 
                                                 // Only ordinary activities add their own DURATION to
                                                 // the total. The end activity is left out, and a
