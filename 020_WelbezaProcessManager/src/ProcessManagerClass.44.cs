@@ -292,6 +292,7 @@ namespace Welbeza.ProcessManager
                                             subflowNav = actNav.SelectSingleNode("SUBFLOWACTIVITY/WORKFLOWPROCESS/WORKFLOWPROCESSID");
                                             if (subflowNav != null)
                                                 isSubflow = true;
+                                            isStartDateLocked = actNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/STARTDATELOCKED").Value == "0" ? false : true;
                                             //Condition added to traverse subprocess.
                                             if (actState.ToUpper() == "NEW" || actState.ToUpper() == "DRAFT" || isSubflow || !dueDateNav.HasChildren || !isStartDateLocked)
                                             {
@@ -302,7 +303,6 @@ namespace Welbeza.ProcessManager
                                             actinformationid = actNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").Value;
                                             endActivity = actNav.SelectSingleNode("ENDACTIVITY").Value;//endactivity.
                                             actDuration = actNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value;
-                                            isStartDateLocked = actNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/STARTDATELOCKED").Value == "0" ? false : true;
 
                                             //Calculate Total PreDuration. - This will be the summation of all the activities durations on which the current activity depends.
                                             if (endActivity.ToUpper() != "TRUE" & !isSubflow)
