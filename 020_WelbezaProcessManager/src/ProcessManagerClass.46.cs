@@ -377,6 +377,7 @@ namespace Welbeza.ProcessManager
             int year = 0;
             int month = 0;
             int day = 0;
+            List<string> requeuedActivityIds = new List<string>();
             NextActivityPDate = DateTime.Today;
             ProcStDate = DateTime.Today;
             strProcDate = DateTime.Today;
@@ -478,6 +479,22 @@ namespace Welbeza.ProcessManager
                                 ActivityDueDateTable[actStatus.ActivityID] = ProcStDate;
                             actStatus.Status = TimeLineStatus.YES;
                         }
+                        else
+                        {
+                            SubProcNav = ActNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION");
+                            if (SubProcNav != null)
+                            {
+                                strSubProcInfoID = SubProcNav.SelectSingleNode("ACTIVITYINFORMATIONID").Value;
+                            }
+                            strDay = ActivityDurationTable.ContainsKey(actStatus.ActivityID) ? Convert.ToString(ActivityDurationTable[actStatus.ActivityID]) : ActNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value;
+                            GetDueDate(ProcStDate, strDay, out strProcDate);
+                            strErr = UpdateActivityForTimeLine(actStatus.ActivityID, ProcStDate, strProcDate, strSubProcInfoID, strDay, null, false, ActNav.SelectSingleNode("STATUS").Value);
+                            if (strErr != null)
+                                return strErr;
+                            if (ActivityDueDateTable.ContainsKey(actStatus.ActivityID))
+                                ActivityDueDateTable[actStatus.ActivityID] = strProcDate;
+                            actStatus.Status = TimeLineStatus.YES;
+                        }
                     }
                     // After an activity is processed, each of its successors is queued for
                     // processing.
@@ -499,11 +516,12 @@ namespace Welbeza.ProcessManager
                         else
                         {
                             status = GetTimeLineStatus(ActivityTLStatusTable, currentActivityId);
-                            // A successor already marked YES is added again as NO, so that it is
-                            // recomputed from the new dates. The first entry stays, so one id can
-                            // appear in the list more than once.
-                            if (status == TimeLineStatus.YES)
+                            // A successor already marked YES is added again as NO, at most once
+                            // per call, so that it is recomputed from the new dates. The first
+                            // entry stays, so one id can appear in the list more than once.
+                            if (status == TimeLineStatus.YES && !requeuedActivityIds.Contains(currentActivityId))
                             {
+                                requeuedActivityIds.Add(currentActivityId);
                                 objActSatus = new ActivityTLStatus(currentActivityId, TimeLineStatus.NO);
                                 ActivityTLStatusTable.Add(objActSatus);
                             }
