@@ -401,7 +401,7 @@ namespace Welbeza.ProcessManager
             // timestamps. Without one, both dates fall back to the current local time.
             if (SubFlowActivityNavigator != null)
             {
-                StartDateNode = SubFlowActivityNavigator.SelectSingleNode(@"ACTIVITY/ACTUALSTARTDATE");
+                StartDateNode = SubFlowActivityNavigator.SelectSingleNode(@"ACTUALSTARTDATE");
                 if (StartDateNode != null && StartDateNode.HasChildren)
                 {
                     // The date node must hold numeric DAY, MONTH, YEAR, HOUR, MINUTE and SECOND
@@ -420,7 +420,7 @@ namespace Welbeza.ProcessManager
                 {
                     lobjActualStartDate = System.DateTime.Now;
                 }
-                EndDateNode = SubFlowActivityNavigator.SelectSingleNode(@"ACTIVITY/ACTUALENDDATE");
+                EndDateNode = SubFlowActivityNavigator.SelectSingleNode(@"ACTUALENDDATE");
                 if (EndDateNode != null && EndDateNode.HasChildren)
                 {
                     lintDay = int.Parse(EndDateNode.SelectSingleNode("DAY").Value);
