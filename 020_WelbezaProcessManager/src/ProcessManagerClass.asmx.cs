@@ -206,7 +206,7 @@ namespace Welbeza.ProcessManager
 								// if statrdate node is present and modified
 								if(!isDateOrDur)
 								{
-									defNode1 =  actNode.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/STARTDATE");
+									defNode1 =  actNode.SelectSingleNode("STARTDATE");
 									if(defNode1!=null && defNode1.HasChildNodes)
 									{
 										isDateOrDur = true;
@@ -253,8 +253,8 @@ namespace Welbeza.ProcessManager
                                     }
                                 }
 
-                                // if either statr date or duratio node is present and modified
-                                if (isDateOrDur)
+                                // if either statr date or duratio node is present and modified, or the timeline needs the parent id
+                                if (isDateOrDur || CalculateTimeLineFlag)
                                 {
                                     strSearchXML.Append(@"<SEARCH>
                                                                 <TARGETOBJECT>ACTIVITY</TARGETOBJECT>
@@ -281,8 +281,8 @@ namespace Welbeza.ProcessManager
 			                                                                <ALIAS>STARTDATE</ALIAS>
 		                                                                </EXPRESSION>
 	                                                                </SELECTLIST>");
-                                    // The search shape depends on the flags. When percent done is
-                                    // driven, PROCESS_ACTIVITY is fetched, so the parent process
+                                    // The search shape depends on the flags. PROCESS_ACTIVITY is
+                                    // always fetched, so the parent process
                                     // id is known for the percent-done and timeline refresh. When
                                     // name, description or dates are driven, SUBFLOWACTIVITY with
                                     // its PROCESS_INFORMATION is fetched, so changes can be
@@ -359,9 +359,8 @@ namespace Welbeza.ProcessManager
                                     }
                                     else if (isPerdoneChanged == false)
                                     {
-                                        // This query has no PROCESS_ACTIVITY relation, so id stays
-                                        // null on this path. The parent refreshes at the end then
-                                        // receive a null id.
+                                        // PROCESS_ACTIVITY is added on this path as well, so the
+                                        // parent refreshes at the end receive the parent id.
                                         if (isActName == true)
                                         {
                                             strSearchXML.Append(@"<RELATIONSHIP NAME='ACTIVITY_INFORMATION'>
@@ -397,6 +396,14 @@ namespace Welbeza.ProcessManager
 	                                                            </RELATIONSHIP>
 	                                                            </RELATIONSHIP>");
                                         }
+                                        strSearchXML.Append(@"<RELATIONSHIP NAME='PROCESS_ACTIVITY'>
+		                                                            <SELECTLIST>
+			                                                            <EXPRESSION>
+				                                                            <FIELDNAME>WORKFLOWPROCESSID</FIELDNAME>
+				                                                            <ALIAS>WORKFLOWPROCESSID</ALIAS>
+			                                                            </EXPRESSION>
+		                                                            </SELECTLIST>
+	                                                            </RELATIONSHIP>");
                                     }
                                     strSearchXML.AppendFormat(@"<FILTERLIST>
 	                                                                <FILTER>
@@ -496,16 +503,16 @@ namespace Welbeza.ProcessManager
 										// itself.
 										if(UpdateAll==false)
 										{
-											defnode = resultNode.SelectSingleNode("SUBFLOWACTIVITY/WORKFLOWPROCESS");
-											if(defnode!=null)
+											XmlNode storedSubNode = resultNode.SelectSingleNode("SUBFLOWACTIVITY/WORKFLOWPROCESS");
+											if(storedSubNode!=null)
 											{
-												if(defnode.HasChildNodes)
+												if(storedSubNode.HasChildNodes)
 												{
-													subProcKey = defnode.SelectSingleNode("WORKFLOWPROCESSID").InnerText;
+													subProcKey = storedSubNode.SelectSingleNode("WORKFLOWPROCESSID").InnerText;
 													isSubProcessPresent = true;
 												    // This is needed later if a start-date lock is
 												    // forwarded to the sub-process information record.
-												    workflowprocessinfoid = defnode.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/WORKFLOWPROCESSINFOID").InnerText;
+												    workflowprocessinfoid = storedSubNode.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/WORKFLOWPROCESSINFOID").InnerText;
 												}
 											}
 										}
@@ -1006,8 +1013,8 @@ namespace Welbeza.ProcessManager
                                     }
                                 }
                                 // The timeline refresh depends only on the caller's flag, not on
-                                // what changed. It also uses the parent id, which is null when
-                                // PROCESS_ACTIVITY was not queried.
+                                // what changed. It also uses the parent id read from
+                                // PROCESS_ACTIVITY.
                                 if (CalculateTimeLineFlag == true)
                                 {
                                     ret = CalculateTimeLineForParent(id, ref returnList);

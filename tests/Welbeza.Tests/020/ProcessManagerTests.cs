@@ -268,6 +268,33 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
+        public void J4_ANewStartDateAloneMovesTheActivitysDueDate()
+        {
+            ulong ulActivityID = ActivityID(m_World.CreateProcess(), "Prepare");
+            string strActivityXML = "<ACTIVITY><ACTIVITYID>" + ulActivityID + "</ACTIVITYID><STARTDATE><YEAR>2027</YEAR><MONTH>1</MONTH><DAY>4</DAY></STARTDATE></ACTIVITY>";
+
+            Ok(m_World.Service().UpdateActivity(ref strActivityXML, false, false, false, false));
+
+            strActivityXML = null;
+            Ok(m_World.Service().GetActivity(ulActivityID, null, "<ACTIVITY><DUEDATE/></ACTIVITY>", ref strActivityXML));
+            // Prepare's 960 minutes take Monday 4 and Tuesday 5 January (8 working hours a day, SampleTenant.xml)
+            Assert.Equal(new DateTime(2027, 1, 5), new DateTime(int.Parse(Text(strActivityXML, "ACTIVITY/DUEDATE/YEAR")), int.Parse(Text(strActivityXML, "ACTIVITY/DUEDATE/MONTH")),
+                int.Parse(Text(strActivityXML, "ACTIVITY/DUEDATE/DAY"))));
+        }
+
+        [Fact]
+        public void J4_ASubflowActivitysNewNameGoesToTheSubprocessEditedWithIt()
+        {
+            XmlDocument objProcessDoc = m_World.CreateProcess();
+            string strActivityXML = "<ACTIVITY><ACTIVITYID>" + ActivityID(objProcessDoc, "Check") + "</ACTIVITYID><ACTIVITYNAME>Check again</ACTIVITYNAME><SUBFLOWACTIVITY>" +
+                "<WORKFLOWPROCESS MODIFIED='TRUE'><WORKFLOWPROCESSID>" + ChildID(objProcessDoc) + "</WORKFLOWPROCESSID></WORKFLOWPROCESS></SUBFLOWACTIVITY></ACTIVITY>";
+
+            Ok(m_World.Service().UpdateActivity(ref strActivityXML, false, false, false, false));
+
+            Assert.Equal("Check again", m_World.GetProcess(ChildID(objProcessDoc)).SelectSingleNode("WORKFLOWPROCESS/PROCESSNAME").InnerText);
+        }
+
+        [Fact]
         public void J4_AnActivityAddedToAProcessFromItsDefinitionKeepsItsInstructionsWithAnAmpersand()
         {
             string strPackageID = NewID();
