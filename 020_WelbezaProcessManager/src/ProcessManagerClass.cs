@@ -736,10 +736,9 @@ namespace Welbeza.ProcessManager
                                 mstream.Flush();
                                 mstream = null;
                             }
-                            // strPackageXML keeps its value across iterations. A file without a
-                            // Package node therefore reaches this block holding the previous
-                            // package's output.
-                            if (strPackageXML != null)
+                            // strPackageXML is set only for a file with a Package node, so a
+                            // file without one skips this block.
+                            if (obj_XMLNode != null && strPackageXML != null)
                             {
                                 obj_PackageDefXMLDoc1.LoadXml(strPackageXML);
                                 obj_TempXMLNode = obj_PackageDefXMLDoc1.SelectSingleNode("PACKAGEDEFINITION");
@@ -926,6 +925,8 @@ namespace Welbeza.ProcessManager
                 // package as referenced, the error built below replaces whatever it returned.
                 errorXML = IsObjectReferenced(PackageDefinitionID.ToString(),
                                               "PACKAGEDEFINITION", out bReferenced);
+                if (errorXML != null)
+                    return errorXML;
                 // Deletion goes ahead only when nothing references the package. A referenced
                 // package returns a message error, and the entity and the cache are left
                 // untouched.
@@ -1046,6 +1047,8 @@ namespace Welbeza.ProcessManager
                     // is still checked against the right entity.
                     errorXML = IsObjectReferenced(strPackageDefID.ToString(),
                                               "PACKAGEDEFINITION", out bReferenced);
+                    if (errorXML != null)
+                        return errorXML;
                     if (!bReferenced)
                     {
                         obj_OperationQueue = new OperationQueue(false);
