@@ -827,12 +827,15 @@ namespace Welbeza.ProcessManager
                     if (CreatedActivities.ContainsKey(FromActivityID) && CreatedActivities.ContainsKey(ToActivityID))
                     {
                         TempNodeName = TransitionNode.OuterXml;
+                        System.Xml.XPath.XPathNavigator tNode = null;
                         if (tNavigator != null)
                         {
-                            tNavigator.SelectSingleNode(searchXPath);
+                            tNode = tNavigator.SelectSingleNode(searchXPath);
                         }
-                        // TransitionData is never assigned, so this appends nothing, and the
-                        // SelectSingleNode result above is discarded.
+                        // TransitionData is the create operation for this transition, built as
+                        // CreateActivitiesAndTransitionsForProcess builds it, with the input's
+                        // values for this definition when the input has them.
+                        CreateTransitionInputXML(ProcessXMLDocument.CreateNavigator(), CreatedActivities, TempNodeName, tNode, ProcessInstanceID, out TransitionData);
                         taskXml.AppendFormat("{0}", TransitionData);
                     }
                 }
