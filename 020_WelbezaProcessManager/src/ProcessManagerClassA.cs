@@ -123,6 +123,7 @@ namespace Welbeza.ProcessManager
 									DataFieldType = XpNav_DataField.SelectSingleNode(@"DATATYPE/DECLAREDTYPE").Value;
 								}
 
+								strOverwriteBinderFiles = null;
 								if (XpNav_DataField.SelectSingleNode(@"OVERWRITEBINDERFILES") != null)
 								{
 									strOverwriteBinderFiles = XpNav_DataField.SelectSingleNode(@"OVERWRITEBINDERFILES").Value;
@@ -186,8 +187,8 @@ namespace Welbeza.ProcessManager
 											{
 												// A binder field with no OVERWRITEBINDERFILES value,
 												// or an empty one, gets "FALSE". Note that
-												// strOverwriteBinderFiles is not reset between
-												// parameters.
+												// strOverwriteBinderFiles is reset for each
+												// parameter.
 												if (!string.IsNullOrEmpty(strOverwriteBinderFiles))
 												{
 													PMobj.OverwriteBinderFiles = strOverwriteBinderFiles;
@@ -377,6 +378,7 @@ namespace Welbeza.ProcessManager
 							BasicTransferType = XpNavTemp.SelectSingleNode(@"TRANSFERTYPE").Value;
 						}
 
+						strOverwriteBinderFiles = null;
 						if (XpNavTemp.SelectSingleNode(@"OVERWRITEBINDERFILES") != null)
 						{
 							strOverwriteBinderFiles = XpNavTemp.SelectSingleNode(@"OVERWRITEBINDERFILES").Value;
