@@ -798,9 +798,9 @@ namespace Welbeza.ProcessManager
                                         errorXml = TransferDataOnProcessCompletion(processId, subflowActivityId);
                                     }
                                     // For a non-subflow process, errorXml still holds the result
-                                    // of the last consolidation step. A logged consolidation error
-                                    // therefore reaches this check too.
-                                    if (errorXml != null)
+                                    // of the last consolidation step, so only a subflow transfer
+                                    // result is checked here.
+                                    if (isSubflowProcess && errorXml != null)
                                     {
                                         return buildError("DATA_TRANSFER_FAILED", statusDetails("Error while transfering data on process completion.", false), true);
                                     }
