@@ -344,9 +344,10 @@ namespace Welbeza.SessionManager
                     if (xpNav_Session != null)
                     {
                         // The value is read from an attribute, not an element. If SESSION exists
-                        // without a parseable Timeout attribute, the parse fails and the timeout
-                        // becomes 0 instead of 43200.
-                        Int32.TryParse(xpNav_Session.GetAttribute("Timeout", ""), out this.m_Timeout);
+                        // without a parseable Timeout attribute, the timeout keeps 43200.
+                        int iTimeout;
+                        if (Int32.TryParse(xpNav_Session.GetAttribute("Timeout", ""), out iTimeout))
+                            this.m_Timeout = iTimeout;
                     }
                 }
             }

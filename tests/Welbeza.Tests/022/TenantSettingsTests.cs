@@ -1,3 +1,4 @@
+using System.IO;
 using Welbeza.SessionManager;
 using Xunit;
 
@@ -14,6 +15,22 @@ namespace Welbeza.Tests
             Assert.True(objSettings.AccountPolicySettings.EnableAccountLocking);
             Assert.Equal(43200, objSettings.SessionSettings.Timeout);
             Assert.True(objSettings.PasswordPolicySettings.EnablePasswordExpiry);
+        }
+
+        [Fact]
+        public void ASessionWithoutATimeoutKeepsTheDefault()
+        {
+            Directory.CreateDirectory(ALCommon.GetTenantConfigurationPath("SessionTenant"));
+            try
+            {
+                File.WriteAllText(ALCommon.GetTenantXMLPath("SessionTenant"), "<CONFIGURATION><SESSION/></CONFIGURATION>");
+
+                Assert.Equal(43200, new TenantSettings("SessionTenant").SessionSettings.Timeout);
+            }
+            finally
+            {
+                Directory.Delete(ALCommon.GetTenantPath("SessionTenant"), true);
+            }
         }
     }
 }
