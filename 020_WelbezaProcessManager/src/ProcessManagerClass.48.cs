@@ -51,6 +51,7 @@ namespace Welbeza.ProcessManager
 			    {
 					EntityName					=	entities.Current.ToString();
 					//Add operation for EntityType Read by Name.
+					oqueue						=	new OperationQueue(false);
 					opr							=	new Operation("ENTITYTYPE","READBYNAME");
 					opr.AddParameter("ENTITYTYPENAME",EntityName);
 					oqueue.AddOperation(opr);
@@ -80,6 +81,7 @@ namespace Welbeza.ProcessManager
 			    {
 					FacetName					=	entities.Current.ToString();
 					//Add operation for FacetType Read by Name.
+					oqueue						=	new OperationQueue(false);
 					opr							=	new Operation("FACETTYPE","READBYNAME");
 					opr.AddParameter("FACETTYPENAME",FacetName);
 					oqueue.AddOperation(opr);
@@ -493,7 +495,7 @@ namespace Welbeza.ProcessManager
 
 
 
-                            // Removes the whole unique folder, including the moved source files,
+                            // Removes the whole unique folder, including the copied source files,
                             // after either outcome of the merge.
                             SASMOMDirectory.DeleteFolder(strDestinationPath, true, objContext);
                         }
@@ -519,7 +521,7 @@ namespace Welbeza.ProcessManager
                             strTransformInput_XML = strNewDestinationFile.ToString();
 
                             // Copies the file with overwrite, so the uploaded file stays in place,
-                            // unlike in the simultaneous branch, which moves files.
+                            // as in the simultaneous branch, which also copies files.
                             System.IO.File.Copy(strPath, strNewDestinationFile.ToString(), true);
 
                             StringBuilder WFProcNodeInputXML = new StringBuilder(50);
