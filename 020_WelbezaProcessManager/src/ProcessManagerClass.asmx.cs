@@ -282,7 +282,7 @@ namespace Welbeza.ProcessManager
 		                                                                </EXPRESSION>
 	                                                                </SELECTLIST>");
                                     // The search shape depends on the flags. PROCESS_ACTIVITY is
-                                    // always fetched, so the parent process
+                                    // fetched on every path, after those relations, so the parent
                                     // id is known for the percent-done and timeline refresh. When
                                     // name, description or dates are driven, SUBFLOWACTIVITY with
                                     // its PROCESS_INFORMATION is fetched, so changes can be
@@ -320,14 +320,6 @@ namespace Welbeza.ProcessManager
 			                                                            </EXPRESSION>							                                                            
 		                                                            </SELECTLIST>
 	                                                            </RELATIONSHIP>
-	                                                            </RELATIONSHIP>
-                                                                <RELATIONSHIP NAME='PROCESS_ACTIVITY'>
-		                                                            <SELECTLIST>
-			                                                            <EXPRESSION>
-				                                                            <FIELDNAME>WORKFLOWPROCESSID</FIELDNAME>
-				                                                            <ALIAS>WORKFLOWPROCESSID</ALIAS>
-			                                                            </EXPRESSION>							                                                            
-		                                                            </SELECTLIST>
 	                                                            </RELATIONSHIP>");
                                     }
                                     else if (isPerdoneChanged == true && isActName == false)
@@ -347,20 +339,10 @@ namespace Welbeza.ProcessManager
 				                                                            <ALIAS>DURATION</ALIAS>
 			                                                            </EXPRESSION>
 		                                                            </SELECTLIST>
-	                                                            </RELATIONSHIP>
-                                                                <RELATIONSHIP NAME='PROCESS_ACTIVITY'>
-		                                                            <SELECTLIST>
-			                                                            <EXPRESSION>
-				                                                            <FIELDNAME>WORKFLOWPROCESSID</FIELDNAME>
-				                                                            <ALIAS>WORKFLOWPROCESSID</ALIAS>
-			                                                            </EXPRESSION>							                                                            
-		                                                            </SELECTLIST>
 	                                                            </RELATIONSHIP>");
                                     }
                                     else if (isPerdoneChanged == false)
                                     {
-                                        // PROCESS_ACTIVITY is added on this path as well, so the
-                                        // parent refreshes at the end receive the parent id.
                                         if (isActName == true)
                                         {
                                             strSearchXML.Append(@"<RELATIONSHIP NAME='ACTIVITY_INFORMATION'>
@@ -396,15 +378,15 @@ namespace Welbeza.ProcessManager
 	                                                            </RELATIONSHIP>
 	                                                            </RELATIONSHIP>");
                                         }
-                                        strSearchXML.Append(@"<RELATIONSHIP NAME='PROCESS_ACTIVITY'>
+                                    }
+                                    strSearchXML.Append(@"<RELATIONSHIP NAME='PROCESS_ACTIVITY'>
 		                                                            <SELECTLIST>
 			                                                            <EXPRESSION>
 				                                                            <FIELDNAME>WORKFLOWPROCESSID</FIELDNAME>
 				                                                            <ALIAS>WORKFLOWPROCESSID</ALIAS>
-			                                                            </EXPRESSION>
+			                                                            </EXPRESSION>							                                                            
 		                                                            </SELECTLIST>
 	                                                            </RELATIONSHIP>");
-                                    }
                                     strSearchXML.AppendFormat(@"<FILTERLIST>
 	                                                                <FILTER>
 		                                                                <EXPRESSION>ACTIVITYID</EXPRESSION>
