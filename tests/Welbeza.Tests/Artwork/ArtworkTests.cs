@@ -18,7 +18,7 @@ namespace Welbeza.Tests.Artwork
         private readonly ArtworkWorld m_World = ArtworkWorld.Get;
 
         /// <summary>
-        /// J8: an artwork is created from a format, copied, listed with the format's artworks and deleted with its copy.
+        /// An artwork is created from a format, copied, listed with the format's artworks and deleted with its copy.
         /// </summary>
         [Fact]
         public void AnArtworkIsCreatedCopiedListedAndDeleted()
@@ -37,7 +37,7 @@ namespace Welbeza.Tests.Artwork
         }
     
         /// <summary>
-        /// J9: a tag value of an artwork is set; the artwork's cache holds it, and it is there again after the cache is made
+        /// A tag value of an artwork is set; the artwork's cache holds it, and it is there again after the cache is made
         /// anew; a live Illustrator session of the artwork is asked of the media processor.
         /// </summary>
         [Fact]
@@ -55,7 +55,7 @@ namespace Welbeza.Tests.Artwork
         }
     
         /// <summary>
-        /// J9: the artwork caches of another engine machine (the tests' process, with caches of its own) are cleaned up:
+        /// The artwork caches of another engine machine (the tests' process, with caches of its own) are cleaned up:
         /// the cache of an artwork deleted (on the ALServices host) goes, the cache of a live artwork stays; a clean-up for
         /// a tenant that is not there answers error XML.
         /// </summary>
@@ -76,7 +76,7 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
-        /// J9: two artworks open in the designer: in preview mode the page fetched from its URL holds each one's text; in
+        /// Two artworks open in the designer: in preview mode the page fetched from its URL holds each one's text; in
         /// edit mode the HTML holds it, the text tag with its edit handlers (the popup sized by the tenant's artwork
         /// producer configuration).
         /// </summary>
@@ -124,7 +124,7 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
-        /// J10: an artwork is generated as HTML with its tag values; the output is zipped and stored as a DAM asset of the
+        /// An artwork is generated as HTML with its tag values; the output is zipped and stored as a DAM asset of the
         /// artwork.
         /// </summary>
         [Fact]

@@ -14,7 +14,7 @@ namespace Welbeza.Tests.Artwork
         private readonly ArtworkWorld m_World = ArtworkWorld.Get;
 
         /// <summary>
-        /// J13: the Excel template of a format is made, an artwork row is filled in, the workbook is read into an
+        /// The Excel template of a format is made, an artwork row is filled in, the workbook is read into an
         /// artwork collection (the grid's rows hold it), and a batch job makes its artworks (its progress stored: one in
         /// progress of one) and hands BatchArtworkGeneration.xml to the media processor.
         /// </summary>

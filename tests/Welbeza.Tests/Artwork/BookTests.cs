@@ -12,7 +12,7 @@ namespace Welbeza.Tests.Artwork
         private readonly ArtworkWorld m_World = ArtworkWorld.Get;
 
         /// <summary>
-        /// J15: a book of one spread with an InDesign artwork is generated (a media job per artwork goes to the InDesign
+        /// A book of one spread with an InDesign artwork is generated (a media job per artwork goes to the InDesign
         /// renderer and the book is in progress) once its spread, excluded, is included again; copied; the generation
         /// progress of the book and its copy is stored; both are deleted, then deleted for good with their spreads.
         /// </summary>

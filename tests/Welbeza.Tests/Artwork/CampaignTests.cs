@@ -13,7 +13,7 @@ namespace Welbeza.Tests.Artwork
         private readonly ArtworkWorld m_World = ArtworkWorld.Get;
 
         /// <summary>
-        /// J1: a campaign is created (with its DAM folder), listed, read, renamed and deleted.
+        /// A campaign is created (with its DAM folder), listed, read, renamed and deleted.
         /// </summary>
         [Fact]
         public void ACampaignIsCreatedReadUpdatedAndDeleted()
@@ -38,7 +38,7 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
-        /// J2: a design is created under a campaign (with its DAM folder), listed with the campaign's designs, read, renamed
+        /// A design is created under a campaign (with its DAM folder), listed with the campaign's designs, read, renamed
         /// and deleted with its folder and the folder of its format.
         /// </summary>
         [Fact]

@@ -17,7 +17,7 @@ namespace Welbeza.Tests.Artwork
         private readonly ArtworkWorld m_World = ArtworkWorld.Get;
 
         /// <summary>
-        /// J16: a DAM folder path is made under the artwork producer's vault, and a page of a format is moved to another
+        /// A DAM folder path is made under the artwork producer's vault, and a page of a format is moved to another
         /// place in the order.
         /// </summary>
         [Fact]
@@ -37,7 +37,7 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
-        /// J18: an image is flipped, turned and resized in the designer's image editor (processFile, through ALDAMWS's
+        /// An image is flipped, turned and resized in the designer's image editor (processFile, through ALDAMWS's
         /// rendering): the edited image comes back.
         /// </summary>
         [Fact]
@@ -67,7 +67,7 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
-        /// J17: a facade's error (an import zip without the format's XML) is logged in the store through the service, as a
+        /// A facade's error (an import zip without the format's XML) is logged in the store through the service, as a
         /// JOBERROR of the application FormatFacade.
         /// </summary>
         [Fact]

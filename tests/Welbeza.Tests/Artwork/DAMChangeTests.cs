@@ -11,7 +11,7 @@ namespace Welbeza.Tests.Artwork
         private readonly ArtworkWorld m_World = ArtworkWorld.Get;
 
         /// <summary>
-        /// J12: the DAM assets of the graphic tag of an artwork, and of an artwork in a book, were deleted (their
+        /// The DAM assets of the graphic tag of an artwork, and of an artwork in a book, were deleted (their
         /// regeneration lists say so); pushing the DAM changes into the artwork, and into the book, removes the image,
         /// and each list then tells of the removed image as an error.
         /// </summary>

@@ -19,7 +19,7 @@ namespace Welbeza.Tests.Artwork
         private readonly ArtworkWorld m_World = ArtworkWorld.Get;
 
         /// <summary>
-        /// J3: an HTML format is created from its template (default page and group, the template's tags extracted into
+        /// An HTML format is created from its template (default page and group, the template's tags extracted into
         /// text and graphic elements, the format cache written), read, renamed and deleted.
         /// </summary>
         [Fact]
@@ -42,7 +42,7 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
-        /// J3, as a library caller makes it (FormatEngine.CreateFormatWithElements, which no service serves): an InDesign
+        /// As a library caller makes it (FormatEngine.CreateFormatWithElements, which no service serves): an InDesign
         /// format is made with a text and a graphic element and an additional file, which the format's cache holds.
         /// </summary>
         [Fact]
@@ -194,7 +194,7 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
-        /// J18: the task pane of a format's pages, for the pages to show: a section per page linking to the page's
+        /// The task pane of a format's pages, for the pages to show: a section per page linking to the page's
         /// customization, the first one selected.
         /// </summary>
         [Fact]
@@ -213,7 +213,7 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
-        /// J18: the task pane of an artwork from each form of CreateTaskPaneXML: the artwork's own section first, selected,
+        /// The task pane of an artwork from each form of CreateTaskPaneXML: the artwork's own section first, selected,
         /// with its title (the tenant's text "Name your artwork", or the caller's), then the format's pages.
         /// </summary>
         [Fact]
@@ -239,7 +239,7 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
-        /// J18: the task pane of an artwork whose own title holds an apostrophe and braces keeps that title; with one
+        /// The task pane of an artwork whose own title holds an apostrophe and braces keeps that title; with one
         /// advisor and no user information choice, the advisor's section links to the advisor's own page.
         /// </summary>
         [Fact]

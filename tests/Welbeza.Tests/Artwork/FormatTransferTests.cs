@@ -38,7 +38,7 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
-        /// J6: a format with an option set is exported to a zip in the background, then downloaded to another, each holding
+        /// A format with an option set is exported to a zip in the background, then downloaded to another, each holding
         /// its template, which the format keeps; the zip is imported again as a new format of the design with the same tags
         /// and option set, and the new format and the first each keep a template of their own. The export's and the import's
         /// status files are read back from the session's temp folder.

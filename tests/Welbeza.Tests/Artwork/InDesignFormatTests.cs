@@ -12,7 +12,7 @@ namespace Welbeza.Tests.Artwork
         private readonly ArtworkWorld m_World = ArtworkWorld.Get;
 
         /// <summary>
-        /// J7: the zip of an InDesign format is handed to the Format Watcher: unpacked in the background into the
+        /// The zip of an InDesign format is handed to the Format Watcher: unpacked in the background into the
         /// watcher's folder of the user, campaign, design and format, with the format's details and the request id, the
         /// request waiting for the watcher.
         /// </summary>

@@ -26,7 +26,7 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
-        /// J14: a media job is stamped for an artwork, which starts its renderer; its status is read, and it is cancelled.
+        /// A media job is stamped for an artwork, which starts its renderer; its status is read, and it is cancelled.
         /// </summary>
         [Fact]
         public void AMediaJobIsStampedStartsItsRendererAndIsCancelled()
@@ -44,7 +44,7 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
-        /// J14, the media job watcher's part (the engine's calls, as a library caller makes them): a job still in progress
+        /// The media job watcher's part (the engine's calls, as a library caller makes them): a job still in progress
         /// is retried up to the tenant's RETRYCOUNT (AdDirect_Configuration.xml, 3), then marked ERROR; a job restarted
         /// goes to its handler's component (INDESIGNComponent.dll) and is Done.
         /// </summary>

@@ -9,7 +9,7 @@ namespace Welbeza.Tests.Artwork
         private readonly ArtworkWorld m_World = ArtworkWorld.Get;
 
         /// <summary>
-        /// J5: two option set collections are made for an element group and ordered (they come back in their order), a set
+        /// Two option set collections are made for an element group and ordered (they come back in their order), a set
         /// in the first (which gets the next set order) and a set element for a text element; each is read back, and the
         /// collections are deleted.
         /// </summary>

@@ -11,7 +11,7 @@ namespace Welbeza.Tests.Artwork
         private readonly ArtworkWorld m_World = ArtworkWorld.Get;
 
         /// <summary>
-        /// J11: a text tag marked for auto-population takes its default option (the template's text) when an artwork's
+        /// A text tag marked for auto-population takes its default option (the template's text) when an artwork's
         /// options are populated in OPTIONS mode, over the value the artwork had.
         /// </summary>
         [Fact]
@@ -39,7 +39,7 @@ namespace Welbeza.Tests.Artwork
         }
 
         /// <summary>
-        /// J11: a graphic tag whose options are the DAM assets with the artwork's keywords (the tenant's taxonomy filter
+        /// A graphic tag whose options are the DAM assets with the artwork's keywords (the tenant's taxonomy filter
         /// Keywords: XMP keywords holding the artwork's description), for two artworks: each one's taxonomy input and
         /// form search hold its description, the tag's form shows the filter, and its DAM search and options find the
         /// asset with those keywords alone.

@@ -10,7 +10,7 @@ namespace Welbeza.Tests.Artwork
         private readonly ArtworkWorld m_World = ArtworkWorld.Get;
 
         /// <summary>
-        /// J4: a page is added to a format, an element group to the page, a text and a graphic element to the group; the
+        /// A page is added to a format, an element group to the page, a text and a graphic element to the group; the
         /// page is deleted and its group moves to the format's default page.
         /// </summary>
         [Fact]
