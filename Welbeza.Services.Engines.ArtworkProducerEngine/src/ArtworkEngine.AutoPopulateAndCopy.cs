@@ -15,18 +15,18 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 		public string AutoPopulateOptions(string ArtworkID, string TextElementFilterXML, string TaxonomyDataXML, bool IsRelatedToBook, string OptionMode, out bool OptionsPopulated) 
 		{
 			string ErrorXML = null;
-			string GeneratedAssetInformationXML = null;
+			string FormatID = null;
 			string FormatType = null;
-			string GeneratedPath = null;
+			string Usage = null;
 
 			OptionsPopulated = false;
 			try {
 				ALCommon.WriteLog(TenantName, "ArtworkProducer", "Artwork.cs", SessionID.ToString(), "Engine AutoPopulateOptions Starts");
 
-				// Only the population error XML is returned. The generated asset info, format type
-				// and path outputs are ignored here.
+				// Only the population error XML is returned. The format ID, format type and usage
+				// outputs are ignored here.
 				ErrorXML =
-					PopulateOptions(ArtworkID, TextElementFilterXML, TaxonomyDataXML, IsRelatedToBook, OptionMode, out GeneratedAssetInformationXML, out FormatType, out GeneratedPath, out OptionsPopulated);
+					PopulateOptions(ArtworkID, TextElementFilterXML, TaxonomyDataXML, IsRelatedToBook, OptionMode, out FormatID, out FormatType, out Usage, out OptionsPopulated);
 			} catch (Exception exc) {
 				// Exceptions are turned into error XML and returned, not thrown. The end log entry
 				// is still written from finally.
@@ -43,9 +43,9 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 		{
 			string ErrorXML = null;
 			bool OptionsPopulated = false;
-			string GeneratedAssetInformationXML = null;
+			string FormatID = null;
 			string FormatType = null;
-			string GeneratedPath = null;
+			string Usage = null;
 
 			IsJobStamped = false;
 			try {
@@ -54,7 +54,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 				// No text element filter is passed, so options are populated from the taxonomy
 				// data alone before generation.
 				ErrorXML = 
-					PopulateOptions(ArtworkID, null, TaxonomyDataXML, IsRelatedToBook, OptionMode, out GeneratedAssetInformationXML, out FormatType, out GeneratedPath, out OptionsPopulated);
+					PopulateOptions(ArtworkID, null, TaxonomyDataXML, IsRelatedToBook, OptionMode, out FormatID, out FormatType, out Usage, out OptionsPopulated);
 
 				// IsJobStamped stays false when populating fails or when it reports that no
 				// options were populated.
@@ -63,7 +63,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 						// HTML formats skip generation. The job still counts as stamped if the
 						// options were populated without error.
 						if (string.Compare(FormatType, "HTML", true) != 0) {
-							ErrorXML = GenerateArtwork(GeneratedAssetInformationXML, FormatType, GeneratedPath, ArtworkID);
+							ErrorXML = GenerateArtwork(FormatID, FormatType, Usage, ArtworkID);
 						}
 						if (ErrorXML == null) {
 							IsJobStamped = true;

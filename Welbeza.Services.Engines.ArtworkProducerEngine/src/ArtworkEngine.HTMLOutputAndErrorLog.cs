@@ -29,7 +29,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 string MediaJobID = null, strRet = null, DisplayStatus, HtmlPathArtwork = null;
                 XPathNavigator xPathNode = null;
                 ArtworkProducerCommon objArtworkProducerCommon = null;
-                string strWorkFlowRun = null;
+                string strReturn = null;
                 IOProxy.Context ioProxyContext = null;
                 try
                 {
@@ -627,7 +627,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     ArtworkInfo.Add(MediaJobID);
                     ArtworkInfo.Add(zipPrevPath);
                     SaveHTMLArtwork(ArtworkInfo);
-                    strWorkFlowRun = null; // success Exit function
+                    strReturn = null; // success Exit function
                 }
                 catch (Exception exp)
                 {
@@ -643,10 +643,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                 this.GetType().ToString(), "CreateArtwork_HTML",
                                                 exp, ReturnErrorXML);
                     ReturnErrorXML = objErrorCommon.ErrorCollectionXML;
-                    strWorkFlowRun = ReturnErrorXML;
+                    strReturn = ReturnErrorXML;
                 }
 
-                return strWorkFlowRun;
+                return strReturn;
 
             }
         }

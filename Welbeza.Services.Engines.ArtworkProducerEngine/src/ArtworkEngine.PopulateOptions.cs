@@ -647,8 +647,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                         _sReturnValue = objErrorCommon.ErrorCollectionXML;
                         if (_sReturnValue != null)
                         {
-                            ArtworkProducerCommon _objPivoterCommon = new ArtworkProducerCommon(UserID, Language, TenantName, SolutionName);
-                            _objPivoterCommon.LogError("ArtworkProducer", _sReturnValue, ErrorType.JobError, ArtworkID, "ARTWORK_JOBERROR");
+                            ArtworkProducerCommon _objArtworkProducerCommon = new ArtworkProducerCommon(UserID, Language, TenantName, SolutionName);
+                            _objArtworkProducerCommon.LogError("ArtworkProducer", _sReturnValue, ErrorType.JobError, ArtworkID, "ARTWORK_JOBERROR");
                         }
                     }
                 }

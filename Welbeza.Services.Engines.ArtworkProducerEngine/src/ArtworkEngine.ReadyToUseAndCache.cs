@@ -159,25 +159,25 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
         /// </summary>
         int ComputeStringFrequency(string InputString , string SearchString)
         {
-          int canseq;
+          int startpos;
           int next;
           int inlen;
           int remlen;
           int foundcount = 0;
 
 	      inlen = InputString.Length;
-	      canseq = 0;
+	      startpos = 0;
 	      remlen = 0;
 
 	      // The loop runs while the start position is still within the string. The position may
 	      // equal the length, so that an empty search string can match at the end.
-	      for (next = 0; (canseq <= inlen) && (next > -1); canseq = next + 1)
+	      for (next = 0; (startpos <= inlen) && (next > -1); startpos = next + 1)
 	      {
 		            // This is the count of characters left from the current start, so IndexOf
 		            // never reads past the end.
-		            remlen = (inlen - canseq);
+		            remlen = (inlen - startpos);
 
-		            next = InputString.IndexOf(SearchString, canseq, remlen);
+		            next = InputString.IndexOf(SearchString, startpos, remlen);
 
 		            if ( next == -1 )
 			        {
@@ -219,7 +219,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             string previewFile = null;
             string previewType = null;
             
-            string synRendLocation = null;
+            string digitalAssetID = null;
 
             XPathNavigator thbActualHeightNav = null;
             XPathNavigator thbActualWidthNav = null;
@@ -525,7 +525,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                     // Renditions whose file entry is missing are passed as empty
                                     // strings. Thumbnail sizes are passed as null when absent.
                                     retStatus = CreateDigitalAsset(fileType, rendOrigFileType, previewFile, previewType,
-                                                           thumbnailFile, thumbnailFileType, thumbnailActualHeight, thumbnailActualWidth, primaryFormatId, ArtworkID, artworkConfigNIT.Current.GetAttribute("RELATIONSHIPNAME", ""), "", ref synRendLocation);
+                                                           thumbnailFile, thumbnailFileType, thumbnailActualHeight, thumbnailActualWidth, primaryFormatId, ArtworkID, artworkConfigNIT.Current.GetAttribute("RELATIONSHIPNAME", ""), "", ref digitalAssetID);
                                     if (retStatus != null)
                                     { 
                                         // The first failing output stops the loop. Later outputs

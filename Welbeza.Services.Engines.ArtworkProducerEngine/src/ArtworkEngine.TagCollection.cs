@@ -204,7 +204,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             string InputXMLPath;
             string JobPath_ForInput;
             string NetworkPath;
-            DateTime OutBoxumenStartTime;
+            DateTime OutBoxStartTime;
             DateTime TimeStamp;
             TimeSpan TimeElapsed;
             double ElapsedMinutesForCheckingInOutBox;
@@ -317,9 +317,9 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 // STARTTIME is parsed with the current culture and compared with
                                 // local time, so it must be written in a format and time zone this
                                 // machine reads the same way.
-                                OutBoxumenStartTime = DateTime.Parse(xpNodeList_GraphicTag.Current.GetAttribute("STARTTIME", ""));
+                                OutBoxStartTime = DateTime.Parse(xpNodeList_GraphicTag.Current.GetAttribute("STARTTIME", ""));
                                 TimeStamp = DateTime.Now;
-                                TimeElapsed = TimeStamp.Subtract(OutBoxumenStartTime);
+                                TimeElapsed = TimeStamp.Subtract(OutBoxStartTime);
                                 ElapsedMinutesForCheckingInOutBox = TimeElapsed.TotalMinutes;
                                 // This flag is shared by every tag in the outer loop, so it is
                                 // reset here. Otherwise a file found for an earlier tag would stop
@@ -364,7 +364,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                         // the loop condition counts the three-second sleeps and
                                         // the file reads.
                                         TimeStamp = DateTime.Now;
-                                        TimeElapsed = TimeStamp.Subtract(OutBoxumenStartTime);
+                                        TimeElapsed = TimeStamp.Subtract(OutBoxStartTime);
                                         ElapsedMinutesForCheckingInOutBox = TimeElapsed.TotalMinutes;
                                     }
                                 }

@@ -670,7 +670,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             ErrorList = objCacheArtworkProducer.PrepareArtworkCache(artworkID, "CREATE");
 
             string NewSectionID = null;
-            string Catreference = ALCommon.GetInnerValue(ref ArtworkXML, "<ARTWORKNAME>", "</ARTWORKNAME>");
+            string artworkName = ALCommon.GetInnerValue(ref ArtworkXML, "<ARTWORKNAME>", "</ARTWORKNAME>");
 
             ArtworkProducerCommon objArtworkProducerCommon = new ArtworkProducerCommon(UserID, Language, TenantName);
 
@@ -678,16 +678,16 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             objArtworkProducerCommon.Mode = ArtworkProducerCommon.ModeType.Generation;
 
 
-            string tempCatreference = Catreference;
-            tempAns = ArtworkProducerEngine.ConvertToAlphaNumericString(ref tempCatreference);
+            string tempArtworkName = artworkName;
+            tempAns = ArtworkProducerEngine.ConvertToAlphaNumericString(ref tempArtworkName);
 
             if(string.IsNullOrEmpty(tempAns))
             {
-                ErrorList = objArtworkProducerCommon.CreateSection(tempCatreference + "_" + artworkID, null, out NewSectionID);
+                ErrorList = objArtworkProducerCommon.CreateSection(tempArtworkName + "_" + artworkID, null, out NewSectionID);
             }
             else
             {
-                ErrorList = objArtworkProducerCommon.CreateSection(Catreference + "_" + artworkID, null, out NewSectionID);
+                ErrorList = objArtworkProducerCommon.CreateSection(artworkName + "_" + artworkID, null, out NewSectionID);
             }
 
             if (ErrorList != null)

@@ -563,13 +563,13 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             
             TextTagValues = null;
             // Build an XML to fetch the required params from the ObjectManager
-            StringBuilder objGovernXml = null;
+            StringBuilder objSearchXml = null;
             OMInterface objOmIntf = null;
 
-            objGovernXml = new StringBuilder(255);
+            objSearchXml = new StringBuilder(255);
             // The search is run with READ privilege, so the result only contains an artwork the
             // current user may read. The IDs are escaped before being placed in the XML.
-            objGovernXml.Append(@"<SEARCH>
+            objSearchXml.Append(@"<SEARCH>
                             <TARGETOBJECT>ARTWORK</TARGETOBJECT>
                             <TARGETOBJECTTYPE>ENTITY</TARGETOBJECTTYPE>
                            <TARGETENTITY>
@@ -680,7 +680,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             objOmIntf = new OMInterface(UserID, Language, TenantName);
             // On failure the returned string holds the error and TextTagValues may stay null.
             // SaveArtwork returns that error instead of parsing.
-            ReturnResult = objOmIntf.GetHierarchialData(objGovernXml.ToString(), ref TextTagValues);
+            ReturnResult = objOmIntf.GetHierarchialData(objSearchXml.ToString(), ref TextTagValues);
             return ReturnResult;
         }
 

@@ -520,7 +520,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             string AssetSelection;
             string OldGraphicElementID = null;
             string OldGraphicElementGroupID = null;
-            string IVPLexiconID=null;
+            string FormatID=null;
             ArtworkProducerCommon objArtworkProducerCommon;
             string SearchXML=null;
             string ReturnOutputXML=null;
@@ -597,11 +597,11 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                   "</SEARCH>";
 
                 // The format ID is needed only to refresh the format cache. If this lookup fails,
-                // IVPLexiconID stays null and no error is raised.
+                // FormatID stays null and no error is raised.
                 OperationQueueResultXml = objOMInterface.GetHierarchialData(SearchXML, ref OutputXML);
                 if (OperationQueueResultXml == null)
                 {
-                    IVPLexiconID = ALCommon.GetInnerValue(ref OutputXML, "<FORMATID>", "</FORMATID>");
+                    FormatID = ALCommon.GetInnerValue(ref OutputXML, "<FORMATID>", "</FORMATID>");
                 }
                 
                 SearchXML = null;
@@ -759,7 +759,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
                 ArtworkProducerCache objArtworkProducerCacheGE = new ArtworkProducerCache(UserID, Language, TenantName);
 
-                OperationQueueResultXml = objArtworkProducerCacheGE.CreateCacheForGraphicElement(GraphicElementXML, OldGraphicElementID, IVPLexiconID);
+                OperationQueueResultXml = objArtworkProducerCacheGE.CreateCacheForGraphicElement(GraphicElementXML, OldGraphicElementID, FormatID);
 
                 return null;
             }
@@ -1216,7 +1216,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             string OperationQueueOutputXml = null;
             StringBuilder SearchXML = null;
             string ReturnOutputXML = null;
-            string IVPLexiconID = null;
+            string FormatID = null;
             string[] GraphicElementIDs;
 
             try
@@ -1265,7 +1265,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
                     if (OperationQueueOutputXml == null)
                     {
-                        IVPLexiconID = ALCommon.GetInnerValue(ref ReturnOutputXML, "<FORMATID>", "</FORMATID>");
+                        FormatID = ALCommon.GetInnerValue(ref ReturnOutputXML, "<FORMATID>", "</FORMATID>");
                     }
                 }
                 for (int i = 0; i < GraphicElementIDs.Length; i++)
@@ -1302,13 +1302,13 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                         return OperationQueueOutputXml;
                     }
 
-                    if (IVPLexiconID != null && IVPLexiconID != "")
+                    if (FormatID != null && FormatID != "")
                     {
 
                         ArtworkProducerCache objArtworkProducerCache = new ArtworkProducerCache(UserID, Language, TenantName);
 
 
-                        OperationQueueOutputXml = objArtworkProducerCache.DeleteGraphicElementFromFormatCache(GraphicElementIDs[i], IVPLexiconID);
+                        OperationQueueOutputXml = objArtworkProducerCache.DeleteGraphicElementFromFormatCache(GraphicElementIDs[i], FormatID);
 
 
                         if (OperationQueueOutputXml != null)
