@@ -1814,7 +1814,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                         str_ArtworkID, str_SectionID);
 
                         objOper = new Operation("ENTITY", "UPDATEDATA");
-                        objOper.AddParameter("INPUTXML", (string)sbArtworkInput.ToString());
+                        objOper.AddParameter("INPUTXML", sbArtworkInput.ToString());
 
                         objQue = new OperationQueue(false);
                         objQue.AddOperation(objOper);

@@ -108,13 +108,13 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     if (FormatID != null)
                     {
                         FormatName = ALCommon.GetInnerValue(ref FormatXML, "<FORMATNAME>", "</FORMATNAME>");
-                        DesignID = ((string)ALCommon.GetInnerValue(ref FormatXML, "<DESIGN_FORMAT TYPE='RELATION'>", "</DESIGN_FORMAT>"));
+                        DesignID = ALCommon.GetInnerValue(ref FormatXML, "<DESIGN_FORMAT TYPE='RELATION'>", "</DESIGN_FORMAT>");
                     
                         // The relation attribute may be quoted with either apostrophes or double
                         // quotes, so both forms are tried.
                         if (DesignID == null)
                         {
-                            DesignID =((string)ALCommon.GetInnerValue(ref FormatXML, "<DESIGN_FORMAT TYPE=\"RELATION\">", "</DESIGN_FORMAT>"));
+                            DesignID =ALCommon.GetInnerValue(ref FormatXML, "<DESIGN_FORMAT TYPE=\"RELATION\">", "</DESIGN_FORMAT>");
                         }
 
                         #region "Create default Page"
@@ -132,7 +132,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                         ArtworkPageSb.Append("<ISDEFAULT>1</ISDEFAULT>");
                         ArtworkPageSb.Append("<ARTWORKPAGE_CREATOR TYPE='RELATION'>" + this.UserID + "</ARTWORKPAGE_CREATOR>");
 
-                        CreatedOn = ((string)ALCommon.GetInnerValue(ref FormatXML, "<CREATEDON>", "</CREATEDON>"));
+                        CreatedOn = ALCommon.GetInnerValue(ref FormatXML, "<CREATEDON>", "</CREATEDON>");
                         if (CreatedOn != null)
                         {
                             CreatedOn = "<CREATEDON>" + CreatedOn + "</CREATEDON>";
@@ -333,10 +333,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     retVal = ArtworkProducerCacheObj.CreateCacheForFormat(FormatXML,FormatID, "CREATE");
                     #endregion "Create Authorization for Delete Privilege"
 
-                    DesignID = ((string)ALCommon.GetInnerValue(ref FormatXML, "<DESIGN_FORMAT TYPE='RELATION'>", "</DESIGN_FORMAT>"));
+                    DesignID = ALCommon.GetInnerValue(ref FormatXML, "<DESIGN_FORMAT TYPE='RELATION'>", "</DESIGN_FORMAT>");
                     if (DesignID == null)
                     {
-                        DesignID = ((string)ALCommon.GetInnerValue(ref FormatXML, "<DESIGN_FORMAT TYPE=\"RELATION\">", "</DESIGN_FORMAT>"));
+                        DesignID = ALCommon.GetInnerValue(ref FormatXML, "<DESIGN_FORMAT TYPE=\"RELATION\">", "</DESIGN_FORMAT>");
                     }
 
                     //get the campaign and design name so that we can have campaignname/designname as the sectionname
