@@ -144,8 +144,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 //Generating Error
                 engineError = new ALEngineError();
                 engineError.AppendError("ARTWORKPRODUCERENGINE_REMOVING_PRIMARYKEY_NODES_FAILED", this.GetType().ToString(), "RemovePrimaryKeyNodes", ex, null);
-                string strErrorXML = engineError.ErrorCollectionXML;
-                return strErrorXML;
+                return engineError.ErrorCollectionXML;
             }
             return null;
         }

@@ -484,8 +484,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             MediaRequestRouter objMediaProcessor = new MediaRequestRouter(TenantName, UserID.ToString(), SessionID.ToString(), Language, SolutionName);
 
 
-            string outxml = objMediaProcessor.SendRequestToMediaProcessor(InputRequest.ToString(), "ILLUSTRATOR", null, null);
-            return outxml;
+            return objMediaProcessor.SendRequestToMediaProcessor(InputRequest.ToString(), "ILLUSTRATOR", null, null);
         }
 
 

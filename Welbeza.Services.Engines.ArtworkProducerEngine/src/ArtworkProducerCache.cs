@@ -611,9 +611,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             string artworkXmlPath = GetArtworkValuesXMLPath(TenantName, ArtworkID);
             string artworkXmlString = File.ReadAllText(artworkXmlPath);
 
-            string orgimalFilePath = ALSpecialCharHandling.DecodeSpecialCharacters(ALCommon.GetInnerValue(ref artworkXmlString, "<ORIGINALFILEPATH>", "</ORIGINALFILEPATH>"));
-
-            return orgimalFilePath;
+            return ALSpecialCharHandling.DecodeSpecialCharacters(ALCommon.GetInnerValue(ref artworkXmlString, "<ORIGINALFILEPATH>", "</ORIGINALFILEPATH>"));
         }
         #endregion
         #region Modify Text Tag Value
