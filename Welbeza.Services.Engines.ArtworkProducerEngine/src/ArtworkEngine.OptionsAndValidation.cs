@@ -134,7 +134,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             string prefix = null;
             string suffix = null;
             StringBuilder sb = null;
-            string strSubTaxId=null;
+            string strDigitalAssetID=null;
             ArtworkProducerEngine arEngine = new ArtworkProducerEngine(UserID, Language, TenantName, SolutionName);
             string strRelationShipName = null;
             string strRelatedObjName = null;
@@ -246,7 +246,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 OptionValue = xpnav.SelectSingleNode(strRelationShipName + "/" + strRelatedObjName + "/" + strOptionValueColName).Value;
 
                                 // save the referenced digital asset in case the option value is not stamped properly due to data error or prefix/suffix
-                                strSubTaxId = xpnav.SelectSingleNode("DIGITALASSETID").Value;
+                                strDigitalAssetID = xpnav.SelectSingleNode("DIGITALASSETID").Value;
                             }
                             // OptionCount is decremented whether or not a value was found, so the
                             // check below does not clear the value. An empty OptionValue is left
@@ -282,8 +282,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                     // accepted text options, each followed by a comma, for example
                                     // "101,102,". It is created only for text tags, and graphic
                                     // tags never reach this line.
-                                    if (!string.IsNullOrEmpty(strSubTaxId))
-                                        sb.AppendFormat("{0},", strSubTaxId);
+                                    if (!string.IsNullOrEmpty(strDigitalAssetID))
+                                        sb.AppendFormat("{0},", strDigitalAssetID);
                                 }
                                 
                             }
@@ -303,7 +303,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 strOption = xPathNodeList.Current.SelectSingleNode(strRelationShipName + "/" + strRelatedObjName + "/" + strOptionValueColName).Value;
 
                                 // save the referenced digital asset in case the option value is not stamped properly due to data error or prefix/suffix
-                                strSubTaxId = xPathNodeList.Current.SelectSingleNode("DIGITALASSETID").Value;
+                                strDigitalAssetID = xPathNodeList.Current.SelectSingleNode("DIGITALASSETID").Value;
                                 
                                 // validate the option value against the selected field node including date type validation
                                 // no range validation and length validation at this point. Those validations are called only after all relevant options are appended
@@ -350,8 +350,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                             OptionValue = strOption;
                                             OptionCount--;
 
-                                            if (!string.IsNullOrEmpty(strSubTaxId))
-                                                sb.AppendFormat("{0},", strSubTaxId);
+                                            if (!string.IsNullOrEmpty(strDigitalAssetID))
+                                                sb.AppendFormat("{0},", strDigitalAssetID);
                                         }
                                     }
                                     else
@@ -359,8 +359,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                         OptionValue = strOption;
                                         OptionCount--;
 
-                                        if (!string.IsNullOrEmpty(strSubTaxId))
-                                            sb.AppendFormat("{0},", strSubTaxId);
+                                        if (!string.IsNullOrEmpty(strDigitalAssetID))
+                                            sb.AppendFormat("{0},", strDigitalAssetID);
                                     }
 
                                     // OptionCount starts at the configured minimum and goes down

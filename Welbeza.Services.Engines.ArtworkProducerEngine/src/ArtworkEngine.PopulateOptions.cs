@@ -44,7 +44,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
             string _sGraphicAssetID = null;
             string _sOptionValue = null;
-            string _sTextClassification = null;
+            string _sTextDataSource = null;
             string _sTextIDsAsFilter = null;
             string _sTextPrefix = null;
             string _sTextSuffix = null;
@@ -321,7 +321,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                         // DATASOURCE picks how the value is found. Anything other than
                         // DATABASEFIELD or WEBSERVICE falls through to predefined options and
                         // stored assets, depending on OptionMode.
-                        _sTextClassification = _textElement.Current.SelectSingleNode("DATASOURCE").InnerXml;
+                        _sTextDataSource = _textElement.Current.SelectSingleNode("DATASOURCE").InnerXml;
                         // These are cleared for each element so an asset list, option value or
                         // lookup result from the previous element is not carried into this one's XML.
                         _sTextIDsAsFilter = null;
@@ -347,7 +347,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                         {
                             _sTextSuffix = string.Empty;
                         }
-                        switch (_sTextClassification.ToUpper())
+                        switch (_sTextDataSource.ToUpper())
                         {
                             case "DATABASEFIELD":
                                 _sReturnValue = PopulateTextTagMappedToDatabaseField(FormatID, ArtworkID, _textElement.Current, out _sFinalOptionValue);
