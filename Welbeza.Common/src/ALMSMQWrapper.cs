@@ -531,8 +531,8 @@ namespace Welbeza
                 switch (majorVersion)
                 {
                     case 5:
-                        int NEPinorVersion = os.Version.Minor;
-                        switch (NEPinorVersion)
+                        int minorVersion = os.Version.Minor;
+                        switch (minorVersion)
                         {
                             case 0: //5.0
                                 str_OSVersion = "WINDOWS2000";

@@ -500,9 +500,9 @@ namespace Welbeza
         public string GetNotificationXML(ref string OutputXML)
         {
             StringBuilder Result = new StringBuilder();
-            XmlDocument XioXML = new XmlDocument();
-            XmlNode Rootnode = XioXML.CreateElement("NOTIFICATION");
-            XioXML.AppendChild(Rootnode);
+            XmlDocument NotificationDoc = new XmlDocument();
+            XmlNode Rootnode = NotificationDoc.CreateElement("NOTIFICATION");
+            NotificationDoc.AppendChild(Rootnode);
             Result.AppendFormat("<NOTIFICATIONTYPEID>{0}</NOTIFICATIONTYPEID>", nm_NotificationTypeID);
             Result.AppendFormat("<DESCRIMINANT>{0}</DESCRIMINANT>", nm_DescriminantID);
            

@@ -191,8 +191,8 @@ namespace QuavoVik
 
                 strBld_XMLPath.AppendFormat("{0}\\comments.xml", tempDir.ToString());
                 FileStream fileStream = new FileStream(strBld_XMLPath.ToString(), FileMode.CreateNew);
-                UTF8Encoding femt = new UTF8Encoding();
-                byte[] buffer = femt.GetBytes(swStrBld_Comment.ToString());
+                UTF8Encoding encoder = new UTF8Encoding();
+                byte[] buffer = encoder.GetBytes(swStrBld_Comment.ToString());
                 fileStream.Write(buffer, 0, buffer.Length);
                 fileStream.Close();
 
