@@ -583,7 +583,7 @@ namespace Welbeza
                                     // Only HIGH or LOW is written; any other priority is omitted.
                                     if (EChannel.Priority == PriorityType.HIGH || EChannel.Priority == PriorityType.LOW)
                                     {
-                                        ChannelXML += ("<PRIORITY>" + ((PriorityType)EChannel.Priority).ToString() + "</PRIORITY>");
+                                        ChannelXML += ("<PRIORITY>" + EChannel.Priority.ToString() + "</PRIORITY>");
                                     }
                                     if (EChannel.ReadReciept)
                                     {

@@ -572,7 +572,7 @@ namespace QuavoVik
                         {
                             commentHashTable[comments["annoId"]] = new Hashtable();
                         }
-                        ((Hashtable)commentHashTable[comments["annoId"]])[(int)Convert.ToInt32(comments["orderIndex"])] = comments;
+                        ((Hashtable)commentHashTable[comments["annoId"]])[Convert.ToInt32(comments["orderIndex"])] = comments;
                     }
                     //end comments processing
                     foreach (XmlNode annotation in astList)
@@ -1160,8 +1160,8 @@ namespace QuavoVik
                 obsrectInfo.Add(height);
                 obsrectInfo.Add(tileWidth);
                 obsrectInfo.Add(tileHeight);
-                int cols = (int)width / tileWidth + 1;
-                int rows = (int)height / tileHeight + 1;
+                int cols = width / tileWidth + 1;
+                int rows = height / tileHeight + 1;
 
                 for (int i = 0; i < rows; i++)
                 {
