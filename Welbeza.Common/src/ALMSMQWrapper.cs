@@ -503,8 +503,7 @@ namespace Welbeza
                 }
                    
                 // Always wraps the new queue in read mode.
-                MSMQWrapper MQWrapper = new MSMQWrapper(objMessageQ, QueueAccessMode.ReadMessage);
-                return MQWrapper;
+                return new MSMQWrapper(objMessageQ, QueueAccessMode.ReadMessage);
             }
             catch (MessageQueueException objMsgExcep)
             {

@@ -597,8 +597,7 @@ namespace Welbeza.FileAccessLayer
                 AdditionalInfoXML.Append("<ERRORDETAILS>" + ErrObj.Serialize() + "</ERRORDETAILS>");
             }
             AdditionalInfoXML.Append("</ADDITIONALINFO>");
-            Context ContextInfoObj = new Context(UserID, 0, m_TenantName, string.Empty, AdditionalInfoXML.ToString());
-            return ContextInfoObj;
+            return new Context(UserID, 0, m_TenantName, string.Empty, AdditionalInfoXML.ToString());
         }
 
 

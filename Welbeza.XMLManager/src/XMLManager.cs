@@ -1062,8 +1062,7 @@ namespace Welbeza
 			if(ErrObj != null)
 				LogInfo.Append("<ERRORDETAILS>" +  ErrObj.Serialize() + "</ERRORDETAILS>");
 			LogInfo.Append("</ADDITIONALINFO>");
-			Context controlData = new Context(base.UserID, base.SessionID, base.TenantName, string.Empty, LogInfo.ToString());
-			return controlData;
+			return new Context(base.UserID, base.SessionID, base.TenantName, string.Empty, LogInfo.ToString());
 		}
 
 		/// <summary>

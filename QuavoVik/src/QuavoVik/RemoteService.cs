@@ -1573,8 +1573,7 @@ namespace QuavoVik
 
             catch (Exception ex)
             {
-                string strErrMessage = ex.Message;
-                return strErrMessage;
+                return ex.Message;
             }
             #region Returning response
 

@@ -114,8 +114,7 @@ namespace Welbeza.Services.WindowsService
         public static bool DeleteFolder(string FolderPath, bool Recurrisive, ulong UserID, ulong SessionID, string Language, string TenantName, string AdditionalInfo)
         {
             Welbeza.IOProxy.Context Obj_Request = new Welbeza.IOProxy.Context(UserID, SessionID, TenantName, "", AdditionalInfo);
-            bool bResutl = Welbeza.IOProxy.SASMOMDirectory.DeleteFolder(FolderPath, Recurrisive, Obj_Request);
-            return bResutl;
+            return Welbeza.IOProxy.SASMOMDirectory.DeleteFolder(FolderPath, Recurrisive, Obj_Request);
         }
     }
 }
