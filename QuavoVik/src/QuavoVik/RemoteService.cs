@@ -625,11 +625,11 @@ namespace QuavoVik
             //set offset 7 bytes from end of file
             binaryReader.BaseStream.Position = binaryReader.BaseStream.Seek(-byteCount, SeekOrigin.End);
             //read last seven bytes
-            byte[] districtBytes = new byte[byteCount];
-            districtBytes = binaryReader.ReadBytes(byteCount);
-            string districtString = System.Text.Encoding.UTF8.GetString(districtBytes);
+            byte[] trailingBytes = new byte[byteCount];
+            trailingBytes = binaryReader.ReadBytes(byteCount);
+            string trailingString = System.Text.Encoding.UTF8.GetString(trailingBytes);
 
-            return districtString == text;
+            return trailingString == text;
         }
 
         private string prepareFileDownloadUrl(string FilePath, string DownloadFileName)
