@@ -2059,7 +2059,7 @@ namespace Welbeza.FileAccessLayer
             }
         }
         #endregion
-        #region Process Ongage
+        #region Process Binders and Files
 
         private OMError ProcessBinders(ulong ObjectID, string ObjectType, ulong ObjectTypeID, XmlNodeList BinderNodes)
         {
