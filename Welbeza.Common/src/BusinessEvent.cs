@@ -104,8 +104,7 @@ namespace Welbeza
                     // The queue is created on first use if it does not exist. The reference
                     // returned by Create is not used for sending, because the queue is reopened
                     // below in send-only mode.
-                    bool b = MessageQueue.Exists(strPath);
-                    if(!b)
+                    if(!MessageQueue.Exists(strPath))
                         queue = MessageQueue.Create(strPath) ;
 
                     // The session, user, tenant and language are taken from the parameters of this
