@@ -14,7 +14,7 @@ using static Welbeza.Tests.ProcessManager.ProcessManagerWorld;
 namespace Welbeza.Tests.ProcessManager
 {
     /// <summary>
-    /// The process manager (020) over SOAP through ALProcessManagerWS, one test per job (survey J1 - J13).
+    /// The process manager (020) over SOAP through ALProcessManagerWS.
     /// </summary>
     [Collection("ALServices")]
     public class ProcessManagerTests
@@ -168,7 +168,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J1_APackageDefinitionIsCreatedListedReadAndDeleted()
+        public void APackageDefinitionIsCreatedListedReadAndDeleted()
         {
             string strPackageID = NewID();
             string strPackageXML = Package(strPackageID, m_World.WSDLID, m_World.PackageID);
@@ -186,7 +186,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J2_AProcessIsCreatedWithItsActivitiesTransitionsAndSubflow()
+        public void AProcessIsCreatedWithItsActivitiesTransitionsAndSubflow()
         {
             XmlDocument objProcessDoc = m_World.CreateProcess();
 
@@ -198,7 +198,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J2_AUserAssignedToAnActivityReadsBackWithTheResourceCountOfTheInput()
+        public void AUserAssignedToAnActivityReadsBackWithTheResourceCountOfTheInput()
         {
             ulong ulActivityID = ActivityID(m_World.CreateProcess("<WORKFLOWPROCESS ProcessDefinitionID='MAIN'><PROCESS_ACTIVITY><ACTIVITY ActivityDefinitionID='PREPARE'>" +
                 "<IMPLEMENTATIONTYPE>Task</IMPLEMENTATIONTYPE><ACTIVITY_RESOURCE><RESOURCE ResourceDefinitionID='Editor'><RESOURCECOUNT>2</RESOURCECOUNT><ACTUAL_RESOURCE><RESOURCE><RESOURCEID>" +
@@ -212,7 +212,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J3_AProcessIsReadBackAndDeletedWithItsActivitiesTransitionsAndInformation()
+        public void AProcessIsReadBackAndDeletedWithItsActivitiesTransitionsAndInformation()
         {
             ulong ulProcessID = ProcessID(m_World.CreateProcess());
             XmlDocument objProcessDoc = m_World.GetProcess(ulProcessID);
@@ -240,7 +240,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J14_ACopyOfAProcessWithItsWholeInformationHasItsDataFields()
+        public void ACopyOfAProcessWithItsWholeInformationHasItsDataFields()
         {
             ulong ulProcessID = ProcessID(m_World.CreateProcess());
             string strNewProcessID = null;
@@ -254,7 +254,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J4_AnActivityIsUpdated()
+        public void AnActivityIsUpdated()
         {
             ulong ulActivityID = ActivityID(m_World.CreateProcess(), "Prepare");
             string strActivityXML = "<ACTIVITY><ACTIVITYID>" + ulActivityID + "</ACTIVITYID><ACTIVITYNAME>Prepare the draft</ACTIVITYNAME></ACTIVITY>";
@@ -268,7 +268,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J4_ANewStartDateAloneMovesTheActivitysDueDate()
+        public void ANewStartDateAloneMovesTheActivitysDueDate()
         {
             ulong ulActivityID = ActivityID(m_World.CreateProcess(), "Prepare");
             string strActivityXML = "<ACTIVITY><ACTIVITYID>" + ulActivityID + "</ACTIVITYID><STARTDATE><YEAR>2027</YEAR><MONTH>1</MONTH><DAY>4</DAY></STARTDATE></ACTIVITY>";
@@ -283,7 +283,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J4_ASubflowActivitysNewNameGoesToTheSubprocessEditedWithIt()
+        public void ASubflowActivitysNewNameGoesToTheSubprocessEditedWithIt()
         {
             XmlDocument objProcessDoc = m_World.CreateProcess();
             string strActivityXML = "<ACTIVITY><ACTIVITYID>" + ActivityID(objProcessDoc, "Check") + "</ACTIVITYID><ACTIVITYNAME>Check again</ACTIVITYNAME><SUBFLOWACTIVITY>" +
@@ -295,7 +295,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J4_AnActivityAddedToAProcessFromItsDefinitionKeepsItsInstructionsWithAnAmpersand()
+        public void AnActivityAddedToAProcessFromItsDefinitionKeepsItsInstructionsWithAnAmpersand()
         {
             string strPackageID = NewID();
             string strPackageXML = Package(strPackageID, m_World.WSDLID, strPackageID).Replace("<DESCRIPTION>Read the text</DESCRIPTION>", "<DESCRIPTION>Read the text</DESCRIPTION>" +
@@ -314,7 +314,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J4_AnActivityIsDeletedFromAProcessWithoutATimelineAndFromAnUnknownProcessWithAnError()
+        public void AnActivityIsDeletedFromAProcessWithoutATimelineAndFromAnUnknownProcessWithAnError()
         {
             XmlDocument objProcessDoc = m_World.CreateProcess();
             ulong ulProcessID = ProcessID(objProcessDoc);
@@ -328,7 +328,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J5_TheQueueHostMovesAnActivatedProcessOnToCompleted()
+        public void TheQueueHostMovesAnActivatedProcessOnToCompleted()
         {
             string strPackageID = NewID();
             string strPackageXML = TwoStepPackage(strPackageID);
@@ -364,7 +364,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J5_StatesChangeThroughTheQueuedMessagesAndTheRulesRefuseAnEarlySubmission()
+        public void StatesChangeThroughTheQueuedMessagesAndTheRulesRefuseAnEarlySubmission()
         {
             XmlDocument objProcessDoc = m_World.CreateProcess();
             ulong ulProcessID = ProcessID(objProcessDoc), ulPrepareID = ActivityID(objProcessDoc, "Prepare");
@@ -388,7 +388,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J6_TheTimelineAndPercentDoneFollowTheTenantsWorkingHours()
+        public void TheTimelineAndPercentDoneFollowTheTenantsWorkingHours()
         {
             XmlDocument objProcessDoc = m_World.CreateProcess();
             ulong ulProcessID = ProcessID(objProcessDoc), ulPrepareID = ActivityID(objProcessDoc, "Prepare");
@@ -410,7 +410,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J7_AWebServiceActivityCallsTheUtilityServiceAndKeepsItsAnswer()
+        public void AWebServiceActivityCallsTheUtilityServiceAndKeepsItsAnswer()
         {
             XmlDocument objProcessDoc = m_World.CreateProcess();
             ulong ulProcessID = ProcessID(objProcessDoc);
@@ -425,7 +425,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J8_ASubflowTakesItsParentsDataOnInitialisation()
+        public void ASubflowTakesItsParentsDataOnInitialisation()
         {
             XmlDocument objProcessDoc = m_World.CreateProcess();
 
@@ -435,7 +435,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J9_ASimultaneousPDFReviewConsolidatesBothReviewersAnnotationsIntoOnePDFAndAnotherTypeIsRefused()
+        public void ASimultaneousPDFReviewConsolidatesBothReviewersAnnotationsIntoOnePDFAndAnotherTypeIsRefused()
         {
             string strFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "review" + NewID())).FullName;
             string strPackageID = NewID();
@@ -465,7 +465,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J9_ASimultaneousMultiFileApprovalConsolidatesBothReviewersNotesOnEachFileAndFillsItsBinders()
+        public void ASimultaneousMultiFileApprovalConsolidatesBothReviewersNotesOnEachFileAndFillsItsBinders()
         {
             XmlDocument objProcessDoc = MultiFileApproval("Simultaneous");
 
@@ -474,7 +474,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J9_ASequentialMultiFileApprovalKeepsTheLastReviewersCopyOfEachFileAndFillsItsBinders()
+        public void ASequentialMultiFileApprovalKeepsTheLastReviewersCopyOfEachFileAndFillsItsBinders()
         {
             XmlDocument objProcessDoc = MultiFileApproval("Sequential");
 
@@ -483,7 +483,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J9_AMultiFileMediaReviewConsolidatesTheReviewersNotesOnTheImageIntoAPDF()
+        public void AMultiFileMediaReviewConsolidatesTheReviewersNotesOnTheImageIntoAPDF()
         {
             string strImage = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "review" + NewID())).FullName, "photo.jpg");
             string strPackageID = NewID();
@@ -520,7 +520,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J10_AMediaJobTakesTheProcessFileToThePreviewQueue()
+        public void AMediaJobTakesTheProcessFileToThePreviewQueue()
         {
             string strProofPath = Path.Combine(Path.GetTempPath(), "proof" + NewID() + ".pdf");
             ulong ulProcessID = 0;
@@ -544,7 +544,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J11_TheProcessFilesGoToASectionNamedAfterTheProcessInTheTargetVault()
+        public void TheProcessFilesGoToASectionNamedAfterTheProcessInTheTargetVault()
         {
             DAM.DAMWorld objDAM = DAM.DAMWorld.Get;
             string strPackageID = NewID();
@@ -564,7 +564,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J12_AnActivitysDiagramNodeKeepsItsGeometryAndGetsTheDefaults()
+        public void AnActivitysDiagramNodeKeepsItsGeometryAndGetsTheDefaults()
         {
             string strGraphicsXML = m_World.Service().GetActivityGraphicInformationNode(
                 "<ACTIVITY><NodeGraphicsInfos><NodeGraphicsInfo Height='99'><Coordinates YCoordinate='40'/></NodeGraphicsInfo></NodeGraphicsInfos></ACTIVITY>", false, false);
@@ -576,7 +576,7 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
-        public void J13_TypeInformationComesFromTheDataModel()
+        public void TypeInformationComesFromTheDataModel()
         {
             string strTypesXML = null;
 
