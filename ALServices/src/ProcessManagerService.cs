@@ -21,7 +21,7 @@ namespace Welbeza.ALServices
     {
         public ALServiceHeader ALServiceHeaderValue;
 
-        #region Package definitions (J1)
+        #region Package definitions
         [WebMethod]
         [SoapHeader("ALServiceHeaderValue")]
         public string CreatePackageDefinition(ref string InputXML)
@@ -86,7 +86,7 @@ namespace Welbeza.ALServices
         }
         #endregion
 
-        #region Processes (J2, J3)
+        #region Processes
         [WebMethod]
         [SoapHeader("ALServiceHeaderValue")]
         public string CreateProcess(string PackageDefinitionID, string ProcessDefinitionID, bool ChildInstantiation, bool CalculateTimeLineFlag, string SolutionName, ref string InputXML)
@@ -123,7 +123,7 @@ namespace Welbeza.ALServices
         }
         #endregion
 
-        #region Activities and transitions (J4)
+        #region Activities and transitions
         [WebMethod]
         [SoapHeader("ALServiceHeaderValue")]
         public string GetActivity(UInt64 ActivityID, string AssociationXML, string AttributesXML, ref string ReturnActivityXML)
@@ -160,7 +160,7 @@ namespace Welbeza.ALServices
         }
         #endregion
 
-        #region States (J5)
+        #region States
         [WebMethod]
         [SoapHeader("ALServiceHeaderValue")]
         public string ChangeProcessState(UInt64 WorkflowProcessID, string ProcessStatus, bool Check_IsSubmissionValid, bool TransferData)
@@ -203,7 +203,7 @@ namespace Welbeza.ALServices
         }
         #endregion
 
-        #region Timeline and percent done (J6)
+        #region Timeline and percent done
         [WebMethod]
         [SoapHeader("ALServiceHeaderValue")]
         public string CalculateTimeLine(string ProcessInstanceID, DateTime StartDate, ref string ReturnXML, ref string TotalProcessDuration, ref DateTime UpdatedProcessDueDate)
@@ -219,7 +219,7 @@ namespace Welbeza.ALServices
         }
         #endregion
 
-        #region Registered WSDLs (J7)
+        #region Registered WSDLs
         [WebMethod]
         [SoapHeader("ALServiceHeaderValue")]
         public string CreateWSDL(ref string InputXML)
@@ -235,7 +235,7 @@ namespace Welbeza.ALServices
         }
         #endregion
 
-        #region Data transfer, review documents, media jobs, sections (J8 - J11)
+        #region Data transfer, review documents, media jobs, sections
         [WebMethod]
         [SoapHeader("ALServiceHeaderValue")]
         public string TransferDataOnProcessInitialisation(string SubflowActivityID, string Status)
@@ -266,7 +266,7 @@ namespace Welbeza.ALServices
         }
         #endregion
 
-        #region Diagram geometry and type information (J12, J13)
+        #region Diagram geometry and type information
         /// <summary>
         /// The GRAPHICSINFO of an activity given as XML (ACTIVITY with its GRAPHICSINFO).
         /// </summary>
