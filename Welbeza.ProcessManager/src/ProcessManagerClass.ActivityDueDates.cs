@@ -403,7 +403,7 @@ namespace Welbeza.ProcessManager
             XPathNavigator activityNav = null;
             XPathNavigator childActivityNav = null;
             XPathNavigator transitionNav = null;
-            XPathNavigator anav;
+            XPathNavigator dependantActivityNav;
 
             XPathNodeIterator depActIter = null;
             List<Activity> KeyList = null;
@@ -466,16 +466,16 @@ namespace Welbeza.ProcessManager
                     SortDueDates(KeyList);
                     ActivitiesArr = KeyList.ToArray();
                     ActivityWithMaxEndDate = ActivitiesArr[ActivitiesArr.Length - 1];
-                    anav = activityNav.SelectSingleNode("ACTIVITY[ACTIVITYID='" + DependantActivityID + "']");
+                    dependantActivityNav = activityNav.SelectSingleNode("ACTIVITY[ACTIVITYID='" + DependantActivityID + "']");
 
                     // An end activity gets the latest predecessor's start and due dates and a
                     // duration of "0". It takes no time of its own.
-                    if (anav != null && anav.SelectSingleNode("ENDACTIVITY").Value.ToUpper() == "TRUE")
+                    if (dependantActivityNav != null && dependantActivityNav.SelectSingleNode("ENDACTIVITY").Value.ToUpper() == "TRUE")
                     {
                         depacitivty = new Activity(DependantActivityID, ActivityWithMaxEndDate.StartDate, ActivityWithMaxEndDate.DueDate, ActivityWithMaxEndDate.ActivityInfoID,
-                                                     "0", anav.SelectSingleNode("STATUS").Value);
+                                                     "0", dependantActivityNav.SelectSingleNode("STATUS").Value);
                     }
-                    else if (anav != null)
+                    else if (dependantActivityNav != null)
                     {
                         // The offset is given to GetDueDate in minutes because it is added
                         // incrementally to the predecessor's due date, rather than used as a full
@@ -484,29 +484,29 @@ namespace Welbeza.ProcessManager
 
                         GetDueDate(ActivityWithMaxEndDate.DueDate, lDuration.ToString(),  out ActivityStartTime);
 
-                        XPathNavigator wid;
-                        string rdn;
+                        XPathNavigator subProcessIDNav;
+                        string subProcessDuration;
 
                         // A subflow activity takes its end date and duration from
                         // NewCalculateTimeLine for the sub-process. A plain activity uses the
                         // DURATION stored in its own ACTIVITYINFORMATION.
-                        wid = anav.SelectSingleNode("SUBFLOWACTIVITY/WORKFLOWPROCESS/WORKFLOWPROCESSID");
+                        subProcessIDNav = dependantActivityNav.SelectSingleNode("SUBFLOWACTIVITY/WORKFLOWPROCESS/WORKFLOWPROCESSID");
 
-                        if (wid != null)
+                        if (subProcessIDNav != null)
                         {
-                            NewCalculateTimeLine(wid.Value, ActivityStartTime, str_FilePath, out rdn, out ActivityEndTime);
+                            NewCalculateTimeLine(subProcessIDNav.Value, ActivityStartTime, str_FilePath, out subProcessDuration, out ActivityEndTime);
                             depacitivty = new Activity(DependantActivityID,
                             ActivityStartTime, ActivityEndTime,
-                            ActivityWithMaxEndDate.ActivityInfoID, rdn, anav.SelectSingleNode("STATUS").Value);
+                            ActivityWithMaxEndDate.ActivityInfoID, subProcessDuration, dependantActivityNav.SelectSingleNode("STATUS").Value);
                         }
                         else
                         {
-                            GetDueDate(ActivityStartTime, anav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value,
+                            GetDueDate(ActivityStartTime, dependantActivityNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value,
                            out ActivityEndTime);
                             depacitivty = new Activity(DependantActivityID,
                            ActivityStartTime, ActivityEndTime,
                            ActivityWithMaxEndDate.ActivityInfoID,
-                           anav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value, anav.SelectSingleNode("STATUS").Value);
+                           dependantActivityNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value, dependantActivityNav.SelectSingleNode("STATUS").Value);
                         }
                     }
 

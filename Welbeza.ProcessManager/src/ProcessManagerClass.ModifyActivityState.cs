@@ -36,7 +36,7 @@ namespace Welbeza.ProcessManager
 			string sActivityInformationID = null;
 			string sProcessDefID = null;
 			string sActivityDefID = null;
-			OMInterface objGovEnt=null;
+			OMInterface objOMInterface=null;
 			StringBuilder sbGetHierachialData = null;
 			StringReader objStringReader = null;
 			XPathDocument objXPathDocument = null;
@@ -110,7 +110,7 @@ namespace Welbeza.ProcessManager
 			
 			sbGetHierachialData = new StringBuilder(250);
 			sbMsgAttributes = new StringBuilder(500);
-			objGovEnt = new OMInterface(UserID,CurrentLanguage,TenantName);
+			objOMInterface = new OMInterface(UserID,CurrentLanguage,TenantName);
 			// ACTIVITYID is required; every search, update and queue message below is keyed on it.
 			sActivityID = ActivityNavigator.SelectSingleNode("ACTIVITYID").Value;
 			// When ACTIVITY_INFORMATION is absent, the start mode stays null. The Active and
@@ -299,7 +299,7 @@ namespace Welbeza.ProcessManager
 						"                                                    </SEARCH>");
 					// sOutputXML is filled through the ref parameter only when no error XML comes
 					// back.
-					sErrorXML = objGovEnt.GetHierarchialData(sbGetHierachialData.ToString(),ref sOutputXML);
+					sErrorXML = objOMInterface.GetHierarchialData(sbGetHierachialData.ToString(),ref sOutputXML);
 					if (sErrorXML == null)
 					{
 						objStringReader = new StringReader(sOutputXML);
@@ -397,7 +397,7 @@ namespace Welbeza.ProcessManager
 					"\t\t                                                </FILTERLIST>\r\n" +
 					"\t                                                </TARGETENTITY>\r\n" +
 					"                                                </SEARCH>");
-				sErrorXML = objGovEnt.GetHierarchialData(sbGetHierachialData.ToString(),ref sOutputXML);
+				sErrorXML = objOMInterface.GetHierarchialData(sbGetHierachialData.ToString(),ref sOutputXML);
 				if (sErrorXML == null)
 				{
 					objStringReader = new StringReader(sOutputXML);
@@ -508,7 +508,7 @@ namespace Welbeza.ProcessManager
 					"\t                                                </TARGETENTITY>\r\n" +
 					"                                                </SEARCH>");
 				// This lookup reuses the same search shape as the cancel path.
-				sErrorXML = objGovEnt.GetHierarchialData(sbGetHierachialData.ToString(),ref sOutputXML);
+				sErrorXML = objOMInterface.GetHierarchialData(sbGetHierachialData.ToString(),ref sOutputXML);
 				if (sErrorXML == null)
 				{
 					objStringReader = new StringReader(sOutputXML);
@@ -564,7 +564,7 @@ namespace Welbeza.ProcessManager
 							"                                                        <TRANSACTION>TRUE</TRANSACTION>\r\n" +
 							"                                                    </INPUTXML>");
 						sInputXML = sbExeOutput.ToString();
-						sErrorXML = objGovEnt.Execute(ref sInputXML);
+						sErrorXML = objOMInterface.Execute(ref sInputXML);
 						if (sErrorXML != null)
 						{
 							StringDictionary sbErrParams = new StringDictionary();
@@ -594,7 +594,7 @@ namespace Welbeza.ProcessManager
 							"                                                        <TRANSACTION>TRUE</TRANSACTION>\r\n" +
 							"                                                    </INPUTXML>");
 						sInputXML = sbExeOutput.ToString();
-						sErrorXML = objGovEnt.Execute(ref sInputXML);
+						sErrorXML = objOMInterface.Execute(ref sInputXML);
 						if (sErrorXML != null)
 						{
 							StringDictionary sbErrParams = new StringDictionary();
@@ -638,7 +638,7 @@ namespace Welbeza.ProcessManager
 					"                                                <TRANSACTION>TRUE</TRANSACTION>\r\n" +
 					"                                            </INPUTXML>");
 				sInputXML = sbExeOutput.ToString();
-				sErrorXML = objGovEnt.Execute(ref sInputXML);
+				sErrorXML = objOMInterface.Execute(ref sInputXML);
 				if (sErrorXML != null)
 				{
 					StringDictionary sbErrParams = new StringDictionary();
@@ -717,7 +717,7 @@ namespace Welbeza.ProcessManager
 							"                                                        <TRANSACTION>TRUE</TRANSACTION>\r\n" +
 							"                                                      </INPUTXML>");
 						sInputXML = sbExeOutput.ToString();
-						sErrorXML = objGovEnt.Execute(ref sInputXML);
+						sErrorXML = objOMInterface.Execute(ref sInputXML);
 						if (sErrorXML != null)
 						{
 							StringDictionary sbErrParams = new StringDictionary();

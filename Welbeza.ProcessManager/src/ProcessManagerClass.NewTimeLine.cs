@@ -60,7 +60,7 @@ namespace Welbeza.ProcessManager
             bool bModified = false;
             bool bStartDateLocked = false;
             bool bIsStartDateLockedAL = false;
-            Welbeza.Framework.OMInterface ArcIntrfc = null;
+            Welbeza.Framework.OMInterface omInterface = null;
 
             DateTime CompletionDate;;
             DateTime DueDate;;
@@ -85,7 +85,7 @@ namespace Welbeza.ProcessManager
                 GenericList_Activities = new List<Activity>();
                 activityDependantList = new Queue<ActivityDependancy>();
                 // create an instance of OMInterface
-                ArcIntrfc = new Welbeza.Framework.OMInterface(base.UserID, base.CurrentLanguage, base.TenantName);
+                omInterface = new Welbeza.Framework.OMInterface(base.UserID, base.CurrentLanguage, base.TenantName);
                 ALCommon.WriteLog(base.TenantName, "Process Manager", "ProcessManager", base.SessionID.ToString(), "Process Manager (NewCalculateTimeLine):- Entered NewCalculateTimeLine() function.");
                 //Read the current process.
                 NVXMLString_Process = GetCurrentProcess(str_FilePath, ProcessInstanceID);
@@ -109,7 +109,7 @@ namespace Welbeza.ProcessManager
                 {
                     str_Connection = PrepareXMLForGetProcess(ProcessInstanceID);
                     ALCommon.WriteLog(base.TenantName, "Process Manager", "ProcessManager", base.SessionID.ToString(), "Process Manager (NewCalculateTimeLine):- before GetHierarchialData() in NewCalculateTimeLine.");
-                    strErrorXML = ArcIntrfc.GetHierarchialData(str_Connection, ref NVXMLString_Process);
+                    strErrorXML = omInterface.GetHierarchialData(str_Connection, ref NVXMLString_Process);
                     ALCommon.WriteLog(base.TenantName, "Process Manager", "ProcessManager", base.SessionID.ToString(), "Process Manager (NewCalculateTimeLine):- after GetHierarchialData() in NewCalculateTimeLine.");
 
                     if (string.IsNullOrEmpty(strErrorXML) && !string.IsNullOrEmpty(NVXMLString_Process))
@@ -564,8 +564,8 @@ namespace Welbeza.ProcessManager
 
                         if (NVXMLString_Process != null)
                         {
-                            ArcIntrfc = new Welbeza.Framework.OMInterface(base.UserID, base.CurrentLanguage, base.TenantName);
-                            strErrorXML = ArcIntrfc.Execute(ref NVXMLString_Process);
+                            omInterface = new Welbeza.Framework.OMInterface(base.UserID, base.CurrentLanguage, base.TenantName);
+                            strErrorXML = omInterface.Execute(ref NVXMLString_Process);
                             if (strErrorXML != null)
                             {
                                 strErrorXML = PrepareErrorXML(strErrorXML, ErrorCodes.InvalidData, ErrorObjectType.Entity);

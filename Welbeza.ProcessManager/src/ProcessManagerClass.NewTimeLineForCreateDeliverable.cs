@@ -633,7 +633,7 @@ namespace Welbeza.ProcessManager
             string call_Error = null;
             XPathNavigator xpdlNav = null;
             XPathNavigator xpdlDomNav = null;
-            XPathNavigator trainProcessNav = null;
+            XPathNavigator inputProcessNav = null;
             XPathNavigator inputxmlProcessNav = null;
             XmlNode ProcessNode = null;
             string xPath = null;
@@ -643,7 +643,7 @@ namespace Welbeza.ProcessManager
             StringReader sr = null;
             string ProcessInstanceID = null;
             DateTime xmlStartDate;
-            bool fg_PM = false;
+            bool b_AddPCAUGNotificationEvent = false;
             EventMessageEngine objEventMessageEngine = null;
 
             string output = null;
@@ -669,7 +669,7 @@ namespace Welbeza.ProcessManager
                     // definition lookup further down matches the WORKFLOWPROCESSID element
                     // instead.
                     xPath = "WORKFLOWPROCESS[@ProcessDefinitionID=" + XPathStringLiteral(ProcessDefinitionID) + "]";
-                    trainProcessNav = inputxmlProcessNav.SelectSingleNode(xPath);
+                    inputProcessNav = inputxmlProcessNav.SelectSingleNode(xPath);
                 }
                 om = new OMInterface(base.UserID, base.CurrentLanguage, base.TenantName);
 
@@ -688,10 +688,10 @@ namespace Welbeza.ProcessManager
                     xpdlNav = xpdlDomNav.SelectSingleNode(xPath);
 
                     // This step supplies the relevant data fields inserted into the create
-                    // request, along with fg_PM, which controls the notification below.
+                    // request, along with b_AddPCAUGNotificationEvent, which controls the notification below.
                     call_Error = CreateProcess_ProcessInfoXML(PackageDefinitionID, ProcessDefinitionID, xpdlNav,
-                                                                trainProcessNav, str_SolutionName, out xmlStartDate,
-                                                                out availRelDataFields, out fg_PM);
+                                                                inputProcessNav, str_SolutionName, out xmlStartDate,
+                                                                out availRelDataFields, out b_AddPCAUGNotificationEvent);
 
                     if (call_Error == null)
                     {
@@ -711,7 +711,7 @@ namespace Welbeza.ProcessManager
 
                         if (string.IsNullOrEmpty(call_Error))
                         {
-                            if (fg_PM)
+                            if (b_AddPCAUGNotificationEvent)
                             {
                                 // The builder is cleared because it is reused for each XML payload
                                 // in turn.
@@ -841,7 +841,7 @@ namespace Welbeza.ProcessManager
             string strInputXml = null;
             string err = null;
             StringBuilder stbProcessSearch = null;
-            string procesHandler = null;
+            string strProcessXML = null;
             XPathDocument xpDoc = null;
             XPathNavigator xpNav = null;
             ALError objError = null;
@@ -893,14 +893,14 @@ namespace Welbeza.ProcessManager
 		                                            </FILTERLIST>
 	                                            </TARGETENTITY>
                                             </SEARCH>", SecurityElement.Escape(ProcessID));
-                    err = om.GetHierarchialData(stbProcessSearch.ToString(), ref procesHandler);
+                    err = om.GetHierarchialData(stbProcessSearch.ToString(), ref strProcessXML);
                     if (err != null)
                     {
                         return err;
                     }
                     else
                     {
-                        xpDoc = new XPathDocument(new StringReader(procesHandler));
+                        xpDoc = new XPathDocument(new StringReader(strProcessXML));
                         xpNav = xpDoc.CreateNavigator();
                         ProcessInfoID = xpNav.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS/PROCESS_INFORMATION/WORKFLOWPROCESSINFO/WORKFLOWPROCESSINFOID").Value;
                     }

@@ -309,7 +309,7 @@ namespace Welbeza.ProcessManager
 			XPathNavigator node_Nav = null;
 			XPathNavigator _currentNav = null;
 			XPathNavigator tempNav = null;
-			XPathNavigator provAIR;
+			XPathNavigator nav_Process;
 			XPathNavigator nav_ActPerformerRole;
 
 			XPathNodeIterator iterator_Res = null;
@@ -347,8 +347,8 @@ namespace Welbeza.ProcessManager
 			// The process node is taken as two levels above the activity definition, and
 			// PROCESS_PARTICIPANT is read from it. This holds only when the activity definition
 			// sits at that depth.
-			provAIR = ActivityDefNode.SelectSingleNode("../..");
-			nav_ActPerformerRole = provAIR.SelectSingleNode(@"PROCESS_PARTICIPANT");
+			nav_Process = ActivityDefNode.SelectSingleNode("../..");
+			nav_ActPerformerRole = nav_Process.SelectSingleNode(@"PROCESS_PARTICIPANT");
 			iterator_Res = ActivityDefNode.Select(@"ACTIVITY_PERFORMER/PERFORMER");
 			while (iterator_Res.MoveNext())
 			{

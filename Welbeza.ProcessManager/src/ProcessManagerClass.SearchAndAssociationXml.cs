@@ -187,7 +187,7 @@ namespace Welbeza.ProcessManager
 			string ObjectName = null;
 			string RetObj = null;
 			string ContainerName = null;
-			string RelDefo = null;
+			string RelationTypeXML = null;
 			string PrimTypeXML = null;
 			string RetVal = null;
 			string ContainerTypeXML = null;
@@ -202,7 +202,7 @@ namespace Welbeza.ProcessManager
             {
                     ObjectName = OnNode1.Name;
                     
-                    RetObj = GetTypeDetails("RELATION","READRELATIONSHIPBYNAME","RELATIONSHIPNAME",ObjectName,out RelDefo);
+                    RetObj = GetTypeDetails("RELATION","READRELATIONSHIPBYNAME","RELATIONSHIPNAME",ObjectName,out RelationTypeXML);
 					if(RetObj != null)
 					{
 						RetVal = RetObj;
@@ -210,9 +210,9 @@ namespace Welbeza.ProcessManager
 					}
 					
                     // A relationship with no definition adds no group to the collection.
-                    if(RelDefo != null)
+                    if(RelationTypeXML != null)
                     {
-                        outputDoc.LoadXml(RelDefo);
+                        outputDoc.LoadXml(RelationTypeXML);
                         TypeNode = outputDoc.SelectSingleNode("RELATIONSHIPTYPE/CONTAINERTYPE");
                         TypeIDNode = outputDoc.SelectSingleNode("RELATIONSHIPTYPE/CONTAINERTYPEID");
                         SubTypeNode = outputDoc.SelectSingleNode("RELATIONSHIPTYPE/CONTAINSTYPE");

@@ -777,7 +777,7 @@ namespace Welbeza.ProcessManager
             XmlDocument ProcessXMLDocument = null;
             XmlDocument InputXMLDocument = null;
             System.Xml.XPath.XPathNavigator tNavigator = null;
-            XmlNode Ip = null;
+            XmlNode ProcessTransitionNode = null;
             string TempNodeName = null;
             XmlNodeList TempTransitionNodes = null;
             string TransitionDefinitionID = null;
@@ -803,8 +803,8 @@ namespace Welbeza.ProcessManager
             ProcessXMLDocument.LoadXml(ProcessDefinitionXML);
             TempNodeName = "WORKFLOWPROCESS/PROCESS_TRANSITION";
 
-            Ip = ProcessXMLDocument.SelectSingleNode(TempNodeName);
-            if (Ip != null)
+            ProcessTransitionNode = ProcessXMLDocument.SelectSingleNode(TempNodeName);
+            if (ProcessTransitionNode != null)
             {
                 // The filter matches every transition, except when its FROMACTIVITY is this
                 // activity and the second path is also equal. The second path reads
@@ -812,7 +812,7 @@ namespace Welbeza.ProcessManager
                 searchXPath = "TRANSITION[FROMACTIVITY/ACTIVITYID/text()!='" + ActivityDefinitionID;
                 searchXPath = searchXPath + "' or TOACTIVITY/ACTIVITY/text()!='" + ActivityDefinitionID;
                 searchXPath = searchXPath + "']";
-                TempTransitionNodes = Ip.SelectNodes(searchXPath);
+                TempTransitionNodes = ProcessTransitionNode.SelectNodes(searchXPath);
                 taskXml.Append("<INPUTXML>");
                 foreach (XmlNode TransitionNode in TempTransitionNodes)
                 {

@@ -62,18 +62,18 @@ namespace Welbeza.ProcessManager
 			// radius 8 to 11.
 			float minX = float.Parse(o["width"].ToString()) / 2f + 1f;
 			float minY = float.Parse(o["height"].ToString()) / 2f + 1f;
-			float num5 = float.Parse(o["width"].ToString()) / 2f;
+			float radius = float.Parse(o["width"].ToString()) / 2f;
 			PdfTemplate radialCircle = PdfTemplate.CreateTemplate(stamper.Writer, float.Parse(o["width"].ToString()) + 2f, float.Parse(o["height"].ToString()) + 2f);
 			// The first circle paints a grey-to-white radial halo just past the radius; the second
 			// circle, drawn after it, fills the annotation colour with a white outline, so the
 			// order keeps the coloured disc on top.
-			PdfShadingPattern pattern = new PdfShadingPattern(PdfShading.SimpleRadial(stamper.Writer, minX, minY, num5 - 2f, minX, minY, num5 + 1f, BaseColor.LightGray, BaseColor.White));
+			PdfShadingPattern pattern = new PdfShadingPattern(PdfShading.SimpleRadial(stamper.Writer, minX, minY, radius - 2f, minX, minY, radius + 1f, BaseColor.LightGray, BaseColor.White));
             radialCircle.SetShadingFill(pattern);
-            radialCircle.Circle(minX, minY, num5 + 1f);
+            radialCircle.Circle(minX, minY, radius + 1f);
             radialCircle.Fill();
             radialCircle.SetRgbColorStroke(System.Drawing.Color.White.R, System.Drawing.Color.White.G, System.Drawing.Color.White.B);
             radialCircle.SetRgbColorFill(color.R, color.G, color.B);
-            radialCircle.Circle(minX, minY, num5);
+            radialCircle.Circle(minX, minY, radius);
             radialCircle.FillStroke();
 			// The template becomes the normal appearance, so viewers draw this icon instead of a
 			// default one.
