@@ -165,7 +165,7 @@ namespace Welbeza.ProcessManager
                 k = 0;
                 while (iter.MoveNext())
                 {
-                    nav = (XPathNavigator)iter.Current;
+                    nav = iter.Current;
                     // The IDs are joined with ';' and no trailing separator. For example, three
                     // predecessors A, B and C give "A;B;C".
                     if (k < TransitionCount - 1)
@@ -178,7 +178,7 @@ namespace Welbeza.ProcessManager
                     }
                     k++;
 
-                    predecessorActivityNav = (XPathNavigator)iter.Current;
+                    predecessorActivityNav = iter.Current;
                     String str_ActivityID = predecessorActivityNav.SelectSingleNode("ACTIVITYID").Value;
 
                     ActivityFilter oActFilter = new ActivityFilter(iter.Current.Value);
@@ -335,7 +335,7 @@ namespace Welbeza.ProcessManager
             iter = ProcessNav.Select("PROCESS_ACTIVITY/ACTIVITY");
             while (iter.MoveNext())
             {
-                transitionActivityNav = (XPathNavigator)iter.Current;
+                transitionActivityNav = iter.Current;
 
                 sbuilderUpdateXML.Append("<OPERATION>\r\n" +
 							                            "\t\t\t\t\t\t\t                            <OBJECTNAME>ENTITY</OBJECTNAME>\r\n" +
@@ -435,7 +435,7 @@ namespace Welbeza.ProcessManager
                 depActIter = transitionNav.Select(xPath);
                 while (depActIter.MoveNext())
                 {
-                    childActivityNav = (XPathNavigator)depActIter.Current;
+                    childActivityNav = depActIter.Current;
                     String actID = childActivityNav.SelectSingleNode("ACTIVITYID").Value;
 
                     ActivityFilter oActFilter = new ActivityFilter(depActIter.Current.Value);

@@ -151,7 +151,7 @@ namespace Welbeza.ProcessManager
             {
                 if (IsInputXMLCorrect) 
                 {
-                    NodeValue = ((XPathNavigator)InputXMLRootNode).SelectSingleNode("ACTIVITYID");
+                    NodeValue = InputXMLRootNode.SelectSingleNode("ACTIVITYID");
                     if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value)) 
                     {
                         // ACTIVITYID is copied only from the input. The definition never supplies
@@ -168,7 +168,7 @@ namespace Welbeza.ProcessManager
             // definition, then the literal "None" where a default exists.
             if (IsInputXMLActivityPresent && IsInputXMLCorrect != false)
             {
-                NodeValue = ((XPathNavigator)InputXMLRootNode).SelectSingleNode("ACTIVITYNAME");
+                NodeValue = InputXMLRootNode.SelectSingleNode("ACTIVITYNAME");
                 if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value)) 
                 {
                     ActivityXML_SB.AppendFormat( "<ACTIVITYNAME>{0}</ACTIVITYNAME>", ALCommon.TrimAndReplaceSpecialChars(NodeValue.Value));
@@ -202,7 +202,7 @@ namespace Welbeza.ProcessManager
             #region Prepare DESCRIPTION
             if (IsInputXMLActivityPresent && IsInputXMLCorrect != false) 
             {
-                NodeValue = ((XPathNavigator)InputXMLRootNode).SelectSingleNode("DESCRIPTION");
+                NodeValue = InputXMLRootNode.SelectSingleNode("DESCRIPTION");
                 if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value)) 
                 {
                         ActivityXML_SB.AppendFormat("<DESCRIPTION>{0}</DESCRIPTION>", ALCommon.TrimAndReplaceSpecialChars(NodeValue.Value)); ;
@@ -210,7 +210,7 @@ namespace Welbeza.ProcessManager
                 }
                 else 
                 {
-                    NodeValue = ((XPathNavigator)ActivityDefNode).SelectSingleNode("DESCRIPTION");
+                    NodeValue = ActivityDefNode.SelectSingleNode("DESCRIPTION");
                     if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value))
                     {
                         ActivityXML_SB.AppendFormat("<DESCRIPTION>{0}</DESCRIPTION>", ALCommon.TrimAndReplaceSpecialChars(NodeValue.Value)); ;
@@ -222,7 +222,7 @@ namespace Welbeza.ProcessManager
             }
             else
             {
-                NodeValue = ((XPathNavigator)ActivityDefNode).SelectSingleNode("DESCRIPTION");
+                NodeValue = ActivityDefNode.SelectSingleNode("DESCRIPTION");
                 if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value))
                 {
                     ActivityXML_SB.AppendFormat("<DESCRIPTION>{0}</DESCRIPTION>", ALCommon.TrimAndReplaceSpecialChars(NodeValue.Value)); ;
@@ -260,7 +260,7 @@ namespace Welbeza.ProcessManager
             #region Prepare STARTACTIVITY
             if (IsInputXMLActivityPresent && IsInputXMLCorrect != false) 
             {
-                NodeValue = ((XPathNavigator)InputXMLRootNode).SelectSingleNode("STARTACTIVITY");
+                NodeValue = InputXMLRootNode.SelectSingleNode("STARTACTIVITY");
                 if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value)) 
                 {
                     ActivityXML_SB.AppendFormat("<STARTACTIVITY>{0}</STARTACTIVITY>", NodeValue.Value);
@@ -274,7 +274,7 @@ namespace Welbeza.ProcessManager
                 }
                 else 
                 {
-                    NodeValue = ((XPathNavigator)ActivityDefNode).SelectSingleNode("STARTACTIVITY");
+                    NodeValue = ActivityDefNode.SelectSingleNode("STARTACTIVITY");
                     if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value)) 
                     {
                         ActivityXML_SB.AppendFormat("<STARTACTIVITY>{0}</STARTACTIVITY>", NodeValue.Value);
@@ -294,7 +294,7 @@ namespace Welbeza.ProcessManager
             }
             else 
             {
-                NodeValue = ((XPathNavigator)ActivityDefNode).SelectSingleNode("STARTACTIVITY");
+                NodeValue = ActivityDefNode.SelectSingleNode("STARTACTIVITY");
                 if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value))
                 {
                     ActivityXML_SB.AppendFormat("<STARTACTIVITY>{0}</STARTACTIVITY>", NodeValue.Value);
@@ -314,7 +314,7 @@ namespace Welbeza.ProcessManager
             #region Prepare ENDACTIVITY
             if (IsInputXMLActivityPresent && IsInputXMLCorrect != false) 
             {
-                NodeValue = ((XPathNavigator)InputXMLRootNode).SelectSingleNode("ENDACTIVITY");
+                NodeValue = InputXMLRootNode.SelectSingleNode("ENDACTIVITY");
                 if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value)) 
                 {
                     ActivityXML_SB.AppendFormat("<ENDACTIVITY>{0}</ENDACTIVITY>", NodeValue.Value);
@@ -327,7 +327,7 @@ namespace Welbeza.ProcessManager
                 }
                 else 
                 {
-                    NodeValue = ((XPathNavigator)ActivityDefNode).SelectSingleNode("ENDACTIVITY");
+                    NodeValue = ActivityDefNode.SelectSingleNode("ENDACTIVITY");
                     if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value)) 
                     {
                         ActivityXML_SB.AppendFormat("<ENDACTIVITY>{0}</ENDACTIVITY>", NodeValue.Value);
@@ -345,7 +345,7 @@ namespace Welbeza.ProcessManager
             }
             else 
             {
-                NodeValue = ((XPathNavigator)ActivityDefNode).SelectSingleNode("ENDACTIVITY");
+                NodeValue = ActivityDefNode.SelectSingleNode("ENDACTIVITY");
                 if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value))
                 {
                     ActivityXML_SB.AppendFormat("<ENDACTIVITY>{0}</ENDACTIVITY>", NodeValue.Value);
@@ -367,7 +367,7 @@ namespace Welbeza.ProcessManager
             // omitted.
             if (IsInputXMLActivityPresent && IsInputXMLCorrect != false) 
             {
-                NodeValue = ((XPathNavigator)InputXMLRootNode).SelectSingleNode("SEQUENCENUMBER");
+                NodeValue = InputXMLRootNode.SelectSingleNode("SEQUENCENUMBER");
                 if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value)) 
                 {
                     ActivityXML_SB.AppendFormat("<SEQUENCENUMBER>{0}</SEQUENCENUMBER>", NodeValue.Value);
@@ -375,7 +375,7 @@ namespace Welbeza.ProcessManager
                 }
                 else 
                 {
-                    NodeValue = ((XPathNavigator)ActivityDefNode).SelectSingleNode("SEQUENCENUMBER");
+                    NodeValue = ActivityDefNode.SelectSingleNode("SEQUENCENUMBER");
                     if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value)) 
                     {
                         ActivityXML_SB.AppendFormat("<SEQUENCENUMBER>{0}</SEQUENCENUMBER>", NodeValue.Value);
@@ -385,7 +385,7 @@ namespace Welbeza.ProcessManager
             }
             else 
             {
-                NodeValue = ((XPathNavigator)ActivityDefNode).SelectSingleNode("SEQUENCENUMBER");
+                NodeValue = ActivityDefNode.SelectSingleNode("SEQUENCENUMBER");
                 if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value)) 
                 {
                     ActivityXML_SB.AppendFormat("<SEQUENCENUMBER>{0}</SEQUENCENUMBER>", NodeValue.Value);
@@ -397,7 +397,7 @@ namespace Welbeza.ProcessManager
             #region Prepare DATE NODES
             if (IsInputXMLActivityPresent && IsInputXMLCorrect != false) 
             {
-                NodeValue = ((XPathNavigator)InputXMLRootNode).SelectSingleNode("STARTDATE");
+                NodeValue = InputXMLRootNode.SelectSingleNode("STARTDATE");
                 // An input STARTDATE with children must carry numeric YEAR, MONTH and DAY children
                 // that form a valid calendar date. Otherwise the conversion or the DateTime
                 // constructor throws.
@@ -579,7 +579,7 @@ namespace Welbeza.ProcessManager
                 }
                 else 
                 {
-                    NodeValue = ((XPathNavigator)ActivityDefNode).SelectSingleNode("ACTIVITYTYPE");
+                    NodeValue = ActivityDefNode.SelectSingleNode("ACTIVITYTYPE");
                     if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value)) 
                     {
                         ActivityType = NodeValue.Value;
@@ -595,7 +595,7 @@ namespace Welbeza.ProcessManager
             }
             else 
             {
-                NodeValue = ((XPathNavigator)ActivityDefNode).SelectSingleNode("ACTIVITYTYPE");
+                NodeValue = ActivityDefNode.SelectSingleNode("ACTIVITYTYPE");
                 if (NodeValue != null && !(String.IsNullOrEmpty(NodeValue.Value))) 
                 {
                     ActivityType = NodeValue.Value;
@@ -629,7 +629,7 @@ namespace Welbeza.ProcessManager
                     }
                     else 
                     {
-                        NodeValue = ((XPathNavigator)ActivityDefNode).SelectSingleNode("IMPLEMENTATIONTYPE");
+                        NodeValue = ActivityDefNode.SelectSingleNode("IMPLEMENTATIONTYPE");
                         if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value)) 
                         {
                             ImplementationType = NodeValue.Value;
@@ -645,7 +645,7 @@ namespace Welbeza.ProcessManager
                 }
                 else 
                 {
-                    NodeValue = ((XPathNavigator)ActivityDefNode).SelectSingleNode("IMPLEMENTATIONTYPE");
+                    NodeValue = ActivityDefNode.SelectSingleNode("IMPLEMENTATIONTYPE");
                     if (NodeValue != null && !(String.IsNullOrEmpty(NodeValue.Value))) 
                     {
                         ImplementationType = NodeValue.Value;
@@ -675,7 +675,7 @@ namespace Welbeza.ProcessManager
                         }
                         else 
                         {
-                            NodeValue = ((XPathNavigator)ActivityDefNode).SelectSingleNode("TASKTYPE");
+                            NodeValue = ActivityDefNode.SelectSingleNode("TASKTYPE");
                             if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value)) 
                             {
                                 ActivityXML_SB.AppendFormat("<TASKTYPE>{0}</TASKTYPE>", NodeValue.Value);
@@ -689,7 +689,7 @@ namespace Welbeza.ProcessManager
                     }
                     else 
                     {
-                        NodeValue = ((XPathNavigator)ActivityDefNode).SelectSingleNode("TASKTYPE");
+                        NodeValue = ActivityDefNode.SelectSingleNode("TASKTYPE");
                         if (NodeValue != null && !string.IsNullOrEmpty(NodeValue.Value)) 
                         {
                             ActivityXML_SB.AppendFormat("<TASKTYPE>{0}</TASKTYPE>", NodeValue.Value);
@@ -853,7 +853,7 @@ namespace Welbeza.ProcessManager
                 }
                 else if (!IsStartOrEndActivity)
                 {
-                    NodeValue = ((XPathNavigator)ActivityDefNode).SelectSingleNode("TASKTYPE");
+                    NodeValue = ActivityDefNode.SelectSingleNode("TASKTYPE");
                     if (NodeValue != null)
                         TaskType = NodeValue.Value;
 
@@ -1021,7 +1021,7 @@ namespace Welbeza.ProcessManager
             {
                 if (IsInputXMLCorrect && InputXMLRootNode.HasChildren) 
                 {
-                    NodeValue1 = ((XPathNavigator)InputXMLRootNode).SelectSingleNode("ACTIVITY_RESPONSE");
+                    NodeValue1 = InputXMLRootNode.SelectSingleNode("ACTIVITY_RESPONSE");
                     if (NodeValue1 != null) 
                     {
                         // Responses follow the same rule as contributors: update when stored,

@@ -88,7 +88,7 @@ namespace Welbeza.ProcessManager
 								if (CacheManager.IsCached(strTempCacheKey))
 								{
 									// Get the oldValue i.e. package definition name from the cache
-									strBeforeKey = ((object)CacheManager.GetCacheItem(strTempCacheKey)).ToString();
+									strBeforeKey = CacheManager.GetCacheItem(strTempCacheKey).ToString();
 									// Remove key-value relationship also.
 									CacheManager.RemoveCacheItem(strTempCacheKey);
 
@@ -311,12 +311,12 @@ namespace Welbeza.ProcessManager
 					else
 					{
 						// Get the PackageDefintionID from the package name key
-						xpdlKey = ((object)CacheManager.GetCacheItem(tempCacheKey)).ToString();
+						xpdlKey = CacheManager.GetCacheItem(tempCacheKey).ToString();
 						// And then cancatinate "_XPDL" to it
 						tempCacheKey = tenantID + "_" + xpdlKey + "_XPDL";
 					}
 					// When we get call from the Process Designer then xpdl details required to return.
-					xmlDocumentContents = ((object)CacheManager.GetCacheItem(tempCacheKey)).ToString();
+					xmlDocumentContents = CacheManager.GetCacheItem(tempCacheKey).ToString();
 					// The cache path returns OutputXML as null and parses a fresh document from
 					// the cached string, so callers never share a node between calls.
 					oOutputDoc.LoadXml(xmlDocumentContents);

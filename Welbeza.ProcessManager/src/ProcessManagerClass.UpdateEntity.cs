@@ -425,7 +425,7 @@ namespace Welbeza.ProcessManager
                         {
                             if (relDetailsTable.ContainsKey(node.Name))
                             {
-                                RelationshipDoc.LoadXml((string)relDetailsTable[node.Name].ToString());
+                                RelationshipDoc.LoadXml(relDetailsTable[node.Name].ToString());
                             }
                             else
                             {

@@ -382,7 +382,7 @@ namespace Welbeza.ProcessManager
 					xmlNavigator = xmlDocument.CreateNavigator();
 					// When the activity is not found the method returns null, the same value as
 					// success.
-					xmlNavigator = (XPathNavigator)xmlNavigator.SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY");
+					xmlNavigator = xmlNavigator.SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY");
 					if (xmlNavigator != null)
 					{
 						subFlowElement = xmlNavigator.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS");
@@ -561,7 +561,7 @@ namespace Welbeza.ProcessManager
 				{
 					xmlDocument = new XPathDocument(new StringReader(str_Result));
 					xmlNavigator = xmlDocument.CreateNavigator();
-					xmlNavigator = (XPathNavigator)xmlNavigator.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS");
+					xmlNavigator = xmlNavigator.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS");
 					if (xmlNavigator != null)
 					{
 						switch (str_PrevStatus.ToUpper())
