@@ -28,7 +28,7 @@ namespace Welbeza.ProcessManager
             XPathNavigator nav_TRFROMACT = null;
             XPathNavigator nav_TargetActivity = null;
             XPathNavigator nav_TARGETPROCESS = null;
-            bool blnPBF = false;
+            bool blnStartModeFound = false;
             string str_TOActivityID = null;
             string str_activityStatus = null;
             bool blnSubflowExists = false;
@@ -76,8 +76,8 @@ namespace Welbeza.ProcessManager
                         {
                             // str_startMode is filled here and read further down for this
                             // successor only; the activation loop re-reads it from the document.
-                            blnPBF = CheckActivityStartMode(nav_TRFROMACT.SelectSingleNode("TOACTIVITY/ACTIVITY"), out str_startMode);
-                            if (blnPBF == true)
+                            blnStartModeFound = CheckActivityStartMode(nav_TRFROMACT.SelectSingleNode("TOACTIVITY/ACTIVITY"), out str_startMode);
+                            if (blnStartModeFound == true)
                             {
                                 blnSubflowExists = false;
                                 //To check subflow is existed or not

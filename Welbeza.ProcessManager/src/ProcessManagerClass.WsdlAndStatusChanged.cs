@@ -31,8 +31,8 @@ namespace Welbeza.ProcessManager
 		{
 			// Convert.ToInt16 throws OverflowException for page numbers above 32767, and a page
 			// missing from the reader makes GetPageNRelease or GetPageSize fail.
-			int interval = Convert.ToInt16(o["PageNo"]);
-			Rectangle size = PdfReader.GetPageSize(reader.GetPageNRelease(interval));
+			int pageno = Convert.ToInt16(o["PageNo"]);
+			Rectangle size = PdfReader.GetPageSize(reader.GetPageNRelease(pageno));
 
 			float x = size.Width;
 			float y = size.Height;
@@ -40,8 +40,8 @@ namespace Welbeza.ProcessManager
 			// (llx, lly+height, llx+width, lly), e.g. x=10, y=20, w=30, h=40 gives (10, 60, 40,
 			// 20), and getBounds maps it onto the page using the page width and height.
 			Rectangle rect2 = new Rectangle(float.Parse(o["x"].ToString()), float.Parse(o["y"].ToString()) + float.Parse(o["height"].ToString()), float.Parse(o["x"].ToString()) + float.Parse(o["width"].ToString()), float.Parse(o["y"].ToString()));
-			Rectangle rect = getBounds(stamper, interval, x, y, rect2);
-			PdfContentByte over = stamper.GetOverContent(interval);
+			Rectangle rect = getBounds(stamper, pageno, x, y, rect2);
+			PdfContentByte over = stamper.GetOverContent(pageno);
 			System.Drawing.Color color = System.Drawing.Color.FromArgb(Convert.ToInt32(o["color"]));
 			PdfAnchorAnnotation annotation = new PdfAnchorAnnotation(stamper.Writer);
 			annotation.Rectangle = rect;
@@ -78,22 +78,22 @@ namespace Welbeza.ProcessManager
 			// The template becomes the normal appearance, so viewers draw this icon instead of a
 			// default one.
 			annotation.SetAppearance(PdfAnnotation.AppearanceNormal, radialCircle);
-            stamper.AddAnnotation(annotation, interval);
+            stamper.AddAnnotation(annotation, pageno);
 			// Only comments[0] fills the annotation itself; AddComments receives the full set.
-			AddComments(annotation, rect, comments, stamper, interval);
+			AddComments(annotation, rect, comments, stamper, pageno);
 		}
 
 
 		private void AddAreaAnnotation(Hashtable o, Hashtable comments, PdfStamper stamper, PdfReader reader)
 		{
-			int interval = Convert.ToInt16(o["PageNo"]);
-			Rectangle size = PdfReader.GetPageSize(reader.GetPageNRelease(interval));
+			int pageno = Convert.ToInt16(o["PageNo"]);
+			Rectangle size = PdfReader.GetPageSize(reader.GetPageNRelease(pageno));
 
 			float x = size.Width;
 			float y = size.Height;
 			Rectangle rect2 = new Rectangle(float.Parse(o["x"].ToString()), float.Parse(o["y"].ToString()) + float.Parse(o["height"].ToString()), float.Parse(o["x"].ToString()) + float.Parse(o["width"].ToString()), float.Parse(o["y"].ToString()));
-            Rectangle rect = getBounds(stamper, interval, x, y, rect2);
-            PdfContentByte canvas = stamper.GetOverContent(interval);
+            Rectangle rect = getBounds(stamper, pageno, x, y, rect2);
+            PdfContentByte canvas = stamper.GetOverContent(pageno);
             System.Drawing.Color color = System.Drawing.Color.FromArgb(Convert.ToInt32(o["color"]));
             canvas.SetRgbColorStroke(color.R, color.G, color.B);
             // Border 15 sets all four side flags (left, right, top, bottom) so the stroked box is
@@ -114,24 +114,24 @@ namespace Welbeza.ProcessManager
             annotation.Open = true;
 			string lastModified = Convert.ToString((comments[0] as Hashtable)["lastModified"]).Replace("GMT", "");
             annotation.DateTime = DateTime.ParseExact(lastModified, "ddd MMM dd HH:mm:ss zzzz yyyy",null);
-            stamper.AddAnnotation(annotation, interval);
-            AddComments(annotation, rect, comments, stamper, interval);
+            stamper.AddAnnotation(annotation, pageno);
+            AddComments(annotation, rect, comments, stamper, pageno);
         }
 
 
 		private void AddHighlightAnnotation(Hashtable o, Hashtable comments, PdfStamper stamper, PdfReader reader)
 		{
-			int interval = Convert.ToInt16(o["PageNo"]);
-			Rectangle size = PdfReader.GetPageSize(reader.GetPageNRelease(interval));
+			int pageno = Convert.ToInt16(o["PageNo"]);
+			Rectangle size = PdfReader.GetPageSize(reader.GetPageNRelease(pageno));
 
 			float x = size.Width;
 			float y = size.Height;
 			Rectangle rect2 = new Rectangle(float.Parse(o["x"].ToString()), float.Parse(o["y"].ToString()) + float.Parse(o["height"].ToString()), float.Parse(o["x"].ToString()) + float.Parse(o["width"].ToString()), float.Parse(o["y"].ToString()));
-			Rectangle rect = getBounds(stamper, interval, x, y, rect2);
+			Rectangle rect = getBounds(stamper, pageno, x, y, rect2);
 			// When "rectangles" is missing, is not an ArrayList or is empty, nothing is added and
 			// AddComments is not called.
 			ArrayList list = o["rectangles"] as ArrayList;
-			PdfContentByte over = stamper.GetOverContent(interval);
+			PdfContentByte over = stamper.GetOverContent(pageno);
 			System.Drawing.Color color = System.Drawing.Color.FromArgb(Convert.ToInt32(o["color"]));
 			PDF.PdfArray array = new PDF.PdfArray();
             if (list != null && list.Count > 0)
@@ -146,7 +146,7 @@ namespace Welbeza.ProcessManager
                 foreach (Hashtable hashtable in list)
                 {
                     Rectangle rectangle3 = new Rectangle(float.Parse(hashtable["x"].ToString()), float.Parse(hashtable["y"].ToString()) + float.Parse(hashtable["height"].ToString()), float.Parse(hashtable["x"].ToString()) + float.Parse(hashtable["width"].ToString()), float.Parse(hashtable["y"].ToString()));
-                    Rectangle rectangle4 = getBounds(stamper, interval, x, y, rectangle3);
+                    Rectangle rectangle4 = getBounds(stamper, pageno, x, y, rectangle3);
                     // Each text rectangle adds eight numbers in the order top-left, top-right,
                     // bottom-left, bottom-right; e.g. (10, 60, 40, 20) gives 10 60 40 60 10 20 40
                     // 20.
@@ -164,23 +164,23 @@ namespace Welbeza.ProcessManager
                 // QuadPoints sets the marked regions, while Rectangle keeps the outer box of the
                 // whole selection.
                 annotation.Put(PdfName.Quadpoints, array);
-                stamper.AddAnnotation(annotation, interval);
-                AddComments(annotation, rect, comments, stamper, interval);
+                stamper.AddAnnotation(annotation, pageno);
+                AddComments(annotation, rect, comments, stamper, pageno);
             }
 		}
 
 
 		private void AddStrikeoutAnnotation(Hashtable o, Hashtable comments, PdfStamper stamper, PdfReader reader)
 		{
-			int interval = Convert.ToInt16(o["PageNo"]);
-			Rectangle size = PdfReader.GetPageSize(reader.GetPageNRelease(interval));
+			int pageno = Convert.ToInt16(o["PageNo"]);
+			Rectangle size = PdfReader.GetPageSize(reader.GetPageNRelease(pageno));
 
 			float x = size.Width;
 			float y = size.Height;
 			Rectangle rect2 = new Rectangle(float.Parse(o["x"].ToString()), float.Parse(o["y"].ToString()) + float.Parse(o["height"].ToString()), float.Parse(o["x"].ToString()) + float.Parse(o["width"].ToString()), float.Parse(o["y"].ToString()));
-			Rectangle rect = getBounds(stamper, interval, x, y, rect2);
+			Rectangle rect = getBounds(stamper, pageno, x, y, rect2);
 			ArrayList list = o["rectangles"] as ArrayList;
-			PdfContentByte over = stamper.GetOverContent(interval);
+			PdfContentByte over = stamper.GetOverContent(pageno);
 			System.Drawing.Color color = System.Drawing.Color.FromArgb(Convert.ToInt32(o["color"]));
 			PDF.PdfArray array = new PDF.PdfArray();
             if (list != null && list.Count > 0)
@@ -195,7 +195,7 @@ namespace Welbeza.ProcessManager
                 foreach (Hashtable hashtable in list)
                 {
                     Rectangle rectangle3 = new Rectangle(float.Parse(hashtable["x"].ToString()), float.Parse(hashtable["y"].ToString()) + float.Parse(hashtable["height"].ToString()), float.Parse(hashtable["x"].ToString()) + float.Parse(hashtable["width"].ToString()), float.Parse(hashtable["y"].ToString()));
-                    Rectangle rectangle4 = getBounds(stamper, interval, x, y, rectangle3);
+                    Rectangle rectangle4 = getBounds(stamper, pageno, x, y, rectangle3);
                     // The same corner order as the highlight is used, so the strike line runs
                     // through the middle of each quad.
                     array.Add(new PdfNumber(rectangle4.GetLeft(0f)));
@@ -210,8 +210,8 @@ namespace Welbeza.ProcessManager
                 string lastModified = Convert.ToString((comments[0] as Hashtable)["lastModified"]).Replace("GMT", "");
                 annotation.DateTime = DateTime.ParseExact(lastModified, "ddd MMM dd HH:mm:ss zzzz yyyy",null);
                 annotation.Put(PdfName.Quadpoints, array);
-                stamper.AddAnnotation(annotation, interval);
-                AddComments(annotation, rect, comments, stamper, interval);
+                stamper.AddAnnotation(annotation, pageno);
+                AddComments(annotation, rect, comments, stamper, pageno);
             }
 		}
 
