@@ -290,8 +290,7 @@ namespace Welbeza.ProcessManager
                                             </TARGETENTITY>
                                         </SEARCH>");
 
-                OMInterface objOInt1 = new OMInterface(UserID, CurrentLanguage, TenantName);
-                retXML = objOInt1.GetHierarchialData(strAPQuery.ToString(), ref strInputXML);
+                retXML = new OMInterface(UserID, CurrentLanguage, TenantName).GetHierarchialData(strAPQuery.ToString(), ref strInputXML);
                 // GetHierarchialData returns non-null only on failure. The data itself comes back
                 // through strInputXML, so a null result with a null strInputXML falls through and
                 // returns null.

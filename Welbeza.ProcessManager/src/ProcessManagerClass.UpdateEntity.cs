@@ -623,8 +623,7 @@ namespace Welbeza.ProcessManager
 				// The Queue enumerates in insertion order, so the array keeps the breadth-first
 				// order.
 				ActivityArray = (System.Collections.Queue)ActivityNeeded.Clone();
-				int length = ActivityArray.Count;
-				tempArray = new string[length];
+				tempArray = new string[ActivityArray.Count];
 				ActivityArray.CopyTo(tempArray, 0);
 				return tempArray;
 			}

@@ -404,8 +404,7 @@ namespace Welbeza.ProcessManager
 
             XML_ResponseXML = null;
 
-            ulong str_SessionIDAsULong = SessionID;
-            objALSOAP = new ALSOAPClass(str_SessionIDAsULong.ToString(), this.UserID.ToString(), this.TenantName, this.CurrentLanguage, "ProcessManager");
+            objALSOAP = new ALSOAPClass(SessionID.ToString(), this.UserID.ToString(), this.TenantName, this.CurrentLanguage, "ProcessManager");
 
             /// Get Port Name
             navPath = nav_Activity.SelectSingleNode("ACTIVITY_WEBSERVICE/WEBSERVICEINFO/PORTNAME");
