@@ -13,7 +13,7 @@ namespace PelneVan {
             }
         }
         public const double CONST_DEFAULT_TIMER_INTERVAL=5;
-        System.Timers.Timer testTimer = new System.Timers.Timer ();
+        System.Timers.Timer processingTimer = new System.Timers.Timer ();
         private static readonly ILog log = LogManager.GetLogger ("Service");
         private bool IsProcessingOngoing;
         private double TimerInterval;
@@ -38,10 +38,10 @@ namespace PelneVan {
                 }
 
                 // Timer configuration for the schedule asynchronous tass execution 
-                testTimer.Enabled = true;
+                processingTimer.Enabled = true;
                 // Minutes become milliseconds, so the default 5 gives 5*60*1000 = 300000.
-                testTimer.Interval = ((int)(TimerInterval*60*1000));
-                testTimer.Elapsed += new System.Timers.ElapsedEventHandler(testTimer_Elapsed);
+                processingTimer.Interval = ((int)(TimerInterval*60*1000));
+                processingTimer.Elapsed += new System.Timers.ElapsedEventHandler(processingTimer_Elapsed);
                 log.Info ("OnStartTimer. Interval = " + TimerInterval);
 
             } catch (Exception ex) {
@@ -50,7 +50,7 @@ namespace PelneVan {
         }
 
         // Timer method for asynchronous call of the execution tasks
-        private void testTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e) {
+        private void processingTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e) {
             log.Info ("Timer Event Occurred");
             // The timer keeps raising Elapsed while a run is still working, so a tick that arrives
             // during a run is skipped instead of starting a second run.
@@ -64,8 +64,8 @@ namespace PelneVan {
             try {
 
                 try {
-                    TextCatalogerManager testRun = new TextCatalogerManager ();
-                    testRun.ProcessSearchableFilesForAllTenants ();
+                    TextCatalogerManager textCatalogerManager = new TextCatalogerManager ();
+                    textCatalogerManager.ProcessSearchableFilesForAllTenants ();
 
                     log.Info ("Processing Ended for Timer Event");
 

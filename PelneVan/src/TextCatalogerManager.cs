@@ -731,13 +731,13 @@ namespace PelneVan
                 //Extract Path from String
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(strGetFileXML);
-                XmlNode orderNode = null;
+                XmlNode pathNode = null;
                 // GetFile updates strGetFileXML through its ref parameter, and the local path is
                 // read from the PATH node of that updated XML.
-                orderNode = doc.SelectSingleNode("FILESYSTEM/FILE/PATH");
-                if (orderNode != null)
+                pathNode = doc.SelectSingleNode("FILESYSTEM/FILE/PATH");
+                if (pathNode != null)
                 {
-                    CompleteFilePath = orderNode.InnerText;
+                    CompleteFilePath = pathNode.InnerText;
                     return null;
                 }
                 else
@@ -879,14 +879,14 @@ namespace PelneVan
 
         private bool IsFullTextSearchSupported(string tName)
         {   
-            string IsTeradataDB=null;
+            string DatabaseType=null;
                  
             Welbeza.WebServices.ALInfrastructureWS.InfrastructureService InfraWS = new Welbeza.WebServices.ALInfrastructureWS.InfrastructureService();            
-            InfraWS.GetTenantSetting(tName, "CONFIGURATION/DATABASE/DATABASETYPE", ref IsTeradataDB);            
+            InfraWS.GetTenantSetting(tName, "CONFIGURATION/DATABASE/DATABASETYPE", ref DatabaseType);            
 
             // The database type is compared without regard to case. Any type other than TERADATA
             // counts as supporting full-text search.
-            if(IsTeradataDB.ToUpper() == "TERADATA")
+            if(DatabaseType.ToUpper() == "TERADATA")
             {
                return false;
             }
@@ -969,9 +969,9 @@ namespace PelneVan
 
         public ALServiceHeader RequestHeader;
 
-        public ImpersonateAdmin(string tempTenant, string tImpersonationToken)
+        public ImpersonateAdmin(string tTenantName, string tImpersonationToken)
         {
-            TenantName = tempTenant;
+            TenantName = tTenantName;
             ImpersonationToken = tImpersonationToken;
         }
 
