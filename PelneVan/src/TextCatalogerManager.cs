@@ -138,7 +138,7 @@ namespace PelneVan
                 string[] Tenants = strTenants.Split(',');
                 // getAllTenants ends every name with a comma, so the split leaves one empty last
                 // entry that is skipped. For example, "A,B," splits to ["A","B",""] and len is 2.
-                int len = Convert.ToInt32(Tenants.Length - 1);
+                int len = Tenants.Length - 1;
                 for (int i = 0; i < len; i++)
                 {
                     String TenantName = Tenants[i];
