@@ -63,16 +63,16 @@ namespace Welbeza.QueueComponents
         private void ProcesInputXML(XPathNavigator xpNav_InputXML)
         {
             string processid = null;
-            string event_1 = null;
+            string eventName = null;
             string Webdavloc = null;
             string err_appMsg = null;
 
             try
             {
-                event_1 = xpNav_InputXML.SelectSingleNode("EVENT").Value;
+                eventName = xpNav_InputXML.SelectSingleNode("EVENT").Value;
                 // Event names are compared case-insensitively; unknown events are ignored without
                 // logging.
-                switch (event_1.ToUpper())
+                switch (eventName.ToUpper())
                 {
                     case "CLEAR_WEBDAV_LOCATION":
                         processid = xpNav_InputXML.SelectSingleNode("PROCESSID").Value;
