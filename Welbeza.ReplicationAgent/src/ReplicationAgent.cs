@@ -230,7 +230,7 @@ namespace Welbeza.ReplicationAgent
             string inputXML = null;
             objStrBldrGetFile = new StringBuilder(100);
 
-            objReplicationServer = new FileTransferInfrastructure((string)null, (string)null, (string)null, (string)null);
+            objReplicationServer = new FileTransferInfrastructure(null, null, null, null);
             objReplicationServer.FileTransferServiceName = System.Configuration.ConfigurationManager.AppSettings["ReplicationServerMachineFileTransferUrl"].ToString();
             objStrBldrGetFile.Append("<FILECOLLECTION>");
             objStrBldrGetFile.Append(@"<FILE>");
