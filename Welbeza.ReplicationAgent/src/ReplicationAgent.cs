@@ -226,7 +226,6 @@ namespace Welbeza.ReplicationAgent
         {
             FileTransferInfrastructure objReplicationServer = null;
             StringBuilder objStrBldrGetFile = null;
-            string sRetValue = null;
             string inputXML = null;
             objStrBldrGetFile = new StringBuilder(100);
 
@@ -241,8 +240,7 @@ namespace Welbeza.ReplicationAgent
             objStrBldrGetFile.Append("</FILECOLLECTION>");
             inputXML = objStrBldrGetFile.Replace("$FILENAME$", System.Security.SecurityElement.Escape(ActualName)).Replace("$SOURCEPATH$", System.Security.SecurityElement.Escape(PathonServer)).Replace("$DESTPATH$", System.Security.SecurityElement.Escape(DestinationPath)).ToString();
 
-            sRetValue = objReplicationServer.GetFile(ref inputXML);
-            return sRetValue;
+            return objReplicationServer.GetFile(ref inputXML);
 
         }
 
