@@ -2382,7 +2382,7 @@ namespace Welbeza.MediaProcessors
             string FileNode = null;
             XmlNode FileNode2 = null;
             XmlDocument XmlDoc2 = null;
-            string TustVal = null;
+            string SaveFileError = null;
             StringBuilder sb_ErrorMessage = null;
 
             XmlNode TempNode;
@@ -2409,7 +2409,7 @@ namespace Welbeza.MediaProcessors
                     FileNode2.InnerXml = TempNode.OuterXml;
 
                     FileNode = FileNode2.OuterXml;
-                    if ((TustVal = FileTransferInfrastructureObj.SaveFile(ref FileNode)) == null)
+                    if ((SaveFileError = FileTransferInfrastructureObj.SaveFile(ref FileNode)) == null)
                     {
                         FileNode2.InnerXml = FileNode;
                         AssetRenditionNode.SelectSingleNode("FILESYSTEM").InnerXml = FileNode2.SelectSingleNode("FILECOLLECTION").InnerXml;
@@ -2425,7 +2425,7 @@ namespace Welbeza.MediaProcessors
 
                         // Set error code
                         LogError("CATALOGJOBPROCESSOR_JOBHANDLER_FAILEDTOTRANSFERFILE"
-                            , sb_ErrorMessage.ToString(), TustVal, strdict_AdditionalInfo, ErrorType.ERROR);
+                            , sb_ErrorMessage.ToString(), SaveFileError, strdict_AdditionalInfo, ErrorType.ERROR);
                     }
                 }
 
@@ -2773,7 +2773,7 @@ namespace Welbeza.MediaProcessors
             string ProcessingStatus = null;
 
             string str_Error = null;
-            bool Iocp = false;
+            bool AllAssetsProcessed = false;
             bool Issuccess = false;
             string AssetCountString = "";
             int ToTalAssetCount = 0;
@@ -2810,7 +2810,7 @@ namespace Welbeza.MediaProcessors
 
                     if (AssetCount == ToTalAssetCount)
                     {
-                        Iocp = true;
+                        AllAssetsProcessed = true;
                         IsJobProcessingComplete = true;
 
                         CatalogJobProcessingDetails_List = JobNode.SelectNodes("CATALOGJOB_PROCESSINGDETAILS/CATALOGJOBDETAILS[PROCESSINGSTATUS='Error']");
@@ -2842,7 +2842,7 @@ namespace Welbeza.MediaProcessors
                             return false;
                         }
                         //Invoke plugin  on Job is over .This plug-in is called on Processing End i.e. both after job is success or failure has occured
-                        if (Iocp)
+                        if (AllAssetsProcessed)
                         {
                             InvokePlugin("JOBPROCESSINGEND", CatalogerContextObj);
                         }
@@ -2860,7 +2860,7 @@ namespace Welbeza.MediaProcessors
             {
                 try
                 {
-                    if (Iocp)
+                    if (AllAssetsProcessed)
                     {
                         bool JobFailed = false;
                         if (Issuccess == false)
@@ -3478,7 +3478,7 @@ namespace Welbeza.MediaProcessors
         {
             string outData = null;
             XmlDocument xDoc = null;
-            XmlNode temp = null;
+            XmlNode UserCATPreferencesNode = null;
             
             string ErrorString = null;
             StringBuilder ErrorMessage = null;
@@ -3497,59 +3497,59 @@ namespace Welbeza.MediaProcessors
                 {
                     xDoc = new XmlDocument();
                     xDoc.LoadXml(outData);
-                    temp = xDoc.SelectSingleNode("//USER_DAMPERSONALISATION/USERDAMPERSONALIZATION/CONFIGURATIONXML/APPLICATIONSETTINGS/CATALOGERPREFERENCES");
+                    UserCATPreferencesNode = xDoc.SelectSingleNode("//USER_DAMPERSONALISATION/USERDAMPERSONALIZATION/CONFIGURATIONXML/APPLICATIONSETTINGS/CATALOGERPREFERENCES");
 
-                    if (temp != null)
+                    if (UserCATPreferencesNode != null)
                     {
-                        if (temp.SelectSingleNode("PREVIEWHEIGHT") != null)
-                            CatalogerContextObj.UserPreferencesObj.PreviewHeight = System.Convert.ToInt32(temp.SelectSingleNode("PREVIEWHEIGHT").InnerText);
+                        if (UserCATPreferencesNode.SelectSingleNode("PREVIEWHEIGHT") != null)
+                            CatalogerContextObj.UserPreferencesObj.PreviewHeight = System.Convert.ToInt32(UserCATPreferencesNode.SelectSingleNode("PREVIEWHEIGHT").InnerText);
                         else
                             CatalogerContextObj.UserPreferencesObj.PreviewHeight = 768;
 
-                        if (temp.SelectSingleNode("PREVIEWWIDTH") != null)
-                            CatalogerContextObj.UserPreferencesObj.PreviewWidth = System.Convert.ToInt32(temp.SelectSingleNode("PREVIEWWIDTH").InnerText);
+                        if (UserCATPreferencesNode.SelectSingleNode("PREVIEWWIDTH") != null)
+                            CatalogerContextObj.UserPreferencesObj.PreviewWidth = System.Convert.ToInt32(UserCATPreferencesNode.SelectSingleNode("PREVIEWWIDTH").InnerText);
                         else
                             CatalogerContextObj.UserPreferencesObj.PreviewWidth = 1024;
 
-                        if (temp.SelectSingleNode("PREVIEWDEPTH") != null)
-                            CatalogerContextObj.UserPreferencesObj.PreviewDepth = System.Convert.ToInt32(temp.SelectSingleNode("PREVIEWDEPTH").InnerText);
+                        if (UserCATPreferencesNode.SelectSingleNode("PREVIEWDEPTH") != null)
+                            CatalogerContextObj.UserPreferencesObj.PreviewDepth = System.Convert.ToInt32(UserCATPreferencesNode.SelectSingleNode("PREVIEWDEPTH").InnerText);
                         else
                             CatalogerContextObj.UserPreferencesObj.PreviewDepth = 24;
 
-                        if (temp.SelectSingleNode("PREVIEWDPI") != null)
-                            CatalogerContextObj.UserPreferencesObj.PreviewDPI = System.Convert.ToInt32(temp.SelectSingleNode("PREVIEWDPI").InnerText);
+                        if (UserCATPreferencesNode.SelectSingleNode("PREVIEWDPI") != null)
+                            CatalogerContextObj.UserPreferencesObj.PreviewDPI = System.Convert.ToInt32(UserCATPreferencesNode.SelectSingleNode("PREVIEWDPI").InnerText);
                         else
                             CatalogerContextObj.UserPreferencesObj.PreviewDPI = 72;
                         
-                        if (temp.SelectSingleNode("THUMBNAILHEIGHT") != null)
-                            CatalogerContextObj.UserPreferencesObj.ThumbnailHeight= System.Convert.ToInt32(temp.SelectSingleNode("THUMBNAILHEIGHT").InnerText);
+                        if (UserCATPreferencesNode.SelectSingleNode("THUMBNAILHEIGHT") != null)
+                            CatalogerContextObj.UserPreferencesObj.ThumbnailHeight= System.Convert.ToInt32(UserCATPreferencesNode.SelectSingleNode("THUMBNAILHEIGHT").InnerText);
                         else
                             CatalogerContextObj.UserPreferencesObj.ThumbnailHeight = 125;
 
-                        if (temp.SelectSingleNode("THUMBNAILWIDTH") != null)
-                            CatalogerContextObj.UserPreferencesObj.ThumbnailWidth= System.Convert.ToInt32(temp.SelectSingleNode("THUMBNAILWIDTH").InnerText);
+                        if (UserCATPreferencesNode.SelectSingleNode("THUMBNAILWIDTH") != null)
+                            CatalogerContextObj.UserPreferencesObj.ThumbnailWidth= System.Convert.ToInt32(UserCATPreferencesNode.SelectSingleNode("THUMBNAILWIDTH").InnerText);
                         else
                             CatalogerContextObj.UserPreferencesObj.ThumbnailWidth = 125;
 
-                        if (temp.SelectSingleNode("THUMBNAILDEPTH") != null)
-                            CatalogerContextObj.UserPreferencesObj.ThumbnailDepth= System.Convert.ToInt32(temp.SelectSingleNode("THUMBNAILDEPTH").InnerText);
+                        if (UserCATPreferencesNode.SelectSingleNode("THUMBNAILDEPTH") != null)
+                            CatalogerContextObj.UserPreferencesObj.ThumbnailDepth= System.Convert.ToInt32(UserCATPreferencesNode.SelectSingleNode("THUMBNAILDEPTH").InnerText);
                         else
                             CatalogerContextObj.UserPreferencesObj.ThumbnailDepth = 24;
 
 
-                        if (temp.SelectSingleNode("THUMBNAILQUALITY") != null)
-                            CatalogerContextObj.UserPreferencesObj.ThumbnailQuality= System.Convert.ToInt32(temp.SelectSingleNode("THUMBNAILQUALITY").InnerText);
+                        if (UserCATPreferencesNode.SelectSingleNode("THUMBNAILQUALITY") != null)
+                            CatalogerContextObj.UserPreferencesObj.ThumbnailQuality= System.Convert.ToInt32(UserCATPreferencesNode.SelectSingleNode("THUMBNAILQUALITY").InnerText);
                         else
                             CatalogerContextObj.UserPreferencesObj.ThumbnailQuality = 75;
 
-                        if (temp.SelectSingleNode("THUMBNAILDPI") != null)
-                            CatalogerContextObj.UserPreferencesObj.ThumbnailDPI= System.Convert.ToInt32(temp.SelectSingleNode("THUMBNAILDPI").InnerText);
+                        if (UserCATPreferencesNode.SelectSingleNode("THUMBNAILDPI") != null)
+                            CatalogerContextObj.UserPreferencesObj.ThumbnailDPI= System.Convert.ToInt32(UserCATPreferencesNode.SelectSingleNode("THUMBNAILDPI").InnerText);
                         else
                             CatalogerContextObj.UserPreferencesObj.ThumbnailDPI = 72;
 
-                        if (temp.SelectSingleNode("EMAILNOTIFICATION") != null)
+                        if (UserCATPreferencesNode.SelectSingleNode("EMAILNOTIFICATION") != null)
                         {
-                            switch (temp.SelectSingleNode("EMAILNOTIFICATION").InnerText)
+                            switch (UserCATPreferencesNode.SelectSingleNode("EMAILNOTIFICATION").InnerText)
                             {
                                 case "NEVER":
                                     UserNotificationPref.SendMailSettings = MailSettings.NEVER;
@@ -3569,9 +3569,9 @@ namespace Welbeza.MediaProcessors
                             }
                         }
 
-                        if (temp.SelectSingleNode("EMAILADDRESS") != null)
+                        if (UserCATPreferencesNode.SelectSingleNode("EMAILADDRESS") != null)
                         {
-                            UserNotificationPref.SendMailTo = temp.SelectSingleNode("EMAILADDRESS").InnerText;
+                            UserNotificationPref.SendMailTo = UserCATPreferencesNode.SelectSingleNode("EMAILADDRESS").InnerText;
                         }
 
                     }                    
@@ -3782,8 +3782,8 @@ namespace Welbeza.MediaProcessors
         {
             Assembly AssemblyObj = null;
             Type[] TypeArray = null;
-            Type T1 = null;
-            object obj1 = null;
+            Type PluginType = null;
+            object PluginObj = null;
 
             XPathNavigator CatalogerPluginsXpNav = null;
             XPathNodeIterator CodePointNodes = null;
@@ -3826,16 +3826,16 @@ namespace Welbeza.MediaProcessors
                             {
                                 if (T.Name.ToUpper() == TypeName.ToUpper())
                                 {
-                                    T1 = T;
+                                    PluginType = T;
                                     break;
                                 }
                             }
 
-                            if (T1 != null)
+                            if (PluginType != null)
                             {
-                                obj1 = Activator.CreateInstance(T1);
-                                obj1.GetType().InvokeMember(MethodToInvoke, BindingFlags.InvokeMethod,
-                                                    null, obj1, new object[] { CodePoint, CatalogerContextObj });                                                
+                                PluginObj = Activator.CreateInstance(PluginType);
+                                PluginObj.GetType().InvokeMember(MethodToInvoke, BindingFlags.InvokeMethod,
+                                                    null, PluginObj, new object[] { CodePoint, CatalogerContextObj });                                                
                             }
                         }
                     }
