@@ -177,17 +177,17 @@ namespace Welbeza.MediaProcessors
                 bMediaRequestNodeInserted = true;
 
             }
-            catch (System.Threading.ThreadAbortException SAEx)
+            catch (System.Threading.ThreadAbortException ThreadAbortEx)
             {
-                AppendToClientLog("Start of thread abort exception in ProcessMessage - " + SAEx.Message, ThreadObj);
+                AppendToClientLog("Start of thread abort exception in ProcessMessage - " + ThreadAbortEx.Message, ThreadObj);
 
-                ThreadObj.ErrorXML = "<MESSAGE>" + SAEx.Message.ToString() + "</MESSAGE>";
+                ThreadObj.ErrorXML = "<MESSAGE>" + ThreadAbortEx.Message.ToString() + "</MESSAGE>";
                 ThreadObj.ErrorXML += "<ERRORTYPE>EXCEPTION</ERRORTYPE>";
-                ThreadObj.ErrorXML += "<ERRORDETAILS>" + SAEx.StackTrace + "</ERRORDETAILS>";
+                ThreadObj.ErrorXML += "<ERRORDETAILS>" + ThreadAbortEx.StackTrace + "</ERRORDETAILS>";
 
                 UpdateRequestXML("ERROR", xpNav_MediaRequest, ThreadObj, str_DAMJobId);
 
-                AppendToClientLog("After UpdateRequestXML of Thread abort exception in ProcessMessage - " + SAEx.Message, ThreadObj);
+                AppendToClientLog("After UpdateRequestXML of Thread abort exception in ProcessMessage - " + ThreadAbortEx.Message, ThreadObj);
 
                 ThreadObj.IsExceptionOccured = true;
 
@@ -199,11 +199,11 @@ namespace Welbeza.MediaProcessors
                     bMediaRequestNodeInserted = true;
                 }
 
-                AppendToClientLog("After AddMediaProcessorLog/UpdateMediaProcessorLog of Thread abort exception in ProcessMessage - " + SAEx.Message, ThreadObj);
+                AppendToClientLog("After AddMediaProcessorLog/UpdateMediaProcessorLog of Thread abort exception in ProcessMessage - " + ThreadAbortEx.Message, ThreadObj);
 
-                ReportErrorInEventViewer(SAEx, MediaRequestXML);
+                ReportErrorInEventViewer(ThreadAbortEx, MediaRequestXML);
 
-                AppendToClientLog("After ReportErrorInEventViewer of Thread abort exception in ProcessMessage - " + SAEx.Message, ThreadObj);
+                AppendToClientLog("After ReportErrorInEventViewer of Thread abort exception in ProcessMessage - " + ThreadAbortEx.Message, ThreadObj);
             }
             catch (Exception e)
             {
@@ -1855,11 +1855,11 @@ namespace Welbeza.MediaProcessors
 
         private string getUniqueFileName(string DestPath, string FileName)
         {
-            bool bUnique = true;
+            bool bNotUnique = true;
             int i = 1;
             string name;
             string extn;
-            string temp = "";
+            string candidateName = "";
             if (FileName.Contains("."))
             {
                 name = FileName.Substring(0, FileName.LastIndexOf('.'));
@@ -1871,14 +1871,14 @@ namespace Welbeza.MediaProcessors
                 extn = "";
             }
 
-            while (bUnique)
+            while (bNotUnique)
             {
-                temp = name + '(' + i + ')' + extn;
-                if (!File.Exists(Path.Combine(DestPath, temp)))
-                    bUnique = false;
+                candidateName = name + '(' + i + ')' + extn;
+                if (!File.Exists(Path.Combine(DestPath, candidateName)))
+                    bNotUnique = false;
                 i++;
             }
-            return temp;
+            return candidateName;
         }
 
         #endregion
