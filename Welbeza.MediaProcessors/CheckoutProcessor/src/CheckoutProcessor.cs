@@ -1596,7 +1596,7 @@ namespace Welbeza.MediaProcessors
         public string GetFormattedDownloadedTime(long DownloadTime, string TenantName)
         {
             StringBuilder strb_DownloadTime = null;
-            TimeSpan ts = new TimeSpan(10000000 * DownloadTime);
+            TimeSpan ts = new TimeSpan(TimeSpan.TicksPerSecond * DownloadTime);
             strb_DownloadTime = new StringBuilder(100);
             return strb_DownloadTime.ToString();
         }
