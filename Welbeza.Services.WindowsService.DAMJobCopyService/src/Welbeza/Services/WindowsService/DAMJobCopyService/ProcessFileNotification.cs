@@ -990,11 +990,11 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
         private DAMJobCopyErrorCodes ValidateJobPath()
         {
             string[] strArray;
-            string[] strArray_456;
-            string myFilePath;
+            string[] strArray_MountPoint;
+            string JobFolderPath;
             int retryCount = 0;
             int retryTimeinterval = 0;
-            StringBuilder sbPathCheckProgram = null;
+            StringBuilder sbMountPoint = null;
             StringBuilder sbLogMessage = null;
             String XML = null;
             XPathNavigator Nav_UserRoot;
@@ -1005,43 +1005,43 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
             {
                 sbLogMessage = new StringBuilder();
                 OriginalsPath = new StringBuilder();
-                sbPathCheckProgram = new StringBuilder();
+                sbMountPoint = new StringBuilder();
                 CatalogerJobPath = new StringBuilder();
-                // myFilePath is the job folder, i.e. FilePath up to its last backslash.
-                myFilePath = FilePath.Substring(0, FilePath.LastIndexOf("\\"));
+                // JobFolderPath is the job folder, i.e. FilePath up to its last backslash.
+                JobFolderPath = FilePath.Substring(0, FilePath.LastIndexOf("\\"));
 
-                sbPathCheckProgram = new StringBuilder();
+                sbMountPoint = new StringBuilder();
                 // The mount point is normalised to end with one backslash so the split below
                 // removes it whole. For example, "X:\Drop" becomes "X:\Drop\".
                 if (TenantInfoObj.ExternalMountPoint.LastIndexOf("\\") == (TenantInfoObj.ExternalMountPoint.Length - 1))
                 {
-                    sbPathCheckProgram.AppendFormat(@"{0}", TenantInfoObj.ExternalMountPoint);
+                    sbMountPoint.AppendFormat(@"{0}", TenantInfoObj.ExternalMountPoint);
                 }
                 else
                 {
-                    sbPathCheckProgram.AppendFormat(@"{0}\", TenantInfoObj.ExternalMountPoint);
+                    sbMountPoint.AppendFormat(@"{0}\", TenantInfoObj.ExternalMountPoint);
                 }
-                strArray_456 = new string[1];   
-                strArray_456[0] = sbPathCheckProgram.ToString();
+                strArray_MountPoint = new string[1];   
+                strArray_MountPoint[0] = sbMountPoint.ToString();
 
                 // Worked example: FilePath "X:\Drop\vendorA\Job1\AssetInfo.xml" leaves strArray[0]
                 // = "vendorA\Job1\AssetInfo.xml". If FilePath does not start with the mount point,
                 // the whole path stays in strArray[0].
-                strArray = FilePath.Split(strArray_456, StringSplitOptions.RemoveEmptyEntries);
+                strArray = FilePath.Split(strArray_MountPoint, StringSplitOptions.RemoveEmptyEntries);
 
-                String MsgQueueDetails = strArray[0];
+                String PathUnderMountPoint = strArray[0];
 
                 // LoginName is the first folder under the mount point ("vendorA" in the example).
                 // An empty name means the file sat directly under a second backslash.
-                LoginName = MsgQueueDetails.Substring(0, MsgQueueDetails.IndexOf("\\"));
+                LoginName = PathUnderMountPoint.Substring(0, PathUnderMountPoint.IndexOf("\\"));
 
-                string UserFolderStructure = MsgQueueDetails.Remove(0, MsgQueueDetails.IndexOf("\\") + 1);
+                string UserFolderStructure = PathUnderMountPoint.Remove(0, PathUnderMountPoint.IndexOf("\\") + 1);
                 if (String.IsNullOrEmpty(LoginName))
                 {
                     sbLogMessage.Remove(0, sbLogMessage.Length);
-                    sbLogMessage.AppendFormat("User folder found under the Mount Point Named {0}", MsgQueueDetails);
+                    sbLogMessage.AppendFormat("User folder found under the Mount Point Named {0}", PathUnderMountPoint);
                     strdict_AdditionalInfo.Clear();
-                    strdict_AdditionalInfo.Add("MOUNTPOINT", MsgQueueDetails);
+                    strdict_AdditionalInfo.Add("MOUNTPOINT", PathUnderMountPoint);
                     LogError("DAMJOBCOPY_FWPROCESSOR_INVALIDUSER", sbLogMessage.ToString(), null,
                                 ErrorType.ERROR, strdict_AdditionalInfo);
                     return DAMJobCopyErrorCodes.ERROR;
@@ -1158,7 +1158,7 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
                     return DAMJobCopyErrorCodes.ERROR;
                 }
 
-                this.OriginalsPath.AppendFormat(@"{0}\{1}", myFilePath, "Originals");
+                this.OriginalsPath.AppendFormat(@"{0}\{1}", JobFolderPath, "Originals");
                 this.FileNotificationNode.SelectSingleNode("ORIGINALPATH").InnerText = this.OriginalsPath.ToString();
                 if (this.UpdateFileNotification(ref this.ErrorXML) != DAMJobCopyErrorCodes.OK)
                 {
@@ -1183,7 +1183,7 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
                         return DAMJobCopyErrorCodes.ERROR;
                     }
                 }
-                this.CatalogerJobPath.Append(myFilePath);
+                this.CatalogerJobPath.Append(JobFolderPath);
                 // COULDNOTOPENASSETINFO covers a missing or locked asset-info file, which may
                 // still be arriving, so only that code is retried. Any other error ends the
                 // validation at once.
