@@ -891,7 +891,6 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
             string ReqXml = null;
             StringBuilder sbLogMessage = null;
             StringBuilder sb_DeleteXML = null;
-            string Ts_DeleteXML = null;
             XPathDocument FileNotificationXmlObj = null;
             XPathNavigator FileNotificationNav = null;
             try
@@ -904,8 +903,7 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
                 sbLogMessage.Append("<FILENOTIFICATIONCOLLECTION><FILENOTIFICATION>");
                 sbLogMessage.AppendFormat("<NOTIFICATIONID>{0}</NOTIFICATIONID>", FileNotificationNav.SelectSingleNode("FILENOTIFICATION/NOTIFICATIONID").Value);
                 sbLogMessage.Append("</FILENOTIFICATION></FILENOTIFICATIONCOLLECTION>");
-                Ts_DeleteXML = sbLogMessage.ToString();
-                ErrorXml = DAMWSObj.DeleteFileNotificationJobs(Ts_DeleteXML);
+                ErrorXml = DAMWSObj.DeleteFileNotificationJobs(sbLogMessage.ToString());
                 if (ErrorXml != null)
                 {
                     return DAMJobCopyErrorCodes.ERROR;
