@@ -47,8 +47,8 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
 
         ServiceControllerStandIn.ServiceController ServiceControllerObj;
         public EventLog EventLogObj;
-        Welbeza.WebServices.ALInfrastructureWS.ALServiceHeader RequestHeader2;
-        Welbeza.WebServices.ALDAMWS.ALServiceHeader RequestHeader1;
+        Welbeza.WebServices.ALInfrastructureWS.ALServiceHeader InfraWSRequestHeader;
+        Welbeza.WebServices.ALDAMWS.ALServiceHeader DAMWSRequestHeader;
         #endregion
 
         #region Methods
@@ -57,13 +57,13 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
         /// </summary>
         public FWProcessor()
         {
-            RequestHeader1= new Welbeza.WebServices.ALDAMWS.ALServiceHeader();
+            DAMWSRequestHeader= new Welbeza.WebServices.ALDAMWS.ALServiceHeader();
             DAMWSObj = new Welbeza.WebServices.ALDAMWS.ALDAMWS();
-            DAMWSObj.ALServiceHeaderValue = RequestHeader1;
+            DAMWSObj.ALServiceHeaderValue = DAMWSRequestHeader;
             DAMWSObj.Url = ConfigurationManager.AppSettings["DAMWSURL"];
-            RequestHeader2= new Welbeza.WebServices.ALInfrastructureWS.ALServiceHeader();
+            InfraWSRequestHeader= new Welbeza.WebServices.ALInfrastructureWS.ALServiceHeader();
             InfraWSObj = new Welbeza.WebServices.ALInfrastructureWS.InfrastructureService();
-            InfraWSObj.ALServiceHeaderValue = RequestHeader2;
+            InfraWSObj.ALServiceHeaderValue = InfraWSRequestHeader;
             InfraWSObj.Url = ConfigurationManager.AppSettings["ALInfrastructureWS"];
         }
 
@@ -357,14 +357,14 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
             {
 
               
-                   RequestHeader1.SessionID = SessionID;
-                    RequestHeader1.UserID = UserID;
-                    RequestHeader1.TenantName = TenantName;
-                    RequestHeader1.Language = Language;
-                    RequestHeader2.SessionID = SessionID;
-                    RequestHeader2.UserID = UserID;
-                    RequestHeader2.TenantName = TenantName;
-                    RequestHeader2.Language = Language;
+                   DAMWSRequestHeader.SessionID = SessionID;
+                    DAMWSRequestHeader.UserID = UserID;
+                    DAMWSRequestHeader.TenantName = TenantName;
+                    DAMWSRequestHeader.Language = Language;
+                    InfraWSRequestHeader.SessionID = SessionID;
+                    InfraWSRequestHeader.UserID = UserID;
+                    InfraWSRequestHeader.TenantName = TenantName;
+                    InfraWSRequestHeader.Language = Language;
                 
                 return null;
             }
