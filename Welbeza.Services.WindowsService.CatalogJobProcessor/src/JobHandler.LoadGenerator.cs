@@ -69,7 +69,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
 
                 // This guard runs before any lookup. A catalogue with no FILEFORMAT entry at all
                 // is logged and rejected, leaving ThreadContextObj untouched.
-                if (((XmlDocument)FileFormatXMLDoc).SelectSingleNode("//FILEFORMAT") == null)
+                if (FileFormatXMLDoc.SelectSingleNode("//FILEFORMAT") == null)
                 {
                     AdditionalInfo.Append("FileFormats not found.");
                     LogError("CATALOGJOBPROCESSOR_JOBHANDLER_FILEFORMATSNOTFOUND", AdditionalInfo.ToString(), null, null, ErrorType.ERROR);
@@ -104,7 +104,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                         //only in case of xmp support 
                         ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.OriginalAttrObj.OriginalFileExtension.ToLower());
 
-                        if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                        if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                         {
                             MetadataProcessorNode = FileFormatNode.SelectSingleNode("METADATAPROCESSOR");
 
@@ -124,7 +124,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                     // This lookup runs for every job, whatever the XMP setting.
                     ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.OriginalAttrObj.OriginalFileExtension.ToLower());
 
-                    if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                    if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                     {
                         ApplicationTypeNode = FileFormatNode.SelectSingleNode("APPLICATIONTYPE");
 
@@ -147,7 +147,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                         ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                         ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.PreviewAttrObj.PreviewFileExtension.ToLower());
 
-                        if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                        if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                         {
                             // Every matched entry must have a FILEFORMAT and a PREVIEWGENERATOR
                             // child, and a THUMBNAILGENERATOR child wherever one is read. If one
@@ -174,7 +174,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                         ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                         ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.OriginalAttrObj.OriginalFileExtension.ToLower());
 
-                        if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                        if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                         {
                             ThreadContextObj.OriginalAttrObj.OriginalFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
                             ThreadContextObj.OriginalAttrObj.OriginalGenerator = (FileFormatNode.SelectSingleNode("PREVIEWGENERATOR")).InnerText;
@@ -195,7 +195,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                         ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                         ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.ThumbnailAttrObj.ThumbnailFileExtension.ToLower());
 
-                        if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                        if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                         {
                             ThreadContextObj.ThumbnailAttrObj.ThumbnailFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
                             ThreadContextObj.ThumbnailAttrObj.ThumbnailGenerator = (FileFormatNode.SelectSingleNode("THUMBNAILGENERATOR")).InnerText;
@@ -225,7 +225,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                         ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                         ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.OriginalAttrObj.OriginalFileExtension.ToLower());
 
-                        if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                        if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                         {
                             // CloneNode(true) makes a deep copy with all its children that belongs
                             // to no parent, so changes made to FormatDetails do not reach
@@ -276,7 +276,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                         ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                         ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.PreviewAttrObj.PreviewFileExtension.ToLower());
 
-                        if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                        if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                         {
                             ThreadContextObj.FormatDetails = FileFormatNode.CloneNode(true);
                             ThreadContextObj.PreviewAttrObj.PreviewFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
@@ -304,7 +304,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                             ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                             ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.OriginalAttrObj.OriginalFileExtension.ToLower());
 
-                            if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                            if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                             {
                                 ThreadContextObj.OriginalAttrObj.OriginalFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
                                 ThreadContextObj.OriginalAttrObj.OriginalGenerator = (FileFormatNode.SelectSingleNode("PREVIEWGENERATOR")).InnerText;
@@ -361,7 +361,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                             ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                             ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.OriginalAttrObj.OriginalFileExtension.ToLower());
 
-                            if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                            if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                             {
                                 ThreadContextObj.FormatDetails = FileFormatNode.CloneNode(true);
                                 ThreadContextObj.OriginalAttrObj.OriginalFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
@@ -397,7 +397,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                         ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                         ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.OriginalAttrObj.OriginalFileExtension.ToLower());
 
-                        if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                        if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                         {
                             ThreadContextObj.FormatDetails = FileFormatNode.CloneNode(true);
                             if (((ChildNode = FileFormatNode.SelectSingleNode("USEORIGINALASPREVIEW")) != null) && (ChildNode.InnerText == "1"))
@@ -431,7 +431,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                         ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                         ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.ThumbnailAttrObj.ThumbnailFileExtension.ToLower());
 
-                        if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                        if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                         {
                             ThreadContextObj.ThumbnailAttrObj.ThumbnailFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
                             ThreadContextObj.ThumbnailAttrObj.ThumbnailGenerator = (FileFormatNode.SelectSingleNode("THUMBNAILGENERATOR")).InnerText;
@@ -469,7 +469,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
 
                         //only in case of xmp support 
                         ExpressionForXPath.AppendFormat("//FILEFORMAT[MACCREATOR[{0}'{1}'] and MACTYPE[{0}'{2}']]", SearchNode1, ThreadContextObj.OriginalAttrObj.OrgMacCreator.ToLower(), ThreadContextObj.OriginalAttrObj.OrgMacType.ToLower());
-                        if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                        if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                         {
                             MetadataProcessorNode = FileFormatNode.SelectSingleNode("METADATAPROCESSOR");
 
@@ -488,7 +488,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                     // original's extension, not by its Mac codes.
                     ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.OriginalAttrObj.OriginalFileExtension.ToLower());
 
-                    if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                    if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                     {
                         ApplicationTypeNode = FileFormatNode.SelectSingleNode("APPLICATIONTYPE");
 
@@ -512,7 +512,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                             ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                             ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.PreviewAttrObj.PreviewFileExtension.ToLower());
 
-                            if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                            if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                             {
                                 ThreadContextObj.PreviewAttrObj.PreviewFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
                                 ThreadContextObj.PreviewAttrObj.PreviewGenerator = (FileFormatNode.SelectSingleNode("PREVIEWGENERATOR")).InnerText;
@@ -535,7 +535,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                             ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                             ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.ThumbnailAttrObj.ThumbnailFileExtension.ToLower());
 
-                            if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                            if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                             {
                                 ThreadContextObj.ThumbnailAttrObj.ThumbnailFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
                                 ThreadContextObj.ThumbnailAttrObj.ThumbnailGenerator = (FileFormatNode.SelectSingleNode("THUMBNAILGENERATOR")).InnerText;
@@ -560,7 +560,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                             ExpressionForXPath.AppendFormat("//FILEFORMAT[MACCREATOR[{0}'{1}'] and MACTYPE[{0}'{2}']]", SearchNode1, ThreadContextObj.PreviewAttrObj.PrvMacCreator.ToLower(), ThreadContextObj.PreviewAttrObj.PrvMacType.ToLower());
 
 
-                            if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                            if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                             {
                                 ThreadContextObj.PreviewAttrObj.PreviewFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
                                 ThreadContextObj.PreviewAttrObj.PreviewGenerator = (FileFormatNode.SelectSingleNode("PREVIEWGENERATOR")).InnerText;
@@ -585,7 +585,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                             ExpressionForXPath.AppendFormat("//FILEFORMAT[MACCREATOR[{0}'{1}'] and MACTYPE[{0}'{2}']]", SearchNode1, ThreadContextObj.ThumbnailAttrObj.ThumbMacCreator.ToLower(), ThreadContextObj.ThumbnailAttrObj.ThumbMacType.ToLower());
 
 
-                            if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                            if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                             {
                                 ThreadContextObj.ThumbnailAttrObj.ThumbnailFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
                                 ThreadContextObj.ThumbnailAttrObj.ThumbnailGenerator = (FileFormatNode.SelectSingleNode("THUMBNAILGENERATOR")).InnerText;
@@ -606,7 +606,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                         // original's last changes nothing. True is returned whatever matched.
                         ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                         ExpressionForXPath.AppendFormat("//FILEFORMAT[MACCREATOR[{0}'{1}'] and MACTYPE[{0}'{2}']]", SearchNode1, ThreadContextObj.OriginalAttrObj.OrgMacCreator.ToLower(), ThreadContextObj.OriginalAttrObj.OrgMacType.ToLower());
-                        if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                        if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                         {
                             ThreadContextObj.OriginalAttrObj.OriginalFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
                             ThreadContextObj.OriginalAttrObj.OriginalGenerator = (FileFormatNode.SelectSingleNode("PREVIEWGENERATOR")).InnerText;
@@ -634,7 +634,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                         ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                         ExpressionForXPath.AppendFormat("//FILEFORMAT[MACCREATOR[{0}'{1}'] and MACTYPE[{0}'{2}']]", SearchNode1, ThreadContextObj.OriginalAttrObj.OrgMacCreator.ToLower(), ThreadContextObj.OriginalAttrObj.OrgMacType.ToLower());
 
-                        if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                        if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                         {
                             ThreadContextObj.FormatDetails = FileFormatNode.CloneNode(true);
 
@@ -679,7 +679,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                             ExpressionForXPath.AppendFormat("//FILEFORMAT[MACCREATOR[{0}'{1}'] and MACTYPE[{0}'{2}']]", SearchNode1, ThreadContextObj.PreviewAttrObj.PrvMacCreator.ToLower(), ThreadContextObj.PreviewAttrObj.PrvMacType.ToLower());
 
 
-                            if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                            if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                             {
                                 ThreadContextObj.FormatDetails = FileFormatNode.CloneNode(true);
                                 ThreadContextObj.PreviewAttrObj.PreviewFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
@@ -709,7 +709,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                                 ExpressionForXPath.AppendFormat("//FILEFORMAT[MACCREATOR[{0}'{1}'] and MACTYPE[{0}'{2}']]", SearchNode1, ThreadContextObj.OriginalAttrObj.OrgMacCreator.ToLower(), ThreadContextObj.OriginalAttrObj.OrgMacType.ToLower());
 
 
-                                if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                                if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                                 {
                                     ThreadContextObj.OriginalAttrObj.OriginalFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
                                     ThreadContextObj.OriginalAttrObj.OriginalGenerator = (FileFormatNode.SelectSingleNode("PREVIEWGENERATOR")).InnerText;
@@ -764,7 +764,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                             ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                             ExpressionForXPath.AppendFormat("//FILEFORMAT[MACCREATOR[{0}'{1}'] and MACTYPE[{0}'{2}']]", SearchNode1, ThreadContextObj.OriginalAttrObj.OrgMacCreator.ToLower(), ThreadContextObj.OriginalAttrObj.OrgMacType.ToLower());
 
-                            if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                            if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                             {
                                 ThreadContextObj.FormatDetails = FileFormatNode.CloneNode(true);
                                 ThreadContextObj.OriginalAttrObj.OriginalFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
@@ -800,7 +800,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                             ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                             ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.PreviewAttrObj.PreviewFileExtension.ToLower());
 
-                            if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                            if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                             {
                                 ThreadContextObj.FormatDetails = FileFormatNode.CloneNode(true);
                                 ThreadContextObj.PreviewAttrObj.PreviewFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
@@ -825,7 +825,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                                 ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                                 ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.OriginalAttrObj.OriginalFileExtension.ToLower());
 
-                                if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                                if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                                 {
                                     ThreadContextObj.OriginalAttrObj.OriginalFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
                                     ThreadContextObj.OriginalAttrObj.OriginalGenerator = (FileFormatNode.SelectSingleNode("PREVIEWGENERATOR")).InnerText;
@@ -876,7 +876,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                             ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                             ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.OriginalAttrObj.OriginalFileExtension.ToLower());
 
-                            if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                            if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                             {
                                 ThreadContextObj.FormatDetails = FileFormatNode.CloneNode(true);
                                 ThreadContextObj.OriginalAttrObj.OriginalFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
@@ -917,7 +917,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                             ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                             ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.OriginalAttrObj.OriginalFileExtension.ToLower());
 
-                            if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                            if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                             {
                                 ThreadContextObj.FormatDetails = FileFormatNode.CloneNode(true);
                                 if (((ChildNode = FileFormatNode.SelectSingleNode("USEORIGINALASPREVIEW")) != null) && (ChildNode.InnerText == "1"))
@@ -948,7 +948,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                             ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                             ExpressionForXPath.AppendFormat("{0}'{1}']]", SearchNode, ThreadContextObj.ThumbnailAttrObj.ThumbnailFileExtension.ToLower());
 
-                            if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                            if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                             {
                                 ThreadContextObj.ThumbnailAttrObj.ThumbnailFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
                                 ThreadContextObj.ThumbnailAttrObj.ThumbnailGenerator = (FileFormatNode.SelectSingleNode("THUMBNAILGENERATOR")).InnerText;
@@ -976,7 +976,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                             ExpressionForXPath.Remove(0, ExpressionForXPath.Length);
                             ExpressionForXPath.AppendFormat("//FILEFORMAT[MACCREATOR[{0}'{1}'] and MACTYPE[{0}'{2}']]", SearchNode1, ThreadContextObj.OriginalAttrObj.OrgMacCreator.ToLower(), ThreadContextObj.OriginalAttrObj.OrgMacType.ToLower());
 
-                            if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                            if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                             {
                                 ThreadContextObj.FormatDetails = FileFormatNode.CloneNode(true);
                                 if (((ChildNode = FileFormatNode.SelectSingleNode("USEORIGINALASPREVIEW")) != null) && (ChildNode.InnerText == "1"))
@@ -1011,7 +1011,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
 
 
 
-                                if ((FileFormatNode = ((XmlDocument)FileFormatXMLDoc).SelectSingleNode(ExpressionForXPath.ToString())) != null)
+                                if ((FileFormatNode = FileFormatXMLDoc.SelectSingleNode(ExpressionForXPath.ToString())) != null)
                                 {
                                     ThreadContextObj.ThumbnailAttrObj.ThumbnailFileFormat = (FileFormatNode.SelectSingleNode("FILEFORMAT")).InnerText;
                                     ThreadContextObj.ThumbnailAttrObj.ThumbnailGenerator = (FileFormatNode.SelectSingleNode("THUMBNAILGENERATOR")).InnerText;

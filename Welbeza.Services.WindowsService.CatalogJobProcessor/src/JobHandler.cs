@@ -517,8 +517,8 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
 
                             // && binds tighter than ||. Mail goes out when the setting is ALWAYS,
                             // or when it is ONERROR and the job ended unsuccessfully.
-                            if (((object)this.UserNotificationPref.SendMailSettings).ToString().CompareTo("ALWAYS") == 0 ||
-                                ((object)this.UserNotificationPref.SendMailSettings).ToString().CompareTo("ONERROR") == 0 &&
+                            if (this.UserNotificationPref.SendMailSettings.ToString().CompareTo("ALWAYS") == 0 ||
+                                this.UserNotificationPref.SendMailSettings.ToString().CompareTo("ONERROR") == 0 &&
                                 isJobCancelled != false)
                             {
                                 if (!string.IsNullOrEmpty(this.UserNotificationPref.SendMailTo))
@@ -530,7 +530,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                                     sSubject = JobName;
                                     msg = JobName;
 
-                                    strEmailAddress = ((object)this.UserNotificationPref.SendMailTo).ToString();
+                                    strEmailAddress = this.UserNotificationPref.SendMailTo.ToString();
 
                                     msgforProc = sendNotificationObj.StampNotification(this.SenderID, sSubject, msg, strEmailAddress, JobName, isJobCancelled);
 
