@@ -105,7 +105,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
             JobHandler Job=null;
             string tenantName = null;
             string enableLocalCataloger = null;
-            string tenantIP = null;
+            string catalogerMachineIP = null;
             bool IsPrimaryCataloger = false;
 			            
             try
@@ -133,7 +133,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                                                                     "IsPrimaryCataloger");
                    if (string.IsNullOrEmpty(enableLocalCataloger) || enableLocalCataloger == "1")
                     {
-                        tenantIP = ALCommon.ReadRegistryValue(@"SOFTWARE\WELBEZA",
+                        catalogerMachineIP = ALCommon.ReadRegistryValue(@"SOFTWARE\WELBEZA",
                         @"CatalogerMachineIP");
                         IsPrimaryCataloger = true;
                     }
@@ -141,10 +141,10 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                     {
                         // A secondary machine with no secondary IP falls back to the primary IP
                         // but still asks for jobs as secondary.
-                        tenantIP = ALCommon.ReadRegistryValue(@"SOFTWARE\WELBEZA", @"SecondaryCatalogerMachineIP");
-                        if(string.IsNullOrEmpty(tenantIP))
+                        catalogerMachineIP = ALCommon.ReadRegistryValue(@"SOFTWARE\WELBEZA", @"SecondaryCatalogerMachineIP");
+                        if(string.IsNullOrEmpty(catalogerMachineIP))
                         {
-                            tenantIP = ALCommon.ReadRegistryValue(@"SOFTWARE\WELBEZA",
+                            catalogerMachineIP = ALCommon.ReadRegistryValue(@"SOFTWARE\WELBEZA",
                                         @"CatalogerMachineIP");
                         }
                     }
@@ -152,7 +152,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
                                 
                     // The header set above is already on the proxy, so this call carries it. A
                     // null error with empty XML means there are no jobs.
-                    ErrorMsg = DAMWSObj.GetNewCatalogerJobs(tenantIP, IsPrimaryCataloger, out stringAllJobsToBeProcessedXml);
+                    ErrorMsg = DAMWSObj.GetNewCatalogerJobs(catalogerMachineIP, IsPrimaryCataloger, out stringAllJobsToBeProcessedXml);
                         if (ErrorMsg == null && !string.IsNullOrEmpty(stringAllJobsToBeProcessedXml))
                         {
 
