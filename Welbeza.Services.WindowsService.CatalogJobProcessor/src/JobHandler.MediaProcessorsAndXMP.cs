@@ -469,9 +469,7 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
 
         private string GetCatlogerMachineIPAddress()
         {
-            string CatalogerWebServicesURL = null;
-            CatalogerWebServicesURL = ALCommon.ReadRegistryValue("SOFTWARE\\WELBEZA", "CatalogerMachineIP");
-            return CatalogerWebServicesURL;
+            return ALCommon.ReadRegistryValue("SOFTWARE\\WELBEZA", "CatalogerMachineIP");
         }
 
         /// <summary>
