@@ -482,7 +482,6 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
         }
         private string LogError(string ErrorCode, string ErrorMessage, string InnerError, ErrorType ErrorTypeValue, StringDictionary strdict_AdditionalInfo)
         {
-            string ret_ErrorXML = null;
             XmlNode Node_JobError = null;
             XmlElement Node_ApplicationName = null;
             XmlNode Node_ErrorDetails = null;
@@ -637,8 +636,7 @@ namespace Welbeza.Services.WindowsService.DAMJobCopyService
             // caller in this class ignores that reply.
             FormattedErrorMessage = ErrorXMLDoc.InnerXml;
             // Call the Web.Services.AL_DAM.LogError()
-            ret_ErrorXML = DAMWSObj.LogError(ref FormattedErrorMessage);
-            return ret_ErrorXML;
+            return DAMWSObj.LogError(ref FormattedErrorMessage);
         }
         /// <summary>
         /// This polls until every name listed in the asset info is present in Originals, or until
