@@ -279,7 +279,7 @@ namespace Welbeza.Services.WindowsService.CatalogerService
             string LookupId = null;
 
             //Wait period in minutes, used after the first read timeout on the queue
-            int WaitOnQueueInMilliSeconds = 60;
+            int WaitOnQueueInMinutes = 60;
 
             //Initialize TimeSpan variables with default values, which wait on the queue for a job for 10 seconds
             int intHours = 0;
@@ -543,11 +543,11 @@ namespace Welbeza.Services.WindowsService.CatalogerService
                         // Message Queuing object and Open the queue specified in the path
                         MSMQWrapper MSMQObj = new MSMQWrapper(strPath, QueueAccessMode.Receive);
 
-                        #region Compute WaitOnQueueInMilliSeconds
+                        #region Compute WaitOnQueueInMinutes
                         // Without a WaitOnQueue key the default of 60 remains.
                         if (ConfigurationManager.AppSettings["WaitOnQueue"] != null)
                         {
-                            WaitOnQueueInMilliSeconds = Convert.ToInt16(ConfigurationManager.AppSettings["WaitOnQueue"]);
+                            WaitOnQueueInMinutes = Convert.ToInt16(ConfigurationManager.AppSettings["WaitOnQueue"]);
                         }
                         #endregion
 
@@ -626,7 +626,7 @@ namespace Welbeza.Services.WindowsService.CatalogerService
                                     //Subsequently after the first read timeout exception, we wait on the queue for
                                     //the configured number of minutes.
                                     intHours = 0;
-                                    intMinutes = WaitOnQueueInMilliSeconds;
+                                    intMinutes = WaitOnQueueInMinutes;
                                     intSeconds = 0;
                                 }
                                 else
