@@ -1235,7 +1235,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
         private string PrepareHTMLToRender(string HTMLPath, XPathNavigator xpNav_ArtworkDtls, string ArtworkID, string ArtworkName, string FormatID, string DestJobPath, string Mode, Page PageObj)
         {
             string DestJobImagesPath = DestJobPath + @"\images\";
-            string SternTags = null;
+            string TagValuesXML = null;
             XmlDocument doc = new XmlDocument();
             string HTMLContent = null;
             XPathDocument xpDoc = null;
@@ -1292,12 +1292,12 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             doc.LoadXml(HTMLContent);
 
             ArtworkFacade objArtFac = new ArtworkFacade(this.SessionID, this.UserID, this.TenantName, this.CurrentLanguage);
-            string status = objArtFac.GetTagValuesForArtwork(ArtworkID, out SternTags);
+            string status = objArtFac.GetTagValuesForArtwork(ArtworkID, out TagValuesXML);
 
             if (status != null)
                 return status;
 
-            xpDoc = new System.Xml.XPath.XPathDocument(new StringReader(SternTags));
+            xpDoc = new System.Xml.XPath.XPathDocument(new StringReader(TagValuesXML));
             xpNav_TagValues = xpDoc.CreateNavigator();
 
             //Saving all ID's used in Html

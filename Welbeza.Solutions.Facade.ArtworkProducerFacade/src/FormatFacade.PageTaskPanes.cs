@@ -49,7 +49,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
         {
             string errorString = null;
             string completeRedirectURL = null;
-            bool gskinPresent = false;
+            bool IsTagDetailsPresent = false;
             try
             {
                 ALCommon.WriteLog(base.TenantName, "ArtworkProducer",
@@ -96,16 +96,16 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     outputXMLSB.Append("<TaskPanes><TaskPane TaskPaneName='" + SecurityElement.Escape(TaskPaneName) + @"' VAlignment='Top' Visible='false' Order='1' InputXMLType='InnerXML'>");
                     outputXMLSB.Append(@"<TaskPaneDetails TaskPaneTitle='Customize' DisplayTextID='AP_FormatList_Customize' IsMinMaxRequired='True' IsHeaderPresent='True' DisplayMode='Maximized' ImageAlignment='left' VAlignment='right' HeadingAlignment='left'>");
 
-                    XPathNavigator gskinTaglistNode = Doc.CreateNavigator().SelectSingleNode("ARTWORKPAGECOLLECTION/ARTWORKPAGE/FORMAT_ARTWORKPAGE/FORMAT/" +
+                    XPathNavigator TagDetailsFileNode = Doc.CreateNavigator().SelectSingleNode("ARTWORKPAGECOLLECTION/ARTWORKPAGE/FORMAT_ARTWORKPAGE/FORMAT/" +
                         "FILESYSTEM/FILE[FIELDNAME='TAGDETAILS']");
 
-                    if (gskinTaglistNode != null)
+                    if (TagDetailsFileNode != null)
                     {
-                        gskinPresent = true;
+                        IsTagDetailsPresent = true;
                     }
                     else
                     {
-                        gskinPresent = false;
+                        IsTagDetailsPresent = false;
                     }
 
                     while (StdIterator.MoveNext())
@@ -125,9 +125,9 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                         qParam += "&PageName=" + System.Web.HttpUtility.UrlEncode(nodeItr.SelectSingleNode("ARTWORKPAGENAME").Value) +
                                    "&ArtworkID=" + ArtworkID +
                                     "&PageTitle=" + System.Web.HttpUtility.UrlEncode(nodeItr.SelectSingleNode("ARTWORKPAGETITLE").Value) + 
-                                    "&IsTagDetailsXMLPresent=" + gskinPresent;
+                                    "&IsTagDetailsXMLPresent=" + IsTagDetailsPresent;
                       
-                        ALSolutionCommon solnCommonItr = new ALSolutionCommon();
+                        ALSolutionCommon objSolutionCommon = new ALSolutionCommon();
                      
                         if (RedirectURL.Contains("?"))
                         {
@@ -139,14 +139,14 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                                                     System.Web.HttpUtility.UrlEncode(nodeItr.SelectSingleNode("ARTWORKPAGENAME").Value) +
                                                     "&PageTitle=" +
                                                     System.Web.HttpUtility.UrlEncode(nodeItr.SelectSingleNode("ARTWORKPAGETITLE").Value) + 
-                                                    "&IsTagDetailsXMLPresent=" + gskinPresent;
+                                                    "&IsTagDetailsXMLPresent=" + IsTagDetailsPresent;
                         }
                         else
                         {
                             completeRedirectURL = "/" + base.TenantName + "/" +
                                                     SolutionName + "/ASPX/" + RedirectURL + "?" + qParam;
                         }
-                        completeRedirectURL = solnCommonItr.EncodeURLForResponseRedirects(completeRedirectURL);
+                        completeRedirectURL = objSolutionCommon.EncodeURLForResponseRedirects(completeRedirectURL);
                         if (EventHandling.ToUpper().Equals("JAVASCRIPTEVENT"))
                         {
                             if (RedirectURL == null || RedirectURL == "")
@@ -234,7 +234,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             string QParam = "";
             string completeRedirectURL = "";
             string processedXML = null;
-            ALSolutionCommon solnCommonItr = new ALSolutionCommon();
+            ALSolutionCommon objSolutionCommon = new ALSolutionCommon();
             string customizeParameters = null;            
             try
             {
@@ -253,7 +253,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     QParam += "&ContactInfoChoice=" + ContactInfoChoice;
                 }
                 sb = new StringBuilder();
-                completeRedirectURL = solnCommonItr.EncodeURLForResponseRedirects("/" + base.TenantName + "/" +
+                completeRedirectURL = objSolutionCommon.EncodeURLForResponseRedirects("/" + base.TenantName + "/" +
                                             SolutionName + "/ASPX/Artwork_Generation_ArtworkEdit.aspx" + QParam +
                                             "&Mode=EDIT&ActualMode=" + Mode);
                 sb.AppendFormat("<Section SectionType='Text' Order='' Handling='URL' Target='_self' URL='{0}' ", 
@@ -269,7 +269,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 QParam += "&Mode=" + Mode;
                 if (UserInfoChoice == null || !UserInfoChoice.ToUpper().Equals("NONE"))
                 {
-                    completeRedirectURL = solnCommonItr.EncodeURLForResponseRedirects("UserInformation_Choices.aspx" + QParam);
+                    completeRedirectURL = objSolutionCommon.EncodeURLForResponseRedirects("UserInformation_Choices.aspx" + QParam);
                     customizeParameters = "&CustomizePrevPage=UserInformation_Choices.aspx";
                     if (SelectedPageID != null && SelectedPageID.ToUpper().CompareTo("CHOICE") == 0)
                     {
@@ -288,17 +288,17 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     completeRedirectURL = "";
                     if (ContactInfoChoice.ToUpper().CompareTo("SINGLEADVISOR") == 0)
                     {
-                        completeRedirectURL = solnCommonItr.EncodeURLForResponseRedirects("UserInformation_SingleAdv_Other.aspx" + QParam);
+                        completeRedirectURL = objSolutionCommon.EncodeURLForResponseRedirects("UserInformation_SingleAdv_Other.aspx" + QParam);
                         customizeParameters = "&CustomizePrevPage=UserInformation_SingleAdv_Other.aspx";
                     }
                     else if (ContactInfoChoice.ToUpper().CompareTo("TWOADVISORS_SAME") == 0)
                     {
-                        completeRedirectURL = solnCommonItr.EncodeURLForResponseRedirects("UserInformation_TwoAdv_Same.aspx" + QParam);
+                        completeRedirectURL = objSolutionCommon.EncodeURLForResponseRedirects("UserInformation_TwoAdv_Same.aspx" + QParam);
                         customizeParameters = "&CustomizePrevPage=UserInformation_TwoAdv_Same.aspx";
                     }
                     else if (ContactInfoChoice.ToUpper().CompareTo("TWOADVISORS_DIFFERENT") == 0)
                     {
-                        completeRedirectURL = solnCommonItr.EncodeURLForResponseRedirects("UserInformation_TwoAdv_Different.aspx" + QParam);
+                        completeRedirectURL = objSolutionCommon.EncodeURLForResponseRedirects("UserInformation_TwoAdv_Different.aspx" + QParam);
                         customizeParameters = "&CustomizePrevPage=UserInformation_TwoAdv_Different.aspx";
                     }
                     if (SelectedPageID != null && SelectedPageID.ToUpper().CompareTo("ADVISORINFO") == 0)
@@ -316,7 +316,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 if (ContactInfoChoice != null && ContactInfoChoice != "")
                 {
                     completeRedirectURL = "";
-                    completeRedirectURL = solnCommonItr.EncodeURLForResponseRedirects("UploadPhoto_Page.aspx" + QParam);
+                    completeRedirectURL = objSolutionCommon.EncodeURLForResponseRedirects("UploadPhoto_Page.aspx" + QParam);
                     customizeParameters = "&CustomizePrevPage=UploadPhoto_Page.aspx";
                     if (SelectedPageID != null && SelectedPageID.ToUpper().CompareTo("ADVISORPHOTO1") == 0)
                     {
@@ -417,7 +417,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             string QParam="";
             string completeRedirectURL ="";
             string processedXML = null;
-            ALSolutionCommon solnCommonItr = new ALSolutionCommon();
+            ALSolutionCommon objSolutionCommon = new ALSolutionCommon();
             string customizeParameters = null;
             string actualVisitedLinks = null;
             try
@@ -442,7 +442,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     QParam += "&ContactInfoChoice=" + ContactInfoChoice;
                 }
                 sb = new StringBuilder();
-                completeRedirectURL = solnCommonItr.EncodeURLForResponseRedirects("/" + base.TenantName + "/" +
+                completeRedirectURL = objSolutionCommon.EncodeURLForResponseRedirects("/" + base.TenantName + "/" +
                                             SolutionName + "/ASPX/Artwork_Generation_ArtworkEdit.aspx" + QParam +
                                             "&Mode=EDIT&ActualMode=" + Mode + "&VisitedLink=" + VisitedLinks);
 
@@ -479,7 +479,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                         actualVisitedLinks = QParam + "&DisplayMode=EDIT&Mode=EDIT&ActualMode=" + Mode;
                     }
                     
-                    completeRedirectURL = solnCommonItr.EncodeURLForResponseRedirects("UserInformation_Choices.aspx" + actualVisitedLinks +
+                    completeRedirectURL = objSolutionCommon.EncodeURLForResponseRedirects("UserInformation_Choices.aspx" + actualVisitedLinks +
                                                     "&VisitedLink=" + VisitedLinks);
                     customizeParameters = "&CustomizePrevPage=UserInformation_Choices.aspx";
                     if (EventHandling.ToUpper().Equals("URL"))
@@ -523,26 +523,26 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     {
                         if (UserInfoChoice != null && UserInfoChoice.ToUpper().Equals("OTHER"))
                         {
-                            completeRedirectURL = solnCommonItr.EncodeURLForResponseRedirects("UserInformation_SingleAdv_Other.aspx" 
+                            completeRedirectURL = objSolutionCommon.EncodeURLForResponseRedirects("UserInformation_SingleAdv_Other.aspx" 
                                 + actualVisitedLinks+"&VisitedLink="+VisitedLinks);
                             customizeParameters = "&CustomizePrevPage=UserInformation_SingleAdv_Other.aspx";
 
                         }
                         else
                         {
-                            completeRedirectURL = solnCommonItr.EncodeURLForResponseRedirects("UserInformation_SingleAdv_Self.aspx"
+                            completeRedirectURL = objSolutionCommon.EncodeURLForResponseRedirects("UserInformation_SingleAdv_Self.aspx"
                                 + actualVisitedLinks+"&VisitedLink="+VisitedLinks);
                             customizeParameters = "&CustomizePrevPage=UserInformation_SingleAdv_Self.aspx";
                         }                                
                     }
                     else if (ContactInfoChoice.ToUpper().CompareTo("TWOADVISORS_SAME") == 0)
                     {
-                        completeRedirectURL = solnCommonItr.EncodeURLForResponseRedirects("UserInformation_TwoAdv_Same.aspx" + actualVisitedLinks+"&VisitedLink="+VisitedLinks);
+                        completeRedirectURL = objSolutionCommon.EncodeURLForResponseRedirects("UserInformation_TwoAdv_Same.aspx" + actualVisitedLinks+"&VisitedLink="+VisitedLinks);
                         customizeParameters = "&CustomizePrevPage=UserInformation_TwoAdv_Same.aspx";
                     }
                     else if (ContactInfoChoice.ToUpper().CompareTo("TWOADVISORS_DIFFERENT") == 0)
                     {
-                        completeRedirectURL = solnCommonItr.EncodeURLForResponseRedirects("UserInformation_TwoAdv_Different.aspx" + actualVisitedLinks + "&VisitedLink=" + VisitedLinks);
+                        completeRedirectURL = objSolutionCommon.EncodeURLForResponseRedirects("UserInformation_TwoAdv_Different.aspx" + actualVisitedLinks + "&VisitedLink=" + VisitedLinks);
                         customizeParameters = "&CustomizePrevPage=UserInformation_TwoAdv_Different.aspx";
                     }
                     if (EventHandling.ToUpper().Equals("URL"))
@@ -580,7 +580,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                         VisitedLinks += "#ADVISORPHOTO1#";
                         actualVisitedLinks = QParam + "&DisplayMode=EDIT&Mode=EDIT&ActualMode=" + Mode;
                     }
-                    completeRedirectURL = solnCommonItr.EncodeURLForResponseRedirects("UploadPhoto_Page.aspx" + actualVisitedLinks + "&VisitedLink=" + VisitedLinks);
+                    completeRedirectURL = objSolutionCommon.EncodeURLForResponseRedirects("UploadPhoto_Page.aspx" + actualVisitedLinks + "&VisitedLink=" + VisitedLinks);
                     customizeParameters = "&CustomizePrevPage=UploadPhoto_Page.aspx";
                     if (EventHandling.ToUpper().Equals("URL"))
                     {

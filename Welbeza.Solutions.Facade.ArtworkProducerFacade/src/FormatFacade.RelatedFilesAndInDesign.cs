@@ -509,8 +509,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
         private string CreateNTFSHierarchy(string CampaignID,string DesignID,string FormatName)
         {
             XPathDocument oXPathDoc = new XPathDocument(ALCommon.GetTenantXMLPath(TenantName));
-            XPathNavigator oShowFrameInfo = oXPathDoc.CreateNavigator().SelectSingleNode("/CONFIGURATION/ARTWORKPRODUCER/FORMATWATCHERCONFIGURATION/FORMATWATCHERMOUNTPOINT");
-            string sMountPoint = oShowFrameInfo.Value;
+            XPathNavigator oMountPointNode = oXPathDoc.CreateNavigator().SelectSingleNode("/CONFIGURATION/ARTWORKPRODUCER/FORMATWATCHERCONFIGURATION/FORMATWATCHERMOUNTPOINT");
+            string sMountPoint = oMountPointNode.Value;
             StringBuilder oNTFSHierarchy = new StringBuilder(80);
             oNTFSHierarchy.Append(sMountPoint);
             Directory.Exists(oNTFSHierarchy.ToString());

@@ -308,7 +308,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             String FormatFileName = null;
             string strFormatXML = null;
             string ExportPath = null;
-            string ResultXML = null;
+            string FormatID = null;
             string strRes = null;
             string strError = null;
             string ErrorListXML = null;
@@ -316,37 +316,37 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             XPathDocument XPdoc = null;
             XPathNavigator XPNav = null;
             XPathNavigator xpRootNavigator = null;
-            string strFormatFilePath = null;
+            string CampaignID = null;
             string RequestID = null;
-            string BaseFolder = null;
+            string DesignID = null;
             string NewBaseFolder = null;
             string ImportPath = null;
             string FormatFileStatus = null;
-            bool IsAttempt = true;
+            bool IsZippedContent = true;
             NextFormatId = null;
             WindowsImpersonationContext context = null;
             // Params must be an ArrayList laid out as [0] RequestID, [1] zip path or source
-            // folder, [2] base folder, [3] import path, [4] format file path, [5] bool flag. The
+            // folder, [2] design id, [3] import path, [4] campaign id, [5] whether [1] is a zip. The
             // flag is read first because it decides impersonation before anything else runs. A
             // wrong type at any slot throws an InvalidCastException.
-            IsAttempt = (bool)((ArrayList)Params)[5];
+            IsZippedContent = (bool)((ArrayList)Params)[5];
             try
             {
                 // Impersonation runs this worker thread under the stored identity so that
                 // file-system and service access use its rights rather than the host process
                 // account. It is undone in finally.
-                if (IsAttempt)
+                if (IsZippedContent)
                 {
                     System.Threading.Thread.CurrentPrincipal = new WindowsPrincipal(OrgIdentity);
                     context = OrgIdentity.Impersonate();
                 }
                 RequestID = (string)((ArrayList)Params)[0];
                 NewBaseFolder = (string)((ArrayList)Params)[1];
-                BaseFolder = (string)((ArrayList)Params)[2];
+                DesignID = (string)((ArrayList)Params)[2];
                 ImportPath = (string)((ArrayList)Params)[3];
-                strFormatFilePath = (string)((ArrayList)Params)[4];
+                CampaignID = (string)((ArrayList)Params)[4];
                 ImportFormatIDs = new Hashtable();
-                if (IsAttempt)
+                if (IsZippedContent)
                 {
                     // Derives the format name from the zip file name by dropping the folder, the
                     // ".zip" extension and the last "_" suffix. For "D:\in\Shoes_Spring_17.zip"
@@ -418,12 +418,12 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     XPNav = xpRootNavigator.SelectSingleNode("//FORMAT");
                     if (XPNav != null)
                     {
-                        // On success, ResultXML holds the new format id. That id is both handed
+                        // On success, FormatID holds the new format id. That id is both handed
                         // back as NextFormatId and used by the error paths to flag the format.
-                        strError = CreateFormat(XPNav, BaseFolder, strFormatFilePath, out ResultXML);
+                        strError = CreateFormat(XPNav, DesignID, CampaignID, out FormatID);
                         if (strError == null)
                         {
-                            NextFormatId = ResultXML;
+                            NextFormatId = FormatID;
                         }
                         if (strError != null)
                         {
@@ -442,7 +442,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                         XPNav = XPNav.SelectSingleNode("FORMAT_ARTWORKPAGE");
                         if (XPNav != null)
                         {
-                            strError = CreateArtworkPages(XPNav, ResultXML, NewBaseFolder);
+                            strError = CreateArtworkPages(XPNav, FormatID, NewBaseFolder);
                             if (strError != null)
                             {
                                 // The page error is inserted before the closing tag so the log
@@ -453,7 +453,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                                 UpdateImportFormatStatus(RequestID, FormatImportStatus.Error);
                                 // The format record already exists at this point, so it is marked
                                 // with status Error rather than left looking complete.
-                                strRes = "<FORMAT><FORMATID>" + ResultXML + "</FORMATID><FORMATSTATUS>Error</FORMATSTATUS></FORMAT>";
+                                strRes = "<FORMAT><FORMATID>" + FormatID + "</FORMATID><FORMATSTATUS>Error</FORMATSTATUS></FORMAT>";
                                 UpdateFormat(ref strRes);
                                 return;
                             }
@@ -486,14 +486,14 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             catch (Exception ex)
             {
                 // Any exception ends the import as Error. The format is flagged only if it was
-                // already created, which is when ResultXML holds its id.
+                // already created, which is when FormatID holds its id.
                 objError.AppendError("APFACADE_FORMAT_IMPORTFORMAT_FAILED", this.GetType().ToString(), "ImportFormat", ex, null);
                 strError = objError.ErrorCollectionXML;
                 SaveStatusFile("ERROR", strError);
                 UpdateImportFormatStatus(RequestID, FormatImportStatus.Error);
-                if (!string.IsNullOrEmpty(ResultXML))
+                if (!string.IsNullOrEmpty(FormatID))
                 {
-                    strRes = "<FORMAT><FORMATID>" + ResultXML + "</FORMATID><FORMATSTATUS>Error</FORMATSTATUS></FORMAT>";
+                    strRes = "<FORMAT><FORMATID>" + FormatID + "</FORMATID><FORMATSTATUS>Error</FORMATSTATUS></FORMAT>";
                     UpdateFormat(ref strRes);
                 }
             }
@@ -501,7 +501,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             {
                 // Always logs the end of the run, whichever path was taken.
                 Welbeza.ALCommon.WriteLog(TenantName, "ArtworkProducer", "FormatFacade.cs", SessionID, "End ImportFormat");
-                if (IsAttempt && context != null)
+                if (IsZippedContent && context != null)
                 {
                     context.Undo();
                 }

@@ -563,14 +563,14 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
 
         private void ProcessDownloadFormatRequest(object Params)
         {
-            WindowsImpersonationContext Monty = null;
+            WindowsImpersonationContext ImpersonationContext = null;
             string RequestID = null;
             string FormatID = null;
             string DownloadDir = null;
             try
             {
                 Thread.CurrentPrincipal = new WindowsPrincipal(OrgIdentity);
-                Monty = OrgIdentity.Impersonate();
+                ImpersonationContext = OrgIdentity.Impersonate();
 
                 Welbeza.WebServices.ALSearchWS.Search objSearchWS = new Welbeza.WebServices.ALSearchWS.Search();
                 StringBuilder strInputXML = new StringBuilder(300);
@@ -727,8 +727,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             }
             finally
             {
-                if (Monty != null)
-                    Monty.Undo();                
+                if (ImpersonationContext != null)
+                    ImpersonationContext.Undo();                
             }
         }
 

@@ -503,15 +503,15 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     </TARGETENTITY>
                 </SEARCH>", System.Security.SecurityElement.Escape(FormatID), stbFilter.ToString());
 
-                string ErrorXML2 = null;
-                ErrorXML = ArtworkProducerWSobj.SearchFormatElements(tempStb.ToString(), out ErrorXML2);
+                string FormatElementsXML = null;
+                ErrorXML = ArtworkProducerWSobj.SearchFormatElements(tempStb.ToString(), out FormatElementsXML);
 
                 if (ErrorXML != null)
                 {
-                    ErrorXML2 = null;
+                    FormatElementsXML = null;
                 }
 
-                if (ErrorXML2 == null)
+                if (FormatElementsXML == null)
                 {
                     maxTECount = 0;
                     FormatDetailsXML = null;
@@ -520,10 +520,10 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
 
                 FormatTEList = new StringBuilder();
 
-                Stream inStream1 = new MemoryStream(Encoding.Default.GetBytes(ErrorXML2));
+                Stream inStream1 = new MemoryStream(Encoding.Default.GetBytes(FormatElementsXML));
                 XmlTextReader treader1 = new XmlTextReader(inStream1);
 
-                tempXPathDoc = new XPath.XPathDocument(XmlReader.Create(new StringReader(ErrorXML2)));
+                tempXPathDoc = new XPath.XPathDocument(XmlReader.Create(new StringReader(FormatElementsXML)));
                 xpathNavigator = tempXPathDoc.CreateNavigator();
                 if (xpathNavigator.SelectSingleNode("//FORMAT") != null)
                 {
@@ -667,15 +667,15 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                                                 </TARGETENTITY>
                                             </SEARCH>", System.Security.SecurityElement.Escape(FormatID), stbFilter.ToString());
 
-                string ErrorXML2 = null;
-                ErrorXML = ArtworkProducerWSobj.SearchFormatElements(tempStb.ToString(), out ErrorXML2);
+                string FormatElementsXML = null;
+                ErrorXML = ArtworkProducerWSobj.SearchFormatElements(tempStb.ToString(), out FormatElementsXML);
 
                 if (ErrorXML != null)
                 {
-                    ErrorXML2 = null;
+                    FormatElementsXML = null;
                 }
 
-                if (ErrorXML2 == null)
+                if (FormatElementsXML == null)
                 {
                     FormatDetailsXML = null;
                     return ErrorXML;
@@ -683,10 +683,10 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
 
                 FormatGEList = new StringBuilder();
 
-                Stream inStream1 = new MemoryStream(Encoding.Default.GetBytes(ErrorXML2));
+                Stream inStream1 = new MemoryStream(Encoding.Default.GetBytes(FormatElementsXML));
                 XmlTextReader treader1 = new XmlTextReader(inStream1);
 
-                tempXPathDoc = new XPath.XPathDocument(XmlReader.Create(new StringReader(ErrorXML2)));
+                tempXPathDoc = new XPath.XPathDocument(XmlReader.Create(new StringReader(FormatElementsXML)));
                 xpathNavigator = tempXPathDoc.CreateNavigator();
                 if (xpathNavigator.SelectSingleNode("//FORMAT") != null)
                 {
