@@ -251,8 +251,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
         }
 
         /// <summary>
-        /// Params must be an ArrayList holding the format id (string), the export status XML
-        /// (string), the input XML (string) and the impersonation flag (bool), in that order. The
+        /// Params must be an ArrayList holding the request id (string), the format id (string),
+        /// the export folder path (string) and whether to zip (bool), in that order. The
         /// method returns nothing, so outcomes are reported only through the status XML, the format
         /// status and the log.
         /// </summary>
@@ -260,10 +260,10 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
         {
             string strPrcoessError = null;
             WindowsImpersonationContext objNewUserImpersonation = null;
-            string strFormatId = null;
-            string strExportStatusXml = null;
-            string strInputXml = null;
-            bool blnIsImpersonationContext = true;
+            string strRequestID = null;
+            string strFormatID = null;
+            string strExportDirPath = null;
+            bool blnZipRequired = true;
             StringBuilder sbLinkOption = null;
             StringBuilder sbSetCollectionSearchInput = null;
             StringBuilder sbSetCollectionIds = null;
@@ -273,21 +273,21 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             string strSetCollectionOutPutXML = null;
             // The flag is read before the try block, so a malformed Params array throws out of
             // this method instead of being logged as an export error.
-            blnIsImpersonationContext = (bool)((ArrayList)Params)[3];
+            blnZipRequired = (bool)((ArrayList)Params)[3];
             try
             {
                 // Both the thread principal and the Windows identity are switched to the original
                 // caller, so later file and search access runs under that user. The finally block
                 // undoes the impersonation on every path.
-                if (blnIsImpersonationContext)
+                if (blnZipRequired)
                 {
                     Thread.CurrentPrincipal = new WindowsPrincipal(this.OrgIdentity);
                     objNewUserImpersonation = this.OrgIdentity.Impersonate();
                 }
 
-                strFormatId = (string)((ArrayList)Params)[0];
-                strExportStatusXml = (string)((ArrayList)Params)[1];
-                strInputXml = (string)((ArrayList)Params)[2];
+                strRequestID = (string)((ArrayList)Params)[0];
+                strFormatID = (string)((ArrayList)Params)[1];
+                strExportDirPath = (string)((ArrayList)Params)[2];
 
                 StringBuilder sbSearchInput = new StringBuilder();
                 // The status is marked as processing before any existing ExportStatus.xml in the
@@ -344,7 +344,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                                                         </RELATIONSHIP>
                                                     </TARGETENTITY>
                                                 </SEARCH>
-                                       ", this.CurrentLanguage, this.TenantName, this.UserID, strExportStatusXml, this.SessionID);
+                                       ", this.CurrentLanguage, this.TenantName, this.UserID, strFormatID, this.SessionID);
 
                 string OutputResult = null;                
                 SearchConfiguration objSearchConfiguration = new SearchConfiguration(SessionID, this.UserID, this.TenantName, CurrentLanguage);
@@ -463,7 +463,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 if (!string.IsNullOrEmpty(strPrcoessError))
                 {
                     UpdateExportStatusXML(strPrcoessError);
-                    UpdateExportFormatStatus(strFormatId, strExportStatusXml, FormatExportStatus.Error);
+                    UpdateExportFormatStatus(strRequestID, strFormatID, FormatExportStatus.Error);
                     ErrorXML = ALSolutionCommon.PrepareErrorXML("Get HierarchialData returned Error");
                     this.ArtworkProducerWSobj.LogError("FormatFacade", ErrorXML, Welbeza.ErrorType.Technical, null, null);
                     return;
@@ -473,8 +473,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     string strStatus = null;
                     strStatus = "Searching is Complete";
                     UpdateExportStatusXML(strStatus);
-                    UpdateExportFormatStatus(strFormatId, strExportStatusXml, FormatExportStatus.RetrivingFormatFiles);
-                    GetAllFormatRelatedFiles(strFormatId, strExportStatusXml, OutputResult, strInputXml, blnIsImpersonationContext);
+                    UpdateExportFormatStatus(strRequestID, strFormatID, FormatExportStatus.RetrivingFormatFiles);
+                    GetAllFormatRelatedFiles(strRequestID, strFormatID, OutputResult, strExportDirPath, blnZipRequired);
                     objSearchConfiguration = null;
                 }
                 #endregion
@@ -484,11 +484,11 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 string Message = Ex.Message;
                 this.ArtworkProducerWSobj.LogError("FormatFacade", Ex.Message, Welbeza.ErrorType.Business, null, null);
                 UpdateExportStatusXML(Message);
-                UpdateExportFormatStatus(strFormatId, strExportStatusXml, FormatExportStatus.Error);
+                UpdateExportFormatStatus(strRequestID, strFormatID, FormatExportStatus.Error);
             }
             finally
             {
-                if (blnIsImpersonationContext && objNewUserImpersonation != null)
+                if (blnZipRequired && objNewUserImpersonation != null)
                 {
                     objNewUserImpersonation.Undo();
                 }

@@ -36,7 +36,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             StringBuilder strBuilder = null;
             string strReturn = null;
             string strErr = null;
-            string strMsg = null;
+            string strFileSystemXML = null;
             XPathDocument xpAssociatedtypesDoc;
             XPathNavigator xpAssociatedtypesNav, xpAssociatedtypesNav1;
             XPathNodeIterator strIterator;
@@ -123,12 +123,12 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                  {
                      // Thumbnail and preview files are saved before the format is created. On
                      // failure the method returns at once and no format is created.
-                     strErr = SaveFiles(xpNav, out strMsg);
-                     // On success, SaveFiles returns an XML fragment in strMsg that is appended to
+                     strErr = SaveFiles(xpNav, out strFileSystemXML);
+                     // On success, SaveFiles returns an XML fragment in strFileSystemXML that is appended to
                      // the format XML.
-                     if (strErr == null && strMsg != null)
+                     if (strErr == null && strFileSystemXML != null)
                      {
-                         strBuilder.Append(strMsg);
+                         strBuilder.Append(strFileSystemXML);
                      }
                      else if (strErr != null)
                      {
@@ -478,8 +478,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             // Old option IDs are collected into one string with "$AL$" before and after each ID.
             // For example, options 7 and 9 give "$AL$7$AL$9$AL$". The split further down turns
             // this into ["7","9"], and RemoveEmptyEntries drops the empty pieces at both ends.
-            string strOldCreateActions = "$AL$";
-            string[] strCreateActions;
+            string strOldOptionIDs = "$AL$";
+            string[] strOldOptionIDList;
             XPathDocument xpTextElementDoc;
             XPathNodeIterator iteratorOption;
             try
@@ -495,7 +495,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                    strBuilder.Remove(0, strBuilder.Length);
                    // Resets the per-element state, including the separator-only start value, so
                    // IDs from the previous text element are not carried over.
-                   strNewTextElementID = null; strOldTextElementID = null; strOptionID = null;strOldCreateActions = "$AL$";
+                   strNewTextElementID = null; strOldTextElementID = null; strOptionID = null;strOldOptionIDs = "$AL$";
                     #region Building Input
                    strBuilder.AppendFormat("<TEXTELEMENT>");
                    if (iterator.Current.SelectSingleNode("TEXTELEMENTID") != null)
@@ -607,7 +607,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                        if (!String.IsNullOrEmpty(strOptionID))
                        {
                            // Only options that carry a non-empty ID are added to the old-ID list.
-                           strOldCreateActions += strOptionID + "$AL$";
+                           strOldOptionIDs += strOptionID + "$AL$";
                        }
                        if (strInput.Contains("<TEXTELEMENTOPTIONID>"))
                        {
@@ -647,8 +647,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                        if (!string.IsNullOrEmpty(strNewTextElementID) && !string.IsNullOrEmpty(strOldTextElementID))
                            this.ImportFormatIDs.Add(strOldTextElementID, strNewTextElementID);
                        //adding optionids to the hashtable
-                       strCreateActions = strOldCreateActions.Split(new string[] { "$AL$" }, StringSplitOptions.RemoveEmptyEntries);
-                       if (strCreateActions.Length > 0)
+                       strOldOptionIDList = strOldOptionIDs.Split(new string[] { "$AL$" }, StringSplitOptions.RemoveEmptyEntries);
+                       if (strOldOptionIDList.Length > 0)
                        {
                           // The ref argument now holds the text element as returned by the
                           // service, including the new option IDs. It is parsed again here to read
@@ -661,8 +661,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                               // ID at index 0. Old and new option IDs are matched only by their
                               // order. The bound check stops an index overrun when the service
                               // returns more option IDs than were collected.
-                              if (iteratorOption.CurrentPosition - 1 < strCreateActions.Length)
-                                  this.ImportFormatIDs.Add(strCreateActions[iteratorOption.CurrentPosition - 1], iteratorOption.Current.Value);
+                              if (iteratorOption.CurrentPosition - 1 < strOldOptionIDList.Length)
+                                  this.ImportFormatIDs.Add(strOldOptionIDList[iteratorOption.CurrentPosition - 1], iteratorOption.Current.Value);
                           }
                        }
                    }

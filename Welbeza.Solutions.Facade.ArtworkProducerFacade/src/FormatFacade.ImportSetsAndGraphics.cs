@@ -444,10 +444,10 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
         private string CatlogGraphicElementDamItem(string GraphicElementTagName, string Path, string GraphciElementID)
         {
             StringBuilder XMLString = null;
-            string Input = null;
-            string ResultXML = null;
+            string OptionFolderPath = null;
+            string NewDigitalAssetID = null;
             string SectionID = null;
-            int codeSnippetIndex;
+            int fileIndex;
             bool isStringInsert = false;
             string DigitalAssetID = null;
             string[] AssetRenditionList;
@@ -508,17 +508,17 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     // exported folder on disk.
                     GraphicElementTagName = Welbeza.ALSpecialCharHandling.DecodeSpecialCharacters(GraphicElementTagName);
                     GraphicElementTagName = ReplaceSpecialChars_InvalidOnFileSystem(GraphicElementTagName);
-                    Input = Path + @"\" + GraphicElementTagName;
+                    OptionFolderPath = Path + @"\" + GraphicElementTagName;
                     RenditionXML = new StringBuilder();
-                    if (Directory.Exists(Input))
+                    if (Directory.Exists(OptionFolderPath))
                     {
                         // AssetDetails.xml must exist in the option folder. Without it the
                         // XPathDocument constructor throws and the catch returns the exception
                         // message.
-                        XPathDoc = new XPathDocument(Input + @"\AssetDetails.xml");
-                        AssetRenditionList = Directory.GetFiles(Input);
+                        XPathDoc = new XPathDocument(OptionFolderPath + @"\AssetDetails.xml");
+                        AssetRenditionList = Directory.GetFiles(OptionFolderPath);
                         Array.Sort(AssetRenditionList);
-                        codeSnippetIndex = 0;
+                        fileIndex = 0;
                         SaveStatusFile("Catloging Graphic Element options into Dam", "");
                         isStringInsert = false;
                         DigitalAssetID = null;
@@ -526,19 +526,19 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                         // name (the text before the first dot) sit next to each other. For example
                         // "Logo.eps, Logo.png, Star.png" gives one asset "Logo" with two
                         // renditions, then one asset "Star".
-                        while (codeSnippetIndex < AssetRenditionList.Length)
+                        while (fileIndex < AssetRenditionList.Length)
                         {
-                            strFileName = AssetRenditionList[codeSnippetIndex].ToString().Substring(AssetRenditionList[codeSnippetIndex].ToString().LastIndexOf(@"\"));
+                            strFileName = AssetRenditionList[fileIndex].ToString().Substring(AssetRenditionList[fileIndex].ToString().LastIndexOf(@"\"));
                             strFileName = strFileName.Replace(@"\", "");
                             // to Irgnore AssetDetails File While Creating AssetRendition
                             if (strFileName == "AssetDetails.xml")
                             {
-                                codeSnippetIndex = codeSnippetIndex + 1;
+                                fileIndex = fileIndex + 1;
                                 // AssetDetails.xml is skipped without emitting an asset, unless it
                                 // is the last file and a group is still open. In that case control
                                 // falls through to the flush below, so the final group is still
                                 // created.
-                                if (codeSnippetIndex < AssetRenditionList.Length || isStringInsert == false)
+                                if (fileIndex < AssetRenditionList.Length || isStringInsert == false)
                                     continue;
                             }
                             else
@@ -574,12 +574,12 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                                     {
                                         DigitalAssetID = XPathDoc.CreateNavigator().SelectSingleNode("/SECTIONCOLLECTION/SECTION/SECTION_DIGITALASSET/DIGITALASSET [DIGITALASSET_CURRENTREVISION/CONTENTREVISION/CONTENTREVISION_RENDITION/ASSETRENDITION/FILENAME/text()=\"" + strFileName + "\"]/DIGITALASSETID").Value;
                                     }
-                                    RenditionXML.Append(GetAssetRenditionXML(strFileName, Input, Navigator));
+                                    RenditionXML.Append(GetAssetRenditionXML(strFileName, OptionFolderPath, Navigator));
 
-                                    codeSnippetIndex = codeSnippetIndex + 1;
+                                    fileIndex = fileIndex + 1;
                                     // Only the last file of the listing falls through here, so the
                                     // final group is flushed without waiting for a differing name.
-                                    if (codeSnippetIndex < AssetRenditionList.Length)
+                                    if (fileIndex < AssetRenditionList.Length)
                                         continue;
                                 }
                             }
@@ -614,12 +614,12 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                             RenditionXML.Remove(0, RenditionXML.Length);
                             if (result == null)
                             {
-                                ResultXML = Welbeza.ALCommon.GetInnerValue(ref inxml, "<DIGITALASSETID>", "</DIGITALASSETID>");
+                                NewDigitalAssetID = Welbeza.ALCommon.GetInnerValue(ref inxml, "<DIGITALASSETID>", "</DIGITALASSETID>");
                                 // ImportFormatIDs is a keyed map. Adding a key a second time
                                 // throws, which would abort the remaining assets of this element
                                 // through the catch.
-                                if (!string.IsNullOrEmpty(ResultXML) && !string.IsNullOrEmpty(DigitalAssetID))
-                                    ImportFormatIDs.Add(DigitalAssetID, ResultXML);
+                                if (!string.IsNullOrEmpty(NewDigitalAssetID) && !string.IsNullOrEmpty(DigitalAssetID))
+                                    ImportFormatIDs.Add(DigitalAssetID, NewDigitalAssetID);
 
                             }
                             else
