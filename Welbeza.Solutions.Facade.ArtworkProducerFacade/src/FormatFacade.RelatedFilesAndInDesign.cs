@@ -97,9 +97,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                             ArtworkProducerWSobj.LogError("FormatFacade", sErrorMsg, ErrorType.FileOpsError, null, null);
                             return;
                         }
-                        string v = null;
-                        v = "Successful In Getting Files From OM to WebService";
-                        UpdateExportStatusXML(v);
+                        UpdateExportStatusXML("Successful In Getting Files From OM to WebService");
 
                         if (sErrorMsg == null)
                         {
@@ -146,10 +144,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                                 ArtworkProducerWSobj.LogError("FormatFacade", sErrorMsg, ErrorType.FileOpsError, null, null);
                                 return;
                             }
-                            const string V2 = null;
-                            var s = V2;
-                            s = "Successful In Getting Files From WebService to Local Machine";
-                            UpdateExportStatusXML(s);
+                            UpdateExportStatusXML("Successful In Getting Files From WebService to Local Machine");
                             sPath = ALCommon.GetInnerValue(ref sGetXML, "<DESTINATIONPATH>", "</DESTINATIONPATH>");
                             if (FileNode.SelectSingleNode("PATH") != null)
                             {
@@ -396,10 +391,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                                         ArtworkProducerWSobj.LogError("FormatFacade", sErrorMsg, ErrorType.FileOpsError, null, null);
                                         return sErrorMsg;
                                     }
-                                    const string V0 = null;
-                                    var s = V0;
-                                    s = "Successful In Getting DAM Items From WebService to Local Machine";
-                                    UpdateExportStatusXML(s);
+                                    UpdateExportStatusXML("Successful In Getting DAM Items From WebService to Local Machine");
                                     UpdateExportStatusXML("DONE");
                                 }
                             }
