@@ -759,10 +759,10 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
         /// <returns>returns the prepared artwork HTML, in preview mode the URL of the saved HTML file, null if the artwork details could not be read, or the error XML if the preview or template file could not be fetched</returns>
         public string setupFormatImage(string ArtworkID, string FormatID, string Mode, Page PageObj, out string ArtworkHTMLTextFormat)
         {
-            string strArtworkSourcePath = null;
+            string strPreviewAssetID = null;
             string destJobPath = null;
             string savedPath = null;
-            string strIDList = null;
+            string strFileXML = null;
             string ArtworkName = null;
             string GdXML = null;
             XPathNavigator xpNav_DARend = null;
@@ -1076,11 +1076,11 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     xpNav_DARend = PreviewAssetNav.SelectSingleNode(@"DIGITALASSET/DIGITALASSET_CURRENTORIGINALRENDITION/ASSETRENDITION/FILESYSTEM/FILE");
                     if (xpNav_DARend != null)
                     {
-                        strArtworkSourcePath = PreviewAssetNav.SelectSingleNode("DIGITALASSET/DIGITALASSETID").InnerXml;
+                        strPreviewAssetID = PreviewAssetNav.SelectSingleNode("DIGITALASSET/DIGITALASSETID").InnerXml;
 
-                        strIDList = "<FILESYSTEM>" + "<FILE FileRequired='YES'>" + xpNav_DARend.InnerXml + "</FILE></FILESYSTEM>";
+                        strFileXML = "<FILESYSTEM>" + "<FILE FileRequired='YES'>" + xpNav_DARend.InnerXml + "</FILE></FILESYSTEM>";
 
-                        GDstatus = ObjFileFacade.GetFile(ref strIDList);
+                        GDstatus = ObjFileFacade.GetFile(ref strFileXML);
                         if (GDstatus != null)
                             return GDstatus;
 
@@ -1088,14 +1088,14 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
 
                         objTransfer.GetFilePath = ALSolutionCommon.GetDownloadFilePath(this.TenantName, this.SessionID);
 
-                        strIDList = strIDList.Replace("<PATH>", "<SOURCEPATH>");
-                        strIDList = strIDList.Replace("</PATH>", "</SOURCEPATH>");
-                        strIDList = strIDList.Insert(strIDList.IndexOf("</FILE>"), "<DESTINATIONPATH>" + ALSolutionCommon.GetDownloadFilePath(this.TenantName, this.SessionID) + "\\" + System.Guid.NewGuid().ToString() + ".jpg</DESTINATIONPATH>");
-                        GDstatus = objTransfer.GetFile(ref strIDList);
+                        strFileXML = strFileXML.Replace("<PATH>", "<SOURCEPATH>");
+                        strFileXML = strFileXML.Replace("</PATH>", "</SOURCEPATH>");
+                        strFileXML = strFileXML.Insert(strFileXML.IndexOf("</FILE>"), "<DESTINATIONPATH>" + ALSolutionCommon.GetDownloadFilePath(this.TenantName, this.SessionID) + "\\" + System.Guid.NewGuid().ToString() + ".jpg</DESTINATIONPATH>");
+                        GDstatus = objTransfer.GetFile(ref strFileXML);
                         if (GDstatus != null)
                             return GDstatus;
 
-                        savedPath = ALCommon.GetInnerValue(ref strIDList, "<NEWPATH>", "</NEWPATH>");
+                        savedPath = ALCommon.GetInnerValue(ref strFileXML, "<NEWPATH>", "</NEWPATH>");
                     }
                 }
 
@@ -1103,17 +1103,17 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 if (FormatNav != null)
                 {
                     XPathNavigator xpNav_ArtworkOriginalNav = FormatNav.SelectSingleNode("FORMAT/FILESYSTEM/FILE [FIELDNAME/text()='ORIGINALFILE']");
-                    if (string.IsNullOrEmpty(strArtworkSourcePath))
+                    if (string.IsNullOrEmpty(strPreviewAssetID))
                     {
-                        strIDList = null;
-                        strIDList = "<FILESYSTEM>" + "<FILE FileRequired='YES'>" + xpNav_ArtworkOriginalNav.InnerXml + "</FILE></FILESYSTEM>";
-                        GDstatus = ObjFileFacade.GetFile(ref strIDList);
+                        strFileXML = null;
+                        strFileXML = "<FILESYSTEM>" + "<FILE FileRequired='YES'>" + xpNav_ArtworkOriginalNav.InnerXml + "</FILE></FILESYSTEM>";
+                        GDstatus = ObjFileFacade.GetFile(ref strFileXML);
                         if (GDstatus != null)
                             return GDstatus;
                         objTransfer.GetFilePath = ALSolutionCommon.GetDownloadFilePath(this.TenantName, this.SessionID);
 
-                        strIDList = strIDList.Replace("<PATH>", "<SOURCEPATH>");
-                        strIDList = strIDList.Replace("</PATH>", "</SOURCEPATH>");
+                        strFileXML = strFileXML.Replace("<PATH>", "<SOURCEPATH>");
+                        strFileXML = strFileXML.Replace("</PATH>", "</SOURCEPATH>");
 
                         destJobPath = ALSolutionCommon.GetDownloadFilePath(this.TenantName, this.SessionID) + @"\" + ArtworkID + @"\";
 
@@ -1122,11 +1122,11 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                             Directory.CreateDirectory(destJobPath);
                         }
 
-                        strIDList = strIDList.Insert(strIDList.IndexOf("</FILE>"), "<DESTINATIONPATH>" + destJobPath + System.Guid.NewGuid().ToString() + ".html</DESTINATIONPATH>");
-                        GDstatus = objTransfer.GetFile(ref strIDList);
+                        strFileXML = strFileXML.Insert(strFileXML.IndexOf("</FILE>"), "<DESTINATIONPATH>" + destJobPath + System.Guid.NewGuid().ToString() + ".html</DESTINATIONPATH>");
+                        GDstatus = objTransfer.GetFile(ref strFileXML);
                         if (GDstatus != null)
                             return GDstatus;
-                        savedPath = ALCommon.GetInnerValue(ref strIDList, "<NEWPATH>", "</NEWPATH>");
+                        savedPath = ALCommon.GetInnerValue(ref strFileXML, "<NEWPATH>", "</NEWPATH>");
                     }
 
                 }
@@ -1136,7 +1136,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 XPathNavigator AddFilesSrcNavGlobal = xpNav.SelectSingleNode(@"ARTWORKCOLLECTION/ARTWORK/FORMAT_ARTWORK/FORMAT/FILESYSTEM/BINDER[FIELDNAME='ADDITIONALFILES']");
                 if (AddFilesSrcNavGlobal != null)
                 {
-                    strIDList = AddFilesSrcNavGlobal.OuterXml;
+                    strFileXML = AddFilesSrcNavGlobal.OuterXml;
                     sbAddFilesSrcInnerXML = new StringBuilder(500);
                     sbAddFilesSrcInnerXML.Append("<FILESYSTEM>");
                     foreach (XPathNavigator AddFilesSrcNav in AddFilesSrcNavGlobal.Select("FILE"))
@@ -1144,9 +1144,9 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                         sbAddFilesSrcInnerXML.Append(AddFilesSrcNav.OuterXml);
                     }
                     sbAddFilesSrcInnerXML.Append("</FILESYSTEM>");
-                    strIDList = sbAddFilesSrcInnerXML.ToString();
-                    strIDList = strIDList.Replace("<PATH>", "<SOURCEPATH>");
-                    strIDList = strIDList.Replace("</PATH>", "</SOURCEPATH>");
+                    strFileXML = sbAddFilesSrcInnerXML.ToString();
+                    strFileXML = strFileXML.Replace("<PATH>", "<SOURCEPATH>");
+                    strFileXML = strFileXML.Replace("</PATH>", "</SOURCEPATH>");
 
                     AddFilesPath = string.Format(@"{0}\{1}\{2}", ALSolutionCommon.GetDownloadFilePath(this.TenantName, this.SessionID), ArtworkID, @"images");
 
@@ -1157,7 +1157,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     }
 
                     objTransfer.GetFilePath = AddFilesPath;
-                    GDstatus = objTransfer.GetFile(ref strIDList);
+                    GDstatus = objTransfer.GetFile(ref strFileXML);
                 }
 
                 string HTMLPath = PrepareHTMLToRender(savedPath, xpNav, ArtworkID, ArtworkName, FormatID, destJobPath, Mode, PageObj);
@@ -1343,15 +1343,15 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                                 if (xpNav_OriginalFileInfo != null)
                                 {
                                     NewPath = null;
-                                    string strIDList1 = "<FILESYSTEM>" + "<FILE FileRequired='YES'>" + xpNav_OriginalFileInfo.InnerXml + "</FILE></FILESYSTEM>";
-                                    status = ObjFileFacade.GetFile(ref strIDList1);
+                                    string strFileXML = "<FILESYSTEM>" + "<FILE FileRequired='YES'>" + xpNav_OriginalFileInfo.InnerXml + "</FILE></FILESYSTEM>";
+                                    status = ObjFileFacade.GetFile(ref strFileXML);
                                     objTransfer.GetFilePath = ALSolutionCommon.GetDownloadFilePath(this.TenantName, this.SessionID);
-                                    strIDList1 = strIDList1.Replace("<PATH>", "<SOURCEPATH>");
-                                    strIDList1 = strIDList1.Replace("</PATH>", "</SOURCEPATH>");
+                                    strFileXML = strFileXML.Replace("<PATH>", "<SOURCEPATH>");
+                                    strFileXML = strFileXML.Replace("</PATH>", "</SOURCEPATH>");
                                     //Getting the filename and changing to jpg format
-                                    strIDList1 = strIDList1.Insert(strIDList1.IndexOf("</FILE>"), "<DESTINATIONPATH>" + DestJobImagesPath + System.Guid.NewGuid().ToString() + ".jpg</DESTINATIONPATH>");
-                                    status = objTransfer.GetFile(ref strIDList1);
-                                    NewPath = ALCommon.GetInnerValue(ref strIDList1, "<NEWPATH>", "</NEWPATH>");
+                                    strFileXML = strFileXML.Insert(strFileXML.IndexOf("</FILE>"), "<DESTINATIONPATH>" + DestJobImagesPath + System.Guid.NewGuid().ToString() + ".jpg</DESTINATIONPATH>");
+                                    status = objTransfer.GetFile(ref strFileXML);
+                                    NewPath = ALCommon.GetInnerValue(ref strFileXML, "<NEWPATH>", "</NEWPATH>");
 
                                     srcGatewayPath = ALSolutionCommon.GetHTTPDownloadFilePath(this.TenantName, this.SessionID);
 
