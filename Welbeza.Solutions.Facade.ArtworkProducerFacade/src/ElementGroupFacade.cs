@@ -200,7 +200,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 // count the groups already on the page, so no other fields need to come back.
                 FilterXML = "\r\n                    <FIELDCOLLECTION>\r\n\t\t\t            <TARGETENTITYFIELDS>\r\n\t\t\t\t            <FIELD>ELEMENTGROUPID</FIELD>\r\n                            <FIELD>ELEMENTGROUPORDER</FIELD>\r\n\t\t\t            </TARGETENTITYFIELDS>\r\n        \t\t    </FIELDCOLLECTION>";
 
-                var Result = null as string;
+                string Result = null;
 
                 // The group count must be read before the service create call. Otherwise the new
                 // group would count itself and get the wrong order and default flag.
