@@ -94,8 +94,8 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
         {
             string retVal = null;
             string ArtworkXMLPath = null;
-            string XMLStr = null;
-            string dStr = null;
+            string JobPath = null;
+            string JobDetailsXML = null;
             StringBuilder sArtworkJobXML = null;
             StringBuilder sRequestInput = null;
 
@@ -114,11 +114,11 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     ArtworkProducerFacadeObject = new ArtworkProducerFacade(SessionID, UserID, TenantName, CurrentLanguage);
 
                     // write xml with list of artwork ids
-                    XMLStr = ArtworkProducerFacadeObject.GetArtworkJobPath(JobID);
+                    JobPath = ArtworkProducerFacadeObject.GetArtworkJobPath(JobID);
                     // This is written after the service call because ArtworkCollectionXML is
                     // passed by ref, so the file holds whatever the service wrote back.
                     // WriteAllText replaces any earlier file of that name in the job folder.
-                    ArtworkXMLPath = XMLStr + "\\BatchArtworkGeneration.xml";
+                    ArtworkXMLPath = JobPath + "\\BatchArtworkGeneration.xml";
                     File.WriteAllText(ArtworkXMLPath, ArtworkCollectionXML);
 
                     // Update Artwork Job output node
@@ -128,11 +128,11 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     sArtworkJobXML.Append("<ARTWORKJOB Modified='TRUE'>");
                     sArtworkJobXML.AppendFormat("<JOBID>{0}</JOBID>", JobID);
                     sArtworkJobXML.AppendFormat("<SUBMITTEDON>{0}</SUBMITTEDON><MODIFIEDON>{0}</MODIFIEDON></ARTWORKJOB>", Welbeza.ALCommon.CurrentDateTimeToXml());
-                    dStr = sArtworkJobXML.ToString();
+                    JobDetailsXML = sArtworkJobXML.ToString();
 
                     // Going through the public UpdateArtworkJob gives this update its own Begin
                     // and End log entries.
-                    retVal = UpdateArtworkJob(ref dStr);
+                    retVal = UpdateArtworkJob(ref JobDetailsXML);
                     // The media processor is asked to start only after the job record is stamped
                     // as submitted. If the update fails, its error is returned and no request is
                     // sent.

@@ -2203,7 +2203,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             string strSolutionConfigXMLPath;
 
             XPathDocument xpPrevDoc, xpCurrentDoc;
-            XPathNavigator xpPrevNav = null, xpCurrentNav = null, xpNavRange, xpPrevRange = null, xpCurrentRange, xpCurrentFieldNav;
+            XPathNavigator xpPrevNav = null, xpCurrentNav = null, xpPrevFieldNav, xpPrevRange = null, xpCurrentRange, xpCurrentFieldNav;
             XPathDocument xpSolutionConfig;
             XPathNavigator xpsolconfignav;
             XPathNodeIterator xpnodeiterator, xpiteratorRange, xpNodeIterator;
@@ -2255,11 +2255,11 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                                             strFieldValue = xpNodeIterator.Current.InnerXml;
                                             if (!string.IsNullOrEmpty(strFieldValue))
                                             {
-                                                xpNavRange = xpPrevRange.SelectSingleNode(strFieldValue);
+                                                xpPrevFieldNav = xpPrevRange.SelectSingleNode(strFieldValue);
                                                 xpCurrentFieldNav = xpCurrentRange.SelectSingleNode(strFieldValue);
                                                 if (xpCurrentFieldNav != null)
                                                 {
-                                                    if (xpNavRange != null && xpNavRange.InnerXml == xpCurrentFieldNav.InnerXml)
+                                                    if (xpPrevFieldNav != null && xpPrevFieldNav.InnerXml == xpCurrentFieldNav.InnerXml)
                                                     {
                                                         blnTaxonomyChanged = false;
                                                         break;
