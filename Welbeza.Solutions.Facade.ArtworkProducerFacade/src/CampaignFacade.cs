@@ -317,7 +317,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             newCampaignID = null;
             StringBuilder strBuild = null; ;
             StringBuilder strDTG = null;
-            int count, idx;
+            int startIdx, endIdx;
 
             try
             {
@@ -404,16 +404,16 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 strErrorXml = ArtworkProducerWSobj.CreateCampaign(ref strCampaignXML);
                 if (strErrorXml == null)
                 {
-                    count = 0;
-                    idx = 0;
-                    count = strCampaignXML.IndexOf("<CAMPAIGNID>");
-                    idx = strCampaignXML.IndexOf("</CAMPAIGNID>");
+                    startIdx = 0;
+                    endIdx = 0;
+                    startIdx = strCampaignXML.IndexOf("<CAMPAIGNID>");
+                    endIdx = strCampaignXML.IndexOf("</CAMPAIGNID>");
 
                     // The constant 12 is the length of "<CAMPAIGNID>". For
-                    // "<CAMPAIGNID>42</CAMPAIGNID>", count is 0 and idx is 14, giving
-                    // Substring(12, 2), which is "42". A missing tag makes count -1, and Substring
+                    // "<CAMPAIGNID>42</CAMPAIGNID>", startIdx is 0 and endIdx is 14, giving
+                    // Substring(12, 2), which is "42". A missing tag makes startIdx -1, and Substring
                     // then returns wrong text or throws.
-                    newCampaignID = strCampaignXML.Substring(count + 12, idx - (count + 12));
+                    newCampaignID = strCampaignXML.Substring(startIdx + 12, endIdx - (startIdx + 12));
                 }
                 else
                     return strErrorXml;

@@ -70,7 +70,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             // without zero padding.
             StringBuilder CreatedTime = new StringBuilder();
             string strErrorXml = null;
-            StringBuilder strRelName;
+            StringBuilder strRelationXML;
 
             try
             {
@@ -100,12 +100,12 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                 // link.
                 if (!string.IsNullOrEmpty(ObjectID) && !string.IsNullOrEmpty(RelationshipName))
                 {
-                    strRelName = new StringBuilder();
+                    strRelationXML = new StringBuilder();
                     // The relationship name becomes the element name, so it has to be a valid XML
                     // name. For example, RelationshipName "CAMPAIGN_SET" and ObjectID "7" produce
                     // <CAMPAIGN_SET TYPE='RELATION'>7</CAMPAIGN_SET>. Neither value is escaped.
-                    strRelName.AppendFormat("<{0} TYPE='RELATION'>{1}</{0}>", RelationshipName, ObjectID);
-                    SetCollectionXML = SetCollectionXML.Insert(SetCollectionXML.IndexOf("</SETCOLLECTION>"), strRelName.ToString());
+                    strRelationXML.AppendFormat("<{0} TYPE='RELATION'>{1}</{0}>", RelationshipName, ObjectID);
+                    SetCollectionXML = SetCollectionXML.Insert(SetCollectionXML.IndexOf("</SETCOLLECTION>"), strRelationXML.ToString());
                 }
 
                 // The service hands back the stored document through the same ref string,
