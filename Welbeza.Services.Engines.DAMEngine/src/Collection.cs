@@ -1867,7 +1867,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 			XmlNode CollectionDigitalAssetNode;
             XmlNodeList CollectionDigitalAssetIDNodes;
             string SubKeyList;
-            string HintSource;
+            string RelationshipName;
             XmlNode collectionFileWithFileIDFieldName;
             XmlNodeList fileSystemFiles;
             XmlNodeList fileSystemBinderFiles;
@@ -1880,7 +1880,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 				CollectionDoc=new XmlDocument();
 				DataDoc=new XmlDocument();
 				StrBuilder=new StringBuilder();
-                HintSource = null;
+                RelationshipName = null;
                 CollectionDigitalAssetIDNodes = null;
                 SubKeyList = null;
 
@@ -1916,9 +1916,9 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                 foreach (XmlNode RelationshipNode in RelationshipTypeNodesForCollections)
                 {
-                    HintSource = RelationshipNode.Attributes.GetNamedItem("RelationshipName").Value;
+                    RelationshipName = RelationshipNode.Attributes.GetNamedItem("RelationshipName").Value;
                     SubKeyList = RelationshipNode.SelectSingleNode("PRIMARYKEY").InnerText;
-                    CommonFunctions.RemovePrimaryKeyNodes(SubKeyList, HintSource, CollectionDoc);
+                    CommonFunctions.RemovePrimaryKeyNodes(SubKeyList, RelationshipName, CollectionDoc);
                 }
 
 				CollectionRelatedNodes = CollectionDoc.SelectNodes("COLLECTIONCOLLECTION/COLLECTION");

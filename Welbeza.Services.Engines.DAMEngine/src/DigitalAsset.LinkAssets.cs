@@ -64,7 +64,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 			XPathNavigator xpathnav_SecDigital = null;
 			XPathNavigator xpathnav_SecDigitalMarkedAsDeletedNode = null;
 			XPathNavigator xpathnav_ParentSec = null;
-			XPathNavigator xpathnav_TargetEntitySecDigString = null;
+			XPathNavigator xpathnav_AlreadyLinkedAssetID = null;
 			XPathNavigator xpathnav_AssetExpiryNode = null;
 
 			XmlDocument xmldoc_RaiseInputXML = null;
@@ -427,13 +427,13 @@ namespace Welbeza.Services.Engines.DAMEngine
                                 sb_Search.Remove(0, sb_Search.Length);
 								sb_Search.AppendFormat("DIGITALASSETCOLLECTION/DIGITALASSET/DIGITALASSET_LINKASSET/DIGITALASSET/DIGITALASSETID[text()='{0}']", str_LinkedAssetID);
 
-								xpathnav_TargetEntitySecDigString = xpathnav_LinkedAssetListXML.SelectSingleNode(sb_Search.ToString());
+								xpathnav_AlreadyLinkedAssetID = xpathnav_LinkedAssetListXML.SelectSingleNode(sb_Search.ToString());
 								
 								// A missing node means there is no link yet. In that case the
 								// linked asset goes through the same denied, deleted and expired
 								// checks as the source. A failure here only records an error and
 								// moves to the next linked id; it does not skip the whole source.
-								if (xpathnav_TargetEntitySecDigString == null)
+								if (xpathnav_AlreadyLinkedAssetID == null)
 								{
 									sb_QueryData.Remove (0,sb_QueryData.Length);
 
@@ -567,10 +567,10 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                                     // Climbs from DIGITALASSETID to its DIGITALASSET element to
                                     // read the name of the asset that is already linked.
-                                    xpathnav_TargetEntitySecDigString.MoveToParent();
-                                    if (xpathnav_TargetEntitySecDigString.SelectSingleNode("NAME") != null)
+                                    xpathnav_AlreadyLinkedAssetID.MoveToParent();
+                                    if (xpathnav_AlreadyLinkedAssetID.SelectSingleNode("NAME") != null)
                                     {
-                                        str_LinkedAssetName = xpathnav_TargetEntitySecDigString.SelectSingleNode("NAME").Value;
+                                        str_LinkedAssetName = xpathnav_AlreadyLinkedAssetID.SelectSingleNode("NAME").Value;
                                     }
 
                                     if (xpathnav_ParentSec != null && xpathnav_ParentSec.SelectSingleNode("NAME") != null)

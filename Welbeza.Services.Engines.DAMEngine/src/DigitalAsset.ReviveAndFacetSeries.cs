@@ -396,7 +396,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 			StringBuilder strDigitalAssetGetInputXML = null;
 			string strDigitalAssetIDsOutputXML = null;
 
-			RecycleBin rycyb = null;
+			RecycleBin objRecycleBin = null;
 
 			XPathDocument xpathDigitalAssetCollectionDoc = null;
 			XPathNavigator xpathDigitalAssetCollection = null;
@@ -462,8 +462,8 @@ namespace Welbeza.Services.Engines.DAMEngine
 							strDigitalAssetIDCollection.AppendFormat("</DIGITALASSETID>");
 							strDigitalAssetIDCollection.Append("</DIGITALASSETIDCOLLECTION></DIGITALASSET>");
 
-							rycyb = new RecycleBin(UserID, Language, TenantName);
-							strGetDigitalAssetIDsErrorMessage = rycyb.MarkForPermanentDelete(strDigitalAssetIDCollection.ToString());
+							objRecycleBin = new RecycleBin(UserID, Language, TenantName);
+							strGetDigitalAssetIDsErrorMessage = objRecycleBin.MarkForPermanentDelete(strDigitalAssetIDCollection.ToString());
 
 							if(strGetDigitalAssetIDsErrorMessage != null)
 							{

@@ -277,14 +277,14 @@ namespace Welbeza.Services.Engines.DAMEngine
         /// </summary>
         private string AddFacetHierarchyToBeSearched(XPathNavigator DigitalAsset_FacetRelNode, ref HybridDictionary FacetType_PrimaryKeyColl)
         {
-            StringBuilder TackXml = null;
+            StringBuilder FacetSearchXml = null;
             XPathNodeIterator FacetRelNodeIterObj = null;
             XPathNavigator PrimaryKeyNode = null;
             string RelationShipName = null;
             string TypeName = null;
             XPathNodeIterator FileAndBinderExprValue = null; ;
 
-            TackXml = new StringBuilder(50);
+            FacetSearchXml = new StringBuilder(50);
             //Get the PK type node
             PrimaryKeyNode = DigitalAsset_FacetRelNode.SelectSingleNode("PRIMARYKEY");
             //Get the name of the relationship
@@ -299,7 +299,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             {
                 //Prepare search xml
                 //First Select attribute in a relationship is the PK node value of that facet type
-                TackXml.AppendFormat(@"<RELATIONSHIP NAME='{0}'>
+                FacetSearchXml.AppendFormat(@"<RELATIONSHIP NAME='{0}'>
                                                 <SELECTLIST>
                                                     <EXPRESSION>
                                                         <FIELDNAME>{1}</FIELDNAME>
@@ -310,12 +310,12 @@ namespace Welbeza.Services.Engines.DAMEngine
                 // values come back with the search.
                 while (FileAndBinderExprValue.MoveNext())
                 {
-                    TackXml.AppendFormat(@"<EXPRESSION>
+                    FacetSearchXml.AppendFormat(@"<EXPRESSION>
                                                     <FIELDNAME FileRequired='NO'>{0}</FIELDNAME>
                                                     <ALIAS>{0}</ALIAS>
                                                 </EXPRESSION>", FileAndBinderExprValue.Current.SelectSingleNode("FIELDNAME").Value);
                 }
-                TackXml.Append("</SELECTLIST>");
+                FacetSearchXml.Append("</SELECTLIST>");
                 //Add Facet Type to primary key Collection. This will be used later to generate XPath to handle versioning and relationship
                 if (!FacetType_PrimaryKeyColl.Contains(TypeName))
                 {
@@ -327,14 +327,14 @@ namespace Welbeza.Services.Engines.DAMEngine
                 FacetRelNodeIterObj = DigitalAsset_FacetRelNode.Select("RELATEDFACETTYPECOLLECTION/TYPE");
                 while (FacetRelNodeIterObj.MoveNext())
                 {
-                    TackXml.Append(AddFacetHierarchyToBeSearched(FacetRelNodeIterObj.Current, ref FacetType_PrimaryKeyColl));
+                    FacetSearchXml.Append(AddFacetHierarchyToBeSearched(FacetRelNodeIterObj.Current, ref FacetType_PrimaryKeyColl));
                 }
                 // Child relationships are nested inside this RELATIONSHIP element, so the closing
                 // tag must follow the recursive calls.
-                TackXml.Append("</RELATIONSHIP>");
+                FacetSearchXml.Append("</RELATIONSHIP>");
             }
 
-            return (TackXml.ToString());
+            return (FacetSearchXml.ToString());
         }
 
         /// <summary>

@@ -55,7 +55,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNode FileWatcherNode = null;
             XmlNode ChildNode = null;
             StringCollection TenantCollection = null;
-            XmlNode CommerceNode = null;
+            XmlNode DAMSettingsNode = null;
 
             try
             {
@@ -124,14 +124,14 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                     }
 
-                    CommerceNode = ConfigurationXMLDoc.SelectSingleNode("CONFIGURATION/DAMSETTINGS");
+                    DAMSettingsNode = ConfigurationXMLDoc.SelectSingleNode("CONFIGURATION/DAMSETTINGS");
                     // The network folder settings are added only when SUPPORTNETWORKFOLDER exists
                     // and equals "TRUE". The comparison is case-sensitive, so "true" does not
                     // count. NETWORKFOLDERPATH is expected to be present whenever support is
                     // enabled.
-                    if ((CommerceNode != null)
-                        && (CommerceNode.SelectSingleNode("SUPPORTNETWORKFOLDER") != null)
-                        && (CommerceNode.SelectSingleNode("SUPPORTNETWORKFOLDER").InnerText == "TRUE"))
+                    if ((DAMSettingsNode != null)
+                        && (DAMSettingsNode.SelectSingleNode("SUPPORTNETWORKFOLDER") != null)
+                        && (DAMSettingsNode.SelectSingleNode("SUPPORTNETWORKFOLDER").InnerText == "TRUE"))
                     {
                         // A tenant without a CATALOGER section can still be listed if it supports
                         // a network folder, so the FILEWATCHER element is created here when
@@ -141,18 +141,18 @@ namespace Welbeza.Services.Engines.DAMEngine
                             FileWatcherNode = ConfigurationXMLDoc.CreateElement("FILEWATCHER");
                         }
                         ChildNode = ConfigurationXMLDoc.CreateElement("SUPPORTNETWORKFOLDER");
-                        ChildNode.InnerText = CommerceNode.SelectSingleNode("SUPPORTNETWORKFOLDER").InnerText;
+                        ChildNode.InnerText = DAMSettingsNode.SelectSingleNode("SUPPORTNETWORKFOLDER").InnerText;
                         FileWatcherNode.AppendChild(ChildNode);
 
                         ChildNode = ConfigurationXMLDoc.CreateElement("NETWORKFOLDERPATH");
-                        ChildNode.InnerText = CommerceNode.SelectSingleNode("NETWORKFOLDERPATH").InnerText;
+                        ChildNode.InnerText = DAMSettingsNode.SelectSingleNode("NETWORKFOLDERPATH").InnerText;
                         FileWatcherNode.AppendChild(ChildNode);
                     }
 
-                    if ((FileWatcherNode != null) && (CommerceNode != null) && (CommerceNode.SelectSingleNode("XMPSUPPORTREQUIRED") != null))
+                    if ((FileWatcherNode != null) && (DAMSettingsNode != null) && (DAMSettingsNode.SelectSingleNode("XMPSUPPORTREQUIRED") != null))
                     {
                         ChildNode = ConfigurationXMLDoc.CreateElement("XMPSUPPORTREQUIRED");
-                        ChildNode.InnerText = CommerceNode.SelectSingleNode("XMPSUPPORTREQUIRED").InnerText;
+                        ChildNode.InnerText = DAMSettingsNode.SelectSingleNode("XMPSUPPORTREQUIRED").InnerText;
                         FileWatcherNode.AppendChild(ChildNode);
                     }
                     

@@ -86,7 +86,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             XPathNavigator SearchXmlNavigator = null;
             string strSearchXml=null;
             StringBuilder strSearch = null;
-            StringBuilder strReqSubSector = null;
+            StringBuilder strSectionSelectList = null;
             StringBuilder YXml = null;
             StringBuilder SearchXp = null;
             StringDictionary DefSectionDict = null;
@@ -115,7 +115,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 strSearch = new StringBuilder(1000);
                 DataXML = new StringBuilder(NodeCountForOperation);
                 SearchSecurityPolicyIDList = new StringBuilder(NodeCountForOperation);
-                strReqSubSector = new StringBuilder(NodeCountForOperation);
+                strSectionSelectList = new StringBuilder(NodeCountForOperation);
                 YXml = new StringBuilder(NodeCountForOperation);
                 securityPolicyIDList = new StringBuilder(NodeCountForOperation);
                 lstsecurityPolicyID = new List<string>();
@@ -280,7 +280,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 // paths.
                 sectionXml.Append("<RELATIONSHIP NAME='SECTION_OWNER'>\r\n                                                    <SELECTLIST>\r\n                                                        <EXPRESSION>\r\n\t                                                        <FIELDNAME>USERID</FIELDNAME>\r\n\t                                                        <ALIAS>USERID</ALIAS>\r\n                                                        </EXPRESSION>\t\t\t\t                                                \r\n                                                    </SELECTLIST>\r\n                                                </RELATIONSHIP>\r\n                                                <RELATIONSHIP NAME='SECTION_SECURITYPOLICY'>\r\n                                                    <SELECTLIST>\r\n                                                        <EXPRESSION>\r\n\t                                                        <FIELDNAME>SECURITYPOLICYID</FIELDNAME>\r\n\t                                                        <ALIAS>SECURITYPOLICYID</ALIAS>\r\n                                                        </EXPRESSION>\r\n                                                    </SELECTLIST>\r\n                                                  </RELATIONSHIP>");
 
-                strReqSubSector.Append("<SELECTLIST>\r\n                                                <EXPRESSION>\r\n\t                                                <FIELDNAME>SECTIONID</FIELDNAME>\r\n\t                                                <ALIAS>SECTIONID</ALIAS>\r\n                                                </EXPRESSION>\r\n                                                <EXPRESSION>\r\n\t                                                <FIELDNAME>NAME</FIELDNAME>\r\n\t                                                <ALIAS>NAME</ALIAS>\r\n                                                </EXPRESSION>\r\n                                                <EXPRESSION>\r\n\t                                                <FIELDNAME>PATH</FIELDNAME>\r\n\t                                                <ALIAS>PATH</ALIAS>\r\n                                                </EXPRESSION>\t\t\t                                                \r\n                                            </SELECTLIST>");
+                strSectionSelectList.Append("<SELECTLIST>\r\n                                                <EXPRESSION>\r\n\t                                                <FIELDNAME>SECTIONID</FIELDNAME>\r\n\t                                                <ALIAS>SECTIONID</ALIAS>\r\n                                                </EXPRESSION>\r\n                                                <EXPRESSION>\r\n\t                                                <FIELDNAME>NAME</FIELDNAME>\r\n\t                                                <ALIAS>NAME</ALIAS>\r\n                                                </EXPRESSION>\r\n                                                <EXPRESSION>\r\n\t                                                <FIELDNAME>PATH</FIELDNAME>\r\n\t                                                <ALIAS>PATH</ALIAS>\r\n                                                </EXPRESSION>\t\t\t                                                \r\n                                            </SELECTLIST>");
 
                 //XPath to fetch sections and subsections
                 strSearch.Append("<SEARCH>\r\n\t                                                <SESSIONINFO TenantName='" + TenantName
@@ -321,7 +321,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         // top-level ones.
                         strSearch.AppendFormat(@"<RELATIONSHIP NAME='SECTION_SUBSECTION'>
                                                             {0}{1}                                                             
-                                                        </RELATIONSHIP>",strReqSubSector.ToString(),sectionXml.ToString());
+                                                        </RELATIONSHIP>",strSectionSelectList.ToString(),sectionXml.ToString());
                         SearchXp.Append(@"//SECTION");
                         break;
                     case DAM_SecurityPolicyLevel.SECTIONSUB:
@@ -337,7 +337,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         break;
                 }
                 strSearch.Append(sectionXml.ToString());
-                strSearch.Append(strReqSubSector.ToString());
+                strSearch.Append(strSectionSelectList.ToString());
                 // The TARGETENTITY and SEARCH elements are closed only after the level-specific
                 // filters and relationships. The order of these appends is what makes the XML well
                 // formed.

@@ -247,7 +247,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             string ownerName = null;
             string xmlNotification = null;
 
-            string libraryCenter = null;
+            string ownerID = null;
             Welbeza.Services.Engines.NotificationEngine.NotificationEngine NotificationEngineObj = null;
             try
             {
@@ -503,12 +503,12 @@ namespace Welbeza.Services.Engines.DAMEngine
                     else
                     {
                         // The user result is read through an XPathNavigator. GetUserName fills
-                        // ownerName and libraryCenter from the first USER node.
+                        // ownerName and ownerID from the first USER node.
                         xpathDoc = new XPathDocument(new System.IO.StringReader(exceptionXML));
                         UserGroup userGroup = new UserGroup(UserID, Language, TenantName);
                         path = xpathDoc.CreateNavigator();
                         path = path.SelectSingleNode("USERCOLLECTION/USER");
-                        GetUserName(path, ref ownerName, ref libraryCenter);
+                        GetUserName(path, ref ownerName, ref ownerID);
 
                         // jobStatus is fixed here, before the notification is stamped. If stamping
                         // then fails, the job becomes Error, but the notice already says Success.
@@ -534,7 +534,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         // Init must run before the channel, subject and message are added.
                         // GetNotificationXML then builds the notification from everything added so
                         // far.
-                        NotificationHelperObj.Init("5610", libraryCenter);
+                        NotificationHelperObj.Init("5610", ownerID);
                         EmailChannelObj.AddRecipient("TO", emailIDList.InnerText, "", "");
                         NotificationHelperObj.AddChannel(EmailChannelObj);
                         NotificationHelperObj.AddSubject(SubjectBuilder.ToString());

@@ -571,15 +571,15 @@ namespace Welbeza .Services .Engines .DAMEngine
 
                 #endregion
             }
-            catch (Exception eAward)
+            catch (Exception ex)
             {
                 // Any exception is logged with the tenant and returned as error XML, so callers
                 // never see it thrown.
-                ErrorXML = ALEngineError.PrepareExceptionXML(eAward);
+                ErrorXML = ALEngineError.PrepareExceptionXML(ex);
 
                 ExceptionTracing.LogError(TenantName , ErrorXML);
 
-                ALEngineErrorObj.AppendError("DAMENGINE_SECTION_PASTEFROMCARTFAILED", base.GetType().ToString(), "Copy", eAward, null);
+                ALEngineErrorObj.AppendError("DAMENGINE_SECTION_PASTEFROMCARTFAILED", base.GetType().ToString(), "Copy", ex, null);
                 output2 =  ALEngineErrorObj.ErrorCollectionXML;
                 return output2;
             }
