@@ -35,7 +35,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             StringBuilder DataXML = null;
             StringBuilder RevokeDataXML = null;
             StringBuilder CompleteAccessXML = null;
-            StringBuilder SearchSecurityPolicyIDList = null;
+            StringBuilder GroupAccessXML = null;
             StringBuilder HelperObj = null;
             XmlNode GroupIDNode = null;
             XmlNodeList GroupIDNodeList = null;
@@ -87,7 +87,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             string strSearchXml=null;
             StringBuilder strSearch = null;
             StringBuilder strSectionSelectList = null;
-            StringBuilder YXml = null;
+            StringBuilder EveryOneAccessXML = null;
             StringBuilder SearchXp = null;
             StringDictionary DefSectionDict = null;
             string AdminUserID = null;
@@ -114,9 +114,9 @@ namespace Welbeza.Services.Engines.DAMEngine
                 DefSectionDict = new StringDictionary();
                 strSearch = new StringBuilder(1000);
                 DataXML = new StringBuilder(NodeCountForOperation);
-                SearchSecurityPolicyIDList = new StringBuilder(NodeCountForOperation);
+                GroupAccessXML = new StringBuilder(NodeCountForOperation);
                 strSectionSelectList = new StringBuilder(NodeCountForOperation);
-                YXml = new StringBuilder(NodeCountForOperation);
+                EveryOneAccessXML = new StringBuilder(NodeCountForOperation);
                 securityPolicyIDList = new StringBuilder(NodeCountForOperation);
                 lstsecurityPolicyID = new List<string>();
                 sectionXml = new StringBuilder(NodeCountForOperation);
@@ -521,20 +521,20 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // These ACL fragments are the same for every section, so they are built once
                     // and appended per section. Only the owner entry varies.
                     CompleteAccessXML = new StringBuilder(NodeCountForOperation);
-                    SearchSecurityPolicyIDList = new StringBuilder(NodeCountForOperation);
-                    YXml = new StringBuilder(NodeCountForOperation);
+                    GroupAccessXML = new StringBuilder(NodeCountForOperation);
+                    EveryOneAccessXML = new StringBuilder(NodeCountForOperation);
 
                     if (GroupIDNodeList.Count > 0)
                     {
                         foreach (XmlNode GroupIDNode2 in GroupIDNodeList)
                         {
                             GroupIDNode = GroupIDNode2.ParentNode;
-                            SearchSecurityPolicyIDList.Append("<ACCESSCONTROLENTRY>");
-                            SearchSecurityPolicyIDList.AppendFormat("<PRIVILEGENAME>{0}</PRIVILEGENAME>",
+                            GroupAccessXML.Append("<ACCESSCONTROLENTRY>");
+                            GroupAccessXML.AppendFormat("<PRIVILEGENAME>{0}</PRIVILEGENAME>",
                                      GroupIDNode.Attributes.GetNamedItem("OMAccessRightValue").Value);
-                            SearchSecurityPolicyIDList.Append("<ACCESSORTYPE>GROUP</ACCESSORTYPE>");
-                            SearchSecurityPolicyIDList.AppendFormat("<ACCESSORID>{0}</ACCESSORID>", GroupIDNode2.InnerText);
-                            SearchSecurityPolicyIDList.Append("</ACCESSCONTROLENTRY>");
+                            GroupAccessXML.Append("<ACCESSORTYPE>GROUP</ACCESSORTYPE>");
+                            GroupAccessXML.AppendFormat("<ACCESSORID>{0}</ACCESSORID>", GroupIDNode2.InnerText);
+                            GroupAccessXML.Append("</ACCESSCONTROLENTRY>");
                         }
                     }
 
@@ -546,11 +546,11 @@ namespace Welbeza.Services.Engines.DAMEngine
                     CompleteAccessXML.AppendFormat("<ACCESSORID>{0}</ACCESSORID>", sp_ID);
                     CompleteAccessXML.Append("</ACCESSCONTROLENTRY>");
 
-                    YXml.Append("<ACCESSCONTROLENTRY>");
-                    YXml.AppendFormat("<PRIVILEGENAME>{0}</PRIVILEGENAME>", SharedResourceEveryOneRights);
-                    YXml.Append("<ACCESSORTYPE>EVERYONE</ACCESSORTYPE>");
-                    YXml.AppendFormat("<ACCESSORID>{0}</ACCESSORID>", EveryOneID);
-                    YXml.Append("</ACCESSCONTROLENTRY>");
+                    EveryOneAccessXML.Append("<ACCESSCONTROLENTRY>");
+                    EveryOneAccessXML.AppendFormat("<PRIVILEGENAME>{0}</PRIVILEGENAME>", SharedResourceEveryOneRights);
+                    EveryOneAccessXML.Append("<ACCESSORTYPE>EVERYONE</ACCESSORTYPE>");
+                    EveryOneAccessXML.AppendFormat("<ACCESSORID>{0}</ACCESSORID>", EveryOneID);
+                    EveryOneAccessXML.Append("</ACCESSCONTROLENTRY>");
                 }
                 else
                 {
@@ -681,7 +681,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         DataXML.Append("<OBJECTTYPENAME>SECTION</OBJECTTYPENAME>");
                         DataXML.Append("<ACCESSCONTROLLIST>");
 
-                        DataXML.Append(SearchSecurityPolicyIDList.ToString());
+                        DataXML.Append(GroupAccessXML.ToString());
                         DataXML.Append("<ACCESSCONTROLENTRY>");
                         DataXML.AppendFormat("<PRIVILEGENAME>{0}</PRIVILEGENAME>", SharedResourceOwnerRights);
                         DataXML.Append("<ACCESSORTYPE>USER</ACCESSORTYPE>");
@@ -689,7 +689,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         DataXML.Append("</ACCESSCONTROLENTRY>");
 
                         DataXML.Append(CompleteAccessXML.ToString());
-                        DataXML.Append(YXml.ToString());
+                        DataXML.Append(EveryOneAccessXML.ToString());
 
                         DataXML.Append("</ACCESSCONTROLLIST>");
                         DataXML.Append("</OBJECTINSTANCE>");

@@ -12,7 +12,7 @@ namespace Welbeza.Services.Engines.DAMEngine
         {
             string strRetVal = null;
             string filterOutput = null;
-            string SQLString18 = null;
+            string OperationQueueXML = null;
             string strSectionID = null;
             XmlDocument SearchResultXmlDocObj = null;
             XmlNodeList SearchResultNodeList = null;
@@ -468,12 +468,12 @@ namespace Welbeza.Services.Engines.DAMEngine
                     QMQueueObj.AddOperation(OperObj);
                     // All queued operations, the assembly association and the batch update, are
                     // serialised into one request and run by a single Execute.
-                    SQLString18 = QMQueueObj.Xml;
+                    OperationQueueXML = QMQueueObj.Xml;
 
                     // A new OMInterface is created for the execute step, separate from the one
                     // used for the read.
                     OMIObj = new Welbeza.Framework.OMInterface(UserID, Language, TenantName);
-                    filterOutput = OMIObj.Execute(ref SQLString18);
+                    filterOutput = OMIObj.Execute(ref OperationQueueXML);
                     // Unlike the read step, which tests for null or empty, this treats any
                     // non-null result, even an empty string, as failure.
                     if (filterOutput != null)

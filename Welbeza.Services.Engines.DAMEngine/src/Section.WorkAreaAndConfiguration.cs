@@ -176,12 +176,12 @@ namespace Welbeza.Services.Engines.DAMEngine
                 InfrastructureEngineClass IEObj = new InfrastructureEngineClass(0, 0, null, null);
                 string UserName = Welbeza.ALCommon.Encrypt("SYSTEM_USER_NAME_PLACEHOLDER");
                 string Password = Welbeza.ALCommon.Encrypt("SYSTEM_USER_PASSWORD_PLACEHOLDER");
-                string ASArray = null;
+                string ImpersonationToken = null;
 
                 // Creation runs under a system connection that then impersonates the logged-in
                 // user, so the section is created by a Section bound to the impersonated user id
                 // rather than to this.UserID.
-                ErrorXML = IEObj.SystemConnect(UserName, Password, ref ASArray);
+                ErrorXML = IEObj.SystemConnect(UserName, Password, ref ImpersonationToken);
                 if (ErrorXML != null)
                 {
                     this.ALEngineErrorObj.AppendError("DAMENGINE_SECTION_FAILEDTOCONNECTASSYSTEMUSER", this.GetType().ToString(),
@@ -194,7 +194,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 ulong ImpersonatingUserID = 0;
                 // On success LoginName comes back as an XML document, not a plain name; its
                 // USER/USERID replaces whatever ImpersonatingUserID held.
-                ErrorXML = IEObj.ImpersonateUser(LogedInUserLoginName, this.TenantName, ASArray, Welbeza.ALCommon.GetLocalMachineIPAddress(),
+                ErrorXML = IEObj.ImpersonateUser(LogedInUserLoginName, this.TenantName, ImpersonationToken, Welbeza.ALCommon.GetLocalMachineIPAddress(),
                         "INTERNAL", CommonFunctions.GetCallerIdentity(), ref ImpersonatingUserID, ref LoginName);
 
                 if (ErrorXML == null)
