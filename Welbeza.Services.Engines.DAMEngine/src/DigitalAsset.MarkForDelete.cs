@@ -73,7 +73,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 			XmlNode BatchUpdateInputFilterRelNode=null;
 			XmlNode BatchUpdateInputFilterCriteriaNode=null;
 			XmlNode BatchUpdateInputFilterCriteriaNode1=null;
-			string BACriteria1DAIDList=null;
+			string DigitalAssetIDSeparator=null;
 			string BACriteria1SectionIDList=null;
 			StringBuilder DigitalAssetIDListInSectionBuilder=null;
 			string SectionsInfoForRollUpXML=null;
@@ -323,7 +323,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 				
 				CommonParentIDCollection=new StringCollection();
 				FinalHasNoChildCollection=new StringCollection();
-				BACriteria1DAIDList="";
+				DigitalAssetIDSeparator="";
 				BACriteria1SectionIDList="";
 				SectionInfoForRollUpBuilder.Append("<SECTIONCOLLECTION>");
 				
@@ -511,12 +511,12 @@ namespace Welbeza.Services.Engines.DAMEngine
 							// CONTAINSID, so each queued association keeps its own values.
 							foreach(XmlNode DigitalAssetNodeObj in DigitalAssetNodeList)
 							{
-								// BACriteria1DAIDList serves only as the separator. It is empty
+								// DigitalAssetIDSeparator serves only as the separator. It is empty
 								// before the first asset and "," afterwards, and it is also the
 								// test at the roll-up step for whether any asset was queued at
 								// all.
-								DigitalAssetIDListInSectionBuilder.AppendFormat("{0}{1}",BACriteria1DAIDList,DigitalAssetNodeObj.SelectSingleNode("DIGITALASSETID").InnerText);
-								BACriteria1DAIDList=",";
+								DigitalAssetIDListInSectionBuilder.AppendFormat("{0}{1}",DigitalAssetIDSeparator,DigitalAssetNodeObj.SelectSingleNode("DIGITALASSETID").InnerText);
+								DigitalAssetIDSeparator=",";
 								
 								// Associate the DigitalAsset with the recycle bin
 								UniqueID.Read(ref AssemblyID);
@@ -597,7 +597,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 				}
 				SectionInfoForRollUpBuilder.Append("</SECTIONCOLLECTION>");
 				// Do asset count roll up
-				if(string.IsNullOrEmpty(BACriteria1DAIDList)==false)
+				if(string.IsNullOrEmpty(DigitalAssetIDSeparator)==false)
 				{//:08
 					ErrorXML=SectionObj.PrepareXmlForAssetCountRollUp(SectionInfoForRollUpBuilder.ToString(),ref SectionsInfoForRollUpXML);
 					if(string.IsNullOrEmpty(ErrorXML)==false)

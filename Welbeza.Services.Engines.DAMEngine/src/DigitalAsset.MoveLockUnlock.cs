@@ -48,7 +48,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 			XmlNode AssetCountNode = null;
 			StringBuilder strbuilder_InputXML = null;
 			string m_CommonSectionPath = null ;
-			string StrMovefile = null ;
+			string StrAssetCountRollUpXML = null ;
 			StringBuilder StrbuilderSearchXmlinput = null ;
 			bool OnMediaServer = false ;
 			XmlNode OnMediaServerNode = null ;
@@ -414,7 +414,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 								// built. The asset is skipped before its queue is executed, so the
 								// link removal and count updates already queued for it are
 								// dropped.
-								Result = SectionObj.PrepareXmlForAssetCountRollUp(strbuilder_InputXML.ToString(), ref StrMovefile);
+								Result = SectionObj.PrepareXmlForAssetCountRollUp(strbuilder_InputXML.ToString(), ref StrAssetCountRollUpXML);
 
 								//If the XML generation for the rollup count fails, log the error and skip the DigitalAsset
 								if(!(string.IsNullOrEmpty(Result)))
@@ -436,7 +436,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 								}
 
 								OperObj = new Operation("ENTITY" , "BATCHUPDATE") ;
-								OperObj.AddParameter("INPUTXML" , StrMovefile) ;
+								OperObj.AddParameter("INPUTXML" , StrAssetCountRollUpXML) ;
 								QMQueueObj.AddOperation(OperObj) ;
 							}
 

@@ -24,7 +24,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             string str_ReturnValue = null;
             string str_OutputXML = null;
             string str_CartID = null;
-            string str_MarkedCarts = null;
+            string str_QueueXML = null;
             StringBuilder sb_Search = null;
             XPathDocument XPathDocObj = null;
             XPathNavigator XPathNav_CartToBeDeleted = null;
@@ -118,10 +118,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                 OperObj.AddParameter("CONTAINSID", str_DigitalAssetID);
                 OperObj.AddParameter("RELATIONSHIPNAME", "CART_ASSETMARKEDFORLINK");
                 OperQ.AddOperation(OperObj);
-                str_MarkedCarts = OperQ.Xml;
+                str_QueueXML = OperQ.Xml;
 
                 // Execute OMInterface!
-                ErrorXML = OMIObj.Execute(ref str_MarkedCarts);
+                ErrorXML = OMIObj.Execute(ref str_QueueXML);
 
                 // A failure while executing the queued removal is reported under the unmark-failed
                 // code, with the interface's error XML attached.

@@ -93,7 +93,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 StringBuilder SBEntityToDeleteXml = new StringBuilder(1000);
                 StringBuilder SBChildSectionDeleteIds = new StringBuilder(1000);
                 StringBuilder SBChildCollectionDeleteIds = new StringBuilder(1000);
-                StringBuilder strNotequals = new StringBuilder(NodeCountForOperation);
+                StringBuilder strSubSectionXPath = new StringBuilder(NodeCountForOperation);
                 List_Section_Update_Path = new List<string>();
                 List_Section_Update_IDs = new List<string>();
                 list_SectionID_Total = new List<string>();
@@ -238,13 +238,13 @@ namespace Welbeza.Services.Engines.DAMEngine
                             // STARTSWITH with "path\".
                             List_Section_Update_Path.Add(nav_temp.SelectSingleNode("PATH").Value);
                             list_SectionID_Total.Add(strSectionID);
-                            strNotequals.Remove(0, strNotequals.Length);
+                            strSubSectionXPath.Remove(0, strSubSectionXPath.Length);
                             // The backslash appended to the path has the same purpose as in the
                             // search filter. For a separately deleted "A\B", the subtree is
                             // "A\B\..." and "A\BC" is left out. GetXpathValueString turns the path
                             // into a literal that can sit inside the XPath expression.
-                            strNotequals.AppendFormat("SECTIONCOLLECTION/SECTION/PATH[starts-with(text(),{0})]", Welbeza.ALXmlUtil.GetXpathValueString(nav_temp.SelectSingleNode("PATH").Value + "\\"));
-                            ni_SubSection = nav.Select(strNotequals.ToString());
+                            strSubSectionXPath.AppendFormat("SECTIONCOLLECTION/SECTION/PATH[starts-with(text(),{0})]", Welbeza.ALXmlUtil.GetXpathValueString(nav_temp.SelectSingleNode("PATH").Value + "\\"));
+                            ni_SubSection = nav.Select(strSubSectionXPath.ToString());
 
                             foreach (XPathNavigator nav_temp1 in ni_SubSection)
                             {
