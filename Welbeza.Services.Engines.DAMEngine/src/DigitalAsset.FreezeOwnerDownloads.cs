@@ -21,9 +21,9 @@ namespace Welbeza.Services.Engines.DAMEngine
             String StrReturn = null;
             XmlDocument InputXML = null;
             XmlNodeList ltDigitalAsset = null;
-            string ObjDigitalAssetID = null;
+            string DigitalAssetXML = null;
 
-            XmlDocument SQMInput = null;
+            XmlDocument DigitalAssetUpdateDoc = null;
             XmlNode nodeDigitalAsset = null;
             XmlNode nodeDigitalAssetID = null;
             XmlNode nodeISFROZEN = null;
@@ -31,20 +31,20 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNode nodeFROZENBY = null;
             try
             {
-                SQMInput = new XmlDocument();
-                nodeDigitalAsset = SQMInput.CreateElement("DIGITALASSET");
+                DigitalAssetUpdateDoc = new XmlDocument();
+                nodeDigitalAsset = DigitalAssetUpdateDoc.CreateElement("DIGITALASSET");
                 ((XmlElement)nodeDigitalAsset).SetAttribute("MODIFY", "TRUE");
-                SQMInput.AppendChild(nodeDigitalAsset);
+                DigitalAssetUpdateDoc.AppendChild(nodeDigitalAsset);
 
-                nodeDigitalAssetID = SQMInput.CreateElement("DIGITALASSETID");
+                nodeDigitalAssetID = DigitalAssetUpdateDoc.CreateElement("DIGITALASSETID");
 
-                nodeFROZENBY = SQMInput.CreateElement("DIGITALASSET_FROZENBY");
+                nodeFROZENBY = DigitalAssetUpdateDoc.CreateElement("DIGITALASSET_FROZENBY");
                 ((XmlElement)nodeFROZENBY).SetAttribute("TYPE", "RELATION");
                 nodeFROZENBY.InnerText = base.UserID.ToString();
                 nodeDigitalAsset.AppendChild(nodeFROZENBY);
 
-                nodeISFROZEN = SQMInput.CreateElement("ISFROZEN");
-                nodeFROZENON = SQMInput.CreateElement("FROZENON");
+                nodeISFROZEN = DigitalAssetUpdateDoc.CreateElement("ISFROZEN");
+                nodeFROZENON = DigitalAssetUpdateDoc.CreateElement("FROZENON");
                 nodeFROZENON.InnerXml = CommonFunctions.GetCurrentDateNode();
                 nodeDigitalAsset.AppendChild(nodeFROZENON);
 
@@ -62,10 +62,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                 foreach (XmlNode ObjNode in ltDigitalAsset)
                 {
                     nodeDigitalAssetID.InnerText = ObjNode.InnerText;
-                    ObjDigitalAssetID = SQMInput.InnerXml;
+                    DigitalAssetXML = DigitalAssetUpdateDoc.InnerXml;
                     // Each asset is updated on its own call, so earlier successes stay in place
                     // when a later asset fails.
-                    ErrorXML = UpdateDigitalAsset(ObjDigitalAssetID, "DW_MODIFY_PERMISSION");
+                    ErrorXML = UpdateDigitalAsset(DigitalAssetXML, "DW_MODIFY_PERMISSION");
                     if (ErrorXML != null)
                     {
                         CommonFunctionsObj.FormExtraInformationNode(ObjNode.InnerText, null, null);
@@ -97,21 +97,21 @@ namespace Welbeza.Services.Engines.DAMEngine
             String StrReturn = null;
             XmlDocument InputXML = null;
             XmlNodeList ltDigitalAsset = null;
-            string ObjDigitalAssetID = null;
+            string DigitalAssetXML = null;
 
-            XmlDocument SQMInput = null;
+            XmlDocument DigitalAssetUpdateDoc = null;
             XmlNode nodeDigitalAsset = null;
             XmlNode nodeDigitalAssetID = null;
             XmlNode nodeISFROZEN = null;
             try
             {
-                SQMInput = new XmlDocument();
+                DigitalAssetUpdateDoc = new XmlDocument();
                 OMIObj = new OMInterface(base.UserID, base.Language, base.TenantName);
-                nodeDigitalAsset = SQMInput.CreateElement("DIGITALASSET");
+                nodeDigitalAsset = DigitalAssetUpdateDoc.CreateElement("DIGITALASSET");
                 ((XmlElement)nodeDigitalAsset).SetAttribute("MODIFIED", "TRUE");
-                SQMInput.AppendChild(nodeDigitalAsset);
-                nodeDigitalAssetID = SQMInput.CreateElement("DIGITALASSETID");
-                nodeISFROZEN = SQMInput.CreateElement("ISFROZEN");
+                DigitalAssetUpdateDoc.AppendChild(nodeDigitalAsset);
+                nodeDigitalAssetID = DigitalAssetUpdateDoc.CreateElement("DIGITALASSETID");
+                nodeISFROZEN = DigitalAssetUpdateDoc.CreateElement("ISFROZEN");
                 nodeISFROZEN.InnerText = "0";
                 nodeDigitalAsset.AppendChild(nodeDigitalAssetID);
                 nodeDigitalAsset.AppendChild(nodeISFROZEN);
@@ -122,8 +122,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                 foreach (XmlNode ObjNode in ltDigitalAsset)
                 {
                     nodeDigitalAssetID.InnerText = ObjNode.InnerText;
-                    ObjDigitalAssetID = SQMInput.InnerXml;
-                    ErrorXML = UpdateDigitalAsset(ObjDigitalAssetID, "DW_MODIFY_PERMISSION");
+                    DigitalAssetXML = DigitalAssetUpdateDoc.InnerXml;
+                    ErrorXML = UpdateDigitalAsset(DigitalAssetXML, "DW_MODIFY_PERMISSION");
                     if (ErrorXML != null)
                     {
                         CommonFunctionsObj.FormExtraInformationNode(ObjNode.InnerText, null, null);

@@ -34,7 +34,7 @@ private string CopyCollections(string TargetSectionID, string TargetSectionPath,
 		 XmlElement ReElem;
 		 string RelationshipOutXml = null;
 		 StringBuilder ColsCond;
-         String AssetCols;
+         String ListSeparator;
 		 XmlDocument CollXMLDoc;
 		 XmlNodeList CollNodes;
 		 XmlNode CollNode;
@@ -68,7 +68,7 @@ private string CopyCollections(string TargetSectionID, string TargetSectionPath,
 			RelationshipsXMLDoc = new XmlDocument();
 			ReElem = null;
             ColsCond = new StringBuilder();
-            AssetCols = null;
+            ListSeparator = null;
 			CollXMLDoc = new XmlDocument();
 			objTmpNode = null;
 
@@ -103,13 +103,13 @@ private string CopyCollections(string TargetSectionID, string TargetSectionPath,
 					// The separator is null on the first pass and a comma afterwards, so no comma
 					// leads the list. For example, job details 11, 12, 13 give "11,12,13", and
 					// collections 5, 7, 9 give "(5,7,9)" in ColsCond.
-					sbJobID.Append(AssetCols + CatalogJobDetailsID);
+					sbJobID.Append(ListSeparator + CatalogJobDetailsID);
 					
-					ColsCond.AppendFormat("{0}{1}", AssetCols, CollectionIDStr);
+					ColsCond.AppendFormat("{0}{1}", ListSeparator, CollectionIDStr);
 
-					if (AssetCols == null)
+					if (ListSeparator == null)
 					{
-						AssetCols = ",";
+						ListSeparator = ",";
 					}
 				}
 				ColsCond.Append(")");
