@@ -123,9 +123,9 @@ namespace Welbeza.Services.Engines.DAMEngine
 					XPathNavigator xpth_ReasonForAssetRevival_COMMON = xpathDigitalAssetCollection.SelectSingleNode("DIGITALASSETCOLLECTION/REASONFORASSETREVIVAL");
 					if(xpth_ReasonForAssetRevival_COMMON != null)
 					{
-						XmlNode xNode_ReasonForAssetRevival_RIVED = xDoc_AuditLog.CreateNode(XmlNodeType.Element,"REASONFORASSETREVIVAL","");
-						xNode_ReasonForAssetRevival_RIVED.InnerXml = Welbeza.ALCommon.TrimAndReplaceSpecialChars(xpth_ReasonForAssetRevival_COMMON.Value);
-						xNode_DigitalAssetCollection.AppendChild(xNode_ReasonForAssetRevival_RIVED);
+						XmlNode xNode_ReasonForAssetRevival_COMMON = xDoc_AuditLog.CreateNode(XmlNodeType.Element,"REASONFORASSETREVIVAL","");
+						xNode_ReasonForAssetRevival_COMMON.InnerXml = Welbeza.ALCommon.TrimAndReplaceSpecialChars(xpth_ReasonForAssetRevival_COMMON.Value);
+						xNode_DigitalAssetCollection.AppendChild(xNode_ReasonForAssetRevival_COMMON);
 					}
 
 					string lstrDelimiter = "";

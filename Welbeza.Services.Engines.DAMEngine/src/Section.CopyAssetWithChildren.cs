@@ -52,7 +52,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNodeList ChildAssetNodeList = null;
             string s_ChildAssetXML = null;
             ALEngineError engErr = null;
-            XmlNode NODE = null, PickRealationNode = null;
+            XmlNode NODE = null, RelationNode = null;
             XmlNode sectionNode = null, DigitalAssetSharedID = null;
             XPathDocument resultDoc = null;
             XPathNavigator ChildReader = null;
@@ -370,55 +370,55 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                 // This links the copy to the target section. The PARENTID flag marks the section
                 // as its owning parent.
-                PickRealationNode = xd_ConRevisioNDigitalAssetCollection.CreateElement("SECTION_DIGITALASSET");
-                ((XmlElement)PickRealationNode).SetAttribute("TYPE", "RELATION");
-                ((XmlElement)PickRealationNode).SetAttribute("PARENTID", "TRUE");
-                PickRealationNode.InnerText = TargetSectionID;
-                DigitalAssetNode.AppendChild(PickRealationNode);
+                RelationNode = xd_ConRevisioNDigitalAssetCollection.CreateElement("SECTION_DIGITALASSET");
+                ((XmlElement)RelationNode).SetAttribute("TYPE", "RELATION");
+                ((XmlElement)RelationNode).SetAttribute("PARENTID", "TRUE");
+                RelationNode.InnerText = TargetSectionID;
+                DigitalAssetNode.AppendChild(RelationNode);
 
                 // Handling for locked Digital Assets.
                 RelshipNode = DigitalAssetNode.SelectSingleNode("DIGITALASSET_LOCKEDBY");
                 if (RelshipNode != null)
                 {
                     NODE = RelshipNode.SelectSingleNode("USER/USERID");
-                    PickRealationNode = xd_ConRevisioNDigitalAssetCollection.CreateElement("DIGITALASSET_LOCKEDBY");
-                    ((XmlElement)PickRealationNode).SetAttribute("TYPE", "RELATION");
-                    PickRealationNode.InnerText = NODE.InnerText;
-                    DigitalAssetNode.AppendChild(PickRealationNode);
+                    RelationNode = xd_ConRevisioNDigitalAssetCollection.CreateElement("DIGITALASSET_LOCKEDBY");
+                    ((XmlElement)RelationNode).SetAttribute("TYPE", "RELATION");
+                    RelationNode.InnerText = NODE.InnerText;
+                    DigitalAssetNode.AppendChild(RelationNode);
                     DigitalAssetNode.RemoveChild(RelshipNode);
-                    PickRealationNode = null;
+                    RelationNode = null;
                     NODE = null;
                 }
                 RelshipNode = DigitalAssetNode.SelectSingleNode("DIGITALASSET_FROZENBY");
                 if (RelshipNode != null)
                 {
                     NODE = RelshipNode.SelectSingleNode("USER/USERID");
-                    PickRealationNode = xd_ConRevisioNDigitalAssetCollection.CreateElement("DIGITALASSET_FROZENBY");
-                    ((XmlElement)PickRealationNode).SetAttribute("TYPE", "RELATION");
-                    PickRealationNode.InnerText = NODE.InnerText;
-                    DigitalAssetNode.AppendChild(PickRealationNode);
+                    RelationNode = xd_ConRevisioNDigitalAssetCollection.CreateElement("DIGITALASSET_FROZENBY");
+                    ((XmlElement)RelationNode).SetAttribute("TYPE", "RELATION");
+                    RelationNode.InnerText = NODE.InnerText;
+                    DigitalAssetNode.AppendChild(RelationNode);
                     DigitalAssetNode.RemoveChild(RelshipNode);
-                    PickRealationNode = null;
+                    RelationNode = null;
                     NODE = null;
                 }
                 RelshipNode = DigitalAssetNode.SelectSingleNode("DIGITALASSET_EXPIREDBY");
                 if (RelshipNode != null)
                 {
                     NODE = RelshipNode.SelectSingleNode("USER/USERID");
-                    PickRealationNode = xd_ConRevisioNDigitalAssetCollection.CreateElement("DIGITALASSET_EXPIREDBY");
-                    ((XmlElement)PickRealationNode).SetAttribute("TYPE", "RELATION");
-                    PickRealationNode.InnerText = NODE.InnerText;
-                    DigitalAssetNode.AppendChild(PickRealationNode);
+                    RelationNode = xd_ConRevisioNDigitalAssetCollection.CreateElement("DIGITALASSET_EXPIREDBY");
+                    ((XmlElement)RelationNode).SetAttribute("TYPE", "RELATION");
+                    RelationNode.InnerText = NODE.InnerText;
+                    DigitalAssetNode.AppendChild(RelationNode);
                     DigitalAssetNode.RemoveChild(RelshipNode);
                 }
                 RelshipNode = DigitalAssetNode.SelectSingleNode("DIGITALASSET_REVIVEDBY");
                 if (RelshipNode != null)
                 {
                     NODE = RelshipNode.SelectSingleNode("USER/USERID");
-                    PickRealationNode = xd_ConRevisioNDigitalAssetCollection.CreateElement("DIGITALASSET_REVIVEDBY");
-                    ((XmlElement)PickRealationNode).SetAttribute("TYPE", "RELATION");
-                    PickRealationNode.InnerText = NODE.InnerText;
-                    DigitalAssetNode.AppendChild(PickRealationNode);
+                    RelationNode = xd_ConRevisioNDigitalAssetCollection.CreateElement("DIGITALASSET_REVIVEDBY");
+                    ((XmlElement)RelationNode).SetAttribute("TYPE", "RELATION");
+                    RelationNode.InnerText = NODE.InnerText;
+                    DigitalAssetNode.AppendChild(RelationNode);
                     DigitalAssetNode.RemoveChild(RelshipNode);
                 }
 
@@ -617,30 +617,30 @@ namespace Welbeza.Services.Engines.DAMEngine
                     {
                         UniqueID.Read(ref l_CommentID);
                         s_ForumID = RelshipNode.SelectSingleNode("TOPIC/FORUMTOPIC/FORUM/FORUMID").InnerText;
-                        PickRealationNode = xd_ConRevisioNDigitalAssetCollection.CreateElement("DIGITALASSET_TOPIC");
-                        ((XmlElement)PickRealationNode).SetAttribute("TYPE", "RELATION");
-                        PickRealationNode.InnerXml = RelshipNode.SelectSingleNode("TOPIC").OuterXml;
-                        PickRealationNode.SelectSingleNode("TOPIC/TOPICID").InnerText = l_CommentID.ToString();
-                        PickRealationNode.SelectSingleNode("TOPIC/FORUMTOPIC").ParentNode.RemoveChild(PickRealationNode.SelectSingleNode("TOPIC/FORUMTOPIC"));
-                        PickRealationNode.SelectSingleNode("TOPIC").InnerXml = PickRealationNode.SelectSingleNode("TOPIC").InnerXml+
+                        RelationNode = xd_ConRevisioNDigitalAssetCollection.CreateElement("DIGITALASSET_TOPIC");
+                        ((XmlElement)RelationNode).SetAttribute("TYPE", "RELATION");
+                        RelationNode.InnerXml = RelshipNode.SelectSingleNode("TOPIC").OuterXml;
+                        RelationNode.SelectSingleNode("TOPIC/TOPICID").InnerText = l_CommentID.ToString();
+                        RelationNode.SelectSingleNode("TOPIC/FORUMTOPIC").ParentNode.RemoveChild(RelationNode.SelectSingleNode("TOPIC/FORUMTOPIC"));
+                        RelationNode.SelectSingleNode("TOPIC").InnerXml = RelationNode.SelectSingleNode("TOPIC").InnerXml+
                                                                                 "<FORUMTOPIC TYPE=\"RELATION\">" + s_ForumID + "</FORUMTOPIC>";
 
                         // TOPICPOST is only marked as a relation when it has posts, so an empty
                         // post list is not treated as a relationship.
-                        if (PickRealationNode.SelectNodes("TOPIC/TOPICPOST/POST").Count > 0)
+                        if (RelationNode.SelectNodes("TOPIC/TOPICPOST/POST").Count > 0)
                         {
-                            ((XmlElement)PickRealationNode.SelectSingleNode("TOPIC/TOPICPOST")).SetAttribute("TYPE", "RELATION");
+                            ((XmlElement)RelationNode.SelectSingleNode("TOPIC/TOPICPOST")).SetAttribute("TYPE", "RELATION");
                         }
 
                         //For removing postid from the xml - for avoiding insert conflicts
-                        foreach (XmlNode postNode in PickRealationNode.SelectNodes("TOPIC/TOPICPOST/POST"))
+                        foreach (XmlNode postNode in RelationNode.SelectNodes("TOPIC/TOPICPOST/POST"))
                         {
                             postNode.SelectSingleNode("POSTID").ParentNode.RemoveChild(postNode.SelectSingleNode("POSTID"));
                         }
 
                         // Attachment paths in posts get the same folder plus FILEID join as the
                         // item files above.
-                        FileNodes = PickRealationNode.SelectNodes("TOPIC/TOPICPOST/POST/FILESYSTEM/BINDER/FILE");
+                        FileNodes = RelationNode.SelectNodes("TOPIC/TOPICPOST/POST/FILESYSTEM/BINDER/FILE");
                         foreach(XmlNode f in FileNodes)
                         {
                             if (f.SelectSingleNode("FILEID") != null)
@@ -649,7 +649,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                             }
                         }
 
-                        DigitalAssetNode.AppendChild(PickRealationNode);
+                        DigitalAssetNode.AppendChild(RelationNode);
                         DigitalAssetNode.RemoveChild(RelshipNode);
                     }
                 }
