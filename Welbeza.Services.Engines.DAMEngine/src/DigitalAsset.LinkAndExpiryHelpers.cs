@@ -25,7 +25,7 @@ using System.Collections.Specialized;
 namespace Welbeza.Services.Engines.DAMEngine
 {
 	/// <summary>
-	/// Summary description for DigitalAssetEngine.
+	/// Summary description for DigitalAsset.
 	/// </summary>
 	public partial class DigitalAsset : ALBaseEngine
 	{
