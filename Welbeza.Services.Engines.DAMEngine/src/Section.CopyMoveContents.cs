@@ -244,10 +244,10 @@ namespace Welbeza.Services.Engines.DAMEngine
 
             XPathDocument xpathDoc = null;
             XPathNavigator path = null;
-            string ownerName = null;
+            string senderName = null;
             string xmlNotification = null;
 
-            string ownerID = null;
+            string senderID = null;
             Welbeza.Services.Engines.NotificationEngine.NotificationEngine NotificationEngineObj = null;
             try
             {
@@ -503,12 +503,12 @@ namespace Welbeza.Services.Engines.DAMEngine
                     else
                     {
                         // The user result is read through an XPathNavigator. GetUserName fills
-                        // ownerName and ownerID from the first USER node.
+                        // senderName and senderID from the first USER node.
                         xpathDoc = new XPathDocument(new System.IO.StringReader(exceptionXML));
                         UserGroup userGroup = new UserGroup(UserID, Language, TenantName);
                         path = xpathDoc.CreateNavigator();
                         path = path.SelectSingleNode("USERCOLLECTION/USER");
-                        GetUserName(path, ref ownerName, ref ownerID);
+                        GetUserName(path, ref senderName, ref senderID);
 
                         // jobStatus is fixed here, before the notification is stamped. If stamping
                         // then fails, the job becomes Error, but the notice already says Success.
@@ -522,19 +522,19 @@ namespace Welbeza.Services.Engines.DAMEngine
                                                         <JOBSTATUS>{2}</JOBSTATUS>
                                                     </SUBJECT>", jobName, TypeOfJob.ToString(), jobStatus);
 
-                        // Only the owner name passes through TrimAndReplaceSpecialChars. Job name
+                        // Only the sender name passes through TrimAndReplaceSpecialChars. Job name
                         // and status are inserted as they are.
                         MessageBuilder.AppendFormat(@"<MESSAGE>
                                                         <JOBNAME>{0}</JOBNAME>
                                                         <TYPEOFJOB>{1}</TYPEOFJOB>
                                                         <JOBSTATUS>{2}</JOBSTATUS>
                                                         <SENDERNAME>{3}</SENDERNAME>
-                                                    </MESSAGE>", jobName, TypeOfJob.ToString(), jobStatus,Welbeza.ALCommon.TrimAndReplaceSpecialChars(ownerName));
+                                                    </MESSAGE>", jobName, TypeOfJob.ToString(), jobStatus,Welbeza.ALCommon.TrimAndReplaceSpecialChars(senderName));
 
                         // Init must run before the channel, subject and message are added.
                         // GetNotificationXML then builds the notification from everything added so
                         // far.
-                        NotificationHelperObj.Init("5610", ownerID);
+                        NotificationHelperObj.Init("5610", senderID);
                         EmailChannelObj.AddRecipient("TO", emailIDList.InnerText, "", "");
                         NotificationHelperObj.AddChannel(EmailChannelObj);
                         NotificationHelperObj.AddSubject(SubjectBuilder.ToString());
