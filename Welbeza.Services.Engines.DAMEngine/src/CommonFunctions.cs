@@ -394,20 +394,20 @@ namespace Welbeza.Services.Engines.DAMEngine
             string Entity;
             StringBuilder TempEL = null;
             string outputXML = null;
-            string[] eventRealValue = null;
+            string[] eventNames = null;
             string tSectionID = null, subscriptionEnabled = null;
-            string[] TempRealValue = new string[] { "," };
+            string[] CommaSeparator = new string[] { "," };
             Event subscriptionLogEventObj;
             ErrorXML = null;
             try
             {
                 subscriptionLogEventObj = new Event(UserID, Language, TenantName);
-                eventRealValue = tEventList.Split(TempRealValue, StringSplitOptions.RemoveEmptyEntries);
+                eventNames = tEventList.Split(CommaSeparator, StringSplitOptions.RemoveEmptyEntries);
                 TempDoc = new XPathDocument(new StringReader(InputXml));
                 TempNav = TempDoc.CreateNavigator();
                 TempEL = new StringBuilder();
                 TempEL.Append("<EVENTLOGCOLLECTION>");
-                foreach (string Event in eventRealValue)
+                foreach (string Event in eventNames)
                 {
                     switch (Event.ToUpper())
                     {
@@ -1302,7 +1302,7 @@ namespace Welbeza.Services.Engines.DAMEngine
         internal string LogError(string ErrorCode, string JobID, string ApplicationName, string ErrorMessage,
             string InnerError, StringDictionary strdict_AdditionalInfo, ErrorType ErrorTypeValue, string RelationshipName)
         {
-            XmlDocument lXSTXmlDocument = null;
+            XmlDocument JobErrorXmlDocument = null;
             string ErrorXML = null;
             XmlNode Jobnode = null;
             XmlNode myNode = null;
@@ -1313,7 +1313,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNode RootNode = null;
             XmlNode ChildNode = null;
             XmlNode GrandChildNode = null;
-            lXSTXmlDocument = new XmlDocument();
+            JobErrorXmlDocument = new XmlDocument();
 
             // InnerError must be well-formed XML with one root, or LoadXml throws and nothing is
             // logged. A root other than ERRORCOLLECTION is wrapped in one, so ERRORDETAILS always
@@ -1330,25 +1330,25 @@ namespace Welbeza.Services.Engines.DAMEngine
                 }
             }
 
-            Jobnode = lXSTXmlDocument.CreateElement("JOBERROR");
+            Jobnode = JobErrorXmlDocument.CreateElement("JOBERROR");
 
-            myNode = lXSTXmlDocument.CreateElement("APPLICATIONNAME");
+            myNode = JobErrorXmlDocument.CreateElement("APPLICATIONNAME");
             myNode.InnerText = ApplicationName;
             Jobnode.AppendChild(myNode);
 
-            myNode = lXSTXmlDocument.CreateElement("ERRORTYPE");
+            myNode = JobErrorXmlDocument.CreateElement("ERRORTYPE");
             if (ErrorTypeValue == ErrorType.Error)
                 myNode.InnerText = "ERROR";
             else
                 myNode.InnerText = "EXCEPTION";
             Jobnode.AppendChild(myNode);
 
-            myNode = lXSTXmlDocument.CreateElement("ERRORMESSAGE");
+            myNode = JobErrorXmlDocument.CreateElement("ERRORMESSAGE");
 
-            RootNode = lXSTXmlDocument.CreateElement("ERROR");
-            ChildNode = lXSTXmlDocument.CreateElement("MESSAGE");
+            RootNode = JobErrorXmlDocument.CreateElement("ERROR");
+            ChildNode = JobErrorXmlDocument.CreateElement("MESSAGE");
 
-            GrandChildNode = lXSTXmlDocument.CreateElement("ERRORCODE");
+            GrandChildNode = JobErrorXmlDocument.CreateElement("ERRORCODE");
             // An empty or null ErrorCode still produces an empty ERRORCODE element, so the ERROR
             // node keeps the same shape either way.
             if (!String.IsNullOrEmpty(ErrorCode))
@@ -1360,19 +1360,19 @@ namespace Welbeza.Services.Engines.DAMEngine
             RootNode.AppendChild(ChildNode);
             if (InnerError != null)
             {
-                myNode1 = lXSTXmlDocument.CreateElement("ERRORDETAILS");
+                myNode1 = JobErrorXmlDocument.CreateElement("ERRORDETAILS");
                 myNode1.InnerXml = InnerError;
                 RootNode.AppendChild(myNode1);
             }
             if (strdict_AdditionalInfo != null)
             {
-                DefaultNode = lXSTXmlDocument.CreateElement("ADDITIONALINFO");
+                DefaultNode = JobErrorXmlDocument.CreateElement("ADDITIONALINFO");
                 IDictionaryEnumerator mEnumerator = (IDictionaryEnumerator)strdict_AdditionalInfo.GetEnumerator();
                 foreach (DictionaryEntry dict_entry in strdict_AdditionalInfo)
                 {
                     // Dictionary keys are upper-cased and used as element names, so each key must
                     // be a valid XML name. A null value gives an empty element.
-                    myNode1 = lXSTXmlDocument.CreateElement(dict_entry.Key.ToString().ToUpper());
+                    myNode1 = JobErrorXmlDocument.CreateElement(dict_entry.Key.ToString().ToUpper());
                     if (dict_entry.Value != null)
                     {
                         // The value is set as InnerXml after TrimAndReplaceSpecialChars. Its
@@ -1387,16 +1387,16 @@ namespace Welbeza.Services.Engines.DAMEngine
             myNode.AppendChild(RootNode);
             Jobnode.AppendChild(myNode);
 
-            myNode = lXSTXmlDocument.CreateElement(RelationshipName);
+            myNode = JobErrorXmlDocument.CreateElement(RelationshipName);
             ((XmlElement)myNode).SetAttribute("TYPE", "RELATION");
             ((XmlElement)myNode).SetAttribute("PARENTID", "TRUE");
             myNode.InnerText = JobID;
             Jobnode.AppendChild(myNode);
 
-            lXSTXmlDocument.AppendChild(Jobnode);
+            JobErrorXmlDocument.AppendChild(Jobnode);
             // InnerXml of the document is the JOBERROR element itself. LogError(ref string) later
             // inserts the ERRORID just before its closing tag.
-            InputXML = lXSTXmlDocument.InnerXml;
+            InputXML = JobErrorXmlDocument.InnerXml;
 
             ErrorXML = LogError(ref InputXML);
 
@@ -1662,7 +1662,7 @@ namespace Welbeza.Services.Engines.DAMEngine
         internal string LogErrorForJobDetails(string ErrorCode, string JobdetailsIDs, string ErrorMessage,
             string InnerError, StringDictionary strdict_AdditionalInfo, ErrorType ErrorTypeValue = ErrorType.ERROR)
         {
-            XmlDocument lXSTXmlDocument = null;
+            XmlDocument JobErrorXmlDocument = null;
             string ErrorXML = null;
             XmlNode Jobnode = null;
             XmlNode ChildNode = null;
@@ -1674,14 +1674,14 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNode RootNode = null;
             XmlNode GrandChildNode = null;
             string[] arrJobDetailsIDs;
-            string[] TempRealValue = new string[] { "," };
+            string[] CommaSeparator = new string[] { "," };
             OperationQueue AddJobErrorQueueObj = null;
             Operation AddJobErrorOperObj = null;
             OMInterface OMIObj = null;
             StringBuilder InputXML1;
             AddJobErrorQueueObj = new OperationQueue(true);
 
-            lXSTXmlDocument = new XmlDocument();
+            JobErrorXmlDocument = new XmlDocument();
 
             if (InnerError != null)
             {
@@ -1695,25 +1695,25 @@ namespace Welbeza.Services.Engines.DAMEngine
                 }
             }
 
-            Jobnode = lXSTXmlDocument.CreateElement("JOBERROR");
+            Jobnode = JobErrorXmlDocument.CreateElement("JOBERROR");
 
-            myNode = lXSTXmlDocument.CreateElement("APPLICATIONNAME");
+            myNode = JobErrorXmlDocument.CreateElement("APPLICATIONNAME");
             myNode.InnerText = "Cataloger";
             Jobnode.AppendChild(myNode);
 
-            myNode = lXSTXmlDocument.CreateElement("ERRORTYPE");
+            myNode = JobErrorXmlDocument.CreateElement("ERRORTYPE");
             if (ErrorTypeValue == ErrorType.Error)
                 myNode.InnerText = "ERROR";
             else
                 myNode.InnerText = "EXCEPTION";
             Jobnode.AppendChild(myNode);
 
-            myNode = lXSTXmlDocument.CreateElement("ERRORMESSAGE");
+            myNode = JobErrorXmlDocument.CreateElement("ERRORMESSAGE");
 
-            RootNode = lXSTXmlDocument.CreateElement("ERROR");
-            ChildNode = lXSTXmlDocument.CreateElement("MESSAGE");
+            RootNode = JobErrorXmlDocument.CreateElement("ERROR");
+            ChildNode = JobErrorXmlDocument.CreateElement("MESSAGE");
 
-            GrandChildNode = lXSTXmlDocument.CreateElement("ERRORCODE");
+            GrandChildNode = JobErrorXmlDocument.CreateElement("ERRORCODE");
             if (!String.IsNullOrEmpty(ErrorCode))
             {
                 GrandChildNode.InnerText = ErrorCode;
@@ -1723,17 +1723,17 @@ namespace Welbeza.Services.Engines.DAMEngine
             RootNode.AppendChild(ChildNode);
             if (InnerError != null)
             {
-                myNode1 = lXSTXmlDocument.CreateElement("ERRORDETAILS");
+                myNode1 = JobErrorXmlDocument.CreateElement("ERRORDETAILS");
                 myNode1.InnerXml = InnerError;
                 RootNode.AppendChild(myNode1);
             }
             if (strdict_AdditionalInfo != null)
             {
-                DefaultNode = lXSTXmlDocument.CreateElement("ADDITIONALINFO");
+                DefaultNode = JobErrorXmlDocument.CreateElement("ADDITIONALINFO");
                 IDictionaryEnumerator mEnumerator = (IDictionaryEnumerator)strdict_AdditionalInfo.GetEnumerator();
                 foreach (DictionaryEntry dict_entry in strdict_AdditionalInfo)
                 {
-                    myNode1 = lXSTXmlDocument.CreateElement(dict_entry.Key.ToString().ToUpper());
+                    myNode1 = JobErrorXmlDocument.CreateElement(dict_entry.Key.ToString().ToUpper());
                     if (dict_entry.Value != null)
                     {
                         myNode1.InnerXml = ALCommon.TrimAndReplaceSpecialChars(dict_entry.Value.ToString());
@@ -1749,7 +1749,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             // such as "5,,7" splits into "5" and "7" because empty entries are dropped.
             if (JobdetailsIDs.Contains(","))
             {
-                arrJobDetailsIDs = JobdetailsIDs.Split(TempRealValue, StringSplitOptions.RemoveEmptyEntries);
+                arrJobDetailsIDs = JobdetailsIDs.Split(CommaSeparator, StringSplitOptions.RemoveEmptyEntries);
             }
             else
             {
@@ -1781,7 +1781,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             AddJobErrorOperObj.AddParameter("INPUTXML", InputXML1.ToString());
             AddJobErrorQueueObj.AddOperation(AddJobErrorOperObj);
 
-            myNode = lXSTXmlDocument.CreateElement("JOBDETAILS_JOBERROR");
+            myNode = JobErrorXmlDocument.CreateElement("JOBDETAILS_JOBERROR");
             ((XmlElement)myNode).SetAttribute("TYPE", "RELATION");
             ((XmlElement)myNode).SetAttribute("PARENTID", "TRUE");
 
@@ -1794,8 +1794,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                 Jobnode.AppendChild(myNode.CloneNode(true));
             }
 
-            lXSTXmlDocument.AppendChild(Jobnode);
-            InputXML = lXSTXmlDocument.InnerXml;
+            JobErrorXmlDocument.AppendChild(Jobnode);
+            InputXML = JobErrorXmlDocument.InnerXml;
 
             AddJobErrorOperObj = new Operation("ENTITY", "CREATEDATA");
             AddJobErrorOperObj.AddParameter("INPUTXML", InputXML);
@@ -1851,7 +1851,7 @@ namespace Welbeza.Services.Engines.DAMEngine
         internal string LogError(string ErrorCode, string CatalogJobID, string ErrorMessage,
                     string InnerError, StringDictionary strdict_AdditionalInfo, ErrorType ErrorTypeValue)
         {
-            XmlDocument lXSTXmlDocument = null;
+            XmlDocument JobErrorXmlDocument = null;
             string ErrorXML = null;
             XmlNode Jobnode = null;
             XmlNode myNode = null;
@@ -1865,7 +1865,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNode GrandChildNode = null;
 
 
-            lXSTXmlDocument = new XmlDocument();
+            JobErrorXmlDocument = new XmlDocument();
             objCommonFunctions = new CommonFunctions(UserID, Language, TenantName);
             if (InnerError != null)
             {
@@ -1879,25 +1879,25 @@ namespace Welbeza.Services.Engines.DAMEngine
                 }
             }
 
-            Jobnode = lXSTXmlDocument.CreateElement("JOBERROR");
+            Jobnode = JobErrorXmlDocument.CreateElement("JOBERROR");
 
-            myNode = lXSTXmlDocument.CreateElement("APPLICATIONNAME");
+            myNode = JobErrorXmlDocument.CreateElement("APPLICATIONNAME");
             myNode.InnerText = "Cataloger";
             Jobnode.AppendChild(myNode);
 
-            myNode = lXSTXmlDocument.CreateElement("ERRORTYPE");
+            myNode = JobErrorXmlDocument.CreateElement("ERRORTYPE");
             if (ErrorTypeValue == ErrorType.Error)
                 myNode.InnerText = "ERROR";
             else
                 myNode.InnerText = "EXCEPTION";
             Jobnode.AppendChild(myNode);
 
-            myNode = lXSTXmlDocument.CreateElement("ERRORMESSAGE");
+            myNode = JobErrorXmlDocument.CreateElement("ERRORMESSAGE");
 
-            RootNode = lXSTXmlDocument.CreateElement("ERROR");
-            ChildNode = lXSTXmlDocument.CreateElement("MESSAGE");
+            RootNode = JobErrorXmlDocument.CreateElement("ERROR");
+            ChildNode = JobErrorXmlDocument.CreateElement("MESSAGE");
 
-            GrandChildNode = lXSTXmlDocument.CreateElement("ERRORCODE");
+            GrandChildNode = JobErrorXmlDocument.CreateElement("ERRORCODE");
             if (!String.IsNullOrEmpty(ErrorCode))
             {
                 GrandChildNode.InnerText = ErrorCode;
@@ -1907,17 +1907,17 @@ namespace Welbeza.Services.Engines.DAMEngine
             RootNode.AppendChild(ChildNode);
             if (InnerError != null)
             {
-                myNode1 = lXSTXmlDocument.CreateElement("ERRORDETAILS");
+                myNode1 = JobErrorXmlDocument.CreateElement("ERRORDETAILS");
                 myNode1.InnerXml = InnerError;
                 RootNode.AppendChild(myNode1);
             }
             if (strdict_AdditionalInfo != null)
             {
-                DefaultNode = lXSTXmlDocument.CreateElement("ADDITIONALINFO");
+                DefaultNode = JobErrorXmlDocument.CreateElement("ADDITIONALINFO");
                 IDictionaryEnumerator mEnumerator = (IDictionaryEnumerator)strdict_AdditionalInfo.GetEnumerator();
                 foreach (DictionaryEntry dict_entry in strdict_AdditionalInfo)
                 {
-                    myNode1 = lXSTXmlDocument.CreateElement(dict_entry.Key.ToString().ToUpper());
+                    myNode1 = JobErrorXmlDocument.CreateElement(dict_entry.Key.ToString().ToUpper());
                     if (dict_entry.Value != null)
                     {
                         myNode1.InnerXml = ALCommon.TrimAndReplaceSpecialChars(dict_entry.Value.ToString());
@@ -1931,14 +1931,14 @@ namespace Welbeza.Services.Engines.DAMEngine
             myNode.AppendChild(RootNode);
             Jobnode.AppendChild(myNode);
 
-            myNode = lXSTXmlDocument.CreateElement("CATALOGJOB_JOBERROR");
+            myNode = JobErrorXmlDocument.CreateElement("CATALOGJOB_JOBERROR");
             ((XmlElement)myNode).SetAttribute("TYPE", "RELATION");
             ((XmlElement)myNode).SetAttribute("PARENTID", "TRUE");
             myNode.InnerText = CatalogJobID;
             Jobnode.AppendChild(myNode);
 
-            lXSTXmlDocument.AppendChild(Jobnode);
-            InputXML = lXSTXmlDocument.InnerXml;
+            JobErrorXmlDocument.AppendChild(Jobnode);
+            InputXML = JobErrorXmlDocument.InnerXml;
             ErrorXML = objCommonFunctions.LogError(ref InputXML);
 
             return ErrorXML;
