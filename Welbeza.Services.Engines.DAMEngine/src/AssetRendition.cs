@@ -2220,9 +2220,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             FileTransferInfrastructure ftObject = null;
             string str_ABSSolution = "ALMEDIASERVERMTOMWS";
 
-            ulong sessionID = SessionID;
-
-            ftObject = new FileTransferInfrastructure(sessionID.ToString(), UserID.ToString(), TenantName, Language);
+            ftObject = new FileTransferInfrastructure(SessionID.ToString(), UserID.ToString(), TenantName, Language);
             ftObject.ToUseServiceURL = ALCommon.GetWebServiceURL(str_ABSSolution);
 
             sbMedia = new StringBuilder(100);
