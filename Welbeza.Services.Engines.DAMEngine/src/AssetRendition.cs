@@ -2218,10 +2218,10 @@ namespace Welbeza.Services.Engines.DAMEngine
             string strInputXML;
 
             FileTransferInfrastructure ftObject = null;
-            string str_ABSSolution = "ALMEDIASERVERMTOMWS";
+            string str_FileTransferServiceName = "ALMEDIASERVERMTOMWS";
 
             ftObject = new FileTransferInfrastructure(SessionID.ToString(), UserID.ToString(), TenantName, Language);
-            ftObject.ToUseServiceURL = ALCommon.GetWebServiceURL(str_ABSSolution);
+            ftObject.ToUseServiceURL = ALCommon.GetWebServiceURL(str_FileTransferServiceName);
 
             sbMedia = new StringBuilder(100);
             ErrorXML = null;
