@@ -927,7 +927,7 @@ namespace Welbeza
             string strError = null;
             string newFilePath = "";
             ulong ID = 0;
-            string randomNum = "";
+            string uniqueFileName = "";
             bool fileTransferSuccess = false;
             XmlNode newNode = null;
 
@@ -1034,9 +1034,9 @@ namespace Welbeza
                                 {
                                     //use of of file so changed the name
                                     UniqueID.Read(ref ID);
-                                    randomNum = ID.ToString() + "_" + m_DownloadFileName;
+                                    uniqueFileName = ID.ToString() + "_" + m_DownloadFileName;
 
-                                    LocalFilePath = LocalSaveFolder.TrimEnd('\\') + "\\" + randomNum;
+                                    LocalFilePath = LocalSaveFolder.TrimEnd('\\') + "\\" + uniqueFileName;
                                     if (File.Exists(LocalFilePath))
                                     {
                                         File.Create(LocalFilePath).Close();
@@ -1122,9 +1122,9 @@ namespace Welbeza
                                     {
                                         //use of of file so changed the name
                                         UniqueID.Read(ref ID);
-                                        randomNum = ID.ToString() + "_" + m_DownloadFileName;
+                                        uniqueFileName = ID.ToString() + "_" + m_DownloadFileName;
 
-                                        LocalFilePath = LocalSaveFolder.TrimEnd('\\') + "\\" + randomNum;
+                                        LocalFilePath = LocalSaveFolder.TrimEnd('\\') + "\\" + uniqueFileName;
                                     }
                                     else
                                     {
@@ -1171,7 +1171,7 @@ namespace Welbeza
                         }
                         newNode1.InnerText = LocalFilePath;
 
-                        if (!String.IsNullOrEmpty(randomNum))
+                        if (!String.IsNullOrEmpty(uniqueFileName))
                         {
                             newNode = docFileList.CreateElement("CHANGEDDESTINATIONFILEPATH");
                             newNode.InnerText = LocalFilePath;
@@ -1229,18 +1229,18 @@ namespace Welbeza
                     fileTransferSuccess = false;
 
                     bool IsSameMachine = false;
-                    string ipAddress = System.Net.Dns.GetHostName();
+                    string hostName = System.Net.Dns.GetHostName();
                     System.Net.IPHostEntry OurIP;
-                    OurIP = System.Net.Dns.GetHostByName(ipAddress);
-                    string taskFile = "";
+                    OurIP = System.Net.Dns.GetHostByName(hostName);
+                    string tenantXMLPath = "";
                     XPathDocument configDoc;
                     XPathNavigator tenantConfigNav;
                     XPathNavigator mediaServerNav;
                     XPathNavigator mountPointNav;
                     string remoteMountPoint;
-                    taskFile = ALCommon.GetTenantXMLPath(TenantName);
+                    tenantXMLPath = ALCommon.GetTenantXMLPath(TenantName);
 
-                    configDoc = new XPathDocument(taskFile);
+                    configDoc = new XPathDocument(tenantXMLPath);
                     tenantConfigNav = configDoc.CreateNavigator();
 
                     mediaServerNav = tenantConfigNav.SelectSingleNode("//MEDIASTREAMING/MEDIASTREAMING_SERVER_IP");
