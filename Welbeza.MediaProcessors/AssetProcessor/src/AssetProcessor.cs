@@ -2625,7 +2625,6 @@ namespace Welbeza.MediaProcessors
             XmlNode TempNode = null;
             bool IsAssetProcessingComplte = false;
             FileInfo FileInfoObj = null;
-            string AppendXMLBuilder = null;            
             XmlNode JobErrorNode = null;
             try
             {
@@ -2652,8 +2651,7 @@ namespace Welbeza.MediaProcessors
                         (JobDetailsNode.SelectSingleNode("CATALOGJOBDETAILS")).AppendChild(JobErrorNode);
                     }
 
-                    AppendXMLBuilder= string.Format("{0},{1}", JobErrorNode.InnerText, LoggedERRORID);
-                    JobErrorNode.InnerText = AppendXMLBuilder;
+                    JobErrorNode.InnerText = string.Format("{0},{1}", JobErrorNode.InnerText, LoggedERRORID);
                     LoggedERRORID = null;
                 }
 
