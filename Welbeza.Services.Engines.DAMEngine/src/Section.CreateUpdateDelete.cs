@@ -344,37 +344,37 @@ namespace Welbeza.Services.Engines.DAMEngine
                 Document.LoadXml(Information);
                 ItemNodeList = Document.SelectNodes("SECTIONCOLLECTION/SECTION");
                 VS_ID_HashTable = new Hashtable();
-                foreach (XmlNode Docxindex in ItemNodeList)
+                foreach (XmlNode ItemNode in ItemNodeList)
                 {
-                    ISRootSectionNode = Docxindex.SelectSingleNode("ISROOTSECTION");
+                    ISRootSectionNode = ItemNode.SelectSingleNode("ISROOTSECTION");
 
                     if (ISRootSectionNode != null && ISRootSectionNode.InnerText == "1")
                     {
-                        CommonFunctionsObj.FormExtraInformationNode(Docxindex.SelectSingleNode("SECTIONID").InnerText, Docxindex.SelectSingleNode("NAME").InnerText, Docxindex.SelectSingleNode("PATH").InnerText);
+                        CommonFunctionsObj.FormExtraInformationNode(ItemNode.SelectSingleNode("SECTIONID").InnerText, ItemNode.SelectSingleNode("NAME").InnerText, ItemNode.SelectSingleNode("PATH").InnerText);
                         strdict_AdditionalInfo.Clear();
-                        strdict_AdditionalInfo.Add("SECTIONNAME", Docxindex.SelectSingleNode("NAME").InnerText);
-                        strdict_AdditionalInfo.Add("SECTIONPATH", Docxindex.SelectSingleNode("PATH").InnerText);
+                        strdict_AdditionalInfo.Add("SECTIONNAME", ItemNode.SelectSingleNode("NAME").InnerText);
+                        strdict_AdditionalInfo.Add("SECTIONPATH", ItemNode.SelectSingleNode("PATH").InnerText);
                         ALEngineErrorObj.AppendError("DAMENGINE_SECTION_CANNOTDELETEROOTSECTION", this.GetType().ToString(), "DeleteSection", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, null, ErrorXML);
                         continue;
                     }
 
-                    ErrorXML = CheckAccessControlAndDeleteSection(Docxindex);
+                    ErrorXML = CheckAccessControlAndDeleteSection(ItemNode);
 
                     if (ErrorXML != null)
                     {
                         //error accumulate and continue
-                        CommonFunctionsObj.FormExtraInformationNode(Docxindex.SelectSingleNode("SECTIONID").InnerText, Docxindex.SelectSingleNode("NAME").InnerText, Docxindex.SelectSingleNode("PATH").InnerText);
+                        CommonFunctionsObj.FormExtraInformationNode(ItemNode.SelectSingleNode("SECTIONID").InnerText, ItemNode.SelectSingleNode("NAME").InnerText, ItemNode.SelectSingleNode("PATH").InnerText);
                         strdict_AdditionalInfo.Clear();
-                        strdict_AdditionalInfo.Add("SECTIONNAME", Docxindex.SelectSingleNode("NAME").InnerText);
-                        strdict_AdditionalInfo.Add("SECTIONPATH", Docxindex.SelectSingleNode("PATH").InnerText);
+                        strdict_AdditionalInfo.Add("SECTIONNAME", ItemNode.SelectSingleNode("NAME").InnerText);
+                        strdict_AdditionalInfo.Add("SECTIONPATH", ItemNode.SelectSingleNode("PATH").InnerText);
                         ALEngineErrorObj.AppendError("DAMENGINE_SECTION_SECTIONDELETEFAILED", this.GetType().ToString(), "DeleteSection", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, null, ErrorXML);
                         continue;
                     }
 
-                    VaultID = Docxindex.SelectSingleNode("SECTION_VAULT/VAULT/VAULTID").InnerText;
+                    VaultID = ItemNode.SelectSingleNode("SECTION_VAULT/VAULT/VAULTID").InnerText;
                     if (!VS_ID_HashTable.ContainsKey(VaultID))
                     {
-                        VS_ID_HashTable.Add(VaultID, Docxindex.SelectSingleNode("SECTIONID").InnerText);
+                        VS_ID_HashTable.Add(VaultID, ItemNode.SelectSingleNode("SECTIONID").InnerText);
                     }
                 }
             }
