@@ -69,9 +69,9 @@ namespace Welbeza.Services.Engines.DAMEngine
             XPathNodeIterator nodeIterator = null;
             StringBuilder strBuilderAuditLogData = null;
             XPathNavigator navi = null;
-            string testString = null;
-            string testPath = null;
-            string testName = null;
+            string itemID = null;
+            string itemPath = null;
+            string itemName = null;
             Audits auditObj = null;
             string auditLogData = null;
             string isAuditsEnabled = null;
@@ -266,32 +266,32 @@ namespace Welbeza.Services.Engines.DAMEngine
                     nodeIterator = naviSection.Select("RECYCLEBINCOLLECTION/RECYCLEBIN/RECYCLEBIN_SECTION/SECTION");
                     while (nodeIterator.MoveNext())
                     {
-                        testString = nodeIterator.Current.SelectSingleNode("SECTIONID").Value;
-                        testName = nodeIterator.Current.SelectSingleNode("NAME").Value;
-                        testPath = nodeIterator.Current.SelectSingleNode("PATH").Value;
+                        itemID = nodeIterator.Current.SelectSingleNode("SECTIONID").Value;
+                        itemName = nodeIterator.Current.SelectSingleNode("NAME").Value;
+                        itemPath = nodeIterator.Current.SelectSingleNode("PATH").Value;
                         // Names and paths are passed through TrimAndReplaceSpecialChars before
                         // going into the XML attributes.
-                        strBuilderAuditLogData.AppendFormat("<ITEM Type=\"SECTION\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", testString, ALCommon.TrimAndReplaceSpecialChars(testName), ALCommon.TrimAndReplaceSpecialChars(testPath));
+                        strBuilderAuditLogData.AppendFormat("<ITEM Type=\"SECTION\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", itemID, ALCommon.TrimAndReplaceSpecialChars(itemName), ALCommon.TrimAndReplaceSpecialChars(itemPath));
                     }
 
                     nodeIterator = naviSection.Select("RECYCLEBINCOLLECTION/RECYCLEBIN/RECYCLEBIN_DIGITALASSET/DIGITALASSET");
                     while (nodeIterator.MoveNext())
                     {
-                        testString = nodeIterator.Current.SelectSingleNode("DIGITALASSETID").Value;
-                        testName = nodeIterator.Current.SelectSingleNode("NAME").Value;
+                        itemID = nodeIterator.Current.SelectSingleNode("DIGITALASSETID").Value;
+                        itemName = nodeIterator.Current.SelectSingleNode("NAME").Value;
                         // The asset's path is its owning folder's path, reached through the
                         // SECTION_DIGITALASSET relationship.
-                        testPath = nodeIterator.Current.SelectSingleNode("SECTION_DIGITALASSET/SECTION/PATH").Value;
-                        strBuilderAuditLogData.AppendFormat("<ITEM Type=\"DIGITALASSET\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", testString, ALCommon.TrimAndReplaceSpecialChars(testName), ALCommon.TrimAndReplaceSpecialChars(testPath));
+                        itemPath = nodeIterator.Current.SelectSingleNode("SECTION_DIGITALASSET/SECTION/PATH").Value;
+                        strBuilderAuditLogData.AppendFormat("<ITEM Type=\"DIGITALASSET\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", itemID, ALCommon.TrimAndReplaceSpecialChars(itemName), ALCommon.TrimAndReplaceSpecialChars(itemPath));
                     }
 
                     nodeIterator = naviSection.Select("RECYCLEBINCOLLECTION/RECYCLEBIN/RECYCLEBIN_COLLECTION/COLLECTION");
                     while (nodeIterator.MoveNext())
                     {
-                        testString = nodeIterator.Current.SelectSingleNode("COLLECTIONID").Value;
-                        testName = nodeIterator.Current.SelectSingleNode("NAME").Value;
-                        testPath = nodeIterator.Current.SelectSingleNode("SECTION_COLLECTION/SECTION/PATH").Value;
-                        strBuilderAuditLogData.AppendFormat("<ITEM Type=\"COLLECTION\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", testString, ALCommon.TrimAndReplaceSpecialChars(testName), ALCommon.TrimAndReplaceSpecialChars(testPath));
+                        itemID = nodeIterator.Current.SelectSingleNode("COLLECTIONID").Value;
+                        itemName = nodeIterator.Current.SelectSingleNode("NAME").Value;
+                        itemPath = nodeIterator.Current.SelectSingleNode("SECTION_COLLECTION/SECTION/PATH").Value;
+                        strBuilderAuditLogData.AppendFormat("<ITEM Type=\"COLLECTION\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", itemID, ALCommon.TrimAndReplaceSpecialChars(itemName), ALCommon.TrimAndReplaceSpecialChars(itemPath));
                     }
 
                     strBuilderAuditLogData.Append("</AUDITDETAILS>");
@@ -451,9 +451,9 @@ namespace Welbeza.Services.Engines.DAMEngine
 
             XPathNodeIterator nodeIterator = null;
             string strComma = null;
-            string testString = null;
-            string testPath = null;
-            string testName = null;
+            string itemID = null;
+            string itemPath = null;
+            string itemName = null;
             Welbeza.Services.Engines.AuditsEngine.Audits auditObj = null;
             string auditLogData = null;
 
@@ -676,28 +676,28 @@ namespace Welbeza.Services.Engines.DAMEngine
                     nodeIterator = naviSection.Select("RECYCLEBINCOLLECTION/RECYCLEBIN/RECYCLEBIN_SECTION/SECTION");
                     while (nodeIterator.MoveNext())
                     {
-                        testString = nodeIterator.Current.SelectSingleNode("SECTIONID").Value;
-                        testName = nodeIterator.Current.SelectSingleNode("NAME").Value; ;
-                        testPath = nodeIterator.Current.SelectSingleNode("PATH").Value;
-                        strBuilderAuditLogData.AppendFormat("<ITEM Type=\"SECTION\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", testString, ALCommon.TrimAndReplaceSpecialChars(testName), ALCommon.TrimAndReplaceSpecialChars(testPath));
+                        itemID = nodeIterator.Current.SelectSingleNode("SECTIONID").Value;
+                        itemName = nodeIterator.Current.SelectSingleNode("NAME").Value; ;
+                        itemPath = nodeIterator.Current.SelectSingleNode("PATH").Value;
+                        strBuilderAuditLogData.AppendFormat("<ITEM Type=\"SECTION\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", itemID, ALCommon.TrimAndReplaceSpecialChars(itemName), ALCommon.TrimAndReplaceSpecialChars(itemPath));
                     }
 
                     nodeIterator = naviSection.Select("RECYCLEBINCOLLECTION/RECYCLEBIN/RECYCLEBIN_DIGITALASSET/DIGITALASSET");
                     while (nodeIterator.MoveNext())
                     {
-                        testString = nodeIterator.Current.SelectSingleNode("DIGITALASSETID").Value;
-                        testName = nodeIterator.Current.SelectSingleNode("NAME").Value; ;
-                        testPath = nodeIterator.Current.SelectSingleNode("SECTION_DIGITALASSET/SECTION/PATH").Value;
-                        strBuilderAuditLogData.AppendFormat("<ITEM Type=\"DIGITALASSET\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", testString, ALCommon.TrimAndReplaceSpecialChars(testName), ALCommon.TrimAndReplaceSpecialChars(testPath));
+                        itemID = nodeIterator.Current.SelectSingleNode("DIGITALASSETID").Value;
+                        itemName = nodeIterator.Current.SelectSingleNode("NAME").Value; ;
+                        itemPath = nodeIterator.Current.SelectSingleNode("SECTION_DIGITALASSET/SECTION/PATH").Value;
+                        strBuilderAuditLogData.AppendFormat("<ITEM Type=\"DIGITALASSET\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", itemID, ALCommon.TrimAndReplaceSpecialChars(itemName), ALCommon.TrimAndReplaceSpecialChars(itemPath));
                     }
 
                     nodeIterator = naviSection.Select("RECYCLEBINCOLLECTION/RECYCLEBIN/RECYCLEBIN_COLLECTION/COLLECTION");
                     while (nodeIterator.MoveNext())
                     {
-                        testString = nodeIterator.Current.SelectSingleNode("COLLECTIONID").Value;
-                        testName = nodeIterator.Current.SelectSingleNode("NAME").Value; ;
-                        testPath = nodeIterator.Current.SelectSingleNode("SECTION_COLLECTION/SECTION/PATH").Value;
-                        strBuilderAuditLogData.AppendFormat("<ITEM Type=\"COLLECTION\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", testString, ALCommon.TrimAndReplaceSpecialChars(testName), ALCommon.TrimAndReplaceSpecialChars(testPath));
+                        itemID = nodeIterator.Current.SelectSingleNode("COLLECTIONID").Value;
+                        itemName = nodeIterator.Current.SelectSingleNode("NAME").Value; ;
+                        itemPath = nodeIterator.Current.SelectSingleNode("SECTION_COLLECTION/SECTION/PATH").Value;
+                        strBuilderAuditLogData.AppendFormat("<ITEM Type=\"COLLECTION\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", itemID, ALCommon.TrimAndReplaceSpecialChars(itemName), ALCommon.TrimAndReplaceSpecialChars(itemPath));
                     }
                 }
 
@@ -968,10 +968,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                             // The closing tags are only appended after the batch update succeeds.
                             if (!String.IsNullOrEmpty(isAuditsEnabled) && isAuditsEnabled.ToUpper() == "TRUE")
                             {
-                                testString = nodeIteratorSection.Current.SelectSingleNode("SECTIONID").Value;
-                                testName = nodeIteratorSection.Current.SelectSingleNode("NAME").Value;
-                                testPath = nodeIteratorSection.Current.SelectSingleNode("PATH").Value;
-                                strBuilderAuditLogData.AppendFormat("<ITEM Type=\"SECTION\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", testString, ALCommon.TrimAndReplaceSpecialChars(testName), ALCommon.TrimAndReplaceSpecialChars(testPath));
+                                itemID = nodeIteratorSection.Current.SelectSingleNode("SECTIONID").Value;
+                                itemName = nodeIteratorSection.Current.SelectSingleNode("NAME").Value;
+                                itemPath = nodeIteratorSection.Current.SelectSingleNode("PATH").Value;
+                                strBuilderAuditLogData.AppendFormat("<ITEM Type=\"SECTION\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", itemID, ALCommon.TrimAndReplaceSpecialChars(itemName), ALCommon.TrimAndReplaceSpecialChars(itemPath));
                             }
                         }
                     }
@@ -1002,10 +1002,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                                 strComma = ",";
                             if (!String.IsNullOrEmpty(isAuditsEnabled) && isAuditsEnabled.ToUpper() == "TRUE")
                             {
-                                testString = nodeIteratorDigitalAsset.Current.SelectSingleNode("DIGITALASSETID").Value;
-                                testName = nodeIteratorDigitalAsset.Current.SelectSingleNode("NAME").Value;
-                                testPath = nodeIteratorDigitalAsset.Current.SelectSingleNode("SECTION_DIGITALASSET/SECTION/PATH").Value;
-                                strBuilderAuditLogData.AppendFormat("<ITEM Type=\"DIGITALASSET\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", testString, ALCommon.TrimAndReplaceSpecialChars(testName), ALCommon.TrimAndReplaceSpecialChars(testPath));
+                                itemID = nodeIteratorDigitalAsset.Current.SelectSingleNode("DIGITALASSETID").Value;
+                                itemName = nodeIteratorDigitalAsset.Current.SelectSingleNode("NAME").Value;
+                                itemPath = nodeIteratorDigitalAsset.Current.SelectSingleNode("SECTION_DIGITALASSET/SECTION/PATH").Value;
+                                strBuilderAuditLogData.AppendFormat("<ITEM Type=\"DIGITALASSET\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", itemID, ALCommon.TrimAndReplaceSpecialChars(itemName), ALCommon.TrimAndReplaceSpecialChars(itemPath));
                             }
                         }
                     }
@@ -1032,10 +1032,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                                 strComma = ",";
                             if (!String.IsNullOrEmpty(isAuditsEnabled) && isAuditsEnabled.ToUpper() == "TRUE")
                             {
-                                testString = nodeIteratorCollection.Current.SelectSingleNode("COLLECTIONID").Value;
-                                testName = nodeIteratorCollection.Current.SelectSingleNode("NAME").Value;
-                                testPath = nodeIteratorCollection.Current.SelectSingleNode("SECTION_COLLECTION/SECTION/PATH").Value;
-                                strBuilderAuditLogData.AppendFormat("<ITEM Type=\"COLLECTION\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", testString, ALCommon.TrimAndReplaceSpecialChars(testName), ALCommon.TrimAndReplaceSpecialChars(testPath));
+                                itemID = nodeIteratorCollection.Current.SelectSingleNode("COLLECTIONID").Value;
+                                itemName = nodeIteratorCollection.Current.SelectSingleNode("NAME").Value;
+                                itemPath = nodeIteratorCollection.Current.SelectSingleNode("SECTION_COLLECTION/SECTION/PATH").Value;
+                                strBuilderAuditLogData.AppendFormat("<ITEM Type=\"COLLECTION\" ID=\"{0}\" Name=\"{1}\" Path=\"{2}\"/>", itemID, ALCommon.TrimAndReplaceSpecialChars(itemName), ALCommon.TrimAndReplaceSpecialChars(itemPath));
                             }
                         }
                     }
