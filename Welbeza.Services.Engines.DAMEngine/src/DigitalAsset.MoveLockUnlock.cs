@@ -650,9 +650,9 @@ namespace Welbeza.Services.Engines.DAMEngine
 
 				DigitalAssetNodes = XMLdoc.SelectNodes ("DIGITALASSETCOLLECTION/DIGITALASSET/DIGITALASSETID");	
 
-				foreach(XmlNode UnlockDam in DigitalAssetNodes)
+				foreach(XmlNode DigitalAssetNode in DigitalAssetNodes)
 				{
-					DigitalAssetIDNode.InnerText = UnlockDam.InnerText;
+					DigitalAssetIDNode.InnerText = DigitalAssetNode.InnerText;
 					DigitalAssetXML = DAMXMLDoc.InnerXml;
 
 					// ISLOCKED is cleared first. The locked-by link is removed only after that
@@ -662,7 +662,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
 					if(ErrorXML != null)
 					{
-						CommonFunctionsObj.FormExtraInformationNode(UnlockDam.InnerText , null , null);
+						CommonFunctionsObj.FormExtraInformationNode(DigitalAssetNode.InnerText , null , null);
 						ALEngineErrorObj.AppendError("DAMENGINE_DIGITALASSET_UPDATEDIGITALASSETFAILED" , this.GetType().ToString() , "UnLock", CommonFunctionsObj.ExtraInformationNode, (Exception) null ,  ErrorXML) ;
 					}
 					else
@@ -671,7 +671,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
 						//disassociate digitalasset_lockedby
 						OperObj = new Operation("RELATION" , "DISASSOCIATEALLINSTANCESEX") ;
-						OperObj.AddParameter ("OBJECTID" , UnlockDam.InnerText) ;
+						OperObj.AddParameter ("OBJECTID" , DigitalAssetNode.InnerText) ;
 						OperObj.AddParameter ("OBJECTTYPE" , "ENTITY") ;
 						OperObj.AddParameter ("RELATIONSHIPNAME" , "DIGITALASSET_LOCKEDBY") ;
 						OperObj.AddParameter ("ISCONTAINER" , "TRUE") ;
@@ -685,7 +685,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 						// keeps its locked-by link.
 						if(ErrorXML != null)
 						{
-							CommonFunctionsObj.FormExtraInformationNode(UnlockDam.InnerText  , null , null);
+							CommonFunctionsObj.FormExtraInformationNode(DigitalAssetNode.InnerText  , null , null);
 							ALEngineErrorObj.AppendError("DAMENGINE_DIGITALASSET_DISASSOCIATINGDIGITALASSETANDLOCKEDBYUSERFAILED" , this.GetType().ToString() , "UnLock", CommonFunctionsObj.ExtraInformationNode, (Exception) null ,  ErrorXML) ;
 						}
 					}//End IF
