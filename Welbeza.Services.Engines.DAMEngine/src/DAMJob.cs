@@ -391,7 +391,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             StringBuilder sbParameterName = null;
 
             bool DoBlockingCall;
-            bool ShellExecuteValue = false;
+            bool UseMediaServer = false;
             string XMPDataRequired = null;
             string MediaProcessorConfigFile = null;
 
@@ -423,12 +423,12 @@ namespace Welbeza.Services.Engines.DAMEngine
                 sbFilePath.AppendFormat("{0}\\Plugins\\{1}", str_PluginDir, JobID);
                 strTempFileLocation = sbFilePath.ToString();
 
-                ShellExecuteValue = ALCommon.IsMediaServerActivated(base.TenantName);
+                UseMediaServer = ALCommon.IsMediaServerActivated(base.TenantName);
 
                 cfObj = new CommonFunctions(UserID, Language, TenantName);
-                DOObj = new DirectoryOperations(UserID, Language, TenantName, ShellExecuteValue);
+                DOObj = new DirectoryOperations(UserID, Language, TenantName, UseMediaServer);
 
-                MangerPlugns pmObj = new MangerPlugns(UserID, SessionID, Language, TenantName, ShellExecuteValue);
+                MangerPlugns pmObj = new MangerPlugns(UserID, SessionID, Language, TenantName, UseMediaServer);
 
                 //******************************************    ADD COMPONENT TO SEARCH HELPER              ******************************************
                 SearchObj = new SearchHelper(UserID, Language, TenantName);
