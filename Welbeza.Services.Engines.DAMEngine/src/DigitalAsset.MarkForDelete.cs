@@ -74,7 +74,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 			XmlNode BatchUpdateInputFilterCriteriaNode=null;
 			XmlNode BatchUpdateInputFilterCriteriaNode1=null;
 			string DigitalAssetIDSeparator=null;
-			string BACriteria1SectionIDList=null;
+			string ParentAssetIDSeparator=null;
 			StringBuilder DigitalAssetIDListInSectionBuilder=null;
 			string SectionsInfoForRollUpXML=null;
 			StringBuilder DigitalAssetIDList=null;
@@ -324,7 +324,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 				CommonParentIDCollection=new StringCollection();
 				FinalHasNoChildCollection=new StringCollection();
 				DigitalAssetIDSeparator="";
-				BACriteria1SectionIDList="";
+				ParentAssetIDSeparator="";
 				SectionInfoForRollUpBuilder.Append("<SECTIONCOLLECTION>");
 				
 				//Start looping the Section for validating the security policy.
@@ -539,12 +539,12 @@ namespace Welbeza.Services.Engines.DAMEngine
 							{
 								foreach(string LastChildIDValue in FinalHasNoChildCollection)
 								{
-									// BACriteria1SectionIDList is the separator for the parent ID
-									// list, despite its name. It is non-empty only once some
+									// ParentAssetIDSeparator is the separator for the parent ID
+									// list. It is non-empty only once some
 									// parent has lost its last child, and the HASCHILDS update
 									// depends on that.
-									DigitalAssetIDListBuilderObj.AppendFormat("{0}{1}",BACriteria1SectionIDList,LastChildIDValue);
-									BACriteria1SectionIDList=",";
+									DigitalAssetIDListBuilderObj.AppendFormat("{0}{1}",ParentAssetIDSeparator,LastChildIDValue);
+									ParentAssetIDSeparator=",";
 								}
 							}
 							AssetCountInSectionValueBuilder.Remove(0, AssetCountInSectionValueBuilder.Length);
@@ -619,7 +619,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 					// BatchUpdateInputNode in place.
 					CommonFunctions.AddEntityNodeToBatchUpdateInputXML(ref SectionsInfoForRollUpXML,BatchUpdateInputNode.OuterXml);
 					
-					if(string.IsNullOrEmpty(BACriteria1SectionIDList)==false)
+					if(string.IsNullOrEmpty(ParentAssetIDSeparator)==false)
 					{//:09
 						// This reuses the node built above. It adds HASCHILDS=0, removes
 						// MARKEDASDELETED and points the IN filter at the parent IDs. The result
