@@ -53,8 +53,8 @@ namespace Welbeza.Services.Engines.DAMEngine
 
             StringBuilder sbDigitalAssetID = null;
             StringBuilder CollIDCommSeparated = null;
-            string digitalAssetID = null;
-            string collectionID = null;
+            string digitalAssetIDSeparator = null;
+            string collectionIDSeparator = null;
             string BatchUpdateInputXML = "";
             string ParentSectionPath = "";
             ulong AssetCountChangeBy = 0;
@@ -373,8 +373,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // IDs 5, 9 and 12 give "5,9,12", which is later wrapped as "(5,9,12)". IDs
                     // repeated across sections are not removed.
                     strSeparator = "";
-                    digitalAssetID = "";
-                    collectionID = "";
+                    digitalAssetIDSeparator = "";
+                    collectionIDSeparator = "";
                     foreach (XmlNode tempNode in SearchResultNodeList)
                     {
                         // The descendant axis collects every DIGITALASSETID under the
@@ -382,15 +382,15 @@ namespace Welbeza.Services.Engines.DAMEngine
                         DigitalAssetIDNodeList = tempNode.SelectNodes(@"SECTION_DIGITALASSET/descendant::DIGITALASSETID");
                         foreach (XmlNode SubTempNode in DigitalAssetIDNodeList)
                         {
-                            sbDigitalAssetID.AppendFormat("{0}{1}", digitalAssetID, SubTempNode.InnerText);
-                            digitalAssetID = ",";
+                            sbDigitalAssetID.AppendFormat("{0}{1}", digitalAssetIDSeparator, SubTempNode.InnerText);
+                            digitalAssetIDSeparator = ",";
                         }
 
                         CollectionIDNodeList = tempNode.SelectNodes(@"SECTION_COLLECTION/descendant::COLLECTIONID");
                         foreach (XmlNode SubTempNode in CollectionIDNodeList)
                         {
-                            CollIDCommSeparated.AppendFormat("{0}{1}", collectionID, SubTempNode.InnerText);
-                            collectionID = ",";
+                            CollIDCommSeparated.AppendFormat("{0}{1}", collectionIDSeparator, SubTempNode.InnerText);
+                            collectionIDSeparator = ",";
                         }
 
                         strSectionID = tempNode.SelectSingleNode(@"SECTIONID").InnerText;

@@ -50,7 +50,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNode objCollectionNode = null;
             StringBuilder SBSectiontXml;
             StringBuilder SBShareSectionXml;
-            string ShareSectionDeleteNode = null;
+            string CollectionIDSeparator = null;
             XmlNode objEntityToDelete = null;
             StringBuilder sbOuterXml =null; 
             string string_Split = null;
@@ -63,7 +63,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNode objCollectionExpressionValue = null;
             XmlNode objNonDeleted = null;
             StringBuilder strparentSection = null;
-            string strParentid = null;
+            string strSectionIDSeparator = null;
             StringBuilder strSectionColCount;
             ulong ulng_SubSectionAssetCount = 0;
             string strStringOfCounts = null;
@@ -260,10 +260,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                         // The separator is null before the first id and "," after it, so the list
                         // reads "id1,id2" with no leading comma. Together with the brackets added
                         // around it, this gives "(id1,id2)".
-                        sbOuterXml.AppendFormat("{0}{1}", strParentid, strSectionID);
-                        if (strParentid == null)
+                        sbOuterXml.AppendFormat("{0}{1}", strSectionIDSeparator, strSectionID);
+                        if (strSectionIDSeparator == null)
                         {
-                            strParentid = ",";
+                            strSectionIDSeparator = ",";
                         }
                         ni_Assets = nav_temp.Select("SECTION_DIGITALASSET/DIGITALASSET");
                         foreach (XPathNavigator nav_asset in ni_Assets)
@@ -287,8 +287,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                             nav1 = nav_coll.SelectSingleNode("RECYCLEBIN_COLLECTION/RECYCLEBIN/RECYCLEBINID");
                             if (nav1 == null)
                             {
-                                SBShareSectionXml.AppendFormat("{0}{1}", ShareSectionDeleteNode, nav_coll.SelectSingleNode("COLLECTIONID").Value);
-                                ShareSectionDeleteNode = ",";
+                                SBShareSectionXml.AppendFormat("{0}{1}", CollectionIDSeparator, nav_coll.SelectSingleNode("COLLECTIONID").Value);
+                                CollectionIDSeparator = ",";
                             }
                         }
 
@@ -465,9 +465,9 @@ namespace Welbeza.Services.Engines.DAMEngine
                     objDigitalAssetNode.AppendChild(objNonDeleted);
                     //Resetting the values for sharesection and entitytodelete xml
 
-                    ShareSectionDeleteNode = "";
+                    CollectionIDSeparator = "";
                     string_Split = "";
-                    strParentid = "";
+                    strSectionIDSeparator = "";
 
                     // CalculateCount gives the number of assets to add back to the ancestor path.
                     // When it gives zero, no roll-up entry is written to the batch.
