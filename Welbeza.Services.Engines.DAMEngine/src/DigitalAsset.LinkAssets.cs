@@ -70,7 +70,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 			XmlDocument xmldoc_RaiseInputXML = null;
 			XmlElement xmlelmt_RaiseInputXMLRoot = null;
 
-			StringBuilder sbu_SectionLookupTraverser = null;
+			StringBuilder sbu_DigitalAssetIDInList = null;
 			XPathNodeIterator xpnode_IterInputXML = null;
 			XPathNodeIterator xpnode_IterAssemblyCICollection = null;
 
@@ -92,7 +92,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
 			try
 			{
-				sbu_SectionLookupTraverser = new StringBuilder();
+				sbu_DigitalAssetIDInList = new StringBuilder();
 				sb_QueryData = new StringBuilder();
 				sb_CommonBuilder = new StringBuilder();			
 				sb_RaiseLinkAssetXMl = new StringBuilder();
@@ -122,19 +122,19 @@ namespace Welbeza.Services.Engines.DAMEngine
                 // value, so a non-numeric or negative id throws and ends the whole call through
                 // the catch block. Parsing also keeps raw text out of the list. With no ids, the
                 // list comes out as "()".
-                sbu_SectionLookupTraverser.Append("(");
+                sbu_DigitalAssetIDInList.Append("(");
 
                 foreach (XPathNavigator nav_input in xpnode_IterInputXML)
                 {
-                    sbu_SectionLookupTraverser.AppendFormat("{0}{1}", str_Val, ulong.Parse(nav_input.Value, System.Globalization.CultureInfo.InvariantCulture));
+                    sbu_DigitalAssetIDInList.AppendFormat("{0}{1}", str_Val, ulong.Parse(nav_input.Value, System.Globalization.CultureInfo.InvariantCulture));
                     str_Val = ",";
                 }
 
-                sbu_SectionLookupTraverser.Append(")");
+                sbu_DigitalAssetIDInList.Append(")");
 
 				// A single section lookup serves every later name, path, deleted and expired
 				// check. No per-asset query is made for those.
-				ErrorXML = GetSectionDetailsForLinkingAndUnLinking (sbu_SectionLookupTraverser.ToString(),ref str_OutputXML);
+				ErrorXML = GetSectionDetailsForLinkingAndUnLinking (sbu_DigitalAssetIDInList.ToString(),ref str_OutputXML);
 				if (ErrorXML != null)
 				{
 					return (ErrorXML);
@@ -316,17 +316,17 @@ namespace Welbeza.Services.Engines.DAMEngine
 					// The shared builder is reused to build the IN list of this source's linked
 					// ids, for example "(34,56)". The string goes to the RELATIONSHIP filter of
 					// the search below.
-					sbu_SectionLookupTraverser.Remove(0,sbu_SectionLookupTraverser.Length);
-					sbu_SectionLookupTraverser.Append("(");
+					sbu_DigitalAssetIDInList.Remove(0,sbu_DigitalAssetIDInList.Length);
+					sbu_DigitalAssetIDInList.Append("(");
 
 					foreach (XPathNavigator nav_AssetIds in itr_LinkedAsset)
 					{
-						sbu_SectionLookupTraverser.AppendFormat("{0}{1}", str_Val, ulong.Parse(nav_AssetIds.Value, System.Globalization.CultureInfo.InvariantCulture));
+						sbu_DigitalAssetIDInList.AppendFormat("{0}{1}", str_Val, ulong.Parse(nav_AssetIds.Value, System.Globalization.CultureInfo.InvariantCulture));
 						str_Val = ",";
 					}
 
-					sbu_SectionLookupTraverser.Append(")");
-					str_SectionDigitalAssetIDIn = sbu_SectionLookupTraverser.ToString();
+					sbu_DigitalAssetIDInList.Append(")");
+					str_SectionDigitalAssetIDIn = sbu_DigitalAssetIDInList.ToString();
 
 					sb_Search.Remove(0,sb_Search.Length);
                     // Reads the source asset together with the links it already has, but only
