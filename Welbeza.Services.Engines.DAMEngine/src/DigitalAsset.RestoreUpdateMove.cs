@@ -51,7 +51,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 
             XmlDocument SectionXmlInfo = null;
             string SectionIDS = null;
-            StringCollection WelbeZaInstanceIDPair = null;
+            StringCollection ParentIDCollection = null;
             StringBuilder strbld_DAIDList = null;
             StringBuilder strbld_Message = null;
             StringBuilder strbld_Tmp = null;
@@ -66,14 +66,14 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNode Xnode_FilterForBatchUpdate = null;
             XmlNode Xnode_ExpressionForBatchUpdateFilter = null;
             string Xml_SectionCount = null;
-            string FilterValue = null;
+            string ParentIDSeparator = null;
             Int16 Int16_MarkedAsDeleted = 0;
             bool IsValidUser = false;
             XmlNodeList XnodeList_DAList;
             try
             {
                 QMQueueObj = new OperationQueue(true);
-                WelbeZaInstanceIDPair = new StringCollection();
+                ParentIDCollection = new StringCollection();
                 strbld_Message = new StringBuilder();
                 strdict_AdditionalInfo = new StringDictionary();
                 sbuilder_NewQuery = new StringBuilder(1000);
@@ -271,7 +271,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 // restored. The block after the loop relies on that to decide whether anything
                 // needs a batch update.
                 SectionIDS = "";
-                FilterValue = "";
+                ParentIDSeparator = "";
                 TargetEntities.Append("<SECTIONCOLLECTION>");
                 foreach (XmlNode CurrentNode in xnl_SectionIDNodes)
                 {
@@ -341,17 +341,17 @@ namespace Welbeza.Services.Engines.DAMEngine
                             if (XnodeDigitalAsset.SelectSingleNode(@"ISCHILD[text()=1]") != null)
                             {
                                 XnodeIsChild = XnodeDigitalAsset.SelectSingleNode(@"DIGITALASSETID");
-                                GetParentOnlyIfHasChildSetToFalse(XnodeIsChild.InnerText, ref WelbeZaInstanceIDPair);
+                                GetParentOnlyIfHasChildSetToFalse(XnodeIsChild.InnerText, ref ParentIDCollection);
                             }
                         }
-                        if (WelbeZaInstanceIDPair.Count > 0)
+                        if (ParentIDCollection.Count > 0)
                         {
-                            foreach (string s in WelbeZaInstanceIDPair)
+                            foreach (string s in ParentIDCollection)
                             {
-                                // FilterValue is never reset between folders, so the parent IDs
+                                // ParentIDSeparator is never reset between folders, so the parent IDs
                                 // from all folders end up in one comma-separated list.
-                                strbld_FilterValue.AppendFormat(@"{0}{1}", FilterValue, s);
-                                FilterValue = ",";
+                                strbld_FilterValue.AppendFormat(@"{0}{1}", ParentIDSeparator, s);
+                                ParentIDSeparator = ",";
                             }
                         }
                         strbld_Tmp.Remove(0, strbld_Tmp.Length);
