@@ -591,7 +591,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 			XmlDocument XMLDOMObj						= null;
 			XmlNodeList CatalogJobIDNodeList			= null;
             StringBuilder CatalogJobIDListXPathBuilder  = null;
-            string CatalogJobIDListXPath                = "";
+            string CatalogJobIDSeparator                = "";
             StringBuilder CatalogJobDeleteXMLBuilder	= null;
 
 			try
@@ -616,10 +616,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // for the first ID and a comma afterwards. Convert.ToUInt64 throws on any
                     // non-numeric ID, which aborts the whole delete before anything is executed
                     // and keeps text out of the IN filter.
-                    CatalogJobIDListXPathBuilder.AppendFormat("{0}{1}", CatalogJobIDListXPath, Convert.ToUInt64(CatalogJobIDNode.InnerText));
-                    if(CatalogJobIDListXPath == "")
+                    CatalogJobIDListXPathBuilder.AppendFormat("{0}{1}", CatalogJobIDSeparator, Convert.ToUInt64(CatalogJobIDNode.InnerText));
+                    if(CatalogJobIDSeparator == "")
                     {
-                        CatalogJobIDListXPath = ",";
+                        CatalogJobIDSeparator = ",";
                     }
 				}
 

@@ -361,7 +361,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             StringBuilder stbr_DigitalassetIDs = null;
             XmlDocument SearchXML = null;
             XmlNodeList SectionList = null;
-            string strdigitalassetidlist = null;
+            string strDigitalAssetIDSeparator = null;
             XmlNode INParameter = null;
             StringCollection strcolSuccessPolicyID = null;
             StringCollection str_colAuthorizedPolicyID = null;
@@ -398,10 +398,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                 datastr = "(";
                 foreach(XmlNode Node in DigitalassetIDs)
                 {
-                    // strdigitalassetidlist starts null, so the first id is appended with no
+                    // strDigitalAssetIDSeparator starts null, so the first id is appended with no
                     // separator; after that it holds "," and each later id is prefixed with it.
-                    datastr= datastr + strdigitalassetidlist  + ulong.Parse(Node.InnerText).ToString();
-                    strdigitalassetidlist = ",";
+                    datastr= datastr + strDigitalAssetIDSeparator  + ulong.Parse(Node.InnerText).ToString();
+                    strDigitalAssetIDSeparator = ",";
                 }
                 datastr = datastr + ")";
                 SearchObj = new SearchHelper(base.UserID, base.Language, base.TenantName);

@@ -421,7 +421,7 @@ namespace Welbeza.Services.Engines.DAMEngine
         private string getSecurityPolicyDetails(XPathNavigator xpNav_SectionCollection, ref string SecurityPolicyDetails)
         {
             XPathNodeIterator xpnodeIter = null;
-            string strSecurityPolicyIDList = "";
+            string strSecurityPolicyIDSeparator = "";
             List<string> strDistinctPolicyIDList = null;
             StringBuilder strbXMLBuilder = null;
             DAMSearch objDAMSearch = null;
@@ -431,18 +431,18 @@ namespace Welbeza.Services.Engines.DAMEngine
             objDAMSearch = new DAMSearch(this.UserID, this.Language, this.TenantName);
 
             xpnodeIter = xpNav_SectionCollection.Select("SECTIONCOLLECTION/SECTION/SECTION_SECURITYPOLICY/SECURITYPOLICY/SECURITYPOLICYID");
-            strSecurityPolicyIDList = "";
+            strSecurityPolicyIDSeparator = "";
             foreach (XPathNavigator xpnavPolicyId in xpnodeIter)
             {
                 // A section can share a policy with other sections, so repeated policy IDs are
                 // skipped to send each ID only once.
                 if (!strDistinctPolicyIDList.Contains(xpnavPolicyId.Value))
                 {
-                    // strSecurityPolicyIDList works as the separator, not as the list: it is empty
+                    // strSecurityPolicyIDSeparator is the separator: it is empty
                     // for the first distinct ID and a comma afterwards, so IDs 7, 9, 7 produce
                     // "7,9".
-                    strbXMLBuilder.AppendFormat("{0}{1}", strSecurityPolicyIDList, xpnavPolicyId.Value);
-                    strSecurityPolicyIDList = ",";
+                    strbXMLBuilder.AppendFormat("{0}{1}", strSecurityPolicyIDSeparator, xpnavPolicyId.Value);
+                    strSecurityPolicyIDSeparator = ",";
                     strDistinctPolicyIDList.Add(xpnavPolicyId.Value);
                 }
             }

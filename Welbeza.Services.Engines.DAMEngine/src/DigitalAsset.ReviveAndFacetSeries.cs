@@ -48,7 +48,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 			StringCollection sc_ActiveAdminRoleIDs = null;
 
 			StringBuilder sbErrorMsg = null;
-			string lstr_SectionID = null;
+			string lstr_AssetIDSeparator = null;
 
 			Section sectionElement = null;
 
@@ -313,15 +313,15 @@ namespace Welbeza.Services.Engines.DAMEngine
 						foreach(XmlNode xNode_IndividualAssetExpiry in xNodeList_IndividualAssetExpiry)
 						{
 							sbErrorMsg.Remove(0, sbErrorMsg.Length);
-							lstr_SectionID = "";
+							lstr_AssetIDSeparator = "";
 							XmlNode xNode_IndividualExpiryDate = xNode_IndividualAssetExpiry.SelectSingleNode("EXPIRYDATE");
 							XmlNodeList xNodeList_ExpiryAssetIDList = xNode_IndividualAssetExpiry.SelectNodes("DIGITALASSETID");
 							foreach(XmlNode xNode_AssetID in xNodeList_ExpiryAssetIDList)
 							{
 								if(strCol_RevivedAssetIDCollection.Contains(xNode_AssetID.InnerText))
 								{
-									sbErrorMsg.AppendFormat("{0}{1}", lstr_SectionID, xNode_AssetID.InnerText );
-									lstr_SectionID = ",";
+									sbErrorMsg.AppendFormat("{0}{1}", lstr_AssetIDSeparator, xNode_AssetID.InnerText );
+									lstr_AssetIDSeparator = ",";
 								}
 							}
 
