@@ -66,7 +66,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             string cnBinName = null;
             #endregion
 
-            string strWhereClause = null;
+            string strIDSeparator = null;
             string cnCatalogJobDetailsID = null;
             HybridDictionary dctSectionIDAndCatalogJobDetailsIDMapper = null;
             string str_CatalogJobDetailsID = null;
@@ -102,13 +102,13 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // HybridDictionary.Add throws on a duplicate key, so the same ENTITYID
                     // appearing twice in the job details ends in the catch block.
                     dctSectionIDAndCatalogJobDetailsIDMapper.Add(ID, cnCatalogJobDetailsID);
-                    SBCatalogJobDetailIDs.Append(strWhereClause + cnCatalogJobDetailsID);
-                    SBQueryIDs.AppendFormat("{0}{1}", strWhereClause, ID);
+                    SBCatalogJobDetailIDs.Append(strIDSeparator + cnCatalogJobDetailsID);
+                    SBQueryIDs.AppendFormat("{0}{1}", strIDSeparator, ID);
                     // The separator is null on the first pass and "," afterwards, so no list gets
                     // a leading comma.
-                    if (strWhereClause == null)
+                    if (strIDSeparator == null)
                     {
-                        strWhereClause = ",";
+                        strIDSeparator = ",";
                     }
                 }
                 // With no job detail nodes the list is "()". The search still runs and the loop
@@ -457,17 +457,17 @@ namespace Welbeza.Services.Engines.DAMEngine
                                                 // are reset first, so the list holds only these IDs.
                                                 // From here on, the catch block's fallback list
                                                 // refers to this section alone.
-                                                strWhereClause = null;
+                                                strIDSeparator = null;
                                                 SBCatalogJobDetailIDs.Remove(0, SBCatalogJobDetailIDs.Length);
                                                 str_CatalogJobDetailIDForSection = System.String.Concat("JOBDETAILS[ROOTSECTIONID=", ID, "]");
                                                 catalogJobDetailsNodes = CatalogJobDetailsXMLDoc.DocumentElement.SelectNodes(str_CatalogJobDetailIDForSection);
                                                 foreach (XmlNode catalogJobDetailsNode in catalogJobDetailsNodes)
                                                 {
                                                     cnCatalogJobDetailsID = catalogJobDetailsNode.SelectSingleNode("JOBDETAILSID").InnerText;
-                                                    SBCatalogJobDetailIDs.Append(strWhereClause + cnCatalogJobDetailsID);
-                                                    if (strWhereClause == null)
+                                                    SBCatalogJobDetailIDs.Append(strIDSeparator + cnCatalogJobDetailsID);
+                                                    if (strIDSeparator == null)
                                                     {
-                                                        strWhereClause = ",";
+                                                        strIDSeparator = ",";
                                                     }
                                                 }
                                                 CommonFunctionsObj.UpdateJobDetailsStatus(SBCatalogJobDetailIDs.ToString(), "Done");
