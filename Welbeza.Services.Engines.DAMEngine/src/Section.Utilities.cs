@@ -672,8 +672,8 @@ namespace Welbeza.Services.Engines.DAMEngine
         {
             XPathDocument SectionsDataXMLDoc = null;
             XPathNavigator SectionsDataXMLDocNav = null;
-            XPathNodeIterator CollectionNodes = null;
-            StringBuilder ConnectedAssetsIDList = null;
+            XPathNodeIterator SectionIDNodes = null;
+            StringBuilder SectionIDList = null;
             string Separator = null;
             if (!string.IsNullOrEmpty(SectionIDListXML))
             {
@@ -681,19 +681,19 @@ namespace Welbeza.Services.Engines.DAMEngine
                 // Renames both the opening and closing tags so that SECTIONLIST input can be read
                 // with the SECTIONCOLLECTION path.
                 SectionIDListXML = SectionIDListXML.Replace("SECTIONLIST", "SECTIONCOLLECTION");
-                ConnectedAssetsIDList = new StringBuilder();
+                SectionIDList = new StringBuilder();
                 SectionsDataXMLDoc = new XPathDocument(new System.IO.StringReader(SectionIDListXML));
                 SectionsDataXMLDocNav = SectionsDataXMLDoc.CreateNavigator();
-                CollectionNodes = SectionsDataXMLDocNav.Select("SECTIONCOLLECTION/SECTION/SECTIONID");
-                ConnectedAssetsIDList.Append("(");
-                foreach (XPathNavigator CollectionNode in CollectionNodes)
+                SectionIDNodes = SectionsDataXMLDocNav.Select("SECTIONCOLLECTION/SECTION/SECTIONID");
+                SectionIDList.Append("(");
+                foreach (XPathNavigator SectionIDNode in SectionIDNodes)
                 {
                     // The separator is null on the first pass, so no leading comma appears.
-                    ConnectedAssetsIDList.AppendFormat("{0}{1}", Separator, CollectionNode.Value);
+                    SectionIDList.AppendFormat("{0}{1}", Separator, SectionIDNode.Value);
                     Separator = ",";
                 }
-                ConnectedAssetsIDList.Append(")");
-                return ConnectedAssetsIDList.ToString();
+                SectionIDList.Append(")");
+                return SectionIDList.ToString();
             }
             return null;
         }
