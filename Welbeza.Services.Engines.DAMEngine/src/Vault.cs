@@ -1104,7 +1104,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             StringBuilder extSBLikePath = null;
             string strVaultType = null;
 
-            StringBuilder XSLBuilder = null;
+            StringBuilder BatchUpdateInputXMLBuilder = null;
 
             #endregion
             try
@@ -1112,7 +1112,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 // An empty path queues nothing, so no section is retyped.
                 if (!string.IsNullOrEmpty(SectionPath))
                 {
-                    XSLBuilder = new StringBuilder(200);
+                    BatchUpdateInputXMLBuilder = new StringBuilder(200);
                     extSBLikePath = new StringBuilder();
                     // The trailing backslash makes the STARTSWITH filter cover only descendants.
                     // For "Photos", the filters match "Photos" and "Photos\2020" but not
@@ -1121,8 +1121,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // The type is converted to the same enum form CreateVault stores in
                     // ISSYSTEMVAULT.
                     strVaultType = CommonFunctionsObj.GetVaultTypeEnum(vaultType);
-                    XSLBuilder.Append("<ENTITYCOLLECTION AuthorizationRequired='FALSE'>");
-                    XSLBuilder.AppendFormat(@"<SECTION>
+                    BatchUpdateInputXMLBuilder.Append("<ENTITYCOLLECTION AuthorizationRequired='FALSE'>");
+                    BatchUpdateInputXMLBuilder.AppendFormat(@"<SECTION>
                                                         <FILTERLIST>
                                                             <FILTER>
                                                                 <EXPRESSION>PATH</EXPRESSION>
@@ -1140,11 +1140,11 @@ namespace Welbeza.Services.Engines.DAMEngine
                                                         <ISSYSTEMVAULT>{2}</ISSYSTEMVAULT>
                                                     </SECTION>", ALCommon.TrimAndReplaceSpecialChars(SectionPath),
                         ALCommon.TrimAndReplaceSpecialChars(extSBLikePath.ToString()), strVaultType.ToString());
-                    XSLBuilder.Append("</ENTITYCOLLECTION>");
+                    BatchUpdateInputXMLBuilder.Append("</ENTITYCOLLECTION>");
                     // A single BATCHUPDATE covers the section and all its descendants, queued on
                     // the caller's queue so it runs with the caller's other operations.
                     OperObj = new Operation("ENTITY", "BATCHUPDATE");
-                    OperObj.AddParameter("INPUTXML", XSLBuilder.ToString());
+                    OperObj.AddParameter("INPUTXML", BatchUpdateInputXMLBuilder.ToString());
                     QMQueueObj.AddOperation(OperObj);
 
                 }
