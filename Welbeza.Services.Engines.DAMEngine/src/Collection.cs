@@ -56,7 +56,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             string strErrorXML = null;
 			string ReturnErrorXml = null;
 			XmlDocument tempXMLDoc=null;
-			XmlDocument PolicySingleNodeDoc=null;
+			XmlDocument CollectionXMLDoc=null;
 			XmlNode SecurityPolicySingleNode=null;
 			XmlNode XMLNodeTemp=null;
 			XmlNode UserIDNode=null;
@@ -69,11 +69,11 @@ namespace Welbeza.Services.Engines.DAMEngine
 
             try
 			{
-				PolicySingleNodeDoc=new XmlDocument();
-                PolicySingleNodeDoc.LoadXml(CollectionXML);
-                DocumentNode = PolicySingleNodeDoc.DocumentElement;
+				CollectionXMLDoc=new XmlDocument();
+                CollectionXMLDoc.LoadXml(CollectionXML);
+                DocumentNode = CollectionXMLDoc.DocumentElement;
 
-                SectionIDNode = PolicySingleNodeDoc.SelectSingleNode("*/SECTION_COLLECTION");
+                SectionIDNode = CollectionXMLDoc.SelectSingleNode("*/SECTION_COLLECTION");
                 if (SectionIDNode == null)
 				{
                     this.ALEngineErrorObj.AppendError("DAMENGINE_COLLECTION_SECTIONNODEDOESNOTEXISTS", this.GetType().ToString(), "CreateCollection", null, null);
@@ -134,7 +134,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 // for enhanced security
                 if (DocumentNode.SelectSingleNode("COLLECTION_OWNER") == null)
                 {
-                    OwnerNode = PolicySingleNodeDoc.CreateElement("COLLECTION_OWNER");
+                    OwnerNode = CollectionXMLDoc.CreateElement("COLLECTION_OWNER");
 
                     ((XmlElement)OwnerNode).SetAttribute("TYPE", "RELATION");
 
@@ -725,7 +725,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 			Section SectionObj;
 			string EntityStructure;
 			XmlDocument TempXMLDoc=null;
-			XmlDocument PolicySingleNodeDoc=null;
+			XmlDocument CollectionXMLDoc=null;
 			XmlNode SectionIDNode;
 			XmlNode CollectionIDNode;
 			string SectionID;
@@ -734,9 +734,9 @@ namespace Welbeza.Services.Engines.DAMEngine
 
 			try
 			{
-				PolicySingleNodeDoc=new XmlDocument();
-				PolicySingleNodeDoc.LoadXml(CollectionXML);
-				CollectionIDNode=PolicySingleNodeDoc.SelectSingleNode("*/COLLECTIONID");
+				CollectionXMLDoc=new XmlDocument();
+				CollectionXMLDoc.LoadXml(CollectionXML);
+				CollectionIDNode=CollectionXMLDoc.SelectSingleNode("*/COLLECTIONID");
                 if (CollectionIDNode == null)
 				{
                     this.ALEngineErrorObj.AppendError("DAMENGINE_COLLECTION_COLLECTIONIDNODEDOESNOTEXISTS", this.GetType().ToString(), "UpdateCollection", null, null);
