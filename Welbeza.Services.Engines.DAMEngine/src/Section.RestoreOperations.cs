@@ -49,10 +49,10 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNode objDigitalAssetNode = null;
             XmlNode objCollectionNode = null;
             StringBuilder SBSectiontXml;
-            StringBuilder SBShareSectionXml;
+            StringBuilder SBCollectionIDs;
             string CollectionIDSeparator = null;
             XmlNode objEntityToDelete = null;
-            StringBuilder sbOuterXml =null; 
+            StringBuilder sbSectionIDs =null; 
             string string_Split = null;
             XmlNode ObjFilterNode = null;
             XmlNode ObjFilter = null;
@@ -89,8 +89,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                 strdict_AdditionalInfo = new StringDictionary();
                 StringBuilder strSearchParameters = new StringBuilder(1000);
                 OMIObj = new OMInterface(this.UserID, this.Language, this.TenantName);
-                SBShareSectionXml = new StringBuilder(1000);
-                StringBuilder SBEntityToDeleteXml = new StringBuilder(1000);
+                SBCollectionIDs = new StringBuilder(1000);
+                StringBuilder SBDigitalAssetIDs = new StringBuilder(1000);
                 StringBuilder SBChildSectionDeleteIds = new StringBuilder(1000);
                 StringBuilder SBChildCollectionDeleteIds = new StringBuilder(1000);
                 StringBuilder strSubSectionXPath = new StringBuilder(NodeCountForOperation);
@@ -216,8 +216,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                 // row. Related assets, collections and bin entries are nested inside each SECTION.
                 ni_SectionID = nav.Select("SECTIONCOLLECTION/SECTION");
 
-                sbOuterXml = new StringBuilder();
-                sbOuterXml.Append("(");
+                sbSectionIDs = new StringBuilder();
+                sbSectionIDs.Append("(");
                 //Looping for each section selected
                 foreach (XPathNavigator nav_temp in ni_SectionID)
                 {
@@ -260,7 +260,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         // The separator is null before the first id and "," after it, so the list
                         // reads "id1,id2" with no leading comma. Together with the brackets added
                         // around it, this gives "(id1,id2)".
-                        sbOuterXml.AppendFormat("{0}{1}", strSectionIDSeparator, strSectionID);
+                        sbSectionIDs.AppendFormat("{0}{1}", strSectionIDSeparator, strSectionID);
                         if (strSectionIDSeparator == null)
                         {
                             strSectionIDSeparator = ",";
@@ -274,7 +274,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                             nav1 = nav_asset.SelectSingleNode("RECYCLEBIN_DIGITALASSET/RECYCLEBIN/RECYCLEBINID");
                             if (nav1 == null)
                             {
-                                SBEntityToDeleteXml.AppendFormat("{0}{1}", string_Split, nav_asset.SelectSingleNode("DIGITALASSETID").Value);
+                                SBDigitalAssetIDs.AppendFormat("{0}{1}", string_Split, nav_asset.SelectSingleNode("DIGITALASSETID").Value);
                                 string_Split = ",";
                             }
                         }
@@ -287,7 +287,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                             nav1 = nav_coll.SelectSingleNode("RECYCLEBIN_COLLECTION/RECYCLEBIN/RECYCLEBINID");
                             if (nav1 == null)
                             {
-                                SBShareSectionXml.AppendFormat("{0}{1}", CollectionIDSeparator, nav_coll.SelectSingleNode("COLLECTIONID").Value);
+                                SBCollectionIDs.AppendFormat("{0}{1}", CollectionIDSeparator, nav_coll.SelectSingleNode("COLLECTIONID").Value);
                                 CollectionIDSeparator = ",";
                             }
                         }
@@ -310,7 +310,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         }
                     }
                 }
-                sbOuterXml.Append(")");
+                sbSectionIDs.Append(")");
                 //Section node with the complete details to build the xml
                 if (ni_SectionID.Count > 0)
                 {
@@ -463,7 +463,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                     objNonDeleted = objDom.CreateElement("MARKEDASDELETED");
                     objNonDeleted.InnerText = "0";
                     objDigitalAssetNode.AppendChild(objNonDeleted);
-                    //Resetting the values for sharesection and entitytodelete xml
+                    //Resetting the separators of the collection, asset and section ID lists
 
                     CollectionIDSeparator = "";
                     string_Split = "";
@@ -498,10 +498,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // The asset entry is added only when at least one asset id was collected. An
                     // empty IN list would give "()". With ids 12 and 15, the value becomes
                     // "(12,15)".
-                    if (!string.IsNullOrEmpty(SBEntityToDeleteXml.ToString()))
+                    if (!string.IsNullOrEmpty(SBDigitalAssetIDs.ToString()))
                     {
                         SBChildCollectionDeleteIds.Remove(0, SBChildCollectionDeleteIds.Length);
-                        SBChildCollectionDeleteIds.AppendFormat("({0})", SBEntityToDeleteXml.ToString());
+                        SBChildCollectionDeleteIds.AppendFormat("({0})", SBDigitalAssetIDs.ToString());
 
                         // ObjExpressionValue still refers to the asset filter value created above,
                         // not to a section filter.
@@ -511,10 +511,10 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                     // Collections follow the same rule as assets: the entry is added only when
                     // there are ids, in the form "(id1,id2)".
-                    if (!string.IsNullOrEmpty(SBShareSectionXml.ToString()))
+                    if (!string.IsNullOrEmpty(SBCollectionIDs.ToString()))
                     {
                         SBChildCollectionDeleteIds.Remove(0, SBChildCollectionDeleteIds.Length);
-                        SBChildCollectionDeleteIds.AppendFormat("({0})", SBShareSectionXml.ToString());
+                        SBChildCollectionDeleteIds.AppendFormat("({0})", SBCollectionIDs.ToString());
 
                         objCollectionExpressionValue.InnerText = SBChildCollectionDeleteIds.ToString();
                         CommonFunctions.AddEntityNodeToBatchUpdateInputXML(ref str_BatchUpdateInputXML, objCollectionNode.OuterXml);
