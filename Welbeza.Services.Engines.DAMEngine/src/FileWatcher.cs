@@ -448,7 +448,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             InfrastructureEngine.InfrastructureEngineClass InfraEngineObjImp = null;
             String ISAUserName = null;
             String ISAUserPassword = null;
-            String ISAPassword = null;
+            String ImpersonationToken = null;
 
             XmlDocument UserResultsXMLDoc = new XmlDocument();
             UInt64 NewSessionID = 0;
@@ -489,7 +489,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 InfraEngineObj = new InfrastructureEngine.InfrastructureEngineClass(0, 0, null, null);
                 ISAUserName = ALCommon.Encrypt("SYSTEM_USER_NAME_PLACEHOLDER");
                 ISAUserPassword = ALCommon.Encrypt("SYSTEM_USER_PASSWORD_PLACEHOLDER");
-                ErrorXML = InfraEngineObj.SystemConnect(ISAUserName, ISAUserPassword, ref ISAPassword);
+                ErrorXML = InfraEngineObj.SystemConnect(ISAUserName, ISAUserPassword, ref ImpersonationToken);
 
                 // This element collects the jobs from every tenant. Its outer XML is the method's
                 // output on success.
@@ -564,7 +564,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // SystemConnect. UserID is then replaced with the impersonated user's ID, so
                     // later calls run as that user. If impersonation fails, or no user results
                     // come back, the method stops and returns the error collection.
-                    ErrorXML = InfraEngineObj.ImpersonateUser("Admin", TenantName, ISAPassword, ALCommon.GetLocalMachineIPAddress(), "INTERNAL", CommonFunctions.GetCallerIdentity(), ref NewSessionID, ref UserResults);
+                    ErrorXML = InfraEngineObj.ImpersonateUser("Admin", TenantName, ImpersonationToken, ALCommon.GetLocalMachineIPAddress(), "INTERNAL", CommonFunctions.GetCallerIdentity(), ref NewSessionID, ref UserResults);
                     if (ErrorXML == null && UserResults != null)
                     {
                         UserResultsXMLDoc.LoadXml(UserResults);
