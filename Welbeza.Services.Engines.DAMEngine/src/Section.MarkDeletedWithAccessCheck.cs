@@ -507,7 +507,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             string filterOutput = null;
             XmlDocument dsXmlObj = null;
             XmlNode sectionNode = null;
-            string strSecurityPolicyID = null;
+            string strSearchResultXML = null;
             try
             {
                 SearchObj = new SearchHelper(UserID, Language, TenantName);
@@ -520,11 +520,9 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                 SearchObj.AddFilter(@"PATH", @"EQUALTO", SectionPath, false, @"SECTION");
                 SearchObj.AddFields(@"SECTIONID", @"SECTION");
-                strSecurityPolicyID = null;
+                strSearchResultXML = null;
 
-                // The out parameter is named strSecurityPolicyID but receives the result XML of
-                // the search.
-                filterOutput = SearchObj.DoSearch(ref strSecurityPolicyID);
+                filterOutput = SearchObj.DoSearch(ref strSearchResultXML);
                 if (filterOutput != null)
                 {
                     ALEngineErrorObj.AppendError("DAMENGINE_SECTION_SECTIONREADFAILED", this.GetType().ToString(), "SectionAlreadyExists", null, filterOutput);
@@ -533,7 +531,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 dsXmlObj = new XmlDocument();
                 // This throws if the result is null or not XML. The exception is rethrown to the
                 // caller rather than being added to ALEngineErrorObj.
-                dsXmlObj.LoadXml(strSecurityPolicyID);
+                dsXmlObj.LoadXml(strSearchResultXML);
                 sectionNode = dsXmlObj.SelectSingleNode(@"SECTIONCOLLECTION/SECTION");
                 if (sectionNode != null)
                 {
