@@ -90,7 +90,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             StringBuilder EveryOneAccessXML = null;
             StringBuilder SearchXp = null;
             StringDictionary DefSectionDict = null;
-            string AdminUserID = null;
+            string AdminUserSearchXML = null;
             StringBuilder securityPolicyIDList = null;
             string separator = string.Empty;
             string SecurityPolicyListXml=null;
@@ -133,8 +133,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                 SearchObj.Init("USER", "ENTITY");
                 SearchObj.AddFilter("LOGINNAME", "EQUALTO", "Admin", false, "USER");
                 SearchObj.AddFields("USERID", "USER");
-                AdminUserID = null;
-                ErrorXML = SearchObj.DoSearch(ref AdminUserID);
+                AdminUserSearchXML = null;
+                ErrorXML = SearchObj.DoSearch(ref AdminUserSearchXML);
                 if (ErrorXML != null)
                 {
                     ALEngineErrorObj.AppendError("DAMENGINE_SECTION_USERREADFAILED",
@@ -147,7 +147,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 // The search result is parsed as XML. The admin user ID is read from
                 // USERCOLLECTION/USER/USERID, and if no such user exists the call fails rather
                 // than guessing an owner.
-                AdminXPathDoc = new XPathDocument(new StringReader(AdminUserID));
+                AdminXPathDoc = new XPathDocument(new StringReader(AdminUserSearchXML));
                 XPathNavigator AdminXPathNav = AdminXPathDoc.CreateNavigator();
                 AdminXPathNav = AdminXPathNav.SelectSingleNode("USERCOLLECTION/USER");
 
