@@ -115,7 +115,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             string GroupID = null;
             string GroupAccessRights = null;
             XPathNavigator XPathNavSection = null;
-            string oldgroupaccessRights = "";
+            string newgroupaccessRights = "";
 
             XPathNavigator XPathNavOldSecPolOwner;
             XPathNavigator XPathNavNewSecPolOwner;
@@ -266,11 +266,11 @@ namespace Welbeza.Services.Engines.DAMEngine
                             {
                                 GroupAccessRights = node.GetAttribute("OMAccessRightValue", "");
                                 XPathNavigatorObj.MoveToParent();
-                                oldgroupaccessRights = XPathNavigatorObj.GetAttribute("OMAccessRightValue", "");
+                                newgroupaccessRights = XPathNavigatorObj.GetAttribute("OMAccessRightValue", "");
                                 // Same group under a different node name means the access level
                                 // moved; the case-insensitive compare on OMAccessRightValue
                                 // decides whether the rights really differ.
-                                if (string.Compare(GroupAccessRights, oldgroupaccessRights, true) == 0)
+                                if (string.Compare(GroupAccessRights, newgroupaccessRights, true) == 0)
                                 {
                                     if (ListSecurityPolicyDetailsSame.Contains(GroupID) == false)
                                         ListSecurityPolicyDetailsSame.Add(GroupID);
@@ -286,11 +286,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                                     if (ListSecurityPolicyDetailsChanged.Contains(GroupID) == false)
                                         ListSecurityPolicyDetailsChanged.Add(GroupID);
 
-                                    // Despite the name, oldgroupaccessRights here holds the value
-                                    // read from the new policy XML, so the grant uses the new
-                                    // right.
                                     if (HybridDictionaryObj.Contains(GroupID) == false)
-                                        HybridDictionaryObj.Add(GroupID, oldgroupaccessRights);
+                                        HybridDictionaryObj.Add(GroupID, newgroupaccessRights);
                                 }
                             }
                         }
@@ -310,8 +307,8 @@ namespace Welbeza.Services.Engines.DAMEngine
                         // its OMAccessRightValue can be read; the rights belong to the parent, not
                         // the GROUPID element.
                         GroupNode.MoveToParent();
-                        oldgroupaccessRights = GroupNode.GetAttribute("OMAccessRightValue", "");
-                        HybridDictionaryObj.Add(GroupID, oldgroupaccessRights);
+                        newgroupaccessRights = GroupNode.GetAttribute("OMAccessRightValue", "");
+                        HybridDictionaryObj.Add(GroupID, newgroupaccessRights);
                     }
                 }
 
