@@ -353,7 +353,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             string strSearchResult = null;
             XmlNode Digitalassets = null;
             XmlNodeList DigitalassetIDs = null;
-            XmlNode DigitalassetID = null;
+            XmlNode SecurityPolicyNode = null;
             XmlDocument DataXML = null;
             XmlNodeList DigitalassetList = null;
             string datastr = null;
@@ -495,9 +495,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 // str_colscannedPolicyID holds policies that were checked on the owner branch.
                 foreach (XmlNode Section in SectionList)
                 {
-                    // Despite its name, DigitalassetID holds the section's SECURITYPOLICY node,
-                    // not an asset id.
-                    DigitalassetID = Section.SelectSingleNode("SECTION_SECURITYPOLICY/SECURITYPOLICY");
+                    SecurityPolicyNode = Section.SelectSingleNode("SECTION_SECURITYPOLICY/SECURITYPOLICY");
                     nodeOwner = Section.SelectSingleNode("SECTION_OWNER/USER/USERID");
 
                     // A section with no owner is reported as SECTIONOWNERNOTFOUND, and a section
@@ -505,11 +503,11 @@ namespace Welbeza.Services.Engines.DAMEngine
                     // section's assets are added to the update.
                     if (nodeOwner != null)
                     {
-                        if (DigitalassetID != null)
+                        if (SecurityPolicyNode != null)
                         {
                             DigitalassetList = Section.SelectNodes("SECTION_DIGITALASSET/descendant::DIGITALASSET");
 
-                            strCurrentSPID = DigitalassetID.SelectSingleNode("SECURITYPOLICYID").InnerText;
+                            strCurrentSPID = SecurityPolicyNode.SelectSingleNode("SECURITYPOLICYID").InnerText;
                                         
                             // A policy already in the success list skips every check and goes
                             // straight to collecting the section's assets.
@@ -529,7 +527,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                             // blnAuthorizationRequired is passed by ref and reused
                                             // across sections. It is read only right after a call
                                             // that allowed access, so it reflects that check.
-                                            if (!SectionObj.IsAccessAllowed(nodeOwner.InnerText, DigitalassetID.SelectSingleNode("POLICYDETAILS").InnerXml, "DW_VIEW_ORIGINAL", ref blnAuthorizationRequired))
+                                            if (!SectionObj.IsAccessAllowed(nodeOwner.InnerText, SecurityPolicyNode.SelectSingleNode("POLICYDETAILS").InnerXml, "DW_VIEW_ORIGINAL", ref blnAuthorizationRequired))
                                             {
                                                 foreach (XmlNode DANode in DigitalassetList)
                                                 {
@@ -603,7 +601,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                                     // rejected straight away.
                                     if (strcol_RemainingPolicyID.Contains(strCurrentSPID) == false)
                                     {
-                                        if (!SectionObj.IsAccessAllowed(nodeOwner.InnerText, DigitalassetID.SelectSingleNode("POLICYDETAILS").InnerXml, "DW_VIEW_ORIGINAL", ref blnAuthorizationRequired))
+                                        if (!SectionObj.IsAccessAllowed(nodeOwner.InnerText, SecurityPolicyNode.SelectSingleNode("POLICYDETAILS").InnerXml, "DW_VIEW_ORIGINAL", ref blnAuthorizationRequired))
                                         {
                                             foreach (XmlNode DANode in DigitalassetList)
                                             {
