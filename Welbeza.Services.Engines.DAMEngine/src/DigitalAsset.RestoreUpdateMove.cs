@@ -60,7 +60,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             XmlNode XnodeSectionDocument = null;
             XmlNode XnodeSectionID = null;
             XmlNode XnodeAssetCount = null;
-            StringBuilder strbld_SectionID = null;
+            StringBuilder strbld_DigitalAssetID = null;
             XmlNode Xnode_SectionMarkedAsDeleted = null;
             XmlNode Xnode_HasChild = null;
             XmlNode Xnode_FilterForBatchUpdate = null;
@@ -81,7 +81,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 OMIObj = new Welbeza.Framework.OMInterface(UserID, Language, TenantName);
                 strbld_Tmp = new StringBuilder(100);
                 TargetEntities = new StringBuilder(1000);
-                strbld_SectionID = new StringBuilder(1000);
+                strbld_DigitalAssetID = new StringBuilder(1000);
                 strbld_FilterValue = new StringBuilder(1000);
 
                 OMIObj = new Welbeza.Framework.OMInterface(UserID, Language, TenantName);
@@ -324,10 +324,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                         // Loop with DigitalAsset Selected Node list
                         foreach (XmlNode XnodeDigitalAsset in XnodeList_DAList)
                         {
-                            // Although the builder is named for sections, it collects the IDs of
+                            // The builder collects the IDs of
                             // the assets being restored, for example "20605,49324". The batch
                             // filter uses this list.
-                            strbld_SectionID.AppendFormat("{0}{1}", SectionIDS, XnodeDigitalAsset.SelectSingleNode(@"DIGITALASSETID").InnerText);
+                            strbld_DigitalAssetID.AppendFormat("{0}{1}", SectionIDS, XnodeDigitalAsset.SelectSingleNode(@"DIGITALASSETID").InnerText);
                             SectionIDS = ",";
 
                             //Add Operation to Dis-Associate the child item from the recycle bin.
@@ -393,7 +393,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         return (FunctionReturn);
                     }
                     strbld_Tmp.Remove(0, strbld_Tmp.Length);
-                    strbld_Tmp.AppendFormat("({0})", strbld_SectionID.ToString());
+                    strbld_Tmp.AppendFormat("({0})", strbld_DigitalAssetID.ToString());
                     Xnode_ExpressionForBatchUpdateFilter.InnerText = strbld_Tmp.ToString();
                     // The restore entry is serialised here, with the asset ID filter and
                     // MARKEDASDELETED=0, before the shared node is changed below.
