@@ -69,7 +69,7 @@ namespace Welbeza.Services.Engines.DAMEngine
             string strIDSeparator = null;
             string cnCatalogJobDetailsID = null;
             HybridDictionary dctSectionIDAndCatalogJobDetailsIDMapper = null;
-            string str_CatalogJobDetailsID = null;
+            string str_TargetVaultID = null;
             string str_CatalogJobDetailIDForSection = null;
             XmlNodeList catalogJobDetailsNodes = null;
             string cnExceptionMsg = null;
@@ -86,10 +86,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                 SBCatalogJobDetailIDs = new StringBuilder(50);
                 dctSectionIDAndCatalogJobDetailsIDMapper = new HybridDictionary(50);
 
-                // This holds the VAULTID of the target vault, despite its name. It is compared
+                // This holds the VAULTID of the target vault. It is compared
                 // with each section's vault to choose between a move within the vault and a move
                 // across vaults.
-                str_CatalogJobDetailsID = TargetVaultNode.SelectSingleNode("VAULTID").InnerText;
+                str_TargetVaultID = TargetVaultNode.SelectSingleNode("VAULTID").InnerText;
 
                 // SBQueryIDs becomes an IN list such as "(12,15,40)". SBCatalogJobDetailIDs
                 // becomes the matching comma list of job detail IDs, which is used for batch error
@@ -279,7 +279,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         // When the section is in the target vault, paths and the parent link are
                         // rewritten in place. Otherwise the whole move is delegated to
                         // MoveAccrossVault.
-                        if (VaultID == str_CatalogJobDetailsID)
+                        if (VaultID == str_TargetVaultID)
                         {
                             #region Getting Hierarchical Data
                             SearchObj = new SearchHelper(UserID, Language, TenantName);
