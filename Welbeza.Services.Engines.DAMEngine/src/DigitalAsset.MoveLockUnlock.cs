@@ -40,7 +40,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 			XmlNode AssemblyIDNode = null ;
 			System.UInt64 NextID = 0 ;
 			string DigitalAssetName = null ;
-			string SourceSectionID = null ;
+			string SourceSectionPath = null ;
 			StringBuilder StrbDescription = null ;
 			ALEngineError MoveErrorObj = null;
 			XmlNode SectionIDNode = null;
@@ -286,12 +286,12 @@ namespace Welbeza.Services.Engines.DAMEngine
 
 				foreach(XmlNode XMLNode_SourceSection in XMLNodeListSourceSection)//Iterate each source section
 				{
-					// SourceSectionID holds the section PATH, not its ID, and is used as a path in
+					// SourceSectionPath holds the section PATH and is used as a path in
 					// messages and roll-up input. SectionID holds the real ID for the relationship
 					// and count updates.
 					SourceVaultID = XMLNode_SourceSection.SelectSingleNode ("SECTION_VAULT/VAULT/VAULTID").InnerText ;
 					SectionID = XMLNode_SourceSection.SelectSingleNode("SECTIONID").InnerText ;
-					SourceSectionID = XMLNode_SourceSection.SelectSingleNode("PATH").InnerText ;
+					SourceSectionPath = XMLNode_SourceSection.SelectSingleNode("PATH").InnerText ;
 					SourceMarkedasDeleted = XMLNode_SourceSection.SelectSingleNode("MARKEDASDELETED").InnerText ;
 					DigitalAssetNodeList = XMLNode_SourceSection.SelectNodes ("SECTION_DIGITALASSET/descendant::DIGITALASSET");
 					// When an asset already sits in the target section, nothing is queued for any
@@ -314,17 +314,17 @@ namespace Welbeza.Services.Engines.DAMEngine
 								strSeparator = ",";
 
 							StrbDescription.Remove(0 , StrbDescription.Length);
-							StrbDescription.AppendFormat("Source Section: {0} Target Section: {1} DigitalAsset: {2}. Source and Target sections are same." , SourceSectionID , TargetSectionPath , DigitalAssetNodesForError.SelectSingleNode("NAME").InnerText);
+							StrbDescription.AppendFormat("Source Section: {0} Target Section: {1} DigitalAsset: {2}. Source and Target sections are same." , SourceSectionPath , TargetSectionPath , DigitalAssetNodesForError.SelectSingleNode("NAME").InnerText);
 
 							CommonFunctionsObj.FormExtraInformationNode(DigitalAssetNodesForError.SelectSingleNode ("DIGITALASSETID").InnerText , DigitalAssetNodesForError.SelectSingleNode("NAME").InnerText ,StrbDescription.ToString());
 							strdict_AdditionalInfo.Clear();
-							strdict_AdditionalInfo.Add("SOURCESECTIONPATH", SourceSectionID);
+							strdict_AdditionalInfo.Add("SOURCESECTIONPATH", SourceSectionPath);
 							strdict_AdditionalInfo.Add("TARGETSECTIONPATH", TargetSectionPath);
 							strdict_AdditionalInfo.Add("DIGITALASSETNAME", DigitalAssetNodesForError.SelectSingleNode("NAME").InnerText);
 							MoveErrorObj.AppendError("DAMENGINE_DIGITALASSET_MOVE_SOURCEANDTARGETSECTIONCANNOTBESAME", this.GetType().ToString(), "Move", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, (Exception) null, (string) null);
 						}
 						StrbDescription.Remove(0 , StrbDescription.Length);
-						StrbDescription.AppendFormat("Source Section: {0} Target Section: {1}. Source and Target sections are same." , SourceSectionID , TargetSectionPath);
+						StrbDescription.AppendFormat("Source Section: {0} Target Section: {1}. Source and Target sections are same." , SourceSectionPath , TargetSectionPath);
 						CommonFunctionsObj.LogErrorForJobDetails ("DAMENGINE_DIGITALASSET_MOVE_SOURCEANDTARGETSECTIONCANNOTBESAME", strBuilder_JobDetailIDListXML.ToString() , StrbDescription.ToString() , null , null , Welbeza.ErrorType.KnownError);
 					}
 					else // Iterate each digitalasset under the source section
@@ -384,7 +384,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 							// The increment on the D branch and the decrement on the C branch both
 							// stop below A/B, so A and A/B keep their totals. When there is no
 							// common path the value is used as it comes back, without trimming.
-							m_CommonSectionPath = SectionObj.GetCommonPathBetweenSections(TargetSectionPath, SourceSectionID);
+							m_CommonSectionPath = SectionObj.GetCommonPathBetweenSections(TargetSectionPath, SourceSectionPath);
 							if (!string.IsNullOrEmpty(m_CommonSectionPath))
 							{
 								m_CommonSectionPath = Welbeza.ALCommon.TrimAndReplaceSpecialChars(m_CommonSectionPath);
@@ -407,7 +407,7 @@ namespace Welbeza.Services.Engines.DAMEngine
 									"                                                                     <OPERATIONTYPE>DECREMENT</OPERATIONTYPE>\r\n" +
 									"                                                                     <EXCLUDETILLPATH>{1}</EXCLUDETILLPATH>\r\n" +
 									"                                                                 </SECTION>",
-									Welbeza.ALCommon.TrimAndReplaceSpecialChars(SourceSectionID), m_CommonSectionPath);
+									Welbeza.ALCommon.TrimAndReplaceSpecialChars(SourceSectionPath), m_CommonSectionPath);
 								strbuilder_InputXML.Append("</SECTIONCOLLECTION>");
 
 								// A non-empty Result here means the roll-up XML could not be
@@ -420,14 +420,14 @@ namespace Welbeza.Services.Engines.DAMEngine
 								if(!(string.IsNullOrEmpty(Result)))
 								{
 									StrbDescription.Remove(0, StrbDescription.Length);
-									StrbDescription.AppendFormat("Source Section: {0} Target Section: {1} DigitalAsset: {2}", SourceSectionID , TargetSectionPath, DigitalAssetName);
+									StrbDescription.AppendFormat("Source Section: {0} Target Section: {1} DigitalAsset: {2}", SourceSectionPath , TargetSectionPath, DigitalAssetName);
 									CommonFunctionsObj.FormExtraInformationNode(DigitalAssetID, DigitalAssetName, StrbDescription.ToString());
 									strdict_AdditionalInfo.Clear();
-									strdict_AdditionalInfo.Add("SOURCESECTIONPATH", SourceSectionID);
+									strdict_AdditionalInfo.Add("SOURCESECTIONPATH", SourceSectionPath);
 									strdict_AdditionalInfo.Add("TARGETSECTIONPATH", TargetSectionPath);
 									strdict_AdditionalInfo.Add("DIGITALASSETNAME", DigitalAssetName);
 									StrbDescription.Remove(0 , StrbDescription.Length);
-									StrbDescription.AppendFormat("Source Section: {0} Target Section: {1}. XML generation for updating DigitalAsset rollup count for Section failed.", SourceSectionID , TargetSectionPath);
+									StrbDescription.AppendFormat("Source Section: {0} Target Section: {1}. XML generation for updating DigitalAsset rollup count for Section failed.", SourceSectionPath , TargetSectionPath);
 									CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_DIGITALASSET_XML_GENERATION_FOR_ROLLUPCOUNT_FAILED", jobID, StrbDescription.ToString(), Result, strdict_AdditionalInfo, Welbeza.ErrorType.KnownError);
 									MoveErrorObj.AppendError("DAMENGINE_DIGITALASSET_DIGITALASSETMOVEFAILED", this.GetType().ToString(), "Move", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, (Exception) null, Result);
 									// The job for this asset is neither marked Done nor sent, and
@@ -480,14 +480,14 @@ namespace Welbeza.Services.Engines.DAMEngine
 							if(ErrorXML != null)//If Fails
 							{
 								StrbDescription.Remove(0 , StrbDescription.Length);
-								StrbDescription.AppendFormat("Source Section: {0} Target Section: {1} DigitalAsset: {2}", SourceSectionID , TargetSectionPath, DigitalAssetName);
+								StrbDescription.AppendFormat("Source Section: {0} Target Section: {1} DigitalAsset: {2}", SourceSectionPath , TargetSectionPath, DigitalAssetName);
 								CommonFunctionsObj.FormExtraInformationNode(DigitalAssetID , DigitalAssetName ,StrbDescription.ToString());
 								strdict_AdditionalInfo.Clear();
-								strdict_AdditionalInfo.Add("SOURCESECTIONPATH", SourceSectionID);
+								strdict_AdditionalInfo.Add("SOURCESECTIONPATH", SourceSectionPath);
 								strdict_AdditionalInfo.Add("TARGETSECTIONPATH", TargetSectionPath);
 								strdict_AdditionalInfo.Add("DIGITALASSETNAME", XMLNode_SourceDigitalAsset.SelectSingleNode("NAME").InnerText);
 								StrbDescription.Remove(0 , StrbDescription.Length);
-								StrbDescription.AppendFormat("Source Section: {0} Target Section: {1}.",SourceSectionID , TargetSectionPath);
+								StrbDescription.AppendFormat("Source Section: {0} Target Section: {1}.",SourceSectionPath , TargetSectionPath);
 								CommonFunctionsObj.LogErrorForJobDetails("DAMENGINE_DIGITALASSET_DIGITALASSETMOVEFAILED" , jobID , StrbDescription.ToString() , ErrorXML ,strdict_AdditionalInfo, Welbeza.ErrorType.KnownError);
 								MoveErrorObj.AppendError("DAMENGINE_DIGITALASSET_DIGITALASSETMOVEFAILED", this.GetType().ToString(), "Move", CommonFunctionsObj.ExtraInformationNode, strdict_AdditionalInfo, (Exception) null, ErrorXML);
 							}
