@@ -3436,12 +3436,12 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
         private void Handle_GetArtworkAsset(Object data)
         {
-            WindowsImpersonationContext EnEUserContext = null;
+            WindowsImpersonationContext ImpersonationContext = null;
             try
             {
                 #region Impersonation
                 Thread.CurrentPrincipal = new WindowsPrincipal(this.OrgIdentity);
-                EnEUserContext = this.OrgIdentity.Impersonate();
+                ImpersonationContext = this.OrgIdentity.Impersonate();
                 #endregion
 
                 string requestXml = null;
@@ -3698,9 +3698,9 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             }
             finally
             {
-                if (EnEUserContext != null)
+                if (ImpersonationContext != null)
                 {
-                    EnEUserContext.Undo();
+                    ImpersonationContext.Undo();
                 }
             }
         }
