@@ -297,12 +297,12 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     XPathNavigator xPathTagValues = xPathDocTagValues.CreateNavigator();
 
                     //resolve the tags for Anouncers
-                    XPathNodeIterator xPathItAnnouncer = xPathTagValues.Select("ARTWORK/TEXTTAGS/TAG");
-                    while (xPathItAnnouncer.MoveNext())
+                    XPathNodeIterator xPathItTag = xPathTagValues.Select("ARTWORK/TEXTTAGS/TAG");
+                    while (xPathItTag.MoveNext())
                     {
-                        XPathNavigator xPathItCurrentAnnouncer = xPathItAnnouncer.Current;
-                        string strValue = xPathItCurrentAnnouncer.GetAttribute("NAME", ""); //The name of the tag  
-                        string strTextElementID = xPathItCurrentAnnouncer.GetAttribute("ID", ""); //The ID of the text element
+                        XPathNavigator xPathItCurrentTag = xPathItTag.Current;
+                        string strValue = xPathItCurrentTag.GetAttribute("NAME", ""); //The name of the tag  
+                        string strTextElementID = xPathItCurrentTag.GetAttribute("ID", ""); //The ID of the text element
 
                         XPathNavigator xPathNodeTE = xPathTE.SelectSingleNode("TEXTELEMENTCOLLECTION/TEXTELEMENT [TEXTELEMENTID/text()='" + strTextElementID + "']");
                         if (xPathNodeTE != null)
@@ -318,7 +318,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                             foreach (XmlElement n in idNodes) {
                                 if (dataType == "HTML")
                                 {
-                                    string sTextValue = xPathItCurrentAnnouncer.Value;
+                                    string sTextValue = xPathItCurrentTag.Value;
                                     if (!String.IsNullOrEmpty(sTextValue) && (sTextValue.Contains("<a ") || sTextValue.Contains("<A ")))
                                     {
 
@@ -351,12 +351,12 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                     else
                                     {
 
-                                        n.InnerXml = xPathItCurrentAnnouncer.Value;
+                                        n.InnerXml = xPathItCurrentTag.Value;
                                     }
                                 }
                                 else
                                 {
-                                    n.InnerXml = xPathItCurrentAnnouncer.InnerXml;
+                                    n.InnerXml = xPathItCurrentTag.InnerXml;
                                 }
 
                             }
@@ -364,11 +364,11 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     }
 
                     //resolve the tags for Graphics
-                    xPathItAnnouncer = xPathTagValues.Select("ARTWORK/GRAPHICTAGS/TAG");
-                    while (xPathItAnnouncer.MoveNext())
+                    xPathItTag = xPathTagValues.Select("ARTWORK/GRAPHICTAGS/TAG");
+                    while (xPathItTag.MoveNext())
                     {
-                        XPathNavigator xPathItCurrentAnnouncer = xPathItAnnouncer.Current;
-                        string strValue = xPathItCurrentAnnouncer.Value;
+                        XPathNavigator xPathItCurrentTag = xPathItTag.Current;
+                        string strValue = xPathItCurrentTag.Value;
                         string lstrFileName = Path.GetFileName(strValue);
                         string strFilePath = strImageFolder + lstrFileName;
 
@@ -381,7 +381,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                             strFilePath = "";
 
                         strFilePath = strImageFolder + System.Web.HttpUtility.UrlEncode(lstrFileName).Replace("+", " ");
-                        string strAttributeName = xPathItCurrentAnnouncer.GetAttribute("NAME", ""); //The name of the tag   
+                        string strAttributeName = xPathItCurrentTag.GetAttribute("NAME", ""); //The name of the tag   
                         string sAttribute = strAttributeName.ToUpper();
 
                         XmlNodeList idNodes = TextTags.SelectNodes("//*[translate(@id,'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ')='" + sAttribute + "']");
@@ -424,7 +424,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                             }
 
                             // Check whether the graphic has URL
-                            string strGraphicElementName = xPathItCurrentAnnouncer.GetAttribute("ID", ""); //The id of the tag   
+                            string strGraphicElementName = xPathItCurrentTag.GetAttribute("ID", ""); //The id of the tag   
                             XPathNavigator xPathGraphics = xPathArt.SelectSingleNode("ARTWORKCOLLECTION/ARTWORK/ARTWORK_GRAPHICELEMENTVALUEINFO/GRAPHICELEMENTVALUE [GRAPHICELEMENT_GRAPHICELEMENTVALUEINFO/GRAPHICELEMENT/GRAPHICELEMENTID/text()='" + strGraphicElementName + "']");
 
                             if (xPathGraphics != null)
