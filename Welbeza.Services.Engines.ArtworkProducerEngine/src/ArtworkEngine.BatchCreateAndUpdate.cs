@@ -383,10 +383,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 
                 #region " Find Text Elements " 
           
-                XPathNodeIterator resolver = XPathNav.Select("//TEXTELEMENT");
-                while (resolver.MoveNext())
+                XPathNodeIterator elementIterator = XPathNav.Select("//TEXTELEMENT");
+                while (elementIterator.MoveNext())
                 {
-                    txtelementinfoxml = resolver.Current.OuterXml;
+                    txtelementinfoxml = elementIterator.Current.OuterXml;
                         // The value ID is read before the update. A TEXTELEMENTVALUE relation is
                         // added only when there was none before, so the value is new to this
                         // artwork.
@@ -404,8 +404,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 ArtworkXML.AppendFormat("<ARTWORK_TEXTELEMENTVALUE TYPE='RELATION'>{0}</ARTWORK_TEXTELEMENTVALUE>", extdid);
                             }
                         }
-                        string tagName = resolver.Current.SelectSingleNode("TEXTELEMENT_TEXTELEMENTVALUE/TEXTELEMENTVALUE/TEXTELEMENTACTUALVALUE").InnerXml;
-                        string tagID = resolver.Current.SelectSingleNode("TEXTELEMENTID").InnerXml;
+                        string tagName = elementIterator.Current.SelectSingleNode("TEXTELEMENT_TEXTELEMENTVALUE/TEXTELEMENTVALUE/TEXTELEMENTACTUALVALUE").InnerXml;
+                        string tagID = elementIterator.Current.SelectSingleNode("TEXTELEMENTID").InnerXml;
                         // The preview cache is updated for every text element, new or not. The
                         // first failure returns at once, and the ARTWORK update is never sent.
                         if (cache.ModifyTextTagValue(ArtworkID, tagID, tagName) == true)
@@ -421,15 +421,15 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     return status;
                 }
                 #endregion " Find Text Elements "
-                resolver=null;
+                elementIterator=null;
 
                 // UPDATECACHE/TE entries only refresh cached text. No text element is stored for
                 // them, and their value sits under TEVALUE, not TEXTELEMENTVALUE.
-                resolver = XPathNav.Select("//UPDATECACHE/TE");
-                while (resolver.MoveNext())
+                elementIterator = XPathNav.Select("//UPDATECACHE/TE");
+                while (elementIterator.MoveNext())
                 {
-                    string tagName = resolver.Current.SelectSingleNode("TEXTELEMENT_TEXTELEMENTVALUE/TEVALUE/TEXTELEMENTACTUALVALUE").InnerXml;
-                    string tagID = resolver.Current.SelectSingleNode("TEXTELEMENTID").InnerXml;
+                    string tagName = elementIterator.Current.SelectSingleNode("TEXTELEMENT_TEXTELEMENTVALUE/TEVALUE/TEXTELEMENTACTUALVALUE").InnerXml;
+                    string tagID = elementIterator.Current.SelectSingleNode("TEXTELEMENTID").InnerXml;
                     if (cache.ModifyTextTagValue(ArtworkID, tagID, tagName) == false)
                     {
                         objErrorCommon.AppendError("APENGINE_ARTWORK_UPDATEARTWORK_UPDATECACHE_FAILED", this.GetType().ToString(), "UpdateArtwork", null, status);
@@ -440,15 +440,15 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
 
                 #region " Find Graphic Elements " 
-                resolver = XPathNav.Select("//GROUPELEMENT/GRAPHICELEMENT");
+                elementIterator = XPathNav.Select("//GROUPELEMENT/GRAPHICELEMENT");
 
-                if (resolver.Count > 0)
+                if (elementIterator.Count > 0)
                 {
-                    while (resolver.MoveNext())
+                    while (elementIterator.MoveNext())
                     {
                         bool changed = false;
                         string geinfoid = null;
-                        strGEinptxml = resolver.Current.OuterXml;
+                        strGEinptxml = elementIterator.Current.OuterXml;
 
                         // The input is kept before UpdateGraphicElement rewrites strGEinptxml.
                         // MODIFIED flags and paths are read from the input, and new IDs from the
@@ -487,8 +487,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 if (xpath_node != null)
                                 {
                                     filePath = graphicxpathnav.SelectSingleNode("GRAPHICELEMENT/GRAPHICELEMENT_REPLACEDFILE/GRAPHICELEMENT/FILESYSTEM/FILE/PATH").Value;
-                                    fileinguid = resolver.Current.SelectSingleNode("GRAPHICELEMENTID").InnerXml;
-                                    XPathNavigator xpdim = resolver.Current.SelectSingleNode("GRAPHICELEMENT_GRAPHICELEMENTVALUEINFO/GRAPHICELEMENTVALUE/DIMENSIONS");
+                                    fileinguid = elementIterator.Current.SelectSingleNode("GRAPHICELEMENTID").InnerXml;
+                                    XPathNavigator xpdim = elementIterator.Current.SelectSingleNode("GRAPHICELEMENT_GRAPHICELEMENTVALUEINFO/GRAPHICELEMENTVALUE/DIMENSIONS");
                                     if (xpdim != null)
                                     {
                                         dimensions = xpdim.Value;
@@ -508,7 +508,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 }
                                 else
                                 {
-                                    XPathNavigator xpdim = resolver.Current.SelectSingleNode("GRAPHICELEMENT_GRAPHICELEMENTVALUEINFO/GRAPHICELEMENTVALUE/DIMENSIONS");
+                                    XPathNavigator xpdim = elementIterator.Current.SelectSingleNode("GRAPHICELEMENT_GRAPHICELEMENTVALUEINFO/GRAPHICELEMENTVALUE/DIMENSIONS");
                                     if (xpdim != null)
                                     {
                                         dimensions = xpdim.Value;
@@ -516,7 +516,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                         XPathNavigator xpfileid = graphicxpathnav.SelectSingleNode("GRAPHICELEMENT/GRAPHICELEMENT_REPLACEDFILE/GRAPHICELEMENT/GRAPHICELEMENTID");
                                         if (xpfileid != null)
                                         {
-                                            fileinguid = resolver.Current.SelectSingleNode("GRAPHICELEMENTID").InnerXml;
+                                            fileinguid = elementIterator.Current.SelectSingleNode("GRAPHICELEMENTID").InnerXml;
                                             filePath = getExternalFileFromDB(xpfileid.Value);
 
                                             // An empty path from the lookup skips the cache
@@ -563,7 +563,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 {
                                     fileinguidvid = xpath_node.InnerXml;
                                     ArtworkXML.AppendFormat("<ARTWORK_DIGITALASSET TYPE='RELATION'>{0}</ARTWORK_DIGITALASSET>", fileinguidvid);
-                                    fileinguid = resolver.Current.SelectSingleNode("GRAPHICELEMENTID").InnerXml;
+                                    fileinguid = elementIterator.Current.SelectSingleNode("GRAPHICELEMENTID").InnerXml;
                                     if (cache.ModifyGraphicTagValue(ArtworkID, fileinguid, geinfoid, xpath_node.InnerXml, ArtworkProducerCache.GraphicTagUpdateType.ASSET, ArtworkProducerCache.GraphicTagUpdateStatus.PENDING, MakeAsyncCall, out bGEInfoValueChanged) == false)
                                     {
                                         objErrorCommon.AppendError("APENGINE_ARTWORK_UPDATEARTWORK_UPDATECACHE_FAILED", this.GetType().ToString(), "UpdateArtwork", null, status);
@@ -601,7 +601,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                             if (xpath_node != null)
                             {
                                 filePath = "";
-                                fileinguid = resolver.Current.SelectSingleNode("GRAPHICELEMENTID").InnerXml;
+                                fileinguid = elementIterator.Current.SelectSingleNode("GRAPHICELEMENTID").InnerXml;
                                 if (cache.ModifyGraphicTagValue(ArtworkID, fileinguid, filePath, ArtworkProducerCache.GraphicTagUpdateType.NOIMAGE, ArtworkProducerCache.GraphicTagUpdateStatus.DONE, MakeAsyncCall) == false)
                                 {
                                     objErrorCommon.AppendError("APENGINE_ARTWORK_UPDATEARTWORK_UPDATECACHE_FAILED", this.GetType().ToString(), "UpdateArtwork", null, status);
@@ -658,11 +658,11 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                             if (!changed)
                             {
                                 //ALNA-7599 if user is not changed replaced files or asstes then dont update cache
-                                if (resolver.Current.SelectSingleNode("DONTUPDATECACHE") == null)
+                                if (elementIterator.Current.SelectSingleNode("DONTUPDATECACHE") == null)
                                 {
                                     //ALNA-492 : REWORK ON UPLOAD DIMENSIONS LOGIC
-                                    fileinguid = resolver.Current.SelectSingleNode("GRAPHICELEMENTID").InnerXml;
-                                    XPathNavigator xpdim = resolver.Current.SelectSingleNode("GRAPHICELEMENT_GRAPHICELEMENTVALUEINFO/GRAPHICELEMENTVALUE/DIMENSIONS");
+                                    fileinguid = elementIterator.Current.SelectSingleNode("GRAPHICELEMENTID").InnerXml;
+                                    XPathNavigator xpdim = elementIterator.Current.SelectSingleNode("GRAPHICELEMENT_GRAPHICELEMENTVALUEINFO/GRAPHICELEMENTVALUE/DIMENSIONS");
                                     if (xpdim != null)
                                     {
                                         dimensions = xpdim.Value;
