@@ -1371,7 +1371,7 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
             XmlNodeList modifiedAlgeNodes = null;
             XmlElement XMLElementAltElement = null;
             XmlElement XMLElementAlgElement = null;
-            XmlElement XMLElementsFramecode = null;
+            XmlElement XMLElementsArtworkName = null;
             XmlElement XMLElementsHeight = null;
             XmlElement XMLElementsWidth = null;
             StringBuilder sbDefaultValue = null;
@@ -1425,9 +1425,9 @@ namespace Welbeza.Solutions.Facade.ArtworkProducerFacade
                     // Check if the ArtworkName node node exists.
                     if (XMLNodeLstArtwork[iLoopVariable].SelectSingleNode("ARTWORKNAME") == null)
                     {
-                        XMLElementsFramecode = XMLDocObjArtworkCollection.CreateElement("ARTWORKNAME");
+                        XMLElementsArtworkName = XMLDocObjArtworkCollection.CreateElement("ARTWORKNAME");
                         // Append the newly created node to the collocationnode.
-                        XMLNodeLstArtwork[iLoopVariable].AppendChild(XMLElementsFramecode);
+                        XMLNodeLstArtwork[iLoopVariable].AppendChild(XMLElementsArtworkName);
                     }
                     // Check if the ArtworkDescription node node exists.
                     if (XMLNodeLstArtwork[iLoopVariable].SelectSingleNode("ARTWORKDESCRIPTION") == null)
