@@ -32,7 +32,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             XPathNavigator xpnRoot = null, xpnTemp = null;
             XPathNodeIterator xpniArtwork = null;
             XPathNodeIterator xpniElementIterator = null, xpniClipArtIterator = null;
-            string strReferenceObjectLeaf = null;
+            string strBookUpdateXML = null;
             string strResponse = null, strStatus = null, strErr = null;
             string strExistingXML = "";
             string strElement = null;
@@ -271,8 +271,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                 // never checked, so a failed book update goes unreported.
                                 if (xpnTemp != null)
                                 {
-                                    strReferenceObjectLeaf = "<BOOK><BOOKID>" + xpnTemp.Value + "</BOOKID><REGENERATE>1</REGENERATE></BOOK>";
-                                    strResponse = ArtworkProducerEngine.CreateAndUpdateDataWithoutAccessControlCheck(ref strReferenceObjectLeaf, "UPDATEDATA", this.UserID, this.Language, this.TenantName);
+                                    strBookUpdateXML = "<BOOK><BOOKID>" + xpnTemp.Value + "</BOOKID><REGENERATE>1</REGENERATE></BOOK>";
+                                    strResponse = ArtworkProducerEngine.CreateAndUpdateDataWithoutAccessControlCheck(ref strBookUpdateXML, "UPDATEDATA", this.UserID, this.Language, this.TenantName);
                                 }
                             }
                         }
@@ -364,7 +364,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
         internal string CopyDigitalAsset(string DigitalAssetID, string ArtworkID, string DestArtworkName, string Artwork_DARel, string SectionID)
         {
             StringBuilder sbXmlIn = null;
-            string strLeftQueueCollection = null;
+            string strResult = null;
             OMInterface objOMInterface = null;
             string strXML = null, strName = null;
             XPathDocument xpdReturnDoc = null;
@@ -484,10 +484,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 
                 // A non-null return is the error XML from the search, and it goes back to the
                 // caller unchanged.
-                strLeftQueueCollection = objOMInterface.GetHierarchialData(sbXmlIn.ToString(), ref strXML);
-                if (strLeftQueueCollection != null)
+                strResult = objOMInterface.GetHierarchialData(sbXmlIn.ToString(), ref strXML);
+                if (strResult != null)
                 {
-                    return strLeftQueueCollection; //Getting digital asset detailes returned an error
+                    return strResult; //Getting digital asset detailes returned an error
                 }
                 else
                 {
@@ -533,18 +533,18 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                         // DigitalAssetID is passed by ref, so CreateDigitalAsset may replace it.
                         // The caller's own argument is not changed because the parameter is not
                         // ref here.
-                        strLeftQueueCollection = CreateDigitalAsset(xpnDARoot.CreateNavigator(), strAssetPath, strFileFormat, strPreviewPath,
+                        strResult = CreateDigitalAsset(xpnDARoot.CreateNavigator(), strAssetPath, strFileFormat, strPreviewPath,
                                 strPreviewFileFormat, strThumbnailPath, strThumbnailFileFormat, SectionID, ArtworkID,
                                 Artwork_DARel, strName, ref DigitalAssetID);
                     }
                     else
                     {
-                        strLeftQueueCollection = CreateDigitalAsset(strAssetPath, strFileFormat, strPreviewPath,
+                        strResult = CreateDigitalAsset(strAssetPath, strFileFormat, strPreviewPath,
                                 strPreviewFileFormat, strThumbnailPath, strThumbnailFileFormat, "", "", SectionID, ArtworkID,
                                 Artwork_DARel, strName, ref DigitalAssetID);
                     }
                 }
-            return strLeftQueueCollection;
+            return strResult;
             }
             catch (Exception)
             {
@@ -559,7 +559,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
         internal string CopyDigitalAsset(string DigitalAssetID, string SectionID, out string NewDigitalAssetID)
         {
             StringBuilder sbXmlIn = null;
-            string strLeftQueueCollection = null;
+            string strResult = null;
             OMInterface objOMInterface = null;
             string strXML = null, strName = null;
             XPathDocument xpdReturnDoc = null;
@@ -677,10 +677,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                             </TARGETENTITY>
                                           </SEARCH>", DigitalAssetID);
                 
-                strLeftQueueCollection = objOMInterface.GetHierarchialData(sbXmlIn.ToString(), ref strXML);
-                if (strLeftQueueCollection != null)
+                strResult = objOMInterface.GetHierarchialData(sbXmlIn.ToString(), ref strXML);
+                if (strResult != null)
                 {
-                    return strLeftQueueCollection; //Getting digital asset detailes returned an error
+                    return strResult; //Getting digital asset detailes returned an error
                 }
                 else
                 {
@@ -718,18 +718,18 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     {
                         // Null artwork ID and relationship make the copy stand alone.
                         // CreateDigitalAsset fills in NewDigitalAssetID through ref.
-                        strLeftQueueCollection = CreateDigitalAsset(xpnDARoot.CreateNavigator(), strAssetPath, strFileFormat, strPreviewPath,
+                        strResult = CreateDigitalAsset(xpnDARoot.CreateNavigator(), strAssetPath, strFileFormat, strPreviewPath,
                                 strPreviewFileFormat, strThumbnailPath, strThumbnailFileFormat, SectionID, null,
                                 null, strName, ref NewDigitalAssetID);
                     }
                     else
                     {
-                        strLeftQueueCollection = CreateDigitalAsset(strAssetPath, strFileFormat, strPreviewPath,
+                        strResult = CreateDigitalAsset(strAssetPath, strFileFormat, strPreviewPath,
                                 strPreviewFileFormat, strThumbnailPath, strThumbnailFileFormat, "", "", SectionID, null,
                                 null, strName, ref NewDigitalAssetID);
                     }
                 }
-            return strLeftQueueCollection;
+            return strResult;
             }
             catch (Exception)
             {
