@@ -49,7 +49,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 OMInterface objOM = null;
                 string OpResult = null;
                 string RequestXML = null;
-                string TransactionString;
+                string SectionName;
 
                 // A campaign is created by a single CREATEDATA operation, and the caller's XML is
                 // sent unchanged as its INPUTXML parameter.
@@ -92,7 +92,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                     // The campaign name is decoded from its special-character encoding before it
                     // is used to build the section name.
                     sCampaignName = Welbeza.ALSpecialCharHandling.DecodeSpecialCharacters(Welbeza.ALCommon.GetInnerValue(ref CampaignXML, "<CAMPAIGNNAME>", "</CAMPAIGNNAME>"));
-                    TransactionString = sCampaignName;
+                    SectionName = sCampaignName;
 
                     ArtworkProducerCommon objAPCommon = new ArtworkProducerCommon(UserID, Language, TenantName);
                     string NewSectionID = null;
@@ -101,12 +101,12 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
                     // Characters listed in CharToReplace (the backslash) are replaced in the name
                     // before it becomes the section name.
-                    OpResult = ArtworkProducerEngine.RepalceUnwantedCharacter(ref TransactionString, CharToReplace);
+                    OpResult = ArtworkProducerEngine.RepalceUnwantedCharacter(ref SectionName, CharToReplace);
                     Welbeza.ALCommon.WriteLog(base.TenantName, "ArtworkProducer", "Campaign.cs", this.SessionID.ToString(), "Before CreateSection");
                     // The section name is the campaign name, an underscore and the campaign ID.
                     // For example, campaign "Spring" with ID 42 gives section "Spring_42", so two
                     // campaigns with the same name still get different sections.
-                    OpResult = objAPCommon.CreateSection(TransactionString + "_" + sCampaignID, null, out NewSectionID);
+                    OpResult = objAPCommon.CreateSection(SectionName + "_" + sCampaignID, null, out NewSectionID);
                     Welbeza.ALCommon.WriteLog(base.TenantName, "ArtworkProducer", "Campaign.cs", this.SessionID.ToString(), "After CreateSection");
 
                     if (OpResult != null)
@@ -189,16 +189,16 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                         // The campaign ID is what gets passed to RenameSection as the section
                         // identifier.
                         string SectionID = Welbeza.ALCommon.GetInnerValue(ref CampaignXML, "<CAMPAIGNID>", "</CAMPAIGNID>");
-                        String TransactionalString = CampaignName;
+                        String SectionName = CampaignName;
 
                         // Both the name and the ID must be present. If either tag is missing, the
                         // rename is skipped and the update still reports success.
                         if (CampaignName != null && SectionID != null)
                         {
-                            OpResult = ArtworkProducerEngine.RepalceUnwantedCharacter(ref TransactionalString, CharToReplace);
+                            OpResult = ArtworkProducerEngine.RepalceUnwantedCharacter(ref SectionName, CharToReplace);
                             ArtworkProducerCommon objAPCommon = new ArtworkProducerCommon(UserID, Language, TenantName);
                             Welbeza.ALCommon.WriteLog(base.TenantName, "ArtworkProducer", "Campaign.cs", this.SessionID.ToString(), "Before RenameSection");
-                            OpResult = objAPCommon.RenameSection(TransactionalString, SectionID);
+                            OpResult = objAPCommon.RenameSection(SectionName, SectionID);
                             Welbeza.ALCommon.WriteLog(base.TenantName, "ArtworkProducer", "Campaign.cs", this.SessionID.ToString(), "After RenameSection");
                             // By this point the campaign update has already been applied; a failed
                             // rename is reported, but the update is not undone.
