@@ -339,7 +339,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 			int ConfigRetryCount = 0;
 			string Mediajobstatus = null;
 			StringBuilder JobDetailsXML = new StringBuilder();
-			string ADConfigPath = null;
+			string ADConfigXML = null;
 			string RetryCount = null;
 			string path = null;
 			try
@@ -348,8 +348,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 				objErrorCommon = new ALErrorCommon();
 				// Read the retry count from AdDirect_Configuration.xml
 				path=ALCommon.GetTenantPath(TenantName);
-				ADConfigPath = System.IO.File.ReadAllText(path+"AdDirect\\Configuration\\xml\\AdDirect_Configuration.xml");
-				RetryCount = ALCommon.GetInnerValue(ref ADConfigPath, "<RETRYCOUNT>", "</RETRYCOUNT>");
+				ADConfigXML = System.IO.File.ReadAllText(path+"AdDirect\\Configuration\\xml\\AdDirect_Configuration.xml");
+				RetryCount = ALCommon.GetInnerValue(ref ADConfigXML, "<RETRYCOUNT>", "</RETRYCOUNT>");
 				// Convert.ToInt32 returns 0 for a null string and throws on non-numeric text. A
 				// throw lands in the catch below, so no status is written.
 				ConfigRetryCount = Convert.ToInt32(RetryCount);
