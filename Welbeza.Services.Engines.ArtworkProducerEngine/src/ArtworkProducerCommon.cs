@@ -315,13 +315,13 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             Welbeza.Framework.OMInterface OMObject = null;
             Section SectionUtilObject = null;
             string strInputXML = null;
-            string str_TestCase = null;
-            string str_Test = null;
+            string str_GetHireChyQueryResult = null;
+            string str_QueueXML = null;
 
 
             string[] SectionNamesID = null;
             StringBuilder BatchInput = null;
-            string Relationship = null;
+            string str_SectionID = null;
 
             try
             {
@@ -370,16 +370,16 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                      </TARGETENTITY>
                                   </SEARCH>";
 
-                    str_Result = OMObject.GetHierarchialData(strInputXML, ref str_TestCase);
+                    str_Result = OMObject.GetHierarchialData(strInputXML, ref str_GetHireChyQueryResult);
 
                     if (str_Result == null)
                     {
                         // Read the Section Identifier here.
-                        Relationship = ALCommon.GetInnerValue(ref str_TestCase, "<SECTIONID>", "</SECTIONID>");
+                        str_SectionID = ALCommon.GetInnerValue(ref str_GetHireChyQueryResult, "<SECTIONID>", "</SECTIONID>");
 
-                        if (Relationship != null)
+                        if (str_SectionID != null)
                         {
-                            BatchInput.AppendFormat("<SECTION><SECTIONID>{0}</SECTIONID></SECTION>", Relationship);
+                            BatchInput.AppendFormat("<SECTION><SECTIONID>{0}</SECTIONID></SECTION>", str_SectionID);
                         }
 
                         BatchInput.Append("</SECTIONCOLLECTION>");
@@ -395,7 +395,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
                             if(str_Result == null)
                             {
-                                XPathDocument doc = new XPathDocument(new StringReader(str_TestCase));
+                                XPathDocument doc = new XPathDocument(new StringReader(str_GetHireChyQueryResult));
                                 XPathNavigator nav = doc.CreateNavigator();
 
                                 // The pre-deletion result is read here. Only a section not already
@@ -444,9 +444,9 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                 Operation MyOperationObject = new Operation("ENTITY", "BATCHUPDATE");
                                                 MyOperationObject.AddParameter("INPUTXML", outBatchXML);
                                                 MyQueueObject.AddOperation(MyOperationObject);
-                                                str_Test = MyQueueObject.Xml;
+                                                str_QueueXML = MyQueueObject.Xml;
                                            
-                                                str_Result = OMObject.Execute(ref str_Test);
+                                                str_Result = OMObject.Execute(ref str_QueueXML);
                                                 if (!string.IsNullOrEmpty(str_Result))
                                                 {
                                                     return str_Result;
@@ -470,8 +470,8 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                     MyOperationObject = new Operation("ENTITY", "UPDATEDATA");
                                                     MyOperationObject.AddParameter("INPUTXML", outBatchXML);
                                                     MyQueueObject.AddOperation(MyOperationObject);
-                                                    str_Test = MyQueueObject.Xml;
-                                                    str_Result = OMObject.Execute(ref str_Test);
+                                                    str_QueueXML = MyQueueObject.Xml;
+                                                    str_Result = OMObject.Execute(ref str_QueueXML);
                                                     if (!string.IsNullOrEmpty(str_Result))
                                                     {
                                                         return str_Result;
@@ -530,10 +530,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
         public string RenameSection(string NewSectionName, string FilterID)
         {
             string str_Result = null;
-            string str_Test = null;
+            string str_SearchXML = null;
             string str_SectionID = null;
             Section objSection = null;
-            string str_TestCase = null;
+            string str_GetHireChyQueryResult = null;
             Welbeza.Framework.OMInterface OMObject = null;
             StringBuilder sbInputXML = null;
             try
@@ -541,7 +541,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 ALCommon.WriteLog(this.TenantName, "ArtworkProducer", "ArtworkProducerCommon.cs", this.SessionID.ToString(),"Engine RenameSection Starts");
                 objErrorCommon = new ALErrorCommon();
 
-                str_Test = @"<SEARCH>
+                str_SearchXML = @"<SEARCH>
                                     <TARGETOBJECT>SECTION</TARGETOBJECT>
                                     <TARGETOBJECTTYPE>ENTITY</TARGETOBJECTTYPE>
                                     <TARGETENTITY>
@@ -563,12 +563,12 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                                                         this.UserID, this.Language, this.TenantName);
                 //Check for Section exist.
                 ALCommon.WriteLog(this.TenantName, "ArtworkProducer", "ArtworkProducerCommon.cs", this.SessionID.ToString(), "Before Check for Section exist");
-                str_Result = OMObject.GetHierarchialData(str_Test, ref str_TestCase);
+                str_Result = OMObject.GetHierarchialData(str_SearchXML, ref str_GetHireChyQueryResult);
                 ALCommon.WriteLog(this.TenantName, "ArtworkProducer", "ArtworkProducerCommon.cs", this.SessionID.ToString(), "After Check for Section exist");
 
                 if (str_Result == null)
                 {
-                    str_SectionID = ALCommon.GetInnerValue(ref str_TestCase, "<SECTIONID>", "</SECTIONID>");
+                    str_SectionID = ALCommon.GetInnerValue(ref str_GetHireChyQueryResult, "<SECTIONID>", "</SECTIONID>");
                     // When no section matches, nothing is renamed and null is returned.
                     if (str_SectionID != null)
                     {
@@ -936,10 +936,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             Operation MyOperationObject = new Operation("ENTITY", "UPDATEDATA");
             MyOperationObject.AddParameter("INPUTXML", sbInput.ToString());
             MyQueueObject.AddOperation(MyOperationObject);
-            string str_Test = MyQueueObject.Xml;
+            string str_QueueXML = MyQueueObject.Xml;
 
             // This result is replaced by the roll-up step below without being checked.
-            str_Result = OMObject.Execute(ref str_Test);
+            str_Result = OMObject.Execute(ref str_QueueXML);
 
             sbInput.Remove(0, sbInput.Length);
             sbInput.AppendFormat(@"   <SECTIONCOLLECTION>
@@ -967,9 +967,9 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 MyOperationObject = new Operation("ENTITY", "BATCHUPDATE");
                 MyOperationObject.AddParameter("INPUTXML", outBatchXML);
                 MyQueueObject.AddOperation(MyOperationObject);
-                str_Test = MyQueueObject.Xml;
+                str_QueueXML = MyQueueObject.Xml;
 
-                str_Result = OMObject.Execute(ref str_Test);
+                str_Result = OMObject.Execute(ref str_QueueXML);
                 if (!string.IsNullOrEmpty(str_Result))
                 {
                     return str_Result;
@@ -989,9 +989,9 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             MyOperationObject = new Operation("ENTITY", "UPDATEDATA");
             MyOperationObject.AddParameter("INPUTXML", outBatchXML);
             MyQueueObject.AddOperation(MyOperationObject);
-            str_Test = MyQueueObject.Xml;
+            str_QueueXML = MyQueueObject.Xml;
 
-            str_Result = OMObject.Execute(ref str_Test);
+            str_Result = OMObject.Execute(ref str_QueueXML);
             if (!string.IsNullOrEmpty(str_Result))
             {
                 return str_Result;
@@ -1253,10 +1253,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             Operation MyOperationObject = new Operation("ENTITY", "UPDATEDATA");
             MyOperationObject.AddParameter("INPUTXML", sbInput.ToString());
             MyQueueObject.AddOperation(MyOperationObject);
-            string str_Test = MyQueueObject.Xml;
+            string str_QueueXML = MyQueueObject.Xml;
 
             // This result is overwritten by the reflective call below without being checked.
-            str_Result = OMObject.Execute(ref str_Test);
+            str_Result = OMObject.Execute(ref str_QueueXML);
 
             sbInput.Remove(0, sbInput.Length);
             sbInput.AppendFormat(@"   <SECTIONCOLLECTION>
@@ -1299,9 +1299,9 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 MyOperationObject = new Operation("ENTITY", "BATCHUPDATE");
                 MyOperationObject.AddParameter("INPUTXML", outBatchXML);
                 MyQueueObject.AddOperation(MyOperationObject);
-                str_Test = MyQueueObject.Xml;
+                str_QueueXML = MyQueueObject.Xml;
 
-                str_Result = OMObject.Execute(ref str_Test);
+                str_Result = OMObject.Execute(ref str_QueueXML);
                 if (!string.IsNullOrEmpty(str_Result))
                 {
                      return str_Result;
@@ -1711,15 +1711,15 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             Operation AddOperationObject = new Operation("ENTITY", "CREATEDATA");
             AddOperationObject.AddParameter("INPUTXML", AddDigitalAssetInput);
             AddContentQueueObject.AddOperation(AddOperationObject);
-            string str_Test = AddContentQueueObject.Xml;
+            string str_QueueXML = AddContentQueueObject.Xml;
 
-            str_Result = OMObject.Execute(ref str_Test);
+            str_Result = OMObject.Execute(ref str_QueueXML);
             if (str_Result != null)
                 return (str_Result);
 
             // The id is read back from the queue XML after Execute and not taken from the locally
             // generated DigitalAssetID.
-            str_DigitalAssetID = ALCommon.GetInnerValue(ref str_Test, "<DIGITALASSETID>", "</DIGITALASSETID>");
+            str_DigitalAssetID = ALCommon.GetInnerValue(ref str_QueueXML, "<DIGITALASSETID>", "</DIGITALASSETID>");
             // The section count goes up by one for the asset just created, and its result becomes
             // the method's result.
             str_Result = UpdateDAMSections(iUserID, str_TenantName, str_Language, str_SectionID, "INCREMENT", 1);
@@ -1745,7 +1745,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             string strInputXML = null;
             string str_Result = null;
             string str_GetHireChyQueryResult = null;
-            string str_Test = null;
+            string str_ParentSectionPath = null;
             ArtworkProducerCommon objArtProducerCom = null;
 
             str_SectionID = null;
@@ -1800,7 +1800,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 {
                     objArtProducerCom.Mode = ArtworkProducerCommon.ModeType.Generation;
                     //Create Section on given path. Put section identifier in str_SectionID
-                    str_Result = objArtProducerCom.CreateSection(str_ArtworkName + "_" + str_ArtworkID, str_Test, out str_SectionID);
+                    str_Result = objArtProducerCom.CreateSection(str_ArtworkName + "_" + str_ArtworkID, str_ParentSectionPath, out str_SectionID);
                     if (string.IsNullOrEmpty(str_Result))
                     {
                         OperationQueue objQue = null;
