@@ -89,10 +89,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 			
 			string ArtworkXML = null;
 			string ReturnXml = null;
-			string Key = null;
+			string ArtworkCollectionXML = null;
 			string ErrorXml = null;
 			string PrimaryKey = null;
-			string TaskName = null;
+			string RelationshipName = null;
 			
 			XPathDocument TreeDoc = null;
 			XPathDocument FormatTreeDoc = null;
@@ -115,7 +115,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 			XmlNode ArtworkPreviewAssetNode = null;
 			Framework.OMInterface ObjectManager = null;
 			string FormatId = null;
-			string SectionXmlString = null;
+			string SectionID = null;
 			string GraphicElementId = null;
 			string GraphicElementId_ORIG = null;
 			StringBuilder AuthorizationXML = null;
@@ -269,22 +269,22 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 				// Each related facet type adds one empty relationship to the search. This way the
 				// facet data is read together with the artwork, then stripped of its keys below.
 				while (Iterator.MoveNext()) {
-					TaskName = Iterator.Current.GetAttribute("RelationshipName", "");
-					Builder.AppendFormat(" <RELATIONSHIP NAME='{0}'/>", TaskName);
+					RelationshipName = Iterator.Current.GetAttribute("RelationshipName", "");
+					Builder.AppendFormat(" <RELATIONSHIP NAME='{0}'/>", RelationshipName);
 				}
 
 				Builder.Append(@"        </TARGETENTITY>
                                             </SEARCH>");
 
-				ReturnXml = ObjectManager.GetHierarchialData(Builder.ToString(), ref Key);
-				// A non-null return means an error. On success the data is in Key.
+				ReturnXml = ObjectManager.GetHierarchialData(Builder.ToString(), ref ArtworkCollectionXML);
+				// A non-null return means an error. On success the data is in ArtworkCollectionXML.
 				if (ReturnXml != null) {
 					AlengineError.AppendError("ARTWORKPRODUCERENGINE_ARTWORK_READ_FAILED", this.GetType().ToString(), "CopyArtwork", null, ReturnXml);
 					return AlengineError.ErrorCollectionXML;
 				}
 
 				Doc = new XmlDocument();
-				Doc.LoadXml(Key);
+				Doc.LoadXml(ArtworkCollectionXML);
 
 				//Update the FormatID and the element IDs
 				if (!string.IsNullOrEmpty(NewFormatId)) {
@@ -408,10 +408,10 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 				// before the node is serialized.
 				Iterator = Nav.Select("descendant::RELATEDFACETTYPECOLLECTION/TYPE");
 				while (Iterator.MoveNext()) {
-					TaskName = Iterator.Current.GetAttribute("RelationshipName", "");
+					RelationshipName = Iterator.Current.GetAttribute("RelationshipName", "");
 					PrimaryKey = Iterator.Current.SelectSingleNode("PRIMARYKEY").Value;
 
-					RemovePrimaryKeyNodes(PrimaryKey, TaskName, Doc);
+					RemovePrimaryKeyNodes(PrimaryKey, RelationshipName, Doc);
 				}
 
 				//Update the Artwork Node
@@ -632,7 +632,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 				// The section is looked up only after the artwork has been created, because it is
 				// keyed by the new ID and name. A failure here returns the error, but the artwork
 				// that was already created stays in place.
-				ReturnXml = ArtworkProducerCommon.GetSectionForArtwork(this.UserID, this.Language, this.TenantName, NewArtworkID.ToString(), NewArtworkName, out SectionXmlString, "");
+				ReturnXml = ArtworkProducerCommon.GetSectionForArtwork(this.UserID, this.Language, this.TenantName, NewArtworkID.ToString(), NewArtworkName, out SectionID, "");
 				if (ReturnXml != null) {
 					return ReturnXml;
 				}
@@ -641,7 +641,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 					for (int Count = 0; Count < TempList.Count; Count++) {
 						// A failing preview asset copy stops the loop. The artwork and any assets
 						// copied before it remain in place.
-						ReturnXml = CopyDigitalAsset(TempList[Count], NewArtworkID.ToString(), NewArtworkName, "ARTWORK_PREVIEWASSET", SectionXmlString);
+						ReturnXml = CopyDigitalAsset(TempList[Count], NewArtworkID.ToString(), NewArtworkName, "ARTWORK_PREVIEWASSET", SectionID);
 						if (ReturnXml != null) {
 							objErrorCommon.AppendError("APENGINE_ARTWORK_COPY_FAILED", this.GetType().ToString(), "CopyArtwork", null, ReturnXml);
 							return objErrorCommon.ErrorCollectionXML; //return the error
