@@ -32,7 +32,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             StringBuilder sbCreateInput = null;
             StringBuilder sbUpdateInput = null;
             string CreateGroupXML = null;
-            string OldGraphicElementGroupID = null;
+            string GraphicTagName = null;
             string OldGraphicElementID=null;
             string CreateGroupOutputXML;
             string GroupingFlag;
@@ -225,7 +225,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                 {
                     OldGraphicElementID = ALCommon.GetInnerValue(ref GraphicElementXML, "<GRAPHICELEMENTID>", "</GRAPHICELEMENTID>");
 
-                    OldGraphicElementGroupID = ALSpecialCharHandling.DecodeSpecialCharacters(ALCommon.GetInnerValue(ref GraphicElementXML, "<GRAPHICTAGNAME>", "</GRAPHICTAGNAME>"));
+                    GraphicTagName = ALSpecialCharHandling.DecodeSpecialCharacters(ALCommon.GetInnerValue(ref GraphicElementXML, "<GRAPHICTAGNAME>", "</GRAPHICTAGNAME>"));
                     
                     // A section is made only when a group ID is known, because the campaign,
                     // design and format names are reached through the group's page.
@@ -281,7 +281,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                             OperationQueueResultXml = ArtworkProducerEngine.RepalceUnwantedCharacter(ref FormatName, this.CharToReplace);
                             OperationQueueResultXml = ArtworkProducerEngine.RepalceUnwantedCharacter(ref CampaignName, this.CharToReplace);
                             OperationQueueResultXml = ArtworkProducerEngine.RepalceUnwantedCharacter(ref DesignName, this.CharToReplace);
-                            OperationQueueResultXml = ArtworkProducerEngine.RepalceUnwantedCharacter(ref OldGraphicElementGroupID, this.CharToReplace);
+                            OperationQueueResultXml = ArtworkProducerEngine.RepalceUnwantedCharacter(ref GraphicTagName, this.CharToReplace);
 
                             // The path has the form campaign_ID\design_ID\format_ID. For example,
                             // "Spring_12\Main_40\A4_77".
@@ -310,7 +310,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                             // The section name is the decoded tag name followed by "_" and the
                             // element ID. Update and delete find the section by that trailing
                             // "_ID", so the suffix must keep this form.
-                            OperationQueueResultXml = objArtworkProducerCommon.CreateSection(OldGraphicElementGroupID + "_" + OldGraphicElementID, SectionName, out SectionPath);
+                            OperationQueueResultXml = objArtworkProducerCommon.CreateSection(GraphicTagName + "_" + OldGraphicElementID, SectionName, out SectionPath);
 
                             ALCommon.WriteLog(this.TenantName, "ArtworkProducer", "GraphicElement.cs", this.SessionID.ToString(), "After CreateSection");
                             if (OperationQueueResultXml != null)
@@ -352,7 +352,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             string OldGraphicElementID=null;
             string GroupingFlag;
             string AssetSelection;
-            string OldGraphicElementGroupID = null;
+            string GraphicTagName = null;
             string OldOutputXML=null;
             string CampaignName, DesignName, FormatName, SectionPath,SectionName ;
             string SearchXML=null;
@@ -391,7 +391,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
                 if ((AssetSelection != null && AssetSelection == "1") || (GroupingFlag != null && GroupingFlag == "1"))
                 {
-                    OldGraphicElementGroupID = ALSpecialCharHandling.DecodeSpecialCharacters(ALCommon.GetInnerValue(ref GraphicElementXML, "<GRAPHICTAGNAME>", "</GRAPHICTAGNAME>"));
+                    GraphicTagName = ALSpecialCharHandling.DecodeSpecialCharacters(ALCommon.GetInnerValue(ref GraphicElementXML, "<GRAPHICTAGNAME>", "</GRAPHICTAGNAME>"));
 
                     // Both quote styles of the relation attribute are tried, since the returned
                     // XML may use either one.
@@ -448,7 +448,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
                             OperationQueueResultXml = ArtworkProducerEngine.RepalceUnwantedCharacter(ref FormatName, this.CharToReplace);
                             OperationQueueResultXml = ArtworkProducerEngine.RepalceUnwantedCharacter(ref CampaignName, this.CharToReplace);
                             OperationQueueResultXml = ArtworkProducerEngine.RepalceUnwantedCharacter(ref DesignName, this.CharToReplace);
-                            OperationQueueResultXml = ArtworkProducerEngine.RepalceUnwantedCharacter(ref OldGraphicElementGroupID, this.CharToReplace);
+                            OperationQueueResultXml = ArtworkProducerEngine.RepalceUnwantedCharacter(ref GraphicTagName, this.CharToReplace);
 
 
 
@@ -474,7 +474,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
                             ALCommon.WriteLog(this.TenantName, "ArtworkProducer", "GraphicElement.cs", this.SessionID.ToString(), "Before CreateSection");
 
-                            OperationQueueResultXml = objArtworkProducerCommon.CreateSection(OldGraphicElementGroupID + "_" + OldGraphicElementID, SectionName, out SectionPath);
+                            OperationQueueResultXml = objArtworkProducerCommon.CreateSection(GraphicTagName + "_" + OldGraphicElementID, SectionName, out SectionPath);
 
                             ALCommon.WriteLog(this.TenantName, "ArtworkProducer", "GraphicElement.cs", this.SessionID.ToString(), "After CreateSection");
                             if (OperationQueueResultXml != null)
@@ -519,7 +519,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             string GroupingFlag;
             string AssetSelection;
             string OldGraphicElementID = null;
-            string OldGraphicElementGroupID = null;
+            string GraphicTagName = null;
             string FormatID=null;
             ArtworkProducerCommon objArtworkProducerCommon;
             string SearchXML=null;
@@ -611,9 +611,9 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
                 if ((AssetSelection != null && AssetSelection == "1") || (GroupingFlag != null && GroupingFlag == "1"))
                 {
-                    OldGraphicElementGroupID = ALSpecialCharHandling.DecodeSpecialCharacters(ALCommon.GetInnerValue(ref GraphicElementXML, "<GRAPHICTAGNAME>", "</GRAPHICTAGNAME>"));
+                    GraphicTagName = ALSpecialCharHandling.DecodeSpecialCharacters(ALCommon.GetInnerValue(ref GraphicElementXML, "<GRAPHICTAGNAME>", "</GRAPHICTAGNAME>"));
 
-                    OperationQueueResultXml = ArtworkProducerEngine.RepalceUnwantedCharacter(ref OldGraphicElementGroupID, this.CharToReplace);
+                    OperationQueueResultXml = ArtworkProducerEngine.RepalceUnwantedCharacter(ref GraphicTagName, this.CharToReplace);
 
                     if (OldGraphicElementID != null)
                     {
@@ -726,7 +726,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
                                 ALCommon.WriteLog(this.TenantName, "ArtworkProducer", "GraphicElement.cs", this.SessionID.ToString(), "Before CreateSection");
 
-                                OperationQueueResultXml = objArtworkProducerCommon.CreateSection(OldGraphicElementGroupID + "_" + OldGraphicElementID, SectionName, out SectionPath);
+                                OperationQueueResultXml = objArtworkProducerCommon.CreateSection(GraphicTagName + "_" + OldGraphicElementID, SectionName, out SectionPath);
 
                                 ALCommon.WriteLog(this.TenantName, "ArtworkProducer", "GraphicElement.cs", this.SessionID.ToString(), "After CreateSection");
                                 if (OperationQueueResultXml != null)
@@ -743,7 +743,7 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
 
                             // Both log lines around RenameSection use the text "Before
                             // RenameSection".
-                            OperationQueueResultXml = objArtworkProducerCommon.RenameSection(OldGraphicElementGroupID, OldGraphicElementID); ALCommon.WriteLog(this.TenantName, "ArtworkProducer", "GraphicElement.cs", this.SessionID.ToString(), "Before RenameSection");
+                            OperationQueueResultXml = objArtworkProducerCommon.RenameSection(GraphicTagName, OldGraphicElementID); ALCommon.WriteLog(this.TenantName, "ArtworkProducer", "GraphicElement.cs", this.SessionID.ToString(), "Before RenameSection");
 
                             if (OperationQueueResultXml != null)
                             {
