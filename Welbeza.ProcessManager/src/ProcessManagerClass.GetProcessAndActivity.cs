@@ -210,7 +210,7 @@ namespace Welbeza.ProcessManager
                 XmlDocument docProcess;
                 XmlDocument docClonedReply;
                 XmlElement workflowNode;
-                XmlAttribute quantityType;
+                XmlAttribute targetEntityType;
                 XmlAttribute associationType;
                 XmlNode returnNode;
                 XmlNode cloneNode;
@@ -228,10 +228,10 @@ namespace Welbeza.ProcessManager
                 workflowNode = docGetActivitySet.CreateElement("ACTIVITYSET");
                 associationType = docGetActivitySet.CreateAttribute("Type");
                 associationType.Value = "TARGETENTITY";
-                quantityType = docGetActivitySet.CreateAttribute("TargetEntityType");
-                quantityType.Value = "ENTITY";
+                targetEntityType = docGetActivitySet.CreateAttribute("TargetEntityType");
+                targetEntityType.Value = "ENTITY";
                 workflowNode.Attributes.Append(associationType);
-                workflowNode.Attributes.Append(quantityType);
+                workflowNode.Attributes.Append(targetEntityType);
                 docGetActivitySet.AppendChild(workflowNode);
 
                 /*
@@ -345,7 +345,7 @@ namespace Welbeza.ProcessManager
                 XmlDocument docActivity;
                 XmlDocument docClonedReply;
                 XmlElement activityNode;
-                XmlAttribute quantityType;
+                XmlAttribute targetEntityType;
                 XmlAttribute associationType;
                 XmlNode cloneNode;
 
@@ -356,10 +356,10 @@ namespace Welbeza.ProcessManager
                 activityNode = docGetActivity.CreateElement("ACTIVITY");
                 associationType = docGetActivity.CreateAttribute("Type");
                 associationType.Value = "TARGETENTITY";
-                quantityType = docGetActivity.CreateAttribute("TargetEntityType");
-                quantityType.Value = "ENTITY";
+                targetEntityType = docGetActivity.CreateAttribute("TargetEntityType");
+                targetEntityType.Value = "ENTITY";
                 activityNode.Attributes.Append(associationType);
-                activityNode.Attributes.Append(quantityType);
+                activityNode.Attributes.Append(targetEntityType);
                 docGetActivity.AppendChild(activityNode);
 
                 #region Get activity attributes

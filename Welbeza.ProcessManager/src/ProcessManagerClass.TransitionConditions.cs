@@ -582,7 +582,7 @@ namespace Welbeza.ProcessManager
             XPathNavigator NODE_PROCESSINFORMATION;
             XPathNavigator node1;
             XPathNavigator NODE_STRING_CONDITION;
-            XPathNavigator NODE_STRING_PADLOCKLIST;
+            XPathNavigator NODE_RDFRELATIONSHIPNAME;
 
             Welbeza.Framework.OMInterface omInterFace = null;
 
@@ -611,11 +611,11 @@ namespace Welbeza.ProcessManager
 
                 if (NODE_PROCESSINFORMATION != null && NODE_PROCESSINFORMATION.HasChildren == true)
                 {
-                    NODE_STRING_PADLOCKLIST = NODE_PROCESSINFORMATION.SelectSingleNode("RDFRELATIONSHIPNAME");
+                    NODE_RDFRELATIONSHIPNAME = NODE_PROCESSINFORMATION.SelectSingleNode("RDFRELATIONSHIPNAME");
 
-                    if (NODE_STRING_PADLOCKLIST != null && NODE_STRING_PADLOCKLIST.Value != string.Empty)
+                    if (NODE_RDFRELATIONSHIPNAME != null && NODE_RDFRELATIONSHIPNAME.Value != string.Empty)
                     {
-                        RelName = NODE_STRING_PADLOCKLIST.Value;
+                        RelName = NODE_RDFRELATIONSHIPNAME.Value;
 
                         // A null response signals success here, and the out value then holds the
                         // relationship XML. Any non-null response is treated as failure, and the

@@ -955,9 +955,9 @@ namespace Welbeza.ProcessManager
                                     ret = ChangeActivityState(System.Convert.ToUInt64(activityIdKey), state, Check_IsSubmissionValid, false);
                                     if (ret != null)
                                     {
-                                        ALEngineError engGivenError = new ALEngineError();
-                                        engGivenError.AppendError("PROCESS_MODIFICATION_FAILED", this.GetType().ToString(), "ChangeActivityState()", null, ret);
-                                        ret = engGivenError.ErrorCollectionXML;
+                                        ALEngineError engineError = new ALEngineError();
+                                        engineError.AppendError("PROCESS_MODIFICATION_FAILED", this.GetType().ToString(), "ChangeActivityState()", null, ret);
+                                        ret = engineError.ErrorCollectionXML;
                                         return (ret);
                                     }
                                 }
