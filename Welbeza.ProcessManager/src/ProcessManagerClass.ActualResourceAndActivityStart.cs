@@ -276,7 +276,7 @@ namespace Welbeza.ProcessManager
             EndTime = new DateTime(1, 1, 1);
             ActivityXMLList = new List<ActivityInfo>();
 
-            XPathNavigator TransactionNav = ProcessNav.SelectSingleNode("PROCESS_TRANSITION");
+            XPathNavigator TransitionNav = ProcessNav.SelectSingleNode("PROCESS_TRANSITION");
 
             if (!string.IsNullOrEmpty(ActivityID))
             {

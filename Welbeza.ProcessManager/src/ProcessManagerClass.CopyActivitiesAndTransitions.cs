@@ -594,7 +594,7 @@ namespace Welbeza.ProcessManager
 			XmlNodeList objNodeList_AssociatedFacetedEntities = null;
 			XmlNodeList objNodeList_FirstLevelChild = null;
 
-			string strNWIDToEntity = null;
+			string strTransitionID = null;
 			string strWFProcXML = null;
 			string strNameOfCurTransPrimaryKey = null;
 			string strOperation = null;
@@ -661,10 +661,10 @@ namespace Welbeza.ProcessManager
 					foreach (XmlNode objCurrentNode in objNodeList_Transitions)
 					{
 						//Get the transition ID
-						strNWIDToEntity = objCurrentNode.SelectSingleNode("TRANSITIONID").InnerText;
+						strTransitionID = objCurrentNode.SelectSingleNode("TRANSITIONID").InnerText;
 
 						//Select the individual Connector node from WorkFlowProcess
-						objNode_CurrAttrOfWF = objNode_WFProcess.SelectSingleNode("PROCESS_TRANSITION/TRANSITION[TRANSITIONID/text() = '" + strNWIDToEntity + "']");
+						objNode_CurrAttrOfWF = objNode_WFProcess.SelectSingleNode("PROCESS_TRANSITION/TRANSITION[TRANSITIONID/text() = '" + strTransitionID + "']");
 
 						if (objNode_CurrAttrOfWF != null)
 						{
