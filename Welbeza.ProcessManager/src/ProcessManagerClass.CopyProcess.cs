@@ -354,7 +354,7 @@ namespace Welbeza.ProcessManager
             XPathNavigator objWorkingHoursNav = null;
             string WorkingDays = null;
             string WorkingHours = null;
-            int WorkingSeconds = 0;
+            int WorkingMinutes = 0;
             double DiffDays = 0, ModDays = 0;
             DateTime FinalDueDate;
             XPathDocument objXmlDoc = null;
@@ -426,9 +426,9 @@ namespace Welbeza.ProcessManager
                     CacheManager.AddCacheItem(whkey, WorkingHours, sbXmlPath.ToString());
                 }
 
-                // Despite its name, WorkingSeconds holds working minutes per day. For example, 8
+                // WorkingMinutes holds working minutes per day. For example, 8
                 // hours gives 480.
-                WorkingSeconds = Convert.ToInt32(WorkingHours) * 60;
+                WorkingMinutes = Convert.ToInt32(WorkingHours) * 60;
 
                 // DurationInMin must be an integer string. A decimal or empty value throws, and
                 // the catch block returns DueDate as default(DateTime).
@@ -437,7 +437,7 @@ namespace Welbeza.ProcessManager
                     // Round plus the comparison below gives the ceiling of the day count, even
                     // with banker's rounding. For example, 1000 / 480 ≈ 2.08 rounds to 2, which is
                     // lower, so 3. 2.5 rounds to 2, so 3. 3.5 rounds to 4, which stays 4.
-                    DiffDays = (Convert.ToDouble(DurationInMin)) / (Convert.ToDouble(WorkingSeconds));
+                    DiffDays = (Convert.ToDouble(DurationInMin)) / (Convert.ToDouble(WorkingMinutes));
                     ModDays = Math.Round(DiffDays);
                     if (DiffDays > ModDays)
                     {

@@ -47,8 +47,8 @@ namespace Welbeza.ProcessManager
             string OutputXML = null;
             ulong ProcessDuration = 0;
             ulong ProcessCompletedDuration = 0;
-            ulong actDurationInSeconds = 0;
-            ulong actCompleteDurationInSeconds = 0;
+            ulong actCompletedDuration = 0;
+            ulong actDuration = 0;
             double percentageDone = 0;
             OMInterface oOMInterface = null;
             string Output;
@@ -173,7 +173,7 @@ namespace Welbeza.ProcessManager
                         // The process node built above carries only the ID and the duration pair.
                         // CalculatePercentDone returns its figures through out parameters, which
                         // are then written to the subflow activity.
-                        Output = CalculatePercentDone(ProcessNode, ProcessDuration, ProcessCompletedDuration, GetAllActivities, out percentageDone, out actDurationInSeconds, out actCompleteDurationInSeconds);
+                        Output = CalculatePercentDone(ProcessNode, ProcessDuration, ProcessCompletedDuration, GetAllActivities, out percentageDone, out actCompletedDuration, out actDuration);
                         if (Output != null)
                         {
                             oError = new ALError(ErrorCodes.ErrorWhileCalculatingPercentDone, "Error while calculating percent done for the given process.", ErrorObjectType.Process, "ENTITY", ErrorType.Warning, null, Output);
@@ -220,7 +220,7 @@ namespace Welbeza.ProcessManager
                                                                             </PARAM>
                                                                         </OPERATION>
                                                                         <TRANSACTION>TRUE</TRANSACTION>
-                                                                    </INPUTXML>", ActivityID, ActInfoID, actCompleteDurationInSeconds.ToString(), actDurationInSeconds.ToString(), Convert.ToInt32(percentageDone).ToString());
+                                                                    </INPUTXML>", ActivityID, ActInfoID, actDuration.ToString(), actCompletedDuration.ToString(), Convert.ToInt32(percentageDone).ToString());
                             
                             strTemp = strbTemp.ToString();
                             Method = strTemp;

@@ -209,10 +209,10 @@ namespace Welbeza.ProcessManager
                     xmlNodeProcessCompletedDurValue.InnerText = iProcessCompletedDurValue.ToString();
                     xmlNodeWorkflowProcessInfoNewValue.AppendChild(xmlNodeProcessCompletedDurValue);
 
-                    UInt64 iProcessActivitiesStarted = 0;
-                    UInt64 iProcessActivitiesCompleted = 0;
+                    UInt64 iOutCompletedDurValue = 0;
+                    UInt64 iOutDurationValue = 0;
                     //Calculate the precentage complete..
-                    sReturn = CalculatePercentDone(xmlNodeWorkflowProcessValue, iProcessDurationValue, iProcessCompletedDurValue, false, out dPercentDone, out iProcessActivitiesStarted, out iProcessActivitiesCompleted);
+                    sReturn = CalculatePercentDone(xmlNodeWorkflowProcessValue, iProcessDurationValue, iProcessCompletedDurValue, false, out dPercentDone, out iOutCompletedDurValue, out iOutDurationValue);
                     if (sReturn != null)
                     {
                         udtALError = new ALError(ErrorCodes.o_UpdateActivity_FailedToCalculatePercentDoneForProcessInfo, "Error while updating Process duration.", ErrorObjectType.Process, "Entity", ErrorType.Critical, null, sReturn);

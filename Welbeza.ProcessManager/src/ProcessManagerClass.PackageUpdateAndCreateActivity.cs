@@ -388,7 +388,7 @@ namespace Welbeza.ProcessManager
 			string ActivityInfoID = null;
 			string ActivityDurtation = null;
 			string ChildActivityDuration = null;
-			string Duration = null;
+			string ParCompletedDuration = null;
 
 			double PercentDone = 0.00;
 			DateTime StartDateTime;
@@ -402,7 +402,7 @@ namespace Welbeza.ProcessManager
 			int DueDateDate = 0;
 			ulong CompletedDuration = 0;
 			ulong ParTotalDuration = 0;
-			ulong ParCompDuration = 0;
+			ulong ParOutDuration = 0;
 			DateTime NullDateTime = new DateTime(1, 1, 1);
 
 
@@ -582,7 +582,7 @@ namespace Welbeza.ProcessManager
 
 
 								// These reads are taken only when GetProcess succeeded. Otherwise
-								// ActivityInfoID, Duration and WorkflowProcessElementNode stay
+								// ActivityInfoID, ParCompletedDuration and WorkflowProcessElementNode stay
 								// null, and the later use of WorkflowProcessElementNode throws
 								// into the catch.
 								WorkflowProcessInfoIDNode = oUpdateProcessDurationDoc.SelectSingleNode("descendant::WORKFLOWPROCESSINFO/WORKFLOWPROCESSINFOID");
@@ -600,7 +600,7 @@ namespace Welbeza.ProcessManager
 								CompletedDurationNode = oUpdateProcessDurationDoc.SelectSingleNode("descendant::WORKFLOWPROCESSINFO/COMPLETEDDURATION");
 								if (CompletedDurationNode != null && CompletedDurationNode.InnerText != "")
 								{
-									Duration = CompletedDurationNode.InnerText;
+									ParCompletedDuration = CompletedDurationNode.InnerText;
 								}
 
 								WorkflowProcessElementNode = oUpdateProcessDurationDoc.SelectSingleNode("WORKFLOWPROCESS");
@@ -633,13 +633,13 @@ namespace Welbeza.ProcessManager
 														"<COMPLETEDDURATION>{3}</COMPLETEDDURATION>" + "\r\n" +
 														"</WORKFLOWPROCESSINFO>" + "\r\n" +
 														"</PROCESS_INFORMATION>",
-														ProcessInstanceID, ActivityInfoID, ParTotalDuration.ToString(), Duration);
+														ProcessInstanceID, ActivityInfoID, ParTotalDuration.ToString(), ParCompletedDuration);
 									UpdateProcessNode.InnerXml = actProcessInfoInputXML.ToString();
 									CompletedDuration = 0;
-									ParCompDuration = 0;
-									// Convert.ToUInt64 of a null Duration gives 0, so a parent
+									ParOutDuration = 0;
+									// Convert.ToUInt64 of a null ParCompletedDuration gives 0, so a parent
 									// with no completed duration is treated as 0% done.
-									OutputXML = CalculatePercentDone(UpdateProcessNode, ParTotalDuration, Convert.ToUInt64(Duration), false, out PercentDone, out CompletedDuration, out ParCompDuration);
+									OutputXML = CalculatePercentDone(UpdateProcessNode, ParTotalDuration, Convert.ToUInt64(ParCompletedDuration), false, out PercentDone, out CompletedDuration, out ParOutDuration);
 									// A failure here is recorded but does not stop the subflow
 									// update below. If that update then succeeds, it overwrites
 									// this error with null.
@@ -659,7 +659,7 @@ namespace Welbeza.ProcessManager
 										// another process, the new totals and percent are passed
 										// up to that activity. NullDateTime (year 1) stands for no
 										// date change.
-										OutputXML = UpdateSubFlowActivity(ACTIVITIDNode, Convert.ToUInt64(Duration), ParTotalDuration, PercentDone, NullDateTime);
+										OutputXML = UpdateSubFlowActivity(ACTIVITIDNode, Convert.ToUInt64(ParCompletedDuration), ParTotalDuration, PercentDone, NullDateTime);
 										if (OutputXML != null)
 										{
 											oALError = new ALError(ErrorCodes.ActivityUpdationFailed, "Error while updating SubFlow Activity.", ErrorObjectType.Activity,
