@@ -298,7 +298,7 @@ namespace Welbeza.ProcessManager {
         private string PrepareSOAPOperationXML(XPathNavigator nav_Activity, List<EntityFacetCollection> lstEFObj, out string XML_SOAPOperationXML) {
             string str_erXML = null;
             string str_SequenceNumber = null;
-            string str_AciltiveSequenceNumber = null;
+            string str_MemberSequenceNumber = null;
             string str_OperationName = null;
             string str_Value = null;
             StringBuilder strBld_SOAPOperations = null;
@@ -357,7 +357,7 @@ namespace Welbeza.ProcessManager {
                                 node_PIPActualParameter = node_MessageActutalParameter.SelectSingleNode("ACTUALPARAMETER[ACTUALPARAMETERID='" + objPM.ActualParameterID + "']");
                                 if (node_PIPActualParameter != null) {
                                     str_SequenceNumber = node_PIPActualParameter.SelectSingleNode("SEQUENCENUMBER").InnerText;
-                                    str_AciltiveSequenceNumber = null;
+                                    str_MemberSequenceNumber = null;
                                     // The matched entry is removed from the copy. A later mapping
                                     // with the same ActualParameterID then finds no entry and does
                                     // not rewrite the same template node.
@@ -370,7 +370,7 @@ namespace Welbeza.ProcessManager {
                                         // parameter's number selects the complex node. For
                                         // example, member 2 of parameter 3 fills the child with
                                         // SequenceNumber 2 under the node with SequenceNumber 3.
-                                        str_AciltiveSequenceNumber = node_PIPMember.SelectSingleNode("SEQUENCENUMBER").InnerText;
+                                        str_MemberSequenceNumber = node_PIPMember.SelectSingleNode("SEQUENCENUMBER").InnerText;
                                         node_MemberParent = node_PIPMember.ParentNode;
                                         node_MemberParent.RemoveChild(node_PIPMember);
                                         node_PIPActualParameter = node_MemberParent.ParentNode;
@@ -382,8 +382,8 @@ namespace Welbeza.ProcessManager {
                                 node_PIPActiveSubTask = node_PIP.SelectSingleNode("child::node()[@SequenceNumber = " + str_SequenceNumber + "]");
 
                                 if (node_PIPActiveSubTask != null) {
-                                    if (!string.IsNullOrEmpty(str_AciltiveSequenceNumber)) {
-                                        node_ProcessActiveTask = node_PIPActiveSubTask.SelectSingleNode("child::node()[@SequenceNumber = " + str_AciltiveSequenceNumber + "]");
+                                    if (!string.IsNullOrEmpty(str_MemberSequenceNumber)) {
+                                        node_ProcessActiveTask = node_PIPActiveSubTask.SelectSingleNode("child::node()[@SequenceNumber = " + str_MemberSequenceNumber + "]");
                                         if (node_ProcessActiveTask != null) {
                                             // An empty value removes a non-string node from the
                                             // request. For a STRING the node is kept with its
@@ -401,7 +401,7 @@ namespace Welbeza.ProcessManager {
                                                     node_ProcessActiveTask.ParentNode.RemoveChild(node_ProcessActiveTask);
                                                 }
                                             }
-                                            str_AciltiveSequenceNumber = null;
+                                            str_MemberSequenceNumber = null;
                                             // Stripping the attributes marks the node as handled.
                                             // The cleanup pass below only removes nodes that still
                                             // carry SequenceNumber.
