@@ -246,7 +246,7 @@ namespace Welbeza.ProcessManager
 			string strOperation = null;
 			string strPathOfNode = null;
 			string strActivityResourceXML = null;
-			string strActivityXML = null;
+			string strActivityID = null;
 			string strTransitionXML = null;
 			string strActivityDefID = null;
 
@@ -306,17 +306,17 @@ namespace Welbeza.ProcessManager
 				foreach (XmlNode objCurrentNode in objNodeList_Activities)
 				{
 
-					strActivityXML = null;
+					strActivityID = null;
 					strActivityDefID = null;
 
 					// The activity is looked up again by ID in a second parse of the same XML.
 					// Edits made through that second document leave the source nodes untouched.
 					// objCurrentNode is still read below for its original relations and resources.
 					// An ID containing a single quote would break this XPath literal.
-					strActivityXML = objCurrentNode.SelectSingleNode("ACTIVITYID").InnerText;
+					strActivityID = objCurrentNode.SelectSingleNode("ACTIVITYID").InnerText;
 
 					strPathOfNode = null;
-					strPathOfNode = "PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID/text() = '" + strActivityXML + "']";
+					strPathOfNode = "PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID/text() = '" + strActivityID + "']";
 
 					// If the lookup fails, the activity is skipped entirely. It gets no new ID and
 					// no output, and its transitions are not rewired.
@@ -331,7 +331,7 @@ namespace Welbeza.ProcessManager
 							strActivityDefID = objNode_ActivityInformation.SelectSingleNode("ACTIVITYDEFINITIONID").InnerText;
 							// Keyed by the old activity ID. A duplicate ACTIVITYID in the source
 							// throws here, before the second copy is built.
-							HT_ActDefID.Add(strActivityXML, strActivityDefID);
+							HT_ActDefID.Add(strActivityID, strActivityDefID);
 						}
 
 
@@ -393,7 +393,7 @@ namespace Welbeza.ProcessManager
 						objNode_CurrentActivity.SelectSingleNode(strNameOfCurActivityPrimaryKey).InnerText = ulong_OutID.ToString();
 						// The old-to-new map is what CopyTransitions uses to rewire transitions.
 						// An old ACTIVITYID that occurs twice makes Hashtable.Add throw.
-						HT_OldNewActID.Add(strActivityXML, ulong_OutID.ToString());
+						HT_OldNewActID.Add(strActivityID, ulong_OutID.ToString());
 
 						objNode_FileSystem = objNode_CurrentActivity.SelectSingleNode("FILESYSTEM");
 

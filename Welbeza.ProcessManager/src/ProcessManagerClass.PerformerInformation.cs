@@ -318,7 +318,7 @@ namespace Welbeza.ProcessManager
 			string strException = null;
 
 			string strResourceType = null;
-			string str_ResourceDefID = null;
+			string str_ResourceTypeXML = null;
 
 			DateTime _DateTime;
 
@@ -331,10 +331,10 @@ namespace Welbeza.ProcessManager
 
 			// The RESOURCETYPE hierarchy is fetched once for all performers. If it fails, the
 			// error is returned at once with no task information.
-			strException = this.GetNamedHierarchyByName("RESOURCETYPE", out str_ResourceDefID);
+			strException = this.GetNamedHierarchyByName("RESOURCETYPE", out str_ResourceTypeXML);
 			if (strException == null)
 			{
-				srd_ResourceType = new StringReader(str_ResourceDefID);
+				srd_ResourceType = new StringReader(str_ResourceTypeXML);
 				doc_ResourceType = new XPathDocument(srd_ResourceType);
 				Root_ResourceType = doc_ResourceType.CreateNavigator();
 			}

@@ -37,7 +37,7 @@ namespace Welbeza.ProcessManager
             string sActivityInstanceID, sActivityInstanceXML;
             string Instantiation = null;
             bool ValidateCreateTransition = true;
-            string sInstanceID = null;
+            string sInstanceXML = null;
             string InstanceXML;
             XmlNode sStartDate, xActivityElement, xSequenceNumberElement;
             StringReader rdr_Stream = null;
@@ -174,16 +174,16 @@ namespace Welbeza.ProcessManager
                                 xSequenceNumberElement = xdoc_Process.CreateElement("SEQUENCENUMBER");
                                 xSequenceNumberElement.InnerText = TestActivityObj.SequenceNumber.ToString();
                                 xActivityElement.AppendChild(xSequenceNumberElement);
-                                // sInstanceID holds the whole enriched activity XML here, not an
-                                // ID. CreateActivity receives it by ref and may rewrite it.
-                                sInstanceID = xdoc_Process.OuterXml;
+                                // sInstanceXML holds the whole enriched activity XML here.
+                                // CreateActivity receives it by ref and may rewrite it.
+                                sInstanceXML = xdoc_Process.OuterXml;
                             }
                             else
                             {
                                 xSequenceNumberElement = xdoc_Process.CreateElement("SEQUENCENUMBER");
                                 xSequenceNumberElement.InnerText = TestActivityObj.SequenceNumber.ToString();
                                 xActivityElement.AppendChild(xSequenceNumberElement);
-                                sInstanceID = xdoc_Process.OuterXml;
+                                sInstanceXML = xdoc_Process.OuterXml;
                             }
 
                         }
@@ -193,7 +193,7 @@ namespace Welbeza.ProcessManager
                             // definition and the process start date instead.
                             if (ActivityInstanceNode == null)
                             {
-                                sInstanceID = PrepareActivityInputXML(TestActivityObj.ActivityDefinitionID, TestActivityObj.ProcessStartDate, TestActivityObj.SequenceNumber);
+                                sInstanceXML = PrepareActivityInputXML(TestActivityObj.ActivityDefinitionID, TestActivityObj.ProcessStartDate, TestActivityObj.SequenceNumber);
                             }
                             lock (TestActivityObj)
                             {
@@ -202,11 +202,11 @@ namespace Welbeza.ProcessManager
                             // CreateActivity receives the XML by ref. The ACTIVITYID read below
                             // comes from the XML as CreateActivity leaves it.
                             TransactionReturnXML = CreateActivity(TestActivityObj.PackageDefinitionID, TestActivityObj.ProcessDefinitionID,
-                                TestActivityObj.ActivityDefinitionID, TestActivityObj.ProcessInstanceID, XPDLProcessNavigator, false, ref sInstanceID);
+                                TestActivityObj.ActivityDefinitionID, TestActivityObj.ProcessInstanceID, XPDLProcessNavigator, false, ref sInstanceXML);
 
                             if (TransactionReturnXML == null)
                             {
-                                rdr_Stream = new StringReader(sInstanceID);
+                                rdr_Stream = new StringReader(sInstanceXML);
                                 InstanceDoc = new XPathDocument(rdr_Stream);
                                 nav_Process_Node = InstanceDoc.CreateNavigator();
                                 TestActivityObj.ActivityInstanceID = nav_Process_Node.SelectSingleNode("ACTIVITY/ACTIVITYID").Value;
@@ -221,7 +221,7 @@ namespace Welbeza.ProcessManager
                                     if (strActivityDuration != null)
                                         ActivityDurationTotal += System.Convert.ToInt32(strActivityDuration);
                                 }
-                                TestActivityObj.ActivityInstanceXML = sInstanceID;
+                                TestActivityObj.ActivityInstanceXML = sInstanceXML;
                                 ReplaceActivityIds(ref TestActivityObj);
                             }
                             else
@@ -270,14 +270,14 @@ namespace Welbeza.ProcessManager
                                         xSequenceNumberElement.InnerText = TestActivityObj.SequenceNumber.ToString();
                                         xActivityElement.AppendChild(xSequenceNumberElement);
 
-                                        sInstanceID = xdoc_Process.OuterXml;
+                                        sInstanceXML = xdoc_Process.OuterXml;
                                     }
                                     else
                                     {
                                         xSequenceNumberElement = xdoc_Process.CreateElement("SEQUENCENUMBER");
                                         xSequenceNumberElement.InnerText = TestActivityObj.SequenceNumber.ToString();
                                         xActivityElement.AppendChild(xSequenceNumberElement);
-                                        sInstanceID = xdoc_Process.OuterXml;
+                                        sInstanceXML = xdoc_Process.OuterXml;
                                     }
                                     if (ValidateCreateTransition)
                                     {
@@ -285,18 +285,18 @@ namespace Welbeza.ProcessManager
                                         // current node, so this fallback does not run here.
                                         if (ActivityInstanceNode == null)
                                         {
-                                            sInstanceID = PrepareActivityInputXML(TestActivityObj.ActivityDefinitionID, TestActivityObj.ProcessStartDate, TestActivityObj.SequenceNumber);
+                                            sInstanceXML = PrepareActivityInputXML(TestActivityObj.ActivityDefinitionID, TestActivityObj.ProcessStartDate, TestActivityObj.SequenceNumber);
                                         }
                                         lock (TestActivityObj)
                                         {
                                             TestActivityObj.TestActivitiesToCreate.Add(TestActivityObj.SequenceNumber, TestActivityObj.ActivityDefinitionID);
                                         }
                                         TransactionReturnXML = CreateActivity(TestActivityObj.PackageDefinitionID, TestActivityObj.ProcessDefinitionID,
-                                            TestActivityObj.ActivityDefinitionID, TestActivityObj.ProcessInstanceID, XPDLProcessNavigator, false, ref sInstanceID);
+                                            TestActivityObj.ActivityDefinitionID, TestActivityObj.ProcessInstanceID, XPDLProcessNavigator, false, ref sInstanceXML);
 
                                         if (TransactionReturnXML == null)
                                         {
-                                            rdr_Stream = new StringReader(sInstanceID);
+                                            rdr_Stream = new StringReader(sInstanceXML);
                                             InstanceDoc = new XPathDocument(rdr_Stream);
                                             nav_Process_Node = InstanceDoc.CreateNavigator();
                                             TestActivityObj.ActivityInstanceID = nav_Process_Node.SelectSingleNode("ACTIVITY/ACTIVITYID").Value;
@@ -306,7 +306,7 @@ namespace Welbeza.ProcessManager
                                                 if (strActivityDuration != null)
                                                     ActivityDurationTotal += System.Convert.ToInt32(strActivityDuration);
                                             }
-                                            TestActivityObj.ActivityInstanceXML = sInstanceID;
+                                            TestActivityObj.ActivityInstanceXML = sInstanceXML;
                                             ReplaceActivityIds(ref TestActivityObj);
                                         }
                                         else
@@ -326,18 +326,18 @@ namespace Welbeza.ProcessManager
                             {
                                 if (ActivityInstanceNode == null)
                                 {
-                                    sInstanceID = PrepareActivityInputXML(TestActivityObj.ActivityDefinitionID, TestActivityObj.ProcessStartDate, TestActivityObj.SequenceNumber);
+                                    sInstanceXML = PrepareActivityInputXML(TestActivityObj.ActivityDefinitionID, TestActivityObj.ProcessStartDate, TestActivityObj.SequenceNumber);
                                 }
                                 lock (TestActivityObj)
                                 {
                                     TestActivityObj.TestActivitiesToCreate.Add(TestActivityObj.SequenceNumber, TestActivityObj.ActivityDefinitionID);
                                 }
                                 TransactionReturnXML = CreateActivity(TestActivityObj.PackageDefinitionID, TestActivityObj.ProcessDefinitionID,
-                                    TestActivityObj.ActivityDefinitionID, TestActivityObj.ProcessInstanceID, XPDLProcessNavigator, false, ref sInstanceID);
+                                    TestActivityObj.ActivityDefinitionID, TestActivityObj.ProcessInstanceID, XPDLProcessNavigator, false, ref sInstanceXML);
 
                                 if (TransactionReturnXML == null)
                                 {
-                                    rdr_Stream = new StringReader(sInstanceID);
+                                    rdr_Stream = new StringReader(sInstanceXML);
                                     InstanceDoc = new XPathDocument(rdr_Stream);
                                     nav_Process_Node = InstanceDoc.CreateNavigator();
                                     TestActivityObj.ActivityInstanceID = nav_Process_Node.SelectSingleNode("ACTIVITY/ACTIVITYID").Value;
@@ -347,7 +347,7 @@ namespace Welbeza.ProcessManager
                                         if (strActivityDuration != null)
                                             ActivityDurationTotal += System.Convert.ToInt32(strActivityDuration);
                                     }
-                                    TestActivityObj.ActivityInstanceXML = sInstanceID;
+                                    TestActivityObj.ActivityInstanceXML = sInstanceXML;
                                     ReplaceActivityIds(ref TestActivityObj);
                                 }
                                 else
