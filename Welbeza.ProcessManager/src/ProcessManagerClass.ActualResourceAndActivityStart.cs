@@ -269,7 +269,7 @@ namespace Welbeza.ProcessManager
             string str_WoringProcessID = null;
             string str_ParentActivityID = null;
             string str_ParentActivityProcessID = null;
-            string str_ProvidedStartDate = null;
+            string str_ProcessDuration = null;
             bool b_ProvidedStartDate = false;
 
             // Year 1, January 1 acts as the starting end time handed to the recursive calculation.
@@ -329,7 +329,7 @@ namespace Welbeza.ProcessManager
                 }
 
                 // Call recursive function to calcualte the startend date of all the remaining activities
-                str_ErrStatus = CalculateTimeLine_Ex(str_WoringProcessID, EndTime, ActivityXMLList, true, null, out str_CalculatedTimeLineXML, out str_ProvidedStartDate, out EndTime);
+                str_ErrStatus = CalculateTimeLine_Ex(str_WoringProcessID, EndTime, ActivityXMLList, true, null, out str_CalculatedTimeLineXML, out str_ProcessDuration, out EndTime);
             }
             return str_ErrStatus;
         }

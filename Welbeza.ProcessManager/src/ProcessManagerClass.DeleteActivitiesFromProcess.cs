@@ -44,7 +44,7 @@ namespace Welbeza.ProcessManager
             Hashtable hsh_AddedTransitionIDs = null;
             List<ActivityInfo> lstUpdateActivityInfo = null;
 
-            DateTime dt_NewStartDate, dt_StartDate;
+            DateTime dt_ProcessDueDate, dt_StartDate;
             Welbeza.Services.Engines.ALEngineError oALEngineError = new Welbeza.Services.Engines.ALEngineError();
             string str_Solution = null;
             Welbeza.Framework.OMInterface oOM = null;
@@ -375,7 +375,7 @@ namespace Welbeza.ProcessManager
                                 // here so their dates are recalculated together with the rest.
                                 str_Error = CalculateTimeLine_Ex(str_ProcessID, dt_StartDate, lstUpdateActivityInfo, true, null,
                                                                   out str_None, out str_ProcessDuration,
-                                                                  out dt_NewStartDate);
+                                                                  out dt_ProcessDueDate);
 
                                 if (!String.IsNullOrEmpty(str_Error))
                                 {

@@ -53,7 +53,7 @@ namespace Welbeza.ProcessManager
             
             DAMEngine.Section objWelbeZaSection = null;
             ALEngineError alError = null;
-            string errorCollectionXml = null;
+            string str_SolutionName = null;
             StringDictionary sdErrorInformation = null;
 
             try
@@ -87,7 +87,7 @@ namespace Welbeza.ProcessManager
                 {
                     // Get process definition id for the current process
                     xmlErrors = this.GetProcessInformation(str_ProcessID, out str_PackageDefID, out str_ProcessDefID,
-                                                                                                    out errorCollectionXml);
+                                                                                                    out str_SolutionName);
                 }
                 
                 // Both IDs are needed to read the definition. If either is still empty, nothing is

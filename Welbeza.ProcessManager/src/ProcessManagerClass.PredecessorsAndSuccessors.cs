@@ -244,10 +244,10 @@ namespace Welbeza.ProcessManager
             List<ActivityInfo> activityInformation = null;
             ActivityInfo activityInfo = null;
             string result = null;
-            string predecessorData = null;            
-            string date = null;
+            string timeLineXML = null;            
+            string totalProcessDuration = null;
             DateTime DBMinStartDate;
-            string startActivityID = null;
+            string parentActivityID = null;
             string strWorkFlowPrcesssID = null;
             bool boolFlag = false;
             IDictionaryEnumerator enum_ActivityID = null;
@@ -255,17 +255,17 @@ namespace Welbeza.ProcessManager
             // parameter of the calculation.
             DBMinStartDate = new DateTime(1, 1, 1);
             activityInformation = new List<ActivityInfo>();
-            result = GetParentProcessDetails(ProcessNav, out startActivityID, out strWorkFlowPrcesssID);
+            result = GetParentProcessDetails(ProcessNav, out parentActivityID, out strWorkFlowPrcesssID);
 
-            if (!string.IsNullOrEmpty(startActivityID) && !string.IsNullOrEmpty(strWorkFlowPrcesssID))
+            if (!string.IsNullOrEmpty(parentActivityID) && !string.IsNullOrEmpty(strWorkFlowPrcesssID))
             {                
                 boolFlag = true;
-                activityInfo = new ActivityInfo(startActivityID, "1");
+                activityInfo = new ActivityInfo(parentActivityID, "1");
                 activityInformation.Add(activityInfo);
             }
             else
             {                
-                // No parent start activity was found, so the timeline is calculated for this
+                // No parent activity was found, so the timeline is calculated for this
                 // process by its own ID.
                 strWorkFlowPrcesssID = ProcessNav.SelectSingleNode("WORKFLOWPROCESSID").Value;
             }
@@ -292,7 +292,7 @@ namespace Welbeza.ProcessManager
                 }
             }
             ALCommon.WriteLog(TenantName, "Process Manager", "ProcessManager", SessionID.ToString(), "Process Manager (StartNextActivities):- Before CalculateTimeLineForAutomaticActivity() function.ProcessID:  " + strWorkFlowPrcesssID);
-            result = CalculateTimeLine_Ex(strWorkFlowPrcesssID, DBMinStartDate, activityInformation, true, null, out predecessorData, out date, out DBMinStartDate);
+            result = CalculateTimeLine_Ex(strWorkFlowPrcesssID, DBMinStartDate, activityInformation, true, null, out timeLineXML, out totalProcessDuration, out DBMinStartDate);
             return result;
         }
 

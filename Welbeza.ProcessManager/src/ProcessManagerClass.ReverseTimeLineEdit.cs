@@ -41,11 +41,11 @@ namespace Welbeza.ProcessManager
             string str_CurActivityID = null;
             string str_MinActivityID = null;
             string str_ActUID = null;
-            string str_SubflowUID = null;
+            string str_SubflowUpdatedDateXML = null;
             string str_ActDurationXML = null;
             string ret = null;
             Queue ActQueue = null;
-            double dummy = 0;
+            double d_SubflowDuration = 0;
             //For storing the Start date of each activity.
             Hashtable htVisitedVertices = null;
             // To check if task is end task or start task.
@@ -168,8 +168,8 @@ namespace Welbeza.ProcessManager
                             // A subflow is scheduled by calling this method again on its own
                             // WORKFLOWPROCESS. Its start date becomes this activity's start date,
                             // and its total duration replaces the stored DURATION.
-                            CalculateReverseTimeLine_Edit(xpNav_Subflow.OuterXml, dtDummy, out str_SubflowUID, out dummy, out actStartDate);
-                            str_Duration = dummy.ToString();
+                            CalculateReverseTimeLine_Edit(xpNav_Subflow.OuterXml, dtDummy, out str_SubflowUpdatedDateXML, out d_SubflowDuration, out actStartDate);
+                            str_Duration = d_SubflowDuration.ToString();
                         }
                         else
                         {
@@ -214,11 +214,11 @@ namespace Welbeza.ProcessManager
                             dtDummy.Month,
                             dtDummy.Year);
 
-                        // str_SubflowUID keeps its value from an earlier subflow, so the
+                        // str_SubflowUpdatedDateXML keeps its value from an earlier subflow, so the
                         // xpNav_Subflow check is what limits this to the current activity.
-                        if (str_SubflowUID != null && xpNav_Subflow != null)
+                        if (str_SubflowUpdatedDateXML != null && xpNav_Subflow != null)
                         {
-                            OutputXMLBuilder.Append("<SUBFLOWACTIVITY TYPE='RELATION'>" + str_SubflowUID + "</SUBFLOWACTIVITY>");
+                            OutputXMLBuilder.Append("<SUBFLOWACTIVITY TYPE='RELATION'>" + str_SubflowUpdatedDateXML + "</SUBFLOWACTIVITY>");
                         }
                         OutputXMLBuilder.AppendFormat(@"<ACTIVITY_INFORMATION TYPE='RELATION'><ACTIVITYINFORMATION MODIFIED='TRUE'>
                                                         <ACTIVITYINFORMATIONID>{0}</ACTIVITYINFORMATIONID>
@@ -421,8 +421,8 @@ namespace Welbeza.ProcessManager
             bool bEndVisited = false;
             bool bStartVisited = false;
             bool bIfEnd = false;// Temp variable
-            string str_UID = null;
-            double dummy = 0;
+            string str_SubflowUpdatedDateXML = null;
+            double d_SubflowDuration = 0;
 
             OutputXML = new StringBuilder(100);
             // This pass goes over the whole array, including unused null slots. Those fail the
@@ -454,9 +454,9 @@ namespace Welbeza.ProcessManager
                             }
                             // For a subflow, the recursive result's start date is used as the
                             // start date written for this activity.
-                            CalculateReverseTimeLine_Edit(xpNav_Subflow.OuterXml, dtStartDate, out str_UID, out dummy, out actStartDate);
+                            CalculateReverseTimeLine_Edit(xpNav_Subflow.OuterXml, dtStartDate, out str_SubflowUpdatedDateXML, out d_SubflowDuration, out actStartDate);
                             dtDummy = actStartDate;
-                            str_Duration = dummy.ToString();
+                            str_Duration = d_SubflowDuration.ToString();
                         }
                         else
                         {
@@ -485,9 +485,9 @@ namespace Welbeza.ProcessManager
                                                         </DUEDATE>",
                             dtStartDate.Day.ToString(), dtStartDate.Month.ToString(), dtStartDate.Year.ToString());
 
-                        if (str_UID != null && xpNav_Subflow != null)
+                        if (str_SubflowUpdatedDateXML != null && xpNav_Subflow != null)
                         {
-                            OutputXML.Append("<SUBFLOWACTIVITY TYPE='RELATION'>" + str_UID + "</SUBFLOWACTIVITY>");
+                            OutputXML.Append("<SUBFLOWACTIVITY TYPE='RELATION'>" + str_SubflowUpdatedDateXML + "</SUBFLOWACTIVITY>");
                         }
                         OutputXML.Append("</ACTIVITY>");
                     }

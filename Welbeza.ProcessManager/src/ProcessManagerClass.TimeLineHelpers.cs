@@ -605,8 +605,8 @@ namespace Welbeza.ProcessManager
             XPathNavigator procNav = null;
             XPathNavigator sDateNav = null;
             string subFlowID = null, ActivityID = null;
-            string strConversionErrMsg = null;
-            string strConversionFaultCode = null;
+            string strProcessDuration = null;
+            string strTimeLineXML = null;
             DateTime EndDate;
             ActivityInfo tmpAInfo = null;
             int Year = 0;
@@ -688,7 +688,7 @@ namespace Welbeza.ProcessManager
                         StartDate = new DateTime(Year, Month, Day);
 
                         //Now modify the timeline of ALL processes in the hierarchy
-                        Output = CalculateTimeLine_Ex(ProcessID, StartDate, ListAInfo, true, null, out strConversionFaultCode, out strConversionErrMsg,out EndDate);
+                        Output = CalculateTimeLine_Ex(ProcessID, StartDate, ListAInfo, true, null, out strTimeLineXML, out strProcessDuration,out EndDate);
                         // A non-null result from the timeline calculation is an error. It is
                         // wrapped in an ALError whose serialized form is returned in place of a
                         // timeline.

@@ -353,20 +353,20 @@ namespace Welbeza.ProcessManager
         private string UpdateDependantActivities(XPathNavigator ProcessNav, string str_FilePath, ref List<ActivityTLStatus> ActivityTLStatusTable, ref Hashtable ActivityDueDateTable, ref Hashtable ActivityDurationTable)
         {
 
-            string strProcessID = null;
+            string strPredActivityID = null;
             string strSubProcID = null;
             string strSubProcInfoID = null;
-            string strProcDueDate = null;
+            string strTimeLineXML = null;
             XPathNavigator ActNav = null;
             XPathNavigator tempNav = null;
             XPathNavigator SubProcNav = null;
             XPathNodeIterator ActNIter = null;
             string strSubProcQry = null;
             string strErr = null;
-            string strDay = null;
+            string strDuration = null;
             DateTime NextActivityPDate;
             DateTime ProcStDate;
-            DateTime strProcDate;
+            DateTime ProcDueDate;
             bool Locked = false;
             bool hasPredActivityStatus = false;
             string Islocked = null;
@@ -380,7 +380,7 @@ namespace Welbeza.ProcessManager
             List<string> requeuedActivityIds = new List<string>();
             NextActivityPDate = DateTime.Today;
             ProcStDate = DateTime.Today;
-            strProcDate = DateTime.Today;
+            ProcDueDate = DateTime.Today;
             // Count is re-read on every pass, so successors appended inside the loop are handled
             // in this same call. The list acts as a worklist that walks forward through the
             // transitions.
@@ -402,14 +402,14 @@ namespace Welbeza.ProcessManager
                     if (!Locked)
                     {
                         // Unlocked: the start date comes from the predecessor with the latest due
-                        // date, and strProcessID receives that predecessor's id, not a process id.
-                        GetMaxDueDateFromPredecessors(ProcessNav, ActivityDueDateTable, actStatus.ActivityID, out ProcStDate, out strProcessID);
-                        if (strProcessID != null)
+                        // date, and strPredActivityID receives that predecessor's id.
+                        GetMaxDueDateFromPredecessors(ProcessNav, ActivityDueDateTable, actStatus.ActivityID, out ProcStDate, out strPredActivityID);
+                        if (strPredActivityID != null)
                         {
-                            tempNav = ProcessNav.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID='" + strProcessID + "']");
+                            tempNav = ProcessNav.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID='" + strPredActivityID + "']");
                             // The two-day offset is applied only after an ordinary predecessor.
                             // When GetMaxDueDateFromPredecessors falls back to the activity's own
-                            // start date, strProcessID is null and the date is used unchanged.
+                            // start date, strPredActivityID is null and the date is used unchanged.
                             if (tempNav.SelectSingleNode("STARTACTIVITY").Value.ToUpper() == "FALSE" && tempNav.SelectSingleNode("ENDACTIVITY").Value.ToUpper() == "FALSE")
                             {
                                 // The gap is given in minutes because GetDueDate takes a duration
@@ -436,7 +436,7 @@ namespace Welbeza.ProcessManager
                         strSubProcID = SubProcNav.SelectSingleNode("WORKFLOWPROCESSID").Value;
                         // The subprocess is scheduled recursively from this activity's start date.
                         // Its due date and day total become this activity's due date and duration.
-                        CalculateTimeLine_Ex(strSubProcID, ProcStDate, null, false, str_FilePath, out strProcDueDate, out strDay, out strProcDate);
+                        CalculateTimeLine_Ex(strSubProcID, ProcStDate, null, false, str_FilePath, out strTimeLineXML, out strDuration, out ProcDueDate);
                         if (strErr == null)
                         {
 
@@ -447,7 +447,7 @@ namespace Welbeza.ProcessManager
                             {
                                 strSubProcInfoID = SubProcNav.SelectSingleNode("ACTIVITYINFORMATIONID").Value;
                             }
-                            strErr=UpdateActivityForTimeLine(actStatus.ActivityID, ProcStDate, strProcDate, strSubProcInfoID, strDay, null, false, ActNav.SelectSingleNode("STATUS").Value);
+                            strErr=UpdateActivityForTimeLine(actStatus.ActivityID, ProcStDate, ProcDueDate, strSubProcInfoID, strDuration, null, false, ActNav.SelectSingleNode("STATUS").Value);
                             if (strErr != null)
                                 return strErr;
 
@@ -455,9 +455,9 @@ namespace Welbeza.ProcessManager
                             // missing from them keeps no record, and later lookups of it as a
                             // predecessor throw.
                             if (ActivityDurationTable.ContainsKey(actStatus.ActivityID))
-                                ActivityDurationTable[actStatus.ActivityID] = strDay;
+                                ActivityDurationTable[actStatus.ActivityID] = strDuration;
                             if (ActivityDueDateTable.ContainsKey(actStatus.ActivityID))
-                                ActivityDueDateTable[actStatus.ActivityID] = strProcDate;
+                                ActivityDueDateTable[actStatus.ActivityID] = ProcDueDate;
                             actStatus.Status = TimeLineStatus.YES;
                         }
                     }
@@ -486,13 +486,13 @@ namespace Welbeza.ProcessManager
                             {
                                 strSubProcInfoID = SubProcNav.SelectSingleNode("ACTIVITYINFORMATIONID").Value;
                             }
-                            strDay = ActivityDurationTable.ContainsKey(actStatus.ActivityID) ? Convert.ToString(ActivityDurationTable[actStatus.ActivityID]) : ActNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value;
-                            GetDueDate(ProcStDate, strDay, out strProcDate);
-                            strErr = UpdateActivityForTimeLine(actStatus.ActivityID, ProcStDate, strProcDate, strSubProcInfoID, strDay, null, false, ActNav.SelectSingleNode("STATUS").Value);
+                            strDuration = ActivityDurationTable.ContainsKey(actStatus.ActivityID) ? Convert.ToString(ActivityDurationTable[actStatus.ActivityID]) : ActNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value;
+                            GetDueDate(ProcStDate, strDuration, out ProcDueDate);
+                            strErr = UpdateActivityForTimeLine(actStatus.ActivityID, ProcStDate, ProcDueDate, strSubProcInfoID, strDuration, null, false, ActNav.SelectSingleNode("STATUS").Value);
                             if (strErr != null)
                                 return strErr;
                             if (ActivityDueDateTable.ContainsKey(actStatus.ActivityID))
-                                ActivityDueDateTable[actStatus.ActivityID] = strProcDate;
+                                ActivityDueDateTable[actStatus.ActivityID] = ProcDueDate;
                             actStatus.Status = TimeLineStatus.YES;
                         }
                     }

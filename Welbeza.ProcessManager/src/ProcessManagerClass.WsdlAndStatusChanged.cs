@@ -618,8 +618,8 @@ namespace Welbeza.ProcessManager
 			string retVal = null;
 			DateTime startDate;
 			DateTime endDate;
-			string sDate = null;
-			string eDate = null;
+			string processDuration = null;
+			string timeLineXml = null;
 			ALError objectManagerError = null;
 			StringBuilder objBuildError = null;
 			try
@@ -643,7 +643,7 @@ namespace Welbeza.ProcessManager
 				// With no process ID the timeline is skipped and null is returned, the same as
 				// success.
 				if (processID != null)
-					retVal = CalculateTimeLine_Ex(processID, startDate, actInfList,true,null, out eDate, out sDate, out endDate);
+					retVal = CalculateTimeLine_Ex(processID, startDate, actInfList,true,null, out timeLineXml, out processDuration, out endDate);
 				#endregion 
 				return retVal;
 			}
