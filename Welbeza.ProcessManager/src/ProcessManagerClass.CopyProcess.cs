@@ -24,7 +24,7 @@ namespace Welbeza.ProcessManager
             string prXml = null;
             Welbeza.Services.Engines.ALEngineError AlEngineError = null;
             ALError clsALError = null;
-            string strNewProcessID = null;
+            string strNewProcessXML = null;
             XmlDocument xmldoc = null;
             XmlNode xmlNode = null;
             XmlNode xmlNoderel1 = null;
@@ -40,7 +40,7 @@ namespace Welbeza.ProcessManager
             string strWorkFlowProcessInfoID = null;
             string prInfoUpd = "";
             string strRelevantDataFields = null;
-            System.Collections.Hashtable PrInfoRelNodeEnumer = null;
+            System.Collections.Hashtable HT_ActDefID = null;
             string OpErrorXml = null;
             string strCopyAttachmentInput = null;
             System.Text.StringBuilder sbError = null;
@@ -80,16 +80,16 @@ namespace Welbeza.ProcessManager
 
                     if (string.IsNullOrEmpty(OpErrorXml) && !String.IsNullOrEmpty(prXml))
                     {
-                        // strNewProcessID receives the new process as XML, not a bare ID. It is
+                        // strNewProcessXML receives the new process as XML. It is
                         // loaded as a document further down.
-                        OpErrorXml = CopyProcessAndRelatedFacets_OneLevel(prXml, AssociationXML, InputXML, CopyAttachments, out strNewProcessID);
+                        OpErrorXml = CopyProcessAndRelatedFacets_OneLevel(prXml, AssociationXML, InputXML, CopyAttachments, out strNewProcessXML);
 
-                        if (string.IsNullOrEmpty(OpErrorXml) && !String.IsNullOrEmpty(strNewProcessID))
+                        if (string.IsNullOrEmpty(OpErrorXml) && !String.IsNullOrEmpty(strNewProcessXML))
                         {
                             // Activities and transitions are copied separately. Their relation XML
-                            // comes back in strNewPrRel, and the map of process-information
-                            // relation nodes comes back in PrInfoRelNodeEnumer.
-                            OpErrorXml = CopyProcessActivitiesAndTransitions(prXml, AssociationXML, InputXML, CopyAttachments, out strNewPrRel, out PrInfoRelNodeEnumer);
+                            // comes back in strNewPrRel, and the map of activity IDs to activity
+                            // definition IDs comes back in HT_ActDefID.
+                            OpErrorXml = CopyProcessActivitiesAndTransitions(prXml, AssociationXML, InputXML, CopyAttachments, out strNewPrRel, out HT_ActDefID);
 
                             // Only an error with no relation XML counts as a failure here. An
                             // error that still returns relation XML falls through to the linking
@@ -105,7 +105,7 @@ namespace Welbeza.ProcessManager
                             {
                                 #region strNewPrRel update
                                 xmldoc = new XmlDocument();
-                                xmldoc.LoadXml(strNewProcessID);
+                                xmldoc.LoadXml(strNewProcessXML);
                                 xmlNode = xmldoc.SelectSingleNode("WORKFLOWPROCESS");
 
                                 sbError = new System.Text.StringBuilder(1000);
@@ -180,7 +180,7 @@ namespace Welbeza.ProcessManager
                                     NewProcessID = xmlNoderel1.SelectSingleNode("WORKFLOWPROCESSID").InnerText;
                                     strWorkFlowProcessInfoID = xmlNoderel1.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/WORKFLOWPROCESSINFOID").InnerText;
                                     string ProcessDefID = xmlNoderel1.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/PROCESSDEFINITIONID").InnerText;
-                                    PrInfoRelNodeEnumer.GetEnumerator();
+                                    HT_ActDefID.GetEnumerator();
                                     XmlNode objRDFNode = xmlNoderel1.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/RELEVANTDATAFIELDS");
 
                                     // Relevant data fields are rewritten in a second update

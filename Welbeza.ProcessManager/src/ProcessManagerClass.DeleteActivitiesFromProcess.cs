@@ -27,7 +27,7 @@ namespace Welbeza.ProcessManager
             string str_Inputxml = null;
             string str_PredecessorActivitiesXML = null;
             string str_SuccessorActivitiesXML = null;
-            string str_ActivityID = null;
+            string str_UpdatedActivitiesXML = null;
             string str_ProcessDuration = null;
             string str_WorkflowProcessInfoID = null;
             string str_ActivityDuration = null;
@@ -46,7 +46,7 @@ namespace Welbeza.ProcessManager
 
             DateTime dt_ProcessDueDate, dt_StartDate;
             Welbeza.Services.Engines.ALEngineError oALEngineError = new Welbeza.Services.Engines.ALEngineError();
-            string str_Solution = null;
+            string str_ProcessXML = null;
             Welbeza.Framework.OMInterface oOM = null;
 
             StringBuilder oStrBuild_Delete = null;
@@ -129,15 +129,15 @@ namespace Welbeza.ProcessManager
                     // paths.
                     str_Error = GetProcess(Convert.ToUInt64(str_ProcessID),
                         oStrBuild_RowAssociation.ToString(), oStrBuild_BulkRowAssociation.ToString(),
-                        out str_Solution);
+                        out str_ProcessXML);
 
-                    // An empty solution is handled like an error and falls through to the
+                    // An empty process XML is handled like an error and falls through to the
                     // PROCESS_MODIFICATION_FAILED branch.
-                    if (String.IsNullOrEmpty(str_Error) && !String.IsNullOrEmpty(str_Solution))
+                    if (String.IsNullOrEmpty(str_Error) && !String.IsNullOrEmpty(str_ProcessXML))
                     {
                         ALCommon.WriteLog(TenantName, "Process Manager", "ProcessManager", SessionID.ToString(),
                         "Process Manager (DeleteActivitiesFromProcess):- After GetProcess() function.");
-                        xpath_doc = new XPathDocument(new StringReader(str_Solution));
+                        xpath_doc = new XPathDocument(new StringReader(str_ProcessXML));
                         xpath_nav_node = xpath_doc.CreateNavigator().SelectSingleNode("WORKFLOWPROCESS");
 
                         str_ProcessDuration = xpath_nav_node.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/DURATION").Value;
@@ -268,14 +268,14 @@ namespace Welbeza.ProcessManager
                         }
 
                         //Update Sequence Number
-                        GetUpdatedSequenceNumber(arr_DeleteActivityIDs, xpath_nav_AllActivities, out str_ActivityID);
+                        GetUpdatedSequenceNumber(arr_DeleteActivityIDs, xpath_nav_AllActivities, out str_UpdatedActivitiesXML);
                         // Remaining activities are renumbered from the full list of removed IDs.
                         // When no activity needs a new number, no PROCESS_ACTIVITY update element
                         // is written.
-                        if (!String.IsNullOrEmpty(str_ActivityID))
+                        if (!String.IsNullOrEmpty(str_UpdatedActivitiesXML))
                         {
                             oStrBuild_Delete.Append(String.Format("<PROCESS_ACTIVITY TYPE='RELATION'>" +
-                                "{0}</PROCESS_ACTIVITY>", str_ActivityID));
+                                "{0}</PROCESS_ACTIVITY>", str_UpdatedActivitiesXML));
                         }
 
                         // put workflowprocess end tag

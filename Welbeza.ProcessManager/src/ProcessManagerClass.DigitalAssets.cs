@@ -122,7 +122,7 @@ namespace Welbeza.ProcessManager
 		/// </summary>
 		private string GetProcessData(string str_ProcessID, string str_PackageDefID, string str_ProcessDefID, string str_ProcessDefinitionXml, out string str_ProcessDataXml)
 		{
-			string errorXML = null;
+			string associatedFacetsXML = null;
 			StringBuilder sbFacets = null;
 			StringBuilder sbInpXml = null;
 			string outputXML = null;
@@ -134,15 +134,15 @@ namespace Welbeza.ProcessManager
 			// Get the information for all associated facets
 			outputXML = this.GetAssociatedAdditionalFacets(str_PackageDefID,
 				str_ProcessDefID, str_ProcessDefinitionXml,
-				false, out errorXML);
-			// The facet list comes back through the out argument, which is stored in errorXML
+				false, out associatedFacetsXML);
+			// The facet list comes back through the out argument, which is stored in associatedFacetsXML
 			// here. When that list is non-empty it becomes the body of ASSOCIATION. For example
 			// "<X Type='RELATION' GetAllFacets='TRUE' />" becomes "<ASSOCIATION><X Type='RELATION'
 			// GetAllFacets='TRUE' /></ASSOCIATION>". When it is empty, the association asks for
 			// all facets instead.
-			if (!string.IsNullOrEmpty(errorXML))
+			if (!string.IsNullOrEmpty(associatedFacetsXML))
 			{
-				sbFacets.Append("<ASSOCIATION>" + errorXML);
+				sbFacets.Append("<ASSOCIATION>" + associatedFacetsXML);
 			}
 			else
 			{

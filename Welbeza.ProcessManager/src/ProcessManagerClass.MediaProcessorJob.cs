@@ -41,7 +41,7 @@ namespace Welbeza.ProcessManager
             string sectionToBeEvaluated = null;
             ulong finalSectionID = 0;
             string strOutput = null;
-            string strSectionName = null;
+            string strProcessDataXml = null;
 
             XPathDocument xpathDoc = null;
             XPathNodeIterator xpathIterator = null;
@@ -164,15 +164,15 @@ namespace Welbeza.ProcessManager
 
                                         // Get process data
                                         xmlErrors = this.GetProcessData(str_ProcessID, str_PackageDefID, str_ProcessDefID,
-                                                                        sectionToBeEvaluated, out strSectionName);
+                                                                        sectionToBeEvaluated, out strProcessDataXml);
 
                                         // If process data comes back empty without an error,
                                         // nothing further is done and the fixed path remains the
                                         // final one.
-                                        if (string.IsNullOrEmpty(xmlErrors) && !string.IsNullOrEmpty(strSectionName))
+                                        if (string.IsNullOrEmpty(xmlErrors) && !string.IsNullOrEmpty(strProcessDataXml))
                                         {
                                             // Form a section name for process using process data.
-                                            finalXPathDocument = new XPathDocument(new StringReader(strSectionName));
+                                            finalXPathDocument = new XPathDocument(new StringReader(strProcessDataXml));
                                             // NAVIGATIONPATH expressions are evaluated relative to
                                             // this WORKFLOWPROCESS node of the process data.
                                             finalNavigator = finalXPathDocument.CreateNavigator().SelectSingleNode("WORKFLOWPROCESS");

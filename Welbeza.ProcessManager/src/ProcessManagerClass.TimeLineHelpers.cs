@@ -597,7 +597,7 @@ namespace Welbeza.ProcessManager
             string Output = null;
             ALError myError = null;
             string errString = null;
-            string errCode = null;
+            string strProcessXML = null;
             StringReader sr = null;
             XPathDocument xPathDoc = null;
             XPathNavigator xPathNav = null;
@@ -636,14 +636,14 @@ namespace Welbeza.ProcessManager
 
             // ProcessID must parse as an unsigned 64-bit number, otherwise Convert throws before
             // any lookup.
-            Output = GetProcess(Convert.ToUInt64(ProcessID), sbGetProcess.ToString(), sbGetProcessOutputStructure.ToString(), out errCode);
+            Output = GetProcess(Convert.ToUInt64(ProcessID), sbGetProcess.ToString(), sbGetProcessOutputStructure.ToString(), out strProcessXML);
             
             // A null return from GetProcess is the success path here, and the process XML is then
-            // read from the errCode out value. A non-null return is handled as the error branch
+            // read from the strProcessXML out value. A non-null return is handled as the error branch
             // below.
             if (Output == null)
             {
-                sr = new StringReader(errCode);
+                sr = new StringReader(strProcessXML);
                 xPathDoc = new XPathDocument(sr);
                 xPathNav = xPathDoc.CreateNavigator();
                 XPathNavigator tmpXpNav = null;
