@@ -35,7 +35,7 @@ namespace Welbeza.ProcessManager
             XPathNavigator temp_nav;
             string str_TopicID;
             StringDictionary objParams;
-            bool IsImageType = false;
+            bool PostAdded = false;
             try
             {
                 if (!isMultiFile)
@@ -65,7 +65,7 @@ namespace Welbeza.ProcessManager
                     // A null or empty result means the consolidated file now exists at
                     // tempStr_ConsolodatedFilePath. That path may have been changed to .pdf by the
                     // call.
-                    result = GetMediaConsolidatedDocument(str_TopicID, xpNav_File, MediaType, ref tempStr_ConsolodatedFilePath, ref IsImageType);
+                    result = GetMediaConsolidatedDocument(str_TopicID, xpNav_File, MediaType, ref tempStr_ConsolodatedFilePath, ref PostAdded);
 
                     if (string.IsNullOrEmpty(result))
                     {
@@ -76,7 +76,7 @@ namespace Welbeza.ProcessManager
 
                         if (!string.IsNullOrEmpty(MediaType) && MediaType.ToUpper() == "IMAGE")
                         {
-                            if (IsImageType)
+                            if (PostAdded)
                                 str_SolutionName = str_SolutionName.Substring(0, str_SolutionName.LastIndexOf(".")) + ".pdf";
                         }
 

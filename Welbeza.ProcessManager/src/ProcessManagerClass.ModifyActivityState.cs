@@ -34,8 +34,8 @@ namespace Welbeza.ProcessManager
 			long llStartActivityDuration = 0;
 			long llEndActivityDuration = 0;
 			string sActivityInformationID = null;
-			string sProcessDefID = null;
-			string sActivityDefID = null;
+			string sSubFlowProcessID = null;
+			string sSubFlowProcessStatus = null;
 			OMInterface objOMInterface=null;
 			StringBuilder sbGetHierachialData = null;
 			StringReader objStringReader = null;
@@ -405,7 +405,7 @@ namespace Welbeza.ProcessManager
 					objOutputNavigator = objXPathDocument.CreateNavigator();
 					XPathNavigator objActivityNav = objOutputNavigator.SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY");
 					// When the activity is a subflow, no duration or percent done is written here.
-					bBeginActivityFound = CheckWhetherSubflowActivity(objActivityNav,out sProcessDefID,out sActivityDefID);
+					bBeginActivityFound = CheckWhetherSubflowActivity(objActivityNav,out sSubFlowProcessID,out sSubFlowProcessStatus);
 					if (!bBeginActivityFound)
 					{
 						objActInfoIDNavigator = objActivityNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION");
@@ -515,7 +515,7 @@ namespace Welbeza.ProcessManager
 					objXPathDocument = new XPathDocument(objStringReader);
 					objOutputNavigator = objXPathDocument.CreateNavigator();
 					XPathNavigator objActivityNav = objOutputNavigator.SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY");
-					bBeginActivityFound = CheckWhetherSubflowActivity(objActivityNav,out sProcessDefID,out sActivityDefID);
+					bBeginActivityFound = CheckWhetherSubflowActivity(objActivityNav,out sSubFlowProcessID,out sSubFlowProcessStatus);
 					// For a non-subflow activity, the completion values go into the same update as
 					// the status and dates.
 					if (!bBeginActivityFound)

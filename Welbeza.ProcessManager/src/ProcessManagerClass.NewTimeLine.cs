@@ -44,8 +44,8 @@ namespace Welbeza.ProcessManager
             string s_ActivityID = null;
             string s_StartActivityID = null;
             string s_ToActivityID = null;
-            string s_TotalSubProcessDuration = null;
-            string s_TotalProcessDuration = null;
+            string s_PredecessorList = null;
+            string s_PredecessorActivityID = null;
             string s_ProcessStatus = null;
             string[] arr_Predecessors = null;
             List<Activity> GenericList_Activities = null;
@@ -349,10 +349,10 @@ namespace Welbeza.ProcessManager
                                                 {
                                                     // For other activities this returns the predecessor
                                                     // IDs separated by semicolons (in
-                                                    // s_TotalSubProcessDuration) and the ID of the
+                                                    // s_PredecessorList) and the ID of the
                                                     // predecessor with the latest due date (in
-                                                    // s_TotalProcessDuration), despite the names.
-                                                    GetPredecessorsAndActivityIDOfMaxDueDate(GenericList_Activities, s_ActivityID, XNav_Process, out s_TotalSubProcessDuration, out s_TotalProcessDuration);
+                                                    // s_PredecessorActivityID).
+                                                    GetPredecessorsAndActivityIDOfMaxDueDate(GenericList_Activities, s_ActivityID, XNav_Process, out s_PredecessorList, out s_PredecessorActivityID);
 
 
                                                     // The activity is dated now only if every listed
@@ -360,9 +360,9 @@ namespace Welbeza.ProcessManager
                                                     // it is queued in activityDependantList and dated
                                                     // afterwards by UpdateDependantActivities. An empty
                                                     // list also defers it.
-                                                    if (s_TotalSubProcessDuration != null && s_TotalSubProcessDuration != "")
+                                                    if (s_PredecessorList != null && s_PredecessorList != "")
                                                     {
-                                                        arr_Predecessors = s_TotalSubProcessDuration.Split(';');
+                                                        arr_Predecessors = s_PredecessorList.Split(';');
                                                         bIsPredecessor_Completed = true;
                                                         for (int iCount = 0; iCount < arr_Predecessors.Length; iCount++)
                                                         {
@@ -380,12 +380,12 @@ namespace Welbeza.ProcessManager
                                                 }
                                                 else
                                                 {
-                                                    s_TotalProcessDuration = s_StartActivityID;
+                                                    s_PredecessorActivityID = s_StartActivityID;
                                                 }
 
                                                 if (bIsPredecessor_Completed)
                                                 {
-                                                    ActivityFilter filter = new ActivityFilter(s_TotalProcessDuration);
+                                                    ActivityFilter filter = new ActivityFilter(s_PredecessorActivityID);
                                                     Predicate<Activity> boundedDelegate = null;
                                                     boundedDelegate = new Predicate<Activity>(filter.FilterByActivityID);
                                                     activity = GenericList_Activities.Find(boundedDelegate);
@@ -517,13 +517,13 @@ namespace Welbeza.ProcessManager
                                                     }
                                                     else
                                                     {
-                                                        activityDependancy = new ActivityDependancy(s_ActivityID, s_TotalProcessDuration, s_OccursInProcessInstanceIDLocal, s_ActivityInformationID, nv_ActivityStatus.Value);
+                                                        activityDependancy = new ActivityDependancy(s_ActivityID, s_PredecessorActivityID, s_OccursInProcessInstanceIDLocal, s_ActivityInformationID, nv_ActivityStatus.Value);
                                                         activityDependantList.Enqueue(activityDependancy);
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    activityDependancy = new ActivityDependancy(s_ActivityID, s_TotalProcessDuration, s_OccursInProcessInstanceIDLocal, s_ActivityInformationID, nv_ActivityStatus.Value);
+                                                    activityDependancy = new ActivityDependancy(s_ActivityID, s_PredecessorActivityID, s_OccursInProcessInstanceIDLocal, s_ActivityInformationID, nv_ActivityStatus.Value);
                                                     activityDependantList.Enqueue(activityDependancy);
                                                 }
                                             }

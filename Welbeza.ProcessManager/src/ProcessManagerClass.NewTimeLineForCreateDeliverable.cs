@@ -54,7 +54,7 @@ namespace Welbeza.ProcessManager
             string actState = null;
             string depActState = null;
             string endActivity = null;
-            string maxDepId = null;
+            string predecessorIdList = null;
             string transId = null;
             string processState = null;
             string maxDueDateActID = null;
@@ -329,16 +329,16 @@ namespace Welbeza.ProcessManager
                                             if (!isStartSuccessor)
                                             {
                                                 //GetPredecessorsAndActivityIDOfMaxDueDate querys xpath and finds is any predecessors avaialble in the process
-                                                GetPredecessorsAndActivityIDOfMaxDueDate(lstAct, activityId, ProcessNav, out maxDepId, out maxDueDateActID);
+                                                GetPredecessorsAndActivityIDOfMaxDueDate(lstAct, activityId, ProcessNav, out predecessorIdList, out maxDueDateActID);
 
-                                                // maxDepId is a ";"-separated list of predecessor
+                                                // predecessorIdList is a ";"-separated list of predecessor
                                                 // IDs; empty parts are ignored. Every predecessor
                                                 // must already be in ht. A missing one, or no list
                                                 // at all, defers this activity.
-                                                if (maxDepId != null && maxDepId != "")
+                                                if (predecessorIdList != null && predecessorIdList != "")
                                                 {
                                                     //Check whether all dependancies of current activity are submitted
-                                                    aryDepId = maxDepId.Split(';');
+                                                    aryDepId = predecessorIdList.Split(';');
                                                     availDepStatus = true;
 
                                                     for (int i = 0; i < aryDepId.Length; i++)

@@ -39,7 +39,7 @@ namespace Welbeza.ProcessManager
             IDictionaryEnumerator enumAutoActivities = null;
             DateTime selectedStartDate;
             bool blnCustomChecksSucceeded = true;
-            string sProfiles = "";
+            string sSolutionName = "";
             Welbeza.Services.Engines.ALEngineError activityManagementClassException;
             StringDictionary activityManagementClassExceptionArguments;
             string str_startMode = "";
@@ -61,9 +61,9 @@ namespace Welbeza.ProcessManager
                     while (nodeIter_TargetTransitions.MoveNext())
                     {
                         nav_TRFROMACT = nodeIter_TargetTransitions.Current;
-                        // sProfiles is reset for every transition, so the check after the loop
+                        // sSolutionName is reset for every transition, so the check after the loop
                         // sees only the value left by the last transition processed.
-                        sProfiles = string.Empty;
+                        sSolutionName = string.Empty;
                         // This throws if a transition has no TOACTIVITY ACTIVITYID, because
                         // SelectSingleNode then returns null.
                         str_TOActivityID = nav_TRFROMACT.SelectSingleNode("TOACTIVITY/ACTIVITY/ACTIVITYID").Value;
@@ -112,15 +112,15 @@ namespace Welbeza.ProcessManager
                                             if (blnSubflowExists == true)
                                             {
                                                 // AUTOMANUAL successors bypass the solution-specific
-                                                // checks. For them sProfiles stays empty and the
+                                                // checks. For them sSolutionName stays empty and the
                                                 // AUTOMANUAL branch below queues them instead.
                                                 if (str_startMode.ToUpper() != "AUTOMANUAL")
                                                 {
                                                     // Any non-null result here aborts the whole method,
                                                     // including successors not yet visited. The call may
                                                     // also clear blnCustomChecksSucceeded or set
-                                                    // sProfiles, which decides the branch below.
-                                                    str_Return = CheckSolutionSpecificConditions(Root_InputProcessDoc, str_TOActivityID, str_activityStatus, ref blnCustomChecksSucceeded, ref sProfiles);
+                                                    // sSolutionName, which decides the branch below.
+                                                    str_Return = CheckSolutionSpecificConditions(Root_InputProcessDoc, str_TOActivityID, str_activityStatus, ref blnCustomChecksSucceeded, ref sSolutionName);
                                                     if (str_Return != null)
                                                         return str_Return;
                                                 }
@@ -128,7 +128,7 @@ namespace Welbeza.ProcessManager
                                                 // A successor is only queued when the solution
                                                 // checks passed and returned a profile other than
                                                 // "MARKETING WORKBENCH".
-                                                if (blnCustomChecksSucceeded && !string.IsNullOrEmpty(sProfiles) && sProfiles != "MARKETING WORKBENCH")
+                                                if (blnCustomChecksSucceeded && !string.IsNullOrEmpty(sSolutionName) && sSolutionName != "MARKETING WORKBENCH")
                                                 {
                                                     //Start Date To Re-cal? If yes store its Id and startdate
                                                     XPathNavigator tempStartDate = nav_TARGETPROCESS.SelectSingleNode("STARTDATE");
@@ -214,7 +214,7 @@ namespace Welbeza.ProcessManager
 
                     // Dates and states are only touched when the last seen profile is not
                     // "MARKETING WORKBENCH", or when at least one successor was queued.
-                    if (sProfiles != "MARKETING WORKBENCH" || hashAutoActivities.Count > 0)
+                    if (sSolutionName != "MARKETING WORKBENCH" || hashAutoActivities.Count > 0)
                     {
                         if (blnStartDateRecalRequired)
                         {
@@ -361,7 +361,7 @@ namespace Welbeza.ProcessManager
                             }
                         }
 
-                    }// its end of sProfiles != "MARKETING WORKBENCH".....
+                    }// its end of sSolutionName != "MARKETING WORKBENCH".....
                 }
             }
    
