@@ -34,13 +34,13 @@ namespace Welbeza.ProcessManager
             string NVXMLString_Process = null;
             string str_Connection = null;
             string strErrorXML = null;
-            string strProcessInProgress = null;
+            string strProcessStatus = null;
             StringReader SR = null;
-            String s_OccursInProcessInstanceID = null;
-            String s_OccursInProcessInstanceIDLocal = null;
-            String s_OccursInWorkFlowProcessInfoID = null;
-            String s_MainEndActivityDuration = null;
-            String s_ActivityInformationID = null;
+            String s_StartSuccessorIDs = null;
+            String s_ActivityInfoID = null;
+            String s_WorkFlowProcessInfoID = null;
+            String s_IsEndActivity = null;
+            String s_ActivityDuration = null;
             string s_ActivityID = null;
             string s_StartActivityID = null;
             string s_ToActivityID = null;
@@ -54,7 +54,7 @@ namespace Welbeza.ProcessManager
             Activity NewActivity = null;
             Queue QueueList = null;
             Hashtable htProcessedActivities = null;
-            bool bIsEndActivity = false;
+            bool bIsStartSuccessor = false;
             bool bIsPredecessor_Completed = true;
             bool bIsSubProcess = false;
             bool bModified = false;
@@ -132,8 +132,8 @@ namespace Welbeza.ProcessManager
                     if (s_ProcessStatus.ToUpper() != "COMPLETED" &&
                         s_ProcessStatus.ToUpper() != "CANCELLED")
                     {
-                        strProcessInProgress = XNav_Process.SelectSingleNode(@"STATUS").Value;
-                        s_OccursInWorkFlowProcessInfoID = XNav_Process.SelectSingleNode(@"PROCESS_INFORMATION/WORKFLOWPROCESSINFO/WORKFLOWPROCESSINFOID").Value;
+                        strProcessStatus = XNav_Process.SelectSingleNode(@"STATUS").Value;
+                        s_WorkFlowProcessInfoID = XNav_Process.SelectSingleNode(@"PROCESS_INFORMATION/WORKFLOWPROCESSINFO/WORKFLOWPROCESSINFOID").Value;
                         bStartDateLocked = XNav_Process.SelectSingleNode(@"PROCESS_INFORMATION/WORKFLOWPROCESSINFO/STARTDATELOCKED").Value == "0" ? false : true;
                         nv_ProcessActivity = XNav_Process.SelectSingleNode(@"PROCESS_ACTIVITY");
                         iProcessDueDate_year = Convert.ToInt32(XNav_Process.SelectSingleNode(@"STARTDATE/YEAR").Value);
@@ -194,13 +194,13 @@ namespace Welbeza.ProcessManager
 
                             enddate = StartDate1;
 
-                            s_OccursInProcessInstanceIDLocal = nv_Activity.SelectSingleNode(@"ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").Value;
-                            s_ActivityInformationID = nv_Activity.SelectSingleNode(@"ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value;
+                            s_ActivityInfoID = nv_Activity.SelectSingleNode(@"ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").Value;
+                            s_ActivityDuration = nv_Activity.SelectSingleNode(@"ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value;
                             bIsStartDateLockedAL = nv_Activity.SelectSingleNode(@"ACTIVITY_INFORMATION/ACTIVITYINFORMATION/STARTDATELOCKED").Value == "0" ? false : true;
 
                             // Setting the start activity's duration to zero makes its due date
                             // equal its start date, so successors are anchored on the start date.
-                            s_ActivityInformationID = "0"; //This is done to support the new recalculate logic where date should not be based on activity information but based on start date.
+                            s_ActivityDuration = "0"; //This is done to support the new recalculate logic where date should not be based on activity information but based on start date.
                             // The start activity is marked for saving only while it is New or
                             // Draft and its start date is not locked.
                             if (nv_ActivityStatus.Value.ToUpper() == "NEW" || nv_ActivityStatus.Value.ToUpper() == "DRAFT")
@@ -229,7 +229,7 @@ namespace Welbeza.ProcessManager
                                 }
                             }
 
-                            activity = new Activity(s_ActivityID, StartDate1, enddate, CompletionDate, s_OccursInProcessInstanceIDLocal, s_ActivityInformationID, nv_ActivityStatus.Value);
+                            activity = new Activity(s_ActivityID, StartDate1, enddate, CompletionDate, s_ActivityInfoID, s_ActivityDuration, nv_ActivityStatus.Value);
                             activity.Modified = bModified;
                             GenericList_Activities.Add(activity);
 
@@ -258,7 +258,7 @@ namespace Welbeza.ProcessManager
 
                                     stringBuilderLogParameters.Append(";");
 
-                                    s_OccursInProcessInstanceID = stringBuilderLogParameters.ToString();
+                                    s_StartSuccessorIDs = stringBuilderLogParameters.ToString();
 
                                     if (QueueList.Count > 0)
                                     {
@@ -313,17 +313,17 @@ namespace Welbeza.ProcessManager
                                                 }
 
 
-                                                s_OccursInProcessInstanceIDLocal = nv_Activity.SelectSingleNode(@"ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").Value;
-                                                s_MainEndActivityDuration = nv_Activity.SelectSingleNode(@"ENDACTIVITY").Value;
-                                                s_ActivityInformationID = nv_Activity.SelectSingleNode(@"ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value;
+                                                s_ActivityInfoID = nv_Activity.SelectSingleNode(@"ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").Value;
+                                                s_IsEndActivity = nv_Activity.SelectSingleNode(@"ENDACTIVITY").Value;
+                                                s_ActivityDuration = nv_Activity.SelectSingleNode(@"ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value;
 
                                                 // Only ordinary activities add their own DURATION to
                                                 // the total. The end activity is left out, and a
                                                 // sub-process adds its duration after the recursive
                                                 // call.
-                                                if (s_MainEndActivityDuration.ToUpper() != "TRUE" & !bIsSubProcess)
+                                                if (s_IsEndActivity.ToUpper() != "TRUE" & !bIsSubProcess)
                                                 {
-                                                    lngTotalProcessDuration = lngTotalProcessDuration + Convert.ToInt64(s_ActivityInformationID);
+                                                    lngTotalProcessDuration = lngTotalProcessDuration + Convert.ToInt64(s_ActivityDuration);
                                                 }
 
                                                 nv_TransitionList = nv_ProcessTransition.Select(@"TRANSITION[FROMACTIVITY/ACTIVITY/ACTIVITYID='" + s_ActivityID + "']");
@@ -337,15 +337,15 @@ namespace Welbeza.ProcessManager
                                                 }
 
 
-                                                // s_OccursInProcessInstanceID holds the start
+                                                // s_StartSuccessorIDs holds the start
                                                 // activity's direct successors wrapped as ";A;B;".
                                                 // Wrapping each ID in semicolons keeps "1" from
                                                 // matching inside "12". A direct successor is dated
                                                 // from the start activity alone and skips the
                                                 // predecessor check.
-                                                bIsEndActivity = s_OccursInProcessInstanceID.Contains(";" + s_ActivityID + ";");
+                                                bIsStartSuccessor = s_StartSuccessorIDs.Contains(";" + s_ActivityID + ";");
 
-                                                if (!bIsEndActivity)
+                                                if (!bIsStartSuccessor)
                                                 {
                                                     // For other activities this returns the predecessor
                                                     // IDs separated by semicolons (in
@@ -415,7 +415,7 @@ namespace Welbeza.ProcessManager
                                                                 dtNewStartDate = StartDate1;
                                                             }
                                                         }
-                                                        else if (!bIsEndActivity && s_MainEndActivityDuration.ToUpper() == "FALSE")
+                                                        else if (!bIsStartSuccessor && s_IsEndActivity.ToUpper() == "FALSE")
                                                         {
                                                             // A normal activity starts two days after its anchor
                                                             // predecessor finishes. If the activity's start date
@@ -431,18 +431,18 @@ namespace Welbeza.ProcessManager
 
 
 
-                                                        if (!bIsEndActivity && s_MainEndActivityDuration.ToUpper() == "FALSE")
+                                                        if (!bIsStartSuccessor && s_IsEndActivity.ToUpper() == "FALSE")
                                                         {
-                                                            if (s_ActivityInformationID != "" || s_ActivityInformationID != null)
+                                                            if (s_ActivityDuration != "" || s_ActivityDuration != null)
                                                             {
-                                                                if (s_ActivityInformationID != "0")
+                                                                if (s_ActivityDuration != "0")
                                                                 {
                                                                     // The duration is counted from the next working
                                                                     // start date, so a start that falls on a weekend
                                                                     // does not use up weekend days. A duration of "0"
                                                                     // makes the due date equal the start date.
                                                                     dtCompDate = GetStartDateFollowingWeekend(dtNewStartDate);
-                                                                    GetDueDate(dtCompDate, s_ActivityInformationID, out DueDate1);
+                                                                    GetDueDate(dtCompDate, s_ActivityDuration, out DueDate1);
                                                                 }
                                                                 else
                                                                 {
@@ -450,12 +450,12 @@ namespace Welbeza.ProcessManager
                                                                 }
                                                             }
                                                         }
-                                                        else if (s_MainEndActivityDuration.ToUpper() == "FALSE")
+                                                        else if (s_IsEndActivity.ToUpper() == "FALSE")
                                                         {
-                                                            if (s_ActivityInformationID != "0")
+                                                            if (s_ActivityDuration != "0")
                                                             {
                                                                 dtCompDate = GetStartDateFollowingWeekend(dtNewStartDate);
-                                                                GetDueDate(dtCompDate, s_ActivityInformationID, out DueDate1);
+                                                                GetDueDate(dtCompDate, s_ActivityDuration, out DueDate1);
                                                             }
                                                             else
                                                             {
@@ -491,7 +491,7 @@ namespace Welbeza.ProcessManager
                                                             // total here because the earlier duration sum skips
                                                             // sub-process activities, so each duration is
                                                             // counted once.
-                                                            s_ActivityInformationID = TotalProcessDuration;
+                                                            s_ActivityDuration = TotalProcessDuration;
                                                             lngTotalProcessDuration = lngTotalProcessDuration + Convert.ToInt64(TotalProcessDuration);
                                                             DueDate1 = UpdatedProcessDueDate;
 
@@ -511,19 +511,19 @@ namespace Welbeza.ProcessManager
                                                         else
                                                             CompletionDate = new DateTime(1, 1, 1);
 
-                                                        NewActivity = new Activity(s_ActivityID, dtNewStartDate, DueDate1, CompletionDate, s_OccursInProcessInstanceIDLocal, s_ActivityInformationID, nv_ActivityStatus.Value);
+                                                        NewActivity = new Activity(s_ActivityID, dtNewStartDate, DueDate1, CompletionDate, s_ActivityInfoID, s_ActivityDuration, nv_ActivityStatus.Value);
                                                         NewActivity.Modified = bModified;
                                                         GenericList_Activities.Add(NewActivity);
                                                     }
                                                     else
                                                     {
-                                                        activityDependancy = new ActivityDependancy(s_ActivityID, s_PredecessorActivityID, s_OccursInProcessInstanceIDLocal, s_ActivityInformationID, nv_ActivityStatus.Value);
+                                                        activityDependancy = new ActivityDependancy(s_ActivityID, s_PredecessorActivityID, s_ActivityInfoID, s_ActivityDuration, nv_ActivityStatus.Value);
                                                         activityDependantList.Enqueue(activityDependancy);
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    activityDependancy = new ActivityDependancy(s_ActivityID, s_PredecessorActivityID, s_OccursInProcessInstanceIDLocal, s_ActivityInformationID, nv_ActivityStatus.Value);
+                                                    activityDependancy = new ActivityDependancy(s_ActivityID, s_PredecessorActivityID, s_ActivityInfoID, s_ActivityDuration, nv_ActivityStatus.Value);
                                                     activityDependantList.Enqueue(activityDependancy);
                                                 }
                                             }
@@ -533,11 +533,11 @@ namespace Welbeza.ProcessManager
                                             UpdateDependantActivities(XNav_Process, str_FilePath, GenericList_Activities, activityDependantList);
                                         }
 
-                                        // strProcessInProgress was already checked against
+                                        // strProcessStatus was already checked against
                                         // Completed and Cancelled above, so the sort always runs
                                         // here.
-                                        if (strProcessInProgress.ToUpper() != "COMPLETED" &&
-                                            strProcessInProgress.ToUpper() != "CANCELLED")
+                                        if (strProcessStatus.ToUpper() != "COMPLETED" &&
+                                            strProcessStatus.ToUpper() != "CANCELLED")
                                         {
                                             SortDueDates(GenericList_Activities);
                                         }
@@ -560,7 +560,7 @@ namespace Welbeza.ProcessManager
                         // A null result means there is nothing to save. Otherwise the returned XML
                         // is run through a new OMInterface, and any failure from it is wrapped as
                         // InvalidData.
-                        NVXMLString_Process = UpdateProcessAndActivityDates(GenericList_Activities, ProcessInstanceID, s_OccursInWorkFlowProcessInfoID, TotalProcessDuration, StartDate, UpdatedProcessDueDate, strProcessInProgress);
+                        NVXMLString_Process = UpdateProcessAndActivityDates(GenericList_Activities, ProcessInstanceID, s_WorkFlowProcessInfoID, TotalProcessDuration, StartDate, UpdatedProcessDueDate, strProcessStatus);
 
                         if (NVXMLString_Process != null)
                         {

@@ -51,7 +51,7 @@ namespace Welbeza.ProcessManager
             System.Xml.XmlNodeList transitionNodeList = null;
             string activityID = null;
             string toActivityID = null;
-            string sourceID = null;
+            string endActivityFlag = null;
             string tmpID = null;
             string relatedActivityID = null;
             string outputProcessDefID;
@@ -73,7 +73,7 @@ namespace Welbeza.ProcessManager
             string strCheckCompleteXML = null;
             string[] arrayCmpl;
             string outInputXML = null;
-            bool multi = false;
+            bool isStartSuccessor = false;
             bool predecessorsDone = true;
             bool recheck = false;
             System.Text.StringBuilder sbCmpl = null;
@@ -287,7 +287,7 @@ namespace Welbeza.ProcessManager
                                             }
 
                                             txtActivityInfoID = activityNode.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").InnerText;
-                                            sourceID = activityNode.SelectSingleNode("ENDACTIVITY").InnerText;
+                                            endActivityFlag = activityNode.SelectSingleNode("ENDACTIVITY").InnerText;
                                             startDateNode = activityNode.SelectSingleNode("STARTDATE");
                                             dueDateNode = activityNode.SelectSingleNode("DUEDATE");
                                             durationNode = activityNode.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION");
@@ -296,7 +296,7 @@ namespace Welbeza.ProcessManager
                                             // nothing here. A sub-process activity adds the
                                             // sub-process total later instead, so counting its own
                                             // DURATION here would count it twice.
-                                            if (sourceID.ToUpper() != "TRUE" & !recheck)
+                                            if (endActivityFlag.ToUpper() != "TRUE" & !recheck)
                                                 totalDuration = totalDuration + Convert.ToInt64(txtDuration1);
 
                                             // Successors are queued before this activity's own
@@ -317,8 +317,8 @@ namespace Welbeza.ProcessManager
                                             // its related activity, and the list of predecessors
                                             // it waits on, from
                                             // GetMaxDurationFromPredecessorsAndActivityID.
-                                            multi = sbCmpl.ToString().Contains(";" + activityID + ";");
-                                            if (!multi)
+                                            isStartSuccessor = sbCmpl.ToString().Contains(";" + activityID + ";");
+                                            if (!isStartSuccessor)
                                                 GetMaxDurationFromPredecessorsAndActivityID(activityID, xmlDOMProcess.OuterXml, out lastPredecessorIDs, out relatedActivityID);
                                             else
                                                 relatedActivityID = tmpID;
@@ -362,7 +362,7 @@ namespace Welbeza.ProcessManager
                                                     // days' worth of minutes, as returned by
                                                     // ConvertDaysToMinutes(2), after the related due
                                                     // date, as computed by GetDueDate.
-                                                    if (!multi && sourceID.ToUpper() == "FALSE")
+                                                    if (!isStartSuccessor && endActivityFlag.ToUpper() == "FALSE")
                                                     {
                                                         txtDuration = ConvertDaysToMinutes(2);
 
@@ -388,7 +388,7 @@ namespace Welbeza.ProcessManager
                                                     startDateNode.SelectSingleNode("MONTH").InnerText = computedDueDate.Month.ToString();
                                                     startDateNode.SelectSingleNode("YEAR").InnerText = computedDueDate.Year.ToString();
 
-                                                    if (!multi && sourceID.ToUpper() == "FALSE")
+                                                    if (!isStartSuccessor && endActivityFlag.ToUpper() == "FALSE")
                                                     {
                                                         if (durationNode.InnerText != "" || durationNode.InnerText != null)
                                                         {
@@ -415,7 +415,7 @@ namespace Welbeza.ProcessManager
                                                         // In this branch an end activity always ends on the
                                                         // day it starts. Other activities add their own
                                                         // duration.
-                                                        if (sourceID.ToUpper() == "FALSE")
+                                                        if (endActivityFlag.ToUpper() == "FALSE")
                                                         {
                                                             if (durationNode.InnerText != "0")
                                                                 GetDueDate(computedDueDate, durationNode.InnerText, out dueDateValue);
