@@ -108,7 +108,7 @@ namespace Welbeza.ProcessManager
             string strNetworkRootPath = null, strNetworkMSOfficeProcessorFolder = null, strRootPath=null, strMSOfficeProcessorFolder = null;            
             string strPluginFolder = null,strSourceFolder=null;
             string strTenantMSOfficeProcessorFolder = null;            
-            string strLocalName = null; 
+            string strEndActivitySeqNo = null; 
             string strOriginalFileName = null;
             MediaRequestRouter objMedia = null;
             Welbeza.IOProxy.Context objContext = null;
@@ -624,9 +624,9 @@ namespace Welbeza.ProcessManager
                                     // The end activity's sequence number is used as the bound when
                                     // finding the last uploaded file. A process without an end
                                     // activity throws here.
-                                    strLocalName = xpathNav.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY[ENDACTIVITY='True']/SEQUENCENUMBER").Value;
+                                    strEndActivitySeqNo = xpathNav.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY[ENDACTIVITY='True']/SEQUENCENUMBER").Value;
                                     // get latest uploaded file details
-                                    GetLastFileUploadedForApprovals_MultiFile(xpathNav, strReviewFileID, strLocalName, out xpathNavReview, out strFileForApp);
+                                    GetLastFileUploadedForApprovals_MultiFile(xpathNav, strReviewFileID, strEndActivitySeqNo, out xpathNavReview, out strFileForApp);
 
                                     // With no later upload found, the file for approval itself is
                                     // used.

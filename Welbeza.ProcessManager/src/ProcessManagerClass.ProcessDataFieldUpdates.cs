@@ -32,7 +32,7 @@ namespace Welbeza.ProcessManager
 			XPathNavigator XpNav_DataField = null;
 			XPathNavigator xPntemp = null;
 			String PropertyType = null;
-			String PropertyValue = null;
+			String DataFieldName = null;
 			String PKValue = null;
 			String PKName = null;
 			String StrRelatedTo = null;
@@ -112,7 +112,7 @@ namespace Welbeza.ProcessManager
 							XpNav_DataField = XpNav_DataFields.SelectSingleNode(@"PROCESS_DATAFIELDS/DATAFIELD[DATAFIELDID='" + paraMapObj.ActualParameterID + "']");
 							if (XpNav_DataField != null)
 							{
-								PropertyValue = XpNav_DataField.SelectSingleNode(@"DATAFIELDNAME").Value;
+								DataFieldName = XpNav_DataField.SelectSingleNode(@"DATAFIELDNAME").Value;
 
 								if (XpNav_DataField.SelectSingleNode(@"DATATYPE/BASICTYPE") != null)
 								{
@@ -157,7 +157,7 @@ namespace Welbeza.ProcessManager
 											PropertyType = XpNav_DataField.GetAttribute("Type", "");
 											StrRelatedTo = XpNav_DataField.Name;
 
-											PMobj.ParameterName = PropertyValue;
+											PMobj.ParameterName = DataFieldName;
 											PMobj.ParameterValue = paraMapObj.ParameterValue;
 											PMobj.DataType = DataFieldType;
 
@@ -176,7 +176,7 @@ namespace Welbeza.ProcessManager
 											StrRelatedTo = XpNav_DataField.Name;
 
 											PMobj = new ParameterMap();
-											PMobj.ParameterName = PropertyValue;
+											PMobj.ParameterName = DataFieldName;
 											PMobj.ParameterValue = paraMapObj.ParameterValue;
 											PMobj.DataType = DataFieldType;
 											// DataFieldType keeps its value from earlier
@@ -211,7 +211,7 @@ namespace Welbeza.ProcessManager
 										if (XpNav_DataField != null)
 										{
 											PMobj = new ParameterMap();
-											PMobj.ParameterName = PropertyValue;
+											PMobj.ParameterName = DataFieldName;
 											PMobj.ParameterValue = paraMapObj.ParameterValue;
 											PMobj.DataType = DataFieldType;
 											PMobj.TypeName = XpNav_DataField.GetAttribute("TypeName", "");
@@ -243,7 +243,7 @@ namespace Welbeza.ProcessManager
 												StrRelatedTo = XpNav_DataField.Name;
 
 												PMobj = new ParameterMap();
-												PMobj.ParameterName = PropertyValue;
+												PMobj.ParameterName = DataFieldName;
 												PMobj.ParameterValue = paraMapObj.ParameterValue;
 												PMobj.DataType = DataFieldType;
 												if (DataFieldType.ToUpper() == "BINDER")

@@ -346,12 +346,12 @@ namespace Welbeza.ProcessManager
         {
             StringBuilder ReturnXML = null;
             XPathNodeIterator itr = null;
-            string str_WFID = null;
+            string str_WFInfoID = null;
 
             ReturnXML = new StringBuilder(100);
             // The process DURATION here is in minutes, the same unit GetStartDate expects.
             str_Duration = xpNav_Process.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/DURATION").Value;
-            str_WFID = xpNav_Process.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/WORKFLOWPROCESSINFOID").Value;
+            str_WFInfoID = xpNav_Process.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/WORKFLOWPROCESSINFOID").Value;
             // Example: with 8 working hours, a DURATION of 960 is two days. The start date is one
             // working day before the due date.
             GetStartDate(str_Duration, ProcessDueDate, out ProcessStartDate);
@@ -391,7 +391,7 @@ namespace Welbeza.ProcessManager
                                             <DURATION>{1}</DURATION>
                                         </WORKFLOWPROCESSINFO>
                                     </PROCESS_INFORMATION>
-                                </WORKFLOWPROCESS>", str_WFID, str_Duration);
+                                </WORKFLOWPROCESS>", str_WFInfoID, str_Duration);
             return ReturnXML.ToString();
         }
 
