@@ -69,7 +69,7 @@ namespace Welbeza.ProcessManager
             StringBuilder sbUpdate = null;
             string strTimeLineXML = null;
             DateTime completionDate;
-            XPathNodeIterator transitionIterator = null;
+            XPathNodeIterator activityIterator = null;
             string processInfoRelevantDataFieldsXML = null;
             string process_RDF_XML = null;
             int processStartYear = 0;
@@ -166,12 +166,12 @@ namespace Welbeza.ProcessManager
                     if (processDefNav != null)
                     {
                         //For Linkage of Process
-                        transitionIterator = processDefNav.Select(@"PROCESS_ACTIVITY/ACTIVITY");
+                        activityIterator = processDefNav.Select(@"PROCESS_ACTIVITY/ACTIVITY");
                         // A definition with exactly two activities holds only a start and an end
                         // step and is treated as a linkage process. ChildInstantiation is
                         // therefore forced to false, so only the start and end activities are
                         // created, not the full activity graph.
-                        if (transitionIterator.Count == 2)
+                        if (activityIterator.Count == 2)
                         {
 
                             if (processDefNav.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/DURATION") != null)
@@ -269,7 +269,7 @@ namespace Welbeza.ProcessManager
                                 strDuration = processDefNav.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/DURATION").Value;
                                 duration = Convert.ToInt32(strDuration);
                                 // To cater for the DB flag, so we gen. 1 min 
-                                if ((transitionIterator.Count == 2) && (duration == 0))
+                                if ((activityIterator.Count == 2) && (duration == 0))
                                 {
                                     duration = Convert.ToInt32(ConvertDaysToMinutes(1));
                                 }

@@ -26,7 +26,7 @@ namespace Welbeza.ProcessManager
             XPathNodeIterator nodeIter_TargetTransitions = null;
             XPathNavigator nav_TRTOACT = null;
             XPathNavigator nav_TRFROMACT = null;
-            XPathNavigator nav_TargetActivity = null;
+            XPathNavigator nav_ProcessTransition = null;
             XPathNavigator nav_TARGETPROCESS = null;
             bool blnStartModeFound = false;
             string str_TOActivityID = null;
@@ -44,13 +44,13 @@ namespace Welbeza.ProcessManager
             StringDictionary activityManagementClassExceptionArguments;
             string str_startMode = "";
 
-            nav_TargetActivity = Root_InputProcessDoc.SelectSingleNode("descendant::PROCESS_TRANSITION");
+            nav_ProcessTransition = Root_InputProcessDoc.SelectSingleNode("descendant::PROCESS_TRANSITION");
 
-            if (nav_TargetActivity != null && nav_TargetActivity.HasChildren == true)
+            if (nav_ProcessTransition != null && nav_ProcessTransition.HasChildren == true)
             {
                 // The ID is a ulong, so its digits can go straight into the XPath. The predicate
                 // compares numerically against the text of FROMACTIVITY's ACTIVITYID.
-                nodeIter_TargetTransitions = nav_TargetActivity.Select("TRANSITION[FROMACTIVITY/ACTIVITY/ACTIVITYID/text() = "
+                nodeIter_TargetTransitions = nav_ProcessTransition.Select("TRANSITION[FROMACTIVITY/ACTIVITY/ACTIVITYID/text() = "
                                                                         + ActivityID.ToString() + "]");
 
                 if (nodeIter_TargetTransitions.Count > 0)
