@@ -545,7 +545,7 @@ namespace Welbeza.ProcessManager
         {
             Welbeza.Framework.OMInterface oOM = null;
             string strError = null;
-            XPathDocument xPathDocErrorString = null;
+            XPathDocument xPathDocSearchResult = null;
             XPathNavigator xPathNavSolutionNode = null;
             StringBuilder strBSearchXML = null;
 
@@ -588,8 +588,8 @@ namespace Welbeza.ProcessManager
 
             if (strError == null)
             {
-                xPathDocErrorString = new XPathDocument(new StringReader(str_WorkflowProcessID));
-                xPathNavSolutionNode = xPathDocErrorString.CreateNavigator();
+                xPathDocSearchResult = new XPathDocument(new StringReader(str_WorkflowProcessID));
+                xPathNavSolutionNode = xPathDocSearchResult.CreateNavigator();
                 xPathNavSolutionNode = xPathNavSolutionNode.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS");
                 if (xPathNavSolutionNode != null && xPathNavSolutionNode.SelectSingleNode("SOLUTIONNAME") != null)
                 {

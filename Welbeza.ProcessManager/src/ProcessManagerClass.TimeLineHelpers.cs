@@ -460,7 +460,7 @@ namespace Welbeza.ProcessManager
             // This default is replaced by StartDate before use. Seeding the maximum with StartDate
             // keeps the process due date from ever being earlier than its start date, even when
             // every activity ends earlier.
-            DateTime MaxDuration = new DateTime(1, 1, 1);
+            DateTime MaxDueDate = new DateTime(1, 1, 1);
 
             xmlDocUpdatedDates = new XmlDocument();
             xmlDocOutput = new XmlDocument();
@@ -469,9 +469,9 @@ namespace Welbeza.ProcessManager
             xmlDocUpdatedDates.LoadXml(UpdatedDatesXML);
             nodeUpdatedDates = xmlDocUpdatedDates.SelectSingleNode("ACTIVITYCOLLECTION");
             nodeUpdatedDateChilds = nodeUpdatedDates.SelectNodes("ACTIVITY");
-            //finding max duration 
+            //finding max due date 
 
-            MaxDuration = StartDate;
+            MaxDueDate = StartDate;
 
             // Every activity counts toward the process due date, whether or not it is modified.
             // Only modified ones are copied into PROCESS_ACTIVITY.
@@ -481,9 +481,9 @@ namespace Welbeza.ProcessManager
                 nodeInfo = node.SelectSingleNode("DURATION");
                 // The latest activity due date becomes the process DUEDATE written below.
                 DateByAddingDuration = GetActivityDueDate(node);
-                if (DateByAddingDuration > MaxDuration)
+                if (DateByAddingDuration > MaxDueDate)
                 {
-                    MaxDuration = DateByAddingDuration;
+                    MaxDueDate = DateByAddingDuration;
                 }
 
                 // The MODIFIED child element is moved to an attribute on the ACTIVITY. It is
@@ -525,12 +525,12 @@ namespace Welbeza.ProcessManager
                 second = xmlDocOutput.CreateElement("SECOND");
                 // The process due date takes its hour, minute and second from the latest date
                 // found, which is StartDate itself when no activity ends later.
-                day.InnerText = MaxDuration.Day.ToString();
-                month.InnerText = MaxDuration.Month.ToString();
-                year.InnerText = MaxDuration.Year.ToString();
-                hour.InnerText = MaxDuration.Hour.ToString();
-                minute.InnerText = MaxDuration.Minute.ToString();
-                second.InnerText = MaxDuration.Second.ToString();
+                day.InnerText = MaxDueDate.Day.ToString();
+                month.InnerText = MaxDueDate.Month.ToString();
+                year.InnerText = MaxDueDate.Year.ToString();
+                hour.InnerText = MaxDueDate.Hour.ToString();
+                minute.InnerText = MaxDueDate.Minute.ToString();
+                second.InnerText = MaxDueDate.Second.ToString();
                 nodeDueDate.AppendChild(day);
                 nodeDueDate.AppendChild(month);
                 nodeDueDate.AppendChild(year);
