@@ -31,8 +31,8 @@ namespace Welbeza.ProcessManager
 			string sWebServiceError = null;
 			bool bResult = false;
 			bool bSubflowActivity = false;
-			long llStartActivityDuration = 0;
-			long llEndActivityDuration = 0;
+			long llActivityDuration = 0;
+			long llCompletedDuration = 0;
 			string sActivityInformationID = null;
 			string sSubFlowProcessID = null;
 			string sSubFlowProcessStatus = null;
@@ -417,17 +417,17 @@ namespace Welbeza.ProcessManager
 							// value makes Convert.ToInt64 throw.
 							if ((objDurationNavigator != null) && (objDurationNavigator.Value != ""))
 							{
-								llStartActivityDuration = Convert.ToInt64(objDurationNavigator.Value);
+								llActivityDuration = Convert.ToInt64(objDurationNavigator.Value);
 							}
 						}
 						// The completed duration is set to the planned duration. For example,
 						// DURATION 8 gives COMPLETEDDURATION 8 and PERCENTDONE 100.
-						llEndActivityDuration = llStartActivityDuration;
+						llCompletedDuration = llActivityDuration;
 						string sPercentDone = "100";
 						sbMsgAttributes.Append("<ACTIVITY_INFORMATION TYPE=\'RELATION\'>\r\n" +
 							"                                                        <ACTIVITYINFORMATION MODIFIED=\'TRUE\'>\r\n" +
 							"                                                            <ACTIVITYINFORMATIONID>" + sActivityInformationID + "</ACTIVITYINFORMATIONID>\r\n" +
-							"                                                            <COMPLETEDDURATION>" + llEndActivityDuration.ToString() + "</COMPLETEDDURATION>\r\n" +
+							"                                                            <COMPLETEDDURATION>" + llCompletedDuration.ToString() + "</COMPLETEDDURATION>\r\n" +
 							"                                                            <PERCENTDONE>" + sPercentDone + "</PERCENTDONE>\r\n" +
 							"                                                        </ACTIVITYINFORMATION>\r\n" +
 							"                                                    </ACTIVITY_INFORMATION>");
@@ -527,14 +527,14 @@ namespace Welbeza.ProcessManager
 							objDurationNavigator = objActInfoIDNavigator.SelectSingleNode("DURATION");
 							if ((objDurationNavigator != null) && (objDurationNavigator.Value != ""))
 							{
-								llStartActivityDuration = Convert.ToInt64(objDurationNavigator.Value);
+								llActivityDuration = Convert.ToInt64(objDurationNavigator.Value);
 							}
 						}
-						llEndActivityDuration = llStartActivityDuration;
+						llCompletedDuration = llActivityDuration;
 						sbMsgAttributes.Append("<ACTIVITY_INFORMATION TYPE=\'RELATION\'>\r\n" +
 							"                                                            <ACTIVITYINFORMATION MODIFIED=\'TRUE\'>\r\n" +
 							"                                                                <ACTIVITYINFORMATIONID>" + sActivityInformationID + "</ACTIVITYINFORMATIONID>\r\n" +
-							"                                                                <COMPLETEDDURATION>" + llEndActivityDuration.ToString() + "</COMPLETEDDURATION>\r\n" +
+							"                                                                <COMPLETEDDURATION>" + llCompletedDuration.ToString() + "</COMPLETEDDURATION>\r\n" +
 							"                                                                <PERCENTDONE>100</PERCENTDONE>");
 						// An AUTOMANUAL finish mode becomes Manual only when the activity is
 						// marked complete in the same call that starts it.

@@ -52,7 +52,7 @@ namespace Welbeza.ProcessManager
 			Framework.OMInterface objOMInterface = null ;
 			StringBuilder strBuilder = null;
 			StringBuilder strBuilder1 = null;
-			XPathNavigator objProcessID =null;
+			XPathNavigator objProcessNav =null;
 			XPathNavigator objActivityDurationNav =null;
 			XPathNavigator objActivity=null;
 			XPathNavigator objProcessStatus =null;
@@ -181,13 +181,13 @@ namespace Welbeza.ProcessManager
 						objOutXMLPathDoc = new XPathDocument(strOutputRead);
 						objNavigator = objOutXMLPathDoc.CreateNavigator();
 												
-						objProcessID = objNavigator.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS");
+						objProcessNav = objNavigator.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS");
 						// If the search returns no process, nothing is changed, blnModifed stays
 						// false and the method returns null without saving. The out values keep
 						// the figures the caller passed in.
-						if(objProcessID != null && objProcessID.HasChildren)
+						if(objProcessNav != null && objProcessNav.HasChildren)
 						{
-							objProcessStatus = objProcessID.SelectSingleNode("STATUS");
+							objProcessStatus = objProcessNav.SelectSingleNode("STATUS");
 							if(objProcessStatus != null)
 							{
 								strStatus = objProcessStatus.Value;
@@ -205,7 +205,7 @@ namespace Welbeza.ProcessManager
 							// Start and end activities are left out of the sums, so only the
 							// working activities between them count towards the process duration
 							// and completed duration.
-							objTargetIterator = objProcessID.Select("PROCESS_ACTIVITY/ACTIVITY[STARTACTIVITY/text() != 'True' and ENDACTIVITY/text() != 'True']");
+							objTargetIterator = objProcessNav.Select("PROCESS_ACTIVITY/ACTIVITY[STARTACTIVITY/text() != 'True' and ENDACTIVITY/text() != 'True']");
 							if(objTargetIterator.Count > 0 )
 							{
 								while(objTargetIterator.MoveNext())
