@@ -32,7 +32,7 @@ namespace Welbeza.ProcessManager
             XPathNavigator nv_ActivityStatus = null;
             XPathNodeIterator nv_TransitionList = null;
             string NVXMLString_Process = null;
-            string str_Connection = null;
+            string str_SearchXML = null;
             string strErrorXML = null;
             string strProcessStatus = null;
             StringReader SR = null;
@@ -107,9 +107,9 @@ namespace Welbeza.ProcessManager
 
                 if (string.IsNullOrEmpty(NVXMLString_Process))
                 {
-                    str_Connection = PrepareXMLForGetProcess(ProcessInstanceID);
+                    str_SearchXML = PrepareXMLForGetProcess(ProcessInstanceID);
                     ALCommon.WriteLog(base.TenantName, "Process Manager", "ProcessManager", base.SessionID.ToString(), "Process Manager (NewCalculateTimeLine):- before GetHierarchialData() in NewCalculateTimeLine.");
-                    strErrorXML = omInterface.GetHierarchialData(str_Connection, ref NVXMLString_Process);
+                    strErrorXML = omInterface.GetHierarchialData(str_SearchXML, ref NVXMLString_Process);
                     ALCommon.WriteLog(base.TenantName, "Process Manager", "ProcessManager", base.SessionID.ToString(), "Process Manager (NewCalculateTimeLine):- after GetHierarchialData() in NewCalculateTimeLine.");
 
                     if (string.IsNullOrEmpty(strErrorXML) && !string.IsNullOrEmpty(NVXMLString_Process))

@@ -27,7 +27,7 @@ namespace Welbeza.ProcessManager
             XPathNavigator nav_TRTOACT = null;
             XPathNavigator nav_TRFROMACT = null;
             XPathNavigator nav_ProcessTransition = null;
-            XPathNavigator nav_TARGETPROCESS = null;
+            XPathNavigator nav_TOACTIVITY = null;
             bool blnStartModeFound = false;
             string str_TOActivityID = null;
             string str_activityStatus = null;
@@ -100,12 +100,12 @@ namespace Welbeza.ProcessManager
                                     // The activity definition is looked up directly under the
                                     // root's PROCESS_ACTIVITY. If it is not there, the successor
                                     // is skipped.
-                                    nav_TARGETPROCESS = Root_InputProcessDoc.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID=" + str_TOActivityID + "]");
+                                    nav_TOACTIVITY = Root_InputProcessDoc.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID=" + str_TOActivityID + "]");
 
-                                    if (nav_TARGETPROCESS != null)
+                                    if (nav_TOACTIVITY != null)
                                     {
                                         //CHECK FOR START CONDITION SATISFACTION
-                                        blnTRConditionSatisfied = CheckTRCondition(nav_TARGETPROCESS, Root_InputProcessDoc);
+                                        blnTRConditionSatisfied = CheckTRCondition(nav_TOACTIVITY, Root_InputProcessDoc);
 
                                         if (blnTRConditionSatisfied == true)
                                         {
@@ -131,7 +131,7 @@ namespace Welbeza.ProcessManager
                                                 if (blnCustomChecksSucceeded && !string.IsNullOrEmpty(sSolutionName) && sSolutionName != "MARKETING WORKBENCH")
                                                 {
                                                     //Start Date To Re-cal? If yes store its Id and startdate
-                                                    XPathNavigator tempStartDate = nav_TARGETPROCESS.SelectSingleNode("STARTDATE");
+                                                    XPathNavigator tempStartDate = nav_TOACTIVITY.SelectSingleNode("STARTDATE");
                                                     if (tempStartDate != null && tempStartDate.HasChildren)
                                                     {
                                                         // YEAR, MONTH and DAY must be present and numeric,
@@ -163,7 +163,7 @@ namespace Welbeza.ProcessManager
                                                 else if (str_startMode.ToUpper() == "AUTOMANUAL")
                                                 {
                                                     //Start Date To Re-cal? If yes store its Id and startdate
-                                                    XPathNavigator tempStartDate = nav_TARGETPROCESS.SelectSingleNode("STARTDATE");
+                                                    XPathNavigator tempStartDate = nav_TOACTIVITY.SelectSingleNode("STARTDATE");
                                                     if (tempStartDate != null && tempStartDate.HasChildren)
                                                     {
                                                         selectedStartDate = new DateTime(Convert.ToInt32(tempStartDate.SelectSingleNode("YEAR").Value),

@@ -26,7 +26,7 @@ namespace Welbeza.ProcessManager
         /// </summary>
         public string CalculateTimeLine_Ex_ForCreateDeliverable(string ProcessID, DateTime ProcessStartDate, List<ActivityInfo> ActivityInfoList, XPathNavigator ProcessNav, out string ReturnXML, out string TotalProcessDuration, out DateTime UpdatedProcessDueDate)
         {
-            string src = null;
+            string errorXml = null;
             System.Xml.XPath.XPathNavigator compareNav = null;
             System.Xml.XPath.XPathNavigator subActivityNav = null;
             System.Xml.XPath.XPathNavigator subWorkflowNav = null;
@@ -118,8 +118,8 @@ namespace Welbeza.ProcessManager
                     // chain, so it is handled separately and returns early.
                     if (ProcessNav.Select("PROCESS_ACTIVITY/ACTIVITY").Count == 2)
                     {
-                        src = this.UpdateProcessWithOnlyStartAndEndActivity(ProcessNav, ProcessStartDate, out TotalProcessDuration, out UpdatedProcessDueDate);
-                        return src;
+                        errorXml = this.UpdateProcessWithOnlyStartAndEndActivity(ProcessNav, ProcessStartDate, out TotalProcessDuration, out UpdatedProcessDueDate);
+                        return errorXml;
                     }
 
                     // For all activities except Start and End Activity, duration is fetched from Activity_Information and put in Hashtable
@@ -271,26 +271,26 @@ namespace Welbeza.ProcessManager
                                     if (isSubwkflActivityStartDateLocked && tempActivityDueDate <= dateinFormat )
                                     {
                                         tempActivityDueDate = new DateTime(1, 1, 1);
-                                        src = this.CalculateTimeLine_Ex_ForCreateDeliverable(subWorkflowProcessID, tempActivityDueDate, updatedSubActivityInfoList, subWorkflowNav, out ReturnXML, out TotalProcessDuration, out UpdatedProcessDueDate);
+                                        errorXml = this.CalculateTimeLine_Ex_ForCreateDeliverable(subWorkflowProcessID, tempActivityDueDate, updatedSubActivityInfoList, subWorkflowNav, out ReturnXML, out TotalProcessDuration, out UpdatedProcessDueDate);
                                         tempActivityDueDate = dateinFormat;
 
                                     }
                                     else if (currActivityStatus.ToUpper() == "NEW" || currActivityStatus.ToUpper() == "DRAFT")
                                     {
-                                        src = this.CalculateTimeLine_Ex_ForCreateDeliverable(subWorkflowProcessID, tempActivityDueDate, updatedSubActivityInfoList, subWorkflowNav, out ReturnXML, out TotalProcessDuration, out UpdatedProcessDueDate);
+                                        errorXml = this.CalculateTimeLine_Ex_ForCreateDeliverable(subWorkflowProcessID, tempActivityDueDate, updatedSubActivityInfoList, subWorkflowNav, out ReturnXML, out TotalProcessDuration, out UpdatedProcessDueDate);
                                         isNewSubWorkflow = true;
                                     }
                                     else
                                     {
                                         tempActivityDueDate = new DateTime(1, 1, 1);
-                                        src = this.CalculateTimeLine_Ex_ForCreateDeliverable(subWorkflowProcessID, tempActivityDueDate, updatedSubActivityInfoList, subWorkflowNav, out ReturnXML, out TotalProcessDuration, out UpdatedProcessDueDate);
+                                        errorXml = this.CalculateTimeLine_Ex_ForCreateDeliverable(subWorkflowProcessID, tempActivityDueDate, updatedSubActivityInfoList, subWorkflowNav, out ReturnXML, out TotalProcessDuration, out UpdatedProcessDueDate);
                                         tempActivityDueDate = dateinFormat;
 
                                     }
 
                                     // The recursive call's outputs (total duration and due date)
                                     // become this activity's duration and due date in both tables.
-                                    if (src == null)
+                                    if (errorXml == null)
                                     {
                                         subFlowActivityIDXPath = "ACTIVITY_INFORMATION/ACTIVITYINFORMATION";
                                         subWorkflowNav = subActivityNav.SelectSingleNode(subFlowActivityIDXPath);
@@ -302,10 +302,10 @@ namespace Welbeza.ProcessManager
                                         // entries are still refreshed below.
                                         if (currActivityStatus.ToUpper() != "COMPLETED" && currActivityStatus.ToUpper() != "CANCELLED")
                                         {
-                                            src = this.UpdateActivityForTimeLine(ActivityInfoList[i].ActivityID, tempActivityDueDate, UpdatedProcessDueDate, activityInfoID, TotalProcessDuration, subWorkflowProcessInfoID, isNewSubWorkflow, currActivityStatus);
-                                            if (src != null)
+                                            errorXml = this.UpdateActivityForTimeLine(ActivityInfoList[i].ActivityID, tempActivityDueDate, UpdatedProcessDueDate, activityInfoID, TotalProcessDuration, subWorkflowProcessInfoID, isNewSubWorkflow, currActivityStatus);
+                                            if (errorXml != null)
                                             {
-                                                return src;
+                                                return errorXml;
                                             }
                                         }
 
@@ -381,10 +381,10 @@ namespace Welbeza.ProcessManager
                                             }
                                         }
 
-                                        src = this.UpdateActivityForTimeLine(ActivityInfoList[i].ActivityID, tempActivityDueDate, tempActivityDueDate, activityInfoID, "0", null, false, subActivityNav.SelectSingleNode("STATUS").Value);
-                                        if (src != null)
+                                        errorXml = this.UpdateActivityForTimeLine(ActivityInfoList[i].ActivityID, tempActivityDueDate, tempActivityDueDate, activityInfoID, "0", null, false, subActivityNav.SelectSingleNode("STATUS").Value);
+                                        if (errorXml != null)
                                         {
-                                            return src;
+                                            return errorXml;
                                         }
 
                                         if (hashForActivityDueDate.ContainsKey(ActivityInfoList[i].ActivityID))
@@ -403,7 +403,7 @@ namespace Welbeza.ProcessManager
                     this.UpdateDependantActivities(ProcessNav, null, ref activityTLStatusList, ref hashForActivityDueDate, ref hashForUpdatedActivityTime); 
 
                     // To update at once
-                    src = this.UpdateProcessDurationAndDueDate(
+                    errorXml = this.UpdateProcessDurationAndDueDate(
                         ProcessID, 
                         workflowProcessInfoID, 
                         hashForUpdatedActivityTime, 
@@ -411,23 +411,23 @@ namespace Welbeza.ProcessManager
                         out TotalProcessDuration, 
                         out UpdatedProcessDueDate);
 
-                    if (src != null)
+                    if (errorXml != null)
                     {
-                        return src;
+                        return errorXml;
                     }
                 }
                 else
                 {
                     // With no activity list to drive it, a full fresh calculation is done from
                     // ProcessNav.
-                    src = this.NewCalculateTimeLine_ForCreateDeliverable(ProcessID, ProcessStartDate, ProcessNav, out TotalProcessDuration, out UpdatedProcessDueDate);
-                    if (src != null)
+                    errorXml = this.NewCalculateTimeLine_ForCreateDeliverable(ProcessID, ProcessStartDate, ProcessNav, out TotalProcessDuration, out UpdatedProcessDueDate);
+                    if (errorXml != null)
                     {
-                        return src;
+                        return errorXml;
                     }
                 }
 
-                return src;
+                return errorXml;
             }
             catch (Exception e)
             {
@@ -436,12 +436,12 @@ namespace Welbeza.ProcessManager
                 stException = new StringBuilder(10);
                 stException.Append("ProcessID = " + ProcessID);
                 err = new ALError(ErrorCodes.SystemException, "Exception in CalculateTimeLine_Ex_ForCreateDeliverable().", ErrorObjectType.EntityConstraint, "Entity", ErrorType.MethodEntry, e, stException.ToString());
-                src = err.Serialize();
-                ExceptionTracing.LogError(this.TenantName, src);
+                errorXml = err.Serialize();
+                ExceptionTracing.LogError(this.TenantName, errorXml);
                 ReturnXML = null;
                 TotalProcessDuration = null;
                 UpdatedProcessDueDate = DateTime.Today;
-                return src;
+                return errorXml;
             }
         }
     }
