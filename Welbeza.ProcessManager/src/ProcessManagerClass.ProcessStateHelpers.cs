@@ -51,25 +51,25 @@ namespace Welbeza.ProcessManager
             bool bSubFlowNode = false;
             string lstrSubProcessID = null;
             string lstrSubProcessStatus = null;
-            XPathNodeIterator ActiveActivitiesNodeiterator;
-            XPathNavigator ActiveActivityNode;
+            XPathNodeIterator OnHoldActivitiesNodeiterator;
+            XPathNavigator OnHoldActivityNode;
             
 
             //Get Activities in OnHold Status
-           ActiveActivitiesNodeiterator = WFProcessNode.Select("PROCESS_ACTIVITY/ACTIVITY[STATUS/text() = 'OnHold']");
-           if (ActiveActivitiesNodeiterator.Count > 0)
+           OnHoldActivitiesNodeiterator = WFProcessNode.Select("PROCESS_ACTIVITY/ACTIVITY[STATUS/text() = 'OnHold']");
+           if (OnHoldActivitiesNodeiterator.Count > 0)
            {
-               while (ActiveActivitiesNodeiterator.MoveNext())
+               while (OnHoldActivitiesNodeiterator.MoveNext())
                {
-                   ActiveActivityNode = ActiveActivitiesNodeiterator.Current;
-                   lstrActivityId = ActiveActivityNode.SelectSingleNode("ACTIVITYID").Value;
+                   OnHoldActivityNode = OnHoldActivitiesNodeiterator.Current;
+                   lstrActivityId = OnHoldActivityNode.SelectSingleNode("ACTIVITYID").Value;
                    // The activity is reactivated first. Its linked sub-process is touched only if
                    // this step succeeds, so a failure here never leaves a sub-process active under
                    // a held activity.
-                   lstrOutputXML = ModifyAcvityState(ActiveActivityNode, "Active", "OnHold", false, false);
+                   lstrOutputXML = ModifyAcvityState(OnHoldActivityNode, "Active", "OnHold", false, false);
                    if (lstrOutputXML == null) //Success
                    {
-                       bSubFlowNode = CheckWhetherSubflowActivity(ActiveActivityNode, out lstrSubProcessID, out lstrSubProcessStatus);
+                       bSubFlowNode = CheckWhetherSubflowActivity(OnHoldActivityNode, out lstrSubProcessID, out lstrSubProcessStatus);
                        if (bSubFlowNode)
                        {
                            // A sub-process that is already Active is skipped, so resuming is
