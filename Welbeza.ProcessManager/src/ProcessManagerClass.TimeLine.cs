@@ -246,9 +246,9 @@ namespace Welbeza.ProcessManager
                                 // test matches whole IDs only. For example, ";12;" does not
                                 // contain ";2;".
                                 sbCmpl = new System.Text.StringBuilder();
-                                foreach (System.Xml.XmlNode activity in transitionNodeList)
+                                foreach (System.Xml.XmlNode transition in transitionNodeList)
                                 {
-                                    toActivityID = activity.SelectSingleNode("TOACTIVITY/ACTIVITY/ACTIVITYID").InnerText;
+                                    toActivityID = transition.SelectSingleNode("TOACTIVITY/ACTIVITY/ACTIVITYID").InnerText;
                                     queue.Enqueue(toActivityID);
                                     sbCmpl.AppendFormat(";{0}", toActivityID);
                                 }
@@ -305,9 +305,9 @@ namespace Welbeza.ProcessManager
                                             transitionNodeList = transitionNode.SelectNodes("TRANSITION[FROMACTIVITY/ACTIVITY/ACTIVITYID='" + activityID + "']");
                                             if (transitionNodeList.Count > 0)
                                             {
-                                                foreach (System.Xml.XmlNode activity in transitionNodeList)
+                                                foreach (System.Xml.XmlNode transition in transitionNodeList)
                                                 {
-                                                    toActivityID = activity.SelectSingleNode("TOACTIVITY/ACTIVITY/ACTIVITYID").InnerText;
+                                                    toActivityID = transition.SelectSingleNode("TOACTIVITY/ACTIVITY/ACTIVITYID").InnerText;
                                                     queue.Enqueue(toActivityID);
                                                 }
 
