@@ -184,15 +184,9 @@ namespace Welbeza.Services.Engines.ArtworkProducerEngine
             }
             else
             {
-                try
-                {
-                    // A supplied description is written only when it parses as an int. Any other
-                    // text, including an out-of-range number, falls back to the default "Asset
-                    // Created For" text.
-                    int desc = int.Parse(AssetDesc);
-                    sb.AppendFormat("<DESCRIPTION>{0}</DESCRIPTION>", AssetDesc);
-                }
-                catch (Exception) { sb.AppendFormat("<DESCRIPTION>Asset Created For {0}</DESCRIPTION>", FileName); }
+                // A supplied description (the copied asset's DESCRIPTION, read as XML) is written
+                // as it is.
+                sb.AppendFormat("<DESCRIPTION>{0}</DESCRIPTION>", AssetDesc);
             }
             sb.AppendFormat("<CREATEDON><DAY>{0}</DAY><MONTH>{1}</MONTH><YEAR>{2}</YEAR><HOUR>{3}</HOUR><MINUTE>{4}</MINUTE><SECOND>{5}</SECOND></CREATEDON>", System.DateTime.Now.Day.ToString(), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), System.DateTime.Now.Hour.ToString(), System.DateTime.Now.Minute.ToString(), System.DateTime.Now.Second.ToString());
             sb.Append("<MARKEDASDELETED>0</MARKEDASDELETED>");

@@ -7,6 +7,7 @@ using System.Net;
 using System.Web.UI;
 using System.Xml;
 using Welbeza.Solutions.Facade.ArtworkProducerFacade;
+using Welbeza.Tests.DAM;
 using Welbeza.Tests.Engines;
 using Xunit;
 
@@ -143,6 +144,24 @@ namespace Welbeza.Tests.Artwork
                 }
             }
             Assert.NotNull(EngineData.Find("ARTWORK", "ARTWORKID", strArtworkID, "ARTWORK_DIGITALASSET").SelectSingleNode("//ARTWORK_DIGITALASSET/DIGITALASSET/DIGITALASSETID"));
+        }
+
+        /// <summary>
+        /// An artwork's preview asset described in words is copied with the artwork; the copy's asset keeps the
+        /// description.
+        /// </summary>
+        [Fact]
+        public void ACopiedArtworksPreviewAssetKeepsItsDescription()
+        {
+            DAMWorld objDAM = DAMWorld.Get;
+            string strArtworkID = m_World.NewArtwork("Postcard A");
+            string strAssetXML = objDAM.AssetXML("Postcard").Replace("<MARKEDASDELETED>", "<DESCRIPTION>Spring postcard</DESCRIPTION><MARKEDASDELETED>")
+                .Replace("</DIGITALASSET>", "<ARTWORK_PREVIEWASSET TYPE='RELATION'>" + strArtworkID + "</ARTWORK_PREVIEWASSET></DIGITALASSET>");
+            ulong ulCopyID;
+            DAMWorld.Ok(objDAM.Service().CreateDigitalAsset(false, ref strAssetXML));
+
+            ArtworkWorld.Ok(m_World.Artworks().CopyArtwork(strArtworkID, "Postcard B", m_World.FormatID, out ulCopyID));
+            Assert.Equal("Spring postcard", EngineData.Text(EngineData.Find("ARTWORK", "ARTWORKID", ulCopyID.ToString(), "ARTWORK_PREVIEWASSET"), "//ARTWORK_PREVIEWASSET/DIGITALASSET/DESCRIPTION"));
         }
     }
 }
