@@ -1282,12 +1282,13 @@ namespace Welbeza
                         dayNode.InnerText, yearNode.InnerText);
                     if (File.Exists(sbMntPoint.ToString()) == false)
                     {
+                        // The first entry of a day starts the collection: a new ERRORCOLLECTION
+                        // takes the error's place as the document's root, and the error goes
+                        // under it.
+                        errorNode = errorXMLDoc.DocumentElement;
                         errElement = errorXMLDoc.CreateElement("ERRORCOLLECTION");
-                        // Appending the document element under the new ERRORCOLLECTION moves it
-                        // out of the document. The document is left with no root while it is being
-                        // built, and this element is then saved as the root, so the first entry of
-                        // a day starts the collection.
-                        errElement.AppendChild(errorXMLDoc.DocumentElement);
+                        errorXMLDoc.ReplaceChild(errElement, errorNode);
+                        errElement.AppendChild(errorNode);
                         errorXMLDoc.Save(sbMntPoint.ToString());
                     }
                     else
