@@ -1126,9 +1126,16 @@ namespace Welbeza
                 CommandObj.Transaction.Commit();
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex;
+                // A failed insert (the table missing, a value refused) is rolled back and answers
+                // false, so LogError goes on to the daily file and the event log.
+                TransactionObj.Rollback();
+                return false;
+            }
+            finally
+            {
+                ConnectionObj.Close();
             }
         }
         /// <summary>
