@@ -216,13 +216,8 @@ namespace Welbeza
 								}
 							}
 							FlPathTemp.AppendFormat(@"\{0}.xml", FieldName.Trim());
-							// The file is moved, not copied, so the live file disappears at once
-							// and returns only if the transaction is rolled back.
-							ErrObj = WAManager.MoveFile(FlPath.ToString(), FlPathTemp.ToString());
-							if (ErrObj != null)
-							{
-								return ErrObj;
-							}
+							// The log row is written before the file is moved, so a failed write
+							// leaves the live file in place.
 							ParameterCollection.Clear();
 							ParameterCollection.Add(FlPath.ToString());
 							ParameterCollection.Add(FlPathTemp.ToString());
@@ -233,6 +228,13 @@ namespace Welbeza
 								ReturnErrObj = new OMError( OMErrorCodes.FSSM7 , "Writing into ALFS_DURABLELOG Failed" , OMErrorObjectType.Welbeza_FileSystemManager , "FileSystemManager" , ErrObjDurableLog.ErrorType, ErrObjDurableLog.ExceptionObject, ErrObjDurableLog.ErrorXML );
 								ReturnErrObj.TransactionId = TransactionID.ToString();
 								return ReturnErrObj;
+							}
+							// The file is moved, not copied, so the live file disappears at once
+							// and returns only if the transaction is rolled back.
+							ErrObj = WAManager.MoveFile(FlPath.ToString(), FlPathTemp.ToString());
+							if (ErrObj != null)
+							{
+								return ErrObj;
 							}
 							
 						}
@@ -340,11 +342,6 @@ namespace Welbeza
 						// The shadow file name uses the field name as given after trimming, while
 						// the live path above uses its upper-case form.
 						DestFlPath.AppendFormat(@"\{0}.xml", FieldName.Trim());
-						ErrObj = WAManager.MoveFile(FlPath.ToString(), DestFlPath.ToString());
-						if (ErrObj != null)
-						{
-							return ErrObj;
-						}
 						ParameterCollection.Add(FlPath.ToString());
 						ParameterCollection.Add(DestFlPath.ToString());
 						FormPamareterXML(ParameterCollection, out ParameterXML);
@@ -354,6 +351,11 @@ namespace Welbeza
 							ReturnErrObj = new OMError( OMErrorCodes.FSSM7 , "Writing into ALFS_DURABLELOG Failed" , OMErrorObjectType.Welbeza_FileSystemManager , "FileSystemManager" , ErrObjDurableLog.ErrorType, ErrObjDurableLog.ExceptionObject, ErrObjDurableLog.ErrorXML );
 							ReturnErrObj.TransactionId = TransactionID.ToString();
 							return ReturnErrObj;
+						}
+						ErrObj = WAManager.MoveFile(FlPath.ToString(), DestFlPath.ToString());
+						if (ErrObj != null)
+						{
+							return ErrObj;
 						}
 						
 					}
@@ -422,11 +424,6 @@ namespace Welbeza
 								}
 							}
 							DestFlPath.AppendFormat(@"\{0}.xml", FieldName.Trim());
-							ErrObj = WAManager.MoveFile(FlPath.ToString(), DestFlPath.ToString());
-							if (ErrObj != null)
-							{
-								return ErrObj;
-							}
 							ParameterCollection.Clear();
 							ParameterCollection.Add(FlPath.ToString());
 							ParameterCollection.Add(DestFlPath.ToString());
@@ -437,6 +434,11 @@ namespace Welbeza
 								ReturnErrObj = new OMError( OMErrorCodes.FSSM7 , "Writing into ALFS_DURABLELOG Failed" , OMErrorObjectType.Welbeza_FileSystemManager , "FileSystemManager" , ErrObjDurableLog.ErrorType, ErrObjDurableLog.ExceptionObject, ErrObjDurableLog.ErrorXML );
 								ReturnErrObj.TransactionId = TransactionID.ToString();
 								return ReturnErrObj;
+							}
+							ErrObj = WAManager.MoveFile(FlPath.ToString(), DestFlPath.ToString());
+							if (ErrObj != null)
+							{
+								return ErrObj;
 							}
 							
 						}
@@ -502,11 +504,6 @@ namespace Welbeza
 								}
 							}
 							DestFlPath.AppendFormat(@"\{0}", rootFileInfo[j].Name);
-							ErrObj = WAManager.MoveFile(FlPath.ToString(), DestFlPath.ToString());
-							if (ErrObj != null)
-							{
-								return ErrObj;
-							}
 							ParameterCollection.Clear();
 							ParameterCollection.Add(FlPath.ToString());
 							ParameterCollection.Add(DestFlPath.ToString());
@@ -517,6 +514,11 @@ namespace Welbeza
 								ReturnErrObj = new OMError( OMErrorCodes.FSSM7 , "Writing into ALFS_DURABLELOG Failed" , OMErrorObjectType.Welbeza_FileSystemManager , "FileSystemManager" , ErrObjDurableLog.ErrorType, ErrObjDurableLog.ExceptionObject, ErrObjDurableLog.ErrorXML );
 								ReturnErrObj.TransactionId = TransactionID.ToString();
 								return ReturnErrObj;
+							}
+							ErrObj = WAManager.MoveFile(FlPath.ToString(), DestFlPath.ToString());
+							if (ErrObj != null)
+							{
+								return ErrObj;
 							}
 							
 						}
@@ -613,11 +615,6 @@ namespace Welbeza
 							}
 						
 							DestFlPath.AppendFormat(@"\{0}", rootFileInfo[j].Name);
-							ErrObj = WAManager.MoveFile(FlPath.ToString(), DestFlPath.ToString());
-							if (ErrObj != null)
-							{
-								return ErrObj;
-							}
 							ParameterCollection.Clear();
 							ParameterCollection.Add(FlPath.ToString());
 							ParameterCollection.Add(DestFlPath.ToString());
@@ -628,6 +625,11 @@ namespace Welbeza
 								ReturnErrObj = new OMError( OMErrorCodes.FSSM7 , "Writing into ALFS_DURABLELOG Failed" , OMErrorObjectType.Welbeza_FileSystemManager , "FileSystemManager" , ErrObjDurableLog.ErrorType, ErrObjDurableLog.ExceptionObject, ErrObjDurableLog.ErrorXML );
 								ReturnErrObj.TransactionId = TransactionID.ToString();
 								return ReturnErrObj;
+							}
+							ErrObj = WAManager.MoveFile(FlPath.ToString(), DestFlPath.ToString());
+							if (ErrObj != null)
+							{
+								return ErrObj;
 							}
 							
 						}

@@ -46,6 +46,20 @@ namespace Welbeza.Tests
             return objXMLManager;
         }
 
+        /// <summary>
+        /// As Begin, with its durable log in a database that cannot be reached.
+        /// </summary>
+        private XMLManager BeginWithoutLog()
+        {
+            DataManager objDataManager = new DataManager(m_Tenant);
+            FileSystemManager objFileSystemManager = new FileSystemManager(1, m_Tenant, false, objDataManager);
+            objFileSystemManager.LogDataManager = new DataManager("NoTenant" + Guid.NewGuid().ToString("N"));
+            objDataManager.FileSystemManager = objFileSystemManager;
+            XMLManager objXMLManager = new XMLManager(1, "English", m_Tenant);
+            objXMLManager.Init(objDataManager);
+            return objXMLManager;
+        }
+
         private string Load(string FieldName)
         {
             string strData = null;
@@ -91,6 +105,30 @@ namespace Welbeza.Tests
             Assert.Equal("<NOTES>two</NOTES>", Load("Notes"));
             Assert.Equal("<TERMS>net 30</TERMS>", Load("Terms"));
             Assert.False(Directory.Exists(Path.Combine(m_Mount, "SHADOW_FOLDER", objInterrupted.TranscationId.ToString())));
+        }
+
+        [Fact]
+        public void ABlankSaveWhoseLogRowCannotBeWrittenLeavesTheFileInPlace()
+        {
+            XMLManager objFirst = Begin();
+            Assert.Null(objFirst.Save("Order", 7, "Terms", "<TERMS>net 30</TERMS>"));
+            Assert.Null(objFirst.CommitXMLOperations());
+
+            Assert.NotNull(BeginWithoutLog().Save("Order", 7, "Terms", ""));
+
+            Assert.Equal("<TERMS>net 30</TERMS>", Load("Terms"));
+        }
+
+        [Fact]
+        public void ADeleteWhoseLogRowCannotBeWrittenLeavesTheFileInPlace()
+        {
+            XMLManager objFirst = Begin();
+            Assert.Null(objFirst.Save("Order", 7, "Terms", "<TERMS>net 30</TERMS>"));
+            Assert.Null(objFirst.CommitXMLOperations());
+
+            Assert.NotNull(BeginWithoutLog().DeleteXML("Order", 7, "Terms"));
+
+            Assert.Equal("<TERMS>net 30</TERMS>", Load("Terms"));
         }
     }
 }
