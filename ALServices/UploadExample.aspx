@@ -1,7 +1,8 @@
 <%@ Page Language="C#" %>
 <%@ Register TagPrefix="AL" Namespace="Welbeza.CustomControls" Assembly="Welbeza.CustomControls" %>
-<%-- An example host of the upload control (002): two file inputs, saved into /var/lib/welbeza/Uploads. The form posts
-     with ?UploadID=<n>, which ProgressModule (web.config) streams while ALProgressBar.aspx?ProgressID=<n> shows it. --%>
+<%-- An example host of the upload control (002): two file inputs (the second for text files only), saved into
+     /var/lib/welbeza/Uploads. The form posts with ?UploadID=<n>, which ProgressModule (web.config) streams while
+     ALProgressBar.aspx?ProgressID=<n> shows it. --%>
 <script runat="server">
     private const string TargetFolder = "/var/lib/welbeza/Uploads";
 
@@ -9,6 +10,7 @@
     {
         System.IO.Directory.CreateDirectory(TargetFolder);
         Upload1.TargetFilePath[0] = TargetFolder;
+        Upload1.AllowedExtensions[1] = "txt";
         // The control's texts, which it otherwise reads from App_GlobalResources (this application has none)
         Upload1.ErrorMessage[0] = Upload1.ErrorMessage[1] = "Please select a file to upload.";
     }

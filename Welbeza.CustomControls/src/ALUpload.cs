@@ -835,7 +835,13 @@ namespace Welbeza.CustomControls
 
                                 if (file != null)
                                 {
-                                    if (file.ContentLength > 0)
+                                    // The page's script checks the type as well, but a post need not come through it
+                                    if (file.ContentLength > 0 && !IsAllowedExtension(AllowedExtensions[m], file.WinSafeFileName))
+                                    {
+                                        blnFileinfo = false;
+                                        UploadedFilename[m] = ErrorMessageAllowedExtensions[m] != null ? ErrorMessageAllowedExtensions[m].ToString() : FileName[m] + ": only files of type " + AllowedExtensions[m] + " can be uploaded.";
+                                    }
+                                    else if (file.ContentLength > 0)
                                     {
                                         if (file.TempFile == "" || file.MacBinary)
                                         {
@@ -1716,6 +1722,25 @@ namespace Welbeza.CustomControls
                 cnt = cnt + 1;
             }
             return new_fname;
+        }
+
+        // Whether Name ends in one of Extensions (split at ',' or ';', each with or without its dot), as the
+        // page's script AllowedExtensions checks it; no list allows every type.
+        private static bool IsAllowedExtension(object Extensions, string Name)
+        {
+            if (Extensions == null || Extensions.ToString() == "" || Extensions.ToString() == "null")
+            {
+                return true;
+            }
+            foreach (string strExtension in Extensions.ToString().ToLower().Split(',', ';'))
+            {
+                string strDotted = "." + strExtension.Trim().TrimStart('.');
+                if (strDotted != "." && Name.ToLower().EndsWith(strDotted))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
 

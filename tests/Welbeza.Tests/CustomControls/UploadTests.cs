@@ -63,6 +63,28 @@ namespace Welbeza.Tests.CustomControls
         }
 
         [Fact]
+        public void AFileOfATypeItsInputDoesNotAllowIsNotSaved()
+        {
+            string strName = Guid.NewGuid().ToString("N");
+            int iUploadID;
+            byte[] arrBody;
+            // The page's second input takes text files only
+            HttpWebRequest objRequest = PreparePost(new string[] { strName + "-1.txt", strName + "-2.csv" },
+                                                    new string[] { "first file", "a,b" }, out iUploadID, out arrBody);
+            using (Stream objStream = objRequest.GetRequestStream())
+            {
+                objStream.Write(arrBody, 0, arrBody.Length);
+            }
+            using (WebResponse objResponse = objRequest.GetResponse())
+            {
+            }
+
+            Assert.False(File.Exists(Path.Combine(TargetFolder, strName + "-2.csv")));
+            Assert.Equal("first file", File.ReadAllText(Path.Combine(TargetFolder, strName + "-1.txt")));
+            File.Delete(Path.Combine(TargetFolder, strName + "-1.txt"));
+        }
+
+        [Fact]
         public void TheProgressPageReportsAnUploadWhileItRuns()
         {
             string strName = Guid.NewGuid().ToString("N") + ".bin";
