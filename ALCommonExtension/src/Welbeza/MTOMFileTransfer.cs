@@ -38,6 +38,11 @@ namespace Welbeza
         /// </summary>
         public int MaxRetries = 50;            // Max number of retries for file upload
 
+        /// <summary>
+        /// How often to look, two seconds apart, for the file converter's output before the job is given up.
+        /// </summary>
+        public int MaxPolls = 1800;            // An hour
+
 
         public string m_GetFilePath;
         public string m_DownloadFileName;
@@ -515,9 +520,15 @@ namespace Welbeza
                     {
                         // Calculate path to job output file
                         docOutputPath.AppendFormat("{0}\\FILECONVERTEROUTPUT.XML", JobPath);
-                        // Poll for file existence
+                        // Poll for file existence, up to MaxPolls times: a converter that never answers must not hang the call
+                        int polls = 0;
                         while (!objMTOM.FileExists(docOutputPath.ToString()))
                         {
+                            if (++polls >= MaxPolls)
+                            {
+                                errStatus.Append("File generation timed out");
+                                return errStatus.ToString();
+                            }
                             System.Threading.Thread.Sleep(2000);
                         }
 

@@ -79,5 +79,24 @@ namespace Welbeza.Tests.ALServices
             Assert.Contains("WIDTH=\"595\"", strInputXML);
             Directory.Delete(strFolder, true);
         }
+
+        [Fact]
+        public void AFileConverterJobThatIsNeverAnsweredEndsWithAnError()
+        {
+            string strFolder = Path.Combine(Path.GetTempPath(), "Convert" + Guid.NewGuid().ToString("N"));
+            string strInputXML = "<FILECONVERTERINPUT><INPUTFILE FILENAME='" + Path.Combine(strFolder, "a.txt") + "'/><OUTPUTFILE FILENAME='" +
+                Path.Combine(strFolder, "converted.pdf") + "'/></FILECONVERTERINPUT>";
+            Directory.CreateDirectory(strFolder);
+            File.WriteAllText(Path.Combine(strFolder, "a.txt"), "artwork");
+
+            // No file converter answers here
+            MTOMFileTransfer objTransfer = new MTOMFileTransfer("0", "0", InfrastructureServiceTests.Tenant, "English");
+            objTransfer.MaxPolls = 2;
+            Task<string> objSubmit = Task.Run(() => objTransfer.SubmitJobToFileConverter(ref strInputXML, Path.Combine(strFolder, "Jobs"), Path.Combine(strFolder, "a.pdf")));
+
+            Assert.True(objSubmit.Wait(TimeSpan.FromMinutes(1)));
+            Assert.Equal("File generation timed out", objSubmit.Result);
+            Directory.Delete(strFolder, true);
+        }
     }
 }
