@@ -600,7 +600,7 @@ namespace Welbeza
                             fileName = oNode.Attributes.GetNamedItem("FILENAME").Value;
                             long totalOutputDownloadSize = objMTOM.GetFileSize(fileName);
                             long readSize = 0;
-                            using (var destinationFileStream = new FileStream(DestinationFilePath, FileMode.Append, FileAccess.Write))
+                            using (var destinationFileStream = new FileStream(DestinationFilePath, FileMode.Create, FileAccess.Write))
                             {
                                 while (readSize < totalOutputDownloadSize)
                                 {

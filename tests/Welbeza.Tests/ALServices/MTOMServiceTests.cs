@@ -58,6 +58,8 @@ namespace Welbeza.Tests.ALServices
             XmlDocument objJobDoc = new XmlDocument();
             Directory.CreateDirectory(strFolder);
             File.WriteAllText(Path.Combine(strFolder, "a.txt"), "artwork");
+            // An earlier conversion's output, which this one replaces
+            File.WriteAllText(Path.Combine(strFolder, "a.pdf"), "older");
 
             FileTransferInfrastructure objTransfer = new FileTransferInfrastructure("0", "0", InfrastructureServiceTests.Tenant, "English");
             Task<string> objSubmit = Task.Run(() => objTransfer.SubmitJobToFileConverter(ref strInputXML, strJobs, Path.Combine(strFolder, "a.pdf")));
