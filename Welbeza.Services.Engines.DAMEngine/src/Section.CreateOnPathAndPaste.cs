@@ -467,8 +467,8 @@ namespace Welbeza.Services.Engines.DAMEngine
         /// <summary>
         /// Checks that the caller may create in the target section, then reads the cart through
         /// Cart.PasteFromCart. Builds a COPY request listing the non-deleted collections, sections
-        /// and digital assets in the cart. Returns null on success and the error collection XML
-        /// otherwise.
+        /// and digital assets in the cart, stores it as a copy catalog job and sends the job to the
+        /// media processor. Returns null on success and the error collection XML otherwise.
         /// </summary>
         public string PasteFromCart(ulong SectionID)
         {
@@ -503,6 +503,8 @@ namespace Welbeza.Services.Engines.DAMEngine
 
             XmlNode SectionSecurityPolicyNode = null;
             XmlNode SectionOwnerIDNode = null;
+            ulong CatalogJobID = 0;
+            Welbeza.MediaRequestRouter MediaRouter = null;
 
 
             try
@@ -744,9 +746,28 @@ namespace Welbeza.Services.Engines.DAMEngine
                         ReturnValue = ALEngineErrorObj.ErrorCollectionXML;
                         return ReturnValue;
                     }
+
+                    // The COPY request is stored as a released copy job and handed to the media
+                    // processor, as Copy does with its own.
+                    Welbeza.UniqueID.Read(ref CatalogJobID);
+                    ReturnValue = CreateCatalogJob(CatalogJobID, CopyNode.OuterXml, JobType.COPY, null);
+                    if (!string.IsNullOrEmpty(ReturnValue))
+                    {
+                        return ReturnValue;
+                    }
+
+                    MediaRouter = new Welbeza.MediaRequestRouter(TenantName, UserID.ToString(), SessionID.ToString(), Language, "DAM");
+                    ReturnValue = MediaRouter.SendRequestToMediaProcessor("<INPUT><USERID>" + UserID + "</USERID><SESSIONID>" + SessionID + "</SESSIONID><TENANTNAME>" + TenantName +
+                        "</TENANTNAME><LANGUAGE>" + Language + "</LANGUAGE><CATALOGJOBID>" + CatalogJobID + "</CATALOGJOBID><JOBTYPE>COPY</JOBTYPE></INPUT>", "COPY_MOVE", "1", null);
+                    if (!string.IsNullOrEmpty(ReturnValue))
+                    {
+                        ALEngineErrorObj.AppendError("DAMENGINE_SECTION_STAMPING_MSMQREQUEST_FAILED", this.GetType().ToString(), "PasteFromCart", null, ReturnValue);
+                        ReturnValue = ALEngineErrorObj.ErrorCollectionXML;
+                        return ReturnValue;
+                    }
                 }
 
-                // At this point ReturnValue holds whatever the cart call returned.
+                // At this point ReturnValue holds the cart call's error, if it returned one.
                 if (!string.IsNullOrEmpty(ReturnValue))
                 {
                     return ReturnValue;
@@ -767,7 +788,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                 ReturnValue = ALEngineErrorObj.ErrorCollectionXML;
                 return ReturnValue;
             }
-            // The COPY document built above is never returned, so success is reported as null.
+            // The copy itself runs later, when the media processor takes the job.
             return null;
         }
     }

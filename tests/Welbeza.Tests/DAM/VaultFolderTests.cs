@@ -91,6 +91,24 @@ namespace Welbeza.Tests.DAM
         }
 
         [Fact]
+        public void PasteFromCartWritesAReleasedCopyJobOfTheCartsAssetsForTheTarget()
+        {
+            string strAssetID = m_World.NewAsset("pasted.txt");
+            string strLogin = "paste-" + Guid.NewGuid().ToString("N");
+            EngineData.Create("<USER><LOGINNAME>" + strLogin + "</LOGINNAME><USER_CART TYPE='RELATION'><CART><MARKEDASDELETED>0</MARKEDASDELETED><CART_DIGITALASSET TYPE='RELATION'>" +
+                strAssetID + "</CART_DIGITALASSET></CART></USER_CART></USER>");
+            ALServiceHeader objUser = DAMWorld.Login(strLogin);
+            string strTargetID = m_World.NewFolder(m_World.FolderID, "PasteTarget" + Guid.NewGuid().ToString("N"));
+            DAMWorld.Ok(Folders(m_World.Admin).ChangeSectionOwner(ulong.Parse(strTargetID), objUser.UserID));
+
+            DAMWorld.Ok(Folders(objUser).PasteFromCart(ulong.Parse(strTargetID)));
+
+            XmlNode objJob = EngineData.Find("CATALOGJOB", "STATUS", "Released").SelectSingleNode("*/CATALOGJOB[TYPEOFJOB='COPY'][JOBXML/COPY/TARGETSECTIONID='" + strTargetID + "']");
+            Assert.NotNull(objJob);
+            Assert.Equal(strAssetID, objJob.SelectSingleNode("JOBXML/COPY/DIGITALASSETLIST/DIGITALASSET/DIGITALASSETID").InnerText);
+        }
+
+        [Fact]
         public void DeleteSecurityPolicyMovesItsFoldersToDefaultSP()
         {
             string strFolderID = m_World.NewFolder(m_World.FolderID, "Policy" + Guid.NewGuid().ToString("N"));
