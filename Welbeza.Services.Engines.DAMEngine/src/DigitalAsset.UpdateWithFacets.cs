@@ -134,10 +134,8 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                 if (WillHaveUpdation)
                 {
-                    // The "[1]" predicate means only the first input node of this type supplies
-                    // the file nodes. Any later nodes of the same type are handled by this same
-                    // first node's files on every pass of the loop.
-                    TempFileNodesList = InputDigitalAssetXMLDoc.SelectNodes(XPathFacetType.ToString() + "[1]/FILESYSTEM/FILE");
+                    // Each input node marked for update supplies its own file and binder nodes.
+                    TempFileNodesList = FacetRelNode.SelectNodes("FILESYSTEM/FILE");
                     foreach(XmlNode TempFileNode in TempFileNodesList)
                     {
                         NewFileName = TempFileNode.SelectSingleNode("FIELDNAME").InnerText;
@@ -185,7 +183,7 @@ namespace Welbeza.Services.Engines.DAMEngine
                         }
                     }
 
-                    TempFacetRelNodesList = InputDigitalAssetXMLDoc.SelectNodes(XPathFacetType.ToString() + "[1]/FILESYSTEM/BINDER");
+                    TempFacetRelNodesList = FacetRelNode.SelectNodes("FILESYSTEM/BINDER");
                     foreach (XmlNode TempFacetRelNode in TempFacetRelNodesList)
                     {
                         NewFileName = TempFacetRelNode.SelectSingleNode("FIELDNAME").InnerText;

@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Specialized;
 using System.IO;
+using System.Reflection;
 using System.Xml;
+using System.Xml.XPath;
+using Welbeza.Services.Engines.DAMEngine;
 using Welbeza.Tests.Engines;
 using Xunit;
 
@@ -13,6 +17,41 @@ namespace Welbeza.Tests.DAM
     public class AssetJobTests
     {
         private readonly DAMWorld m_World = DAMWorld.Get;
+
+        /// <summary>
+        /// The stored asset of the facet reconciliation (DigitalAsset.UpdateFacetHierarchy, as versioning with
+        /// OVERWRITEFACETSDURINGVERSIONING runs it): the members 7 and 8 of the series ATTACHMENTINFO, each with its file
+        /// of the field ATTACHMENT (FILEID 70 and 80).
+        /// </summary>
+        private const string StoredAttachmentsXML = "<DIGITALASSETCOLLECTION><DIGITALASSET><DIGITALASSET_ATTACHMENTINFO>" +
+            "<ATTACHMENTINFO><ATTACHMENTINFOID>7</ATTACHMENTINFOID><FILESYSTEM><FILE><FIELDNAME>ATTACHMENT</FIELDNAME><FILEID>70</FILEID></FILE></FILESYSTEM></ATTACHMENTINFO>" +
+            "<ATTACHMENTINFO><ATTACHMENTINFOID>8</ATTACHMENTINFOID><FILESYSTEM><FILE><FIELDNAME>ATTACHMENT</FIELDNAME><FILEID>80</FILEID></FILE></FILESYSTEM></ATTACHMENTINFO>" +
+            "</DIGITALASSET_ATTACHMENTINFO></DIGITALASSET></DIGITALASSETCOLLECTION>";
+
+        /// <summary>
+        /// The input asset XML (one ATTACHMENTINFO with a file of the field ATTACHMENT for each of MemberIDs) reconciled
+        /// with StoredAttachmentsXML.
+        /// </summary>
+        private XmlDocument ReconcileAttachments(params string[] MemberIDs)
+        {
+            XmlDocument objInputDoc = new XmlDocument();
+            XmlDocument objStoredDoc = new XmlDocument();
+            string strInputXML = "<DIGITALASSET><DIGITALASSET_ATTACHMENTINFO>";
+            foreach (string strMemberID in MemberIDs)
+            {
+                strInputXML += "<ATTACHMENTINFO><ATTACHMENTINFOID>" + strMemberID + "</ATTACHMENTINFOID><FILESYSTEM><FILE><FIELDNAME>ATTACHMENT</FIELDNAME></FILE></FILESYSTEM></ATTACHMENTINFO>";
+            }
+            objInputDoc.LoadXml(strInputXML + "</DIGITALASSET_ATTACHMENTINFO></DIGITALASSET>");
+            objStoredDoc.LoadXml(StoredAttachmentsXML);
+            XPathNavigator objType = new XPathDocument(new StringReader("<TYPE RelationshipName='DIGITALASSET_ATTACHMENTINFO' IsSeries='true'><TYPENAME>ATTACHMENTINFO</TYPENAME></TYPE>"))
+                .CreateNavigator().SelectSingleNode("TYPE");
+            HybridDictionary objKeys = new HybridDictionary();
+            objKeys.Add("ATTACHMENTINFO", "ATTACHMENTINFOID");
+
+            typeof(DigitalAsset).GetMethod("UpdateFacetHierarchy", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new DigitalAsset(m_World.Admin.UserID, "English", EngineData.Tenant),
+                new object[] { objInputDoc, objStoredDoc, objType, "DIGITALASSET", objKeys });
+            return objInputDoc;
+        }
 
         [Fact]
         public void CreateDigitalAssetStoresTheAssetWithItsRevisionAndRenditionAndCountsItInTheFolder()
@@ -47,6 +86,14 @@ namespace Welbeza.Tests.DAM
             DAMWorld.Ok(m_World.Service().UpdateDigitalAsset("<DIGITALASSET><DIGITALASSETID>" + strAssetID + "</DIGITALASSETID><DESCRIPTION>Changed</DESCRIPTION></DIGITALASSET>"));
 
             Assert.Equal("Changed", EngineData.Text(EngineData.Find("DIGITALASSET", "DIGITALASSETID", strAssetID), "*/DIGITALASSET/DESCRIPTION"));
+        }
+
+        [Fact]
+        public void FacetReconciliationMarksTheFilesOfEveryMemberOfASeries()
+        {
+            XmlDocument objInputDoc = ReconcileAttachments("7", "8");
+
+            Assert.Equal("UPDATE", ((XmlElement)objInputDoc.SelectSingleNode("DIGITALASSET/DIGITALASSET_ATTACHMENTINFO/ATTACHMENTINFO[2]/FILESYSTEM/FILE")).GetAttribute("Operation"));
         }
 
         [Fact]
