@@ -83,8 +83,10 @@ namespace Welbeza.Services.Engines.DAMEngine
                 if (IsSeries)
                 {
                     //Check whether input XML has PK of that Type or not
-                    if (FacetRelNode.SelectSingleNode((string)FacetType_PrimaryKeyColl[TypeName]) != null)
+                    if ((PrimaryKeyNode = FacetRelNode.SelectSingleNode((string)FacetType_PrimaryKeyColl[TypeName])) != null)
                     {
+                        // A member of a series is reconciled with the stored member of the same key.
+                        CurrDigitalAsset_FacetTypePKNode = CurrentDigitalAssetXMLDoc.DocumentElement.SelectSingleNode(XPathFacetType.ToString() + "/" + PrimaryKeyNode.Name + "[.='" + PrimaryKeyNode.InnerText + "']");
                         //Add MODIFIED as TRUE 
                         ((XmlElement)FacetRelNode).SetAttribute("MODIFIED", "TRUE");
 

@@ -97,6 +97,14 @@ namespace Welbeza.Tests.DAM
         }
 
         [Fact]
+        public void FacetReconciliationGivesAMemberOfASeriesTheFileOfTheStoredMemberOfItsKey()
+        {
+            XmlDocument objInputDoc = ReconcileAttachments("8");
+
+            Assert.Equal("80", objInputDoc.SelectSingleNode("DIGITALASSET/DIGITALASSET_ATTACHMENTINFO/ATTACHMENTINFO/FILESYSTEM/FILE/FILEID").InnerText);
+        }
+
+        [Fact]
         public void LockAndUnLockSetAndClearTheLockOfTheUser()
         {
             string strAssetID = m_World.NewAsset("lock.txt");
