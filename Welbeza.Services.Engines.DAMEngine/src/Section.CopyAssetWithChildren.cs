@@ -302,10 +302,9 @@ namespace Welbeza.Services.Engines.DAMEngine
 
                 DigitalAssetNode = xd_ConRevisioNDigitalAssetCollection.SelectSingleNode("DIGITALASSETCOLLECTION/DIGITALASSET");
                 // This depends on the SECTION_DIGITALASSET relationship having been requested
-                // above under the same condition. Note that the request tests for null or empty,
-                // but this test is for null only, so an empty SectionPath leads to an unrequested
-                // node and a null dereference.
-                if (SectionPath == null)
+                // above under the same condition, so the source section link is taken out before
+                // the target's is added.
+                if (String.IsNullOrEmpty(SectionPath))
                 {
                     sectionNode = DigitalAssetNode.SelectSingleNode("SECTION_DIGITALASSET");
                     parentID = sectionNode.SelectSingleNode("SECTION/SECTIONID").InnerText;
