@@ -618,12 +618,10 @@ namespace Welbeza.ProcessManager
 				IDictionaryEnumerator Enu = Old_New_ActivityID.GetEnumerator();
 				while (Enu.MoveNext())
 				{
-					// Replacement is plain text over the whole transition markup, not per element.
-					// An old activity ID that is a substring of another old ID, or that appears in
-					// some unrelated value, is rewritten too. For example, with 12→900 and
-					// 123→901, "123" can become "9003" if 12 is enumerated first. Hashtable
-					// enumeration order is not defined.
-					strWFProcXML = strWFProcXML.Replace(Enu.Key.ToString(), Enu.Value.ToString());
+					// Only whole ACTIVITYID elements are rewritten, so an old activity ID that is a
+					// substring of another old ID, or that appears in some other value such as a
+					// DESCRIPTION, is left as it is whatever the Hashtable enumeration order.
+					strWFProcXML = strWFProcXML.Replace("<ACTIVITYID>" + Enu.Key.ToString() + "</ACTIVITYID>", "<ACTIVITYID>" + Enu.Value.ToString() + "</ACTIVITYID>");
 				}
 
 				// The rewired markup is written back into the caller's WFProcessNode. The

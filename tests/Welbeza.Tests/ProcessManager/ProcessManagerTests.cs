@@ -254,6 +254,28 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
+        public void ACopiedTransitionLeadsFromTheCopiedActivityAndKeepsItsDescription()
+        {
+            XmlDocument objProcessDoc = m_World.CreateProcess();
+            ulong ulProcessID = ProcessID(objProcessDoc);
+            string strDescription = "Hand over from " + ActivityID(objProcessDoc, "Prepare");
+            string strNewProcessID = null;
+            string strProcessXML = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ulProcessID + "</WORKFLOWPROCESSID><PROCESS_TRANSITION TYPE='RELATION'><TRANSITION MODIFIED='TRUE'><TRANSITIONID>" +
+                objProcessDoc.SelectSingleNode("//TRANSITION[TRANSITIONNAME='M2']/TRANSITIONID").InnerText + "</TRANSITIONID><DESCRIPTION>" + strDescription + "</DESCRIPTION></TRANSITION></PROCESS_TRANSITION></WORKFLOWPROCESS>";
+
+            Ok(m_World.Service().UpdateProcess(false, false, ref strProcessXML));
+            Ok(m_World.Service().CopyProcess(ulProcessID.ToString(), "<ASSOCIATION><PROCESS_INFORMATION Type='RELATION' PrimaryKey='WORKFLOWPROCESSINFOID' Operation='COPY' IsFacet='False'/>" +
+                "<PROCESS_ACTIVITY Type='RELATION' PrimaryKey='ACTIVITYID' Operation='COPY'><ACTIVITY_INFORMATION Type='RELATION' PrimaryKey='ACTIVITYINFORMATIONID' Operation='COPY'/></PROCESS_ACTIVITY>" +
+                "<PROCESS_TRANSITION Type='RELATION' PrimaryKey='TRANSITIONID' Operation='COPY'><FROMACTIVITY Type='RELATION' PrimaryKey='ACTIVITYID' Operation='ASSOCIATION'/>" +
+                "<TOACTIVITY Type='RELATION' PrimaryKey='ACTIVITYID' Operation='ASSOCIATION'/></PROCESS_TRANSITION></ASSOCIATION>", null, false, ref strNewProcessID));
+
+            XmlDocument objCopyDoc = m_World.GetProcess(ulong.Parse(strNewProcessID));
+            string strTransitionID = objCopyDoc.SelectSingleNode("//TRANSITION[TRANSITIONNAME='M2']/TRANSITIONID").InnerText;
+            Assert.Equal(strDescription, objCopyDoc.SelectSingleNode("//TRANSITION[TRANSITIONNAME='M2']/DESCRIPTION").InnerText);
+            Assert.Equal(ActivityID(objCopyDoc, "Prepare").ToString(), EngineData.Find("TRANSITION", "TRANSITIONID", strTransitionID, "FROMACTIVITY").SelectSingleNode("//FROMACTIVITY//ACTIVITYID").InnerText);
+        }
+
+        [Fact]
         public void AnActivityIsUpdated()
         {
             ulong ulActivityID = ActivityID(m_World.CreateProcess(), "Prepare");
