@@ -364,6 +364,9 @@ namespace Welbeza.ProcessManager
 				xn_Performer.AppendChild(xn_ResourceID);
 
 				//Settin the ResourceType
+				// It stays null for a performer without PERFORMERID or without a matching
+				// RESOURCETYPE entry, so the previous performer's element is never reused.
+				xn_ResourceType = null;
 				xn_ActualResource = node_Nav.SelectSingleNode("PERFORMERID");
 				if (xn_ActualResource != null)
 				{
@@ -510,6 +513,12 @@ namespace Welbeza.ProcessManager
 						xn_ActualResource = tempNav.SelectSingleNode("RESOURCETYPE");
 						if (xn_ActualResource != null)
 						{
+							// A performer of the definition without RESOURCETYPE gets it from the input.
+							if (xn_ResourceType == null)
+							{
+								xn_ResourceType = xdoc_TaskInformation.CreateElement("RESOURCETYPE");
+								xn_Performer.AppendChild(xn_ResourceType);
+							}
 							xn_ResourceType.InnerText = xn_ActualResource.Value;
 							xn_ActualResource = null;
 						}

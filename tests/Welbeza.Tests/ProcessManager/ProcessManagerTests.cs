@@ -212,6 +212,18 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
+        public void AProcessIsCreatedWithTheResourceTypeGivenForAPerformerOfATypeOutsideTheTenantsList()
+        {
+            string strPackageID = NewID();
+            string strPackageXML = Package(strPackageID, m_World.WSDLID, m_World.PackageID).Replace("<PARTICIPANTTYPE>ROLE</PARTICIPANTTYPE>", "<PARTICIPANTTYPE>USER</PARTICIPANTTYPE>");
+
+            Ok(m_World.Service().CreatePackageDefinition(ref strPackageXML));
+            XmlDocument objProcessDoc = m_World.CreateProcess("<WORKFLOWPROCESS ProcessDefinitionID='MAIN'><PROCESS_ACTIVITY><ACTIVITY ActivityDefinitionID='PREPARE'><IMPLEMENTATIONTYPE>Task</IMPLEMENTATIONTYPE>" +
+                "<ACTIVITY_RESOURCE><RESOURCE ResourceDefinitionID='Editor'><RESOURCETYPE>USER</RESOURCETYPE></RESOURCE></ACTIVITY_RESOURCE></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS>", strPackageID);
+            Assert.Equal("USER", objProcessDoc.SelectSingleNode("//ACTIVITY[ACTIVITYNAME='Prepare']/ACTIVITY_RESOURCE/RESOURCE/RESOURCETYPE").InnerText);
+        }
+
+        [Fact]
         public void AProcessIsReadBackAndDeletedWithItsActivitiesTransitionsAndInformation()
         {
             ulong ulProcessID = ProcessID(m_World.CreateProcess());
