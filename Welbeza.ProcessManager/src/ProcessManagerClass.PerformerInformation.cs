@@ -549,6 +549,16 @@ namespace Welbeza.ProcessManager
 						xn_ActualResource = tempNav.SelectSingleNode("COST");
 						if (xn_ActualResource != null)
 						{
+							// A performer of the definition without COST gets it from the input.
+							if (xn_Cost == null)
+							{
+								xn_Cost = xdoc_TaskInformation.CreateElement("COST");
+								xn_CostCurrency = xdoc_TaskInformation.CreateElement("CURRENCY");
+								xn_ActualEffort = xdoc_TaskInformation.CreateElement("AMOUNT");
+								xn_Cost.AppendChild(xn_CostCurrency);
+								xn_Cost.AppendChild(xn_ActualEffort);
+								xn_Performer.AppendChild(xn_Cost);
+							}
 							xn_CostCurrency.InnerText = xn_ActualResource.SelectSingleNode("CURRENCY").Value;
 							xn_ActualEffort.InnerText = xn_ActualResource.SelectSingleNode("AMOUNT").Value;
 						}

@@ -224,6 +224,15 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
+        public void AProcessIsCreatedWithTheCostGivenForAPerformerWithoutOne()
+        {
+            XmlDocument objProcessDoc = m_World.CreateProcess("<WORKFLOWPROCESS ProcessDefinitionID='MAIN'><PROCESS_ACTIVITY><ACTIVITY ActivityDefinitionID='PREPARE'><IMPLEMENTATIONTYPE>Task</IMPLEMENTATIONTYPE>" +
+                "<ACTIVITY_RESOURCE><RESOURCE ResourceDefinitionID='Editor'><COST><CURRENCY>EUR</CURRENCY><AMOUNT>250</AMOUNT></COST></RESOURCE></ACTIVITY_RESOURCE></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS>");
+
+            Assert.Equal("250", objProcessDoc.SelectSingleNode("//ACTIVITY[ACTIVITYNAME='Prepare']/ACTIVITY_RESOURCE/RESOURCE/COST/AMOUNT").InnerText);
+        }
+
+        [Fact]
         public void AProcessIsReadBackAndDeletedWithItsActivitiesTransitionsAndInformation()
         {
             ulong ulProcessID = ProcessID(m_World.CreateProcess());
