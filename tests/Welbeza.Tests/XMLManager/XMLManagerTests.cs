@@ -35,25 +35,17 @@ namespace Welbeza.Tests
         }
 
         /// <summary>
-        /// An XMLManager in a transaction of its own, as the object manager would start it.
+        /// An XMLManager in a transaction of its own, as the object manager would start it; WithoutLog puts its durable
+        /// log in a database that cannot be reached.
         /// </summary>
-        private XMLManager Begin()
-        {
-            DataManager objDataManager = new DataManager(m_Tenant);
-            objDataManager.FileSystemManager = new FileSystemManager(1, m_Tenant, false, objDataManager);
-            XMLManager objXMLManager = new XMLManager(1, "English", m_Tenant);
-            objXMLManager.Init(objDataManager);
-            return objXMLManager;
-        }
-
-        /// <summary>
-        /// As Begin, with its durable log in a database that cannot be reached.
-        /// </summary>
-        private XMLManager BeginWithoutLog()
+        private XMLManager Begin(bool WithoutLog = false)
         {
             DataManager objDataManager = new DataManager(m_Tenant);
             FileSystemManager objFileSystemManager = new FileSystemManager(1, m_Tenant, false, objDataManager);
-            objFileSystemManager.LogDataManager = new DataManager("NoTenant" + Guid.NewGuid().ToString("N"));
+            if (WithoutLog)
+            {
+                objFileSystemManager.LogDataManager = new DataManager("NoTenant" + Guid.NewGuid().ToString("N"));
+            }
             objDataManager.FileSystemManager = objFileSystemManager;
             XMLManager objXMLManager = new XMLManager(1, "English", m_Tenant);
             objXMLManager.Init(objDataManager);
@@ -114,7 +106,7 @@ namespace Welbeza.Tests
             Assert.Null(objFirst.Save("Order", 7, "Terms", "<TERMS>net 30</TERMS>"));
             Assert.Null(objFirst.CommitXMLOperations());
 
-            Assert.NotNull(BeginWithoutLog().Save("Order", 7, "Terms", ""));
+            Assert.NotNull(Begin(true).Save("Order", 7, "Terms", ""));
 
             Assert.Equal("<TERMS>net 30</TERMS>", Load("Terms"));
         }
@@ -126,7 +118,7 @@ namespace Welbeza.Tests
             Assert.Null(objFirst.Save("Order", 7, "Terms", "<TERMS>net 30</TERMS>"));
             Assert.Null(objFirst.CommitXMLOperations());
 
-            Assert.NotNull(BeginWithoutLog().DeleteXML("Order", 7, "Terms"));
+            Assert.NotNull(Begin(true).DeleteXML("Order", 7, "Terms"));
 
             Assert.Equal("<TERMS>net 30</TERMS>", Load("Terms"));
         }
