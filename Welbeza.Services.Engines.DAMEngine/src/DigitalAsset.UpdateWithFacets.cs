@@ -86,11 +86,14 @@ namespace Welbeza.Services.Engines.DAMEngine
                     if ((PrimaryKeyNode = FacetRelNode.SelectSingleNode((string)FacetType_PrimaryKeyColl[TypeName])) != null)
                     {
                         // A member of a series is reconciled with the stored member of the same key.
-                        CurrDigitalAsset_FacetTypePKNode = CurrentDigitalAssetXMLDoc.DocumentElement.SelectSingleNode(XPathFacetType.ToString() + "/" + PrimaryKeyNode.Name + "[.='" + PrimaryKeyNode.InnerText + "']");
-                        //Add MODIFIED as TRUE 
-                        ((XmlElement)FacetRelNode).SetAttribute("MODIFIED", "TRUE");
+                        // A key that no stored member holds is left as it came, not marked for update.
+                        if ((CurrDigitalAsset_FacetTypePKNode = CurrentDigitalAssetXMLDoc.DocumentElement.SelectSingleNode(XPathFacetType.ToString() + "/" + PrimaryKeyNode.Name + "[.='" + PrimaryKeyNode.InnerText + "']")) != null)
+                        {
+                            //Add MODIFIED as TRUE 
+                            ((XmlElement)FacetRelNode).SetAttribute("MODIFIED", "TRUE");
 
-                        WillHaveUpdation = true;
+                            WillHaveUpdation = true;
+                        }
                     }
                     else
                     {

@@ -105,6 +105,14 @@ namespace Welbeza.Tests.DAM
         }
 
         [Fact]
+        public void FacetReconciliationLeavesAMemberOfASeriesWithoutAStoredMemberOfItsKeyUnmarked()
+        {
+            XmlDocument objInputDoc = ReconcileAttachments("9");
+
+            Assert.Equal("", ((XmlElement)objInputDoc.SelectSingleNode("DIGITALASSET/DIGITALASSET_ATTACHMENTINFO/ATTACHMENTINFO")).GetAttribute("MODIFIED"));
+        }
+
+        [Fact]
         public void LockAndUnLockSetAndClearTheLockOfTheUser()
         {
             string strAssetID = m_World.NewAsset("lock.txt");
