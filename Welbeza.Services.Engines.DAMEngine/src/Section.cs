@@ -484,8 +484,13 @@ namespace Welbeza .Services .Engines .DAMEngine
                                                         }
                                                     }
                                                 }
+                                                // A facet with no primary-key field known is copied through as it stands.
+                                                if (primarykeysvalue[FacetName] == null)
+                                                {
+                                                    stb_DALists.Append(childnode.OuterXml);
+                                                }
                                                 //gnerate the ID;
-                                                if (primarykeysvalue[FacetName].Equals(0))
+                                                else if (primarykeysvalue[FacetName].Equals(0))
                                                 {
                                                     Welbeza.UniqueID.Read(ref ui64Id);
                                                     // The generated key element is inserted right after

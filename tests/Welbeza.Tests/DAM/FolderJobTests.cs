@@ -119,5 +119,17 @@ namespace Welbeza.Tests.DAM
             Assert.Equal(m_World.FolderID, objJob.SelectSingleNode("JOBXML/COPY/SECTIONLIST/SECTION/SECTIONID").InnerText);
             Assert.Equal("COPY", CopyMoveRequest(objJob.SelectSingleNode("CATALOGJOBID").InnerText).SelectSingleNode("REQUEST/INPUTXML/INPUT/JOBTYPE").InnerText);
         }
+
+        [Fact]
+        public void CopyPassesAFacetOfNoKnownTypeThroughAsItStands()
+        {
+            string strTargetID = m_World.NewFolder(m_World.FolderID, "CopyTarget" + Guid.NewGuid().ToString("N"));
+
+            DAMWorld.Ok(m_World.Service().Copy(ulong.Parse(strTargetID), null, "<INPUTXML><DIGITALASSETCOLLECTION><DIGITALASSET><DIGITALASSETID>" + m_World.NewAsset("copy.txt") +
+                "</DIGITALASSETID><DIGITALASSET_XMPINFO><XMP><TITLE>Copied</TITLE></XMP></DIGITALASSET_XMPINFO></DIGITALASSET></DIGITALASSETCOLLECTION></INPUTXML>"));
+
+            Assert.Equal("Copied", EngineData.Find("CATALOGJOB", "STATUS", "Released").SelectSingleNode("*/CATALOGJOB[TYPEOFJOB='COPY'][JOBXML/COPY/TARGETSECTIONID='" + strTargetID +
+                "']/JOBXML/COPY/DIGITALASSETLIST/DIGITALASSET/DIGITALASSET_XMPINFO/XMP/TITLE").InnerText);
+        }
     }
 }
