@@ -415,9 +415,9 @@ namespace Welbeza.Services.Engines.DAMEngine
                 }
                 else
                 {
-                    // On success the method returns this engine's error collection XML, not null,
-                    // so earlier errors recorded on the same object are passed back to the caller.
-                    ErrorXml = ALEngineErrorObj.ErrorCollectionXML;
+                    // On success the method returns null, whatever errors earlier calls recorded on
+                    // the same object.
+                    ErrorXml = null;
                 }
 
                 #endregion

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using Welbeza.ALServices;
+using Welbeza.Services.Engines.DAMEngine;
 using Welbeza.Tests.Engines;
 using Xunit;
 
@@ -94,6 +95,20 @@ namespace Welbeza.Tests.DAM
             DAMWorld.Ok(m_World.Service().UpdateFileNotification("<FILENOTIFICATION><NOTIFICATIONID>" + strListedID + "</NOTIFICATIONID><STATUS>Done</STATUS></FILENOTIFICATION>"));
             DAMWorld.Ok(m_World.Service().DeleteFileNotificationJobs("<FILENOTIFICATIONCOLLECTION><FILENOTIFICATION><NOTIFICATIONID>" + strListedID + "</NOTIFICATIONID></FILENOTIFICATION></FILENOTIFICATIONCOLLECTION>"));
             Assert.Null(EngineData.Find("FILENOTIFICATION", "NOTIFICATIONID", strListedID).SelectSingleNode("*/FILENOTIFICATION"));
+        }
+
+        [Fact]
+        public void DeleteFileNotificationJobsAnswersNullOnSuccessAfterAnEarlierCallOfTheEngineFailed()
+        {
+            FileWatcher objWatcher = new FileWatcher(m_World.Admin.UserID, "English", EngineData.Tenant);
+            ulong ulID = 0;
+            ALCommon.GenerateUniqueID(ref ulID);
+            string strXML = "<FILENOTIFICATION><NOTIFICATIONID>" + ulID + "</NOTIFICATIONID><JOBNAME>Deleted</JOBNAME><STATUS>Done</STATUS></FILENOTIFICATION>";
+
+            Assert.NotNull(objWatcher.UpdateFileNotification(strXML));
+            DAMWorld.Ok(m_World.Service().AddFileNotification(ref strXML));
+
+            Assert.Null(objWatcher.DeleteFileNotificationJobs("<FILENOTIFICATIONCOLLECTION><FILENOTIFICATION><NOTIFICATIONID>" + ulID + "</NOTIFICATIONID></FILENOTIFICATION></FILENOTIFICATIONCOLLECTION>"));
         }
 
         [Fact]
