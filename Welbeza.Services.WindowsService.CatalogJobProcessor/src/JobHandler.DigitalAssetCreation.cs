@@ -352,7 +352,8 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
 
                 // Only the call for the last child sends the asset to the library service. Earlier
                 // calls only build up the rendition nodes on the cloned asset node and return
-                // true.
+                // true without a record of their own.
+                blnCatalogUpdated = !LastChild;
                 if (LastChild)
                 {
                     IsBusinessInfoValid = true;
@@ -513,8 +514,9 @@ namespace Welbeza.Services.WindowsService.CatalogJobProcessor
             {
                 // Each job must end with exactly one processing-details record. Both the success
                 // path and the service-failure path set blnCatalogUpdated after writing their own
-                // record. An exception, an early return, or a failed update at either call site
-                // leaves the flag false, so a failure record is written here.
+                // record, and a child that is not the last sets it as it needs none. An exception,
+                // an early return, or a failed update at either call site leaves the flag false, so
+                // a failure record is written here.
                 if (!blnCatalogUpdated)
                 {
                     // The details update is always given a non-null ID. The failure record uses an

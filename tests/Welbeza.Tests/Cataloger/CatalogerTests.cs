@@ -219,6 +219,27 @@ namespace Welbeza.Tests.Cataloger
         }
 
         /// <summary>
+        /// An image with a child image (catalogued with its parent): the parent is recorded as created, and neither as failed.
+        /// </summary>
+        [Fact]
+        public void TheChildOfACataloguedAssetIsNotRecordedAsFailed()
+        {
+            string strJobName = "Child" + m_Extension;
+            string strJobID = Submit(m_World.Admin.UserID, "Admin", strJobName, m_World.Name + "\\Folder", 40, 30, "parent", "child");
+            XmlDocument objAssetInfo = new XmlDocument();
+            objAssetInfo.Load(Path.Combine(m_Folder, "Admin", strJobName, "AssetInfo"));
+            XmlNode objChild = objAssetInfo.SelectSingleNode("//DIGITALASSET[2]");
+            objAssetInfo.SelectSingleNode("//DIGITALASSET").AppendChild(objAssetInfo.CreateElement("PARENT_CHILDASSET")).AppendChild(objChild);
+            objAssetInfo.Save(Path.Combine(m_Folder, "Admin", strJobName, "AssetInfo"));
+
+            Catalog();
+
+            XmlDocument objJob = EngineData.Find("CATALOGJOB", "CATALOGJOBID", strJobID, "CATALOGJOB_PROCESSINGDETAILS");
+            Assert.NotNull(objJob.SelectSingleNode("//CATALOGJOBDETAILS[ASSETNAME='parent." + m_Extension + "' and ASSETCREATED='1']"));
+            Assert.Null(objJob.SelectSingleNode("//CATALOGJOBDETAILS[PROCESSINGSTATUS='Error']"));
+        }
+
+        /// <summary>
         /// A job whose end-of-job mail cannot go out (the user's address is no address) has that error; the next job the
         /// queue host's component finishes lists none of it.
         /// </summary>
