@@ -10,6 +10,7 @@ using System.Xml.Serialization;
 using System.Text;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
 using System.Data.OracleClient;
 using System.Data.SqlClient;
 using System.IO;
@@ -401,12 +402,11 @@ namespace Welbeza
                     && xHour != null && xMinute != null && xSecond != null)
                 {
                     // The parts are joined day first, as "DAY/MONTH/YEAR HOUR:MINUTE:SECOND". For
-                    // example, DAY 5 and MONTH 3 give "5/3/...". Convert.ToDateTime reads this
-                    // with the current culture, so a month-first culture takes it as the 3rd of
-                    // May. An invalid combination such as DAY 31 with MONTH 2 throws out of the
-                    // constructor.
+                    // example, DAY 5 and MONTH 3 give "5/3/...", which is read day first whatever
+                    // the current culture. An invalid combination such as DAY 31 with MONTH 2
+                    // throws out of the constructor.
                     strDateTime = xDay.InnerText + "/" + xMonth.InnerText + "/" + xYear.InnerText + " " + xHour.InnerText + ":" + xMinute.InnerText + ":" + xSecond.InnerText;
-                    m_LogDateTime = Convert.ToDateTime(strDateTime);
+                    m_LogDateTime = DateTime.ParseExact(strDateTime, "d/M/yyyy H:m:s", CultureInfo.InvariantCulture);
                 }
 
                 xNode = ErrorXMLNode.SelectSingleNode("MESSAGE");

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using Npgsql;
@@ -76,6 +77,38 @@ namespace Welbeza.Tests
             {
                 Scalar(strDrop);
             }
+        }
+
+        /// <summary>
+        /// Runs Body with the thread's culture set to Culture, then puts the culture back.
+        /// </summary>
+        private static void InCulture(string Culture, Action Body)
+        {
+            CultureInfo objCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(Culture);
+            try
+            {
+                Body();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = objCulture;
+            }
+        }
+
+        [Fact]
+        public void AnErrorsLogTimeIsReadWhateverTheCultureTakesFirst()
+        {
+            string strTime = "<LOGDATETIME><DAY>13</DAY><MONTH>3</MONTH><YEAR>2024</YEAR><HOUR>14</HOUR><MINUTE>7</MINUTE><SECOND>9</SECOND>";
+            string strMessage = "dated " + Guid.NewGuid().ToString("N");
+            EngineData.Find("USER", "LOGINNAME", "Admin");
+
+            // The error's reader under a month-first culture, the log's writer under a day-first one
+            InCulture("en-US", () => Assert.Equal(new DateTime(2024, 3, 13, 14, 7, 9), new ALErrorCommon("<ERRORCOLLECTION><ERROR><ERRORCODE>E1</ERRORCODE>" +
+                strTime + "</LOGDATETIME></ERROR></ERRORCOLLECTION>", "<MESSAGES><PROCESS><ERRORNODE ERRORCODE=\"E1\"/></PROCESS></MESSAGES>", "Process").LogDateTime));
+            InCulture("en-GB", () => Assert.True(new ALErrorCommon().LogError(EngineData.Tenant, strTime + "<MESSAGE>" + strMessage + "</MESSAGE></LOGDATETIME>")));
+
+            Assert.Equal(new DateTime(2024, 3, 13, 14, 7, 9), ExceptionLogRow(strMessage)[2]);
         }
 
         [Fact]
