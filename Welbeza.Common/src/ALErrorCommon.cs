@@ -950,7 +950,8 @@ namespace Welbeza
                             {
                                 // The parts are ordered month first, so MONTH 3, DAY 5, YEAR Y,
                                 // HOUR 14, MINUTE 7, SECOND 9 gives "3/5/Y 14:7:9".
-                                // Convert.ToDateTime reads it with the current culture.
+                                // Convert.ToDateTime reads it month first, whatever the current
+                                // culture.
                                 // ConvertDate then re-formats the result for the target database.
                                 strbDateTimeColumnValue.AppendFormat("{0}/{1}/{2} {3}:{4}:{5}",
                                     MonthNode.InnerText, DayNode.InnerText, YearNode.InnerText,
@@ -963,7 +964,7 @@ namespace Welbeza
                                 strbDateTimeColumnValue.AppendFormat("{0}/{1}/{2}", MonthNode.InnerText,
                                     DayNode.InnerText, YearNode.InnerText);
                             }
-                            LogDateTime = Convert.ToDateTime(strbDateTimeColumnValue.ToString());
+                            LogDateTime = Convert.ToDateTime(strbDateTimeColumnValue.ToString(), CultureInfo.InvariantCulture);
                             ConvertDate(LogDateTime, ref strDateTimeColumnName);
                         }
                     }
