@@ -489,9 +489,9 @@ namespace Welbeza
             string str_OSVersion = null;
             try
             {
-                // Permissions are granted only on the operating systems that
-                // GetOpertatingSystemName reports as 2003 or 2008. On any other system the queue
-                // keeps its default permissions.
+                // Permissions are granted on the operating systems that GetOpertatingSystemName
+                // reports as 2003 or 2008, and on any later Windows, which it leaves unnamed. On
+                // any other system the queue keeps its default permissions.
                 MessageQueue objMessageQ = MessageQueue.Create(QueuePath);
                 str_OSVersion = GetOpertatingSystemName();
                 if (!string.IsNullOrEmpty(str_OSVersion))
@@ -500,6 +500,10 @@ namespace Welbeza
                     {
                         objMessageQ.SetPermissions(USERNAME, MessageQueueAccessRights.FullControl);                       
                     }
+                }
+                else if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6)
+                {
+                    objMessageQ.SetPermissions(USERNAME, MessageQueueAccessRights.FullControl);
                 }
                    
                 // Always wraps the new queue in read mode.
