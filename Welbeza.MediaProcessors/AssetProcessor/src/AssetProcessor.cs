@@ -351,7 +351,7 @@ namespace Welbeza.MediaProcessors
                 }
 
                 StringBuilder sb_CatalogerMountPoint  ;
-                if (!MountPoint.StartsWith("\\"))
+                if (MountPoint != null && !MountPoint.StartsWith("\\"))
                 {
                     sb_CatalogerMountPoint = new StringBuilder(100);
                     sb_CatalogerMountPoint.AppendFormat("\\\\{0}\\{1}",GetCatlogerMachineIPAddress(),Path.GetFileName(MountPoint));
