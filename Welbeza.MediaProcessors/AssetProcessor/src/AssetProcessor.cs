@@ -290,7 +290,7 @@ namespace Welbeza.MediaProcessors
 
                 XmlDoc_Request = new XmlDocument();
                 XmlDoc_Request.XmlResolver = null;
-                XmlDoc_Request.LoadXml(MediaRequestXML);
+                XmlDoc_Request.LoadXml(MediaRequestXML2);
                 xpNav_MediaResponseXML = XmlDoc_Request.CreateNavigator();
 
 

@@ -103,5 +103,19 @@ namespace Welbeza.Tests
 
             Assert.Equal("10", EngineData.Text(Process(strReply, strRevisionID), "*/CONTENTREVISION/CONTENTREVISION_RENDITION/ASSETRENDITION[ASSETRENDITIONID=" + strOriginalID + "]/WIDTH"));
         }
+
+        [Fact]
+        public void APreviewReplyNamingItsFileByTheNetworkPathMeasuresTheFileAtTheCatalogersPath()
+        {
+            // The media processor names its output by the network path (/net/welbeza) of the cataloger's /var/lib/welbeza
+            string strJobID, strAssetID, strRevisionID, strOriginalID;
+            NewJob(out strJobID, out strAssetID, out strRevisionID, out strOriginalID);
+            string strFile = "/var/lib/welbeza/" + Guid.NewGuid().ToString("N") + ".jpg";
+            File.WriteAllText(strFile, "rendition");
+            string strReply = Reply("GENERATEPREVIEWFILE", "PREVIEW", strJobID, strAssetID, strRevisionID, strOriginalID, strFile)
+                .Replace("NAME='/var/lib/welbeza", "NAME='/net/welbeza").Replace("<NETWORKPATH>/var/lib/welbeza", "<NETWORKPATH>/net/welbeza");
+
+            Assert.Equal("9", EngineData.Text(Process(strReply, strRevisionID), "*/CONTENTREVISION/CONTENTREVISION_RENDITION/ASSETRENDITION[RENDITIONTYPE='Preview']/FILESIZE"));
+        }
     }
 }
