@@ -1081,8 +1081,11 @@ namespace Welbeza.MediaProcessors
                                 if (GenerateAssetRenditionNode(ThreadContextObj, null, RenditionType.PREVIEW, ref AssetRenditionNode))
                                 {
                                     // Transfer file to MediaServer and update file path.
-                                    if(!CatalogerAndOMTogether)
-                                    TransferFileAndUpdatePath(AssetRenditionNode);
+                                    if(!CatalogerAndOMTogether && !TransferFileAndUpdatePath(AssetRenditionNode))
+                                    {
+                                        MarkAssetProcessingStatusAsError(CatalogJobDetails_Node, RenditionType.PREVIEW, false);
+                                        return;
+                                    }
                                     
                                     ErrorHandlerNode = AssetRenditionNode.OwnerDocument.CreateElement("CONTENTREVISION_RENDITION");
                                     ((XmlElement)ErrorHandlerNode).SetAttribute("TYPE", "RELATION");
@@ -1275,8 +1278,11 @@ namespace Welbeza.MediaProcessors
                                 if (GenerateAssetRenditionNode(ThreadContextObj, null, RenditionType.THUMBNAIL, ref AssetRenditionNode))
                                 {
                                     // Transfer file to MediaServer and update file path.
-                                    if(!CatalogerAndOMTogether)
-                                    TransferFileAndUpdatePath(AssetRenditionNode);
+                                    if(!CatalogerAndOMTogether && !TransferFileAndUpdatePath(AssetRenditionNode))
+                                    {
+                                        MarkAssetProcessingStatusAsError(CatalogJobDetails_Node, RenditionType.THUMBNAIL, false);
+                                        return;
+                                    }
 
                                     ErrorHandlerNode = AssetRenditionNode.OwnerDocument.CreateElement("CONTENTREVISION_RENDITION");
                                     ((XmlElement)ErrorHandlerNode).SetAttribute("TYPE", "RELATION");
@@ -2426,6 +2432,7 @@ namespace Welbeza.MediaProcessors
                         // Set error code
                         LogError("CATALOGJOBPROCESSOR_JOBHANDLER_FAILEDTOTRANSFERFILE"
                             , sb_ErrorMessage.ToString(), SaveFileError, strdict_AdditionalInfo, ErrorType.ERROR);
+                        return false;
                     }
                 }
 
