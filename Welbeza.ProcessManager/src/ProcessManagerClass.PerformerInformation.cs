@@ -830,8 +830,11 @@ namespace Welbeza.ProcessManager
 						}
 
 						// Each processed resource is removed from the input so the
-						// ACTIVITY_RESOURCE clean-up below only finds what is left over.
+						// ACTIVITY_RESOURCE clean-up below only finds what is left over. DeleteSelf
+						// leaves the iterator unusable, so the selection is run again and returns
+						// the resources not yet processed.
 						node_Nav.DeleteSelf();
+						iterator_Res = InputXMLRootNode.Select("ACTIVITY_RESOURCE/RESOURCE");
 					}
 				}
 			}

@@ -233,6 +233,16 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
+        public void AProcessIsCreatedWithEveryResourceAddedByHand()
+        {
+            string strResource = "<RESOURCE><RESOURCEID>{0}</RESOURCEID><RESOURCETYPE>USER</RESOURCETYPE></RESOURCE>";
+            XmlDocument objProcessDoc = m_World.CreateProcess("<WORKFLOWPROCESS ProcessDefinitionID='MAIN'><PROCESS_ACTIVITY><ACTIVITY ActivityDefinitionID='PREPARE'><IMPLEMENTATIONTYPE>Task</IMPLEMENTATIONTYPE>" +
+                "<ACTIVITY_RESOURCE>" + string.Format(strResource, NewID()) + string.Format(strResource, NewID()) + "</ACTIVITY_RESOURCE></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS>");
+
+            Assert.Equal(3, objProcessDoc.SelectNodes("//ACTIVITY[ACTIVITYNAME='Prepare']/ACTIVITY_RESOURCE/RESOURCE").Count);
+        }
+
+        [Fact]
         public void AProcessIsReadBackAndDeletedWithItsActivitiesTransitionsAndInformation()
         {
             ulong ulProcessID = ProcessID(m_World.CreateProcess());
