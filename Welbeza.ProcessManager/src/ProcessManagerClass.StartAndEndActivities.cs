@@ -420,10 +420,9 @@ namespace Welbeza.ProcessManager
                 if (nodeTransition != null)
                 {
                     strTransitionXML = nodeTransition.InnerXml;
-                    // This is a plain text replace over the whole transition XML. It hits every
-                    // occurrence of the definition ID string, including occurrences inside longer
-                    // values that merely contain it.
-                    strTransitionXML = strTransitionXML.Replace(TestActivityObj.ActivityDefinitionID,TestActivityObj.ActivityInstanceID);
+                    // Only whole ACTIVITYID elements are rewritten, so a definition ID that is part
+                    // of another ID or of some other value, such as a TRANSITIONNAME, is left as it is.
+                    strTransitionXML = strTransitionXML.Replace("<ACTIVITYID>" + TestActivityObj.ActivityDefinitionID + "</ACTIVITYID>", "<ACTIVITYID>" + TestActivityObj.ActivityInstanceID + "</ACTIVITYID>");
                     nodeTransition.InnerXml = strTransitionXML;
                 }
                 XmlDocument xdoc_Activity = new XmlDocument();

@@ -243,6 +243,17 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
+        public void ATransitionNamedAfterAnActivityKeepsItsName()
+        {
+            string strPackageID = NewID();
+            string strPackageXML = Package(strPackageID, m_World.WSDLID, m_World.PackageID).Replace("<TRANSITIONNAME>M2<", "<TRANSITIONNAME>After PREPARE<");
+
+            Ok(m_World.Service().CreatePackageDefinition(ref strPackageXML));
+            XmlDocument objProcessDoc = m_World.CreateProcess(null, strPackageID);
+            Assert.Equal(ActivityID(objProcessDoc, "Prepare").ToString(), objProcessDoc.SelectSingleNode("//TRANSITION[TRANSITIONNAME='After PREPARE']/FROMACTIVITY").InnerText);
+        }
+
+        [Fact]
         public void AProcessIsReadBackAndDeletedWithItsActivitiesTransitionsAndInformation()
         {
             ulong ulProcessID = ProcessID(m_World.CreateProcess());
