@@ -1106,7 +1106,7 @@ namespace Welbeza.ProcessManager
 
 					xn_RootElemet = xdoc_subFlowInformation.SelectSingleNode("WORKFLOWPROCESS");
 					xn_Sub = xn_RootElemet.SelectSingleNode("STARTDATE");
-					if (xn_Sub != null && xn_Sub.HasChildNodes)
+					if (xn_Sub != null)
 					{
 						// ActStartDate is put in as markup, not text. It must be a well-formed XML
 						// fragment.
@@ -1115,7 +1115,7 @@ namespace Welbeza.ProcessManager
 					}
 					else
 					{
-						xn_Sub = xdoc_subFlowInformation.CreateElement("STARTDATE");
+						xn_Sub = xn_RootElemet.AppendChild(xdoc_subFlowInformation.CreateElement("STARTDATE"));
 						xn_Sub.InnerXml = ActStartDate;
 					}
 				}
@@ -1128,7 +1128,7 @@ namespace Welbeza.ProcessManager
 					xa_PDefID.InnerText = strSubFlowProcessReferenceID;
 					xn_RootElemet.Attributes.Append(xa_PDefID);
 					xdoc_subFlowInformation.AppendChild(xn_RootElemet);
-					xn_Sub = xdoc_subFlowInformation.CreateElement("STARTDATE");
+					xn_Sub = xn_RootElemet.AppendChild(xdoc_subFlowInformation.CreateElement("STARTDATE"));
 					xn_Sub.InnerXml = ActStartDate;
 				}
 			}
@@ -1139,7 +1139,7 @@ namespace Welbeza.ProcessManager
 				xa_PDefID.InnerText = strSubFlowProcessReferenceID;
 				xn_RootElemet.Attributes.Append(xa_PDefID);
 				xdoc_subFlowInformation.AppendChild(xn_RootElemet);
-				xn_Sub = xdoc_subFlowInformation.CreateElement("STARTDATE");
+				xn_Sub = xn_RootElemet.AppendChild(xdoc_subFlowInformation.CreateElement("STARTDATE"));
 				xn_Sub.InnerXml = ActStartDate;
 			}
 			// WORKFLOWPROCESS is looked up again because in the branches above the variable can

@@ -254,6 +254,16 @@ namespace Welbeza.Tests.ProcessManager
         }
 
         [Fact]
+        public void ASubflowStartsOnItsActivitysStartDateWithOrWithoutASubprocessGiven()
+        {
+            foreach (string strCheck in new[] { "", "<PROCESS_ACTIVITY><ACTIVITY ActivityDefinitionID='CHECK'><SUBFLOWACTIVITY><WORKFLOWPROCESS ProcessDefinitionID='CHILD'/></SUBFLOWACTIVITY></ACTIVITY></PROCESS_ACTIVITY>" })
+            {
+                XmlDocument objProcessDoc = m_World.CreateProcess("<WORKFLOWPROCESS ProcessDefinitionID='MAIN'><STARTDATE><DAY>2</DAY><MONTH>6</MONTH><YEAR>2031</YEAR></STARTDATE>" + strCheck + "</WORKFLOWPROCESS>");
+                Assert.Equal("2031", objProcessDoc.SelectSingleNode("//SUBFLOWACTIVITY/WORKFLOWPROCESS/STARTDATE/YEAR").InnerText);
+            }
+        }
+
+        [Fact]
         public void AProcessIsReadBackAndDeletedWithItsActivitiesTransitionsAndInformation()
         {
             ulong ulProcessID = ProcessID(m_World.CreateProcess());
