@@ -1383,7 +1383,8 @@ namespace Welbeza.FileAccessLayer
                         AssetID = null;
                         string BinderName = BinderNode.SelectSingleNode("NAME").InnerText;
                         FieldName = BinderNode.SelectSingleNode("FIELDNAME").InnerText;
-                        sbFolderPath.AppendFormat("\\{0}", FieldName);
+                        sbFolderPath.Remove(0, sbFolderPath.Length);
+                        sbFolderPath.AppendFormat("{0}\\{1}\\{2}", OutBox, FolderID, FieldName);
                         xmlNode_Temp = BinderNode.SelectSingleNode("OBJECTID");
                         if (xmlNode_Temp != null)
                         {

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Specialized;
 using System.IO;
 using System.Xml;
 using Welbeza.DataAccessLayer;
+using Welbeza.FileAccessLayer;
 using Welbeza.Framework;
 using Xunit;
 
@@ -146,6 +148,31 @@ namespace Welbeza.Tests
                 objFiles.LoadXml(strFilesXML);
                 Assert.Equal("text of " + strField, File.ReadAllText(objFiles.SelectSingleNode("//PATH").InnerText));
             }
+        }
+
+        /// <summary>
+        /// Two binders' files retrieved into the outbox land each under its own binder's field folder.
+        /// </summary>
+        [Fact]
+        public void EachRetrievedBinderFileLandsUnderItsOwnFieldFolder()
+        {
+            string[] strFields = { "ADDITIONALFILES", "TAGDETAILS" };
+            string strFilesXML = "<FILESYSTEM>";
+            for (int i = 0; i < strFields.Length; i++)
+            {
+                File.WriteAllText(Path.Combine(m_Folder, i.ToString()), "text of " + strFields[i]);
+                strFilesXML += "<BINDER><NAME>" + strFields[i] + "</NAME><FIELDNAME>" + strFields[i] + "</FIELDNAME><FILE><NAME>a.txt</NAME><SEQUENCEORDER>1</SEQUENCEORDER><FILEID>" + i +
+                    "</FILEID><PATH>" + m_Folder + "</PATH></FILE></BINDER>";
+            }
+            strFilesXML += "</FILESYSTEM>";
+            Assert.Null(new FileSystemManager(1, Tenant, false, new DataManager(Tenant)).RetriveFileSystem(new StringCollection(), new StringCollection(), ref strFilesXML));
+
+            XmlDocument objFiles = new XmlDocument();
+            objFiles.LoadXml(strFilesXML);
+            string strFirst = objFiles.SelectSingleNode("//BINDER[1]/FILE/PATH").InnerText, strSecond = objFiles.SelectSingleNode("//BINDER[2]/FILE/PATH").InnerText;
+            Assert.Equal(strFirst.Replace("ADDITIONALFILES", "TAGDETAILS"), strSecond);
+            Assert.Equal("text of ADDITIONALFILES", File.ReadAllText(strFirst));
+            Assert.Equal("text of TAGDETAILS", File.ReadAllText(strSecond));
         }
     }
 }
