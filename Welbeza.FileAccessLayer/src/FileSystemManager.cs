@@ -3470,7 +3470,7 @@ namespace Welbeza.FileAccessLayer
 
                 xmlNodeList_Files = BinderNode.SelectNodes("FILE");
 
-                if (BinderNode.SelectNodes("//SEQUENCEORDER").Count == 0)
+                if (BinderNode.SelectNodes("FILE/SEQUENCEORDER").Count == 0)
                 {
                     for (int iCtr = 1; iCtr <= xmlNodeList_Files.Count; iCtr++)
                     {

@@ -151,6 +151,24 @@ namespace Welbeza.Tests
         }
 
         /// <summary>
+        /// A format made with two binders, only the second giving its file a SEQUENCEORDER, stores both binders' files.
+        /// </summary>
+        [Fact]
+        public void ABinderWithoutSequenceOrdersIsNumberedBesideOneThatHasThem()
+        {
+            XmlDocument objQueue = null;
+            string strBinders = "";
+            foreach (string strField in new string[] { "ADDITIONALFILES", "TAGDETAILS" })
+            {
+                File.WriteAllText(Path.Combine(m_Folder, strField), "text of " + strField);
+                strBinders += "<BINDER><FIELDNAME>" + strField + "</FIELDNAME><NAME>" + strField + "</NAME><FILE MountPoint='" + Path.Combine(m_Folder, "mount") + "'><FIELDNAME>" + strField +
+                    "</FIELDNAME><NAME>a.txt</NAME><PATH>" + Path.Combine(m_Folder, strField) + "</PATH>" + (strField == "TAGDETAILS" ? "<SEQUENCEORDER>1</SEQUENCEORDER>" : "") + "</FILE></BINDER>";
+            }
+            Assert.Null(Execute(new string[] { "<FORMAT><FORMATNAME>Two binders</FORMATNAME><FILESYSTEM>" + strBinders + "</FILESYSTEM></FORMAT>" }, out objQueue));
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(m_Folder, "mount"), "*", SearchOption.AllDirectories).Length);
+        }
+
+        /// <summary>
         /// Two binders' files retrieved into the outbox land each under its own binder's field folder.
         /// </summary>
         [Fact]
