@@ -1908,16 +1908,16 @@ namespace Welbeza.FileAccessLayer
                 IFileSystemObj = (IFileSystem)Parameter["IFileSystemObj"];
                 if ((ErrObj = PerformOperation("CopyFile", FileParameters, IFileSystemObj)) == null)
                 {
-                    m_delFileTransfer(true, FileParameters[1]);
+                    m_delFileTransfer?.Invoke(true, FileParameters[1]);
                 }
                 else
                 {
-                    m_delFileTransfer(false, ErrObj.Serialize());
+                    m_delFileTransfer?.Invoke(false, ErrObj.Serialize());
                 }
             }
             catch (Exception Ex)
             {
-                throw Ex;
+                m_delFileTransfer?.Invoke(false, new OMError(OMErrorCodes.FileOperationFailed, @"Exception thrown in FileCopyThread", OMErrorObjectType.Framework, "FileSystemManager", OMErrorType.BackEnd_Exception, Ex, null).Serialize());
             }
         }
 
