@@ -2601,6 +2601,16 @@ namespace Welbeza.FileAccessLayer
                     return ConnErrorObj;
                 }
 
+                // Without a MaxFileCount there are no counted folders: the file goes where CreateFile stores it then.
+                if (string.IsNullOrEmpty(strNewPath))
+                {
+                    strNewPath = (bIsOnMediaServer ? Welbeza.ALCommon.GetInstallationDir() : MountPoint.TrimEnd('\\') + @"\") + this.SYSYTEM_MOUNT_POINT;
+                    if (!FileSystemInterfaceObj.IFileSystemInstance.IsFolderExists(strNewPath))
+                    {
+                        FileSystemInterfaceObj.IFileSystemInstance.CreateFolder(strNewPath);
+                    }
+                }
+
                 if (strNewPath.ToUpper().CompareTo(FileNode.SelectSingleNode("PATH").InnerText.ToUpper()) == 0)
                 {
                     ConnErrorObj = new OMError(OMErrorCodes.FileOperationFailed, @"Destination path must be different from source path for move file operation.", OMErrorObjectType.Framework, "FileSystemManager", OMErrorType.Error, null, null);
